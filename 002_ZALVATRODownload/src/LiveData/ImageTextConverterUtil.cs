@@ -1,0 +1,25 @@
+using ZalvaTro.Download.Context;
+
+namespace ZalvaTro.Download.LiveData
+{
+	/// <summary>
+	/// Provide access to <see cref="ImageTextConverter"/> <b>ConvertedOverride</b> implementation.
+	/// </summary>
+	/// <remarks>
+	/// While <see cref="LiveDataContainer"/> is known to Download, this assembly is not referenced by CM.
+	/// <see cref="ImageTextConverterUtil"/> will satisfy CM dependencies at design time.
+	/// </remarks>
+	public static class ImageTextConverterUtil
+	{
+		/// <summary>
+		/// Returns the text unchanged, ignoring the converter and the context; a null text stays
+		/// null.
+		/// </summary>
+		public static string? ConvertedOverride(this ContentManager.DataModel.ImageTextConverter itc,
+		                                        string?                                          text,
+		                                        IPlayerContext                                   context)
+		{
+			return text;
+		}
+	}
+}

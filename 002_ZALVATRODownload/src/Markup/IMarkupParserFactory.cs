@@ -1,0 +1,10 @@
+namespace ZalvaTro.Download.Markup
+{
+    public interface IMarkupParserFactory
+    {
+        /// <summary>
+        /// Returns a new parser.
+        /// </summary>
+        IMarkupParser Create();
+    }
+}

@@ -1,0 +1,143 @@
+using ZalvaTro.Base;
+using ZalvaTro.WebServicesShared;
+using ZALVATRO.UtilWebApiClient;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml;
+
+namespace ZalvaTro.WebServicesClient;
+
+/// <summary>
+/// Maps each call to a "players" route. Names and ids go through Uri.EscapeDataString so characters
+/// such as &amp;, / or spaces stay inside one query value or path segment. A null name throws
+/// ArgumentNullException there.
+/// </summary>
+public class PlayerWebApiClient : ZalvatroServicesWebApiClientBase, IPlayerWebApiClient
+{
+    public PlayerWebApiClient(string zalvatroServicesUrl, int port, IAccessTokenContainer accessTokenContainer, IHttpClientFactory clientFactory)
+        : base(zalvatroServicesUrl, port, accessTokenContainer, clientFactory)
+    {
+    }
+
+    public PlayerWebApiClient(string zalvatroServicesUrl, int port, string username, string password, IHttpClientFactory clientFactory)
+        : base(zalvatroServicesUrl, port, username, password, clientFactory)
+    {
+    }
+
+    public async Task<XmlElement> GetProfileStatusAsync(string name, string profileName)
+    {
+        // A null profileName still sends an empty "profile=" value.
+        var queryString = $"name={System.Uri.EscapeDataString(name)}&profile={System.Uri.EscapeDataString(profileName ?? string.Empty)}";
+
+        var result = await GetObjectXmlAsync<XmlElement>("players/status", queryString);
+
+        return result;
+    }
+
+    public async Task<XmlElement> GetStatusesAsync()
+    {
+        var result = await GetObjectXmlAsync<XmlElement>("players/statuses");
+
+        return result;
+    }
+
+    public XmlElement GetCompleteStatusesForCriteria(List<PlayerSearchCriteriaItem> criteria)
+    {
+        var result = PostObjectXml<List<PlayerSearchCriteriaItem>, XmlElement>("players/completestatusesforcriteria", string.Empty, criteria);
+
+        return result;
+    }
+
+    public Stream GetScreenshot(string name, out DateTime? lastModified)
+    {
+        // Build up the QueryString we'll send in the Request
+        var queryString = $"name={System.Uri.EscapeDataString(name)}";
+
+        // new CancellationToken() equals CancellationToken.None, so this request cannot be
+        // canceled.
+        return GetAsStreamWithLastModified($"players/screenshot", queryString, new CancellationToken(), out lastModified);
+    }
+
+    public async Task PostScreenshotAsync(Stream fileStream, string screenshotPath, Guid playerPublicId)
+    {
+        using var content = new MultipartFormDataContent();
+
+        // Only the file name, without its directory, is sent. Disposing content at the end also
+        // disposes streamContent and with it fileStream.
+        var streamContent = new StreamContent(fileStream) {Headers = {ContentDisposition = new ContentDispositionHeaderValue("attachment") {FileName = Path.GetFileName(screenshotPath)}}};
+
+        content.Add(streamContent);
+
+        // The time comes from the file on disk, not the stream. For a missing file this returns a
+        // fixed placeholder time instead of throwing.
+        var whenTaken = File.GetLastWriteTimeUtc(screenshotPath);
+
+        var httpHeaders = new Dictionary<string, string>
+        {
+            {Constants.HeaderPlayerPublicId, playerPublicId.ToString()},
+            {Constants.HeaderWhenTaken, whenTaken.ToString("O")}
+        };
+
+        await PostContentAsync("players/screenshot", content, httpHeaders);
+    }
+
+    public async Task<List<ContentFileInfo>> GetFileInfoAsync(string name)
+    {
+        var queryString = $"name={System.Uri.EscapeDataString(name)}";
+
+        var result = await GetObjectJsonAsync<List<ContentFileInfo>>("players/fileinfo", queryString);
+
+        return result;
+    }
+
+    public async Task<PlayerProfile> GetPlayerAsync(string name)
+    {
+        var queryString = $"name={System.Uri.EscapeDataString(name)}";
+
+        var result = await GetObjectJsonAsync<PlayerProfile>("players", queryString);
+
+        return result;
+    }
+
+    public List<PlayerProfile> GetPlayersForCriteria(List<PlayerSearchCriteriaItem> criteria)
+    {
+        var result = PostObjectJson<List<PlayerSearchCriteriaItem>, List<PlayerProfile>>("players/playersforcriteria", string.Empty, criteria);
+
+        return result;
+    }
+
+    public async Task PostProfileStatusAsync(string id, string profileName, XmlElement node)
+    {
+        var queryString = string.Empty;
+        var path        = $"players/{System.Uri.EscapeDataString(id)}/status";
+
+        // Unlike GetProfileStatusAsync, a null or blank profile omits the query entirely.
+        if (!string.IsNullOrWhiteSpace(profileName))
+        {
+            queryString = $"profile={System.Uri.EscapeDataString(profileName)}";
+        }
+            
+        await PostXmlAsync(path, queryString, node);
+    }
+
+    public async Task<PlayerProfile> PostPlayerAsync(string name, PlayerProfile playerProfile)
+    {
+        var queryString = $"name={System.Uri.EscapeDataString(name)}";
+
+        var result = await PostJsonAsync<PlayerProfile, PlayerProfile>("players", queryString, playerProfile);
+
+        return result;
+    }
+
+    public async Task PostFileInfoAsync(string id, PostFileInfoRequest request)
+    {
+        var path = $"players/{System.Uri.EscapeDataString(id)}/fileinfo";
+
+        await PostObjectJsonAsync(path, string.Empty, request);
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ContentManager.UI.Wpf.Cloud.Admin;
+
+public partial class GroupListControl
+{
+    /// <summary>
+    /// Double-clicking a row is routed to DataGridRow_MouseDoubleClick by the row style.
+    /// </summary>
+    public GroupListControl()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,42 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using ContentManager.UI.ViewModels.Controls;
+
+namespace ContentManager.UI.Wpf.Controls;
+
+/// <summary>
+/// Interaction logic for UndoButtons.xaml
+/// </summary>
+public partial class UndoButtons : UserControl
+{
+    public UndoButtons()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// The key bindings are added every time the DataContext becomes an UndoButtonsViewModel, so
+    /// setting it twice adds a second set of bindings.
+    /// </summary>
+    protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+    {
+        if (e.Property == FrameworkElement.DataContextProperty)
+        {
+            if (e.NewValue is UndoButtonsViewModel viewModel)
+            {
+                InputBindings.Add(new KeyBinding(viewModel.UndoCommand,     new KeyGesture(Key.Z, ModifierKeys.Control)));
+                // Ctrl+Shift+Z runs the dump command and Ctrl+Z runs undo; the Shift modifier is
+                // what tells them apart.
+                InputBindings.Add(new KeyBinding(viewModel.UndoDumpCommand, new KeyGesture(Key.Z, ModifierKeys.Control | ModifierKeys.Shift)));
+                InputBindings.Add(new KeyBinding(viewModel.RedoCommand,     new KeyGesture(Key.Y, ModifierKeys.Control)));
+
+                // Propagating to the window lets the shortcuts work while focus is elsewhere in
+                // the window.
+                InputBindingBehavior.SetPropagateToWindow(this, true);
+            }
+        }
+
+        base.OnPropertyChanged(e);
+    }
+}

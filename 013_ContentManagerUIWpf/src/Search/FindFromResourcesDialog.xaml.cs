@@ -1,0 +1,89 @@
+using ContentManager.UI.ViewModels.Search;
+using ZalvaTro.UtilWpf;
+using Logging;
+using System;
+using System.Windows;
+using MessageBox = System.Windows.MessageBox;
+
+namespace ContentManager.UI.Wpf.Search
+{
+    public partial class FindFromResourcesDialog
+    {
+        public FindFromResourcesDialog(FindFromResourcesViewModel viewModel)
+            : this()
+        {
+            if (viewModel is null) throw new ArgumentException("A view model must be supplied.", nameof(viewModel));
+
+            DataContext = viewModel;
+
+            ViewModel = viewModel;
+
+            // The view model drives closing, file selection and export through these events.
+            // ViewModel_Closing removes all three before closing the window.
+            ViewModel.Closing += ViewModel_Closing;
+            ViewModel.ShowFileDialogRequested += ViewModel_ShowFileDialogRequested;
+            ViewModel.ExportRequested += ViewModel_ExportRequested;
+        }
+
+        private void ViewModel_Closing(object? sender, EventArgs e)
+        {
+            // Only the view model subscribed above raises these events, so the cast holds.
+            var viewModel = (FindFromResourcesViewModel)sender!;
+
+            viewModel.Closing -= ViewModel_Closing;
+            viewModel.ShowFileDialogRequested -= ViewModel_ShowFileDialogRequested;
+            viewModel.ExportRequested -= ViewModel_ExportRequested;
+
+            Close();
+        }
+
+        private void ViewModel_ShowFileDialogRequested(object? sender, EventArgs e)
+        {
+            // ExportFilePath is only changed when the user confirms the save dialog. Cancelling
+            // leaves any earlier path in place.
+            if (Forms.ExportToCsvUtils.ShowSaveFileDialog("Export Search Results", "SearchResults", out string filePath) == true)
+            {
+                ViewModel.ExportFilePath = filePath;
+            }
+        }
+
+        private void ViewModel_ExportRequested(object? sender, EventArgs e)
+        {
+            try
+            {
+                // The success message appears only if the export returns without throwing. On
+                // failure, the exception is logged and no message is shown.
+                ContentManager.UI.ViewModels.ExportToCsv.ExportSearchResults(this.ViewModel.ExportFilePath, this.ViewModel.Results);
+                MessageBox.Show(this, "Export completed successfully.", "Export to CSV", MessageBoxButton.OK);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Unexpected error while saving exported search results.", ex);
+            }
+        }
+
+        private FindFromResourcesDialog()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Shows this window in the foreground as a modal dialog, and in relation to the parent window, from a WinForms context.
+        /// </summary>
+        public new bool? ShowFromWinForms(System.Windows.Forms.Control control)
+        {
+            return this.ShowDialogFromWinForms(control, false);
+        }
+
+        private FindFromResourcesViewModel ViewModel { get; set; }
+
+        /// <summary>
+        /// Variable names are fetched once the window has loaded, not in the constructor. This way
+        /// the filter control exists and is bound to the view model when the names arrive.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((FindFromResourcesViewModel)DataContext).FetchVariableNames();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace ZALVATRO.WpfPlayerPreview
+{
+    /// <summary>
+    /// Base type for all HSP container API requests.
+    /// </summary>
+    public abstract class HspContainerRequest
+    {
+        /// <summary>
+        /// Protected so only derived request types can be constructed.
+        /// </summary>
+        protected HspContainerRequest()
+        { }
+    }
+}

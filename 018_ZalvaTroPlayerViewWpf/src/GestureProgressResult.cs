@@ -1,0 +1,11 @@
+namespace ZalvaTro.PlayerViewWpf
+{
+  /// <summary>
+  /// Whether a view takes over an ongoing gesture.
+  /// </summary>
+  public enum GestureProgressResult
+  {
+    None,
+    Capture
+  }
+}

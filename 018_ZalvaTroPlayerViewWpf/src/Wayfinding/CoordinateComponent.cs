@@ -1,0 +1,11 @@
+namespace ZalvaTro.PlayerViewWpf.Wayfinding
+{
+  /// <summary>
+  /// Picks the X or Y part of a coordinate.
+  /// </summary>
+  internal enum CoordinateComponent
+  {
+    X,
+    Y
+  }
+}

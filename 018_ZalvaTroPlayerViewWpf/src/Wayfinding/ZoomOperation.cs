@@ -1,0 +1,11 @@
+namespace ZalvaTro.PlayerViewWpf.Wayfinding
+{
+  /// <summary>
+  /// Direction of a zoom step.
+  /// </summary>
+  internal enum ZoomOperation
+  {
+    ZoomIn,
+    ZoomOut
+  }
+}

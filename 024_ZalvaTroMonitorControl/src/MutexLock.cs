@@ -1,0 +1,65 @@
+using System;
+using System.Threading;
+
+namespace ZalvaTro.MonitorControl
+{
+    /// <summary>
+    /// Holds the mutex for the lifetime of a using block. The constructor waits on it and Dispose
+    /// releases it.
+    /// </summary>
+    public class MutexLock : IDisposable
+    {
+        /// <summary>
+        /// Holds the mutex that we want to synch with
+        /// </summary>
+        private Mutex c_mutex;
+
+        /// <summary>
+        /// Constructors
+        /// </summary>
+        public MutexLock(Mutex a_mutex)
+        {
+            // Set the mutex that we wanat to synch to
+            c_mutex = a_mutex;
+
+            // Get the mutex
+            c_mutex.WaitOne();
+        }
+
+        /// <summary>
+        /// Destructor
+        /// </summary>
+        ~MutexLock()
+        {
+            // Runs on the finalizer thread, which does not own the mutex.
+            Dispose(false);
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            Dispose(true);
+            // Without this, the finalizer would call ReleaseMutex a second time after Dispose.
+            GC.SuppressFinalize(this);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Private Dispose function
+        /// </summary>
+        protected void Dispose(bool a_disposing)
+        {
+            // Release the mutex
+            c_mutex.ReleaseMutex();
+
+            if (a_disposing)
+            {
+                // Set the reference to null, this does not always happen when 
+                // the destructor is called.
+                c_mutex = null;
+            }
+        }
+    }
+}

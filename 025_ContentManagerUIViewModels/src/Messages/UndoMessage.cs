@@ -1,0 +1,11 @@
+namespace ContentManager.UI.ViewModels.Messages;
+
+/// <summary>
+/// Carries no data; the message type alone is the signal.
+/// </summary>
+public class UndoMessage
+{
+    public UndoMessage()
+    {
+    }
+}

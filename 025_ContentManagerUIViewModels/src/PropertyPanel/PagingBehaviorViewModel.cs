@@ -1,0 +1,88 @@
+using static ContentManager.DataModel.EventListContent;
+using ContentManager.UI.Shared.PropertyPanel;
+using ContentManager.DataModel;
+
+namespace ContentManager.UI.ViewModels.PropertyPanel;
+
+/// <summary>
+/// Paging dropdown with a checkbox. Unchecked means NoPaging, and checking it again starts from
+/// SwipeHorizontal.
+/// </summary>
+public class PagingBehaviorViewModel : ComboboxViewModel<PagingType>, IPropertyDependentViewModel
+{
+    protected override PagingType NoneValue => PagingType.NoPaging;
+    protected override PagingType DefaultValue => PagingType.SwipeHorizontal;
+
+    protected override void CreateOptions()
+    {
+        CustomOptions = new[]
+        {
+            new ItemWrapper {Value = PagingType.SwipeHorizontal, DisplayName = "Horizontal Swipe"},
+            new ItemWrapper {Value = PagingType.SwipeVertical, DisplayName = "Vertical Swipe"},
+            new ItemWrapper {Value = PagingType.SmoothStep, DisplayName = "Horizontal Scroll (Continuous)"},
+            new ItemWrapper {Value = PagingType.SmoothStepVertical, DisplayName = "Vertical Scroll (Continuous)"}
+        };
+        _selectedOption = CustomOptions[0];
+    }
+
+    protected override void UpdateFields()
+    {
+        // Disabled choices are set from the band layout first, so the restored selection can be
+        // checked against them.
+        UpdateFromDependent("Band Layout Behavior");
+        if (PropertyObject is PagingType pt)
+        {
+            // The checkbox is ticked for any paging type except NoPaging.
+            SetProperty(ref _isChecked, pt != PagingType.NoPaging, nameof(IsChecked));
+            _selectedOption = Find(pt);
+        }
+        else
+        {
+            SetProperty(ref _isChecked, false, nameof(IsChecked));
+            // A value that is not a PagingType clears both the checkbox and the selection.
+            _selectedOption = null;
+        }
+
+        base.UpdateFields();
+    }
+
+    private void UpdateFromDependent(string propertyName)
+    {
+        if (PropertySpec != null)
+        {
+            UpdateFromDependent(propertyName, PropertySpec.GetValue(propertyName));
+        }
+    }
+
+    public void UpdateFromDependent(string propertyName, object propertyValue)
+    {
+        if (propertyName == "Band Layout Behavior")
+        {
+            // Tile to Fill Vertically disables vertical continuous scroll. Tile to Fill
+            // Horizontally and Stretch to Fit disable horizontal continuous scroll.
+            LiveDataBandTransverseLayoutBehavior layout = (LiveDataBandTransverseLayoutBehavior)propertyValue;
+            foreach (ItemWrapper item in CustomOptions)
+            {
+                if (layout == LiveDataBandTransverseLayoutBehavior.TileToFillVertically)
+                {
+                    item.IsSelectable = item.Value != PagingType.SmoothStepVertical;
+                }
+                else if (layout == LiveDataBandTransverseLayoutBehavior.TileToFillHorizontally
+                         || layout == LiveDataBandTransverseLayoutBehavior.StretchToFit)
+                {
+                    item.IsSelectable = item.Value != PagingType.SmoothStep;
+                }
+                else
+                {
+                    item.IsSelectable = true;
+                }
+            }
+        }
+        // This runs for every property name. A disabled selection is silently moved to the first
+        // enabled option, with no message, unlike the layout editor.
+        if (!Option.IsSelectable)
+        {
+            Option = FirstSelectableOption;
+        }
+    }
+}

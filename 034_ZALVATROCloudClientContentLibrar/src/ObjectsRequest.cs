@@ -1,0 +1,10 @@
+using System.Text.Json.Serialization;
+
+namespace ZALVATRO.CloudClient.ContentLibrary
+{
+    public class ObjectsRequest
+    {
+        [JsonPropertyName("objects")]
+        public List<ObjectRequest> Objects { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using ZALVATRO.CmCpWebShared;
+using ZalvaTro.Base;
+
+namespace ContentManager.Services.WebApiDataService
+{
+	public class DatabaseInfoHashCodeAdapter : BaseHashCodeAdapter
+	{
+		private readonly DatabaseInfo _databaseInfo;
+
+		public DatabaseInfoHashCodeAdapter(DatabaseInfo databaseInfo)
+		{
+			_databaseInfo = databaseInfo;
+		}
+
+		public override int GetValuesHashCode()
+		{
+			// The two version strings are folded into one value, which goes last among the flags.
+			var stringsHashCode = new[] { _databaseInfo.DatabaseVersion, _databaseInfo.ServiceVersion }.GetDeterministicHashCode();
+			return _databaseInfo.ConflictResolutionsSupported.GetHashCode(_databaseInfo.ConnectionSchema, _databaseInfo.EmptyRepository, _databaseInfo.MultipleCompaniesStored,
+				_databaseInfo.UnsupportedSchema, _databaseInfo.UnsupportedService, stringsHashCode);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace ZalvaTro.Base;
+
+/// <summary>
+/// Selects which log files RollLog acts on.
+/// </summary>
+public enum LogFileType {
+	AppAndReporting,
+	Cloud,
+	Reporting
+}

@@ -1,0 +1,9 @@
+namespace ZalvaTro.Base;
+
+/// <summary>
+/// Layout direction, either horizontal or vertical.
+/// </summary>
+public enum Orientation {
+	Horizontal,
+	Vertical
+}

@@ -1,0 +1,10 @@
+using ContentManager.DataModel;
+
+namespace Signage.Performers {
+	/// <summary>
+	/// Sends keys together with control-key state such as modifiers.
+	/// </summary>
+	public interface IKeyboardHandler {
+		void SendKeys(KeyboardEventControlKeyState controlKeys, string keys);
+	}
+}

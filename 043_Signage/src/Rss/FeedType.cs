@@ -1,0 +1,10 @@
+namespace Signage.Rss {
+   /// <summary>
+   /// The feed formats that are recognised.
+   /// </summary>
+   public enum FeedType { 
+      Rss,
+      Rdf,
+      Atom
+   }
+}

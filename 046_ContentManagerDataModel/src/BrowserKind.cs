@@ -1,0 +1,8 @@
+namespace ContentManager.DataModel {
+	public enum BrowserKind {
+		InternetExplorer,
+		Chrome,
+		Builtin,
+		ChromeWinforms
+	}
+}

@@ -1,0 +1,7 @@
+namespace ContentManager.DataModel {
+	[System.Serializable]
+	public enum ChartOrientation {
+		Horizontal,
+		Vertical,
+	}
+}

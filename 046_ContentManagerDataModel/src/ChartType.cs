@@ -1,0 +1,9 @@
+namespace ContentManager.DataModel {
+	[System.Serializable]
+	public enum ChartType {
+		Bar,
+		Column,
+		Line,
+		Pie,
+	}
+}

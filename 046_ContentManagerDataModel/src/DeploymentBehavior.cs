@@ -1,0 +1,10 @@
+namespace ContentManager.DataModel {
+
+	[System.Serializable]
+	public enum DeploymentBehavior {
+		None,
+		CopySource,
+		UseCurrentLocation,
+		DownloadSource,
+	}
+}

@@ -1,0 +1,7 @@
+namespace ContentManager.DataModel {
+	public enum DeploymentCheckResult {
+		NoChanges,
+		DownloadedSuccess,
+		DownloadedError,
+	}
+}

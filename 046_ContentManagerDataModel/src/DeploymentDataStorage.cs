@@ -1,0 +1,7 @@
+namespace ContentManager.DataModel {
+	public enum DeploymentDataStorage {
+		Database,
+		Cloud,
+		Local
+	}
+}

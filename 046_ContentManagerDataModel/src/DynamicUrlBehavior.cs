@@ -1,0 +1,11 @@
+namespace ContentManager.DataModel {
+
+	[System.Serializable]
+	public enum DynamicUrlBehavior {
+		CopySource,
+		UseCurrentLocation,
+		UseCurrentLocationNoCache,
+		DownloadSource,
+		DownloadSourceImmediate,
+	}
+}

@@ -1,0 +1,7 @@
+namespace ContentManager.DataModel {
+	[System.Serializable]
+	public enum EventListSortOrder {
+		Ascending,
+		Descending,
+	}
+}

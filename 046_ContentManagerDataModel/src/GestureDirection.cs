@@ -1,0 +1,9 @@
+namespace ContentManager.DataModel {
+	public enum GestureDirection {
+		Any,
+		Left,
+		Right,
+		Up,
+		Down
+	}
+}

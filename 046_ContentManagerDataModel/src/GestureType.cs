@@ -1,0 +1,8 @@
+namespace ContentManager.DataModel {
+	public enum GestureType {
+		Touch,
+		Swipe,
+		TwoTouch,
+		Pan
+	}
+}

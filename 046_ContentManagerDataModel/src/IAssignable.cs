@@ -1,0 +1,5 @@
+namespace ContentManager.DataModel {
+	public interface IAssignable {
+		void Assign(object source);
+	}
+}

@@ -1,0 +1,5 @@
+namespace ContentManager.DataModel {
+	public interface IClassBased {
+		string PlayerClassName { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace ContentManager.DataModel
+{
+	public interface IDataParser
+	{
+		DataFormat DataFormat { get; set; }
+	}
+}

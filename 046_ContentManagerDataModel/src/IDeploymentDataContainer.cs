@@ -1,0 +1,6 @@
+namespace ContentManager.DataModel {
+
+	public interface IDeploymentDataContainer {
+		DeploymentData Deployment { get; }
+	}
+}

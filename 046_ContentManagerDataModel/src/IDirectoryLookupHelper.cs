@@ -1,0 +1,6 @@
+namespace ContentManager.DataModel {
+	public interface IDirectoryLookupHelper {
+
+		string GetEmailAddress(User user);
+	}
+}

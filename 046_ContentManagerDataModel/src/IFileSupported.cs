@@ -1,0 +1,11 @@
+namespace ContentManager.DataModel {
+
+	public interface IFileSupported {
+		string[] SupportingFiles {
+			get;
+		}
+		string[] SupportingFilePropertyNames {
+			get;
+		}
+	}
+}

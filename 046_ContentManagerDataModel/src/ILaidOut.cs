@@ -1,0 +1,7 @@
+namespace ContentManager.DataModel {
+	public interface ILaidOut {
+		EventListLayout Layout {
+			get; set;
+		}
+	}
+}

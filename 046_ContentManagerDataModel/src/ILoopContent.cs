@@ -1,0 +1,6 @@
+namespace ContentManager.DataModel {
+	public interface ILoopContent {
+		int LoopTimes { get; set; }
+
+	}
+}

@@ -1,0 +1,5 @@
+namespace ContentManager.DataModel {
+	public interface ITextFormatted {
+		TextFormat TextFormat { get; set; }
+	}
+}

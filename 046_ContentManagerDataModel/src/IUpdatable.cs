@@ -1,0 +1,10 @@
+using System;
+
+namespace ContentManager.DataModel {
+
+	public interface IUpdatable {
+		TimeSpan UpdateInterval {
+			get; set;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace ContentManager.DataModel {
+	public interface IVersion {
+		string VersionString { get; }
+		DateTime LastModifiedTime { get; }
+	}
+}

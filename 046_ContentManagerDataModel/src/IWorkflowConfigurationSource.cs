@@ -1,0 +1,10 @@
+namespace ContentManager.DataModel {
+	public interface IWorkflowConfigurationSource {
+		string WorkflowConfiguration {
+			get;
+			set;
+		}
+
+		bool IsWorkflowConfigurationInUse(string workflowConfiguration);
+	}
+}

@@ -1,0 +1,10 @@
+namespace ContentManager.DataModel {
+	public enum LineDashStyle {
+		Solid,
+		Dash,
+		Dot,
+		DashDot,
+		DashDotDot,
+		Custom,
+	}
+}

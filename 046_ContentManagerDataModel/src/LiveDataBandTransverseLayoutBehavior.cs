@@ -1,0 +1,8 @@
+namespace ContentManager.DataModel {
+	public enum LiveDataBandTransverseLayoutBehavior {
+		DesignedSize,
+		DesignedSizeTile,
+		Stretch,
+		DesignedSizeTileHorizontal
+	}
+}

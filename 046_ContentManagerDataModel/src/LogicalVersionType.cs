@@ -1,0 +1,7 @@
+namespace ContentManager.DataModel {
+	public enum LogicalVersionType {
+		Company,
+		Channel,
+		Global
+	}
+}

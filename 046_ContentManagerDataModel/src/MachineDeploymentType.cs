@@ -1,0 +1,11 @@
+namespace ContentManager.DataModel {
+	public enum MachineDeploymentType {
+		Custom,
+		Local,
+		Lan,
+		Sftp,
+		Web,
+		Cloud,
+		CloudApp,
+	}
+}

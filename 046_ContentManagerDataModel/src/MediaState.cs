@@ -1,0 +1,9 @@
+namespace ContentManager.DataModel
+{
+	public enum MediaState {
+		Unknown,
+		Play,
+		Pause,
+		Stop
+	}
+}

@@ -1,0 +1,41 @@
+namespace ContentManager.DataModel {
+	/// <summary>
+	/// Tens digit groups the connector kind, units give its number; HDMI runs to five.
+	/// </summary>
+	public enum MonitorVideoInput {
+		Unknown,
+		Composite01 = 1,
+		Composite02 = 2,
+		Composite03 = 3,
+		Composite04 = 4,
+		Component01 = 11,
+		Component02 = 12,
+		Component03 = 13,
+		Component04 = 14,
+		SVideo01 = 21,
+		SVideo02 = 22,
+		SVideo03 = 23,
+		SVideo04 = 24,
+		VGA01 = 31,
+		VGA02 = 32,
+		VGA03 = 33,
+		VGA04 = 34,
+		DVI01 = 41,
+		DVI02 = 42,
+		DVI03 = 43,
+		DVI04 = 44,
+		HDMI01 = 51,
+		HDMI02 = 52,
+		HDMI03 = 53,
+		HDMI04 = 54,
+		HDMI05 = 55,
+		DisplayPort01 = 61,
+		DisplayPort02 = 62,
+		DisplayPort03 = 63,
+		DisplayPort04 = 64,
+		TunerA1 = 90,
+		TunerA2 = 91,
+		TunerD1 = 92,
+		TunerD2 = 93,
+	}
+}

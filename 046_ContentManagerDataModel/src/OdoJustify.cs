@@ -1,0 +1,7 @@
+namespace ContentManager.DataModel {
+	public enum OdoJustify {
+		Right,
+		Center,
+		Left
+	}
+}

@@ -1,0 +1,7 @@
+namespace ContentManager.DataModel {
+	public enum OdometerType {
+		WheelTopToBottom,
+		WheelBottomToTop,
+		Spinner,
+	}
+}

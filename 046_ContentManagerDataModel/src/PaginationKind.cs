@@ -1,0 +1,6 @@
+namespace ContentManager.DataModel {
+	public enum PaginationKind {
+		Back,
+		Forward
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ContentManager.DataModel {
+	[Serializable]
+	public enum PaginationTextPosition {
+		UpperLeft,
+		UpperRight,
+		LowerLeft,
+		LowerRight
+	}
+}

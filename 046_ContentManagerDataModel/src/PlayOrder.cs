@@ -1,0 +1,6 @@
+namespace ContentManager.DataModel {
+	public enum PlayOrder {
+		Sequential,
+		Random
+	}
+}

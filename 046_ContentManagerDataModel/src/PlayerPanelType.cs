@@ -1,0 +1,7 @@
+namespace ContentManager.DataModel {
+	public enum PlayerPanelType {
+		NOPANEL,
+		PANELONINTERACTION,
+		PANELALWAYSVISIBLE
+	}
+}

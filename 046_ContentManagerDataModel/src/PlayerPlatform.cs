@@ -1,0 +1,16 @@
+namespace ContentManager.DataModel {
+	public enum PlayerPlatform {
+		Undefined,
+		Windows_Mcp,
+		Android,
+		Linux,
+		Windows,
+		Mac,
+		iOS,
+		Web,
+		LG,
+		Samsung,
+		BrightSign,
+		Inherited
+	}
+}

@@ -1,0 +1,6 @@
+namespace ContentManager.DataModel {
+	public enum PopupListDirection {
+		Vertical,
+		Horizontal,
+	}
+}

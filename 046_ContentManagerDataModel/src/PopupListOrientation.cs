@@ -1,0 +1,8 @@
+namespace ContentManager.DataModel {
+	public enum PopupListOrientation {
+		Above,
+		Below,
+		Left,
+		Right
+	}
+}

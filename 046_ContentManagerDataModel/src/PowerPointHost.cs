@@ -1,0 +1,8 @@
+namespace ContentManager.DataModel {
+
+	public enum PowerPointHost {
+		OfficeViewer,
+		InternetExplorer,
+		SimpleSlideShow,
+	}
+}

@@ -1,0 +1,9 @@
+namespace ContentManager.DataModel
+{
+	public enum PurgeAction
+	{
+		MoveToRecycleBin,
+		DeletePermanently,
+		MoveToFolder,	
+	}
+}

@@ -1,0 +1,5 @@
+using System;
+
+namespace ContentManager.DataModel {
+	public delegate void RecurrenceDateIteration(DateTime startDate, DateTime endDate);
+}

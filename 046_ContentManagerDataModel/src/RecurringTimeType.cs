@@ -1,0 +1,9 @@
+using System.Text.Json.Serialization;
+
+namespace ContentManager.DataModel {
+	[JsonConverter(typeof(JsonStringEnumConverter))]
+	public enum RecurringTimeType {
+		TimeOfDay,
+		Interval,
+	}
+}

@@ -1,0 +1,9 @@
+namespace ContentManager.DataModel
+{
+	public enum ResolutionType
+	{
+		Replace,
+		Copy,
+		Ignore,
+	}
+}

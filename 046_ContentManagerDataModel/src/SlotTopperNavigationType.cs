@@ -1,0 +1,7 @@
+namespace ContentManager.DataModel {
+	public enum SlotTopperNavigationType {
+		PlayContent,
+		PlayTemplate,
+		SwitchToChannel
+	}
+}

@@ -1,0 +1,8 @@
+namespace ContentManager.DataModel {
+
+	public enum SlotTopperRuleEvent {
+		JackpotHit,
+		MeterThresholdHit,
+		LostContact,
+	}
+}

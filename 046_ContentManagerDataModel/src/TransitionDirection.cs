@@ -1,0 +1,13 @@
+namespace ContentManager.DataModel {
+	public enum TransitionDirection {
+		Random,
+		Left,
+		UpperLeft,
+		Up,
+		UpperRight,
+		Right,
+		LowerRight,
+		Down,
+		LowerLeft,
+	}
+}

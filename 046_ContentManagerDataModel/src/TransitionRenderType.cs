@@ -1,0 +1,7 @@
+namespace ContentManager.DataModel {
+	public enum TransitionRenderType {
+		Other,
+		PixelShader,
+		Transitionals
+	}
+}

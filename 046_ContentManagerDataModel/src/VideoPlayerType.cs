@@ -1,0 +1,11 @@
+namespace ContentManager.DataModel
+{
+	public enum VideoPlayerType
+	{
+		Default,
+		WindowsMediaPlayer,
+		QuickTime,
+		Vlc,
+		COMServer,
+	}
+}

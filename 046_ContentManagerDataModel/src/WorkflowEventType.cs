@@ -1,0 +1,8 @@
+namespace ContentManager.DataModel {
+	public enum WorkflowEventType {
+		ApprovalRequested,
+		Approved,
+		Rejected,
+		Canceled,
+	}
+}

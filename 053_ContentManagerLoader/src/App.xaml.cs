@@ -1,0 +1,13 @@
+using System.Windows;
+using ZalvaTro.UtilWpf.ViewModels.Threading;
+
+namespace ContentManager.Loader;
+
+public partial class App : Application
+{
+    /// <summary>
+    /// Set up the dispatcher helper before any window or view model is created, since StartupUri
+    /// builds MainWindow afterwards.
+    /// </summary>
+    public App() => DispatcherHelper.Initialize();
+}

@@ -1,0 +1,20 @@
+namespace ContentManager.UI.Timelines
+{
+    using System;
+
+    /// <summary>
+    /// One scale unit spans 100 years, and short captions show only the four-digit year.
+    /// </summary>
+    public class CenturyScale : MultiYearScale
+    {
+        public override string ShortCaption(System.DateTime dt)
+        {
+            return dt.ToString("yyyy");
+        }
+
+        protected override int YearsPerUnit
+        {
+            get { return 100; }
+        }
+    }
+}
