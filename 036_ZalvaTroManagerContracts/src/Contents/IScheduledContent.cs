@@ -1,3 +1,5 @@
+using ZalvaTro.Contracts.Contents;
+
 namespace ZalvaTro.ManagerContracts.Contents
 {
 	/// <summary>
