@@ -87,11 +87,11 @@ namespace ZalvaTro.Reporting.HybridReport
         /// </summary>
         public void UpdateReportParameterInfoCollection(dynamic ReportParameterInfoCollection)
         {
-            // The argument is dynamic, so the item members are bound at run time. A parameter with
-            // no matching definition gets null.
+            // The argument is dynamic, so the item members are bound at run time. Each viewer
+            // parameter is attached to the hybrid parameter of the same name.
             foreach (var item in ReportParameterInfoCollection)
             {
-                item.ssrsReportParameterInfo = HybridReportParameterInfoCollection[item.Name];
+                HybridReportParameterInfoCollection[item.Name].ssrsReportParameterInfo = item;
             }
         }
 
