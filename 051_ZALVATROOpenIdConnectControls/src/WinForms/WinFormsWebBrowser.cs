@@ -3,6 +3,7 @@ namespace ZALVATRO.OpenIdConnectControls.WinForms
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Threading.Tasks;
     using System.Windows.Forms;
 
     public class WinFormsWebBrowser : IWebBrowser
@@ -58,9 +59,10 @@ namespace ZALVATRO.OpenIdConnectControls.WinForms
             _browser.Hide();
         }
 
-        public void Navigate(string uri)
+        public Task NavigateAsync(string uri)
         {
             _browser.Navigate(uri);
+            return Task.CompletedTask;
         }
 
         public void Stop()
