@@ -1,6 +1,6 @@
 namespace ZalvaTro.GenericMonitorControl
 {
-    public struct ContinuousValueTransform
+    public struct ValueEncodingContinuous : IValueEncoding
     {
         public CharacterMapping CharacterMapping { get; }
         public int Min { get; }
@@ -9,11 +9,13 @@ namespace ZalvaTro.GenericMonitorControl
         /// The parameter is named digitsMapping but is stored as CharacterMapping; Min and Max are
         /// kept as given, with no check that Min is at most Max.
         /// </summary>
-        public ContinuousValueTransform(CharacterMapping digitsMapping, int min, int max)
+        public ValueEncodingContinuous(CharacterMapping digitsMapping, int min, int max)
         {
             CharacterMapping = digitsMapping;
             Min = min;
             Max = max;
         }
+
+        public ValueEncodingType EncodingType() => ValueEncodingType.Continuous;
     }
 }

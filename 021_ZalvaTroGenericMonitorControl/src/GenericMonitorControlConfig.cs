@@ -292,7 +292,7 @@ namespace ZalvaTro.GenericMonitorControl
                 return stopBits;
             string parentage = GetElementAncestorsAndSelf(parentElement, "");
             Utilities.Log($"Failed to parse value \"{valueString}\" in config element \"{elementName}\" at " +
-                        $"\"{parentage}\"; using default value of {defaultValue} instead.", Base.LogLevel.Warning);
+                        $"\"{parentage}\"; using default value of {defaultValue} instead.", Base.LogLevel.Warn);
             return defaultValue;
         }
 
@@ -303,7 +303,7 @@ namespace ZalvaTro.GenericMonitorControl
                 return parity;
             string parentage = GetElementAncestorsAndSelf(parentElement, "");
             Utilities.Log($"Failed to parse value \"{valueString}\" in config element \"{elementName}\" at " +
-                        $"\"{parentage}\"; using default value of {defaultValue} instead.", Base.LogLevel.Warning);
+                        $"\"{parentage}\"; using default value of {defaultValue} instead.", Base.LogLevel.Warn);
             return defaultValue;
         }
 
@@ -313,7 +313,7 @@ namespace ZalvaTro.GenericMonitorControl
                 return intValue;
             string parentage = GetElementAncestorsAndSelf(parentElement, "");
             Utilities.Log($"Failed to parse value \"{valueString}\" in config element \"{elementName}\" at " +
-                        $"\"{parentage}\"; using default value of {defaultValue} instead.", Base.LogLevel.Warning);
+                        $"\"{parentage}\"; using default value of {defaultValue} instead.", Base.LogLevel.Warn);
             return defaultValue;
         }
 
@@ -468,16 +468,16 @@ namespace ZalvaTro.GenericMonitorControl
                 // Create the message skeletons that this command can use
                 var querySkeleton = ReadMessageSkeletonFromConfig(commandElement.Element("QuerySkeleton"));
                 if (string.IsNullOrEmpty(querySkeleton.Value))
-                    Utilities.Log("Found no element \"QuerySkeleton\" for display Command \"" + name + "\".", Base.LogLevel.Warning);
+                    Utilities.Log("Found no element \"QuerySkeleton\" for display Command \"" + name + "\".", Base.LogLevel.Warn);
                 var queryRespSkeleton = ReadMessageSkeletonFromConfig(commandElement.Element("QueryRespSkeleton"));
                 if (string.IsNullOrEmpty(queryRespSkeleton.Value))
-                    Utilities.Log("Found no element \"QueryRespSkeleton\" for display Command \"" + name + "\".", Base.LogLevel.Warning);
+                    Utilities.Log("Found no element \"QueryRespSkeleton\" for display Command \"" + name + "\".", Base.LogLevel.Warn);
                 var setSkeleton = ReadMessageSkeletonFromConfig(commandElement.Element("SetSkeleton"));
                 if (string.IsNullOrEmpty(setSkeleton.Value))
-                    Utilities.Log("Found no element \"SetSkeleton\" for display Command \"" + name + "\".", Base.LogLevel.Warning);
+                    Utilities.Log("Found no element \"SetSkeleton\" for display Command \"" + name + "\".", Base.LogLevel.Warn);
                 var setRespSkeleton = ReadMessageSkeletonFromConfig(commandElement.Element("SetRespSkeleton"));
                 if (string.IsNullOrEmpty(setRespSkeleton.Value))
-                    Utilities.Log("Found no element \"SetRespSkeleton\" for display Command \"" + name + "\".", Base.LogLevel.Warning);
+                    Utilities.Log("Found no element \"SetRespSkeleton\" for display Command \"" + name + "\".", Base.LogLevel.Warn);
 
                 var messagesDict = new Dictionary<string, MessageSkeleton>
                 {

@@ -90,7 +90,7 @@ namespace ZalvaTro.GenericMonitorControl
                 {
                     ex = e;
                     msg = "MonitorSerialPort: UnauthorizedAccessException when attempting to open serial port.";
-                    Utilities.LogException(msg, e, ZalvaTro.Base.LogLevel.Verbose);
+                    Utilities.LogException(msg, e, ZalvaTro.Base.LogLevel.Debug);
                     System.Threading.Thread.Sleep(1000);
                     continue;
                 }
@@ -98,7 +98,7 @@ namespace ZalvaTro.GenericMonitorControl
                 {
                     ex = e;
                     msg = "MonitorSerialPort: InvalidOperationException when attempting to open serial port.";
-                    Utilities.LogException(msg, ex, ZalvaTro.Base.LogLevel.Verbose);
+                    Utilities.LogException(msg, ex, ZalvaTro.Base.LogLevel.Debug);
                     System.Threading.Thread.Sleep(1000);
                     continue;
                 }

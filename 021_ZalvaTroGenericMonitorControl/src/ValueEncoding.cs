@@ -3,7 +3,7 @@ namespace ZalvaTro.GenericMonitorControl
   /// <summary>
   /// Implementations report their encoding kind so the control knows how to read them.
   /// </summary>
-  public interface ValueEncoding
+  public interface IValueEncoding
   {
     ValueEncodingType EncodingType();
   }
