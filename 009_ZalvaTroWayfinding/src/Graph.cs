@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using LOG = Logging.Logger;
+using static Logging;
 
 namespace ZalvaTro.Wayfinding
 {
@@ -529,7 +529,7 @@ public class Graph
 						{
 						// Only the current sub-edge start is checked; the intersection is skipped,
 						// not split there, and this point keeps its own variables.
-						LOG.Warn("Wayfinder: An intersection and path point are at the same location (" + interRef.Vertex?.ToString() + "). This configuration is not recommended, as a route passing through this location can only use annotations from one of the points. Consider editing the path so that none of its nodes lie exactly on an intersection.");
+						Logger.Warn("Wayfinder: An intersection and path point are at the same location (" + interRef.Vertex?.ToString() + "). This configuration is not recommended, as a route passing through this location can only use annotations from one of the points. Consider editing the path so that none of its nodes lie exactly on an intersection.");
 						continue;
 						}
 					
@@ -632,15 +632,15 @@ public class Graph
 
 						Base.IntersectionType	type = Segment.Intersection(segment1, segment2, out intersection1, out intersection2);
 
-						// A Double result adds two refs with the same indices and different
+						// An Overlap result adds two refs with the same indices and different
 						// vertices.
-						if (type == Base.IntersectionType.Single)
+						if (type == Base.IntersectionType.Point)
 							{
 							IntersectionRef	intersectionRef = new IntersectionRef(intersection1, path1Index, segment1Index, path2Index, segment2Index);
 
 							intersections.Add(intersectionRef);
 							}
-						else if (type == Base.IntersectionType.Double)
+						else if (type == Base.IntersectionType.Overlap)
 							{
 							IntersectionRef	intersectionRef1 = new IntersectionRef(intersection1, path1Index, segment1Index, path2Index, segment2Index);
 							IntersectionRef	intersectionRef2 = new IntersectionRef(intersection2, path1Index, segment1Index, path2Index, segment2Index);
@@ -885,7 +885,7 @@ public class Graph
 					{
 					// The slot for this step stays null in edgeResult and its points are left out
 					// of the route.
-					LOG.Warn("Wayfinder: Could not find an edge from vertices (" + v1?.ToString() + ") and (" + v2?.ToString() + "). Check floor and zone of input data.");
+					Logger.Warn("Wayfinder: Could not find an edge from vertices (" + v1?.ToString() + ") and (" + v2?.ToString() + "). Check floor and zone of input data.");
 					continue;
 					}
 				}

@@ -259,7 +259,7 @@ namespace ZalvaTro.Wayfinding
                 {
                     Segment seg2 = segments[i];
                     ZalvaTro.Base.IntersectionType intersection = Segment.Intersection( seg1, seg2 );
-                    if( intersection != ZalvaTro.Base.IntersectionType.None )
+                    if( intersection != ZalvaTro.Base.IntersectionType.Disjoint )
                     {
                         return true;
                     }

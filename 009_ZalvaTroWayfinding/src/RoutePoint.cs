@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZalvaTro.Base;
-using ZalvaTro.Logging;
+using static Logging;
 
 namespace ZalvaTro.Wayfinding
 {

@@ -146,12 +146,12 @@ namespace ZalvaTro.Wayfinding
 		/// </summary>
 		/// <param name="s1">First segment to intersect.</param>
 		/// <param name="s2">Second segment to intersect.</param>
-		/// <returns><see cref="ZalvaTro.Base.IntersectionType.None"/>: Indicates no intersection; parallel segments do
+		/// <returns><see cref="ZalvaTro.Base.IntersectionType.Disjoint"/>: Indicates no intersection; parallel segments do
 		/// not intersect.
         ///
 		/// <see cref="ZalvaTro.Base.IntersectionType.Point"/>: Indicates a single point of intersection.
         ///
-		/// <see cref="ZalvaTro.Base.IntersectionType.Section"/>: Indicates the segments are co-linear
+		/// <see cref="ZalvaTro.Base.IntersectionType.Overlap"/>: Indicates the segments are co-linear
 		/// and overlap along a section of space.</returns>
 		public static ZalvaTro.Base.IntersectionType Intersection( Segment s1, Segment s2 )
 		{
@@ -167,13 +167,13 @@ namespace ZalvaTro.Wayfinding
 		/// <param name="s1">First segment to intersect.</param>
 		/// <param name="s2">Second segment to intersect.</param>
 		/// <param name="intersectionPoint">Point where segments intersect, or null if they do not intersect.</param>
-		/// <param name="intersectionEndpoint">If Section is returned, output endpoint of overlap; otherwise output is null.</param>
-		/// <returns><see cref="ZalvaTro.Base.IntersectionType.None"/>: Indicates no intersection; parallel segments do
+		/// <param name="intersectionEndpoint">If Overlap is returned, output endpoint of overlap; otherwise output is null.</param>
+		/// <returns><see cref="ZalvaTro.Base.IntersectionType.Disjoint"/>: Indicates no intersection; parallel segments do
 		/// not intersect.
         ///
 		/// <see cref="ZalvaTro.Base.IntersectionType.Point"/>: Indicates a single point of intersection.
         ///
-		/// <see cref="ZalvaTro.Base.IntersectionType.Section"/>: Indicates the segments are co-linear
+		/// <see cref="ZalvaTro.Base.IntersectionType.Overlap"/>: Indicates the segments are co-linear
 		/// and intersection returned is the segment of space along which both segments run.</returns>
 		public static ZalvaTro.Base.IntersectionType Intersection( Segment s1, Segment s2, out MapLocation intersectionPoint, out MapLocation intersectionEndpoint )
 		{
@@ -193,7 +193,7 @@ namespace ZalvaTro.Wayfinding
 					// Parallel Lines
 					intersectionPoint = null;
 					intersectionEndpoint = null;
-					return IntersectionType.None;
+					return IntersectionType.Disjoint;
 				}
 
 				// Collinear lines, produce only intersection, no
@@ -208,7 +208,7 @@ namespace ZalvaTro.Wayfinding
 					if( !ReferenceEquals( s1.P1, s2.P1 ) )
 					{
 						intersectionPoint = null;
-						return IntersectionType.None;
+						return IntersectionType.Disjoint;
 					}
 					
 					intersectionPoint = s1.P1;
@@ -224,7 +224,7 @@ namespace ZalvaTro.Wayfinding
 					}
 					
 					intersectionPoint = null;
-					return IntersectionType.None;
+					return IntersectionType.Disjoint;
 				}
 				else if( d2 == 0 )
 				{
@@ -236,7 +236,7 @@ namespace ZalvaTro.Wayfinding
 					}
 					
 					intersectionPoint = null;
-					return IntersectionType.None;
+					return IntersectionType.Disjoint;
 				}
 
 				PointD p2 = new PointD( s1.P2.X - s2.P1.X, s1.P2.Y - s2.P1.Y );
@@ -264,7 +264,7 @@ namespace ZalvaTro.Wayfinding
 				{
 					intersectionPoint = null;
 					intersectionEndpoint = null;
-					return IntersectionType.None;
+					return IntersectionType.Disjoint;
 				}
 
 				if( t0 < 0.0 ) t0 = 0.0;
@@ -279,7 +279,7 @@ namespace ZalvaTro.Wayfinding
 
 				PointD i2 = PointD.Add( s2.P1.Position, new SizeD( t1 * s.X, t1 * s.Y ) );
 				intersectionEndpoint = new MapLocation( i2.X, i2.Y, s2.P1.FloorIndex, s2.P1.Zone );
-				return IntersectionType.Section;
+				return IntersectionType.Overlap;
 			}
 
 			// Solve for first segment.
@@ -288,7 +288,7 @@ namespace ZalvaTro.Wayfinding
 			{
 				intersectionPoint = null;
 				intersectionEndpoint = null;
-				return IntersectionType.None;
+				return IntersectionType.Disjoint;
 			}
 
 			double u = ZalvaTro.Base.MathUtil.Perp( r, diff ) / rXs;
@@ -296,7 +296,7 @@ namespace ZalvaTro.Wayfinding
 			{
 				intersectionPoint = null;
 				intersectionEndpoint = null;
-				return IntersectionType.None;
+				return IntersectionType.Disjoint;
 			}
 
 			// If there was an intersection, calculate intersection point.

@@ -189,7 +189,7 @@ namespace ZalvaTro.Wayfinding
 			int num = 0;
 			foreach (ArcSegment segment2 in Segments)
 			{
-				if (ArcSegment.Intersection(segment2, segment) != IntersectionType.None)
+				if (ArcSegment.Intersection(segment2, segment) != IntersectionType.Disjoint)
 				{
 					result = num;
 					break;
@@ -319,7 +319,7 @@ namespace ZalvaTro.Wayfinding
 				if (!enumerable.Contains(i))
 				{
 					ArcSegment segment2 = segments[i];
-					if (ArcSegment.Intersection(segment, segment2) != IntersectionType.None)
+					if (ArcSegment.Intersection(segment, segment2) != IntersectionType.Disjoint)
 					{
 						return true;
 					}
