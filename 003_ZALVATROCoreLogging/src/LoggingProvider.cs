@@ -63,7 +63,7 @@ public class LoggingProvider: ILoggingProvider
         switch (logLevel)
         {
             case "Critical":
-                Logging.RootLevel = LogLevel.Critical;
+                Logging.RootLevel = LogLevel.Fatal;
                 break;
             case "Debug":
                 Logging.RootLevel = LogLevel.Debug;
@@ -302,7 +302,7 @@ public class LoggingProvider: ILoggingProvider
         }
         if (log4net.Core.Level.Compare(value, log4net.Core.Level.Fatal) == 0)
         {
-            return ZalvaTro.Base.LogLevel.Critical;
+            return ZalvaTro.Base.LogLevel.Fatal;
         }
         if (log4net.Core.Level.Compare(value, log4net.Core.Level.Info) == 0)
         {
@@ -326,7 +326,7 @@ public class LoggingProvider: ILoggingProvider
                 return log4net.Core.Level.Debug;
             case ZalvaTro.Base.LogLevel.Error:
                 return log4net.Core.Level.Error;
-            case ZalvaTro.Base.LogLevel.Critical:
+            case ZalvaTro.Base.LogLevel.Fatal:
                 return log4net.Core.Level.Fatal;
             case ZalvaTro.Base.LogLevel.Info:
                 return log4net.Core.Level.Info;

@@ -64,14 +64,14 @@ namespace ContentManager.Util
 
         static EffectMetadata()
         {
-            Blur.SourceType = DropShadow.SourceType = EffectSourceType.SystemBitmap;
+            Blur.SourceType = DropShadow.SourceType = EffectSourceType.System;
             Multiply.SourceType = BandedSwirl.SourceType = Bloom.SourceType = BrightExtract.SourceType =
                 ColorKeyAlpha.SourceType = ColorTone.SourceType = ContrastAdjust.SourceType =
                 DirectionalBlur.SourceType = Embossed.SourceType = Gloom.SourceType = GrowablePoissonDisk.SourceType =
                 InvertColor.SourceType = LightStreak.SourceType = Magnify.SourceType = Monochrome.SourceType =
                 Pinch.SourceType = Pixelate.SourceType = Ripple.SourceType = Sharpen.SourceType =
                 SmoothMagnify.SourceType = Swirl.SourceType = ToneMapping.SourceType = ToonShader.SourceType =
-                ZoomBlur.SourceType = EffectSourceType.InteropBitmap;
+                ZoomBlur.SourceType = EffectSourceType.PixelShader;
 
             // LEGACY HINTS
 

@@ -364,7 +364,7 @@ namespace ContentManager.Util
 		
 		
 		// expect hex
-		public static Color ColorFromText(string text)
+		public static Color ColorFromText(this string text)
 		{
 			if (ColorTextContainsAlpha(text)) {
 				// Alpha comes from the first two hex digits after '#', e.g. "#80FF0000" gives

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Xml.Serialization;
-using ContentManager.Logging;
+using static Logging;
 using ZalvaTro.Base;
 
 namespace ContentManager.Util

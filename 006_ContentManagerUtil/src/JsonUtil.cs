@@ -6,7 +6,7 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using ZalvaTro.Base;
-using Logging;
+using static Logging;
 
 namespace ContentManager.Util;
 

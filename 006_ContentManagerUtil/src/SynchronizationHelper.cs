@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using Logging;
+using static Logging;
 
 namespace ContentManager.Util
 {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 
-using Logging;
+using static Logging;
 
 namespace ContentManager.Util
 {

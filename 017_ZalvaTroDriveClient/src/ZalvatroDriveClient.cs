@@ -1,4 +1,4 @@
-using Logging;
+using static Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

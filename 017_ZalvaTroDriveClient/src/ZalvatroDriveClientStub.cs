@@ -1,5 +1,5 @@
 using ZalvaTro.DriveClient;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Threading;

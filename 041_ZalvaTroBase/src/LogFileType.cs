@@ -6,5 +6,8 @@ namespace ZalvaTro.Base;
 public enum LogFileType {
 	AppAndReporting,
 	Cloud,
-	Reporting
+	Reporting,
+	Application,
+	Auxiliary,
+	All
 }

@@ -194,7 +194,7 @@ public static class Text {
 		text?.Replace("\r", String.Empty)
 			.Replace("\n", Environment.NewLine);
 
-	public static string? EnsureSingleLine(string? text) =>
+	public static string? EnsureSingleLine(this string? text) =>
 		EnsureFullNewLine(text)
 			?.Replace("\t", " ")
 			.Replace(Environment.NewLine, " ");

@@ -28,7 +28,7 @@ public static class CloudClientFactory
 
     public static IAuthenticationClient CreateAuthenticationClient(
         string baseUrlString,
-        IAccessTokenContainer accessTokenContainer
+        IAccessTokenContainer? accessTokenContainer = null
     )
     {
         return new AuthenticationClient(

@@ -1,5 +1,5 @@
 using ContentManager;
-using ContentManager.Profile;
+using static Logging;
 using ZALVATRO.UtilWebApiClient;
 using System;
 using System.Text.Json;

@@ -1,4 +1,4 @@
-using ContentManager.Profile;
+using static Logging;
 using ZALVATRO.UtilWebApiClient;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ZalvaTro.Base;
 using ZALVATRO.UtilWebApiClient;
-using Logging = ContentManager.Logging;
+using static Logging;
 
 namespace ZALVATRO.CloudClient.Deployment
 {
