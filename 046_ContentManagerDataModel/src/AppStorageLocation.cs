@@ -6,6 +6,7 @@ namespace ContentManager.DataModel {
 		ZALVATRODrive,
 		UploadLocation,
 		Other,
-		ZALVATROCloud
+		ZALVATROCloud,
+		Unknown
 	}
 }

@@ -9,5 +9,6 @@ namespace ContentManager.DataModel {
 		[System.Xml.Serialization.XmlEnum("Modified")]
 		Revised,
 		Rejected,
+		NotDeployed
 	}
 }

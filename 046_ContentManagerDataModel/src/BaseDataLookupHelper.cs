@@ -251,7 +251,7 @@ namespace ContentManager.DataModel
         }
 		
 	        [XmlIgnore]
-        public IEnumerable<ContentManager.DataModel.Security.User> Users
+        public IEnumerable<ContentManager.DataModel.User> Users
 		{
 			get
 			{
@@ -655,9 +655,9 @@ namespace ContentManager.DataModel
 		/// </summary>
 		/// <param name="id">The unique ID for which to search.</param>
 		/// <returns>The matching User, or <b>null</b> if not found.</returns>
-		public ContentManager.DataModel.Security.User FindUser(System.Guid id)
+		public ContentManager.DataModel.User FindUser(System.Guid id)
         {
-            return this.Find<ContentManager.DataModel.Security.User>(id, this.WorkingData.FindUser);
+            return this.Find<ContentManager.DataModel.User>(id, this.WorkingData.FindUser);
         }
 
         public ContentManager.DataModel.Security.Group FindGroup(System.Guid id)
@@ -676,7 +676,7 @@ namespace ContentManager.DataModel
             }
             return result;
         }
-        public IList<ContentManager.DataModel.Security.Group> FindGroupsForUser(ContentManager.DataModel.Security.User user)
+        public IList<ContentManager.DataModel.Security.Group> FindGroupsForUser(ContentManager.DataModel.User user)
         {
             return (from g in this.Groups
                     where g.Contains(user)

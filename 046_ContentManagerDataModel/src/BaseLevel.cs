@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using ContentManager;
-using ContentManager.Entity;
-using Logging;
+using static Logging;
 using System.Text.Json.Serialization;
 using ZalvaTro.Base;
 
@@ -618,7 +617,7 @@ namespace ContentManager.DataModel
 					// ObjectEquals is used for finding the index, but Remove uses the collection's
 					// own equality. If the two disagree, the undo sibling may not match the item
 					// that is actually removed.
-					if (childItem.ObjectEquals(item))
+					if (EqualsHelpers.ObjectEquals(childItem, item))
 					{
 						itemIndex = i;
 						found = true;
@@ -975,7 +974,7 @@ namespace ContentManager.DataModel
 					// Items of the same BaseLevel type are updated in place, so outside references
 					// to the existing instance stay valid. Any other pair of values is replaced
 					// outright.
-					if (!myValue.ObjectEquals(theirValue))
+					if (!EqualsHelpers.ObjectEquals(myValue, theirValue))
 					{
 						var bci = myValue as BaseLevel;
 						if ((bci != null) && (baseLevel != null) && (bci.GetType() == baseLevel.GetType()))
@@ -1110,7 +1109,7 @@ namespace ContentManager.DataModel
 		{
 			// A null myItems with a null or equal theirItems returns here, before the null check
 			// below can throw.
-			if (myItems.ListEquals(theirItems))
+			if (EqualsHelpers.ListEquals(myItems, theirItems))
 			{
 				return;
 			}
@@ -1235,7 +1234,7 @@ namespace ContentManager.DataModel
 				throw new ArgumentNullException("myItems");
 			}
 
-			if (!myItems.ListEquals(theirItems))
+			if (!EqualsHelpers.ListEquals(myItems, theirItems))
 			{
 				// remove existing items
 				myItems.Clear();

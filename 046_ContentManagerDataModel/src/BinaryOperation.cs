@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using ContentManager.DataModel.Security;
 using ContentManager.Util;
 using ZalvaTro.Base;
-using ContentManager.DataModel.Navigation;
 using static ZalvaTro.Base.EqualsHelpers;
 
 
@@ -72,8 +71,8 @@ namespace ContentManager.DataModel
 			{
 				if (Not.Equals( b.Not ))
 				{
-					if (Left.ObjectEquals( b.Left ))
-						return Right.ObjectEquals( b.Right );
+					if (EqualsHelpers.ObjectEquals(Left, b.Left ))
+						return EqualsHelpers.ObjectEquals(Right, b.Right );
 				}
 			}
 
@@ -84,7 +83,7 @@ namespace ContentManager.DataModel
 		{
 			// XOR hashing makes swapped operands hash the same; Equals still tells them apart by
 			// side.
-			var hash = Operator.GetHashCode() ^ Not.GetHashCode() ^ Left.ObjectGetHashCode() ^ Right.ObjectGetHashCode();
+			var hash = Operator.GetHashCode() ^ Not.GetHashCode() ^ EqualsHelpers.ObjectGetHashCode(Left) ^ EqualsHelpers.ObjectGetHashCode(Right);
 			return hash;
 		}
 

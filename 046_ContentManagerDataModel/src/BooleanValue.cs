@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 
-using ContentManager.DataModel.Navigation;
 
 namespace ContentManager.DataModel
 {

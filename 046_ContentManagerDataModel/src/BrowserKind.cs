@@ -3,6 +3,13 @@ namespace ContentManager.DataModel {
 		InternetExplorer,
 		Chrome,
 		Builtin,
-		ChromeWinforms
+		ChromeWinforms,
+		Chromium,
+		WebView2,
+		Edge,
+		ChromeCustom,
+		Html,
+		Trident,
+		Bundled
 	}
 }

@@ -10,11 +10,6 @@ using ContentManager.Util;
 
 namespace ContentManager.DataModel
 {
-    /// <summary>
-    /// Enumerator type specifying the platform on which the player runs
-    /// </summary>
-    /// 
-    public enum PlayerPlatform { Undefined = 0, Win32 = 1, SignPlayer = 2, Inherited = 3 };
 
     /// <summary>
     /// A sign channel: a playlist together with the settings of the player that shows it.

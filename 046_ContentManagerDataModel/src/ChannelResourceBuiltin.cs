@@ -1,6 +1,5 @@
 using System;
 using ZalvaTro.Base;
-using ContentManager.DataModel.Navigation;
 
 namespace ContentManager.DataModel
 {
@@ -39,7 +38,7 @@ namespace ContentManager.DataModel
 					if( ReferenceEquals(this, obj) )
 						return true;
 			
-					return Key.ObjectEquals( builtin.Key );
+					return EqualsHelpers.ObjectEquals(Key, builtin.Key );
 				default:
 					return false;
 			}
@@ -47,7 +46,7 @@ namespace ContentManager.DataModel
 
 		public override int GetHashCode()
 		{
-			var hashCode = Key.ObjectGetHashCode();
+			var hashCode = EqualsHelpers.ObjectGetHashCode(Key);
 			return hashCode;
 		}
 

@@ -1,8 +1,5 @@
 using ZalvaTro.Base;
 using ZalvaTro.Contracts;
-using ZalvaTro.Contracts.Clonable;
-using ZalvaTro.Serializable.Client;
-using ContentManager.DataModel.Enumerations;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,9 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using ZalvaTro.Base;
 using ZalvaTro.Contracts;
-using ZalvaTro.Contracts.Clonable;
-using ZalvaTro.Serializable.Client;
-using ContentManager.DataModel.Enumerations;
 using ContentManager.Util;
 
 namespace ContentManager.DataModel

@@ -1,11 +1,8 @@
 using System;
 using System.Text.Json.Serialization;
 using System.Xml.Serialization;
-using ContentManager.DataModel.Enumerations;
 using ZalvaTro.Base;
 using ZalvaTro.Contracts;
-using ZalvaTro.Contracts.Clonable;
-using ZalvaTro.Serializable.Instance;
 
 namespace ContentManager.DataModel
 {

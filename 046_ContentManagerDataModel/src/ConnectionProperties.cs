@@ -2,7 +2,7 @@ namespace ContentManager.DataModel
 {
 	using ZalvaTro.Base;
 	using ContentManager.DataModel.Security;
-	using Logging;
+	using static Logging;
 	using System;
 	using System.Text.RegularExpressions;
 	using System.Xml.Serialization;

@@ -9,7 +9,7 @@ using System.Xml.Serialization;
 using ContentManager.DataModel.Apps;
 using ContentManager.Util;
 using ZalvaTro.Contracts.Contents;
-using Logging;
+using static Logging;
 
 /// <summary>
 /// Content is the highest base class for all display items.

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 using ZalvaTro.Base;
 using System.Xml.Serialization;
-using ContentManager.DataModel.InterTable;
 using ZalvaTro.Contracts;
 using ZalvaTro.Wayfinding;
 
@@ -121,18 +120,18 @@ namespace ContentManager.DataModel
         [XmlIgnore]
         public override string DurationVariableName { get { return base.DurationVariableName; } set { base.DurationVariableName = value; } }
 
-        public override IList<BaseLevel.ILevel> Nodes     
+        public override IList<ILevel> Nodes     
         {
             get
             {
-                IList<BaseLevel.ILevel> list = new List<BaseLevel.ILevel>();
+                IList<ILevel> list = new List<ILevel>();
                 foreach (Content c in ChildContents)
                 {
                     list.Add(c);
                 }
                 // This returns a read-only snapshot, so callers cannot change ChildContents
                 // through it.
-                return ((List<BaseLevel.ILevel>)list).AsReadOnly();
+                return ((List<ILevel>)list).AsReadOnly();
             }
         }
 
@@ -183,12 +182,12 @@ namespace ContentManager.DataModel
             }
         }
 
-        protected override IList<BaseLevel.ILevel> DependentPersistentItems
+        protected override IList<ILevel> DependentPersistentItems
         {
             get
             {               
                 // Children go after the base items in the list.
-                var list = new List<BaseLevel.ILevel>(base.DependentPersistentItems);
+                var list = new List<ILevel>(base.DependentPersistentItems);
                 list.AddRange(this.ChildContents);
                 return list;
             }
@@ -198,7 +197,7 @@ namespace ContentManager.DataModel
         /// nextSiblingId is ignored and the child is added as in AddContent; objects that are not
         /// Content are skipped without error.
         /// </summary>
-        public override void AddChildLevel(BaseLevel.ILevel child, Guid nextSiblingId)
+        public override void AddChildLevel(ILevel child, Guid nextSiblingId)
         {
             if (child != null)
             {
@@ -210,7 +209,7 @@ namespace ContentManager.DataModel
         /// <summary>
         /// The index is ignored; position in the container is not kept.
         /// </summary>
-        public override void AddChildLevel(BaseLevel.ILevel child, int index)
+        public override void AddChildLevel(ILevel child, int index)
         {
             if (child != null)
             {
@@ -219,7 +218,7 @@ namespace ContentManager.DataModel
             }
         }
 
-        public override void DeleteChildLevel(BaseLevel.ILevel child)
+        public override void DeleteChildLevel(ILevel child)
         {
             if (child != null)
             {
@@ -228,7 +227,7 @@ namespace ContentManager.DataModel
             }
         }
 
-        public override void ReplaceChildLevel(BaseLevel.ILevel child)
+        public override void ReplaceChildLevel(ILevel child)
         {
             Content c = child as Content;
             if (c != null)

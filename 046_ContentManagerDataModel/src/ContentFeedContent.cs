@@ -1,4 +1,3 @@
-using ZalvaTro.Behaviors;
 using ContentManager.Util;
 using System;
 using System.ComponentModel;

@@ -3,7 +3,6 @@ using System.CodeDom;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using ContentManager.DataModel.Security;
-using ContentManager.DataModel.Navigation;
 
 namespace ContentManager.DataModel
 {

@@ -1,5 +1,4 @@
 using ContentManager.Util;
-using ContentManager.Util.PortableXmlSerializer;
 
 namespace ContentManager.DataModel
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using ZalvaTro.Base;
-using ContentManager.DataModel.Navigation;
 
 namespace ContentManager.DataModel
 {
@@ -47,7 +46,7 @@ namespace ContentManager.DataModel
 				return true;
 			}
 
-			return FetchCount.ObjectEquals( t.FetchCount ) && CanWrap.ObjectEquals( t.CanWrap );
+			return EqualsHelpers.ObjectEquals(FetchCount, t.FetchCount ) && EqualsHelpers.ObjectEquals(CanWrap, t.CanWrap );
 		}
 
 		public override int GetHashCode()

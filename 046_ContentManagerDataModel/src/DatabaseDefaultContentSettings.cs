@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ContentManager.Util;
 using ZalvaTro.Base;
-using Util;
 
 namespace ContentManager.DataModel;
 
@@ -101,7 +100,7 @@ public class DatabaseDefaultContentSettings : BaseLevel
         if( ReferenceEquals(this, obj) ) return true;
 
         return SaveKey == target.SaveKey &&
-            DefaultsMap.DictionaryEquals(target.DefaultsMap);
+            EqualsHelpers.DictionaryEquals(DefaultsMap, target.DefaultsMap);
     }
 
     public override int GetHashCode()

@@ -1,6 +1,5 @@
 using System;
 using ZalvaTro.Base;
-using ContentManager.DataModel.Navigation;
 
 namespace ContentManager.DataModel
 {

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ZalvaTro.Base;
-using Logging = ZalvaTro.Base.Logging;
-using ContentManager.DataModel.Navigation;
+using static Logging;
 using ContentManager.Util;
 
 namespace ContentManager.DataModel
@@ -62,13 +61,13 @@ namespace ContentManager.DataModel
 				return true;
 			}
 
-			return Format.ObjectEquals( t.Format );
+			return EqualsHelpers.ObjectEquals(Format, t.Format );
 		}
 
 		public override int GetHashCode()
 		{
 			// A null Format still hashes, through ObjectGetHashCode.
-			return 4242 ^ Format.ObjectGetHashCode();
+			return 4242 ^ EqualsHelpers.ObjectGetHashCode(Format);
 		}
 
 		public override void Assign( object source )

@@ -1,4 +1,3 @@
-using ContentManager.Util.PortableXmlSerializer;
 
 namespace ContentManager.DataModel
 {

@@ -62,7 +62,7 @@ namespace ContentManager.DataModel
         {
             get => InterruptionBehavior.ToString();
             // An unrecognised name falls back to Immediate.
-            set => _interruptionBehavior = this.Convert(value, RestartBehavior.Immediate);
+            set => _interruptionBehavior = EnumUtils.Convert(this, value, RestartBehavior.Immediate);
         }
 
         public bool PlayContentImmediately

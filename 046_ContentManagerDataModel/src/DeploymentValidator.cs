@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 
 namespace ContentManager.DataModel;
 

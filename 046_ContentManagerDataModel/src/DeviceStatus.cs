@@ -1,5 +1,5 @@
 using System.Xml.Serialization;
-using Logging;
+using static Logging;
 using ContentManager.Util;
 using System;
 using System.Collections.Generic;

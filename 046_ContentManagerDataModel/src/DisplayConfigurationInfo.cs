@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Logging;
+using static Logging;
 using ZalvaTro.Base;
 
 namespace ContentManager.DataModel

@@ -4,7 +4,7 @@ using System.Text;
 using System.Xml.Serialization;
 using ContentManager.Util;
 using ZalvaTro.Base;
-using Logging;
+using static Logging;
 
 
 namespace ContentManager.DataModel

@@ -34,11 +34,11 @@ namespace ContentManager.DataModel
 		{
 			// Bounds go out as text through Forms. Text that does not parse leaves Bounds
 			// unchanged.
-			get { return Forms.RectangleToText(Bounds); }
+			get { return Forms.RectangleToText(Bounds, ";"); }
 			set
 			{
 				var b = Rectangle.Empty;
-				if ( Forms.TryRectangleFromText(value, ";", ref b) )
+				if ( Forms.TryRectangleFromText(value, ";", out b) )
 				{
 					Bounds = b;
 				}

@@ -12,11 +12,8 @@ using System.Text.Json;
 
 using ZalvaTro.Base;
 using ZalvaTro.Contracts;
-using ContentManager.DataRetrieval;
-using ContentManager.Logging;
-using ContentManager.DataModel.Design;
+using static Logging;
 using ContentManager.Util;
-using DataModel.Design.TypeEditors.Handlers;
 
 namespace ContentManager.DataModel
 {
@@ -605,9 +602,9 @@ namespace ContentManager.DataModel
 					behaviors.AddRange(title.ClickBehaviors);
 				}
 
-				foreach (var field in Layout.ItemData)
+				foreach (var @field in Layout.ItemData)
 				{
-					behaviors.AddRange(field.ClickBehaviors);
+					behaviors.AddRange(@field.ClickBehaviors);
 				}
 
 				foreach (var band in Layout.GroupByBands)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Xml.Serialization;
 using ContentManager.Util;
+using ZalvaTro.Base;
 using System.Linq;
 
 namespace ContentManager.DataModel

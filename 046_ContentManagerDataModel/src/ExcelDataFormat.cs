@@ -1,5 +1,4 @@
 using System;
-using ContentManager.Util.PortableXmlSerializer;
 
 namespace ContentManager.DataModel
 {

@@ -94,7 +94,7 @@ namespace ContentManager.DataModel
 			// ObjectEquals is called as an extension on a value that may be null.
 			return Script == other.Script &&
 					IsRemote == other.IsRemote &&
-					RemoteProperties.ObjectEquals(other.RemoteProperties);
+					EqualsHelpers.ObjectEquals(RemoteProperties, other.RemoteProperties);
 		}
 
 		public override int GetHashCode()
@@ -126,7 +126,7 @@ namespace ContentManager.DataModel
 			if (other == null)
 				return false;
 			// The comparison is culture-sensitive and case-sensitive through StringsMatch.
-			return ConditionExpr.StringsMatch(other.ConditionExpr, StringComparison.CurrentCulture);
+			return Text.StringsMatch(ConditionExpr, other.ConditionExpr, StringComparison.CurrentCulture);
 		}
 
 		public override int GetHashCode()

@@ -144,7 +144,42 @@ namespace ContentManager.DataModel
             IsSensitive = isSensitive;
             HasHelp = hasHelp;
         }
+
+        /// <summary>
+        /// The named form the levels call: popupText is the name key, tabType the tab, category the group,
+        /// and the order priority comes from sequence, at or rank (whichever is given; 100 when none is).
+        /// </summary>
+        public ExternalPropertyAttribute(String popupText, TabType tabType = TabType.General, Int32 sequence = -1, String category = "",
+            Int32 at = -1, Int32 rank = -1, Boolean readOnly = false, String mode = null, Boolean isCollectionEditor = false,
+            Boolean include = true, Boolean durationFormat = false)
+            : this(popupText, tabType, false, sequence >= 0 ? sequence : at >= 0 ? at : rank >= 0 ? rank : 100, category, readOnly)
+        {
+            Mode = mode;
+            IsCollectionEditor = isCollectionEditor;
+            Include = include;
+            DurationFormat = durationFormat;
+        }
         #endregion
+
+        /// <summary>
+        /// The editing mode the UI should use for the value (e.g. "text"), or null for the default.
+        /// </summary>
+        public virtual String Mode { get; }
+
+        /// <summary>
+        /// Whether the value is edited with a collection editor.
+        /// </summary>
+        public virtual Boolean IsCollectionEditor { get; }
+
+        /// <summary>
+        /// Whether the property is included in the list of fields shown.
+        /// </summary>
+        public virtual Boolean Include { get; } = true;
+
+        /// <summary>
+        /// Whether the value is shown as a duration.
+        /// </summary>
+        public virtual Boolean DurationFormat { get; }
 
         #region Properties
         /// <summary>

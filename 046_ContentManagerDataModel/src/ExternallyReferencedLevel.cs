@@ -5,9 +5,7 @@ using System.Text;
 using System.Xml.Serialization;
 using ZalvaTro.Base;
 using ZalvaTro.Wayfinding;
-using Logging = ZalvaTro.Base.Logging;
-using ContentManager.DataModel.Commands;
-using ContentManager.DataModel.Navigation;
+using static Logging;
 using ContentManager.DataModel.Security;
 
 namespace ContentManager.DataModel
@@ -438,7 +436,7 @@ namespace ContentManager.DataModel
 
 		public virtual bool MatchesChildren( ExternallyReferencedLevel other )
 		{
-			return other != null && other.UniqueId == UniqueId && Nodes.ListEquals( other.Nodes );
+			return other != null && other.UniqueId == UniqueId && EqualsHelpers.ListEquals(Nodes, other.Nodes );
 		}
 
 		// ReSharper disable once InconsistentNaming

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using ContentManager.DataModel.Wayfinding;
+using Path = ContentManager.DataModel.Wayfinding.Path;
+using IntersectionRef = ContentManager.DataModel.Wayfinding.IntersectionRef;
 using ContentManager.Util;
 using TopologyRef = ContentManager.DataModel.Wayfinding.TopologyRef;
 using Asset = ContentManager.DataModel.Wayfinding.Asset;

@@ -8,9 +8,8 @@ namespace ContentManager.DataModel
     using System.Xml;
     using System.Xml.Schema;
     using System.Xml.Serialization;
-    using ContentManager.ParsingEngine;
     using ContentManager.Util;
-    using Logging = ZalvaTro.Base.Logging;
+    using static Logging;
 
     /// <summary>  A format template (type of content). </summary>
     [Serializable]

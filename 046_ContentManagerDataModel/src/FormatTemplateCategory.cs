@@ -5,7 +5,7 @@ namespace ContentManager.DataModel
     using System.Linq;
     using System.Xml.Schema;
     using System.Xml.Serialization;
-    using Logging = ZalvaTro.Base.Logging;
+    using static Logging;
 
     /// <summary> A format template category. </summary>
     public class FormatTemplateCategory : CategoryBase

@@ -287,7 +287,7 @@ namespace ContentManager.DataModel
 			{
 				// Writes the field directly, so no change is recorded during XML load. Text that
 				// does not convert falls back to CurrentCulture.
-				this._scrollBehavior = this.Convert<TextScrollBehavior>(value,
+				this._scrollBehavior = EnumUtils.Convert<TextScrollBehavior>(this, value,
 					TextScrollBehavior.CurrentCulture);
 			}
 		}

@@ -1,4 +1,3 @@
-using ZalvaTro.Contracts.Apps;
 using ContentManager.Util;
 using System;
 using System.Xml.Serialization;

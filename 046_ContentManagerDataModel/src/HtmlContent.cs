@@ -181,7 +181,7 @@ namespace ContentManager.DataModel
             {
                 // The last argument is the human-readable text passed with the change, built the
                 // same way as the other size and rectangle values.
-                ProcessChange(ref _clipRectangle, value, "Clip rectangle", Forms.RectangleToText(value));
+                ProcessChange(ref _clipRectangle, value, "Clip rectangle", Forms.RectangleToText(value, ";"));
             }
         }
 
@@ -203,7 +203,7 @@ namespace ContentManager.DataModel
             set
             {
                 Rectangle parsedValue = Rectangle.Empty;
-                if (Forms.TryRectangleFromText(value, I18n.InvariantCulture, ";", ref parsedValue))
+                if (Forms.TryRectangleFromText(value, I18n.InvariantCulture, ";", out parsedValue))
                     _clipRectangle = parsedValue;
             }
         }
@@ -249,7 +249,7 @@ namespace ContentManager.DataModel
             set
             {
                 Size parsedValue = Size.Empty;
-                if (Forms.TrySizeFromText(value, I18n.InvariantCulture, ref parsedValue))
+                if (Forms.TrySizeFromText(value, I18n.InvariantCulture, out parsedValue))
                     _browserBodySize = parsedValue;
             }
         }

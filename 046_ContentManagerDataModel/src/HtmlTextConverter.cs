@@ -1,8 +1,7 @@
 using System;
-using ContentManager.Logging;
+using static Logging;
 using ContentManager.Util;
 using ZalvaTro.Base;
-using Util;
 using System.Xml.Serialization;
 
 

@@ -3,8 +3,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using ZalvaTro.Base;
-using ContentManager.DataModel.SupportClasses;
-using ContentManager.Logging;
+using static Logging;
 using ContentManager.Util;
 
 namespace ContentManager.DataModel

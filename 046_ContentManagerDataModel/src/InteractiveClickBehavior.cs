@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
-using ZalvaTro.Logging;
+using static Logging;
 using ContentManager.Util;
 
 namespace ContentManager.DataModel

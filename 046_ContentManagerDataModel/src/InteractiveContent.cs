@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using ContentManager.Util;
-using ZalvaTro.Logging;
+using static Logging;
 
 namespace ContentManager.DataModel
 {

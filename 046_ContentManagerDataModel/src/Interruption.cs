@@ -33,7 +33,7 @@ namespace ContentManager.DataModel
                 {
                     // Default is the whole current hour, e.g. 14:37 gives 14:00:00; once read,
                     // later reads keep that value.
-                    _timeOfDay = TimeSource.Current.Now.Hour.Hours();
+                    _timeOfDay = TimeSpan.FromHours(TimeSource.Current.Now.Hour);
                 }
                 return _timeOfDay.Value;
             }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZalvaTro.Base;
-using ContentManager.DataModel.DataUI;
-using ContentManager.DataModel.Filters;
 using System.Xml.Serialization;
 
 namespace ContentManager.DataModel

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZalvaTro.Base;
-using ContentManager.DataModel.DataUI;
-using ContentManager.DataModel.Filters;
 
 namespace ContentManager.DataModel
 {
@@ -35,7 +33,7 @@ namespace ContentManager.DataModel
 		{
 			get { return _join; }
 			// Changes pass through ProcessChange under the "Join" name so that Changed is raised.
-			set { ProcessChange(ref _join, value, "Join", Changed, null, null); }
+			set { ProcessChange(ref _join, value, "Join", Changed); }
 		}
 
 		public override bool NameSpecified
@@ -52,7 +50,7 @@ namespace ContentManager.DataModel
 		public virtual DynamicUrl DynamicUrl
 		{
 			get { return _dynamicUrl; }
-			set { ProcessChange(ref _dynamicUrl, value, "URL", Changed, null, null); }
+			set { ProcessChange(ref _dynamicUrl, value, "URL", Changed); }
 		}
 
 		/// <summary>
@@ -63,7 +61,7 @@ namespace ContentManager.DataModel
 		public virtual DataFormat DataFormat
 		{
 			get { return _dataFormat; }
-			set { ProcessChange(ref _dataFormat, value, "DataFormat", Changed, null, null); }
+			set { ProcessChange(ref _dataFormat, value, "DataFormat", Changed); }
 		}
 		#endregion
 

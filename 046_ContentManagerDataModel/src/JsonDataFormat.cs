@@ -28,7 +28,7 @@ namespace ContentManager.DataModel
         public virtual string SerializableQueryType
         {
             get { return QueryType.ToString(); }
-            set { _queryType = this.Convert(value, JsonDataFormatQueryType.SelectToken); }
+            set { _queryType = EnumUtils.Convert(this, value, JsonDataFormatQueryType.SelectToken); }
         }
 
         [ExternalProperty("property_query")]

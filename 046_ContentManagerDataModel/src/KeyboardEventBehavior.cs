@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using System.Xml.Serialization;
-using ZalvaTro.Logging;
+using static Logging;
 using ContentManager.Util;
 
 namespace ContentManager.DataModel

@@ -4,8 +4,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using ZalvaTro.Services.Contracts;
-using ContentManager.DataModel.Properties;
 using ContentManager.Util;
 using System.Text.Json;
 

@@ -1,6 +1,4 @@
 using System;
-using ContentManager.DataModel.DataUI;
-using ContentManager.DataModel.Filters;
 
 namespace ContentManager.DataModel
 {

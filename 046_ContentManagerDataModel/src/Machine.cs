@@ -5,7 +5,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using ContentManager.Util;
 using Exception = System.Exception;
-using Logger = Logging.Logger;
+using static Logging;
 
 namespace ContentManager.DataModel {
 	[Serializable]

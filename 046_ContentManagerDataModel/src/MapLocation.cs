@@ -392,7 +392,7 @@ namespace ContentManager.DataModel
       public virtual ZalvaTro.Wayfinding.MapLocation ToImpl()
       {
          // Returns a clone so changes made by the caller never reach this instance.
-         return _impl.Clone();
+         return (ZalvaTro.Wayfinding.MapLocation)_impl.Clone();
       }
 
       /// <summary>
@@ -401,7 +401,7 @@ namespace ContentManager.DataModel
       public static MapLocation FromImpl(ZalvaTro.Wayfinding.MapLocation impl)
       {
          // Clones impl so this wrapper never shares state with the caller's object.
-         return new MapLocation(impl.Clone());
+         return new MapLocation((ZalvaTro.Wayfinding.MapLocation)impl.Clone());
       }
 
       #endregion

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZalvaTro.Wayfinding;
-using Logging;
+using static Logging;
 
 namespace ContentManager.DataModel
 {

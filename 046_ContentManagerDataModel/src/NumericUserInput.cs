@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using ZalvaTro.Base;
 using ZalvaTro.Wayfinding;
-using ContextType = ZalvaTro.Wayfinding.ElementType;
 using ContentAlignment = ZalvaTro.Base.ContentAlignment;
 using FontStyle = ZalvaTro.Base.FontStyle;
 using ContentManager.Util;
-using ContentManager.Util.Xml;
 using System.Xml.Serialization;
 
 namespace ContentManager.DataModel
@@ -70,7 +68,7 @@ namespace ContentManager.DataModel
 				// A null or empty value restores the 0,151,0,0 default margin rather than an empty
 				// one; the field is written directly, so no change is recorded.
 				_margin = !string.IsNullOrEmpty(value)
-								? Forms.PaddingFromText(value, ";")
+								? Forms.PaddingFromText(value, new[] { ";" })
 								: _defaultMargin;
 			}
 		}

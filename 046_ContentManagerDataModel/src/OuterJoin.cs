@@ -1,7 +1,5 @@
 using System;
 using ZalvaTro.Base;
-using ContentManager.DataModel.DataUI;
-using ContentManager.DataModel.Filters;
 
 namespace ContentManager.DataModel
 {

@@ -1,7 +1,6 @@
 using System;
 using ZalvaTro.Base;
-using ContentManager.DataModel.WayfindingPages;
-using ContentManager.Logging;
+using static Logging;
 using ContentManager.Util;
 using System.Xml.Serialization;
 

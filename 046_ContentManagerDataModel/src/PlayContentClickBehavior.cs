@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using ContentManager.Util;
 
 using System.Linq;
-using ZalvaTro.Logging;
+using static Logging;
 
 namespace ContentManager.DataModel
 {

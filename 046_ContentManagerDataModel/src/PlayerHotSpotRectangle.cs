@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using Logging;
+using static Logging;
 using ContentManager.Util;
 
 namespace ContentManager.DataModel

@@ -11,6 +11,12 @@ namespace ContentManager.DataModel {
 		LG,
 		Samsung,
 		BrightSign,
-		Inherited
+		Inherited,
+		HTML,
+		HTML5_Client,
+		HTML5_Composite,
+		HTML5_ZIP,
+		HtmlPage,
+		WindowsPC
 	}
 }

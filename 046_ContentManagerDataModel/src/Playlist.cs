@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using ContentManager.DataModel.Apps;
 using ContentManager.Util;
 using ZalvaTro.Base;
+using static Logging;
 
 namespace ContentManager.DataModel
 {

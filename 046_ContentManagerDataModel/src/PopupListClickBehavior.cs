@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZalvaTro.Wayfinding.Transform;
 using System.Xml.Serialization;
 
 namespace ContentManager.DataModel

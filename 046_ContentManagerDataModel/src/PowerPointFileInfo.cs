@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using System.Collections.Generic;
-using Logging;
+using static Logging;
 namespace ContentManager.DataModel
 {
 	/// <summary>

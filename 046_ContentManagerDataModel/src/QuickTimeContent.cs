@@ -1,6 +1,6 @@
 namespace ContentManager.DataModel {
 	using ContentManager.Util;
-	using Logging;
+	using static Logging;
 
 	/// <summary>Content that represents a Quick-Time OCX ActiveX container.</summary>
 	public class QuickTimeContent : VideoContent {

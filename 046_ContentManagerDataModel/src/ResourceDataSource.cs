@@ -250,12 +250,12 @@ namespace ContentManager.DataModel
             }
 
             return UpdateInterval.Equals(other.UpdateInterval)
-                   && DataFormat.ObjectEquals(other.DataFormat)
-                   && DynamicUrl.ObjectEquals(other.DynamicUrl)
-                   && Label.ObjectEquals(other.Label)
-                   && Filter.ObjectEquals(other.Filter)
-                   && DistinctFields.ListEquals(other.DistinctFields)
-                   && Joins.ListEquals(other.Joins)
+                   && EqualsHelpers.ObjectEquals(DataFormat, other.DataFormat)
+                   && EqualsHelpers.ObjectEquals(DynamicUrl, other.DynamicUrl)
+                   && EqualsHelpers.ObjectEquals(Label, other.Label)
+                   && EqualsHelpers.ObjectEquals(Filter, other.Filter)
+                   && EqualsHelpers.ListEquals(DistinctFields, other.DistinctFields)
+                   && EqualsHelpers.ListEquals(Joins, other.Joins)
                    && ContainsVariableValues == other.ContainsVariableValues;
         }
 

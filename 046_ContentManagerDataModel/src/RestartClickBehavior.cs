@@ -1,4 +1,3 @@
-using ZalvaTro.Wayfinding.Transform;
 using System;
 
 namespace ContentManager.DataModel

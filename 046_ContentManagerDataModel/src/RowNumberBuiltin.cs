@@ -1,6 +1,5 @@
 using System;
 using ZalvaTro.Base;
-using ContentManager.Content.Data;
 using System.Xml.Serialization;
 
 namespace ContentManager.DataModel

@@ -1,9 +1,9 @@
-using ContentManager.DataModel.Services;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using ContentManager.Util;
-using ContentManager.Util.JsonConversions;
 using ZalvaTro.Contracts.Contents;
-using ZalvaTro.Wayfinding.ContentManager.Contracts;
-using Logging;
+using static Logging;
 using Microsoft.VisualBasic;
 using System.Xml.Serialization;
 
@@ -1054,7 +1054,7 @@ public class ScheduledContent : ExternallyReferencedLevel, IScheduled, ISchedule
         if (keepGoing)
         {
             // A snapshot is taken so the iterator can add or remove children while the walk runs.
-            foreach (Level childLevel in sc.ScheduledContents.ToList())
+            foreach (BaseLevel childLevel in sc.ScheduledContents.ToList())
             {
                 IterateScheduledContents((ScheduledContent)childLevel, iterator, out keepGoing);
 

@@ -56,7 +56,7 @@ namespace ContentManager.DataModel
             if (ReferenceEquals(this, obj))
                 return true;
             // Ignoring all other properties; this matching WeightMarkupText is sufficient.
-            return WeightMarkupText.ObjectEquals(other.WeightMarkupText);
+            return EqualsHelpers.ObjectEquals(WeightMarkupText, other.WeightMarkupText);
         }
 
         public override int GetHashCode()

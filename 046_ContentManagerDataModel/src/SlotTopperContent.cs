@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Progressive;
 using ContentManager.Util;
-using Util;
 
 namespace ContentManager.DataModel
 {

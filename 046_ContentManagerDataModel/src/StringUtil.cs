@@ -8,7 +8,7 @@ public static class StringUtil
     /// Turns every lone LF into CRLF and leaves existing CRLF as it is; null or empty text is
     /// returned unchanged.
     /// </summary>
-    public static string ConvertUnixNewline(string text)
+    public static string ConvertUnixNewline(this string text)
     {
         var result = text;
         if (!string.IsNullOrEmpty(text))

@@ -778,7 +778,7 @@ namespace ContentManager.DataModel
             if (textFormat.IsUsingGdiStyle())
             {
                 List<string> textDecorations = new List<string>();
-                if ((textFormat.Style & FontStyle.StrikeOut) != 0)
+                if ((textFormat.Style & FontStyle.Strikeout) != 0)
                 {
                     textDecorations.Add("STRIKETHROUGH");
                 }

@@ -2,6 +2,32 @@ namespace ContentManager.DataModel {
 	public enum TextSizeBehavior {
 		Fixed,
 		ShrinkFont,
-		GrowContainer
+		GrowContainer,
+		KeepFontsText,
+		Absolute,
+		AutoFit,
+		AutoHeight,
+		AutoSize,
+		AutoSizeText,
+		AutoSizeTextbox,
+		AutoSizeToFit,
+		Fit,
+		FitToBounds,
+		FixedHeightAndMaxWidth,
+		FixedSize,
+		FixedToLayout,
+		Grow,
+		GrowToFit,
+		MaintainFixedSize,
+		ScaleBestFit,
+		ScaleBestWidth,
+		ScaleText,
+		Scroll,
+		Shrink,
+		ShrinkToFit,
+		SizeToFit,
+		Truncate,
+		UseMaxSize,
+		Wrap
 	}
 }

@@ -324,7 +324,7 @@ namespace ContentManager.DataModel
 			// Equality depends on Name and attribute contents only; Name is dereferenced, so a
 			// null Name throws here.
 			return this.Name.Equals(other.Name) &&
-					this.Attributes.DictionaryEquals(other.Attributes);
+					EqualsHelpers.DictionaryEquals(this.Attributes, other.Attributes);
 		}
 
 		public override int GetHashCode()
@@ -332,7 +332,7 @@ namespace ContentManager.DataModel
 			// The hash ignores Name, which keeps objects that are equal under Equals giving equal
 			// hashes. Transitions that differ only by name will collide.
 			return 4242 ^
-					this.Attributes.DictionaryGetHashCode();
+					EqualsHelpers.DictionaryGetHashCode(this.Attributes);
 		}
 
 		public override void Assign(object source)
@@ -473,7 +473,7 @@ namespace ContentManager.DataModel
 			Swirl.RenderType =
 			Water.RenderType =
 			Wave.RenderType =
-				TransitionRenderType.Shader;
+				TransitionRenderType.PixelShader;
 
 			Checkerboard.RenderType =
 			DiagonalWipe.RenderType =
@@ -495,7 +495,7 @@ namespace ContentManager.DataModel
 			Star.RenderType =
 			VerticalBlinds.RenderType =
 			VerticalWipe.RenderType =
-				TransitionRenderType.Native;
+				TransitionRenderType.Transitionals;
 
 			Checkerboard.CanSetDuration =
 			DiagonalWipe.CanSetDuration =

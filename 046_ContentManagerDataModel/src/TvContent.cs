@@ -2,7 +2,7 @@ namespace ContentManager.DataModel {
 	using System;
 	using System.Drawing;
 	using ContentManager.Util;
-	using Logging;
+	using static Logging;
 
 	/// <summary>Content that represents a Live TV feed.</summary>
 	/// <seealso cref="VideoContent"/>
@@ -19,7 +19,10 @@ namespace ContentManager.DataModel {
 			/// <summary>The default window size is preferred. If the window is larger or smaller
 			///	than the default size, the video will be stretched to fill the size.
 			/// </summary>
-			Normal
+			Normal,
+			Crop,
+			Custom,
+			MaintainAspectRatio
 		} // SizeMode
 
 		public enum TunerTypeEnum {
@@ -27,7 +30,20 @@ namespace ContentManager.DataModel {
 			HauppaugeColossus,
 			HauppaugeHDPVR2,
 			BlackmagicIntensity,
-			HauppaugeHVR955Q
+			HauppaugeHVR955Q,
+			ATSC,
+			BlackMagicDesign,
+			BlackMagicIntensity,
+			Colossus,
+			Conexant,
+			CustomResolution,
+			Factory,
+			HDPVR2,
+			HauppaugeHdpvr2,
+			HauppaugeHvr950Q,
+			HauppaugeHvr955Q,
+			Hcw,
+			UsbATSC
 		}
 
 		public enum InputTypeEnum {
@@ -37,7 +53,16 @@ namespace ContentManager.DataModel {
 			HDMI,
 			ATSC,
 			QAM,
-			NTSC
+			NTSC,
+			Air,
+			AnalogTv,
+			Atsc,
+			Cable,
+			ComponentVideo,
+			CompositeVideo,
+			DigitalCable,
+			Hdmi,
+			Svideo
 		}
 
 		public enum HauppaugeVideoFormat {
@@ -59,7 +84,26 @@ namespace ContentManager.DataModel {
 			hd_1080p_60_fps = 16,
 			hd_720p_50_fps_pal = 17,
 			hd_720p_59_94_fps_us = 18,
-			hd_720p_60_fps = 19
+			hd_720p_60_fps = 19,
+			ED480p60,
+			ED576p50,
+			HD1080i50,
+			HD1080i5994,
+			HD1080i60,
+			HD1080p2398,
+			HD1080p24,
+			HD1080p25,
+			HD1080p2997,
+			HD1080p30,
+			HD1080p50,
+			HD1080p5994,
+			HD1080p60,
+			HD720p50,
+			HD720p5994,
+			HD720p60,
+			NTSC_23976,
+			NTSC_M,
+			PAL_BDGHI
 		}
 
 		#region Variables
@@ -284,7 +328,7 @@ namespace ContentManager.DataModel {
 			set {
 				Rectangle rect = Rectangle.Empty;
 
-				if (Forms.TryRectangleFromText(value, I18n.InvariantCulture, ";", ref rect)) {
+				if (Forms.TryRectangleFromText(value, I18n.InvariantCulture, ";", out rect)) {
 					_clipRectangle = rect;
 				}
 			}
@@ -310,7 +354,7 @@ namespace ContentManager.DataModel {
 				Size size = Size.Empty;
 
 				// An unparsable size leaves the current size unchanged.
-				if (Forms.TrySizeFromText(value, I18n.InvariantCulture, ref size)) {
+				if (Forms.TrySizeFromText(value, I18n.InvariantCulture, out size)) {
 					_customTvSize = size;
 				}
 			}

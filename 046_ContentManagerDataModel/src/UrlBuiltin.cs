@@ -42,10 +42,10 @@ namespace ContentManager.DataModel
             if (ReferenceEquals(this, obj))
                 return true;
 
-            return _location.ObjectEquals(other.Location);
+            return EqualsHelpers.ObjectEquals(_location, other.Location);
         }
 
-        public override int GetHashCode() => this.Location.ObjectGetHashCode();
+        public override int GetHashCode() => EqualsHelpers.ObjectGetHashCode(this.Location);
 
         #endregion
 

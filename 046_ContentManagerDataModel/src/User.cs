@@ -1,6 +1,5 @@
 using ContentManager.DataModel.Security;
 using ContentManager.Util;
-using ZalvaTro.Wayfinding.Transform;
 using System;
 using System.Collections.Generic;
 using System.Linq;

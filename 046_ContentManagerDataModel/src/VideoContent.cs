@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using ContentManager.Util;
-using ContentManager.Util.Networking;
 using System.Xml.Serialization;
 
 namespace ContentManager.DataModel

@@ -7,5 +7,15 @@ namespace ContentManager.DataModel
 		QuickTime,
 		Vlc,
 		COMServer,
+		ComServer,
+		Direct,
+		Dora3,
+		IntegratedvideoControl,
+		LibVLC,
+		MediaElement,
+		SharedTexture,
+		VLC,
+		VlcPlayer,
+		WebView2
 	}
 }

@@ -247,7 +247,7 @@ namespace ContentManager.DataModel
 
             if (IsApprovalRequested)
             {
-                if (ApprovalType == WorkflowApprovalType.AnyOne)
+                if (ApprovalType == WorkflowApprovalType.Any)
                 {
                     // Any approval already recorded means the AnyOne workflow is finished.
                     if (_approvedByIds.Count == 0)
@@ -388,7 +388,7 @@ namespace ContentManager.DataModel
 
         public virtual bool Approve(User approver, string comments)
         {
-            return ApprovalType == WorkflowApprovalType.AnyOne ? ApproveSimple(approver, comments) : ApproveSerial(approver, comments);
+            return ApprovalType == WorkflowApprovalType.Any ? ApproveSimple(approver, comments) : ApproveSerial(approver, comments);
         }
 
         /// <summary>

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using ContentManager.DataModel.Security;
 using ZalvaTro.Base;
-using Logging;
+using static Logging;
 
 namespace ContentManager.DataModel
 {

@@ -205,15 +205,15 @@ namespace ContentManager.DataModel
             return EqualsHelpers.ListEquals(Configurations, toCompare.Configurations)
                 && RootConfigurationName == toCompare.RootConfigurationName
                 && EqualsHelpers.ObjectEquals(NotificationConnectionProperties, toCompare.NotificationConnectionProperties)
-                && _bodyTemplates.DictionaryEquals(toCompare._bodyTemplates)
-                && _subjectTemplates.DictionaryEquals(toCompare._subjectTemplates);
+                && EqualsHelpers.DictionaryEquals(_bodyTemplates, toCompare._bodyTemplates)
+                && EqualsHelpers.DictionaryEquals(_subjectTemplates, toCompare._subjectTemplates);
         }
 
         public override int GetHashCode()
         {
             int configurationshash = HashHelper.GetHashCode(Configurations);
-            int bodyTemplateHash = _bodyTemplates.DictionaryGetHashCode();
-            int subjectTemplateHash = _subjectTemplates.DictionaryGetHashCode();
+            int bodyTemplateHash = EqualsHelpers.DictionaryGetHashCode(_bodyTemplates);
+            int subjectTemplateHash = EqualsHelpers.DictionaryGetHashCode(_subjectTemplates);
             return HashHelper.GetHashCode(configurationshash, bodyTemplateHash, subjectTemplateHash,
                 RootConfigurationName, NotificationConnectionProperties);
         }

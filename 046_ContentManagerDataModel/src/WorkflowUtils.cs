@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ContentManager.DataModel.Apps;
 using ContentManager.DataModel.Security;
-using ContentManager.DataModel.Security.Directory;
-using Logging;
+using static Logging;
 using WorkflowPermissionsManager = ContentManager.DataModel.Security.WorkflowPermissionsManager;
 
 namespace ContentManager.DataModel
@@ -226,7 +225,7 @@ namespace ContentManager.DataModel
             return approved;
         }
 
-        public static string WorkflowConfiguration(IWorkflowItem wfItem)
+        public static string WorkflowConfiguration(this IWorkflowItem wfItem)
         {
             return wfItem.WorkflowInfo?.ConfigurationName;
         }
@@ -353,7 +352,7 @@ namespace ContentManager.DataModel
 
                             // For parallel approval, every approver is told about a rejection as
                             // well as the requestor.
-                            if ((workflow.ApprovalType == WorkflowApprovalTypeChoice.Parallel))
+                            if ((workflow.ApprovalType == WorkflowApprovalType.Any))
                             {
                                 approverIds.AddRange(workflow.ApproverIds);
                             }

@@ -1396,7 +1396,7 @@ namespace ContentManager.DataModel
                         appsUpdated = true;
                     }
 
-                    if ((workflowItem != null) && (workflowItem.WorkflowStatus == WorkflowStatus.New))
+                    if ((workflowItem != null) && (workflowItem.WorkflowStatus == ApprovalStatus.New))
                     {
                         WorkflowUtils.SetAsApprovedIndependentItem(workflowItem);
                     }
@@ -1582,7 +1582,7 @@ namespace ContentManager.DataModel
                     // what gets kept.
                     deletedItem.Assign(item);
 
-                    var versionInfo = ((BaseLevel)deletedItem).GetDatabaseVersionData();
+                    var versionInfo = ((ExternallyReferencedLevel)deletedItem).GetDatabaseVersionData();
 
                     // IsNew is raised only around SetRowVersion and then cleared. The revived item
                     // still exists in the database, so it must be saved as an update, not an

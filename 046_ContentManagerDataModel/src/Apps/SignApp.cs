@@ -37,14 +37,14 @@ namespace ContentManager.DataModel.Apps
          InitializeConfiguration(DefaultConfiguration);
       }
 
-       [ExternalProperty("property_name", ExternalProperty.TabType.General, rank: 0, readOnly: true)]
+       [ExternalProperty("property_name", ExternalPropertyAttribute.TabType.General, rank: 0, readOnly: true)]
        public override string Name
        {
           get { return _manifest?.Name!; }
           set { }
        }
 
-       [ExternalProperty("property_description", ExternalProperty.TabType.General, rank: 10, readOnly: true)]
+       [ExternalProperty("property_description", ExternalPropertyAttribute.TabType.General, rank: 10, readOnly: true)]
        public override string? Description
        {
           get { return _manifest?.Description; }
@@ -52,7 +52,7 @@ namespace ContentManager.DataModel.Apps
        }
 
        [XmlIgnore]
-       [ExternalProperty("property_updateInterval", ExternalProperty.TabType.General, rank: 120, mode:"text")]
+       [ExternalProperty("property_updateInterval", ExternalPropertyAttribute.TabType.General, rank: 120, mode:"text")]
        public override TimeSpan UpdateInterval 
        {
           get
@@ -68,7 +68,7 @@ namespace ContentManager.DataModel.Apps
        [XmlIgnore]
        public override TimeSpan DefaultDuration => TimeSpan.Zero;
 
-      [ExternalProperty("property_appVersion", ExternalProperty.TabType.General, rank: 20, readOnly: true)]
+      [ExternalProperty("property_appVersion", ExternalPropertyAttribute.TabType.General, rank: 20, readOnly: true)]
        public virtual string? Version
       {
          get
@@ -79,7 +79,7 @@ namespace ContentManager.DataModel.Apps
 
 
       [XmlIgnore]
-      [ExternalProperty("property_tags", ExternalProperty.TabType.General, rank: 40, readOnly: true)]
+      [ExternalProperty("property_tags", ExternalPropertyAttribute.TabType.General, rank: 40, readOnly: true)]
        public virtual string []? Tags
       {
          get
@@ -89,7 +89,7 @@ namespace ContentManager.DataModel.Apps
       }
 
       [XmlIgnore]
-       [ExternalProperty("property_supportedResolutions", ExternalProperty.TabType.General, rank: 50, readOnly: true)]
+       [ExternalProperty("property_supportedResolutions", ExternalPropertyAttribute.TabType.General, rank: 50, readOnly: true)]
        public virtual SupportedResolution[]? SupportedResolutions
       {
          get
@@ -99,7 +99,7 @@ namespace ContentManager.DataModel.Apps
       }
 
       [XmlIgnore]
-      [ExternalProperty("property_supportedAspectRatios", ExternalProperty.TabType.General, rank: 60, readOnly: true)]
+      [ExternalProperty("property_supportedAspectRatios", ExternalPropertyAttribute.TabType.General, rank: 60, readOnly: true)]
        public virtual SupportedAspectRatio[]? SupportedAspectRatios
      {
         get
@@ -108,7 +108,7 @@ namespace ContentManager.DataModel.Apps
         }
      }
       [XmlIgnore]
-     [ExternalProperty("property_supportedHardware", ExternalProperty.TabType.General, rank: 70, readOnly: true)]
+     [ExternalProperty("property_supportedHardware", ExternalPropertyAttribute.TabType.General, rank: 70, readOnly: true)]
        public virtual string[]? SupportedHardware
      {
         get
@@ -117,7 +117,7 @@ namespace ContentManager.DataModel.Apps
         }
      }
       [XmlIgnore]
-     [ExternalProperty("property_supportedPlatforms", ExternalProperty.TabType.General, rank: 80, readOnly: true)]
+     [ExternalProperty("property_supportedPlatforms", ExternalPropertyAttribute.TabType.General, rank: 80, readOnly: true)]
        public virtual string[]? SupportedPlatforms
      {
         get
@@ -142,7 +142,7 @@ namespace ContentManager.DataModel.Apps
           }
        }
 
-      [ExternalProperty("property_manifest", ExternalProperty.TabType.General, rank: 100, readOnly: true)]
+      [ExternalProperty("property_manifest", ExternalPropertyAttribute.TabType.General, rank: 100, readOnly: true)]
       public virtual SignAppManifest? Manifest
       {
          get { return _manifest;}

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using Logging;
+using static Logging;
 
 // ReSharper disable once CheckNamespace
 namespace ContentManager.DataModel.Apps

@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using ZalvaTro.Base;
 using ZalvaTro.Contracts;
 using ZalvaTro.Serialization;
-using Logging;
+using static Logging;
 using ContentManager.Util;
 
 // ReSharper disable once CheckNamespace
@@ -210,12 +210,12 @@ namespace ContentManager.DataModel.Apps
                 var components1 = Parameters;
                 var components2 = thatConfig.Parameters;
 
-                var components1Equal = components1.DictionaryEquals(components2);
+                var components1Equal = EqualsHelpers.DictionaryEquals(components1, components2);
 
                 var components1Working = WorkingParameters;
                 var components2Working = thatConfig.WorkingParameters;
 
-                var components1WorkingEqual = components1Working.DictionaryEquals(components2Working);
+                var components1WorkingEqual = EqualsHelpers.DictionaryEquals(components1Working, components2Working);
 
                 // Compares both parameter sets, display name, workflow fields and working-copy
                 // links. Name and UniqueId are not compared.
@@ -223,7 +223,7 @@ namespace ContentManager.DataModel.Apps
                            components1WorkingEqual &&
                            DisplayName == thatConfig.DisplayName  &&
                            WorkflowStatus == thatConfig.WorkflowStatus &&
-                           WorkflowInfo.ObjectEquals(thatConfig.WorkflowInfo) &&
+                           EqualsHelpers.ObjectEquals(WorkflowInfo, thatConfig.WorkflowInfo) &&
                            IsOriginalItem == thatConfig.IsOriginalItem &&
                            RelatedItemId == thatConfig.RelatedItemId;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using ZalvaTro.Base;
-using Logging;
+using static Logging;
 using ContentManager.Util;
 
 // ReSharper disable once CheckNamespace
@@ -153,12 +153,12 @@ namespace ContentManager.DataModel.Apps
                 // Two manifests with no such resources count as compatible. Otherwise the label
                 // sequences must match under ListEquals.
                 result = ((incomingResourceLabels == null || !incomingResourceLabels.Any()) && (deployedResourceLabels == null || !deployedResourceLabels.Any()))
-                         || incomingResourceLabels.ListEquals(deployedResourceLabels);
+                         || EqualsHelpers.ListEquals(incomingResourceLabels, deployedResourceLabels);
             }
 
             if (result)
             {
-                result = Condition.ObjectEquals(manifest.Condition);
+                result = EqualsHelpers.ObjectEquals(Condition, manifest.Condition);
             }
 
             return result;
@@ -288,26 +288,26 @@ namespace ContentManager.DataModel.Apps
             {
                 Id = this.Id,
                 Name = this.Name,
-                MetaParameters = this.MetaParameters.DeepClone(),
+                MetaParameters = CollectionsUtil.DeepClone(this.MetaParameters),
                 Version = this.Version,
                 Description = this.Description,
                 DocumentationFile = this.DocumentationFile,
-                IconFiles = this.IconFiles.DeepClone(),
+                IconFiles = CollectionsUtil.DeepClone(this.IconFiles),
                 SmallIconData = SmallIconData,
                 Tags = CollectionsUtil.Clone(this.Tags),
                 Enhancements = CollectionsUtil.Clone(this.Enhancements),
                 BugFixes = CollectionsUtil.Clone(this.BugFixes),
                 PublishDate = this.PublishDate,
-                SupportedAspectRatios = this.SupportedAspectRatios.DeepClone(),
+                SupportedAspectRatios = CollectionsUtil.DeepClone(this.SupportedAspectRatios),
                 SupportedPlatforms = CollectionsUtil.Clone(this.SupportedPlatforms),
                 SupportedHardware = CollectionsUtil.Clone(this.SupportedHardware),
-                SupportedResolutions = this.SupportedResolutions.DeepClone(),
+                SupportedResolutions = CollectionsUtil.DeepClone(this.SupportedResolutions),
                 VerticalIndustries = CollectionsUtil.Clone(this.VerticalIndustries),
                 Translations = (Translations) this.Translations.Clone(),
                 AdditionalFiles = CollectionsUtil.Clone(this.AdditionalFiles),
-                Resources = this.Resources.DeepClone(),
+                Resources = CollectionsUtil.DeepClone(this.Resources),
                 Condition = (BooleanValue) Condition?.Clone(),
-                Variables = this.Variables.DeepClone()
+                Variables = CollectionsUtil.DeepClone(this.Variables)
             };
         }
     }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using ContentManager.DataModel.Apps;
 
 namespace ContentManager.DataModel.Security

@@ -2,7 +2,6 @@ using ContentManager.DataModel.Apps;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZalvaTro.Meltavo.Design.Contracts.Data;
 
 namespace ContentManager.DataModel.Security
 {

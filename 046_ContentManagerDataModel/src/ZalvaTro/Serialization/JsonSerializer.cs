@@ -265,6 +265,24 @@ namespace ZalvaTro.Serialization
         }
 
         /// <summary>
+        /// The form callers name the type in (TryParseJsonString&lt;DynamicUrl&gt;): forwards to the
+        /// overload for T; a T with no reader throws NotSupportedException.
+        /// </summary>
+        public static bool TryParseJsonString<T>(string json, out T result) where T : class
+        {
+            bool success;
+            object parsed;
+            if (typeof(T) == typeof(DynamicUrl)) { success = TryParseJsonString(json, out DynamicUrl value); parsed = value; }
+            else if (typeof(T) == typeof(TextFormat)) { success = TryParseJsonString(json, out TextFormat value); parsed = value; }
+            else if (typeof(T) == typeof(CursorProperties)) { success = TryParseJsonString(json, out CursorProperties value); parsed = value; }
+            else if (typeof(T) == typeof(TransitionData)) { success = TryParseJsonString(json, out TransitionData value); parsed = value; }
+            else { throw new NotSupportedException($"No JSON reader for {typeof(T)}."); }
+
+            result = (T)parsed;
+            return success;
+        }
+
+        /// <summary>
         /// Converts a table (i.e.: a read-only list of read-only sets of key-value pairs) to a JSON string.
         /// </summary>
         /// <param name="table">Tabular data structure.</param>
