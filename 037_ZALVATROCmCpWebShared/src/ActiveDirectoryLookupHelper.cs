@@ -1,7 +1,7 @@
 using System;
 using System.DirectoryServices.AccountManagement;
 using ContentManager.DataModel;
-using Logging;
+using static Logging;
 
 namespace ZALVATRO.CmCpWebShared;
 

@@ -6,10 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using ContentManager.DataModel;
-using ContentManager.DataModel.Query;
 using ContentManager.DataModel.Security;
-using ContentManager.DataModel.Tables;
-using ContentManager.DataModel.Tables.Filters;
 using ContentManager.Util;
 using ZalvaTro.Base;
 using ZALVATRO.CloudClient;
@@ -525,7 +522,7 @@ namespace ZALVATRO.CmCpWebShared
             {
                 try
                 {
-                    if (PInvoke.LogonUserA(userName, domainName, password, (int)PInvoke.LogonUserLogonType.LOGON32_LOGON_INTERACTIVE, (int)PInvoke.LogonUserLogonProvider.LOGON32_PROVIDER_DEFAULT, ref tokenHandle) != 0)
+                    if (PInvoke.LogonUserA(userName, domainName, password, PInvoke.LOGON32_LOGON_INTERACTIVE, PInvoke.LOGON32_PROVIDER_DEFAULT, ref tokenHandle) != 0)
                     {
                         if (Logging.IsDebugEnabled)
                         {
