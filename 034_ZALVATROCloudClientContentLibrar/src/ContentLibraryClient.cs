@@ -2,7 +2,7 @@ using ZalvaTro.Base;
 using ZALVATRO.UtilWebApiClient;
 using System.Net.Http.Headers;
 using System.Text.Json;
-using Logging;
+using static Logging;
 
 namespace ZALVATRO.CloudClient.ContentLibrary
 {
@@ -10,7 +10,7 @@ namespace ZALVATRO.CloudClient.ContentLibrary
     /// Client for one company's content library. Every endpoint is scoped to the company id given
     /// here, and download links are accepted only for that same company.
     /// </summary>
-    public class ContentLibraryClient(
+    public partial class ContentLibraryClient(
         string baseUrlString,
         int? port,
         IAccessTokenContainer accessTokenContainer,

@@ -38,8 +38,8 @@ namespace ZALVATRO.CloudClient
 
         protected async Task<T> GetObjectJsonAsync<T>(
             string endpoint,
-            string? queryString,
-            CancellationToken cancelToken
+            string? queryString = null,
+            CancellationToken cancelToken = default
         )
         {
             return await GetObjectInternalAsync<T>(endpoint, queryString, cancelToken).ConfigureAwait(false);
