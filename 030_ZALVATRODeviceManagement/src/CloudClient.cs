@@ -1073,9 +1073,9 @@ namespace ZALVATRO.DeviceManagement
 
             var packageDirectory = await w
                 .ExecuteAsync(
-                    deploymentId: deploymentId,
+                    channelId: deploymentId,
                     version: version,
-                    companyId: _iotClientConfig.CompanyId,
+                    cloudCompanyId: _iotClientConfig.CompanyId,
                     accessToken: accessToken,
                     deviceId: _iotClientConfig.DeviceId)
                 .ConfigureAwait(false);

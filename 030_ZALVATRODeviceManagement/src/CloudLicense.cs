@@ -1,5 +1,4 @@
 using ZALVATRO.CloudClient;
-using ZALVATRO.Util.Crypto;
 using ZALVATRO.UtilWebApiClient;
 using System;
 using System.Security.Cryptography;

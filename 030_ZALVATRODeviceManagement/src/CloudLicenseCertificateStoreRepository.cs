@@ -10,7 +10,7 @@ namespace ZALVATRO.DeviceManagement;
 /// Client certificates are kept in the LocalMachine "My" store, and only their serial number is
 /// stored in the licence JSON. Writing to this store usually needs administrative rights.
 /// </summary>
-internal class CloudLicenseCertificateStoreRepository : ICloudLicenseCertificateRepository {
+public class CloudLicenseCertificateStoreRepository : ICloudLicenseCertificateRepository {
     private const string CertSerialKey = "certSerial";
 
     public CloudLicenseCertificateStoreRepository() {

@@ -56,7 +56,7 @@ namespace ZALVATRO.DeviceManagement
             if (element.TryGetProperty(AttributesKey, out var argsEl))
             {
                 var options = new JsonSerializerOptions();
-                options.Converters.Add(new JsonHelper.StringConverter());
+                options.Converters.Add(new JsonUtil.StringConverter());
                 dictAttributes = argsEl.Deserialize<Dictionary<string, string>>(options);
             }
 

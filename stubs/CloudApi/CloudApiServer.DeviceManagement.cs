@@ -87,6 +87,17 @@ namespace CloudApi
         }
 
         /// <summary>
+        /// Stands in for the web console changing a device's status, e.g. deleting it ("deleted").
+        /// </summary>
+        public void SetDeviceStatus(Guid companyId, string deviceId, string status)
+        {
+            lock (_lock)
+            {
+                Company(companyId).Devices.First(d => d.DeviceId == deviceId).Status = status;
+            }
+        }
+
+        /// <summary>
         /// The device access token the service sends an activated device over MQTT; it signs the device's REST calls.
         /// </summary>
         public string IssueDeviceToken(Guid companyId, string deviceId)
@@ -181,15 +192,16 @@ namespace CloudApi
                 return CloudResponse.Json(new JsonObject { ["message"] = "No device registration matches the request." }, 404);
             }
 
+            var attributes = body["attributes"] as JsonObject ?? new JsonObject();
+            body.Remove("attributes");
             var company = Company(companyId);
             var device = new DeviceData { DeviceId = Guid.NewGuid().ToString(), Name = deviceName, Status = "activated" };
             company.Devices.Add(device);
             company.Registrations[device.DeviceId] = new DeviceRegistration
             {
                 MqttConnectionType = connectionType,
-                Attributes = body["attributes"] as JsonObject ?? new JsonObject()
+                Attributes = attributes
             };
-            body.Remove("attributes");
 
             var (certificatePem, privateKeyPem) = NewClientCertificate(device.DeviceId);
             var response = new JsonObject

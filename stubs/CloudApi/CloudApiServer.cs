@@ -33,6 +33,7 @@ namespace CloudApi
             AddAdminRoutes();
             AddDeviceRoutes();
             AddDeploymentRoutes();
+            AddDeviceManagementRoutes();
             AddContentLibraryRoutes();
         }
 

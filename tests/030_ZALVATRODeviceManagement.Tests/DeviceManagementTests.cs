@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using CloudApi;
+using ContentManager.Util;
+using Xunit;
+using ZALVATRO.UtilWebApiClient;
+
+namespace ZALVATRO.DeviceManagement.Tests
+{
+    public class DeviceManagementTests : IDisposable
+    {
+        private static readonly Guid CompanyId = Guid.NewGuid();
+        private readonly CloudApiServer _server = new CloudApiServer();
+        private readonly HttpClientFactory _http = new HttpClientFactory();
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "dm-tests-" + Guid.NewGuid());
+        private readonly Protector _protector = new Protector();
+        private readonly CloudLicenseRepository _repo;
+        private readonly FakeMqtt _mqtt = new FakeMqtt();
+
+        public DeviceManagementTests()
+        {
+            _server.Start();
+            Settings.BaseUrl = _server.BaseUrl + "device-management";
+            _repo = new CloudLicenseRepository(_folder, _protector, new PfxRepository());
+        }
+
+        public void Dispose()
+        {
+            _server.Stop();
+            if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
+        }
+
+        private class Protector : IDataProtector
+        {
+            public List<string> Protected { get; } = new List<string>();
+            public string Protect(string data) { Protected.Add(data); return Convert.ToBase64String(Encoding.UTF8.GetBytes(new string(data.Reverse().ToArray()))); }
+            public string Unprotect(string data) => new string(Encoding.UTF8.GetString(Convert.FromBase64String(data)).Reverse().ToArray());
+        }
+
+        /// <summary>Keeps the certificate in the licence JSON as a PFX under its password.</summary>
+        private class PfxRepository : ICloudLicenseCertificateRepository
+        {
+            public X509Certificate2 Read(JsonElement json, string certPassword) => new X509Certificate2(Convert.FromBase64String(json.GetNonEmptyString("pfx")), certPassword, X509KeyStorageFlags.Exportable);
+            public void Write(X509Certificate2 clientCert, IDictionary<string, object> dict, string certPassword) => dict["pfx"] = Convert.ToBase64String(clientCert.Export(X509ContentType.Pfx, certPassword));
+            public void Erase(X509Certificate2 clientCert) { }
+        }
+
+        private class InviteActivator : CloudActivator
+        {
+            private readonly string _code;
+            public InviteActivator(string code, MqttConnectionType type = MqttConnectionType.TlsAlpn) : base("6.5.0", type) => _code = code;
+            protected override IDictionary<string, object> CertificateContent => new Dictionary<string, object> { ["inviteCode"] = _code };
+        }
+
+        private class FakeMqtt : IMqttClient, IMqttClientFactory, ICommandExecutorFactory, ICommandExecutor
+        {
+            public MqttConnectionType PreferredConnectionType { get; set; }
+            public bool IsConnected { get; private set; }
+            public List<string> Subscriptions { get; } = new List<string>();
+            public List<(string Topic, string Json)> Published { get; } = new List<(string, string)>();
+            public event EventHandler? Disconnected;
+            public event EventHandler<MqttMessageReceivedEventArgs>? MessageReceived;
+            public IMqttClient Create(MqttConnectionType mqttConnectionType) => this;
+            public Task<CloudClientMqttConnectionState> PrepareConnect(IotClientConfiguration config, CloudClientMqttConnectionState state) => Task.FromResult(state);
+            public Task Connect(IotClientConfiguration config) { IsConnected = config.ClientCertificate!.HasPrivateKey; return Task.CompletedTask; }
+            public Task Subscribe(string topic) { Subscriptions.Add(topic); return Task.CompletedTask; }
+            public Task Publish(string topic, byte[] payload) { lock (Published) Published.Add((topic, payload == null ? "null" : Encoding.UTF8.GetString(payload))); return Task.CompletedTask; }
+            public void Disconnect() { IsConnected = false; Disconnected?.Invoke(this, EventArgs.Empty); }
+            public void Receive(string topic, string json) => MessageReceived?.Invoke(this, new MqttMessageReceivedEventArgs(topic, Encoding.UTF8.GetBytes(json)));
+            public string[] PublishedTo(string topicEnd) { lock (Published) return Published.Where(p => p.Topic.EndsWith(topicEnd)).Select(p => p.Json).ToArray(); }
+            public ICommandExecutor CreateExecutor(PlayerCommandMessage message) => this;
+            public CommandExecutionResult Execute() => CommandExecutionResult.CreateSuccess();
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        private async Task<CloudLicense> ActivateAsync(MqttConnectionType type = MqttConnectionType.TlsAlpn)
+        {
+            string code = Guid.NewGuid().ToString();
+            _server.AddInviteCode(CompanyId, code);
+            var response = await new InviteActivator(code, type).ExecuteAsync(_http);
+            return new CloudLicense(_repo, Assert.IsType<ActivationSuccess>(response));
+        }
+
+        private CloudClient Client(CloudLicense license) => license.CreateClient(_mqtt, _mqtt, _http);
+
+        [Fact]
+        public async Task Activation_StoresTheLicence_AndReadsItBackWithTheProtectedPassword()
+        {
+            var license = await ActivateAsync();
+            Assert.Equal(CloudLicenseState.Activated, license.LicenseState);
+            Assert.Equal($"{CompanyId}/{license.DeviceId}", license.InstallationSerial);
+            Assert.Equal(Environment.MachineName, license.DeviceName);
+            Assert.Equal("TlsAlpn", _server.Registration(CompanyId, license.DeviceId!)!.MqttConnectionType);
+
+            string stored = File.ReadAllText(Path.Combine(_folder, "CloudLicense.json"));
+            Assert.DoesNotContain(_protector.Protected.Single(), stored);
+            var reloaded = new CloudLicense(_repo);
+            Assert.Equal((CloudLicenseState.Activated, license.DeviceId, MqttConnectionType.TlsAlpn), (reloaded.LicenseState, reloaded.DeviceId, reloaded.MqttConnectionType));
+            Assert.True(_repo.Read()!.ClientCertificate!.HasPrivateKey);
+        }
+
+        [Fact]
+        public async Task Activation_WithAnUnknownInviteCode_IsAFailure()
+        {
+            var failure = Assert.IsType<ActivationFailure>(await new InviteActivator("no-such-code").ExecuteAsync(_http));
+            Assert.Equal(HttpStatusCode.NotFound, failure.StatusCode);
+            Assert.Equal("No device registration matches the request.", failure.Message);
+            Assert.Equal(CloudLicenseState.Expired, new CloudLicense(new CloudLicenseRepository(Path.Combine(_folder, "none"), _protector, new PfxRepository())).LicenseState);
+        }
+
+        [Theory]
+        [InlineData("{}", MqttConnectionType.TlsAlpn, "certificate not supplied")]
+        [InlineData("{\"certificate\":{\"certificatePem\":\"c\",\"privateKey\":\"k\"}}", MqttConnectionType.TlsAlpn, "thing not supplied")]
+        [InlineData("{\"certificate\":{\"certificatePem\":\"c\",\"privateKey\":\"k\"},\"thing\":{\"thingName\":\"t\",\"attributes\":{}},\"endpointAddress\":\"\"}", MqttConnectionType.TlsAlpn, "endpointAddress not supplied")]
+        [InlineData("{\"certificate\":{\"certificatePem\":\"c\",\"privateKey\":\"k\"},\"thing\":{\"thingName\":\"t\",\"attributes\":{}},\"endpointAddress\":\"e\",\"cloudAttributes\":{}}", MqttConnectionType.WebSocket, "credentialsProviderEndpointAddress not supplied")]
+        public void ActivationSuccess_NamesTheFirstMissingItem(string json, MqttConnectionType type, string message)
+        {
+            var e = Assert.Throws<ArgumentException>(() => ActivationSuccess.Parse(JsonSerializer.Deserialize<JsonElement>(json), type));
+            Assert.StartsWith(message, e.Message);
+        }
+
+        [Fact]
+        public async Task Migration_MovesTheLicenceToWebSocket_AndStoresIt()
+        {
+            var license = await ActivateAsync();
+            await new CloudLicenseMigrator(license, _http).Execute();
+            Assert.Equal(MqttConnectionType.WebSocket, new CloudLicense(_repo).MqttConnectionType);
+            Assert.Equal("WebSocket", _server.Registration(CompanyId, license.DeviceId!)!.MqttConnectionType);
+        }
+
+        [Fact]
+        public async Task Manager_Connects_TakesTheToken_AndReportsCommands()
+        {
+            using var manager = new CloudLicenseManager(await ActivateAsync(), "6.6.0", _mqtt, _mqtt, _http);
+            string? token = null;
+            manager.TokenReceived += (s, e) => token = e.Value.Token;
+            await manager.Initialize();
+
+            Assert.Equal(CloudLicenseManagerState.ValidAndConnected, manager.State);
+            Assert.Equal(6, _mqtt.Subscriptions.Count);
+            Assert.Contains("\"Request\":\"token\"", _mqtt.PublishedTo("/request").Single());
+            Assert.Contains("\"playerVersion\":\"6.6.0\"", _mqtt.PublishedTo("/attributes").Single());
+
+            string deviceTopic = $"companies/{CompanyId}/devices/{manager.DeviceId}";
+            _mqtt.Receive(deviceTopic, "{\"token\":\"tok-1\"}");
+            WaitFor(() => token == "tok-1");
+            _mqtt.Receive(deviceTopic, "{\"command\":\"playerCommand\",\"commandName\":\"Reboot\",\"requestId\":\"r1\",\"eventId\":\"e1\"}");
+            WaitFor(() => _mqtt.PublishedTo("/command").Length == 2);
+            Assert.Contains("\"status\":\"CONFIRMED\"", _mqtt.PublishedTo("/command")[0]);
+            Assert.Contains("\"status\":\"SUCCESS\"", _mqtt.PublishedTo("/command")[1]);
+        }
+
+        [Fact]
+        public async Task DeletedDevice_ReportsItsStatus_AndADeletedMessageDeactivatesTheLicence()
+        {
+            using var manager = new CloudLicenseManager(await ActivateAsync(), "6.5.0", _mqtt, _mqtt, _http);
+            await manager.Initialize();
+            Assert.Equal(DeviceStatus.Activated, await manager.GetStatusAsync());
+            _server.SetDeviceStatus(CompanyId, manager.DeviceId, "suspended");
+            await Assert.ThrowsAsync<Exception>(() => manager.GetStatusAsync());
+            _server.SetDeviceStatus(CompanyId, manager.DeviceId, "deleted");
+            Assert.Equal(DeviceStatus.Deleted, await manager.GetStatusAsync());
+
+            bool deactivated = false;
+            manager.LicenseDeactivated += (s, e) => deactivated = true;
+            _mqtt.Receive($"companies/{CompanyId}/devices/{manager.DeviceId}", "{\"status\":\"DELETED\"}");
+            WaitFor(() => deactivated);
+            Assert.Equal(CloudLicenseManagerState.Expired, manager.State);
+            Assert.Null(_repo.Read());
+            Assert.False(_mqtt.IsConnected);
+        }
+
+        private static byte[] Zip(string entryName)
+        {
+            using var buffer = new MemoryStream();
+            using (var zip = new ZipArchive(buffer, ZipArchiveMode.Create, true))
+            using (var writer = new StreamWriter(zip.CreateEntry(entryName).Open()))
+                writer.Write("setup");
+            return buffer.ToArray();
+        }
+
+        [Theory]
+        [InlineData("setup.exe", true)]
+        [InlineData("../outside.exe", false)]
+        public async Task SoftwareUpdate_FromTheShadow_IsDownloadedWithTheTokenAndUnzipped(string entryName, bool installs)
+        {
+            using var client = Client(await ActivateAsync());
+            await client.ConnectMqtt();
+            _server.SetSoftwareUpdate(CompanyId, client.DeviceId, Zip(entryName));
+            string[]? files = null;
+            client.SoftwareUpdateReceived += (s, e) => { files = e.Directory.GetFiles().Select(f => f.Name).ToArray(); e.Cancel = true; };
+            client.ShadowUpdateDelta += (s, e) => e.NewState = new Dictionary<string, object>();
+
+            _mqtt.Receive($"$aws/things/{client.DeviceId}/shadow/update/delta", "{\"version\":3,\"state\":{\"softwareUpdate\":{\"eventId\":\"ev-1\"}}}");
+            WaitFor(() => _mqtt.PublishedTo("/shadow/update").Length == 1);
+            Assert.Contains("\"softwareUpdate\":{\"eventId\":\"ev-1\"}", _mqtt.PublishedTo("/shadow/update")[0]);
+            _mqtt.Receive($"companies/{CompanyId}", "{\"token\":\"" + _server.IssueDeviceToken(CompanyId, client.DeviceId) + "\"}");
+
+            WaitFor(() => _mqtt.PublishedTo("/command").Any(s => s.Contains("FAILED")));
+            Assert.Equal(installs ? new[] { "setup.exe" } : null, files);
+        }
+
+        [Fact]
+        public async Task Uploads_PostLogsAsAZip_AndScreenshotsFallBackToTheAlternativeUrl()
+        {
+            using var client = Client(await ActivateAsync());
+            Directory.CreateDirectory(_folder);
+            string log = Path.Combine(_folder, "Service.log");
+            File.WriteAllText(log, "log line");
+            var (url, fields) = _server.CreateUploadForm("logs/1.zip");
+            var body = JsonSerializer.Serialize(new { command = "logs", uploadUrl = url, uploadBody = fields, destination = "PlayerLogs_1.zip" });
+            await client.UploadLogs(LogMessage.FromJson(JsonSerializer.Deserialize<JsonElement>(body)), new[] { log });
+            var (zip, name) = _server.UploadedFile("logs/1.zip")!.Value;
+            Assert.Equal("PlayerLogs_1.zip", name);
+            Assert.Equal("Service.log", new ZipArchive(new MemoryStream(zip)).Entries.Single().FullName);
+
+            var (altUrl, altFields) = _server.CreateUploadForm("shots/1.png");
+            string V1(IDictionary<string, string> f) => JsonSerializer.Serialize(new Dictionary<string, string> { ["key"] = f["key"], ["policy"] = "p", ["signature"] = f["signature"], ["x-amz-security-token"] = "t", ["AWSAccessKeyId"] = "a" });
+            string shot = $"{{\"command\":\"screenshot\",\"uploadUrl\":\"{url}\",\"uploadBody\":{V1(fields)},\"alternativeUrl\":\"{altUrl}\",\"alternativeBody\":{V1(altFields)},\"width\":\"64\"}}";
+            var message = ScreenshotMessage.FromJson(JsonSerializer.Deserialize<JsonElement>(shot));
+            Assert.Equal(64, message.Width);
+            _server.CreateUploadForm("logs/1.zip"); // the first form's signature is no longer valid
+            await client.UploadScreenshot(message, new MemoryStream(new byte[] { 1, 2, 3 }), "screen.png");
+            Assert.Equal(new byte[] { 1, 2, 3 }, _server.UploadedFile("shots/1.png")!.Value.File);
+        }
+
+        [Fact]
+        public void RetryStrategy_BacksOffOnFailures_AndChecksTheStatusEveryTenth()
+        {
+            var strategy = new CloudClientConnectionRetryStrategy();
+            var attempts = Enumerable.Range(0, 11).Select(i => strategy.BeginAttempt()).Select(a => { strategy.EndAttempt(a, false); return a; }).ToList();
+            Assert.Equal(new[] { 0, 1, 5, 10, 60, 300, 300 }, attempts.Take(7).Select(a => (int)a.Delay.TotalSeconds));
+            Assert.Equal(new[] { 10 }, attempts.Select((a, i) => (a, i)).Where(x => x.a.ShouldCheckDeviceStatus).Select(x => x.i));
+        }
+    }
+}
