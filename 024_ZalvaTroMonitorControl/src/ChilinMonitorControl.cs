@@ -541,11 +541,11 @@ namespace ZalvaTro.MonitorControl
         {
             Dictionary<MonitorVideoInput, byte> temp = new Dictionary<MonitorVideoInput, byte>()
             {
-                { MonitorVideoInput.COMP1,    0x05 },
-                { MonitorVideoInput.RGB1,     0x03 },
-                { MonitorVideoInput.SVIDEO1,  0x00 },
-                { MonitorVideoInput.HDMI1,    0x09 },
-                { MonitorVideoInput.RGB_PC1,  0x02 },
+                { MonitorVideoInput.Component01,    0x05 },
+                { MonitorVideoInput.VGA01,     0x03 },
+                { MonitorVideoInput.SVideo01,  0x00 },
+                { MonitorVideoInput.HDMI01,    0x09 },
+                { MonitorVideoInput.VGA02,  0x02 },
             };
 
             return temp;

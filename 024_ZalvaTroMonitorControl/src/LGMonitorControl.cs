@@ -464,28 +464,28 @@ namespace ZalvaTro.MonitorControl
         }
 
         /// <summary>
-        /// RGB1 and RGB_PC1 share code 0x20, so a reported 0x20 maps to whichever of them the
+        /// VGA01 and VGA03 share code 0x20, so a reported 0x20 maps to whichever of them the
         /// dictionary enumerates first.
         /// </summary>
         private Dictionary<MonitorVideoInput, byte> loadInputs()
         {
             Dictionary<MonitorVideoInput, byte> temp = new Dictionary<MonitorVideoInput, byte>()
             {
-                { MonitorVideoInput.COMP1,    0x40 },
-                { MonitorVideoInput.COMP2,    0x41 },
-                { MonitorVideoInput.COMP3,    0x42 },
-                { MonitorVideoInput.RGB1,     0x20 },
-                { MonitorVideoInput.RGB2,     0x21 },
-                { MonitorVideoInput.RGB_PC1,  0x20 },
-                { MonitorVideoInput.SVIDEO1,  0x60 },
-                { MonitorVideoInput.HDMI1,    0x90 },
-                { MonitorVideoInput.HDMI2,    0x91 },
-                { MonitorVideoInput.HDMI3,    0x92 },
-                { MonitorVideoInput.HDMI4,    0x93 },
-                { MonitorVideoInput.DVI1,     0x10 },
-                { MonitorVideoInput.DVI2,     0x11 },
-                { MonitorVideoInput.DP,       0x00 },
-                { MonitorVideoInput.OPS,      0x01 },
+                { MonitorVideoInput.Component01,    0x40 },
+                { MonitorVideoInput.Component02,    0x41 },
+                { MonitorVideoInput.Component03,    0x42 },
+                { MonitorVideoInput.VGA01,     0x20 },
+                { MonitorVideoInput.VGA02,     0x21 },
+                { MonitorVideoInput.VGA03,  0x20 },
+                { MonitorVideoInput.SVideo01,  0x60 },
+                { MonitorVideoInput.HDMI01,    0x90 },
+                { MonitorVideoInput.HDMI02,    0x91 },
+                { MonitorVideoInput.HDMI03,    0x92 },
+                { MonitorVideoInput.HDMI04,    0x93 },
+                { MonitorVideoInput.DVI01,     0x10 },
+                { MonitorVideoInput.DVI02,     0x11 },
+                { MonitorVideoInput.DisplayPort01,       0x00 },
+                { MonitorVideoInput.HDMI05,      0x01 },
             };
 
             return temp;

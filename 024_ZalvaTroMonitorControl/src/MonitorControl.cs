@@ -574,37 +574,37 @@ namespace ZalvaTro.MonitorControl
             {
                 switch (a_type)
                 {
-                    case MachineDisplayType.MachineDisplayLG:
+                    case MachineDisplayType.Lg:
                         monitorControlInterface = new LGMonitorControl(a_portName, a_id, a_logDir, a_callback);
                         break;
-                    case MachineDisplayType.MachineDisplayNec:
+                    case MachineDisplayType.Nec:
                         monitorControlInterface = new NECMonitorControl(a_portName, a_id, a_logDir, a_callback);
                         break;
-                    case MachineDisplayType.MachineDisplayOlevia:
+                    case MachineDisplayType.Olevia:
                         monitorControlInterface = new OleviaMonitorControl(a_portName, a_id, a_logDir, a_callback);
                         break;
-                    case MachineDisplayType.MachineDisplaySamsung400PS:
+                    case MachineDisplayType.Samsung:
                         monitorControlInterface = new Samsung400PSMonitorControl(a_portName, a_id, a_logDir, a_callback);
                         break;
-                    case MachineDisplayType.MachineDisplaySharpAquosLCDXX65U:
+                    case MachineDisplayType.SharpAquos:
                         monitorControlInterface = new SharpAquosLCDXX65UMonitorControl(a_portName, a_id, a_logDir, a_callback);
                         break;
-                    case MachineDisplayType.MachineDisplaySony:
+                    case MachineDisplayType.Sony:
                         monitorControlInterface = new SonyMonitorControl(a_portName, a_id, a_logDir, a_callback);
                         break;
-                    case MachineDisplayType.MachineDisplayPanelWorx:
+                    case MachineDisplayType.PanelWorx:
                         monitorControlInterface = new PanelWorxMonitorControl(a_portName, a_id, a_logDir, a_callback);
                         break;
-                    case MachineDisplayType.MachineDisplaySharpPGHN:
+                    case MachineDisplayType.SharpPNE:
                         monitorControlInterface = new SharpPNEMonitorControl(a_portName, a_id, a_logDir, a_callback);
                         break;
-                    case MachineDisplayType.MachineDisplaySharpPNEVideoWall:
+                    case MachineDisplayType.SharpPNEVideowall:
                         monitorControlInterface = new SharpPNEVideoWallMonitorControl(a_portName, a_id, a_logDir, a_callback);
                         break;
-                    case MachineDisplayType.MachineDisplaySunBriteTV:
+                    case MachineDisplayType.SunBrite:
                         monitorControlInterface = new SunBriteMonitorControl(a_portName, a_id, a_logDir, a_callback);
                         break;
-                    case MachineDisplayType.MachineDisplayChilin:
+                    case MachineDisplayType.Chilin:
                         monitorControlInterface = new ChilinMonitorControl(a_portName, a_id, a_logDir, a_callback);
                         break;
                 }

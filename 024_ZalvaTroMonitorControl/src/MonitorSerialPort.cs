@@ -1,4 +1,4 @@
-using Logging;
+using static Logging;
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -9,7 +9,7 @@ namespace ZalvaTro.MonitorControl
     /// SerialPort that copies every byte read or written to a binary data log. The data log exists
     /// only once OpenAndInitLog has opened the port.
     /// </summary>
-    public class MonitorSerialPort : System.IO.Ports.SerialPort
+    public partial class MonitorSerialPort : System.IO.Ports.SerialPort
     {
         /// <summary>
         /// port name
@@ -88,7 +88,7 @@ namespace ZalvaTro.MonitorControl
                 try
                 {
                     // Read the bytes from the port
-                    int count = base.Read(a_data, a_offset + bytesRead, a_len - bytesRead);
+                    int count = readPort(a_data, a_offset + bytesRead, a_len - bytesRead);
 
                     bytesRead += count;
                 }
@@ -189,7 +189,7 @@ namespace ZalvaTro.MonitorControl
             {
                 // Any write failure is reported as false, with the exception dropped. Failed
                 // writes are not logged.
-                base.Write(a_data, a_offset, a_len);
+                writePort(a_data, a_offset, a_len);
             }
             catch
             {
@@ -282,7 +282,7 @@ namespace ZalvaTro.MonitorControl
             {
                 try
                 {
-                    Open();
+                    openPort();
                     opened = true;
                 }
                 catch (UnauthorizedAccessException e)

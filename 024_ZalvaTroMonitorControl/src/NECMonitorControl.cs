@@ -1253,29 +1253,29 @@ namespace ZalvaTro.MonitorControl
           // also reads back as the same enum value.
           switch (a_input)
           {
-              case MonitorVideoInput.VGA:
+              case MonitorVideoInput.VGA01:
                   return 2;
 
-              case MonitorVideoInput.RGB:
+              case MonitorVideoInput.VGA02:
                   return 5;
 
-              case MonitorVideoInput.dvi:
+              case MonitorVideoInput.DVI01:
                   return 1;
                   
               
-              case MonitorVideoInput.HDMI:
+              case MonitorVideoInput.HDMI01:
                   return 3;
 
-              case MonitorVideoInput.DisplayPort:
+              case MonitorVideoInput.DisplayPort01:
                   return 12;  
 
-              case MonitorVideoInput.sdi:
+              case MonitorVideoInput.Component01:
                   return 7;
 
-              case MonitorVideoInput.hdbaseT1:
+              case MonitorVideoInput.HDMI02:
                   return 9;
 
-              case MonitorVideoInput.hdbaseT2:
+              case MonitorVideoInput.HDMI03:
                   return 10;
 
               // 0 is the sentinel for an unsupported input. Callers test for it before sending.
@@ -1311,34 +1311,34 @@ namespace ZalvaTro.MonitorControl
           switch (a_val)
           {
               case 1:
-                  return MonitorVideoInput.dvi ;
+                  return MonitorVideoInput.DVI01 ;
 
               case 2:
-                  return MonitorVideoInput.VGA ;
+                  return MonitorVideoInput.VGA01 ;
 
               case 3:
-                  return MonitorVideoInput.HDMI ;
+                  return MonitorVideoInput.HDMI01 ;
 
               case 5:
-                  return MonitorVideoInput.RGB;
+                  return MonitorVideoInput.VGA02;
                 
 
               case 7:
-                  return MonitorVideoInput.sdi;
+                  return MonitorVideoInput.Component01;
 
               case 9:
-                  return MonitorVideoInput.hdbaseT1;
+                  return MonitorVideoInput.HDMI02;
 
               case 10:
-                  return MonitorVideoInput.hdbaseT2;
+                  return MonitorVideoInput.HDMI03;
 
 
               case 12:
-                  return MonitorVideoInput.DisplayPort;
+                  return MonitorVideoInput.DisplayPort01;
 
-              // Any monitor code that is not in this table reads back as NA.
+              // Any monitor code that is not in this table reads back as Unknown.
               default:
-                  return MonitorVideoInput.NA;
+                  return MonitorVideoInput.Unknown;
           }
       }
 

@@ -496,12 +496,12 @@ namespace ZalvaTro.MonitorControl
       // once.
       Dictionary<MonitorVideoInput, byte> ret = new Dictionary<MonitorVideoInput, byte>()
       {
-        { MonitorVideoInput.PC_SVGA,  8 },
-        { MonitorVideoInput.Component,11 },
-        { MonitorVideoInput.Composite,2 },
-        { MonitorVideoInput.VGA,      10 },
-        { MonitorVideoInput.HDMI1,    12 },
-        { MonitorVideoInput.Video,    5 }
+        { MonitorVideoInput.VGA01,  8 },
+        { MonitorVideoInput.Component01,11 },
+        { MonitorVideoInput.Composite01,2 },
+        { MonitorVideoInput.VGA02,      10 },
+        { MonitorVideoInput.HDMI01,    12 },
+        { MonitorVideoInput.SVideo01,    5 }
       };
 
       return ret;

@@ -151,13 +151,13 @@ namespace ZalvaTro.MonitorControl
     {
       Dictionary<MonitorVideoInput, byte> ret = new Dictionary<MonitorVideoInput, byte>()
       {
-        {MonitorVideoInput.PC_SVGA, (byte)PanelWorxVideoInput.Component },
-        {MonitorVideoInput.Composite, (byte)PanelWorxVideoInput.Composite01 },
-        {MonitorVideoInput.Composite2, (byte)PanelWorxVideoInput.Composite02 },
-        {MonitorVideoInput.VGA, (byte)PanelWorxVideoInput.VGA },
-        {MonitorVideoInput.HDMI1, (byte)PanelWorxVideoInput.HDMI },
-        {MonitorVideoInput.Video, (byte)PanelWorxVideoInput.SVideo },
-        {MonitorVideoInput.DVI,   (byte)PanelWorxVideoInput.DVI }
+        {MonitorVideoInput.VGA01, (byte)PanelWorxVideoInput.Component },
+        {MonitorVideoInput.Composite01, (byte)PanelWorxVideoInput.Composite01 },
+        {MonitorVideoInput.Composite02, (byte)PanelWorxVideoInput.Composite02 },
+        {MonitorVideoInput.VGA02, (byte)PanelWorxVideoInput.VGA },
+        {MonitorVideoInput.HDMI01, (byte)PanelWorxVideoInput.HDMI },
+        {MonitorVideoInput.SVideo01, (byte)PanelWorxVideoInput.SVideo },
+        {MonitorVideoInput.DVI01,   (byte)PanelWorxVideoInput.DVI }
       };
 
       return ret;

@@ -58,13 +58,13 @@ namespace ZalvaTro.MonitorControl
 		{
 			Dictionary<MonitorVideoInput,byte> inputs = new Dictionary<MonitorVideoInput,byte>()
 			{
-				{ MonitorVideoInput.VIDEO_DVI, (byte)parms.PXSRCCOMPONENT },
-				{ MonitorVideoInput.VIDEO_COMPOSITE, (byte)parms.PXSRCCOMPOSITE },
-				{ MonitorVideoInput.VIDEO_SVIDEO, (byte)parms.PXSRCAV },
-				{ MonitorVideoInput.VIDEO_LAPTOP, (byte)parms.PXSRCSVIDEO  },
-				{ MonitorVideoInput.VIDEO_DVIHD, (byte)parms.PXSRCVGA },
-				{ MonitorVideoInput.VIDEO_CATV, (byte)parms.PXSRCDVI },
-				{ MonitorVideoInput.VIDEO_VGA, (byte)parms.PXSRCDVIHD }
+				{ MonitorVideoInput.DVI01, (byte)parms.PXSRCCOMPONENT },
+				{ MonitorVideoInput.Composite01, (byte)parms.PXSRCCOMPOSITE },
+				{ MonitorVideoInput.SVideo01, (byte)parms.PXSRCAV },
+				{ MonitorVideoInput.VGA03, (byte)parms.PXSRCSVIDEO  },
+				{ MonitorVideoInput.DVI03, (byte)parms.PXSRCVGA },
+				{ MonitorVideoInput.TunerA1, (byte)parms.PXSRCDVI },
+				{ MonitorVideoInput.VGA01, (byte)parms.PXSRCDVIHD }
 			};
 			return inputs;
 		}

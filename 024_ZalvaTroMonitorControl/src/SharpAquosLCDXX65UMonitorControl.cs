@@ -387,17 +387,17 @@ namespace ZalvaTro.MonitorControl
 		{
 			Dictionary<MonitorVideoInput, byte[]> inputs = new Dictionary<MonitorVideoInput, byte[]>();
 
-			inputs.Add( MonitorVideoInput.VIDEO_DVI, new byte[] { (byte)1, (byte)2 } );	// DVI Main.
-			inputs.Add( MonitorVideoInput.VIDEO_DVI2, new byte[] { (byte)2, (byte)2 } ); // DVI Sub.
-			inputs.Add( MonitorVideoInput.VIDEO_COMPOSITE, new byte[] { (byte)1, (byte)1 } ); // Composite Main.
-			inputs.Add( MonitorVideoInput.VIDEO_LAPTOP, new byte[] { (byte)2, (byte)3 } ); // Laptop Sub.
-			inputs.Add( MonitorVideoInput.VIDEO_SVIDEO, new byte[] { (byte)3 } );	  // S-Video.
-			inputs.Add( MonitorVideoInput.VIDEO_DVIHD, new byte[] { (byte)4 } );	  // DVI HD
-			inputs.Add( MonitorVideoInput.VIDEO_VGA, new byte[] { (byte)6 } );		  // VGA
-			inputs.Add( MonitorVideoInput.VIDEO_VGASUB, new byte[] { (byte)5 } );	  // VGA Sub
-			inputs.Add( MonitorVideoInput.VIDEO_COMPONENT, new byte[] { (byte)7 } );  // Component
-			inputs.Add( MonitorVideoInput.VIDEO_DVISUB, new byte[] { (byte)8 } );	  // DVI SUB
-			inputs.Add( MonitorVideoInput.VIDEO_HDMI, new byte[] { (byte)9 } );		  // HDMI
+			inputs.Add( MonitorVideoInput.DVI01, new byte[] { (byte)1, (byte)2 } );	// DVI Main.
+			inputs.Add( MonitorVideoInput.DVI02, new byte[] { (byte)2, (byte)2 } ); // DVI Sub.
+			inputs.Add( MonitorVideoInput.Composite01, new byte[] { (byte)1, (byte)1 } ); // Composite Main.
+			inputs.Add( MonitorVideoInput.VGA03, new byte[] { (byte)2, (byte)3 } ); // Laptop Sub.
+			inputs.Add( MonitorVideoInput.SVideo01, new byte[] { (byte)3 } );	  // S-Video.
+			inputs.Add( MonitorVideoInput.DVI03, new byte[] { (byte)4 } );	  // DVI HD
+			inputs.Add( MonitorVideoInput.VGA01, new byte[] { (byte)6 } );		  // VGA
+			inputs.Add( MonitorVideoInput.VGA02, new byte[] { (byte)5 } );	  // VGA Sub
+			inputs.Add( MonitorVideoInput.Component01, new byte[] { (byte)7 } );  // Component
+			inputs.Add( MonitorVideoInput.DVI04, new byte[] { (byte)8 } );	  // DVI SUB
+			inputs.Add( MonitorVideoInput.HDMI01, new byte[] { (byte)9 } );		  // HDMI
 
 			return inputs;
 		}

@@ -589,15 +589,15 @@ namespace ZalvaTro.MonitorControl
         {
             return new Dictionary<MonitorVideoInput, Tuple<string, byte, byte>>()
             {
-                { MonitorVideoInput.HDMI1,      new Tuple<string, byte, byte>("BNSL", 1, 3) },
-                { MonitorVideoInput.HDMI2,      new Tuple<string, byte, byte>("BNSL", 0, 6) },
-                { MonitorVideoInput.VGA1,       new Tuple<string, byte, byte>(String.Empty, 0, 4) },
-                { MonitorVideoInput.VGA2,       new Tuple<string, byte, byte>(String.Empty, 0, 8) },
-                { MonitorVideoInput.Component,  new Tuple<string, byte, byte>(String.Empty, 0, 2) },
-                { MonitorVideoInput.Video1,     new Tuple<string, byte, byte>("DVSL", 0, 1) },
-                { MonitorVideoInput.Video2,     new Tuple<string, byte, byte>("DVSL", 1, 7) },
-                { MonitorVideoInput.DVI1,       new Tuple<string, byte, byte>("HDSL", 0, 10) },
-                { MonitorVideoInput.DVI2,       new Tuple<string, byte, byte>("HDSL", 1, 9) },
+                { MonitorVideoInput.HDMI01,      new Tuple<string, byte, byte>("BNSL", 1, 3) },
+                { MonitorVideoInput.HDMI02,      new Tuple<string, byte, byte>("BNSL", 0, 6) },
+                { MonitorVideoInput.VGA01,       new Tuple<string, byte, byte>(String.Empty, 0, 4) },
+                { MonitorVideoInput.VGA02,       new Tuple<string, byte, byte>(String.Empty, 0, 8) },
+                { MonitorVideoInput.Component01,  new Tuple<string, byte, byte>(String.Empty, 0, 2) },
+                { MonitorVideoInput.Composite01,     new Tuple<string, byte, byte>("DVSL", 0, 1) },
+                { MonitorVideoInput.Composite02,     new Tuple<string, byte, byte>("DVSL", 1, 7) },
+                { MonitorVideoInput.DVI01,       new Tuple<string, byte, byte>("HDSL", 0, 10) },
+                { MonitorVideoInput.DVI02,       new Tuple<string, byte, byte>("HDSL", 1, 9) },
             };
         }
     }
