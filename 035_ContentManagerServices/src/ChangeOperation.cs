@@ -7,6 +7,7 @@ namespace ContentManager.Services
     {
         Add = 0,
         Delete = 1,
-        Update = 2
+        Update = 2,
+        IntentionallyIgnored = 3
     }
 }

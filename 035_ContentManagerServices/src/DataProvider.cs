@@ -824,10 +824,10 @@ namespace ContentManager.Services
 					foreach (var conflict in args.Conflicts)
 					{
 						BaseLevel affectedObject = (BaseLevel)conflict.AffectedObject;
-						// NewCopiedItem adds a renamed copy beside the existing item; only
+						// Copy adds a renamed copy beside the existing item; only
 						// templates and non-category content can be copied, other types are left
 						// out.
-						if (conflict.Resolution == ResolutionType.NewCopiedItem)
+						if (conflict.Resolution == ResolutionType.Copy)
 						{
 							var ft = affectedObject as FormatTemplate;
 							if (ft != null)
@@ -843,7 +843,7 @@ namespace ContentManager.Services
 								}
 							}
 						}
-						else if (conflict.Resolution == ResolutionType.OverwriteItem)
+						else if (conflict.Resolution == ResolutionType.Replace)
 						{
 							// Marking the item new makes the target treat the incoming object as a
 							// write of its own rather than as an edit of something it already
@@ -1228,7 +1228,7 @@ namespace ContentManager.Services
 			var conflicts = new List<Conflict>();
 			var conflictAcls = new Dictionary<Guid, AccessControlList>();
 
-			var copyResolutions = new[] { ResolutionType.SkipItem, ResolutionType.OverwriteItem };
+			var copyResolutions = new[] { ResolutionType.Ignore, ResolutionType.Replace };
 			var allResolutions = (ResolutionType[])Enum.GetValues(typeof(ResolutionType));
 			var erroredItems = new List<ILevel>();
 			var workflowHelper = new SaveToWorkflowHelper();
@@ -1286,13 +1286,13 @@ namespace ContentManager.Services
 					foreach (var user in FindUsers())
 					{
 						if (!helper.AddUser((User)user.Clone()))
-							conflicts.Add(new Conflict(user, user.Name, ConflictType.AlreadyExists, ResolutionType.SkipItem, copyResolutions));
+							conflicts.Add(new Conflict(user, user.Name, ConflictType.ItemExists, ResolutionType.Ignore, copyResolutions));
 					}
 
 					foreach (var group in FindGroups())
 					{
 						if (!helper.AddGroup((Group)group.Clone()))
-							conflicts.Add(new Conflict(group, group.Name, ConflictType.AlreadyExists, ResolutionType.SkipItem, copyResolutions));
+							conflicts.Add(new Conflict(group, group.Name, ConflictType.ItemExists, ResolutionType.Ignore, copyResolutions));
 					}
 
 					foreach (var acl in FindAccessControlLists())
@@ -1310,7 +1310,7 @@ namespace ContentManager.Services
 							newAcl = (AccessControlList)acl.Clone();
 						}
 						// Rejected ACLs are held by level id and applied only for items later
-						// resolved as OverwriteItem; a second ACL for the same level is logged and
+						// resolved as Replace; a second ACL for the same level is logged and
 						// dropped.
 						if (!helper.AddAcl(newAcl))
 						{
@@ -1450,8 +1450,8 @@ namespace ContentManager.Services
 
 			if (copyError || newHelper.AddAppCategory((SignAppCategory)sac.Clone()) == null)
 			{
-				var copyResolutions = new[] { ResolutionType.SkipItem };
-				conflicts.Add(new Conflict(sac, sac.Name, ConflictType.AlreadyExists, ResolutionType.SkipItem, copyResolutions));
+				var copyResolutions = new[] { ResolutionType.Ignore };
+				conflicts.Add(new Conflict(sac, sac.Name, ConflictType.ItemExists, ResolutionType.Ignore, copyResolutions));
 
 				foreach (var app in descendantApps.Item2)
 				{
@@ -1470,8 +1470,8 @@ namespace ContentManager.Services
 
 			if (copyError || newHelper.AddTemplateCategory((FormatTemplateCategory)ftc.Clone()) == null)
 			{
-				var copyResolutions = new[] { ResolutionType.SkipItem };
-				conflicts.Add(new Conflict(ftc, ftc.Name, ConflictType.AlreadyExists, ResolutionType.SkipItem, copyResolutions));
+				var copyResolutions = new[] { ResolutionType.Ignore };
+				conflicts.Add(new Conflict(ftc, ftc.Name, ConflictType.ItemExists, ResolutionType.Ignore, copyResolutions));
 
 				foreach (var template in descendantTemplates.Item2)
 				{

@@ -13,8 +13,7 @@ using ContentManager.Services.WorkflowManagement;
 using ZALVATRO.CmCpWebShared;
 using ZALVATRO.UtilWebApiClient;
 using ZalvaTro.Base;
-using Logging;
-using Util;
+using static Logging;
 
 namespace ContentManager.Services
 {
@@ -61,7 +60,7 @@ namespace ContentManager.Services
         public string GetClient()
         {
             string client = null;
-            if (ConnectionInfo.StorageType == StorageType.Remote)
+            if (ConnectionInfo.StorageType == StorageType.Hosted)
             {
                 client = Uri.EscapeDataString(ConnectionInfo.RemoteConnectionName);
             }
@@ -231,9 +230,9 @@ namespace ContentManager.Services
                 // serialization types unless the working data holds apps.
                 if (!(dal is XmlDataAccess) || workingData.Apps.Any())
                 {
-                    // Once set, IncludeApp is never cleared here. A company that had apps once
+                    // Once set, FullController is never cleared here. A company that had apps once
                     // keeps the flag on later XML saves.
-                    c.SerializationFlags = ContentManager.DataModel.SerializationFlags.IncludeApp;
+                    c.SerializationFlags = ContentManager.DataModel.SerializationFlags.FullController;
                 }
             }
 
@@ -281,12 +280,12 @@ namespace ContentManager.Services
                 {
                     DatabaseInfo dbInfo = CheckDatabaseSchema(ci);
                     // Reformatting is refused for an unknown schema or anything older than
-                    // Version100. Those cases are only logged, and false is returned.
+                    // Latest. Those cases are only logged, and false is returned.
                     if (dbInfo.ConnectionSchema == Schema.Unknown)
                     {
                         Logger.Error("Unable to reformat the storage for databases with an unsupported schema.");
                     }
-                    else if (dbInfo.ConnectionSchema < Schema.Version100)
+                    else if (dbInfo.ConnectionSchema < Schema.Latest)
                     {
                         Logger.Error("Unable to reformat the storage for legacy databases.");
                     }

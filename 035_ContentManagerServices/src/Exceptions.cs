@@ -8,9 +8,14 @@ namespace ContentManager.Services
 	/// </summary>
 	public class ConnectionUnavailableException : Exception
 	{
+		public ConnectionUnavailableException(ConnectionInfo ci, Exception innerException)
+			: base("Connection unavailable: " + ci, innerException)
+		{
+			ConnInfo = ci;
+		}
+
 		/// <summary>
-		/// Has only a private setter and no constructor sets it, so it is always null on an
-		/// instance built from this code.
+		/// The connection that could not be reached.
 		/// </summary>
 		public ConnectionInfo ConnInfo { get; private set; }
 	}

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
-using Logging;
+using static Logging;
 
 namespace ContentManager.Services
 {
@@ -32,11 +32,11 @@ namespace ContentManager.Services
             ResolutionType[] supportedResolutions =
                 IsWorkflowEnabled(sourceHelper) || IsWorkflowEnabled(targetHelper) ||
                 IsZalvatroCloudDatabase(sourceHelper) || IsZalvatroCloudDatabase(targetHelper)
-                    ? new [] { ResolutionType.KeepBoth }
-                    : new [] { ResolutionType.KeepBoth, ResolutionType.Replace };
+                    ? new [] { ResolutionType.Copy }
+                    : new [] { ResolutionType.Copy, ResolutionType.Replace };
             // A conflict is always returned for settings, even when nothing differs, so the caller
-            // always gets a choice with KeepBoth as the default.
-            Conflict conflict = new Conflict(sourceSettings, sourceSettings.Name, ConflictType.ASourceItemsStateIsDifferent, ResolutionType.KeepBoth, supportedResolutions);
+            // always gets a choice with Copy (keep both) as the default.
+            Conflict conflict = new Conflict(sourceSettings, sourceSettings.Name, ConflictType.ItemExists, ResolutionType.Copy, supportedResolutions);
             return conflict;
         }
 
@@ -80,7 +80,7 @@ namespace ContentManager.Services
             {
                 // Only reached when the app exists in the target and the parents match, or the
                 // source has no parent.
-                conflict = new Conflict(sourceApp, sourceApp.Name, ConflictType.ASourceItemsStateIsDifferent, ResolutionType.KeepBoth, allResolutions);
+                conflict = new Conflict(sourceApp, sourceApp.Name, ConflictType.ItemExists, ResolutionType.Copy, allResolutions);
             }
 
             return conflict;
@@ -290,10 +290,10 @@ namespace ContentManager.Services
         /// <returns></returns>
         private static Conflict GenerateConflictWithoutReplaceResolution(ILevel sourceContent, ConflictType conflictType, ResolutionType[] allResolutions)
         {
-            // Keeps the caller's order and any other resolutions; the default stays KeepBoth, so
+            // Keeps the caller's order and any other resolutions; the default stays Copy, so
             // allResolutions should include it.
             ResolutionType[] supportedResolutions = allResolutions.Where(r => r != ResolutionType.Replace).ToArray();
-            Conflict conflict = new Conflict(sourceContent, sourceContent.Name, conflictType, ResolutionType.KeepBoth, supportedResolutions);
+            Conflict conflict = new Conflict(sourceContent, sourceContent.Name, conflictType, ResolutionType.Copy, supportedResolutions);
             return conflict;
         }
 
@@ -363,12 +363,12 @@ namespace ContentManager.Services
             }
             else if (IsWorkflowEnabled(targetHelper) && WorkflowUtils.HasWorkingCopy(targetItem))
             {
-                var resolutions = new [] {ResolutionType.KeepBoth};
-                conflict = new Conflict(sourceContent, sourceContent.Name, ConflictType.ASourceItemsStateIsDifferent, ResolutionType.KeepBoth, resolutions);
+                var resolutions = new [] {ResolutionType.Copy};
+                conflict = new Conflict(sourceContent, sourceContent.Name, ConflictType.ItemExists, ResolutionType.Copy, resolutions);
             }
             else
             {
-                conflict = new Conflict(sourceContent, sourceContent.Name, ConflictType.ASourceItemsStateIsDifferent, ResolutionType.KeepBoth, allResolutions);
+                conflict = new Conflict(sourceContent, sourceContent.Name, ConflictType.ItemExists, ResolutionType.Copy, allResolutions);
             }
 
             return conflict;
@@ -403,7 +403,7 @@ namespace ContentManager.Services
             }
             else
             {
-                conflict = new Conflict(sourceItem, sourceItem.Name, ConflictType.ASourceItemsStateIsDifferent, ResolutionType.KeepBoth, allResolutions);
+                conflict = new Conflict(sourceItem, sourceItem.Name, ConflictType.ItemExists, ResolutionType.Copy, allResolutions);
             }
 
             return conflict;
@@ -424,7 +424,7 @@ namespace ContentManager.Services
             else if (target != null)
             {
                 // There is a matching template in the target DB.
-                conflict = new Conflict(sourceContent, sourceContent.Name, ConflictType.ASourceItemsStateIsDifferent, ResolutionType.KeepBoth, allResolutions);
+                conflict = new Conflict(sourceContent, sourceContent.Name, ConflictType.ItemExists, ResolutionType.Copy, allResolutions);
 
                 string message = string.Format("CanImportContentOrTemplate:  Template {0} has matching children in the target and source databases.", sourceContent);
                 Logger.Info(message);
@@ -488,7 +488,7 @@ namespace ContentManager.Services
             if (isReferencedInSource == false && isReferencedInTarget == false)
             {
                 // The content (or template) is NOT referenced, so there is no apparent conflict.
-                conflict = new Conflict(sourceContent, sourceContent.Name, ConflictType.ASourceItemsStateIsDifferent, ResolutionType.KeepBoth, allResolutions);
+                conflict = new Conflict(sourceContent, sourceContent.Name, ConflictType.ItemExists, ResolutionType.Copy, allResolutions);
             }
             else if (isReferencedInSource == true && isReferencedInTarget == false)
             {
@@ -497,14 +497,14 @@ namespace ContentManager.Services
                 // Allow Replacing, but no other options.
                 var resolutions = new ResolutionType[1];
                 resolutions[0] = ResolutionType.Replace;
-                conflict = new Conflict(sourceContent, sourceContent.Name, ConflictType.ANotFoundInTargetDB, ResolutionType.Replace, resolutions);
+                conflict = new Conflict(sourceContent, sourceContent.Name, ConflictType.ItemExistsSourceRefTargetNoRef, ResolutionType.Replace, resolutions);
             }
             else if (isReferencedInSource == false && isReferencedInTarget == true)
             {
                 // The template is not referenced in the source and IS referenced in the target.
                 // (ie:  used by another company's signs)
                 // Allow all resolutions for the import EXCEPT Replacing.
-                conflict = GenerateConflictWithoutReplaceResolution(sourceContent, ConflictType.AReferencedByValuesTarget, allResolutions);
+                conflict = GenerateConflictWithoutReplaceResolution(sourceContent, ConflictType.ItemExistsSourceNoRefTargetRef, allResolutions);
             }
 
             // A null conflict here only happens when the content is referenced on both sides.

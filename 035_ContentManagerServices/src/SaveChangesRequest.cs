@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 
 namespace ContentManager.Services {
     /// <summary>
@@ -265,8 +265,8 @@ namespace ContentManager.Services {
                 }
                 if (change.Item != null) {
                     change.Item.IsDirty = true;
-                    // Only Create operations are marked new; updates stay dirty but not new.
-                    if (change.Operation == ChangeOperation.Create) {
+                    // Only Add operations are marked new; updates stay dirty but not new.
+                    if (change.Operation == ChangeOperation.Add) {
                         change.Item.IsNew = true;
                     }
                 }

@@ -106,7 +106,7 @@ namespace ContentManager.Services {
                     WorkflowUtils.SetAsRevisedIndependentItem(appConfig);
                     return;
                 }
-                if (appConfig.WorkflowStatus == ApprovalStatus.None && isScheduledItem) {
+                if (appConfig.WorkflowStatus == ApprovalStatus.New && isScheduledItem) {
                     WorkflowUtils.SetAsApprovedIndependentItem(appConfig);
                     return;
                 }

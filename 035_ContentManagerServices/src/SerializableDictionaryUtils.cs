@@ -3,11 +3,11 @@ using ContentManager.Util;
 
 namespace ContentManager.Services {
 
-    public class SerializableDictionaryUtils {
+    public static class SerializableDictionaryUtils {
         /// <summary>
         /// The target is cleared even when the source is null; Add throws on duplicate keys.
         /// </summary>
-        public static void FromSerializableDictionary<TKey, TValue>(SerializableDictionary<TKey, TValue> source, IDictionary<TKey, TValue> target) {
+        public static void FromSerializableDictionary<TKey, TValue>(this SerializableDictionary<TKey, TValue> source, IDictionary<TKey, TValue> target) {
             if (target == null) {
                 throw new System.ArgumentNullException(nameof(target));
             }
@@ -22,7 +22,7 @@ namespace ContentManager.Services {
         /// <summary>
         /// A null input yields an empty dictionary, never null.
         /// </summary>
-        public static SerializableDictionary<TKey, TValue> ToSerializableDictionary<TKey, TValue>(IDictionary<TKey, TValue> dictionary) {
+        public static SerializableDictionary<TKey, TValue> ToSerializableDictionary<TKey, TValue>(this IDictionary<TKey, TValue> dictionary) {
             var result = new SerializableDictionary<TKey, TValue>();
             if (dictionary != null) {
                 foreach (var pair in dictionary) {

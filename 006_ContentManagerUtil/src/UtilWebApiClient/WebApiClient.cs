@@ -21,6 +21,7 @@ public class WebApiClient : WebApiClientBase
     private const string RemoteConnectionStringHeader = "X-RemoteConnectionString";
     private const string SignatureHeader = "X-Signature";
     private const string StampHeader = "X-Stamp";
+    private const string OperationIdHeader = "X-OperationId";
 
     private readonly string _remoteConnectionName;
     private readonly string? _version;
@@ -34,6 +35,12 @@ public class WebApiClient : WebApiClientBase
         _version = version;
         _remoteConnectionKey = remoteConnectionKey;
     }
+
+    /// <summary>
+    /// Sent with every request as the operation id, so the service's progress for this client's
+    /// calls can be polled under it.
+    /// </summary>
+    public Guid UniqueId { get; } = Guid.NewGuid();
 
     public async Task<T> GetObjectAsync<T>(string endpoint, string? queryString = null, CancellationToken cancelToken = default)
     {
@@ -57,6 +64,7 @@ public class WebApiClient : WebApiClientBase
         base.SetRequestHeaders(request);
 
         request.Headers.Add(RemoteConnectionStringHeader, _remoteConnectionName);
+        request.Headers.Add(OperationIdHeader, UniqueId.ToString());
         if (!string.IsNullOrEmpty(_version))
         {
             request.Headers.Add(VersionNumberHeader, _version);

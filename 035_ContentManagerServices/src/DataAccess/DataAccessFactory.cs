@@ -16,11 +16,11 @@ namespace ContentManager.Services.DataAccess
 
             if (connectionInfo != null)
             {
-                if (connectionInfo.StorageType == StorageType.NHibernate)
+                if (connectionInfo.StorageType == StorageType.Database)
                 {
                     retVal = new NHibernateDataAccess();
                 }
-                else if (connectionInfo.StorageType == StorageType.XmlFiles)
+                else if (connectionInfo.StorageType == StorageType.Filesystem)
                 {
                     retVal = new XmlDataAccess();
                 }

@@ -22,12 +22,12 @@ namespace ContentManager.Services.DataAccess
         public override bool Equals(object x, object y)
         {
             // Compares element by element instead of by array reference.
-            return (x as T[]).ListEquals(y as T[]);
+            return EqualsHelpers.ListEquals(x as T[], y as T[]);
         }
 
         public override int GetHashCode(object x)
         {
-            return (x as T[]).GetHashCode<T>();
+            return HashHelper.GetHashCode<T>(x as T[]);
         }
     }
 

@@ -6,7 +6,7 @@ using ContentManager.Services.WebApiDataService;
 using ContentManager.Util;
 using ZALVATRO.CmCpWebShared;
 using ZALVATRO.UtilWebApiClient;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

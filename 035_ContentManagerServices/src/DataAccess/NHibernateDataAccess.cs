@@ -11,11 +11,8 @@ using NHibernate.Criterion;
 using NHibernate.Tool.hbm2ddl;
 using ContentManager.Services;
 using ZALVATRO.CmCpWebShared;
-using ZALVATRO.CmCpWebShared.Behaviors.Interactive;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
-using ContentManager.DataModel.Purity;
-using ContentManager.DataModel.Templates;
 using ContentManager.DataModel.Security;
 using ContentManager.DataModel.Wayfinding;
 
@@ -56,7 +53,7 @@ namespace ContentManager.Services.DataAccess
           string databaseVersion;
           var schema = DetectDatabaseSchema(ci, session, out databaseVersion);
           databaseInfo.ConnectionSchema = schema;
-          if (databaseInfo.ConnectionSchema != Schema.Current)
+          if (databaseInfo.ConnectionSchema != Schema.Latest)
           {
             databaseInfo.UnsupportedSchema = true;
           }
@@ -694,7 +691,7 @@ namespace ContentManager.Services.DataAccess
     {
     }
 
-    public event EventHandler<ContentManager.Services.DataAccess.DataProviderProgressEventArgs> ProgressMade;
+    public event EventHandler<ContentManager.Services.DataProviderProgressEventArgs> ProgressMade;
 
     /// <summary>
     /// Stores or replaces the published deployment for a player, stamped with the storage versions
@@ -803,7 +800,7 @@ namespace ContentManager.Services.DataAccess
     /// </summary>
     private Schema DetectDatabaseSchema(ConnectionInfo ci, ISession session, out string schemaVersion)
     {
-      Schema result = Schema.Current;
+      Schema result = Schema.Latest;
       schemaVersion = string.Empty;
       string errorLocation = "schemametadata";
       string unsupportedSchemaMessage
@@ -814,7 +811,7 @@ namespace ContentManager.Services.DataAccess
         if (metadata == null)
         {
           Logging.Logger.Warn(unsupportedSchemaMessage);
-          result = Schema.IncompatiblePreMetadataSchema;
+          result = Schema.Unsupported;
         }
         else
         {
@@ -823,7 +820,7 @@ namespace ContentManager.Services.DataAccess
           {
             Logging.Logger.Warn("Unsupported schema version " + schemaVersion + " detected for connection " +
                                 ci + ".");
-            result = Schema.IncompatiblePreMetadataSchema;
+            result = Schema.Unsupported;
           }
           else
           {
@@ -841,7 +838,7 @@ namespace ContentManager.Services.DataAccess
             ex.InnerException.Message.EndsWith("'" + errorLocation + "'."))
         {
           Logging.Logger.Warn(unsupportedSchemaMessage);
-          result = Schema.IncompatiblePreMetadataSchema;
+          result = Schema.Unsupported;
         }
         else
         {
@@ -924,7 +921,7 @@ namespace ContentManager.Services.DataAccess
           {
             if (dataUniqueId == Guid.Empty)
             {
-              versionInfo.GlobalVersion = new LogicalVersionData(dataUniqueId, LogicalVersionType.GlobalApp)
+              versionInfo.GlobalVersion = new LogicalVersionData(dataUniqueId, LogicalVersionType.Global)
               {
                 Version = versionNum,
                 DatabaseId = databaseId
@@ -932,7 +929,7 @@ namespace ContentManager.Services.DataAccess
             }
             else if (companyId != Guid.Empty && dataUniqueId == companyId)
             {
-              versionInfo.CompanyVersion = new LogicalVersionData(dataUniqueId, LogicalVersionType.CompanyData)
+              versionInfo.CompanyVersion = new LogicalVersionData(dataUniqueId, LogicalVersionType.Company)
               {
                 Version = versionNum,
                 DatabaseId = databaseId
@@ -1465,7 +1462,7 @@ namespace ContentManager.Services.DataAccess
         result = validator.SchemaExists(ci);
         if (!result)
         {
-          connectionData.ConnectionSchema = Schema.Current;
+          connectionData.ConnectionSchema = Schema.Latest;
           connectionData.EmptyRepository = true;
           Logging.Logger.Info(string.Format("Repository missing for connection {0}.", ci));
         }
@@ -1556,8 +1553,8 @@ namespace ContentManager.Services.DataAccess
       // exception comes earlier, they keep their constructor defaults.
       var dbVersionInfo = new StorageVersionInfo
       {
-        CompanyVersion = new LogicalVersionData(companyId, LogicalVersionType.CompanyData),
-        GlobalVersion = new LogicalVersionData(Guid.Empty, LogicalVersionType.GlobalApp)
+        CompanyVersion = new LogicalVersionData(companyId, LogicalVersionType.Company),
+        GlobalVersion = new LogicalVersionData(Guid.Empty, LogicalVersionType.Global)
       };
 
       OnProgressMade("Saving Changes", currentPhase++, totalPhases, ci);
@@ -1877,7 +1874,7 @@ namespace ContentManager.Services.DataAccess
         // because SaveOrUpdate handles both cases.
         if (dbVersionInfo.CompanyVersion == null)
         {
-          dbVersionInfo.CompanyVersion = new LogicalVersionData(companyId, LogicalVersionType.CompanyData);
+          dbVersionInfo.CompanyVersion = new LogicalVersionData(companyId, LogicalVersionType.Company);
         }
         dbVersionInfo.CompanyVersion.Version = dbLastAuditEntryId;
         session.SaveOrUpdate(dbVersionInfo.CompanyVersion);
@@ -1886,7 +1883,7 @@ namespace ContentManager.Services.DataAccess
       // the audit id in that same save, even if globals changed.
       if (dbVersionInfo.GlobalVersion == null)
       {
-        dbVersionInfo.GlobalVersion = new LogicalVersionData(Guid.Empty, LogicalVersionType.GlobalApp);
+        dbVersionInfo.GlobalVersion = new LogicalVersionData(Guid.Empty, LogicalVersionType.Global);
         session.Save(dbVersionInfo.GlobalVersion);
       }
       else if (globalsChanged)

@@ -179,10 +179,10 @@ namespace ContentManager.Services.DataAccess
         static readonly Dictionary<Vendor, VendorInfo> VendorSettings = new Dictionary<Vendor, VendorInfo>();
         static NHibernateSessionManager()
         {
-            VendorSettings.Add(Vendor.MicrosoftAccess, new VendorInfo("NHibernate.JetDriver.JetDriver, NHibernate.JetDriver", "NHibernate.JetDriver.JetDialect, NHibernate.JetDriver"));
+            VendorSettings.Add(Vendor.Access, new VendorInfo("NHibernate.JetDriver.JetDriver, NHibernate.JetDriver", "NHibernate.JetDriver.JetDialect, NHibernate.JetDriver"));
 
             var drivername = "NHibernate.Driver.MicrosoftDataSqlClientDriver";
-            VendorSettings.Add(Vendor.MicrosoftSqlServer, new VendorInfo(drivername, "NHibernate.Dialect.MsSql2005Dialect"));
+            VendorSettings.Add(Vendor.MsSql, new VendorInfo(drivername, "NHibernate.Dialect.MsSql2005Dialect"));
 
             drivername = "NHibernate.Driver.MySqlConnector.MySqlConnectorDriver, NHibernate.Driver.MySqlConnector";
             VendorSettings.Add(Vendor.MySql, new VendorInfo(drivername, "NHibernate.Dialect.MySQL8Dialect"));
@@ -208,7 +208,7 @@ namespace ContentManager.Services.DataAccess
             string connection = ci.ConnectionString;
 
             // Workaround for 3.1
-            if (Vendor.MicrosoftSqlServer.Equals(vendor) && !connection.Contains("MultipleActiveResultSets"))
+            if (Vendor.MsSql.Equals(vendor) && !connection.Contains("MultipleActiveResultSets"))
             {
                 connection += "; MultipleActiveResultSets=True;";
             }

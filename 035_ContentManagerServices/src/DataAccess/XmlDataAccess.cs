@@ -22,7 +22,7 @@ namespace ContentManager.Services.DataAccess {
 				throw new DirectoryNotFoundException(string.Format("Directory {0} for XML database does not exist.", ci.Path));
 			}
 			DatabaseInfo dbi = new DatabaseInfo() { 
-				ConnectionSchema = ZALVATRO.CmCpWebShared.Schema.XmlDataAccess,
+				ConnectionSchema = ZALVATRO.CmCpWebShared.Schema.Latest,
 				EmptyRepository = false,
 				ConflictResolutionsSupported = false,
 				MultipleCompaniesStored = false
@@ -441,7 +441,7 @@ namespace ContentManager.Services.DataAccess {
 		/// </summary>
 		private static void Clear(DateTime whenOpened, WorkingDataSet data) {
 			var storageVersion = default(StorageVersionInfo);
-			var globalVersion = new LogicalVersionData(Guid.Empty, LogicalVersionType.DatabaseRoot);
+			var globalVersion = new LogicalVersionData(Guid.Empty, LogicalVersionType.Global);
 			globalVersion.Version = whenOpened.Ticks;
 			storageVersion.GlobalVersion = globalVersion;
 			data.StorageVersion = storageVersion;

@@ -31,7 +31,7 @@ namespace ContentManager.Services.DataRepair
                     _schedContent.DeleteContent(schedContent);
                     Session.AddRepair(new RemoveListGapsRepairItem(_schedContent, "Scheduled Items"));
                 }
-                else if (!entityMap.TryGetValue(schedContent.ContentUniqueId, ref content))
+                else if (!entityMap.TryGetValue(schedContent.ContentUniqueId, out content))
                 {
                     _schedContent.DeleteContent(schedContent);
                     Session.AddRepair(new RemoveInvalidScheduledItem(_schedContent, schedContent));

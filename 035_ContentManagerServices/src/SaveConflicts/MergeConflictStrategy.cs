@@ -26,11 +26,11 @@ public abstract class MergeConflictStrategy
         Logger.InfoFormat("Merging save conflict: name='{0}', resolution={1}, isDeleted={2}, uniqueId={3}, type={4}, user='{5}'",
             conflict.FriendlyAffectedObject, conflict.Resolution, conflict.LevelIsDeleted, conflict.LevelId, conflict.LevelType.Name, conflict.UserName);
 
-        // Resolution values other than these three do nothing.
+        // Ignore drops the user's edit: the item is reverted to the stored copy.
         switch (conflict.Resolution)
         {
             case ResolutionType.Replace: Replace(conflict); break;
-            case ResolutionType.Revert: Revert(conflict); break;
+            case ResolutionType.Ignore: Revert(conflict); break;
             case ResolutionType.Copy: Copy(conflict); break;
         }
     }

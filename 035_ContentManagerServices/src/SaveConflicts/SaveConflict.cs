@@ -122,7 +122,7 @@ namespace ContentManager.Services.SaveConflicts
                     conflict.Level is ContentCategory ||
                     conflict.Level is FormatTemplateRegion)
                 {
-                    _resolutions.AddRange(new ResolutionType[] { ResolutionType.Ignore, ResolutionType.Accept });
+                    _resolutions.AddRange(new ResolutionType[] { ResolutionType.Ignore, ResolutionType.Replace });
                 }
                 else
                 {
@@ -223,7 +223,7 @@ namespace ContentManager.Services.SaveConflicts
         /// </summary>
         /// <value>
         /// A ResolutionType defining the selected resolution of this
-        /// conflict (or Accept by default).
+        /// conflict (or Replace by default).
         /// </value>
         public ResolutionType Resolution
         {

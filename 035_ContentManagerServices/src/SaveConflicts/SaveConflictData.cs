@@ -183,7 +183,7 @@ namespace ContentManager.Services.SaveConflicts
 
                 // A repeat conflict for the same level is kept only when it offers fewer
                 // resolutions. For example, an Ignore-only entry (1 choice) replaces a stored one
-                // offering Ignore and Accept (2). Otherwise the method returns null and the stored
+                // offering Ignore and Replace (2). Otherwise the method returns null and the stored
                 // conflict stays.
                 if (!_conflicts.ContainsKey(auditData.LevelId) ||
                     _conflicts[auditData.LevelId].Resolutions.Count > conflict.Resolutions.Count)

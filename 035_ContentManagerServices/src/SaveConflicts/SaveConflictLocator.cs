@@ -694,7 +694,7 @@ namespace ContentManager.Services.SaveConflicts
 
 		/// <summary>
 		/// Does nothing for ids never logged, including Guid.Empty. Otherwise it narrows both the
-		/// tracking entry and the recorded conflict to IgnoreOnly.
+		/// tracking entry and the recorded conflict to Ignore only.
 		/// </summary>
 		private void EnsureIgnoreOnlyConflict(Guid itemInConflictId, SaveConflictData conflicts)
 		{
@@ -704,8 +704,8 @@ namespace ContentManager.Services.SaveConflicts
 				var conflict = conflicts.AllConflicts.FirstOrDefault(x => x.LevelId == itemInConflictId);
 				if (conflict != null)
 				{
-					conflict.Resolutions = new List<ResolutionType> { ResolutionType.IgnoreOnly };
-					conflict.Resolution = ResolutionType.IgnoreOnly;
+					conflict.Resolutions = new List<ResolutionType> { ResolutionType.Ignore };
+					conflict.Resolution = ResolutionType.Ignore;
 				}
 			}
 		}
@@ -731,7 +731,7 @@ namespace ContentManager.Services.SaveConflicts
 
 			if (!item.IsNew)
 			{
-				if (dbItem.HasWorkingCopy())
+				if (dbItem.HasWorkingCopy)
 				{
 					// The conflict applies only when this save also adds the related item, so both
 					// users would end up creating a working copy.

@@ -1,5 +1,4 @@
 using ZalvaTro.Base;
-using Util.Cast;
 
 namespace ContentManager.Services.SaveConflicts;
 
@@ -25,9 +24,9 @@ public abstract class ScheduledContainerConflictDetector<T> : TypedEntityConflic
             {
                 // Children are matched by UniqueId only, so a reordered or edited child with the
                 // same ids does not count as a changed set.
-                ignoreOnly = !TypedUserNode
-                    .ScheduledContents
-                    .ListEquals(TypedDbNode.ScheduledContents, (x, y) => x.UniqueId == y.UniqueId);
+                ignoreOnly = !EqualsHelpers.ListEquals(
+                    TypedUserNode.ScheduledContents,
+                    TypedDbNode.ScheduledContents, (x, y) => x.UniqueId == y.UniqueId);
 
                 if (ignoreOnly)
                 {

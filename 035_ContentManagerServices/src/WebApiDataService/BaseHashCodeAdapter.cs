@@ -20,7 +20,7 @@ namespace ContentManager.Services.WebApiDataService
 			{
 				// Default items contribute 0 but still shift the result, so position counts. For
 				// example, [x] and [default, x] hash differently.
-				retVal = retVal * randomPrime + (item.IsDefault() ? 0 : hashFunction(item));
+				retVal = retVal * randomPrime + (HashHelper.IsDefault(item) ? 0 : hashFunction(item));
 				// The multiplier changes with each element and may overflow; this wraps silently
 				// in an unchecked context.
 				randomPrime *= 378551;
@@ -30,28 +30,28 @@ namespace ContentManager.Services.WebApiDataService
 
 		protected static int GetValuesHashCodeForCompanyInfo(CompanyInfo compInfo)
 		{
-			var nameHashCode = compInfo.Name.GetDeterministicHashCode();
-			return compInfo.Id.GetHashCode(nameHashCode);
+			var nameHashCode = HashHelper.GetDeterministicHashCode(compInfo.Name);
+			return HashHelper.GetHashCode(compInfo.Id, nameHashCode);
 		}
 
 		protected static int GetValuesHashCodeForGroup(Group group)
 		{
 			var userIdHashCode = HashHelper.GetHashCode<Guid>(group.UserIds);
-			return GetValuesHashCodeForSubject(group).GetHashCode(userIdHashCode);
+			return HashHelper.GetHashCode(GetValuesHashCodeForSubject(group), userIdHashCode);
 		}
 
 		protected static int GetValuesHashCodeForUser(User user)
 		{
-			var isAdminHashCode = GetValuesHashCodeForSubject(user).GetHashCode(user.IsAdministrator);
+			var isAdminHashCode = HashHelper.GetHashCode(GetValuesHashCodeForSubject(user), user.IsAdministrator);
 			// Password hash, salt and e-mail are included so that changes to credentials count as
 			// a change.
-			var passwordHashCode = new [] { user.PasswordHash, user.Salt, user.Hash, user.EmailAddress }.GetDeterministicHashCode();
-			return isAdminHashCode.GetHashCode(passwordHashCode);
+			var passwordHashCode = HashHelper.GetDeterministicHashCode(new [] { user.PasswordHash, user.Salt, user.Hash, user.EmailAddress });
+			return HashHelper.GetHashCode(isAdminHashCode, passwordHashCode);
 		}
 
 		protected static int GetValuesHashCodeForAcl(AccessControlList acl)
 		{
-			return acl.UniqueId.GetHashCode().GetHashCode(
+			return HashHelper.GetHashCode(acl.UniqueId.GetHashCode(),
 				acl.LevelId,
 				GetIEnumerableHashCode(acl.Entries, GetValuesHashCodeForAccessControlEntry));
 		}
@@ -65,23 +65,23 @@ namespace ContentManager.Services.WebApiDataService
 
 			var propertiesList = new List<int>
 			{
-				new[] { content.Name, content.Description, content.Label, content.DurationVariableName }.GetDeterministicHashCode()
+				HashHelper.GetDeterministicHashCode(new[] { content.Name, content.Description, content.Label, content.DurationVariableName })
 			};
 
 			if (content.Contents != null && content.Contents.Any())
 			{
 				// Keys and values are hashed separately, so a key-to-value pairing swap with the
 				// same sets could hash the same if the order matches.
-				propertiesList.Add(content.Contents.Keys.GetDeterministicHashCode());
+				propertiesList.Add(HashHelper.GetDeterministicHashCode(content.Contents.Keys));
 				foreach (Guid guid in content.Contents.Values)
 				{
 					propertiesList.Add(guid.GetHashCode());
 				}
 			}
 
-			propertiesList.Add(content.BarCodes.GetDeterministicHashCode());
+			propertiesList.Add(HashHelper.GetDeterministicHashCode(content.BarCodes));
 
-			propertiesList.Add(content.Duration.GetHashCode(content.UpdateInterval, content.UseExactDuration));
+			propertiesList.Add(HashHelper.GetHashCode(content.Duration, content.UpdateInterval, content.UseExactDuration));
 
 			if (content is TextContent)
 			{
@@ -147,7 +147,7 @@ namespace ContentManager.Services.WebApiDataService
 				}
 			}
 
-			propertiesList.Add(category.Name.GetDeterministicHashCode());
+			propertiesList.Add(HashHelper.GetDeterministicHashCode(category.Name));
 
 			return HashHelper.GetHashCode<int>(propertiesList);
 		}
@@ -159,9 +159,9 @@ namespace ContentManager.Services.WebApiDataService
 
 		private static int GetValuesHashCodeForSubject(Subject subject)
 		{
-			var boolAndIdHashCode = subject.UniqueId.GetHashCode().GetHashCode(subject.IsActiveDirectoryObject);
-			var stringsHashCode = new[] { subject.SsoId, subject.AdsPath, subject.Description }.GetDeterministicHashCode();
-			return boolAndIdHashCode.GetHashCode(stringsHashCode);
+			var boolAndIdHashCode = HashHelper.GetHashCode(subject.UniqueId.GetHashCode(), subject.IsActiveDirectoryObject);
+			var stringsHashCode = HashHelper.GetDeterministicHashCode(new[] { subject.SsoId, subject.AdsPath, subject.Description });
+			return HashHelper.GetHashCode(boolAndIdHashCode, stringsHashCode);
 		}
 	}
 }

@@ -15,8 +15,8 @@ namespace ContentManager.Services.WebApiDataService
 		public override int GetValuesHashCode()
 		{
 			// The two version strings are folded into one value, which goes last among the flags.
-			var stringsHashCode = new[] { _databaseInfo.DatabaseVersion, _databaseInfo.ServiceVersion }.GetDeterministicHashCode();
-			return _databaseInfo.ConflictResolutionsSupported.GetHashCode(_databaseInfo.ConnectionSchema, _databaseInfo.EmptyRepository, _databaseInfo.MultipleCompaniesStored,
+			var stringsHashCode = HashHelper.GetDeterministicHashCode(new[] { _databaseInfo.DatabaseVersion, _databaseInfo.ServiceVersion });
+			return HashHelper.GetHashCode(_databaseInfo.ConflictResolutionsSupported, _databaseInfo.ConnectionSchema, _databaseInfo.EmptyRepository, _databaseInfo.MultipleCompaniesStored,
 				_databaseInfo.UnsupportedSchema, _databaseInfo.UnsupportedService, stringsHashCode);
 		}
 	}

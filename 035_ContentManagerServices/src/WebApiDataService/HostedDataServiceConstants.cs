@@ -7,6 +7,6 @@ namespace ContentManager.Services.WebApiDataService
 	/// </summary>
 	public static class HostedDataServiceConstants
 	{
-		public static readonly String ServiceVersion = ZALVATRO.HostedDataAccess.DataServiceConstants.ServiceVersion;
+		public static readonly String ServiceVersion = DataServiceConstants.ServiceVersion;
 	}
 }

@@ -14,17 +14,17 @@ namespace ContentManager.Services.WebApiDataService
 
 		public override int GetValuesHashCode()
 		{
-			var stringsHashCode = new[] { _lockInfo.UserName, _lockInfo.Computer }.GetDeterministicHashCode();
+			var stringsHashCode = HashHelper.GetDeterministicHashCode(new[] { _lockInfo.UserName, _lockInfo.Computer });
 			// Lock time, user, names and connection details all count, so re-acquiring a lock
 			// changes the hash.
 			var connectionInfoHashCode = GetValuesHashCode(_lockInfo.ConnectionInfo);
-			return _lockInfo.Time.GetHashCode(_lockInfo.UserId, stringsHashCode, connectionInfoHashCode);
+			return HashHelper.GetHashCode(_lockInfo.Time, _lockInfo.UserId, stringsHashCode, connectionInfoHashCode);
 		}
 
 		private static int GetValuesHashCode(ConnectionInfo ci)
 		{
-			var stringsHashCode = new[] { ci.Path, ci.RemoteConnectionKey, ci.RemoteConnectionName }.GetDeterministicHashCode();
-			return ci.IsAppDataStorage.GetHashCode(ci.StorageType, stringsHashCode);
+			var stringsHashCode = HashHelper.GetDeterministicHashCode(new[] { ci.Path, ci.RemoteConnectionKey, ci.RemoteConnectionName });
+			return HashHelper.GetHashCode(ci.IsAppDataStorage, ci.StorageType, stringsHashCode);
 		}
 	}
 }

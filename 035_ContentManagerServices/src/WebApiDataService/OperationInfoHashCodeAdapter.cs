@@ -15,8 +15,8 @@ namespace ContentManager.Services.WebApiDataService
 		{
 			// Status text plus phase progress; for example, a move from phase 2 to phase 3 of 5
 			// changes the hash.
-			var stringHashCode = _opInfo.Status.GetDeterministicHashCode();
-			return _opInfo.CurrentPhase.GetHashCode(_opInfo.TotalPhases, stringHashCode);
+			var stringHashCode = HashHelper.GetDeterministicHashCode(_opInfo.Status);
+			return HashHelper.GetHashCode(_opInfo.CurrentPhase, _opInfo.TotalPhases, stringHashCode);
 		}
 	}
 }

@@ -1,6 +1,6 @@
 using ContentManager.DataModel;
 using ContentManager.DataModel.Security;
-using Logging = ContentManager.Util.Logging;
+using static Logging;
 
 namespace ContentManager.Services.WorkflowManagement
 {

@@ -2,7 +2,7 @@ using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
 using ContentManager.DataModel.Security;
 using ZALVATRO.CmCpWebShared;
-using Logging = ContentManager.Util.Logging;
+using static Logging;
 
 namespace ContentManager.Services.WorkflowManagement
 {
@@ -41,7 +41,7 @@ namespace ContentManager.Services.WorkflowManagement
         #region Workflow operations
 
         /// <summary>
-        /// Request approval of the specified item. This puts the item into the <see cref="ApprovalStatus.Pending"/> state.
+        /// Request approval of the specified item. This puts the item into the <see cref="ApprovalStatus.ApprovalPending"/> state.
         /// </summary>
         /// <param name="item">The item for which to request approval.</param>
         /// <param name="comments">Comments regarding the approval request.</param>
@@ -64,7 +64,7 @@ namespace ContentManager.Services.WorkflowManagement
             }
 
             // Set the status to "Pending" - done in the overall operation in the case of a new Workflow object
-            item.WorkflowStatus = ApprovalStatus.Pending;
+            item.WorkflowStatus = ApprovalStatus.ApprovalPending;
 
             // Create the Workflow object if necessary (based on default configuration if item doesn't have one), 
             // call RequestApproval() to signify that approval has been requested (changes the status and adds a document)
@@ -80,7 +80,7 @@ namespace ContentManager.Services.WorkflowManagement
             WorkingData.AddMostRecentWorkflowEvent(item);
 
             // Send the notification e-mail
-            GenerateAndSendNotificationMessage(item, wfSettings, WorkflowMessageType.Request);
+            GenerateAndSendNotificationMessage(item, wfSettings, WorkflowMessageType.ApprovalRequested);
         }
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace ContentManager.Services.WorkflowManagement
             WorkingData.AddMostRecentWorkflowEvent(item);
 
             // Send the notification e-mail
-            GenerateAndSendNotificationMessage(item, Settings.WorkflowSettingsConfig, WorkflowMessageType.Reject);
+            GenerateAndSendNotificationMessage(item, Settings.WorkflowSettingsConfig, WorkflowMessageType.Rejected);
 
             // Set workflow status - only do this last since it triggers a PropertyChanged event (database might not be updated yet if done earlier)
             item.WorkflowStatus = ApprovalStatus.Rejected;
@@ -190,7 +190,7 @@ namespace ContentManager.Services.WorkflowManagement
             if (selectionsResolved)
             {
                 // Send e-mail notification
-                GenerateAndSendNotificationMessage(item, Settings.WorkflowSettingsConfig, WorkflowMessageType.Approve);
+                GenerateAndSendNotificationMessage(item, Settings.WorkflowSettingsConfig, WorkflowMessageType.ApprovedFinal);
                 // The e-mail goes out before HandleApprovedItem, which clears WorkflowInfo and,
                 // for Content, may delete the working copy that the templates refer to.
                 HandleApprovedItem(item);
@@ -200,7 +200,7 @@ namespace ContentManager.Services.WorkflowManagement
             else
             {
                 // Step in process was approved but the workflow requires more selections
-                GenerateAndSendNotificationMessage(item, Settings.WorkflowSettingsConfig, WorkflowMessageType.PartialApprove);
+                GenerateAndSendNotificationMessage(item, Settings.WorkflowSettingsConfig, WorkflowMessageType.ApprovedInterim);
             }
             return approved;
         }
@@ -208,8 +208,8 @@ namespace ContentManager.Services.WorkflowManagement
         /// <summary>
         /// Cancel the specified approval request. This is done by the creator of the workflow request
         /// before the workflow has been approved or rejected. The item is put into a temporary state 
-        /// that represents the state before the request, which is <see cref="ApprovalStatus.NotRequested"/>
-        /// for normal items and <see cref="ApprovalStatus.ApprovedItemHoldingWorkingCopy"/> for working copies.
+        /// that represents the state before the request, which is <see cref="ApprovalStatus.New"/>
+        /// for normal items and <see cref="ApprovalStatus.Revised"/> for working copies.
         /// </summary>
         /// <param name="item">The item to cancel the workflow request for.</param>
         /// <param name="comments">Comments regarding the cancellation request.</param>
@@ -232,10 +232,10 @@ namespace ContentManager.Services.WorkflowManagement
             WorkingData.AddMostRecentWorkflowEvent(item);
 
             // Send the notification e-mail
-            GenerateAndSendNotificationMessage(item, Settings.WorkflowSettingsConfig, WorkflowMessageType.Cancel);
+            GenerateAndSendNotificationMessage(item, Settings.WorkflowSettingsConfig, WorkflowMessageType.Canceled);
 
             // Set the status - only do this last since it triggers a PropertyChanged event (database might not be updated yet if done earlier)
-            item.WorkflowStatus = item.IsOriginalItem ? ApprovalStatus.NotRequested : ApprovalStatus.ApprovedItemHoldingWorkingCopy;
+            item.WorkflowStatus = item.IsOriginalItem ? ApprovalStatus.New : ApprovalStatus.Revised;
             // Clearing WorkflowInfo means the next request starts a new Workflow from the current
             // configuration.
             item.WorkflowInfo = null;
@@ -290,7 +290,7 @@ namespace ContentManager.Services.WorkflowManagement
             IWorkflowItem workingCopy = CreateWorkingCopyInternal(originalItem);
 
             // Mark it as a working copy (will be held in this state until it is either approved or discarded)
-            workingCopy.WorkflowStatus = ApprovalStatus.ApprovedItemHoldingWorkingCopy;
+            workingCopy.WorkflowStatus = ApprovalStatus.Revised;
             // These fields are set after CreateWorkingCopyInternal so they override whatever the
             // copy inherited from the original.
             workingCopy.RelatedItemId = originalItem.UniqueId;
