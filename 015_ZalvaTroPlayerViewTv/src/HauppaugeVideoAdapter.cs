@@ -1,6 +1,6 @@
 using ContentManager.DataModel;
 using ZalvaTroTvCapLib;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -195,7 +195,7 @@ namespace ZalvaTro.PlayerViewTv
                 // here does too.
                 switch(_Content.TunerType)
                 {
-                    case TvContent.TunerTypeEnum.ATSC:
+                    case TvContent.TunerTypeEnum.HauppaugeHVR950Q:
                         {
                             if(TuneHVR950Q() == false)
                             {
@@ -207,7 +207,7 @@ namespace ZalvaTro.PlayerViewTv
                             }
                             break;
                         }
-                    case TvContent.TunerTypeEnum.Colossus:
+                    case TvContent.TunerTypeEnum.HauppaugeColossus:
                         {
                             if(TuneColossus() == false)
                             {
@@ -219,7 +219,7 @@ namespace ZalvaTro.PlayerViewTv
                             }
                             break;
                         }
-                    case TvContent.TunerTypeEnum.HDPVR2:
+                    case TvContent.TunerTypeEnum.HauppaugeHDPVR2:
                         {
                             if(TuneHDPVR2() == false)
                             {
@@ -231,12 +231,12 @@ namespace ZalvaTro.PlayerViewTv
                             }
                             break;
                         }
-                    case TvContent.TunerTypeEnum.BlackMagicIntensity:
+                    case TvContent.TunerTypeEnum.BlackmagicIntensity:
                         {
                             Logger.Error("Blackmagic Intensity capture devices are currently unsupported. No video will be seen");
                             break;
                         }
-                    case TvContent.TunerTypeEnum.UsbATSC:
+                    case TvContent.TunerTypeEnum.HauppaugeHVR955Q:
                         {
                             if(TuneHVR955Q() == false)
                             {
@@ -279,10 +279,10 @@ namespace ZalvaTro.PlayerViewTv
                         case TvContent.InputTypeEnum.QAM:
                             iRet = _captureComServer.SetCaptureDevice((byte)TUNER_MODEL.HAUPPAUGEHVR950_DIGITAL, (byte)VIDEO_SOURCE_TYPE.VS_QAM, (byte)VIDEO_TUNER_TYPE.TUNERTYPE_DIGITAL);
                             break;
-                        case TvContent.InputTypeEnum.Air:
+                        case TvContent.InputTypeEnum.ATSC:
                             iRet = _captureComServer.SetCaptureDevice((byte)TUNER_MODEL.HAUPPAUGEHVR950_DIGITAL, (byte)VIDEO_SOURCE_TYPE.VS_ATSC, (byte)VIDEO_TUNER_TYPE.TUNERTYPE_DIGITAL);
                             break;
-                        case TvContent.InputTypeEnum.Cable:
+                        case TvContent.InputTypeEnum.NTSC:
                             iRet = _captureComServer.SetCaptureDevice((byte)TUNER_MODEL.HAUPPAUGEHVR950_ANALOG, (byte)VIDEO_SOURCE_TYPE.VS_TVTUNER, (byte)VIDEO_TUNER_TYPE.TUNERTYPE_ANALOG);
                             break;
                         case TvContent.InputTypeEnum.Composite:
@@ -334,10 +334,10 @@ namespace ZalvaTro.PlayerViewTv
                         case TvContent.InputTypeEnum.QAM:
                             iRet = _captureComServer.SetCaptureDevice((byte)TUNER_MODEL.HAUPPAUGEHVR955_DIGITAL, (byte)VIDEO_SOURCE_TYPE.VS_QAM, (byte)VIDEO_TUNER_TYPE.TUNERTYPE_DIGITAL);
                             break;
-                        case TvContent.InputTypeEnum.Air:
+                        case TvContent.InputTypeEnum.ATSC:
                             iRet = _captureComServer.SetCaptureDevice((byte)TUNER_MODEL.HAUPPAUGEHVR955_DIGITAL, (byte)VIDEO_SOURCE_TYPE.VS_ATSC, (byte)VIDEO_TUNER_TYPE.TUNERTYPE_DIGITAL);
                             break;
-                        case TvContent.InputTypeEnum.Cable:
+                        case TvContent.InputTypeEnum.NTSC:
                             iRet = _captureComServer.SetCaptureDevice((byte)TUNER_MODEL.HAUPPAUGEHVR955_ANALOG, (byte)VIDEO_SOURCE_TYPE.VS_TVTUNER, (byte)VIDEO_TUNER_TYPE.TUNERTYPE_ANALOG);
                             break;
                         case TvContent.InputTypeEnum.Composite:
@@ -862,11 +862,11 @@ namespace ZalvaTro.PlayerViewTv
                                 // the physical channel.
                                 _captureComServer.SetChannelNumbers((byte)1, _Content.PhysicalChannel, channel, -1);
                                 break;
-                            case TvContent.InputTypeEnum.Air:
+                            case TvContent.InputTypeEnum.ATSC:
                                 _captureComServer.SetCaptureSource((byte)VIDEO_SOURCE_TYPE.VS_ATSC, _formatIndex);
                                 _captureComServer.SetChannelNumbers((byte)0, _Content.PhysicalChannel, channel, subChannel);
                                 break;
-                            case TvContent.InputTypeEnum.Cable:
+                            case TvContent.InputTypeEnum.NTSC:
                                 _captureComServer.SetCaptureSource((byte)VIDEO_SOURCE_TYPE.VS_TVTUNER, _formatIndex);
                                 _captureComServer.SetChannelNumbers((byte)2, _Content.PhysicalChannel, 0, 0);
                                 break;
@@ -1067,61 +1067,61 @@ namespace ZalvaTro.PlayerViewTv
             string formatString = null;
             switch(format)
             {
-                case TvContent.HauppaugeVideoFormat.NTSC_M:
+                case TvContent.HauppaugeVideoFormat.ntsc_480i_us:
                     formatString = "NTSC 480i (US)";
                     break;
-                case TvContent.HauppaugeVideoFormat.NTSC_23976:
+                case TvContent.HauppaugeVideoFormat.ntsc_23_98_fps:
                     formatString = "NTSC 23.98 fps";
                     break;
-                case TvContent.HauppaugeVideoFormat.PAL_BDGHI:
+                case TvContent.HauppaugeVideoFormat.pal_576i:
                     formatString = "PAL 576i";
                     break;
-                case TvContent.HauppaugeVideoFormat.ED480p60:
+                case TvContent.HauppaugeVideoFormat.ntsc_480p_us:
                     formatString = "NTSC 480p (US)";
                     break;
-                case TvContent.HauppaugeVideoFormat.ED576p50:
+                case TvContent.HauppaugeVideoFormat.pal_576p:
                     formatString = "PAL 576p";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD1080p24:
+                case TvContent.HauppaugeVideoFormat.hd_1080p_23_98_fps_us:
                     formatString = "HD 1080p 23.98 fps (US)";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD1080p2398:
+                case TvContent.HauppaugeVideoFormat.hd_1080p_24_fps:
                     formatString = "HD 1080p 24 fps";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD1080p25:
+                case TvContent.HauppaugeVideoFormat.hd_1080p_25_fps_pal:
                     formatString = "HD 1080p 25 fps (PAL)";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD1080p2997:
+                case TvContent.HauppaugeVideoFormat.hd_1080p_29_97_fps_us:
                     formatString = "HD 1080p 29.97 fps (US)";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD1080p30:
+                case TvContent.HauppaugeVideoFormat.hd_1080p_30_fps:
                     formatString = "HD 1080p 30 fps";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD1080i50:
+                case TvContent.HauppaugeVideoFormat.hd_1080i_50_fps_pal:
                     formatString = "HD 1080i 50 fps (PAL)";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD1080i5994:
+                case TvContent.HauppaugeVideoFormat.hd_1080i_59_94_fps_us:
                     formatString = "HD 1080i 59.94 fps (US)";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD1080i60:
+                case TvContent.HauppaugeVideoFormat.hd_1080i_60_fps:
                     formatString = "HD 1080i 60 fps";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD1080p50:
+                case TvContent.HauppaugeVideoFormat.hd_1080p_50_fps_pal:
                     formatString = "HD 1080p 50 fps (PAL)";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD1080p5994:
+                case TvContent.HauppaugeVideoFormat.hd_1080p_59_94_fps_us:
                     formatString = "HD 1080p 59.94 fps (US)";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD1080p60:
+                case TvContent.HauppaugeVideoFormat.hd_1080p_60_fps:
                     formatString = "HD 1080p 60 fps";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD720p50:
+                case TvContent.HauppaugeVideoFormat.hd_720p_50_fps_pal:
                     formatString = "HD 720p 50 fps (PAL)";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD720p5994:
+                case TvContent.HauppaugeVideoFormat.hd_720p_59_94_fps_us:
                     formatString = "HD 720p 59.94 fps (US)";
                     break;
-                case TvContent.HauppaugeVideoFormat.HD720p60:
+                case TvContent.HauppaugeVideoFormat.hd_720p_60_fps:
                     formatString = "HD 720p 60 fps";
                     break;
             }

@@ -31,19 +31,16 @@ namespace ContentManager.DataModel {
 			HauppaugeHDPVR2,
 			BlackmagicIntensity,
 			HauppaugeHVR955Q,
-			ATSC,
-			BlackMagicDesign,
-			BlackMagicIntensity,
-			Colossus,
 			Conexant,
 			CustomResolution,
 			Factory,
-			HDPVR2,
-			HauppaugeHdpvr2,
-			HauppaugeHvr950Q,
-			HauppaugeHvr955Q,
 			Hcw,
-			UsbATSC
+			// The same tuners under the names other callers use.
+			BlackMagicDesign = BlackmagicIntensity,
+			Colossus = HauppaugeColossus,
+			HauppaugeHdpvr2 = HauppaugeHDPVR2,
+			HauppaugeHvr950Q = HauppaugeHVR950Q,
+			HauppaugeHvr955Q = HauppaugeHVR955Q
 		}
 
 		public enum InputTypeEnum {
@@ -54,15 +51,14 @@ namespace ContentManager.DataModel {
 			ATSC,
 			QAM,
 			NTSC,
-			Air,
-			AnalogTv,
-			Atsc,
-			Cable,
-			ComponentVideo,
-			CompositeVideo,
-			DigitalCable,
-			Hdmi,
-			Svideo
+			// The same inputs under the names other callers use.
+			AnalogTv = NTSC,
+			Atsc = ATSC,
+			ComponentVideo = Component,
+			CompositeVideo = Composite,
+			DigitalCable = QAM,
+			Hdmi = HDMI,
+			Svideo = SVideo
 		}
 
 		public enum HauppaugeVideoFormat {
@@ -84,26 +80,7 @@ namespace ContentManager.DataModel {
 			hd_1080p_60_fps = 16,
 			hd_720p_50_fps_pal = 17,
 			hd_720p_59_94_fps_us = 18,
-			hd_720p_60_fps = 19,
-			ED480p60,
-			ED576p50,
-			HD1080i50,
-			HD1080i5994,
-			HD1080i60,
-			HD1080p2398,
-			HD1080p24,
-			HD1080p25,
-			HD1080p2997,
-			HD1080p30,
-			HD1080p50,
-			HD1080p5994,
-			HD1080p60,
-			HD720p50,
-			HD720p5994,
-			HD720p60,
-			NTSC_23976,
-			NTSC_M,
-			PAL_BDGHI
+			hd_720p_60_fps = 19
 		}
 
 		#region Variables
