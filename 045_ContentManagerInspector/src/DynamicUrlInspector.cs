@@ -98,7 +98,7 @@ namespace ContentManager.Inspector
 				{
 					ContentUniqueId = content.UniqueId,
 					ReferenceContext = "Join",
-					PrimaryLocationContext = data is EventListContent ? ContextType.Playlist : ContextType.Annotation,
+					PrimaryLocationContext = data is EventListContent ? ContextType.LiveData : ContextType.Chart,
 					ContextDetails = detailBuilder.ToString()
 				};
 
@@ -124,7 +124,7 @@ namespace ContentManager.Inspector
 
 			switch (url.DeploymentBehavior)
 			{
-				case DeploymentBehavior.Copy:
+				case DeploymentBehavior.CopySource:
 					if (_includeCopy)
 					{
 						include = true;
@@ -132,7 +132,7 @@ namespace ContentManager.Inspector
 						detailBuilder.AppendLine("Deployment Behavior: Copy resource to the player machine when deploying.");
 					}
 					break;
-				case DeploymentBehavior.Download:
+				case DeploymentBehavior.DownloadSource:
 					if (_includeDownload)
 					{
 						include = true;
@@ -141,7 +141,7 @@ namespace ContentManager.Inspector
 						detailBuilder.AppendLine("Deployment Behavior: Let player download this resource and check for updates.");
 					}
 					break;
-				case DeploymentBehavior.Network:
+				case DeploymentBehavior.UseCurrentLocation:
 					// An uncached network URL passes under either network option, while a cached
 					// one needs _includeNetwork.
 					if (_includeNetwork || (_includeNetworkNoCache && !url.CacheData))

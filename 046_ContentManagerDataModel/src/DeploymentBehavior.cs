@@ -19,18 +19,15 @@ namespace ContentManager.DataModel {
 		Content,
 		ContentFileLocal,
 		ContextSensitivePath,
-		Copy,
 		CopyFile,
 		CopyOriginalAndSchedule,
 		CopyToPlayer,
-		CurrentLocation,
 		DailyLogicalRefresh,
 		Default,
 		Deploy,
 		DeployAll,
 		DeployFolder,
 		DeployThenUse,
-		Download,
 		DownloadToDevice,
 		DownloadWhenChanged,
 		Duplicate,
@@ -44,7 +41,6 @@ namespace ContentManager.DataModel {
 		Minimization,
 		MustDownload,
 		Native,
-		Network,
 		Once,
 		Optional,
 		PerDevice,
@@ -68,6 +64,11 @@ namespace ContentManager.DataModel {
 		TreatAsDynamicDen,
 		TreatAsDynamicNative,
 		TreatAsStaticFile,
-		UseOnly
+		UseOnly,
+		// The same behaviours under the names other callers use.
+		Copy = CopySource,
+		Download = DownloadSource,
+		Network = UseCurrentLocation,
+		CurrentLocation = UseCurrentLocation
 	}
 }
