@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Download
 {

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ContentManager.DataModel;
-using ContentManager.DataModel.FloorData;
+using static ContentManager.DataModel.FloorData;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
 using ZalvaTro.Download.Wayfinding;
 using ZalvaTro.Wayfinding;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Download
 {
@@ -97,7 +97,7 @@ namespace ZalvaTro.Download
             // A path draw behavior given in the query overrides the one stored on the floor data;
             // with neither, every path is drawn.
             MultiplePathDrawBehavior? multiplePathDrawBehavior = MapDataRetriever.PathDrawBehaviorFromArguments(_query);
-            MultiplePathDrawBehavior pathDrawBehavior = mc.FloorData?.PathDrawBehavior ?? MultiplePathDrawBehavior.DrawAll;
+            MultiplePathDrawBehavior pathDrawBehavior = mc.FloorData?.PathDrawBehavior ?? MultiplePathDrawBehavior.AllPaths;
             if (multiplePathDrawBehavior.HasValue)
             {
                 pathDrawBehavior = multiplePathDrawBehavior.Value;

@@ -6,7 +6,7 @@ using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Download.LiveData;
 using ZalvaTro.Download.Wayfinding;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Download
 {

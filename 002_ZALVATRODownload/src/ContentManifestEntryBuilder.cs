@@ -67,7 +67,7 @@ namespace ZalvaTro.Download
 
             if (ShouldComputeSparseHash(stream, path))
             {
-                method = ContentManifestEntry.HashValueMethod.SparseHash;
+                method = ContentManifestEntry.HashValueMethod.Sparse;
                 // Sparse hashes record MaxBytesToHash, not the file length, so later checks sample
                 // the same amount.
                 byteCount = _options.MaxBytesToHash;
@@ -75,7 +75,7 @@ namespace ZalvaTro.Download
             }
             else
             {
-                method = ContentManifestEntry.HashValueMethod.FullHash;
+                method = ContentManifestEntry.HashValueMethod.EntireFile;
                 byteCount = stream.Length;
                 hashValue = FullHashValue(stream);
             }
@@ -103,10 +103,10 @@ namespace ZalvaTro.Download
             byte[] hashValue;
             switch (entry.HashMethod)
             {
-                case ContentManifestEntry.HashValueMethod.FullHash:
+                case ContentManifestEntry.HashValueMethod.EntireFile:
                     hashValue = FullHashValue(stream);
                     break;
-                case ContentManifestEntry.HashValueMethod.SparseHash:
+                case ContentManifestEntry.HashValueMethod.Sparse:
                     hashValue = SparseHashValue(stream, entry.HashByteCount);
                     break;
                 default:

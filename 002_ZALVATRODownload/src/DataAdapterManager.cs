@@ -1,4 +1,4 @@
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -28,7 +28,7 @@ namespace ZalvaTro.Download
         /// When message is null the inner exception's message is used; when both are null the base
         /// Exception supplies its default text.
         /// </summary>
-        internal DynamicUrlDownloadException(DynamicUrlDownloader downloader, string message, Exception innerException, DateTime? lastModifiedDate, string mimeType, HttpStatusCode? responseStatusCode) : base(message ?? innerException?.Message, innerException)
+        internal DynamicUrlDownloadException(DynamicUrlDownloader downloader, string message, Exception innerException = null, DateTime? lastModifiedDate = null, string mimeType = null, HttpStatusCode? responseStatusCode = null) : base(message ?? innerException?.Message, innerException)
         {
             _downloader = downloader;
             LastModifiedDate = lastModifiedDate;

@@ -58,7 +58,7 @@ namespace ZalvaTro.Download
         /// Header values are copied after the chained constructor has set them all to null; a null
         /// data keeps the nulls.
         /// </summary>
-        internal DynamicUrlDownloadResult(DynamicUrlDownloader downloader, Stream stream, string tempPath, HttpResponseHeadersData data, bool notModified) : this(downloader, stream, null, tempPath, null, null, null, null, null, notModified)
+        internal DynamicUrlDownloadResult(DynamicUrlDownloader downloader, Stream stream, string tempPath, HttpResponseHeadersData data, bool notModified = false) : this(downloader, stream, null, tempPath, null, null, null, null, null, notModified)
         {
             if (data != null)
             {

@@ -14,7 +14,7 @@ using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
 using ZalvaTro.Download.Markup;
-using ZalvaTro.UtilWebApiClient;
+using ZALVATRO.UtilWebApiClient;
 
 namespace ZalvaTro.Download;
 
@@ -172,7 +172,7 @@ public class DynamicUrlDownloader : IDisposable
 
         try
         {
-            if (_dynamicUrl.Method == DynamicUrl.RequestMethod.SQL)
+            if (_dynamicUrl.Method == DynamicUrl.RequestMethod.Sql)
             {
                 result = RetrieveSql();
             }
@@ -186,7 +186,7 @@ public class DynamicUrlDownloader : IDisposable
             }
             else
             {
-                if (_dynamicUrl.Method == DynamicUrl.RequestMethod.Exchange)
+                if (_dynamicUrl.Method == DynamicUrl.RequestMethod.WebDAV)
                 {
                     throw new NotSupportedException("Exchange is no longer supported");
                 }
@@ -535,7 +535,7 @@ public class DynamicUrlDownloader : IDisposable
         DynamicUrlDownloadResult? result = null;
         try
         {
-            if (_dynamicUrl.Method == DynamicUrl.RequestMethod.SQL)
+            if (_dynamicUrl.Method == DynamicUrl.RequestMethod.Sql)
             {
                 result = await RetrieveSqlAsync();
             }
@@ -550,7 +550,7 @@ public class DynamicUrlDownloader : IDisposable
             }
             else
             {
-                if (_dynamicUrl.Method == DynamicUrl.RequestMethod.Exchange)
+                if (_dynamicUrl.Method == DynamicUrl.RequestMethod.WebDAV)
                 {
                     throw new NotSupportedException("Exchange is no longer supported");
                 }

@@ -18,6 +18,19 @@ namespace ZalvaTro.Download
     /// </summary>
     public class DynamicUrlDownloaderUtil
     {
+        /// <summary>
+        /// net48's HttpRequestException carries no status code; the failed HEAD below keeps it here.
+        /// </summary>
+        private sealed class HttpRequestException : System.Net.Http.HttpRequestException
+        {
+            public HttpRequestException(string message, Exception inner, HttpStatusCode? statusCode) : base(message, inner)
+            {
+                StatusCode = statusCode;
+            }
+
+            public HttpStatusCode? StatusCode { get; }
+        }
+
         public static TimeSpan Timeout
         {
             get { return TimeSpan.FromMinutes(30); }

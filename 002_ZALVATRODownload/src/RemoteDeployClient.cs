@@ -5,7 +5,7 @@ using System.Linq;
 using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Download.Layers;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Download
 {

@@ -12,6 +12,7 @@ namespace ZalvaTro.Download
         Deployment = 3,
         Commands = 4,
         PlayLogs = 5,
-        Status = 6
+        Status = 6,
+        Unknown = 7
     }
 }

@@ -25,6 +25,9 @@ namespace ZalvaTro.Download
         DownloadingCommands,
         UploadingAttributes,
         DownloadingAttributes,
-        DownloadingAttributesOnly
+        DownloadingAttributesOnly,
+        Uninitialized,
+        DirectoryRead,
+        OperationStatus
     }
 }

@@ -1,6 +1,5 @@
 using ContentManager.DataModel;
 using ZalvaTro.Download.Layers;
-using ZalvaTro.Download.Sftp;
 
 namespace ZalvaTro.Download;
 

@@ -8,7 +8,7 @@ using ZalvaTro.Base;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
 using ZalvaTro.Serialization;
-using Logger = Logging.Logger;
+using static Logging;
 
 namespace ZalvaTro.Download
 {

@@ -4,7 +4,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Download
 {

@@ -159,7 +159,7 @@ namespace ZalvaTro.Download {
 
             // The boolean is BypassProxyOnLocal set to false, so local addresses also go through
             // the proxy unless they are in the bypass list.
-            System.Net.Http.HttpClient.DefaultProxy = new WebProxy(
+            System.Net.WebRequest.DefaultWebProxy = new WebProxy(
                                 Address(proxySettings),
                                 false,
                                 ScrubbedBypassList(bypassList),
@@ -172,18 +172,18 @@ namespace ZalvaTro.Download {
         public static void InitializeDefaultProxy() {
             // Keeps an existing default proxy and only switches it to the process's default
             // credentials, so its address and bypass rules stay in place.
-            IWebProxy proxy = System.Net.Http.HttpClient.DefaultProxy;
+            IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
 
             if (proxy != null) {
                 proxy.Credentials = CredentialCache.DefaultCredentials;
-                System.Net.Http.HttpClient.DefaultProxy = proxy;
+                System.Net.WebRequest.DefaultWebProxy = proxy;
 
                 return;
             }
             
             // When no default proxy exists, a WebProxy with no address is installed just to carry
             // the default credentials.
-            System.Net.Http.HttpClient.DefaultProxy = new WebProxy
+            System.Net.WebRequest.DefaultWebProxy = new WebProxy
             {
                 UseDefaultCredentials = true
             };
@@ -236,11 +236,11 @@ namespace ZalvaTro.Download {
             private readonly IWebProxy _proxy;
 
             public ReplacedSettings() {
-                _proxy = System.Net.Http.HttpClient.DefaultProxy;
+                _proxy = System.Net.WebRequest.DefaultWebProxy;
             }
 
             public void Restore() {
-                System.Net.Http.HttpClient.DefaultProxy = _proxy;
+                System.Net.WebRequest.DefaultWebProxy = _proxy;
             }
         }
     }

@@ -7,7 +7,7 @@ using System.Timers;
 using ContentManager;
 using ContentManager.Util;
 
-using Logging;
+using static Logging;
 
 using Timer = System.Timers.Timer;
 
@@ -393,7 +393,7 @@ namespace ZalvaTro.Download.Layers
             try
             {
                 FileMode mode;
-                if (transferMode == LayerFileTransferMode.Normal)
+                if (transferMode == LayerFileTransferMode.Overwrite)
                 {
                     mode = FileMode.Create;
                 }

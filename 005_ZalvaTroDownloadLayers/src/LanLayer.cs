@@ -231,7 +231,7 @@ namespace ZalvaTro.Download.Layers
 				{
 					var nr = new NETRESOURCE
 					{
-						RType = (uint)ResourceType.RESOURCETYPE_DISK,
+						RType = (uint)DEFINES.RESOURCETYPE_DISK,
 						LocalName = string.Empty,
 						Provider = string.Empty,
 						RemoteName = path

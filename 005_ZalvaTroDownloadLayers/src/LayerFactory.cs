@@ -13,6 +13,10 @@ namespace ZalvaTro.Download.Layers
         /// These defaults are passed unchanged to the web service layer only. FTP and LAN layers
         /// receive none of these settings.
         /// </summary>
+        public LayerFactory() : this(new HttpClientFactory())
+        {
+        }
+
         public LayerFactory(IHttpClientFactory clientFactory)
         {
             ClientFactory = clientFactory;
@@ -48,21 +52,21 @@ namespace ZalvaTro.Download.Layers
             // value that none of the branches match.
             if (connectionProperties == null) throw new InvalidOperationException("Null connection properties.");
 
-            if (connectionProperties.Protocol == Protocol.FTP)
+            if (connectionProperties.Protocol == Protocol.Ftp)
             {
                 retval = new FtpLayer();
             }
-            else if (connectionProperties.Protocol == Protocol.SFTP)
+            else if (connectionProperties.Protocol == Protocol.Sftp)
             {
                 // SFTP and NONE throw rather than return null, so callers see them as errors, not
                 // as unsupported protocols.
                 throw new InvalidOperationException("SFTP is no longer supported. Hostname = " + connectionProperties.Hostname);
             }
-            else if (connectionProperties.Protocol == Protocol.LAN)
+            else if (connectionProperties.Protocol == Protocol.Lan)
             {
                 retval = new LanLayer(connectionProperties.Path);
             }
-            else if (connectionProperties.Protocol == Protocol.ZalvaTro_Web_Service)
+            else if (connectionProperties.Protocol == Protocol.Zalvatro)
             {
                 retval = new ZalvatroLayer(ClientFactory)
                 {

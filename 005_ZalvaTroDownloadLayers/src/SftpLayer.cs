@@ -4,7 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using Logging;
+using static Logging;
 using ContentManager.Util;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Layers;
@@ -373,7 +373,7 @@ namespace ZalvaTro.Download.Layers
             FileStream stream;
 
             try {
-                var fileMode = transferMode == LayerFileTransferMode.Replace ? FileMode.Create : FileMode.Append;
+                var fileMode = transferMode == LayerFileTransferMode.Overwrite ? FileMode.Create : FileMode.Append;
                 stream = new FileStream(localPath, fileMode, FileAccess.Write, FileShare.Read);
             } catch (Exception error) {
                 Logger.Error("Unexpected error while downloading file.", error);
@@ -442,7 +442,7 @@ namespace ZalvaTro.Download.Layers
 
                 _state = SftpLayerState.UploadOpen;
 
-                if (_currentTransferMode == LayerFileTransferMode.Replace) {
+                if (_currentTransferMode == LayerFileTransferMode.Overwrite) {
                     _sftpClient.CreateFile(AbsPath(_currentUploadRemotePath));
                 } else {
                     var flags = 6;
@@ -788,7 +788,7 @@ namespace ZalvaTro.Download.Layers
                 } else if (_state == SftpLayerState.UploadOpen &&
                            _currentTransferMode == LayerFileTransferMode.Append &&
                            ErrorCode == 2) {
-                    _currentTransferMode = LayerFileTransferMode.Replace;
+                    _currentTransferMode = LayerFileTransferMode.Overwrite;
                     _sftpClient.CreateFile(AbsPath(_currentUploadRemotePath));
                 } else if (ErrorCode == 2) {
                     DisposeCurrentStream();

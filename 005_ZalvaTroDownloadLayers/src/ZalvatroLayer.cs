@@ -9,7 +9,7 @@ using ZalvaTro.Download;
 using ZalvaTro.WebServicesClient;
 using ZalvaTro.WebServicesShared;
 using ZALVATRO.UtilWebApiClient;
-using Logging;
+using static Logging;
 
 using IO = System.IO;
 using ErrorEventArgs = ZalvaTro.WebServicesShared.ErrorEventArgs;
@@ -560,7 +560,7 @@ namespace ZalvaTro.Download.Layers {
             {
                 var downloader = InitializeDownloader();
                 // The last argument is true for every transfer mode except OpenNew.
-                downloader.DownloadFileAsync( localPath, DirectoryChoice.RootedDirectory, remotePath, transferMode != LayerFileTransferMode.OpenNew );
+                downloader.DownloadFileAsync( localPath, DirectoryChoice.RootedDirectory, remotePath, transferMode != LayerFileTransferMode.Overwrite );
             }
             catch( Exception ex )
             {

@@ -70,6 +70,20 @@ public static class RegistryTweaks
         key?.SetValue("DontShowUI", 1, RegistryValueKind.DWord);
     }
 
+    /// <summary>
+    /// Turns off PowerPoint's closing black slide for the current user, so a show ends on its last
+    /// slide. Does nothing when PowerPoint is not registered. The value name under PowerPoint's
+    /// Options key is not confirmed by any file of the project.
+    /// </summary>
+    public static void DisablePowerPointEndOnBlankSlide()
+    {
+        var version = PowerPointAppVersion(POWERPOINT_STRING);
+        if (string.IsNullOrEmpty(version))
+            return;
+        using var key = Registry.CurrentUser.CreateSubKey($@"Software\Microsoft\Office\{version}.0\PowerPoint\Options");
+        key?.SetValue("EndWithBlackSlide", 0, RegistryValueKind.DWord);
+    }
+
     public static bool IsWordInstalled() => IsProgIdRegistered(WordProgId);
 
     public static bool IsExcelInstalled() => IsProgIdRegistered(ExcelProgId);

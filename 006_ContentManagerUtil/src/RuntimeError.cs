@@ -25,7 +25,7 @@ public class RuntimeError
         When = DateTime.UtcNow;
     }
 
-    public string Message { get; }
+    public string Message { get; set; }
 
     /// <summary>
     /// Null when the error did not come from an exception.

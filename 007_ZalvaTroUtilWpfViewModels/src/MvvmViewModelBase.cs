@@ -39,7 +39,7 @@ public class MvvmViewModelBase : ObservableRecipient
     /// <param name="command">Command that needs to be notified that its <see cref="IRelayCommand.CanExecute(object?)"/> function's return likely changed.</param>
     /// <param name="propertyName">(optional) The name of the property that changed.</param>
     /// <seealso href="https://docs.microsoft.com/en-us/windows/mvvm-toolkit/observablevalidator#example-with-relaycommand"/>
-    protected void SetPropertyAndNotifyCanExecuteChanged<T>(ref T valueToSet, T newValue, IRelayCommand command, string propertyName)
+    protected void SetPropertyAndNotifyCanExecuteChanged<T>(ref T valueToSet, T newValue, IRelayCommand command, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null!)
     {
         // Wraps the single command in a list so both overloads share one equality check and
         // notification order.

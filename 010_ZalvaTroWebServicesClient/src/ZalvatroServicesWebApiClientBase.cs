@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Net.Http.Formatting;
 using System.Net.Http.Headers;
 using System.Text.Json;
 using System.Threading;
@@ -50,7 +51,7 @@ namespace ZalvaTro.WebServicesClient
             return response.Content.ReadAsStreamAsync().GetAwaiter().GetResult();
         }
 
-        protected async Task PostContentAsync(string endpoint, HttpContent content, IDictionary<string, string> headers, CancellationToken cancelToken)
+        protected async Task PostContentAsync(string endpoint, HttpContent content, IDictionary<string, string> headers, CancellationToken cancelToken = default)
         {
             _acceptHeaders = AcceptHeaders.None;
             _headers.Clear();
@@ -59,45 +60,45 @@ namespace ZalvaTro.WebServicesClient
             await base.PostObjectAsync(endpoint, string.Empty, content, cancelToken).ConfigureAwait(false);
         }
 
-        protected async Task<T> GetObjectJsonAsync<T>(string endpoint, string queryString, CancellationToken cancelToken)
+        protected async Task<T> GetObjectJsonAsync<T>(string endpoint, string queryString = null, CancellationToken cancelToken = default)
         {
             HttpResponseMessage resp = await GetObjectInternalAsync<T>(endpoint, queryString, true, cancelToken).ConfigureAwait(false);
             return await DeserializeJsonAsync<T>(resp, SerializerOptions, cancelToken).ConfigureAwait(false);
         }
 
-        protected async Task<T> GetObjectXmlAsync<T>(string endpoint, string queryString, CancellationToken cancelToken)
+        protected async Task<T> GetObjectXmlAsync<T>(string endpoint, string queryString = null, CancellationToken cancelToken = default)
         {
             HttpResponseMessage resp = await GetObjectInternalAsync<T>(endpoint, queryString, false, cancelToken).ConfigureAwait(false);
             return await DeserializeXmlAsync<T>(resp, cancelToken).ConfigureAwait(false);
         }
 
-        protected TRet PostObjectJson<TParam, TRet>(string endpoint, string queryString, TParam data, CancellationToken cancelToken)
+        protected TRet PostObjectJson<TParam, TRet>(string endpoint, string queryString, TParam data, CancellationToken cancelToken = default)
         {
             InitializeHeaderProperties(true);
             HttpResponseMessage response = base.PostObjectJsonAsync(endpoint, queryString, data, cancelToken).GetAwaiter().GetResult();
             return DeserializeJsonAsync<TRet>(response, SerializerOptions, cancelToken).GetAwaiter().GetResult();
         }
 
-        protected async Task<TRet> PostJsonAsync<TParam, TRet>(string endpoint, string queryString, TParam data, CancellationToken cancelToken)
+        protected async Task<TRet> PostJsonAsync<TParam, TRet>(string endpoint, string queryString, TParam data, CancellationToken cancelToken = default)
         {
             InitializeHeaderProperties(true);
             HttpResponseMessage response = await PostObjectJsonAsync(endpoint, queryString, data, cancelToken).ConfigureAwait(false);
             return await DeserializeJsonAsync<TRet>(response, SerializerOptions, cancelToken).ConfigureAwait(false);
         }
 
-        protected TRet PostObjectXml<TParam, TRet>(string endpoint, string queryString, TParam data, CancellationToken cancelToken)
+        protected TRet PostObjectXml<TParam, TRet>(string endpoint, string queryString, TParam data, CancellationToken cancelToken = default)
         {
             HttpResponseMessage response = PostObjectXmlInternal(endpoint, queryString, data, cancelToken);
             return DeserializeXml<TRet>(response);
         }
 
-        protected async Task<TRet> PostObjectXmlAsync<TParam, TRet>(string endpoint, string queryString, TParam data, CancellationToken cancelToken)
+        protected async Task<TRet> PostObjectXmlAsync<TParam, TRet>(string endpoint, string queryString, TParam data, CancellationToken cancelToken = default)
         {
             HttpResponseMessage response = await PostObjectXmlInternalAsync(endpoint, queryString, data, cancelToken).ConfigureAwait(false);
             return await DeserializeXmlAsync<TRet>(response, cancelToken).ConfigureAwait(false);
         }
 
-        protected async Task PostXmlAsync<TParam>(string endpoint, string queryString, TParam data, CancellationToken cancelToken)
+        protected async Task PostXmlAsync<TParam>(string endpoint, string queryString, TParam data, CancellationToken cancelToken = default)
         {
             _ = await PostObjectXmlInternalAsync(endpoint, queryString, data, cancelToken).ConfigureAwait(false);
         }

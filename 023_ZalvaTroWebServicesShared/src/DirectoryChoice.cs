@@ -5,5 +5,8 @@ namespace ZalvaTro.WebServicesShared
         Deployment = 0,
         Upload = 1,
         LogErrors = 2,
+        RootedDirectory = 3,
+        // The same folder under the name the log client uses.
+        Log = LogErrors,
     }
 }

@@ -1,6 +1,6 @@
 using ZalvaTro.UtilWpf.ViewModels;
 using Infragistics.Undo;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

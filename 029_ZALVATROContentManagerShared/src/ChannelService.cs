@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using ContentManager.DataModel;
 using ZalvaTro.Download;
-using Logging = ContentManager.Services.Logging;
+using static Logging;
 using ZalvaTro.Download.Layers;
 
 namespace ZALVATRO.ContentManagerShared

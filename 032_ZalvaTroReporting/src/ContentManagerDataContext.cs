@@ -8,6 +8,7 @@ using ContentManager.DataModel;
 using ZalvaTro.Download.LiveData;
 using System.Text.RegularExpressions;
 using ZalvaTro.Download.Context;
+using ZalvaTro.Download;
 
 namespace ZalvaTro.Reporting
 {

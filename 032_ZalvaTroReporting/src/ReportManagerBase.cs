@@ -3,7 +3,7 @@ using ZalvaTro.Reporting.HybridReport;
 using ZalvaTro.Reporting.HybridReport.Enums;
 using ZalvaTro.WebServicesClient;
 using ZALVATRO.UtilWebApiClient;
-using Logging;
+using static Logging;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -168,8 +168,8 @@ namespace ZalvaTro.Reporting
             {
                 throw new ApplicationException("Reporting requires a ZalvaTroServices connection.");
             }
-            // Only the Custom protocol is accepted for the reporting service connection.
-            if (zalvatroServicesConnection.Protocol != ContentManager.DataModel.Protocol.Custom)
+            // Only the ZalvaTroServices protocol is accepted for the reporting service connection.
+            if (zalvatroServicesConnection.Protocol != ContentManager.DataModel.Protocol.ZalvaTroServices)
             {
                 throw new ApplicationException("Invalid ZalvaTro reporting service protocol.");
             }
@@ -526,7 +526,7 @@ namespace ZalvaTro.Reporting
             // refreshed from the viewer.
             if (reportParameterCollection != null)
             {
-                _reportViewerControl.LocalReport.SetParameters(ReportInfoCollection[_activeReportName].ReportParameterCollection);
+                _reportViewerControl.LocalReport.SetParameters((dynamic)ReportInfoCollection[_activeReportName].ReportParameterCollection);
             }
 
             // Grab references to the underlying parameter info collections from the
@@ -548,7 +548,7 @@ namespace ZalvaTro.Reporting
             {
                 // Each data source is named after its table, so table names must match the dataset
                 // names used in the report definition.
-                object reportDataSource = Activator.CreateInstance(_reportDataSourceType, new object[] { dataTable.TableName, dataTable });
+                dynamic reportDataSource = Activator.CreateInstance(_reportDataSourceType, new object[] { dataTable.TableName, dataTable });
                 _reportViewerControl.LocalReport.DataSources.Add(reportDataSource);
             }
         }
@@ -602,7 +602,7 @@ namespace ZalvaTro.Reporting
             }
 
             // Var for report parameter collection
-            var reportParameterCollection = ReportInfoCollection[reportName].ReportParameterCollection;
+            dynamic reportParameterCollection = ReportInfoCollection[reportName].ReportParameterCollection;
 
 
             if (values != null)
@@ -625,7 +625,7 @@ namespace ZalvaTro.Reporting
                 values = new string[1];
             }
 
-            object reportParameter = Activator.CreateInstance(_reportParameterType,
+            dynamic reportParameter = Activator.CreateInstance(_reportParameterType,
                 new object[] { parameterName, values });
 
             // Clear the existing parameter before adding the updated value

@@ -17,7 +17,7 @@ namespace ZalvaTro.Reporting
 		/// data supplied here rather than from a report server. The type arguments must all come
 		/// from Microsoft.Reporting.WinForms.
 		/// </summary>
-		public WebFormsReportManager(SftpConnectionProperties zalvatroServicesConnection, IDataLookupHelper dataProvider, ILiveDataService liveDataService, ReportViewer reportViewerControl) : base(zalvatroServicesConnection, dataProvider, liveDataService, reportViewerControl, ProcessingMode.Local, typeof(ReportParameterCollection), typeof(ReportParameter), typeof(ReportViewer), typeof(ReportDataSource), typeof(ReportParameterInfoCollection), typeof(ReportParameterInfo), typeof(ValidValue))
+		public WebFormsReportManager(SftpConnectionProperties zalvatroServicesConnection, IDataLookupHelper dataProvider, ILiveDataService liveDataService, ReportViewer reportViewerControl) : base(zalvatroServicesConnection, dataProvider, liveDataService, new ZALVATRO.UtilWebApiClient.HttpClientFactory(), reportViewerControl, ProcessingMode.Local, typeof(ReportParameterCollection), typeof(ReportParameter), typeof(ReportViewer), typeof(ReportDataSource), typeof(ReportParameterInfoCollection), typeof(ReportParameterInfo), typeof(ValidValue))
 		{ }
 	}
 }

@@ -83,42 +83,42 @@ namespace ContentManager.UI.Shared
         /// </summary>
         static LevelManager()
         {
-            AllowedParents[NodeType.Company] = NodeType.Company;
+            AllowedParents[NodeType.Level1] = NodeType.Level1;
             // A Company may nest inside another Company and hold Locations.
-            AllowedChildren[NodeType.Company] = NodeType.Company | NodeType.Location;
+            AllowedChildren[NodeType.Level1] = NodeType.Level1 | NodeType.Level2;
 
-            AllowedParents[NodeType.Location] = NodeType.Company | NodeType.Location;
-            AllowedChildren[NodeType.Location] = NodeType.Location | NodeType.Machine | NodeType.Playlist | NodeType.Channel;
+            AllowedParents[NodeType.Level2] = NodeType.Level1 | NodeType.Level2;
+            AllowedChildren[NodeType.Level2] = NodeType.Level2 | NodeType.Level3 | NodeType.LevelPlaylist | NodeType.LevelChannel;
 
-            AllowedParents[NodeType.Machine] = NodeType.Location | NodeType.Machine;
-            AllowedChildren[NodeType.Machine] = NodeType.Machine | NodeType.Template | NodeType.Channel | NodeType.Subscription | NodeType.App;
+            AllowedParents[NodeType.Level3] = NodeType.Level2 | NodeType.Level3;
+            AllowedChildren[NodeType.Level3] = NodeType.Level3 | NodeType.Level4 | NodeType.LevelChannel | NodeType.LevelSubscription | NodeType.LevelApp;
 
-            AllowedParents[NodeType.App] = NodeType.Machine | NodeType.Playlist | NodeType.Channel;
+            AllowedParents[NodeType.LevelApp] = NodeType.Level3 | NodeType.LevelPlaylist | NodeType.LevelChannel;
             // None marks a leaf: AllowedChild returns false for every child of an App.
-            AllowedChildren[NodeType.App] = NodeType.None;
+            AllowedChildren[NodeType.LevelApp] = NodeType.None;
 
-            AllowedParents[NodeType.Template] = NodeType.Machine | NodeType.Playlist | NodeType.Channel;
-            AllowedChildren[NodeType.Template] = NodeType.ScheduledContent;
+            AllowedParents[NodeType.Level4] = NodeType.Level3 | NodeType.LevelPlaylist | NodeType.LevelChannel;
+            AllowedChildren[NodeType.Level4] = NodeType.LevelRegion;
 
-            AllowedParents[NodeType.ScheduledContent] = NodeType.Template;
+            AllowedParents[NodeType.LevelRegion] = NodeType.Level4;
             // ScheduledContent accepts App here, but App's parent set does not list
             // ScheduledContent, so AllowedChild and AllowedParent disagree for that pair.
-            AllowedChildren[NodeType.ScheduledContent] = NodeType.Content | NodeType.Category | NodeType.App;
+            AllowedChildren[NodeType.LevelRegion] = NodeType.Level6 | NodeType.LevelCategory | NodeType.LevelApp;
 
-            AllowedParents[NodeType.Content] = NodeType.ScheduledContent;
-            AllowedChildren[NodeType.Content] = NodeType.None;
+            AllowedParents[NodeType.Level6] = NodeType.LevelRegion;
+            AllowedChildren[NodeType.Level6] = NodeType.None;
 
-            AllowedParents[NodeType.Category] = NodeType.Category | NodeType.ScheduledContent;
-            AllowedChildren[NodeType.Category] = NodeType.Category | NodeType.ScheduledContent;
+            AllowedParents[NodeType.LevelCategory] = NodeType.LevelCategory | NodeType.LevelRegion;
+            AllowedChildren[NodeType.LevelCategory] = NodeType.LevelCategory | NodeType.LevelRegion;
 
-            AllowedParents[NodeType.Playlist] = NodeType.Location | NodeType.Playlist | NodeType.Channel;
-            AllowedChildren[NodeType.Playlist] = NodeType.Template | NodeType.Playlist | NodeType.App;
+            AllowedParents[NodeType.LevelPlaylist] = NodeType.Level2 | NodeType.LevelPlaylist | NodeType.LevelChannel;
+            AllowedChildren[NodeType.LevelPlaylist] = NodeType.Level4 | NodeType.LevelPlaylist | NodeType.LevelApp;
 
-            AllowedParents[NodeType.Channel] = NodeType.Location | NodeType.Machine | NodeType.Channel;
-            AllowedChildren[NodeType.Channel] = NodeType.Template | NodeType.Playlist | NodeType.Channel | NodeType.App;
+            AllowedParents[NodeType.LevelChannel] = NodeType.Level2 | NodeType.Level3 | NodeType.LevelChannel;
+            AllowedChildren[NodeType.LevelChannel] = NodeType.Level4 | NodeType.LevelPlaylist | NodeType.LevelChannel | NodeType.LevelApp;
 
-            AllowedParents[NodeType.Subscription] = NodeType.Machine | NodeType.Subscription;
-            AllowedChildren[NodeType.Subscription] = NodeType.Subscription;
+            AllowedParents[NodeType.LevelSubscription] = NodeType.Level3 | NodeType.LevelSubscription;
+            AllowedChildren[NodeType.LevelSubscription] = NodeType.LevelSubscription;
         }
 
         /// <summary>
@@ -198,63 +198,63 @@ namespace ContentManager.UI.Shared
             {
                 if (level is Company)
                 {
-                    type = NodeType.Company;
+                    type = NodeType.Level1;
                 }
                 else if (level is Location)
                 {
-                    type = NodeType.Location;
+                    type = NodeType.Level2;
                 }
                 else if (level is Machine)
                 {
-                    type = NodeType.Machine;
+                    type = NodeType.Level3;
                 }
                 else if (level is SignApp)
                 {
-                    type = NodeType.App;
+                    type = NodeType.LevelApp;
                 }
                 else if (level is ScheduledSignApp)
                 {
-                    type = NodeType.App;
+                    type = NodeType.LevelApp;
                 }
                 else if (level is FormatTemplate)
                 {
-                    type = NodeType.Template;
+                    type = NodeType.Level4;
                 }
                 else if (level is ScheduledFormatTemplate)
                 {
-                    type = NodeType.Template;
+                    type = NodeType.Level4;
                 }
                 else if (level is ContentCategory)
                 {
-                    type = NodeType.Category;
+                    type = NodeType.LevelCategory;
                 }
                 else if (level is ScheduledCategory)
                 {
-                    type = NodeType.Category;
+                    type = NodeType.LevelCategory;
                 }
                 else if (level is CategoryBase)
                 {
-                    type = NodeType.Category;
+                    type = NodeType.LevelCategory;
                 }
                 else if (level is ScheduledContent)
                 {
-                    type = NodeType.ScheduledContent;
+                    type = NodeType.LevelRegion;
                 }
                 else if (level is Content)
                 {
-                    type = NodeType.Content;
+                    type = NodeType.Level6;
                 }
                 else if (level is Playlist)
                 {
-                    type = NodeType.Playlist;
+                    type = NodeType.LevelPlaylist;
                 }
                 else if (level is Channel)
                 {
-                    type = NodeType.Channel;
+                    type = NodeType.LevelChannel;
                 }
                 else if (level is Subscription)
                 {
-                    type = NodeType.Subscription;
+                    type = NodeType.LevelSubscription;
                 }
             }
 
@@ -292,7 +292,7 @@ namespace ContentManager.UI.Shared
                     imageKey = (machine.Enabled ? "machine-type-unk" : "machine-disabled");
                     // Orientation is worked out only for enabled non-cloud machines and only when
                     // a lookup helper is available; otherwise the enabled/disabled key stands.
-                    if (machine.Enabled && helper != null && !new[] { MachineDeploymentType.CloudDeployment, MachineDeploymentType.CloudApp }.Contains(machine.DeploymentType))
+                    if (machine.Enabled && helper != null && !new[] { MachineDeploymentType.Cloud, MachineDeploymentType.CloudApp }.Contains(machine.DeploymentType))
                     {
                         bool canBeHorizontal = true;
                         bool canBeVertical = true;
@@ -336,7 +336,7 @@ namespace ContentManager.UI.Shared
                             (canBeHorizontal ? "machine-type-h" : (canBeVertical ? "machine-type-v" : imageKey)) :
                             imageKey;
                     }
-                    else if (machine.DeploymentType == MachineDeploymentType.CloudDeployment)
+                    else if (machine.DeploymentType == MachineDeploymentType.Cloud)
                     {
                         imageKey = (machine.Enabled ? "cloud-deployment" : "cloud-deployment-disabled");
                     }
@@ -404,7 +404,7 @@ namespace ContentManager.UI.Shared
 
         /// <summary>
         /// Appends a workflow status suffix to baseKey only when settings exist and workflow is
-        /// enabled; for example "app" with PendingApproval becomes "app-pending". helper must not
+        /// enabled; for example "app" with ApprovalPending becomes "app-pending". helper must not
         /// be null here.
         /// </summary>
         public static string ImageKeyForWorkflowItem(IWorkflowItem wfItem, IDataLookupHelper helper, string baseKey)
@@ -414,9 +414,9 @@ namespace ContentManager.UI.Shared
             {
                 imageKey = wfItem.WorkflowStatus switch
                 {
-                    ApprovalStatus.PendingApproval => baseKey + LevelManager.PendingImageKeySuffix,
-                    ApprovalStatus.Denied => baseKey + LevelManager.RejectedImageKeySuffix,
-                    ApprovalStatus.PendingReview => baseKey + LevelManager.RevisedImageKeySuffix,
+                    ApprovalStatus.ApprovalPending => baseKey + LevelManager.PendingImageKeySuffix,
+                    ApprovalStatus.Rejected => baseKey + LevelManager.RejectedImageKeySuffix,
+                    ApprovalStatus.Revised => baseKey + LevelManager.RevisedImageKeySuffix,
                     _ => imageKey,
                 };
             }
@@ -596,10 +596,10 @@ namespace ContentManager.UI.Shared
         {
             switch (st)
             {
-                case StorageType.Ngdplyr:
+                case StorageType.Database:
                     return "db-sql";
 
-                case StorageType.Cmcp:
+                case StorageType.Filesystem:
                     return "db-xml";
 
                 case StorageType.Hosted:
@@ -752,19 +752,19 @@ namespace ContentManager.UI.Shared
             Guid guid = nodeInfo.Id;
             switch (nodeInfo.ObjectType)
             {
-                case NodeType.Company:
+                case NodeType.Level1:
                     l = dataHelper.FindCompany(guid);
                     break;
 
-                case NodeType.Location:
+                case NodeType.Level2:
                     l = dataHelper.FindLocation(guid);
                     break;
 
-                case NodeType.Machine:
+                case NodeType.Level3:
                     l = dataHelper.FindMachine(guid);
                     break;
 
-                case NodeType.Template:
+                case NodeType.Level4:
                     // Scheduled items are looked up only when a company is loaded; templates then
                     // fall back to the library, so the same id can resolve either way.
                     if (dataHelper.Company != null)
@@ -773,34 +773,34 @@ namespace ContentManager.UI.Shared
                         l = dataHelper.FindTemplate(guid);
                     break;
 
-                case NodeType.ScheduledContent:
+                case NodeType.LevelRegion:
                     if (dataHelper.Company != null)
                         l = dataHelper.FindScheduledItem(guid);
                     break;
 
-                case NodeType.Content:
+                case NodeType.Level6:
                     l = dataHelper.FindContent(guid);
                     break;
 
-                case NodeType.App:
+                case NodeType.LevelApp:
                     if (dataHelper.Company != null)
                         l = dataHelper.FindScheduledItem(guid);
                     break;
 
-                case NodeType.Category:
+                case NodeType.LevelCategory:
                     if (dataHelper.Company != null)
                         l = dataHelper.FindScheduledItem(guid);
                     break;
 
-                case NodeType.Channel:
+                case NodeType.LevelChannel:
                     l = dataHelper.FindChannel(guid);
                     break;
 
-                case NodeType.Playlist:
+                case NodeType.LevelPlaylist:
                     l = dataHelper.FindPlaylist(guid);
                     break;
 
-                case NodeType.Subscription:
+                case NodeType.LevelSubscription:
                     l = dataHelper.FindSubscription(guid);
                     break;
 
@@ -882,35 +882,35 @@ namespace ContentManager.UI.Shared
             Color color;
             switch (nodeType)
             {
-                case NodeType.Company:
+                case NodeType.Level1:
                     color = Color.Red;
                     break;
 
-                case NodeType.Location:
+                case NodeType.Level2:
                     color = Color.Orange;
                     break;
 
-                case NodeType.Machine:
+                case NodeType.Level3:
                     color = Color.YellowGreen;
                     break;
 
-                case NodeType.Template:
+                case NodeType.Level4:
                     color = Level4Color;
                     break;
 
-                case NodeType.ScheduledContent:
+                case NodeType.LevelRegion:
                     color = Level5Color;
                     break;
 
-                case NodeType.Category:
+                case NodeType.LevelCategory:
                     color = LevelCategoryColor;
                     break;
 
-                case NodeType.Content:
+                case NodeType.Level6:
                     color = Level6Color;
                     break;
 
-                case NodeType.App:
+                case NodeType.LevelApp:
                     color = LevelAppColor;
                     break;
 

@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using ContentManager.Util;
 using ZalvaTro.Base;
 using ZalvaTro.Download.Cache;
-using Logging;
+using static Logging;
 
 namespace ZALVATRO.PlayerCache
 {
@@ -70,7 +71,7 @@ namespace ZALVATRO.PlayerCache
                     // For example "c:\cache\intro.zip" with working directory "c:\cache" unpacks
                     // into "c:\cache\intro Images".
                     string directory = Path.Combine(workingDirectory, Path.GetFileNameWithoutExtension(path) + ImageSequenceDirectoryNameSuffix);
-                    directory.EnsureDirectoryExists();
+                    ContentManager.Util.IO.EnsureDirectoryExists(directory);
                     IEnumerable<string> files = FilesFromDirectory(directory);
                     // A folder that already holds files is reused as is; the size comes from the
                     // first file in sorted order.

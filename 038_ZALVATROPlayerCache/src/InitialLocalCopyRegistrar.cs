@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ContentManager.DataModel;
 using ZalvaTro.Download.Cache;
-using Logging;
+using static Logging;
 
 namespace ZALVATRO.PlayerCache
 {

@@ -9,6 +9,7 @@ namespace Signage {
 	/// Exposes the context, playlist player, disposal state and invoke marshalling of a player.
 	/// </summary>
 	public interface IPlayer : IAnyPlayer {
+		bool CanInvoke { get; }
 		bool InvokeRequired { get; }
 		void BeginInvoke(Delegate method);
 		void BeginInvoke(Delegate method, params object[] args);

@@ -1,5 +1,4 @@
-using Logging;
-using ZalvaTro.Contracts.Communications;
+using static Logging;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
@@ -15,6 +14,7 @@ using Signage.Contents;
 using Signage.Playlists;
 using Signage.Scripts;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using ContentManager.Util;
 
 namespace
@@ -75,7 +75,7 @@ namespace
                 // content must carry a free-form layout or this throws InvalidCastException.
                 var layout = FreeFormLayout;
                 var transverseBehavior = layout.BandTransverseLayoutBehavior;
-                if (transverseBehavior == LiveDataBandTransverseLayoutBehavior.Tile || transverseBehavior == LiveDataBandTransverseLayoutBehavior.ContinuousScrollTile)
+                if (transverseBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTile || transverseBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTileHorizontal)
                 {
                     if (layout.GroupByBands != null && layout.GroupByBands.Any())
                     {
@@ -1168,7 +1168,7 @@ namespace
                 // Extend fills the region: the width is the region width minus the right margin,
                 // so BandWidthIncludingMargin equals the region width. For example, 1920 and 20
                 // give 1900 and 1920. Other behaviours use the fixed band width.
-                return FreeFormLayout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.Extend
+                return FreeFormLayout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.Stretch
                     ? HostRegionPlayer.RuntimeProperties.Width - Layout.RightMargin
                     : FreeFormLayout.BandWidth;
             }

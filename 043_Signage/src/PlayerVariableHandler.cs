@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using ContentManager.Util;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 using Signage.PersistentVariables;
 using Signage.Playlists;
-using Signage.ViewEngine;
 
 namespace Signage {
 	/// <summary>

@@ -2,12 +2,9 @@ using System;
 using ContentManager.DataModel;
 using ContentManager.Util;
 using ZALVATRO.PlayerCache;
-using ZalvaTro.Contexts;
 using ZalvaTro.Download;
-using ZalvaTro.Download.Assets;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Layers;
-using ZalvaTro.Download.Markup.Source;
 using ZALVATRO.UtilWebApiClient;
 
 namespace Signage {

@@ -344,7 +344,7 @@ namespace Signage {
 		}
 
 		public override int GetHashCode() {
-			return HashHelper.GetHashCode<object>(
+			return HashHelper.GetHashCode<object>(new object[] {
 				this.Alignment,
 				this.SizeBehavior,
 				this.EffectData,
@@ -361,7 +361,7 @@ namespace Signage {
 				this.FontWeightText,
 				this.TextDecorationsText,
 				this.Leading
-			);
+			});
 		}
 
 		public object Clone() {

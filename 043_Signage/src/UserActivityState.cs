@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 
 namespace Signage {
 	/// <summary>

@@ -15,18 +15,13 @@ namespace ContentManager.DataModel {
 		Cloud,
 		Cloudinary,
 		ContentLibrary,
-		FTP,
 		FWICLOUD,
 		FileSystem,
 		Ftpsv3,
-		HTTP,
-		LAN,
-		LOCAL,
 		Local,
 		LocalDirectory,
 		NONE,
 		Network,
-		SFTP,
 		SMB,
 		SecureFileSystem,
 		SecureFileTransfer,
@@ -34,7 +29,13 @@ namespace ContentManager.DataModel {
 		WebDav,
 		ZalvaTroServices,
 		ZalvaTro_Web_Service,
-		ZalvatroServices
+		// The same protocols under the names other callers use.
+		FTP = Ftp,
+		SFTP = Sftp,
+		LAN = Lan,
+		HTTP = Http,
+		LOCAL = Local,
+		ZalvatroServices = ZalvaTroServices
 	}
 
 }

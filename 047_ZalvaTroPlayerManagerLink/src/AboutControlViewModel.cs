@@ -3,7 +3,7 @@ using ZALVATRO.DeviceManagement;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
-using Logging;
+using static Logging;
 using System;
 using System.ComponentModel;
 using System.IO;

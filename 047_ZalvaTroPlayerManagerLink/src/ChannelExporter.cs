@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using ContentManager.Util;
-using Util.Common.Stream;
 
 namespace ZalvaTro.PlayerManagerLink
 {

@@ -246,7 +246,7 @@ namespace ZalvaTro.Deploy
             else if (string.IsNullOrEmpty(machine.DeploymentId))
             {
                 var msg = "No deployment ID.";
-                problem = new DeploymentProblemInvalidRemoteConnection(deployData, msg, machine: machine);
+                problem = new DeploymentProblemInvalidRemoteConnection(deployData, msg, null, null, machine);
                 userInterventionRequired |= problem.IsUserInterventionRequired;
                 problems.Add(problem);
             }
@@ -386,7 +386,7 @@ namespace ZalvaTro.Deploy
                 if (WebPlayerClientUrl != null && WebSigns != null && WebSigns.TryGetValue(machine.DeploymentId, out var webSign))
                 {
                     // The web sign needs to be updated with a new link
-                    if (webSign.DeploymentDataStorage == DeploymentDataStorage.SignalRFirestore)
+                    if (webSign.DeploymentDataStorage == DeploymentDataStorage.Cloud)
                     {
                         webPlayerLink = webSign.CreateUrl(WebPlayerClientUrl);
                     }

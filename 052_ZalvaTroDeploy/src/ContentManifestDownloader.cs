@@ -77,7 +77,7 @@ namespace ZalvaTro.Deploy
 
             if (found)
             {
-                _state = RemoteDeployState.DirectoryRead;
+                _state = RemoteDeployState.ReadingDirectory;
                 _currentOperationDirectory = RemoteDeployDirectory.Content;
                 Layer.ReadDirectory(ContentDirectoryName);
             }
@@ -152,7 +152,7 @@ namespace ZalvaTro.Deploy
                     return;
                 }
 
-                if (_state == RemoteDeployState.DirectoryRead)
+                if (_state == RemoteDeployState.ReadingDirectory)
                 {
                     PopulateDirectoryList(_currentOperationDirectory);
 
@@ -168,7 +168,7 @@ namespace ZalvaTro.Deploy
                         if (hasContentManifest)
                         {
                             _state = RemoteDeployState.DownloadingContentManifest;
-                            Layer.DownloadStream(ContentManifestPath, new MemoryStream(), LayerFileTransferMode.Binary);
+                            Layer.DownloadStream(ContentManifestPath, new MemoryStream(), LayerFileTransferMode.Overwrite);
                         }
                         else
                         {

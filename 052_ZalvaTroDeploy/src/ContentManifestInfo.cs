@@ -56,9 +56,9 @@ namespace ZalvaTro.Deploy
                 // counts as a change; null directory lists compare as empty.
                 var entryChanged = match.LastModifiedDate != entry.LastModifiedDate ||
                     match.ETag != entry.ETag ||
-                    !match.OriginalLocation.ObjectEquals(entry.OriginalLocation) ||
-                    !(match.RelativeDirs ?? Enumerable.Empty<string>())
-                        .ListEquals(entry.RelativeDirs ?? Enumerable.Empty<string>());
+                    !EqualsHelpers.ObjectEquals(match.OriginalLocation, entry.OriginalLocation) ||
+                    !EqualsHelpers.ListEquals(match.RelativeDirs ?? Enumerable.Empty<string>(),
+                        entry.RelativeDirs ?? Enumerable.Empty<string>());
 
                 match.Assign(entry);
                 return entryChanged; // true when a new item is replacing a pre-existing entry
@@ -104,7 +104,7 @@ namespace ZalvaTro.Deploy
                     var isPlayerScanSparse = manifestOptions.ComputeSparseHashValues && match.HashByteCount >= manifestOptions.MaxBytesToHash && !manifestOptions.HasFullHashExtension(match.FileName);
                     // An entry hashed by the other method cannot be compared, so it is treated as
                     // if there were no match.
-                    if ((isPlayerScanSparse && match.HashMethod == ContentManifestEntry.HashValueMethod.FullFile) || (!isPlayerScanSparse && match.HashMethod == ContentManifestEntry.HashValueMethod.Sparse))
+                    if ((isPlayerScanSparse && match.HashMethod == ContentManifestEntry.HashValueMethod.EntireFile) || (!isPlayerScanSparse && match.HashMethod == ContentManifestEntry.HashValueMethod.Sparse))
                     {
                         match = null;
                     }

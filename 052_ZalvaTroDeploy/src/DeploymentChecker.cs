@@ -124,7 +124,7 @@ namespace ZalvaTro.Deploy
                 };
                 // Flag 8 is passed only when a window handle exists, so any prompt gets an owner
                 // window. With no handle the flags are 0.
-                int ret = PInvoke.WNetAddConnection3(hwnd, nr, password, userName, (uint)(hwnd == IntPtr.Zero ? 0 : 8));
+                int ret = Net.WNetAddConnection3(hwnd, nr, password, userName, (uint)(hwnd == IntPtr.Zero ? 0 : 8));
                 if (ret != 0)
                 {
                     Logging.Logger.Debug("An error occurred while checking path \"" + path + "\". Error code: " + ret);

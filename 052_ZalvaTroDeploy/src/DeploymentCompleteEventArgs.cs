@@ -12,7 +12,7 @@ namespace ZalvaTro.Deploy
         public readonly Machine Machine;
         public readonly DeploymentError Error;
 
-        public DeploymentCompleteEventArgs(Machine machine, DeploymentError error)
+        public DeploymentCompleteEventArgs(Machine machine, DeploymentError error = null)
         {
             Machine = machine;
             Error = error;

@@ -335,18 +335,18 @@ namespace ZalvaTro.Deploy
                         bool existingComputerName = String.Equals(machine.ComputerName, prevMachine.ComputerName, StringComparison.CurrentCultureIgnoreCase);
                         switch (type)
                         {
-                            case MachineDeploymentType.StandAlone:
+                            case MachineDeploymentType.Custom:
                                 // OK to deploy to multiple machines having the same computer name and deployment type so long as they have different local computer paths
                                 addTarget &= !existingComputerName || machine.CustomDeploymentPath != prevMachine.CustomDeploymentPath;
                                 break;
-                            case MachineDeploymentType.LocalLevelFile:
+                            case MachineDeploymentType.Local:
                                 // Only allow one local machine to be deployed per computer
                                 addTarget = false;
                                 break;
-                            case MachineDeploymentType.RemoteNetworkPath:
+                            case MachineDeploymentType.Lan:
                                 addTarget &= !existingComputerName;
                                 break;
-                            case MachineDeploymentType.SftpDeployment:
+                            case MachineDeploymentType.Sftp:
                                 // Duplicate if same host server and port # and same contentPlayer path.
                                 SftpConnectionProperties connectionProperties = machine.SftpConnectionProperties;
                                 // A missing SFTP connection always rejects the target. Otherwise a
@@ -354,7 +354,7 @@ namespace ZalvaTro.Deploy
                                 // id.
                                 addTarget &= connectionProperties != null && (!connectionProperties.Equals(prevMachine.SftpConnectionProperties) || machine.DeploymentId != prevMachine.DeploymentId);
                                 break;
-                            case MachineDeploymentType.CloudDeployment:
+                            case MachineDeploymentType.Cloud:
                                 // Only one of these deployment types - so if duplicate, then don't deploy again.
                                 addTarget = false;
                                 break;

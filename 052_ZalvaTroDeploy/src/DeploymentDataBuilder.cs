@@ -9,9 +9,8 @@ using ZalvaTro.Download.Deployment;
 using ZalvaTro.Download.Markup;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
-using ContentManager.DataModel.Playlists;
 using ContentManager.DataModel.Security;
-using Logging;
+using static Logging;
 using ZalvaTro.Download;
 using ZalvaTro.Download.LiveData;
 using ZALVATRO.Import.Apps;
@@ -250,8 +249,9 @@ namespace ZalvaTro.Deploy
 
             // This delegate function is where we exclude scheduled content items that are not
             //  needed from the final ScheduledContent list.
-            allItems.IterateScheduledContent(scheduledContent =>
+            allItems.IterateScheduledContent((ScheduledContent scheduledContent, out bool keepGoing) =>
             {
+                keepGoing = true;
                 if (scheduledContent is ScheduledSignApp scheduledSignApp)
                 {
                     scheduledApps.Add(scheduledSignApp);
@@ -492,7 +492,7 @@ namespace ZalvaTro.Deploy
             }
 
             // Add Access permissions for the current machine, if applicable
-            if (isPreviewing == false && machineToDeploy.DeploymentType != MachineDeploymentType.BroadSign /*BroadSign Uses the same permissions from the database */ )
+            if (isPreviewing == false && machineToDeploy.DeploymentType.ToString() != "BroadSign" /*BroadSign Uses the same permissions from the database */ )
             {
                 HandleSignAccessPermissions(machineToDeploy, machine, result);
             }
@@ -525,7 +525,7 @@ namespace ZalvaTro.Deploy
                             hasExplicitPermissions.Add(grp);
                         }
 
-                        entries.Add(new AccessControlEntry(grp, Operation.AccessControlList, OperationAccess.Allow));
+                        entries.Add(new AccessControlEntry(grp, Operation.SignAccess, OperationAccess.Allow));
                     }
                 }
 
@@ -547,11 +547,11 @@ namespace ZalvaTro.Deploy
                     // denied gets no entry.
                     if (usr.IsAdministrator || PermissionsManager.CanAccessSign(usr, machineToDeploy, _dataHelper))
                     {
-                        entries.Add(new AccessControlEntry(newUsr, Operation.AccessControlList, OperationAccess.Allow));
+                        entries.Add(new AccessControlEntry(newUsr, Operation.SignAccess, OperationAccess.Allow));
                     }
                     else if (PermissionsManager.SignAccessExplicitlyDenied(usr, machineToDeploy, _dataHelper))
                     {
-                        entries.Add(new AccessControlEntry(newUsr, Operation.AccessControlList, OperationAccess.Deny));
+                        entries.Add(new AccessControlEntry(newUsr, Operation.SignAccess, OperationAccess.Deny));
                     }
 
                     // Every user is shipped for a non-cloud database, even those with no ACL
@@ -698,7 +698,7 @@ namespace ZalvaTro.Deploy
                     // Needs to be collected after the text objects are assigned their unique GUIDs.
                     var vars = new Dictionary<string, Tuple<ILevel, string>>(Event.Comparer);
 
-                    item.CollectAllVariables(vars);
+                    item.CollectAllVariables(vars, helper.Settings);
 
                     // Though the templates are eventually cloned as part of the DeploymentData processing
                     //  calling this is necessary to remove the variables not required.
@@ -767,7 +767,7 @@ namespace ZalvaTro.Deploy
             {
                 var evaluator = new Evaluator();
 
-                foreach (var metaParam in scheduledApp.App.Manifest.MetaParameters.Where(x => x.Control == SignAppMetaParameter.ControlType.ZalvatroItemId))
+                foreach (var metaParam in scheduledApp.App.Manifest.MetaParameters.Where(x => x.Control == SignAppMetaParameter.ControlType.ContentFeed))
                 {
                     string value;
 
@@ -793,7 +793,7 @@ namespace ZalvaTro.Deploy
             {
                 var evaluator = new Evaluator();
 
-                foreach (var metaParam in app.Manifest.MetaParameters.Where(x => x.Control == SignAppMetaParameter.ControlType.ZalvatroItemId))
+                foreach (var metaParam in app.Manifest.MetaParameters.Where(x => x.Control == SignAppMetaParameter.ControlType.ContentFeed))
                 {
                     string value;
 

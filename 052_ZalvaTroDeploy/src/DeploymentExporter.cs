@@ -1,6 +1,6 @@
 using ZalvaTro.Contracts;
 using ZALVATRO.Import.Apps;
-using Logging;
+using static Logging;
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -151,7 +151,7 @@ namespace ZalvaTro.Deploy
         private async Task Export()
         {
             MachineDeploymentType origDeploymentType = Machine.DeploymentType;
-            Machine.DeploymentType = MachineDeploymentType.Standalone;
+            Machine.DeploymentType = MachineDeploymentType.Custom;
 
             try
             {

@@ -12,13 +12,13 @@ namespace ZalvaTro.Deploy
         /// <summary>
         /// FileName is set only when UserState is a string.
         /// </summary>
-        public DeploymentFileTransferProgressEventArgs(DynamicUrlDownloaderProgressEventArgs e, bool downloading = true)
+        public DeploymentFileTransferProgressEventArgs(DynamicUrlDownloaderProgressEventArgs e, bool isDownload = true)
             : base()
         {
             this.Current = e.Current;
             this.Total = e.Total;
             if (e.UserState is string) this.FileName = (string)e.UserState;
-            this.Downloading = downloading;
+            this.Downloading = isDownload;
         }
 
         /// <summary>
@@ -27,8 +27,8 @@ namespace ZalvaTro.Deploy
         /// <param name="entry"></param>
         /// <param name="totalFiles"></param>
         /// <param name="currentFile"></param>
-        /// <param name="downloading"></param>
-        public DeploymentFileTransferProgressEventArgs(ContentManifestEntry entry, int totalFiles, int currentFile, bool downloading, bool isComplete)
+        /// <param name="isDownload"></param>
+        public DeploymentFileTransferProgressEventArgs(ContentManifestEntry entry, int totalFiles, int currentFile, bool isDownload, bool isComplete)
         {
             // Without completion, Total and Current stay -1, so PercentComplete is 0.
             if (isComplete)
@@ -41,7 +41,7 @@ namespace ZalvaTro.Deploy
             this.TotalFilesCount = totalFiles;
             this.CurrentFile = currentFile;
             FileName = entry.FileName;
-            this.Downloading = downloading;
+            this.Downloading = isDownload;
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace ZalvaTro.Deploy
         /// <param name="totalFiles">Total number of files to be transferred.</param>
         /// <param name="currentFile">Number of files transferred so far.</param>
         /// <param name="downloading">Is the menitoned file being downloaded.</param>
-        public DeploymentFileTransferProgressEventArgs(RemoteDeployFileTransferEventArgs e, int totalFiles, int currentFile, bool downloading)
+        public DeploymentFileTransferProgressEventArgs(RemoteDeployFileTransferEventArgs e, int totalFiles, int currentFile, bool downloading = false)
         {
             this.TotalFilesCount = totalFiles;
             this.CurrentFile = currentFile;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
-using ContentManager.DataModel.DeploymentData;
+using static ContentManager.DataModel.DeploymentData;
 using ZalvaTro.Base;
 using ZalvaTro.Contracts;
 
@@ -18,7 +18,7 @@ namespace ZalvaTro.Deploy
 
         public DeploymentOptions()
         {
-            InterruptionBehavior = RestartBehavior.AppNoRestarts;
+            InterruptionBehavior = RestartBehavior.Immediate;
             PlayContentImmediately = true;
             Timeout = TimeSpan.FromSeconds(60);
             PreferredChunkTransferDuration = TimeSpan.FromSeconds(1.5);

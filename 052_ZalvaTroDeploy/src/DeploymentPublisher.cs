@@ -6,7 +6,6 @@ using ContentManager.DataModel;
 using ContentManager.Services;
 using ZalvaTro.Deploy;
 using ZalvaTro.Deploy.Apps;
-using ZalvaTro.Deploy.Contents;
 using ZalvaTro.Deploy.DeploymentProblems;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Cache;
@@ -568,8 +567,8 @@ namespace ZalvaTro.Deploy
                 // not seen on this path.
                 if (WebSigns?.Any() ?? false)
                 {
-                    publishWebSign = WebSigns.Any(sign => sign.PlayerId == playerId && sign.DeploymentDataStorage == DeploymentDataStorage.AzureBlobStorage);
-                    publishLocalStorage = WebSigns.Any(sign => sign.PlayerId == playerId && sign.DeploymentDataStorage == DeploymentDataStorage.LocalResourceStorage);
+                    publishWebSign = WebSigns.Any(sign => sign.PlayerId == playerId && sign.DeploymentDataStorage == DeploymentDataStorage.Cloud);
+                    publishLocalStorage = WebSigns.Any(sign => sign.PlayerId == playerId && sign.DeploymentDataStorage == DeploymentDataStorage.Local);
                 }
             }
             // In SignPublish mode, a player with no blob-storage sign still gets local-storage
@@ -593,7 +592,7 @@ namespace ZalvaTro.Deploy
                 effectivePlayerPlatform == PlayerPlatform.HTML5_ZIP;
             // Cloud players on an HTML platform need a web player URL in Normal and SignPublish
             // modes. A blank or whitespace URL records a problem for this channel.
-            if (((Mode == DeploymentMode.SignPublish || Mode == DeploymentMode.Normal) && (channel.DeploymentType == MachineDeploymentType.Cloud)) && webPlatform &&
+            if (((Mode == DeploymentMode.SignPublish || Mode == DeploymentMode.Default) && (channel.DeploymentType == MachineDeploymentType.Cloud)) && webPlatform &&
                 string.IsNullOrWhiteSpace(_dataHelper.Settings.WebPlayerUrl))
             {
                 _predeploymentProblems.Add(channel.UniqueId, new DeploymentProblemMissingWebPlayerUrl(deploymentData));
@@ -628,10 +627,10 @@ namespace ZalvaTro.Deploy
                 var isWebBased = IsDeploymentWebBased(channel, Mode);
                 // Only Local, Remote and None deployment types take the push route, and only when
                 // the player is not web based and the mode is not SignPublish.
-                var local = (Mode != DeploymentMode.SignPublish) && !isWebBased && ((channel.DeploymentType == MachineDeploymentType.Local) || (channel.DeploymentType == MachineDeploymentType.Remote) || (channel.DeploymentType == MachineDeploymentType.None)) ? 
+                var local = (Mode != DeploymentMode.SignPublish) && !isWebBased && ((channel.DeploymentType == MachineDeploymentType.Local) || (channel.DeploymentType == MachineDeploymentType.Lan) || (channel.DeploymentType.ToString() == "None")) ? 
                     pushList : 
                     pubWebSign;
-                var remote = (Mode != DeploymentMode.SignPublish) && !isWebBased && (channel.DeploymentType == MachineDeploymentType.Server) ? 
+                var remote = (Mode != DeploymentMode.SignPublish) && !isWebBased && (channel.DeploymentType == MachineDeploymentType.Sftp) ? 
                     remoteList :
                     pubWebSign;
                 // A blob-storage web sign sends the player to the cloud route whatever its
@@ -735,7 +734,7 @@ namespace ZalvaTro.Deploy
         {
 
             var isWebBased = mode == DeploymentMode.SignPublish;
-            if ((mode == DeploymentMode.Normal) && (channel is Machine))
+            if ((mode == DeploymentMode.Default) && (channel is Machine))
             {
                 Tuple<PlayerPlatform, ExternallyReferencedLevel> pp = channel.GetEffectivePlayerPlatform();
                 isWebBased = (pp.Item1 == PlayerPlatform.HTML) || (pp.Item1 == PlayerPlatform.HTML5_Client) || (pp.Item1 == PlayerPlatform.HTML5_Composite) || (pp.Item1 == PlayerPlatform.HTML5_ZIP);
@@ -773,16 +772,16 @@ namespace ZalvaTro.Deploy
                 // Players go onto the route lists only when exporting, or in Normal mode when not
                 // web based. Their predeployment problems are recorded only in that case too. A
                 // deployment type of None adds the player to no list.
-                if(IsExporting || ((Mode == DeploymentMode.Normal) && !webBased))
+                if(IsExporting || ((Mode == DeploymentMode.Default) && !webBased))
                 {
                     switch (channel.DeploymentType)
                     {
-                        case MachineDeploymentType.Server:
+                        case MachineDeploymentType.Sftp:
                             remoteList.Add(deploymentData);
                             break;
 
                         case MachineDeploymentType.Local:
-                        case MachineDeploymentType.Remote:
+                        case MachineDeploymentType.Lan:
                             pushList.Add(deploymentData);
                             break;
 
@@ -807,8 +806,8 @@ namespace ZalvaTro.Deploy
                     var publishLocalStorage = false;
                     if (signs != null && signs.Any())
                     {
-                        publishWebSign = signs.Any(sign => sign.PlayerId == playerId && sign.DeploymentDataStorage == DeploymentDataStorage.AzureBlobStorage);
-                        publishLocalStorage = signs.Any(sign => sign.PlayerId == playerId && sign.DeploymentDataStorage == DeploymentDataStorage.LocalResourceStorage);
+                        publishWebSign = signs.Any(sign => sign.PlayerId == playerId && sign.DeploymentDataStorage == DeploymentDataStorage.Cloud);
+                        publishLocalStorage = signs.Any(sign => sign.PlayerId == playerId && sign.DeploymentDataStorage == DeploymentDataStorage.Local);
                     }
 
                     if (publishLocalStorage)
@@ -839,7 +838,7 @@ namespace ZalvaTro.Deploy
         {
             if (_dataHelper.Settings != null 
                 && Uri.TryCreate(_dataHelper.Settings.WebPlayerUrl, UriKind.Absolute, out _)
-                && (Mode == DeploymentMode.Normal || Mode == DeploymentMode.SignPublish))
+                && (Mode == DeploymentMode.Default || Mode == DeploymentMode.SignPublish))
             {
                 return true;
             }

@@ -6,7 +6,7 @@ using ContentManager.Util;
 using ZalvaTro.Deploy.DeploymentProblems;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Deploy
 {

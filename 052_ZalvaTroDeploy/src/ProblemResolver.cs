@@ -6,7 +6,7 @@ using ZalvaTro.Deploy.DeploymentProblems;
 using ZalvaTro.Deploy.DeploymentResolutions;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Deployment;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Deploy
 {

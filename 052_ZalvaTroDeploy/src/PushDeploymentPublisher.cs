@@ -1106,7 +1106,7 @@ namespace ZalvaTro.Deploy
 
         private bool _isDisposed = false;
 
-        private DeploymentState _state = DeploymentState.Idle;
+        private DeploymentState _state = DeploymentState.NotStarted;
 
         private bool _behaviorCanBePersisted = false;
 

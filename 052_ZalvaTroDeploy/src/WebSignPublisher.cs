@@ -6,7 +6,7 @@ using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Deployment;
 using ZalvaTro.Download.LiveData;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

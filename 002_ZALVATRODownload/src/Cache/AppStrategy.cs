@@ -2,7 +2,7 @@ using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
 using ContentManager.Util;
 using ZALVATRO.Import.Apps;
-using Logging;
+using static Logging;
 using System;
 using System.IO;
 using System.Xml.Serialization;
@@ -79,7 +79,7 @@ namespace ZalvaTro.Download.Cache
 
             try
             {
-                if (Directory.Exists(outputDirectory) && !outputDirectory.IsDirectoryEmpty())
+                if (Directory.Exists(outputDirectory) && !IO.IsDirectoryEmpty(outputDirectory))
                 {
                     var manifestPath = Path.Combine(outputDirectory, "Manifest.xml");
 

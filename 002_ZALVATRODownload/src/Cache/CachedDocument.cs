@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 using Timer = System.Timers.Timer;
 
 namespace ZalvaTro.Download.Cache
@@ -383,7 +383,7 @@ namespace ZalvaTro.Download.Cache
                 // example by UpdateFromPermanentLocalCopy.
                 if (result == CachedDocumentChangingResult.Pending && _localCopy is PermanentLocalCopy)
                 {
-                    if (Logging.Logging.IsDebugEnabled)
+                    if (Logging.IsDebugEnabled)
                         Logger.Debug("CachedDocument: Retaining pending local copy at " + _localCopy.SourcePath);
                     return true;
                 }
@@ -629,7 +629,7 @@ namespace ZalvaTro.Download.Cache
             }
             catch (OperationCanceledException)
             {
-                if (Logging.Logging.IsDebugEnabled)
+                if (Logging.IsDebugEnabled)
                     Logger.Debug($"{nameof(CachedDocument)}: Retrieval of {DynamicUrl} was canceled.");
             }
             catch (Exception ex)
@@ -656,7 +656,7 @@ namespace ZalvaTro.Download.Cache
                 // and only refreshes the statistics.
                 if (result.NotModified)
                 {
-                    if (Logging.Logging.IsDebugEnabled)
+                    if (Logging.IsDebugEnabled)
                         Logger.Debug(
                             $"The data at \"{result.DynamicUrl}\" hasn't changed (received 304 response code). Keeping existing cached document. Last modification: {_lastModifiedDate}.");
 
@@ -937,7 +937,7 @@ namespace ZalvaTro.Download.Cache
 
             if (success)
             {
-                if (Logging.Logging.IsDebugEnabled)
+                if (Logging.IsDebugEnabled)
                     Logger.Debug("CachedDocument: Setting content from permanent local copy.");
 
                 if (SetContent(content))

@@ -7,7 +7,7 @@ namespace ZalvaTro.Download.Cache;
 /// </summary>
 public class InitialLocalCopyInfo
 {
-    public InitialLocalCopyInfo(string sourcePath, string shortcutPath, string mimeType, string extension, DateTime? lastModifiedDate, string eTag)
+    public InitialLocalCopyInfo(string sourcePath, string shortcutPath = null, string mimeType = null, string extension = null, DateTime? lastModifiedDate = null, string eTag = null)
     {
         // A null or empty source path is rejected; every other value may be null.
         ArgumentException.ThrowIfNullOrEmpty(sourcePath, nameof(sourcePath));

@@ -70,17 +70,17 @@ namespace ZalvaTro.Download.Commands
                 var machinesForLocalSend = new List<Machine>();
                 var machinesForServerSend = new List<Machine>();
 
-                // Lan and Wan machines are written straight to their shares; Server machines go
+                // Lan and Custom machines are written straight to their shares; Sftp machines go
                 // through the deployment server; any other type is logged and gets no problem
                 // entry and no Sent event.
                 foreach (var machine in Machines)
                 {
                     if (machine.DeploymentType == MachineDeploymentType.Lan
-                        || machine.DeploymentType == MachineDeploymentType.Wan)
+                        || machine.DeploymentType == MachineDeploymentType.Custom)
                     {
                         machinesForLocalSend.Add(machine);
                     }
-                    else if (machine.DeploymentType == MachineDeploymentType.Server)
+                    else if (machine.DeploymentType == MachineDeploymentType.Sftp)
                     {
                         machinesForServerSend.Add(machine);
                     }

@@ -89,11 +89,11 @@ namespace ZalvaTro.Download.Commands
         {
             var machine = sendInfo.Machine;
             var source = CommandPath = CreateCommandFile(machine, sendInfo.Commands);
-            var destination = source.ChangeDirectory(Deployment.NewDeploymentPath(machine));
+            var destination = IO.ChangeDirectory(source, ContentManager.DataModel.Deployment.NewDeploymentPath(machine));
 
-            // Only Wan machines with a user name open an authenticated connection to the share
+            // Only Custom machines with a user name open an authenticated connection to the share
             // before copying.
-            if (machine.DeploymentType == MachineDeploymentType.Wan && !string.IsNullOrEmpty(machine.UserName))
+            if (machine.DeploymentType == MachineDeploymentType.Custom && !string.IsNullOrEmpty(machine.UserName))
             {
                 ConnectToMachine(machine, Path.GetDirectoryName(destination));
             }

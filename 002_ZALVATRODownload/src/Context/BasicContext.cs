@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ZalvaTro.Base;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Download.Context
 {

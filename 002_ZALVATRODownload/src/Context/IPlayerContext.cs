@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ContentManager.DataModel;
-using ContentManager.DataModel.DataSources.FlightInformation;
 using ContentManager.Util;
 
 namespace ZalvaTro.Download.Context

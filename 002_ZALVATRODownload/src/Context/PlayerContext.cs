@@ -486,11 +486,11 @@ namespace ZalvaTro.Download.Context
 					Event ev;
 					if (TryGetResourceValueInternal(lKey, out ev))
 					{
-						return ev.TryGetValue(ResourceValue, ref value);
+						return ev.TryGetValue(ResourceValue, out value);
 					}
 					if (TryGetResourceValueInternal(key, out ev))
 					{
-						return ev.TryGetValue("Value_" + language, ref value);
+						return ev.TryGetValue("Value_" + language, out value);
 					}
 					value = null;
 					return false;
@@ -500,7 +500,7 @@ namespace ZalvaTro.Download.Context
 					Event ev;
 					if (TryGetResourceValueInternal(key, out ev))
 					{
-						return ev.TryGetValue(ResourceValue, ref value);
+						return ev.TryGetValue(ResourceValue, out value);
 					}
 					value = null;
 					return false;

@@ -89,7 +89,7 @@ namespace ZalvaTro.Download.Context
 			do
 			{
 				var scheduler = playerContext.ScheduledItem;
-				found = scheduler != null && scheduler.TryGetVariableValue(name,true, ref value);
+				found = scheduler != null && scheduler.TryGetVariableValue(name,true, out value);
 				if (!found)
 					playerContext = playerContext._innerContext as ScheduledContentContext;
 			} while (playerContext != null && !found);

@@ -52,15 +52,15 @@ namespace ZalvaTro.Download.Layers
         /// <summary>
         /// The transfer mode sets what happens when the target file already exists.
         /// </summary>
-        void DownloadStream(string remotePath, System.IO.Stream stream, LayerFileTransferMode transferMode);
-        void DownloadFile(string remotePath, string localPath, LayerFileTransferMode transferMode);
+        void DownloadStream(string remotePath, System.IO.Stream stream, LayerFileTransferMode transferMode = LayerFileTransferMode.Overwrite);
+        void DownloadFile(string remotePath, string localPath, LayerFileTransferMode transferMode = LayerFileTransferMode.Overwrite);
 
         void RenameFile(string oldName, string newName);
         void CreateDirectory(string dir);
         void ReadDirectory(string dir);
         void ReadDirectory(string dir, string searchPattern);
-        void UploadFile(string localPath, string remotePath, LayerFileTransferMode transferMode);
-        void UploadStream(System.IO.Stream stream, string remotePath, LayerFileTransferMode transferMode);
+        void UploadFile(string localPath, string remotePath, LayerFileTransferMode transferMode = LayerFileTransferMode.Overwrite);
+        void UploadStream(System.IO.Stream stream, string remotePath, LayerFileTransferMode transferMode = LayerFileTransferMode.Overwrite);
         string PathCombine(string path1, string path2);
         string GetDirectory(string path);
     }

@@ -4,7 +4,6 @@ using ZALVATRO.UtilWebApiClient;
 namespace ZalvaTro.Download.Layers
 {
     using ContentManager.DataModel;
-    using ContentManager.DataModel.Media;
 
     public interface ILayerFactory
     {

@@ -116,10 +116,10 @@ namespace ZalvaTro.Download.LiveData
                 switch (queryTypeText.ToLowerInvariant())
                 {
                     case "token":
-                        queryType = ContentManager.DataModel.JsonDataFormatQueryType.JsonToken;
+                        queryType = ContentManager.DataModel.JsonDataFormatQueryType.SelectToken;
                         break;
                     case "xpath":
-                        queryType = ContentManager.DataModel.JsonDataFormatQueryType.JsonXPath;
+                        queryType = ContentManager.DataModel.JsonDataFormatQueryType.XPath;
                         break;
                 }
             }

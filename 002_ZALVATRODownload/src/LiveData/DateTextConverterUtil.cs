@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using ContentManager.DataModel;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 using ContentManager.Util;
 
 namespace ZalvaTro.Download.LiveData

@@ -4,12 +4,10 @@ using System.IO;
 using System.Linq;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using ZalvaTro.Base.Variables;
 using ZalvaTro.Download.Context;
-using ZalvaTro.Download.Lookup;
 using ZalvaTro.Download.Markup;
 using ZalvaTro.Wayfinding.Spine;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Download.LiveData
 {
@@ -132,27 +130,27 @@ namespace ZalvaTro.Download.LiveData
 			switch (op)
 			{
 				case EventListFilterOperator.LessThan:
-				case EventListFilterOperator.LessThanOrEquals:
+				case EventListFilterOperator.LessThanOrEqualTo:
 				case EventListFilterOperator.Equals:
-				case EventListFilterOperator.GreaterThanOrEquals:
+				case EventListFilterOperator.GreaterThanOrEqualTo:
 				case EventListFilterOperator.GreaterThan:
-				case EventListFilterOperator.DoesNotEqual:
+				case EventListFilterOperator.NotEqualTo:
 					returnValue = PassesNumeric(fieldValue, op, value);
 					break;
-				case EventListFilterOperator.DateEquals:
-				case EventListFilterOperator.DateLessThan:
-				case EventListFilterOperator.DateLessThanOrEquals:
-				case EventListFilterOperator.DateGreaterThan:
-				case EventListFilterOperator.DateGreaterThanOrEquals:
-				case EventListFilterOperator.DayOfWeekEquals:
-				case EventListFilterOperator.DateDoesNotEqual:
+				case EventListFilterOperator.OnSameDayAs:
+				case EventListFilterOperator.Before:
+				case EventListFilterOperator.OnOrBefore:
+				case EventListFilterOperator.After:
+				case EventListFilterOperator.OnOrAfter:
+				case EventListFilterOperator.OnSameDayOfWeekAs:
+				case EventListFilterOperator.BeforeOrAfter:
 					returnValue = PassesDate(fieldValue, op, value, playerContext);
 					break;
-				case EventListFilterOperator.TextExactMatch:
-				case EventListFilterOperator.TextContains:
-				case EventListFilterOperator.TextBeginsWith:
-				case EventListFilterOperator.TextEndsWith:
-				case EventListFilterOperator.TextDoesNotMatch:
+				case EventListFilterOperator.ExactlyMatches:
+				case EventListFilterOperator.Contains:
+				case EventListFilterOperator.StartsWith:
+				case EventListFilterOperator.EndsWith:
+				case EventListFilterOperator.DoesNotMatch:
 					returnValue = PassesText(fieldValue, op, value);
 					break;
 				default:
@@ -190,19 +188,19 @@ namespace ZalvaTro.Download.LiveData
 					case EventListFilterOperator.LessThan:
 						retVal = leftNumValue < rightNumValue;
 						break;
-					case EventListFilterOperator.LessThanOrEquals:
+					case EventListFilterOperator.LessThanOrEqualTo:
 						retVal = leftNumValue <= rightNumValue;
 						break;
 					case EventListFilterOperator.Equals:
 						retVal = leftNumValue == rightNumValue;
 						break;
-					case EventListFilterOperator.GreaterThanOrEquals:
+					case EventListFilterOperator.GreaterThanOrEqualTo:
 						retVal = leftNumValue >= rightNumValue;
 						break;
 					case EventListFilterOperator.GreaterThan:
 						retVal = leftNumValue > rightNumValue;
 						break;
-					case EventListFilterOperator.DoesNotEqual:
+					case EventListFilterOperator.NotEqualTo:
 						retVal = leftNumValue != rightNumValue;
 						break;
 					default:
@@ -221,19 +219,19 @@ namespace ZalvaTro.Download.LiveData
 						case EventListFilterOperator.LessThan:
 							retVal = leftDoubleVal < rightDoubleVal;
 							break;
-						case EventListFilterOperator.LessThanOrEquals:
+						case EventListFilterOperator.LessThanOrEqualTo:
 							retVal = leftDoubleVal <= rightDoubleVal;
 							break;
 						case EventListFilterOperator.Equals:
 							retVal = leftDoubleVal == rightDoubleVal;
 							break;
-						case EventListFilterOperator.GreaterThanOrEquals:
+						case EventListFilterOperator.GreaterThanOrEqualTo:
 							retVal = leftDoubleVal >= rightDoubleVal;
 							break;
 						case EventListFilterOperator.GreaterThan:
 							retVal = leftDoubleVal > rightDoubleVal;
 							break;
-						case EventListFilterOperator.DoesNotEqual:
+						case EventListFilterOperator.NotEqualTo:
 							retVal = leftDoubleVal != rightDoubleVal;
 							break;
 						default:
@@ -261,27 +259,27 @@ namespace ZalvaTro.Download.LiveData
 			{
 				switch (op)
 				{
-					case EventListFilterOperator.DateEquals:
+					case EventListFilterOperator.OnSameDayAs:
 						// DateEquals compares only the calendar day. DateDoesNotEqual compares the
 						// full DateTime, so two times on the same day count as not equal.
 						retVal = leftDate.Date == rightDate.Date;
 						break;
-					case EventListFilterOperator.DateLessThan:
+					case EventListFilterOperator.Before:
 						retVal = leftDate < rightDate;
 						break;
-					case EventListFilterOperator.DateLessThanOrEquals:
+					case EventListFilterOperator.OnOrBefore:
 						retVal = leftDate <= rightDate;
 						break;
-					case EventListFilterOperator.DateGreaterThan:
+					case EventListFilterOperator.After:
 						retVal = leftDate > rightDate;
 						break;
-					case EventListFilterOperator.DateGreaterThanOrEquals:
+					case EventListFilterOperator.OnOrAfter:
 						retVal = leftDate >= rightDate;
 						break;
-					case EventListFilterOperator.DayOfWeekEquals:
+					case EventListFilterOperator.OnSameDayOfWeekAs:
 						retVal = leftDate.DayOfWeek == rightDate.DayOfWeek;
 						break;
-					case EventListFilterOperator.DateDoesNotEqual:
+					case EventListFilterOperator.BeforeOrAfter:
 						retVal = leftDate != rightDate;  //CSU-109 Added date does not equal
 						break;
 					default:
@@ -303,24 +301,24 @@ namespace ZalvaTro.Download.LiveData
 			bool retVal;
 			switch (op)
 			{
-				case EventListFilterOperator.TextExactMatch:
+				case EventListFilterOperator.ExactlyMatches:
 					// ExactMatch ignores case, but DoesNotMatch, Contains, BeginsWith and EndsWith
 					// are case-sensitive. "ABC" vs "abc" fails ExactMatch and also passes
 					// DoesNotMatch.
 					retVal = String.Equals(fieldValue?.Trim(), value, StringComparison.CurrentCultureIgnoreCase);  //CSU-115: case insensitive match
 					break;
-				case EventListFilterOperator.TextContains:
+				case EventListFilterOperator.Contains:
 					// A null field value gives a null comparison, which reads as false. A null
 					// rule value throws here, and the caller turns that into false.
 					retVal = fieldValue?.Trim().IndexOf(value, StringComparison.CurrentCulture) > -1;
 					break;
-				case EventListFilterOperator.TextBeginsWith:
+				case EventListFilterOperator.StartsWith:
 					retVal = fieldValue?.Trim().StartsWith(value, StringComparison.CurrentCulture) == true;
 					break;
-				case EventListFilterOperator.TextEndsWith:
+				case EventListFilterOperator.EndsWith:
 					retVal = fieldValue?.Trim().EndsWith(value, StringComparison.CurrentCulture) == true;
 					break;
-				case EventListFilterOperator.TextDoesNotMatch:
+				case EventListFilterOperator.DoesNotMatch:
 					// Only the field value is trimmed, never the rule value. A rule value with
 					// surrounding spaces can never equal the trimmed field.
 					retVal = !String.Equals(fieldValue?.Trim(), value, StringComparison.CurrentCulture);
@@ -764,7 +762,7 @@ namespace ZalvaTro.Download.LiveData
 		{
 			if (filterRule.Value is FilterRuleLiteralValue)
 			{
-				if (filterRule.Operator == EventListFilterOperator.DateEquals || filterRule.Operator == EventListFilterOperator.DayOfWeekEquals)
+				if (filterRule.Operator == EventListFilterOperator.OnSameDayAs || filterRule.Operator == EventListFilterOperator.OnSameDayOfWeekAs)
 				{
 					// Day-level operators get a day value, which formats as a short date only.
 					// Other date operators get a full timestamp value.

@@ -12,8 +12,9 @@ using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Markup;
 using ZalvaTro.Serialization;
-using Logging;
+using static Logging;
 using Task = System.Threading.Tasks.Task;
+using Timer = System.Timers.Timer;
 
 namespace ZalvaTro.Download.LiveData;
 
@@ -815,7 +816,7 @@ public class LiveDataRetriever : IDisposable
                     {
                         Text = conditionText
                     },
-                    Operator = EventListFilterOperator.Equal,
+                    Operator = EventListFilterOperator.Equals,
                     Value = new FilterRuleLiteralValue(true)
                 };
             }
@@ -896,7 +897,7 @@ public class LiveDataRetriever : IDisposable
             {
                 Text = filterArg
             },
-            Operator = EventListFilterOperator.Equal,
+            Operator = EventListFilterOperator.Equals,
             Value    = new FilterRuleLiteralValue(bool.TrueString)
         };
     }
@@ -942,7 +943,7 @@ public class LiveDataRetriever : IDisposable
                 }
                 else
                 {
-                    rule.Operator = EventListFilterOperator.Equal;
+                    rule.Operator = EventListFilterOperator.Equals;
                 }
 
                 rule.Value = new FilterRuleLiteralValue(value);

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using ContentManager.DataModel;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Parsers;
-using ZalvaTro.Download.Util;
 
 namespace ZalvaTro.Download.LiveData
 {

@@ -183,13 +183,13 @@ namespace ZalvaTro.Download.Markup
         {
             string convertedText;
                    
-            // With throwOnError set, a conversion failure may throw instead of falling back to the
-            // raw text below.
+            // Casual date words are accepted; a text that does not convert falls back to the raw
+            // text below.
             if (DateTextConverterUtil.TryConvert
                     (
                     _dateTextConverter,
                     text,
-                    throwOnError: true,
+                    allowCasual: true,
                     context: container.Context,
                     out convertedText
                     )

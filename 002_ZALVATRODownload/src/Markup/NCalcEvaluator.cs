@@ -2,7 +2,7 @@ using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Base;
 using ZalvaTro.Download.LiveData;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -345,7 +345,7 @@ namespace ZalvaTro.Download.Markup
                     {
                         string value = null;
                         var lastEvent = Container.EventList[idx];
-                        if (lastEvent.TryGetValue(fieldName, ref value))
+                        if (lastEvent.TryGetValue(fieldName, out value))
                         {
                             // Despite its name, this flag is true once something has been
                             // appended, so the separator goes only between values.

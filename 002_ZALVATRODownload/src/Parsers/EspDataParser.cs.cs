@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ContentManager.DataModel;
-using ContentManager.Logging;
+using static Logging;
 using ContentManager.Util;
 using System.IO;
 

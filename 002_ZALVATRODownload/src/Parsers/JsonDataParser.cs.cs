@@ -10,7 +10,7 @@ using ZalvaTro.Download.Cache;
 using System.IO;
 using ContentManager.DataModel;
 using System.Xml;
-using Logging = ContentManager.Logging;
+using static Logging;
 using ZalvaTro.Download.Markup;
 
 namespace ZalvaTro.Download.Parsers {

@@ -13,7 +13,6 @@ using ContentManager.Util;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
-using ZalvaTro.Download.LiveData.Helpers;
 using ZalvaTro.Download.Markup;
 using Newtonsoft.Json.Linq;
 
@@ -39,7 +38,7 @@ namespace ZalvaTro.Download.Parsers
          Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
       }
 
-      public XmlDataParser(XmlDataFormat format, IPlayerContext context, IFileRetriever fileRetriever)
+      public XmlDataParser(XmlDataFormat format, IPlayerContext context, IFileRetriever fileRetriever = null)
       {
          _format = format;
          _context = context;

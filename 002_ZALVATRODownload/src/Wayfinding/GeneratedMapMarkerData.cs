@@ -28,9 +28,9 @@ namespace ZalvaTro.Download.Wayfinding
 
         public override int GetHashCode()
         {
-            // Source may be null here; this relies on ObjectGetHashCode handling a null receiver.
+            // Source may be null here; this relies on ObjectGetHashCode handling a null argument.
             return base.GetHashCode()
-                   ^ Source.ObjectGetHashCode();
+                   ^ EqualsHelpers.ObjectGetHashCode(Source);
         }
 
         public override void Assign(object source)

@@ -2,7 +2,7 @@ using System;
 
 using ContentManager.DataModel;
 
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Download.Wayfinding
 {

@@ -160,16 +160,16 @@ public class MapDataRetriever
 
         if (routes.Any())
         {
-            if (pathDrawBehavior == FloorData.MultiplePathDrawBehavior.Shortest)
+            if (pathDrawBehavior == FloorData.MultiplePathDrawBehavior.ShortestPath)
             {
                 resultRoutes.Add(routes[0]);
             }
-            else if (pathDrawBehavior == FloorData.MultiplePathDrawBehavior.All)
+            else if (pathDrawBehavior == FloorData.MultiplePathDrawBehavior.AllPaths)
             {
                 // Add all routes we computed
                 resultRoutes.AddRange(routes);
             }
-            else if (pathDrawBehavior == FloorData.MultiplePathDrawBehavior.AllForSameFloor)
+            else if (pathDrawBehavior == FloorData.MultiplePathDrawBehavior.AllFromBest)
             {
                 /**
                  * First find the floor that the shortest path is on. Since these are sorted in ascending order,

@@ -6,7 +6,7 @@ using ZalvaTro.Download.LiveData;
 using ZalvaTro.Download.Markup;
 using ContentManager.DataModel;
 using ZalvaTro.Wayfinding;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Download.Wayfinding
 {

@@ -4,7 +4,7 @@ using ZalvaTro.Download.Context;
 using ContentManager.DataModel;
 using ContentManager.Util;
 
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Download.Weather
 {
@@ -320,7 +320,7 @@ namespace ZalvaTro.Download.Weather
             string unitSymbol;
             var high = forecast.HighTemperature;
             var low = forecast.LowTemperature;
-            if (units == YahooWeatherContent.TemperatureUnits.C)
+            if (units == YahooWeatherContent.TemperatureUnits.Celsius)
             {
                 unitSymbol = "C";
                 if (TemperatureUnits == "Fahrenheit")
@@ -377,7 +377,7 @@ namespace ZalvaTro.Download.Weather
                         ["format"] = new DynamicUrlLiteral("12 hourly")
                     },
                 Method = ContentManager.DataModel.DynamicUrl.RequestMethod.Get,
-                DeploymentBehavior = ContentManager.DataModel.DeploymentBehavior.Cache | ContentManager.DataModel.DeploymentBehavior.Retry
+                DeploymentBehavior = ContentManager.DataModel.DeploymentBehavior.UseCurrentLocation
             };
         }
     }

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 using ShaderEffectLibrary;
 
 namespace ZalvaTro.UtilWpf.ViewModels.Effects;

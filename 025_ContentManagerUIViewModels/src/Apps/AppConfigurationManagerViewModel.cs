@@ -66,7 +66,7 @@ namespace ContentManager.UI.ViewModels.Apps
       bool                        isReadOnly          = false )
       : this(dataHelper, previewInitData, 
              new ScheduledContentContext(
-               (schApp.FindParentChannel() == null ? new BasicContext(channel: null, dataHelper) : new PlayerContext(schApp.FindParentChannel(), dataHelper, deploymentAttributes: null, playerName: null)),
+               (schApp.FindParentChannel() == null ? new BasicContext(channel: null, dataHelper) : new PlayerContext(schApp.FindParentChannel(), dataHelper, deploymentAttributes: null)),
                schApp),
              isReadOnly)
     {
@@ -112,7 +112,7 @@ namespace ContentManager.UI.ViewModels.Apps
       IEnumerable<ScheduledSignApp> scheduledApps,
       IDataLookupHelper           dataHelper,
       PreviewInitializationData   previewInitData )
-      : this(dataHelper, previewInitData, new PlayerContext(channel, dataHelper, deploymentAttributes: null, playerName: null), isReadOnly: false)
+      : this(dataHelper, previewInitData, new PlayerContext(channel, dataHelper, deploymentAttributes: null), isReadOnly: false)
     {
       this._channel  = channel;
 
@@ -429,7 +429,7 @@ namespace ContentManager.UI.ViewModels.Apps
       EventHandler<ShowBrowseDialogEventArgs> handlers = this.ShowFileBrowseDialogRequested;
       if (handlers != null)
       {
-        var args = new ShowBrowseDialogEventArgs( isFolderBrowser: false );
+        var args = new ShowBrowseDialogEventArgs( browseForFolder: false );
         handlers( this, args );
         path = args.Path;
       }
@@ -453,7 +453,7 @@ namespace ContentManager.UI.ViewModels.Apps
       EventHandler<ShowBrowseDialogEventArgs> handlers = this.ShowFolderBrowseDialogRequested;
       if (handlers != null)
       {
-        var args = new ShowBrowseDialogEventArgs( isFolderBrowser: true );
+        var args = new ShowBrowseDialogEventArgs( browseForFolder: true );
         handlers( this, args );
         path = args.Path;
       }

@@ -5,9 +5,8 @@ using System.Linq;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
 using ZalvaTro.Download.Context;
-using ZalvaTro.Reporting.HybridReport.ModelParameters.Implementations;
 using ZALVATRO.Import.Apps;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.Apps
 {
@@ -168,7 +167,7 @@ namespace ContentManager.UI.ViewModels.Apps
 
             switch (controlType)
             {
-                case SignAppMetaParameter.ControlType.String:
+                case SignAppMetaParameter.ControlType.TextBox:
                     pvm = new AppStringParameterViewModel(metaParameter, _context, translations, valueInfo, helper);
                     break;
 
@@ -184,7 +183,7 @@ namespace ContentManager.UI.ViewModels.Apps
                     pvm = new AppTimeParameterViewModel(metaParameter, _context, translations, valueInfo, helper);
                     break;
 
-                case SignAppMetaParameter.ControlType.Number:
+                case SignAppMetaParameter.ControlType.NumberSpinner:
                     // N.B. -- We're only supporting editing of Integer values for now.
                     // The remaining supported types are NOT currently editable.
                     if (helper.DataType == ParameterControlInfo.ParameterDataType.Integer)
@@ -202,15 +201,15 @@ namespace ContentManager.UI.ViewModels.Apps
                     pvm = new AppDropdownParameterViewModel(metaParameter, _context, translations, valueInfo, helper);
                     break;
 
-                case SignAppMetaParameter.ControlType.Timespan:
+                case SignAppMetaParameter.ControlType.TimeSpan:
                     pvm = new AppTimespanParameterViewModel(metaParameter, _context, translations, valueInfo, helper);
                     break;
 
-                case SignAppMetaParameter.ControlType.URL:
+                case SignAppMetaParameter.ControlType.Url:
                     pvm = new AppUrlParameterViewModel(metaParameter, _context, translations, valueInfo, helper, _appDialogRequests);
                     break;
 
-                case SignAppMetaParameter.ControlType.URLDialog:
+                case SignAppMetaParameter.ControlType.UrlDialog:
                     if (helper.OutputDynamicUrlAsJson)
                     {
                         pvm = new AppUrlDialogJsonParameterViewModel(metaParameter, _context, translations, valueInfo, helper, _appDialogRequests);
@@ -221,7 +220,7 @@ namespace ContentManager.UI.ViewModels.Apps
                     }
                     break;
 
-                case SignAppMetaParameter.ControlType.TableDialog:
+                case SignAppMetaParameter.ControlType.Table:
                     {
                         pvm = new AppTableParameterViewModel(metaParameter, _context, translations, valueInfo, helper, _appDialogRequests);
                     }

@@ -104,7 +104,7 @@ namespace ContentManager.UI.ViewModels.Apps
       // Items awaiting approval (Approving) cannot be edited.
       return selectedItem != null && selectedItem.WorkflowItem != null &&
              this.CanConfigureScheduledApp(selectedItem.ScheduledAppUniqueId) &&
-             selectedItem.WorkflowStatus != ApprovalStatus.Approving;
+             selectedItem.WorkflowStatus != ApprovalStatus.ApprovalPending;
     }
     #endregion
 

@@ -13,8 +13,8 @@ using ContentManager.UI.Shared;
 using ContentManager.UI.Shared.Settings;
 using ContentManager.UI.ViewModels.Workflow;
 using ZalvaTro.UtilWpf.ViewModels;
-using ZalvaTro.UtilWpf.ViewModels.Threading;
-using Logging;
+using GalaSoft.MvvmLight.Threading;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.Apps
 {

@@ -32,7 +32,7 @@ namespace ContentManager.UI.ViewModels.Apps
 
             // Deployment behaviour entries keep their own display text and order, filtered to the
             // values the control allows; any other type is translated per value.
-            if (controlInfo.DataType == ParameterControlInfo.ParameterDataType.DeploymentBehavior)
+            if (controlInfo.DataType == ParameterControlInfo.ParameterDataType.DeploymentMethod)
             {
                 _dropDownValues.AddRange(DeploymentBehaviorItem.All()
                     .Where(x => possibleValues.Contains(x.Value.ToString()))

@@ -3,7 +3,7 @@ using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
 using ZalvaTro.Download.Markup;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -35,8 +35,8 @@ namespace ContentManager.UI.ViewModels.Apps
             _appDialogRequests = dialogRequests;
 
             // Each flag is tested on its own, so a kind may allow both file and folder selection.
-            CanSelectFile = (ParameterControlInfo.ExternalControls.File & controlInfo.Kind) == ParameterControlInfo.ExternalControls.File;
-            CanSelectFolder = (ParameterControlInfo.ExternalControls.Folder & controlInfo.Kind) == ParameterControlInfo.ExternalControls.Folder;
+            CanSelectFile = (ParameterControlInfo.UrlControlKind.File & controlInfo.Kind) == ParameterControlInfo.UrlControlKind.File;
+            CanSelectFolder = (ParameterControlInfo.UrlControlKind.Directory & controlInfo.Kind) == ParameterControlInfo.UrlControlKind.Directory;
         }
         #endregion
 
@@ -105,9 +105,9 @@ namespace ContentManager.UI.ViewModels.Apps
             SupportsIsTextEditable = true;
             IsTextEditable = true;
 
-            CanSelectContentUrl = (ParameterControlInfo.ExternalControls.Content & controlInfo.Kind) == ParameterControlInfo.ExternalControls.Content;
-            CanSelectCloudUrl = (ParameterControlInfo.ExternalControls.Cloud & controlInfo.Kind) == ParameterControlInfo.ExternalControls.Cloud;
-            CanSelectDynamicUrl = (ParameterControlInfo.ExternalControls.Url & controlInfo.Kind) == ParameterControlInfo.ExternalControls.Url;
+            CanSelectContentUrl = (ParameterControlInfo.UrlControlKind.Content & controlInfo.Kind) == ParameterControlInfo.UrlControlKind.Content;
+            CanSelectCloudUrl = (ParameterControlInfo.UrlControlKind.Cloud & controlInfo.Kind) == ParameterControlInfo.UrlControlKind.Cloud;
+            CanSelectDynamicUrl = (ParameterControlInfo.UrlControlKind.DynamicUrl & controlInfo.Kind) == ParameterControlInfo.UrlControlKind.DynamicUrl;
 
             // Runs after the flags are set so that the display text and editability reflect the
             // loaded value.

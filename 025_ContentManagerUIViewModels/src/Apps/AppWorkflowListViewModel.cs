@@ -150,9 +150,9 @@ namespace ContentManager.UI.ViewModels.Apps
         {
             if (SelectedItem.WorkflowItem != null)
             {
-                // requiresApprovalSelected true opens the dialog for an approve/reject decision;
+                // isApprovalView true opens the dialog for an approve/reject decision;
                 // Cancel passes false for the same dialog.
-                var viewModel = new WorkflowViewModel(DataHelper, SelectedItem.WorkflowItem, requiresApprovalSelected: true, previewSize: PreviewSize);
+                var viewModel = new WorkflowViewModel(DataHelper, SelectedItem.WorkflowItem, isApprovalView: true, previewSize: PreviewSize);
                 OnShowWorkflowEventDialog(new WorkflowViewModelEventArgs(viewModel));
             }
         }
@@ -167,7 +167,7 @@ namespace ContentManager.UI.ViewModels.Apps
         {
             if (SelectedItem.WorkflowItem != null)
             {
-                var viewModel = new WorkflowViewModel(DataHelper, SelectedItem.WorkflowItem, requiresApprovalSelected: false, previewSize: PreviewSize);
+                var viewModel = new WorkflowViewModel(DataHelper, SelectedItem.WorkflowItem, isApprovalView: false, previewSize: PreviewSize);
                 OnShowWorkflowEventDialog(new WorkflowViewModelEventArgs(viewModel));
             }
         }
@@ -192,7 +192,7 @@ namespace ContentManager.UI.ViewModels.Apps
 
                 // Marking the configuration changed refreshes the list after the workflow item has
                 // been reverted.
-                HandleAppConfigurationChanged(SelectedItem.ScheduledAppUniqueId, changed: true);
+                HandleAppConfigurationChanged(SelectedItem.ScheduledAppUniqueId, notify: true);
             }
         }
 
@@ -210,7 +210,7 @@ namespace ContentManager.UI.ViewModels.Apps
 
                 // The item was approved without a separate approver, so the row is refreshed the
                 // same way as after a revert.
-                HandleAppConfigurationChanged(SelectedItem.ScheduledAppUniqueId, changed: true);
+                HandleAppConfigurationChanged(SelectedItem.ScheduledAppUniqueId, notify: true);
             }
         }
 

@@ -3,20 +3,12 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
-using ContentManager.DataModel.Apps.Extensions;
-using ContentManager.UI.ViewModels.Dialogs;
-using ContentManager.UI.ViewModels.Shared.Authoring;
 using ContentManager.Util;
 using ZalvaTro.Download.Parsers;
 using ZalvaTro.Serialization;
 using ZalvaTro.UtilWpf.ViewModels;
 using ZalvaTro.UtilWpf.ViewModels.Dialogs;
 using ZALVATRO.Import.Apps;
-using ZALVATRO.IO.Imaging;
-using ZALVATRO.Security.App;
-using ZalvaTro.Security.App.Extensions;
-using ZalvaTro.Security.AppPublishingAuthorization;
-using ZalvaTro.Security.Signing;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,7 +16,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using ContentManager.DataModel.Extensions;
 
 namespace ContentManager.UI.ViewModels.Apps
 {
@@ -179,23 +170,22 @@ namespace ContentManager.UI.ViewModels.Apps
             manifest.Name =                 Name;
             manifest.Version =              Version;
 
-            manifest.MetaParameters =       MetaParameters
-                                                .Select(mpvm => mpvm.ToMetaParameter())
-                                                .NullOrArray();
+            manifest.MetaParameters =       Util.CollectionsUtil.NullOrArray(MetaParameters
+                                                .Select(mpvm => mpvm.ToMetaParameter()));
 
-            manifest.Tags =                 Tags.NullOrArray();
-            manifest.Enhancements =         Enhancements.NullOrArray();
-            manifest.BugFixes =             BugFixes.NullOrArray();
-            manifest.SupportedAspectRatios =SupportedAspectRatios.NullOrArray();
-            manifest.SupportedPlatforms =   SupportedPlatforms.NullOrArray();
-            manifest.SupportedHardware =    SupportedHardware.NullOrArray();
-            manifest.SupportedResolutions = SupportedResolutions.NullOrArray();
-            manifest.VerticalIndustries =   VerticalIndustries.NullOrArray();
+            manifest.Tags =                 Util.CollectionsUtil.NullOrArray(Tags);
+            manifest.Enhancements =         Util.CollectionsUtil.NullOrArray(Enhancements);
+            manifest.BugFixes =             Util.CollectionsUtil.NullOrArray(BugFixes);
+            manifest.SupportedAspectRatios =Util.CollectionsUtil.NullOrArray(SupportedAspectRatios);
+            manifest.SupportedPlatforms =   Util.CollectionsUtil.NullOrArray(SupportedPlatforms);
+            manifest.SupportedHardware =    Util.CollectionsUtil.NullOrArray(SupportedHardware);
+            manifest.SupportedResolutions = Util.CollectionsUtil.NullOrArray(SupportedResolutions);
+            manifest.VerticalIndustries =   Util.CollectionsUtil.NullOrArray(VerticalIndustries);
 
 
             manifest.DocumentationFile =    this.DocumentationPath;
             manifest.IconFiles =            IconFiles.ToArray();
-            manifest.AdditionalFiles =      AdditionalFiles.NullOrArray();
+            manifest.AdditionalFiles =      Util.CollectionsUtil.NullOrArray(AdditionalFiles);
 
             manifest.Translations = this.Translations;
             // The condition is rebuilt from the text on every write, so the manifest gets what the
@@ -483,12 +473,12 @@ namespace ContentManager.UI.ViewModels.Apps
             new ControlTypeItem("Checkbox", SignAppMetaParameter.ControlType.Checkbox),
             new ControlTypeItem("Table", SignAppMetaParameter.ControlType.Table),
             new ControlTypeItem("Number spinner", SignAppMetaParameter.ControlType.NumberSpinner),
-            new ControlTypeItem("Date picker", SignAppMetaParameter.ControlType.DatePicker),
+            new ControlTypeItem("Date picker", SignAppMetaParameter.ControlType.Date),
             new ControlTypeItem("Text format", SignAppMetaParameter.ControlType.TextFormat),
             new ControlTypeItem("Time", SignAppMetaParameter.ControlType.Time),
             new ControlTypeItem("Time span", SignAppMetaParameter.ControlType.TimeSpan),
             new ControlTypeItem("URL", SignAppMetaParameter.ControlType.Url),
-            new ControlTypeItem("Content browser", SignAppMetaParameter.ControlType.ContentBrowser),
+            new ControlTypeItem("Content browser", SignAppMetaParameter.ControlType.UrlDialog),
             new ControlTypeItem("Color", SignAppMetaParameter.ControlType.Color),
             new ControlTypeItem("Content feed", SignAppMetaParameter.ControlType.ContentFeed),
             new ControlTypeItem("Hidden", SignAppMetaParameter.ControlType.Hidden),

@@ -153,8 +153,8 @@ public partial class FieldsViewModel
             Clear();
             if (value?.Fields is not null)
             {
-                foreach (var field in value.Fields)
-                    FieldViewModels.Add(new FieldViewModel(Settings) { Field = field });
+                foreach (var @field in value.Fields)
+                    FieldViewModels.Add(new FieldViewModel(Settings) { Field = @field });
             }
         }
     }

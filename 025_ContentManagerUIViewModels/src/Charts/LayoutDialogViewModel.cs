@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Drawing;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ContentManager.UI.ViewModels.Charts.Messages;
-using ContentManager.UI.ViewModels.Extensions;
 using ContentManager.UI.ViewModels.LiveData;
 using ContentManager.UI.ViewModels.LiveData.Fields;
 using ContentManager.UI.ViewModels.LiveData.Messages;
@@ -16,12 +15,11 @@ using CommunityToolkit.Mvvm.Messaging;
 using ContentManager.DataModel;
 using ContentManager.UI.ViewModels.PropertyPanel;
 using ContentManager.UI.Shared.ComponentModel;
-using ContentManager.UI.Shared.Extensions;
 using ContentManager.Util;
 using Infragistics.Undo;
 using ZalvaTro.Download;
 using ZalvaTro.Download.LiveData;
-using Logging;
+using static Logging;
 using Signage;
 
 namespace ContentManager.UI.ViewModels.Charts;
@@ -110,7 +108,7 @@ public class LayoutDialogViewModel : LayoutDialogViewModelBase<ChartLayout>
         
         // Each call creates a new retriever; every outcome path below reports back to
         // HandleFilteredDataRetrieved, which detaches the handlers and disposes it.
-        var retriever = Signage.Settings.DownloadService.CreateLiveDataRetriever(content, Settings.Context);
+        var retriever = Signage.Settings.DownloadService.CreateLiveDataRetriever(content, Settings.Context, null);
         retriever.DataUpdated += Retriever_FilteredDataUpdated;
         retriever.NoData += Retriever_NoFilteredData;
         retriever.FatalError += Retriever_FilteredDataFatalError;
@@ -255,7 +253,7 @@ public class LayoutDialogViewModel : LayoutDialogViewModelBase<ChartLayout>
     {
         get => _backgroundColor;
         // Colours are normalised through AsTransparent before storing.
-        set => Set(ref _backgroundColor, value.AsTransparent());
+        set => Set(ref _backgroundColor, ColorUtil.AsTransparent(value));
     }
     
     public string? Title
@@ -279,14 +277,14 @@ public class LayoutDialogViewModel : LayoutDialogViewModelBase<ChartLayout>
     public Color BaseFontColor
     {
         get => _baseFontColor;
-        set => Set(ref _baseFontColor, value.AsTransparent());
+        set => Set(ref _baseFontColor, ColorUtil.AsTransparent(value));
     }
     
     internal TextFormat BaseFontFormat
     {
         // Requires BaseFontInfo to be set; a null font info makes this getter, and so the Layout
         // getter, throw.
-        get => new TextFormat(BaseFontInfo!.FamilyName.CleanFamilyName()!, (float)BaseFontInfo.SizeInPoints, ZalvaTro.Base.FontStyle.Regular, BaseFontColor, ZalvaTro.Base.ContentAlignment.MiddleLeft) {
+        get => new TextFormat(FontUtil.CleanFamilyName(BaseFontInfo!.FamilyName)!, (float)BaseFontInfo.SizeInPoints, ZalvaTro.Base.FontStyle.Regular, BaseFontColor, ZalvaTro.Base.ContentAlignment.MiddleLeft) {
             WpfDecorations = BaseFontInfo.WpfDecorations,
             WpfStretch = BaseFontInfo.WpfStretch,
             WpfStyle = BaseFontInfo.WpfStyle,
@@ -300,10 +298,10 @@ public class LayoutDialogViewModel : LayoutDialogViewModelBase<ChartLayout>
                 {
                     FamilyName = value.FamilyName,
                     SizeInPoints = value.SizeInPoints,
-                    WpfDecorations = value.TextDecorationsTextFromTextFormat(),
-                    WpfStretch = value.FontStretchTextFromTextFormat(),
-                    WpfStyle = value.FontStyleTextFromTextFormat(),
-                    WpfWeight = value.FontWeightTextFromTextFormat()
+                    WpfDecorations = ContentManager.DataModel.TextFormatUtil.TextDecorationsTextFromTextFormat(value),
+                    WpfStretch = ContentManager.DataModel.TextFormatUtil.FontStretchTextFromTextFormat(value),
+                    WpfStyle = ContentManager.DataModel.TextFormatUtil.FontStyleTextFromTextFormat(value),
+                    WpfWeight = ContentManager.DataModel.TextFormatUtil.FontWeightTextFromTextFormat(value)
                 };
                 BaseFontColor = value.ForeColor;
             }
@@ -502,7 +500,7 @@ public class LayoutDialogViewModel : LayoutDialogViewModelBase<ChartLayout>
     {
         // Only the properties that change sort or filter results trigger a refetch; other item
         // changes are ignored.
-        if ((e.PropertyName?.Equals(nameof(FieldItemSortViewModel.IsSorting)) ?? false) ||
+        if ((e.PropertyName?.Equals(nameof(SortEditorViewModel.IsSorting)) ?? false) ||
             (e.PropertyName?.Equals(nameof(FieldItemSortViewModel.IsAscending)) ?? false) ||
             (e.PropertyName?.Equals(nameof(FieldItemFilterViewModel.Text)) ?? false) ||
             (e.PropertyName?.Equals(nameof(FieldItemFilterViewModel.Value)) ?? false) ||

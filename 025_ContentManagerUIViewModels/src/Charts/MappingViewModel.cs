@@ -54,7 +54,7 @@ public class MappingViewModel : MvvmViewModelBase {
         // Worked example: one category and two values passes for a bar chart but fails for a pie
         // chart.
         return categoryCount == 1 &&
-               ((Type != ChartType.PieChart && valueCount > 0) || valueCount == 1);
+               ((Type != ChartType.Pie && valueCount > 0) || valueCount == 1);
     }
 
     private void Accept() {
@@ -152,7 +152,7 @@ public class MappingViewModel : MvvmViewModelBase {
                     }
                 }
 
-                if (Type == ChartType.PieChart && field.IsValue) {
+                if (Type == ChartType.Pie && field.IsValue) {
                     valueCount++;
 
                     if (valueCount > 1) {

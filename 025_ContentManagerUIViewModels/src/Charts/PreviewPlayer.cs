@@ -74,7 +74,7 @@ public class PreviewPlayer : BrowserBasedPlayer<ChartContent> {
     public override BrowserKind PreferredBrowser => BrowserKind.InternetExplorer;
 
     protected override PlayRequestResult HandlePlayRequested() {
-        return PlayRequestResult.Allowed;
+        return PlayRequestResult.Start;
     }
 
     public BrowserDocumentInfo? DocumentInfo {

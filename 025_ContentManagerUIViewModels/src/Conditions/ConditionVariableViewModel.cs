@@ -23,24 +23,24 @@ public class ConditionVariableViewModel : MvvmViewModelBase
 
 	private static readonly Dictionary<EventListFilterOperator, string> OperatorLabels = new()
 	{
-		[EventListFilterOperator.Is] = "is",
+		[EventListFilterOperator.ExactlyMatches] = "is",
 		[EventListFilterOperator.Contains] = "contains",
 		[EventListFilterOperator.StartsWith] = "starts with",
 		[EventListFilterOperator.EndsWith] = "ends with",
-		[EventListFilterOperator.IsNot] = "is not",
+		[EventListFilterOperator.DoesNotMatch] = "is not",
 		[EventListFilterOperator.LessThan] = "<",
-		[EventListFilterOperator.LessThanOrEqual] = "≤",
-		[EventListFilterOperator.Equal] = "=",
-		[EventListFilterOperator.GreaterThanOrEqual] = "≥",
+		[EventListFilterOperator.LessThanOrEqualTo] = "≤",
+		[EventListFilterOperator.Equals] = "=",
+		[EventListFilterOperator.GreaterThanOrEqualTo] = "≥",
 		[EventListFilterOperator.GreaterThan] = ">",
-		[EventListFilterOperator.NotEqual] = "≠",
-		[EventListFilterOperator.SameDayAs] = "on same day as",
+		[EventListFilterOperator.NotEqualTo] = "≠",
+		[EventListFilterOperator.OnSameDayAs] = "on same day as",
 		[EventListFilterOperator.Before] = "before",
-		[EventListFilterOperator.BeforeOrSame] = "on or before",
+		[EventListFilterOperator.OnOrBefore] = "on or before",
 		[EventListFilterOperator.After] = "after",
-		[EventListFilterOperator.AfterOrSame] = "on or after",
-		[EventListFilterOperator.AnniversaryDayMonthSame] = "on same day of week as",
-		[EventListFilterOperator.AnniversaryBeforeAfter] = "before or after"
+		[EventListFilterOperator.OnOrAfter] = "on or after",
+		[EventListFilterOperator.OnSameDayOfWeekAs] = "on same day of week as",
+		[EventListFilterOperator.BeforeOrAfter] = "before or after"
 	};
 
 	private readonly List<EventListFilterRule> _rules = [];
@@ -101,7 +101,7 @@ public class ConditionVariableViewModel : MvvmViewModelBase
 		}
 		else
 		{
-			Operator = ((groupType == GroupType.ResourceSets) ? EventListFilterOperator.LessThan : EventListFilterOperator.Is);
+			Operator = ((groupType == GroupType.ResourceSets) ? EventListFilterOperator.LessThan : EventListFilterOperator.ExactlyMatches);
 		}
 
 		SelectedMenu = OperatorLabels[Operator];
@@ -256,32 +256,32 @@ public class ConditionVariableViewModel : MvvmViewModelBase
 
 	public IEnumerable<ConditionVariableMenuViewModel> TextMenuItems => new List<ConditionVariableMenuViewModel>
 	{
-		CreateMenuViewModel(EventListFilterOperator.Is),
+		CreateMenuViewModel(EventListFilterOperator.ExactlyMatches),
 		CreateMenuViewModel(EventListFilterOperator.Contains),
 		CreateMenuViewModel(EventListFilterOperator.StartsWith),
 		CreateMenuViewModel(EventListFilterOperator.EndsWith),
-		CreateMenuViewModel(EventListFilterOperator.IsNot)
+		CreateMenuViewModel(EventListFilterOperator.DoesNotMatch)
 	};
 
 	public IEnumerable<ConditionVariableMenuViewModel> NumberMenuItems => new List<ConditionVariableMenuViewModel>
 	{
 		CreateMenuViewModel(EventListFilterOperator.LessThan),
-		CreateMenuViewModel(EventListFilterOperator.LessThanOrEqual),
-		CreateMenuViewModel(EventListFilterOperator.Equal),
-		CreateMenuViewModel(EventListFilterOperator.GreaterThanOrEqual),
+		CreateMenuViewModel(EventListFilterOperator.LessThanOrEqualTo),
+		CreateMenuViewModel(EventListFilterOperator.Equals),
+		CreateMenuViewModel(EventListFilterOperator.GreaterThanOrEqualTo),
 		CreateMenuViewModel(EventListFilterOperator.GreaterThan),
-		CreateMenuViewModel(EventListFilterOperator.NotEqual)
+		CreateMenuViewModel(EventListFilterOperator.NotEqualTo)
 	};
 
 	public IEnumerable<ConditionVariableMenuViewModel> DateMenuItems => new List<ConditionVariableMenuViewModel>
 	{
-		CreateMenuViewModel(EventListFilterOperator.SameDayAs),
+		CreateMenuViewModel(EventListFilterOperator.OnSameDayAs),
 		CreateMenuViewModel(EventListFilterOperator.Before),
-		CreateMenuViewModel(EventListFilterOperator.BeforeOrSame),
+		CreateMenuViewModel(EventListFilterOperator.OnOrBefore),
 		CreateMenuViewModel(EventListFilterOperator.After),
-		CreateMenuViewModel(EventListFilterOperator.AfterOrSame),
-		CreateMenuViewModel(EventListFilterOperator.AnniversaryDayMonthSame),
-		CreateMenuViewModel(EventListFilterOperator.AnniversaryBeforeAfter)
+		CreateMenuViewModel(EventListFilterOperator.OnOrAfter),
+		CreateMenuViewModel(EventListFilterOperator.OnSameDayOfWeekAs),
+		CreateMenuViewModel(EventListFilterOperator.BeforeOrAfter)
 	};
 
 	private ConditionVariableMenuViewModel CreateMenuViewModel(EventListFilterOperator op)

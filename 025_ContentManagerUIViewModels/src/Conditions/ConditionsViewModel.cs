@@ -1,7 +1,7 @@
 using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.UtilWpf.ViewModels;
-using ZalvaTro.UtilWpf.ViewModels.Threading;
+using GalaSoft.MvvmLight.Threading;
 using ZALVATRO.ContentManagerShared.Conditions;
 using Signage;
 using System.Collections.ObjectModel;
@@ -36,7 +36,7 @@ public class ConditionsViewModel : MvvmViewModelBase
 	{
 		Condition = condition;
 		Level = level;
-		Collector = collector ?? new VariablesCollector(dataHelper, (ZalvaTro.Download.LiveData.ILiveDataRetrieverFactory)Settings.DownloadService, cloudSettings);
+		Collector = collector ?? new VariablesCollector(dataHelper, (ZalvaTro.Download.LiveData.ILiveDataRetrieverFactory)Signage.Settings.DownloadService, cloudSettings);
 	}
 
 	protected ExternallyReferencedLevel Level { get; }

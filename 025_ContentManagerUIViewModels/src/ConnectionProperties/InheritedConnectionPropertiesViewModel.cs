@@ -3,7 +3,6 @@ using System.Windows.Threading;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Layers;
 using ZalvaTro.PlayerManagerLink;
-using Signage.Players.Deployment;
 
 namespace ContentManager.UI.ViewModels.ConnectionProperties;
 

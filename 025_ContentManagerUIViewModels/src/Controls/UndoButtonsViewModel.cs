@@ -3,7 +3,7 @@ using System.Linq;
 using CommunityToolkit.Mvvm.Input;
 using Infragistics.Undo;
 using ZalvaTro.UtilWpf.ViewModels;
-using Logging = ZalvaTro.Base.Logging;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.Controls
 {

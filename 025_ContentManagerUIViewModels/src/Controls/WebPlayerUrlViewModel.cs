@@ -87,7 +87,7 @@ namespace ContentManager.UI.ViewModels.Controls
 			}
 			catch (Exception ex)
 			{
-				ZalvaTro.Base.Logging.Logger.Error("Unexpected error while checking Web Player URL.", ex);
+				Logging.Logger.Error("Unexpected error while checking Web Player URL.", ex);
 				ConnectionStatus = false;
 			}
 		}

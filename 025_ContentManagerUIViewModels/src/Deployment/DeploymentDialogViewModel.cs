@@ -10,9 +10,9 @@ using ContentManager.UI.Shared;
 using ContentManager.Util;
 using ZalvaTro.Deploy;
 using ZalvaTro.UtilWpf.ViewModels;
-using ZalvaTro.UtilWpf.ViewModels.Threading;
+using GalaSoft.MvvmLight.Threading;
 using ZALVATRO.ContentManagerShared.NetworkMonitor;
-using Logging = ZalvaTro.Base.Logging;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.Deployment;
 

@@ -9,7 +9,7 @@ using ZalvaTro.Contracts;
 using ZalvaTro.Deploy;
 using ZalvaTro.PlayerManagerLink;
 using ZALVATRO.CmCpWebShared;
-using Logging = ZalvaTro.Base.Logging;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.Deployment
 {

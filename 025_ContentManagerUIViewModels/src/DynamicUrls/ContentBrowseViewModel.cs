@@ -8,9 +8,8 @@ using ContentManager.DataModel;
 using ContentManager.DataModel.Security;
 using ContentManager.UI.Shared;
 using ZalvaTro.UtilWpf.ViewModels;
-using ZalvaTro.UtilWpf.ViewModels.Threading;
-using Logging;
-using Util;
+using GalaSoft.MvvmLight.Threading;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.DynamicUrls
 {

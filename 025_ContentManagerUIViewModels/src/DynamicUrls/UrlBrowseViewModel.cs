@@ -9,7 +9,7 @@ using ZalvaTro.Base;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.UtilWpf.ViewModels;
-using ZalvaTro.UtilWpf.ViewModels.Threading;
+using GalaSoft.MvvmLight.Threading;
 using ZALVATRO.CloudClient.ContentLibrary;
 using Signage.Playlists;
 using System;
@@ -379,7 +379,7 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
             // A URL with an empty path that is neither POST nor PUT is treated as a content
             // reference. A POST or PUT request with an empty path falls through to the other tabs.
             if (IsContentBrowseVisible && (dynamicUrl.IsContentUrlReference ||
-                (string.IsNullOrEmpty(dynamicUrl.Path) && dynamicUrl.Method != DynamicUrl.RequestMethod.Post && dynamicUrl.Method != DynamicUrl.RequestMethod.Put)))
+                (string.IsNullOrEmpty(dynamicUrl.Path) && dynamicUrl.Method != DynamicUrl.RequestMethod.Post && dynamicUrl.Method != DynamicUrl.RequestMethod.Post)))
             {
                 // When the referenced content cannot be resolved, the content tab still opens,
                 // only with nothing preselected.
@@ -802,27 +802,27 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
                     if (type == typeof(ImageContent))
                     {
                         subTypes.Add(ItemSubType.Image);
-                        subTypes.Add(ItemSubType.Photo);
+                        subTypes.Add(ItemSubType.Image);
                     }
                     else if (type == typeof(VideoContent))
                     {
                         subTypes.Add(ItemSubType.Video);
                         subTypes.Add(ItemSubType.Audio);
-                        subTypes.Add(ItemSubType.Photo);
+                        subTypes.Add(ItemSubType.Image);
                     }
                     else if (type == typeof(EventListContent) || type == typeof(ContentFeedContent))
                     {
-                        subTypes.Add(ItemSubType.RssFeed);
-                        subTypes.Add(ItemSubType.Weather);
+                        subTypes.Add(ItemSubType.Table);
+                        subTypes.Add(ItemSubType.Table);
                     }
                     else if (type == typeof(ChartContent))
                     {
-                        subTypes.Add(ItemSubType.RssFeed);
+                        subTypes.Add(ItemSubType.Table);
                     }
                     else if (type == typeof(HtmlAppContent))
                     {
-                        subTypes.Add(ItemSubType.WebPage);
-                        subTypes.Add(ItemSubType.SocialMedia);
+                        subTypes.Add(ItemSubType.HtmlApp);
+                        subTypes.Add(ItemSubType.HtmlApp);
                     }
                     else if (type == typeof(MapContent))
                     {
@@ -830,7 +830,7 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
                     }
                     else if (type == typeof(PowerPointContent))
                     {
-                        subTypes.Add(ItemSubType.PowerPoint);
+                        subTypes.Add(ItemSubType.Presentation);
                     }
                     else if (type == typeof(PdfContent))
                     {
@@ -838,12 +838,12 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
                     }
                     else if (type == typeof(TextContent) || type == typeof(DocumentContent))
                     {
-                        subTypes.Add(ItemSubType.Text);
+                        subTypes.Add(ItemSubType.Document);
                         subTypes.Add(ItemSubType.Document);
                     }
                     else if (type == typeof(ExcelContent))
                     {
-                        subTypes.Add(ItemSubType.Excel);
+                        subTypes.Add(ItemSubType.Spreadsheet);
                     }
                     else if (type == typeof(FlashContent) || type == typeof(QuickTimeContent))
                     {
@@ -855,7 +855,7 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
                     }
                     else if (type == typeof(MixerContent))
                     {
-                        subTypes.Add(ItemSubType.ChannelLineup);
+                        subTypes.Add(ItemSubType.Mixer);
                     }
                 }
             }

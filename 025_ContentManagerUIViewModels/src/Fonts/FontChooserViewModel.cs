@@ -7,6 +7,7 @@ using ZalvaTro.Base;
 using ContentManager.UI.ViewModels.Effects;
 using ZalvaTro.UtilWpf.ViewModels;
 using ZalvaTro.UtilWpf.ViewModels.Fonts;
+using FontStyle = System.Windows.FontStyle;
 
 namespace ContentManager.UI.ViewModels.Fonts;
 

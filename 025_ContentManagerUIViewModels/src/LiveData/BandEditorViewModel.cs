@@ -103,7 +103,7 @@ namespace ContentManager.UI.ViewModels.LiveData
 		{
 			get
 			{
-				return _isDirty || AllFields.Any(field => field.IsDirty);
+				return _isDirty || AllFields.Any(@field => @field.IsDirty);
 			}
 		}
 
@@ -111,13 +111,13 @@ namespace ContentManager.UI.ViewModels.LiveData
 		{
 			get
 			{
-				return VisibleFields.Any(field => field.IsEditingText);
+				return VisibleFields.Any(@field => @field.IsEditingText);
 			}
 			set
 			{
-				foreach (FieldEditorViewModel field in VisibleFields)
+				foreach (FieldEditorViewModel @field in VisibleFields)
 				{
-					field.IsEditingText = value;
+					@field.IsEditingText = value;
 				}
 			}
 		}
@@ -135,7 +135,7 @@ namespace ContentManager.UI.ViewModels.LiveData
 			}
 		}
 
-		public IEnumerable<FieldEditorViewModel> SelectedFields => VisibleFields.Where(field => field.IsSelected).ToList();
+		public IEnumerable<FieldEditorViewModel> SelectedFields => VisibleFields.Where(@field => @field.IsSelected).ToList();
 
 		public bool HasSelection => SelectedFields.Any();
 
@@ -307,7 +307,7 @@ namespace ContentManager.UI.ViewModels.LiveData
 			set
 			{
 				_canChangeFieldTypes = value;
-				ForEach(field => field.CanChangeFieldType = value);
+				ForEach(@field => @field.CanChangeFieldType = value);
 			}
 		}
 

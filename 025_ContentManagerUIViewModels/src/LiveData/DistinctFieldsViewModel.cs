@@ -24,7 +24,7 @@ namespace ContentManager.UI.ViewModels.LiveData
 
 		public IEnumerable<string> DistinctFieldNames
 		{
-			get => this.Fields.Select(field => field.Text).ToList();
+			get => this.Fields.Select(@field => @field.Text).ToList();
 			set
 			{
 				// Setting the names replaces every row; a null list leaves the editor empty.
@@ -33,9 +33,9 @@ namespace ContentManager.UI.ViewModels.LiveData
 				{
 					foreach (var fieldName in value)
 					{
-						var field = CreateField();
-						field.Text = fieldName;
-						this.Fields.Add(field);
+						var @field = CreateField();
+						@field.Text = fieldName;
+						this.Fields.Add(@field);
 					}
 				}
 			}

@@ -23,7 +23,7 @@ namespace ContentManager.UI.ViewModels.LiveData
 		public List<EventListFilterRule> FilterRules
 		{
 			// The rules are read back in row order, which is the order they are stored in.
-			get => this.Fields.Select(field => field.FilterRule).ToList();
+			get => this.Fields.Select(@field => @field.FilterRule).ToList();
 			set
 			{
 				// Replaces every row; a null list leaves no rules.

@@ -244,7 +244,7 @@ public abstract class LayoutEditorViewModelBase<TLayout> : LayoutViewModelBase, 
         get => _backgroundColor;
         // The colour is stored in its transparent form, so reading it back can differ from the
         // value that was assigned.
-        set => Set(ref _backgroundColor, value.AsTransparent());
+        set => Set(ref _backgroundColor, ColorUtil.AsTransparent(value));
     }
 
     /// <summary>
@@ -569,7 +569,7 @@ public abstract class LayoutEditorViewModelBase<TLayout> : LayoutViewModelBase, 
             {
                 var size = new SizeI(regionBound.Value.Width, regionBound.Value.Height);
                 var viewport = new RectangleI(0, 0, regionBound.Value.Width, regionBound.Value.Height);
-                _backgroundImageInfo = new BackgroundImageConvertInfo(size, CachedImageType.WithAspectThumbnail, viewport);
+                _backgroundImageInfo = new BackgroundImageConvertInfo(size, CachedImageType.LiveDataBackground, viewport);
             }
 
             // for regionalised scheduled content (coco)
@@ -578,7 +578,7 @@ public abstract class LayoutEditorViewModelBase<TLayout> : LayoutViewModelBase, 
             // empty or points to a Flash file.
             if (regionBound is { Width: > 0, Height: > 0 } && !DynamicUrl.IsNullOrEmpty(regionBackgroundUrl) && !IO.IsFlashFile(regionBackgroundUrl!.Path))
             {
-                _regionBackgroundImageInfo = new BackgroundImageConvertInfo(new SizeI(regionBound.Value.Width, regionBound.Value.Height), CachedImageType.Thumbnail, new RectangleI(0, 0, regionBound.Value.Width, regionBound.Value.Height));
+                _regionBackgroundImageInfo = new BackgroundImageConvertInfo(new SizeI(regionBound.Value.Width, regionBound.Value.Height), CachedImageType.RegionBackground, new RectangleI(0, 0, regionBound.Value.Width, regionBound.Value.Height));
                 RegionBackgroundUrl = regionBackgroundUrl;
             }
             else
@@ -592,7 +592,7 @@ public abstract class LayoutEditorViewModelBase<TLayout> : LayoutViewModelBase, 
                     // The full template image is loaded at template size, and only the region's
                     // rectangle is shown. For example, a region at 100,50 of size 400x300 crops
                     // that part of a 1920x1080 template.
-                    _regionBackgroundImageInfo = new BackgroundImageConvertInfo(new SizeI(formatTemplate.Width, formatTemplate.Height), CachedImageType.Original, new RectangleI(regionBound.Value.X, regionBound.Value.Y, regionBound.Value.Width, regionBound.Value.Height));
+                    _regionBackgroundImageInfo = new BackgroundImageConvertInfo(new SizeI(formatTemplate.Width, formatTemplate.Height), CachedImageType.TemplateBackground, new RectangleI(regionBound.Value.X, regionBound.Value.Y, regionBound.Value.Width, regionBound.Value.Height));
                     RegionBackgroundUrl = formatTemplate.BackgroundUrl;
                 }
             }

@@ -35,23 +35,23 @@ public class SortEditorViewModel : DistinctFieldsViewModel<FieldItemSortViewMode
 
             if (IsSorting)
             {
-                foreach (var field in Fields)
+                foreach (var @field in Fields)
                 {
                     var data = new EventListSortRule
                     {
-                        Order = field.IsAscending ? EventListSortOrder.Ascending : EventListSortOrder.Descending
+                        Order = @field.IsAscending ? EventListSortOrder.Ascending : EventListSortOrder.Descending
                     };
 
-                    if (field.ItemType == FieldItemType.Expression)
+                    if (@field.ItemType == FieldItemType.Expression)
                     {
                         data.MarkupData = new FreeFormMarkupData
                         {
-                            Text = field.Text?.Trim()
+                            Text = @field.Text?.Trim()
                         };
                     }
                     else
                     {
-                        data.FieldName = field.Text;
+                        data.FieldName = @field.Text;
                     }
 
                     result.Add(data);
@@ -68,13 +68,13 @@ public class SortEditorViewModel : DistinctFieldsViewModel<FieldItemSortViewMode
 
             if (value is not null)
             {
-                foreach (var field in value)
+                foreach (var @field in value)
                 {
                     var viewModel = new FieldItemSortViewModel(Settings)
                     {
-                        IsAscending = field.Order is EventListSortOrder.Ascending,
-                        ItemType = field.MarkupData is null ? FieldItemType.Database : FieldItemType.Expression,
-                        Text = ((FreeFormTextData?)field.MarkupData)?.Text ?? field.FieldName
+                        IsAscending = @field.Order is EventListSortOrder.Ascending,
+                        ItemType = @field.MarkupData is null ? FieldItemType.Field : FieldItemType.Expression,
+                        Text = ((FreeFormTextData?)@field.MarkupData)?.Text ?? @field.FieldName
                     };
 
                     Fields.Add(viewModel);

@@ -1133,7 +1133,7 @@ namespace ContentManager.UI.ViewModels.PlayerStatus
         {
             // Hot spots are joined with ';' and unsupported content types with ','. An empty
             // collection gives an empty string; a null collection throws.
-            get { return string.Join(";", _statusData.HotSpots); }
+            get { return string.Join<object>(";", _statusData.HotSpots); }
         }
 
         /// <summary>

@@ -10,9 +10,8 @@ using CommunityToolkit.Mvvm.Input;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Security;
 using ContentManager.UI.Shared;
-using ContentManager.UI.Views.PlayerStatus;
 using ZalvaTro.UtilWpf.ViewModels;
-using ZalvaTro.UtilWpf.ViewModels.Threading;
+using GalaSoft.MvvmLight.Threading;
 using ZALVATRO.ContentManagerShared.NetworkMonitor;
 
 namespace ContentManager.UI.ViewModels.PlayerStatus
@@ -620,11 +619,11 @@ namespace ContentManager.UI.ViewModels.PlayerStatus
             // retrieved and {1} = total, e.g. "0/12" at the start.
             var default_Progress = (string) Application.Current.FindResource("status-Progress");
             ProgressText = string.Format(default_Progress, 0, _machineList.Count);
-            var dataItems = StatusDataItems.StatusData;
+            var dataItems = StatusDataItems.Status;
             // Screenshot data is requested only when the Screenshot column is shown, so fetches
             // without it carry status data only.
             if (_selectedColumns.Any(x => x.Column == StatusColumn.Screenshot))
-                dataItems |= StatusDataItems.ScreenshotData;
+                dataItems |= StatusDataItems.Screenshot;
 
             // This returns before the data arrives. Rows are added later, one per StatusReceived
             // or StatusError event.

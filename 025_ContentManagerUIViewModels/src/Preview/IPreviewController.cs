@@ -1,7 +1,6 @@
 using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Download.Context;
-using Signage.Checksum;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

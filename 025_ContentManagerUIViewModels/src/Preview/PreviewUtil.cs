@@ -104,7 +104,7 @@ namespace ContentManager.UI.ViewModels.Preview
             var builder = new DeploymentDataBuilder(dataHelper)
             {
                 IncludePlaylists = isLivePreview,
-                AppExpander = expectedMachine.IsAppAware(dataHelper) ? null : new DeploymentAppExpander(false, Settings.DownloadService)
+                AppExpander = expectedMachine.IsAppAware(dataHelper) ? null : new DeploymentAppExpander(false, Signage.Settings.DownloadService)
             };
 
             var deploymentData = builder.Create(expectedMachine, true);
@@ -153,7 +153,7 @@ namespace ContentManager.UI.ViewModels.Preview
             var builder = new DeploymentDataBuilder(data)
             {
                 IncludePlaylists = false,
-                AppExpander = new DeploymentAppExpander(true, Settings.DownloadService)
+                AppExpander = new DeploymentAppExpander(true, Signage.Settings.DownloadService)
             };
 
             var appData = builder.Create(machine, true);
@@ -264,7 +264,7 @@ namespace ContentManager.UI.ViewModels.Preview
                                                          return;
                                                      }
 
-                                                     resourceRetriever = new ResourceVariableRetriever(e.Context, Settings.DownloadService);
+                                                     resourceRetriever = new ResourceVariableRetriever(e.Context, Signage.Settings.DownloadService);
                                                      e.Resources = resourceRetriever.Retrieve();
                                                  };
 

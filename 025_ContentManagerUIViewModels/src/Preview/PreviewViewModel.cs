@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Linq;
 using ContentManager.DataModel;
 using ZalvaTro.UtilWpf.ViewModels;
-using Logging = ZalvaTro.Base.Logging;
+using static Logging;
 using Signage.Playlists;
 
 namespace ContentManager.UI.ViewModels.Preview

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using ContentAlignment = ZalvaTro.Base.ContentAlignment;
 
 namespace ContentManager.UI.ViewModels.PropertyPanel
 {

@@ -3,7 +3,7 @@ using ContentManager.UI.Shared.ComponentModel;
 using ContentManager.UI.Shared.PropertyPanel;
 using ZalvaTro.Download.Context;
 using ZalvaTro.UtilWpf.ViewModels;
-using Logging;
+using static Logging;
 using ContentManager.UI.Shared;
 
 namespace ContentManager.UI.ViewModels.PropertyPanel
@@ -290,7 +290,7 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
     {
         public ChartOrientation Orientation { get; set; }
 
-        public ChartLegendPlacement Placement { get; set; } = ChartLegendPlacement.End;
+        public ChartLegendPlacement Placement { get; set; } = ChartLegendPlacement.MiddleRight;
 
         public bool Overlap { get; set; }
 

@@ -14,7 +14,7 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
     {
         private bool _legendChecked = false;
         private ChartOrientation _orientation;
-        private ChartLegendPlacement _placement = ChartLegendPlacement.End;
+        private ChartLegendPlacement _placement = ChartLegendPlacement.MiddleRight;
         private bool _overlap = false;
 
         /// <summary>
@@ -135,9 +135,9 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
             else
             {
                 base.SetProperty(ref _legendChecked, false, nameof(LegendChecked));
-                // With no legend, the controls return to the defaults: Portrait, End, no overlap.
-                base.SetProperty(ref _orientation, ChartOrientation.Portrait, nameof(Orientation));
-                base.SetProperty(ref _placement, ChartLegendPlacement.End, nameof(Placement));
+                // With no legend, the controls return to the defaults: Vertical, MiddleRight, no overlap.
+                base.SetProperty(ref _orientation, ChartOrientation.Vertical, nameof(Orientation));
+                base.SetProperty(ref _placement, ChartLegendPlacement.MiddleRight, nameof(Placement));
                 base.SetProperty(ref _overlap, false, nameof(Overlap));
             }
             base.UpdateView();

@@ -1,5 +1,4 @@
 using System.Windows.Media;
-using ContentManager.UI.Shared.Extensions;
 using ZalvaTro.UtilWpf.ViewModels;
 
 namespace ContentManager.UI.ViewModels.PropertyPanel

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ContentManager.DataModel;
-using ZalvaTro.Base; using ContentManager.DataModel.Extensions;
+using ZalvaTro.Base;
 
 namespace ContentManager.UI.ViewModels.PropertyPanel
 {

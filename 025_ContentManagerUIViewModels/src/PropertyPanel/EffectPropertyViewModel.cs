@@ -5,7 +5,6 @@ using System.Windows.Media;
 using ContentManager.UI.Shared.ComponentModel;
 using ContentManager.UI.ViewModels.Effects;
 using ContentManager.Util;
-using ZalvaTro.DataModel;
 using ZalvaTro.UtilWpf.ViewModels;
 
 namespace ContentManager.UI.ViewModels.PropertyPanel

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.PropertyPanel
 {

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using ZalvaTro.Base;
 using ZalvaTro.UtilWpf.ViewModels.Fonts;
+using TextFormatUtil = ZalvaTro.UtilWpf.ViewModels.Fonts.TextFormatUtil;
 
 namespace ContentManager.UI.ViewModels.PropertyPanel
 	{

@@ -90,7 +90,7 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
                     // selected items.
                     if (PropertyAggregator is FontAndColorAggregator agg)
                     {
-                        agg.FamilyName = _fontChooserVm.SelectedFontFamilyString.CleanFamilyName();
+                        agg.FamilyName = FontUtil.CleanFamilyName(_fontChooserVm.SelectedFontFamilyString);
                     }
                 }
             }
@@ -304,7 +304,7 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
                 // Update font chooser
                 if (agg.FamilyNameEqual)
                 {
-                    _fontChooserVm.SelectedFontFamilyString = agg.FamilyName.QualifyFamilyName(context);
+                    _fontChooserVm.SelectedFontFamilyString = FontUtil.QualifyFamilyName(agg.FamilyName, context);
                 }
                 else
                 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ZalvaTro.Base;
-using ZalvaTro.UtilWpf.ViewModels.BasePropertyInfrastructure;
 using System.Windows.Media;    
 
 

@@ -18,22 +18,22 @@ public class LayoutBehaviorViewModel : ComboboxViewModel<LiveDataBandTransverseL
         {
             new ItemWrapper
             {
-                Value = LiveDataBandTransverseLayoutBehavior.AsDesigned,
+                Value = LiveDataBandTransverseLayoutBehavior.DesignedSize,
                 DisplayName = "As Designed"
             },
             new ItemWrapper
             {
-                Value = LiveDataBandTransverseLayoutBehavior.TileToFillVertically,
+                Value = LiveDataBandTransverseLayoutBehavior.DesignedSizeTile,
                 DisplayName = "Tile to Fill Vertically"
             },
             new ItemWrapper
             {
-                Value = LiveDataBandTransverseLayoutBehavior.TileToFillHorizontally,
+                Value = LiveDataBandTransverseLayoutBehavior.DesignedSizeTileHorizontal,
                 DisplayName = "Tile to Fill Horizontally"
             },
             new ItemWrapper
             {
-                Value = LiveDataBandTransverseLayoutBehavior.StretchToFit,
+                Value = LiveDataBandTransverseLayoutBehavior.Stretch,
                 DisplayName = "Stretch to Fit"
             }
         };
@@ -53,7 +53,7 @@ public class LayoutBehaviorViewModel : ComboboxViewModel<LiveDataBandTransverseL
         else
         {
             // A null value shows as As Designed.
-            _selectedOption = Find(LiveDataBandTransverseLayoutBehavior.AsDesigned);
+            _selectedOption = Find(LiveDataBandTransverseLayoutBehavior.DesignedSize);
         }
         base.UpdateFields();
     }
@@ -78,14 +78,14 @@ public class LayoutBehaviorViewModel : ComboboxViewModel<LiveDataBandTransverseL
             PagingType pagingType = (PagingType)propertyValue;
             foreach (ItemWrapper option in CustomOptions)
             {
-                if (pagingType == PagingType.SmoothStepVertical)
+                if (pagingType == PagingType.VerticalContinuous)
                 {
-                    option.IsSelectable = option.Value != LiveDataBandTransverseLayoutBehavior.TileToFillVertically;
+                    option.IsSelectable = option.Value != LiveDataBandTransverseLayoutBehavior.DesignedSizeTile;
                 }
-                else if (pagingType == PagingType.SmoothStep)
+                else if (pagingType == PagingType.HorizontalContinuous)
                 {
-                    option.IsSelectable = option.Value != LiveDataBandTransverseLayoutBehavior.TileToFillHorizontally
-                                          && option.Value != LiveDataBandTransverseLayoutBehavior.StretchToFit;
+                    option.IsSelectable = option.Value != LiveDataBandTransverseLayoutBehavior.DesignedSizeTileHorizontal
+                                          && option.Value != LiveDataBandTransverseLayoutBehavior.Stretch;
                 }
                 else
                 {

@@ -10,17 +10,17 @@ namespace ContentManager.UI.ViewModels.PropertyPanel;
 /// </summary>
 public class PagingBehaviorViewModel : ComboboxViewModel<PagingType>, IPropertyDependentViewModel
 {
-    protected override PagingType NoneValue => PagingType.NoPaging;
-    protected override PagingType DefaultValue => PagingType.SwipeHorizontal;
+    protected override PagingType NoneValue => PagingType.None;
+    protected override PagingType DefaultValue => PagingType.Horizontal;
 
     protected override void CreateOptions()
     {
         CustomOptions = new[]
         {
-            new ItemWrapper {Value = PagingType.SwipeHorizontal, DisplayName = "Horizontal Swipe"},
-            new ItemWrapper {Value = PagingType.SwipeVertical, DisplayName = "Vertical Swipe"},
-            new ItemWrapper {Value = PagingType.SmoothStep, DisplayName = "Horizontal Scroll (Continuous)"},
-            new ItemWrapper {Value = PagingType.SmoothStepVertical, DisplayName = "Vertical Scroll (Continuous)"}
+            new ItemWrapper {Value = PagingType.Horizontal, DisplayName = "Horizontal Swipe"},
+            new ItemWrapper {Value = PagingType.Vertical, DisplayName = "Vertical Swipe"},
+            new ItemWrapper {Value = PagingType.HorizontalContinuous, DisplayName = "Horizontal Scroll (Continuous)"},
+            new ItemWrapper {Value = PagingType.VerticalContinuous, DisplayName = "Vertical Scroll (Continuous)"}
         };
         _selectedOption = CustomOptions[0];
     }
@@ -33,7 +33,7 @@ public class PagingBehaviorViewModel : ComboboxViewModel<PagingType>, IPropertyD
         if (PropertyObject is PagingType pt)
         {
             // The checkbox is ticked for any paging type except NoPaging.
-            SetProperty(ref _isChecked, pt != PagingType.NoPaging, nameof(IsChecked));
+            SetProperty(ref _isChecked, pt != PagingType.None, nameof(IsChecked));
             _selectedOption = Find(pt);
         }
         else
@@ -63,14 +63,14 @@ public class PagingBehaviorViewModel : ComboboxViewModel<PagingType>, IPropertyD
             LiveDataBandTransverseLayoutBehavior layout = (LiveDataBandTransverseLayoutBehavior)propertyValue;
             foreach (ItemWrapper item in CustomOptions)
             {
-                if (layout == LiveDataBandTransverseLayoutBehavior.TileToFillVertically)
+                if (layout == LiveDataBandTransverseLayoutBehavior.DesignedSizeTile)
                 {
-                    item.IsSelectable = item.Value != PagingType.SmoothStepVertical;
+                    item.IsSelectable = item.Value != PagingType.VerticalContinuous;
                 }
-                else if (layout == LiveDataBandTransverseLayoutBehavior.TileToFillHorizontally
-                         || layout == LiveDataBandTransverseLayoutBehavior.StretchToFit)
+                else if (layout == LiveDataBandTransverseLayoutBehavior.DesignedSizeTileHorizontal
+                         || layout == LiveDataBandTransverseLayoutBehavior.Stretch)
                 {
-                    item.IsSelectable = item.Value != PagingType.SmoothStep;
+                    item.IsSelectable = item.Value != PagingType.HorizontalContinuous;
                 }
                 else
                 {

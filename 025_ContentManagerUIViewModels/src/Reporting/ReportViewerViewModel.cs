@@ -231,7 +231,7 @@ public class ReportViewerViewModel : MvvmViewModelBase
         ReportParameterViewModel result = null;
         switch (parameterInfo.DataType)
         {
-            case ParameterDataType.Bool:
+            case ParameterDataType.Boolean:
                 result = new ReportBoolParameterViewModel(reportManager, reportName, parameterInfo);
                 break;
             case ParameterDataType.DateTime:

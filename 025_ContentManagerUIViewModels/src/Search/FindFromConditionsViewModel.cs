@@ -1,7 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using ContentManager.DataModel;
 using ContentManager.UI.ViewModels.Conditions;
-using Logging;
+using static Logging;
 using System.ComponentModel;
 
 namespace ContentManager.UI.ViewModels.Search

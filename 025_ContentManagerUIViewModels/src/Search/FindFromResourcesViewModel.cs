@@ -219,7 +219,7 @@ namespace ContentManager.UI.ViewModels.Search
 
             IEnumerable<ResourceDataSource> allResources = this.DataHelper.Settings.Resources;
 
-            using (ZalvaTro.Download.Context.BasicContext fakeContext = new ZalvaTro.Download.Context.BasicContext(dummyChannel, this.DataHelper))
+            ZalvaTro.Download.Context.BasicContext fakeContext = new ZalvaTro.Download.Context.BasicContext(dummyChannel, this.DataHelper);
             {
                 // filter out resources that do not have player metadata.
                 // we need to fetch the metadata and derive the XPath to be used with the downloader (retriever).

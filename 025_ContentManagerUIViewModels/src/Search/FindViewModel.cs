@@ -5,7 +5,7 @@ using ContentManager.DataModel.Security;
 using ContentManager.UI.Shared;
 using CommunityToolkit.Mvvm.Input;
 using ZalvaTro.UtilWpf.ViewModels;
-using ZalvaTro.UtilWpf.ViewModels.Threading;
+using GalaSoft.MvvmLight.Threading;
 
 namespace ContentManager.UI.ViewModels.Search
 {

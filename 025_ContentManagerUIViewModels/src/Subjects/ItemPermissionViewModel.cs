@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Security;
 using ContentManager.UI.ViewModels.Search;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.Subjects
 {
@@ -25,7 +25,7 @@ namespace ContentManager.UI.ViewModels.Subjects
         {
             _searchResult = SearchResultViewModel.CreateInstance(level, dataHelper);
             // Any access value other than deny is shown as Allow.
-            AllowOrDeny = ace.Access == OperationAccess.deny ? DenyPermission : AllowPermission;
+            AllowOrDeny = ace.Access == OperationAccess.Deny ? DenyPermission : AllowPermission;
             Permission = OperationDescriptor.Text(ace.Operation);
         }
 

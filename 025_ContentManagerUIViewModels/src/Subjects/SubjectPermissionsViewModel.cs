@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Security;
-using Logging;
+using static Logging;
 using System.Collections.ObjectModel;
 
 namespace ContentManager.UI.ViewModels.Subjects

@@ -5,10 +5,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using ContentManager.DataModel;
 using ZalvaTro.UtilWpf.ViewModels;
-using ZalvaTro.UtilWpf.ViewModels.Threading;
+using GalaSoft.MvvmLight.Threading;
 using ZALVATRO.ContentManagerShared.Conditions;
 using ZalvaTro.Deploy;
-using Signage = ZALVATRO.ContentManagerShared.WeakStaticReferences;
 
 namespace ContentManager.UI.ViewModels.Variables
 {

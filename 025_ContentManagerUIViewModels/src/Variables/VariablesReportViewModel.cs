@@ -1,8 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using ContentManager.DataModel;
 using ContentManager.UI.ViewModels.Conditions;
-using ZalvaTro.UtilWpf.ViewModels.Threading;
-using Logging;
+using GalaSoft.MvvmLight.Threading;
+using static Logging;
 using Signage;
 using System.Collections.ObjectModel;
 
@@ -58,7 +58,7 @@ namespace ContentManager.UI.ViewModels.Variables
                 {
                     // ReportItems is bound to the UI, so each add is marshalled to the dispatcher;
                     // items may still be arriving after StatusText is cleared.
-                    ZalvaTro.UtilWpf.ViewModels.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                    GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
                         ReportItems.Add(new VariablesReportItem(definition));
                     });

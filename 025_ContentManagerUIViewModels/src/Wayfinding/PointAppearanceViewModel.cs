@@ -39,7 +39,7 @@ namespace ContentManager.UI.ViewModels.Wayfinding
 		{
 			get { return _allShapes; }
 		}
-		private readonly MarkerShape[] _allShapes = new MarkerShape[] { MarkerShape.None, MarkerShape.Circle, MarkerShape.Diamond };
+		private readonly MarkerShape[] _allShapes = new MarkerShape[] { MarkerShape.None, MarkerShape.Circle, MarkerShape.Square };
 
 		public bool HasShape
 		{

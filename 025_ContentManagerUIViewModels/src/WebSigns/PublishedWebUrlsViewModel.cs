@@ -1,5 +1,4 @@
 using ContentManager.DataModel;
-using ContentManager.DataModel.Helpers;
 using ContentManager.DataModel.Security;
 using ContentManager.Services;
 using ContentManager.UI.Shared;
@@ -11,7 +10,6 @@ using ContentManager.UI.ViewModels.Variables;
 using CommunityToolkit.Mvvm.Input;
 using ZalvaTro.Base;
 using ZalvaTro.Download.Context;
-using ZalvaTro.Download.Interfaces;
 using ZalvaTro.UtilWpf.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -54,7 +52,7 @@ namespace ContentManager.UI.ViewModels.WebSigns
 
             // The license-based limit applies only to cloud client storage; other storage types
             // get zero from the license.
-            var webSignsFromLicense = _dataProvider.ConnectionInfo.StorageType == ZALVATRO.CmCpWebShared.StorageType.CloudClient
+            var webSignsFromLicense = _dataProvider.ConnectionInfo.StorageType == ZALVATRO.CmCpWebShared.StorageType.Hosted
                 ? settings.MaximumWebSignsFromLicense
                 : 0;
 
@@ -233,7 +231,7 @@ namespace ContentManager.UI.ViewModels.WebSigns
 			// Cloud clients supply their own client name unless the URL already carries one. Other
 			// storage types must already have a client parameter in the configured URL, or no link
 			// is built.
-			if (_dataProvider.ConnectionInfo.StorageType == ZALVATRO.CmCpWebShared.StorageType.CloudClient)
+			if (_dataProvider.ConnectionInfo.StorageType == ZALVATRO.CmCpWebShared.StorageType.Hosted)
 			{
 				if (!hasClientQueryStringParameter)
 				{
@@ -294,17 +292,17 @@ namespace ContentManager.UI.ViewModels.WebSigns
 
         private void PublishSign()
         {
-            // autoSave is false, so pending changes are not saved automatically before the publish
-            // dialog opens.
+            // doActionOnDiscardChanges is false, so the publish dialog does not open when the user
+            // discards the pending changes.
             _changeHandler.HandlePendingChangesAsync(() =>
             {
                 return PublishSign_AfterSave();
-            }, autoSave:false);
+            }, doActionOnDiscardChanges:false);
         }
 
         private Task PublishSign_AfterSave()
         {
-            var options = Deployment.DeploymentOptionsFactory.Create(_dataProvider, _dataProvider.ConnectionInfo, TokenContainer, _ssoSettings, _imageDimensionsProvider);
+            var options = Deployment.DeploymentOptionsFactory.Create(_dataProvider, _dataProvider.ConnectionInfo, TokenContainer, _ssoSettings, _imageDimensionsProvider, true);
             // The publish dialog always gets the first player after sorting, and this throws if
             // the list is empty.
             this.OnShowPublishDialogRequested(new ShowPublishDialogEventArgs(_players.First(), _dataProvider, options));
@@ -441,8 +439,8 @@ namespace ContentManager.UI.ViewModels.WebSigns
             get
             {
                 // Only count web signs with deployment data external flag set to false
-                int localSigns = _webSigns.Where(w => w.WebSign.DeploymentDataStorage != DeploymentDataStorage.External).Count();
-                int unlistedSigns = _unlistedWebSigns.Where(w => w.DeploymentDataStorage != DeploymentDataStorage.External).Count();
+                int localSigns = _webSigns.Where(w => w.WebSign.DeploymentDataStorage != DeploymentDataStorage.Cloud).Count();
+                int unlistedSigns = _unlistedWebSigns.Where(w => w.DeploymentDataStorage != DeploymentDataStorage.Cloud).Count();
                 return localSigns + unlistedSigns;
             }
         }

@@ -6,7 +6,7 @@ using ContentManager.DataModel;
 using ContentManager.Services;
 using CommunityToolkit.Mvvm.Input;
 using ZalvaTro.UtilWpf.ViewModels;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.Workflow
 {
@@ -121,7 +121,7 @@ namespace ContentManager.UI.ViewModels.Workflow
             }
             set
             {
-                SetPropertyAndNotifyCanExecuteChanged(ref _smtpServer, value, ApplyChangesCommand, SendTestEmailCommand, "SmtpServer");
+                SetPropertyAndNotifyCanExecuteChanged(ref _smtpServer, value, new[] { ApplyChangesCommand, SendTestEmailCommand }, "SmtpServer");
             }
         }
 
@@ -133,7 +133,7 @@ namespace ContentManager.UI.ViewModels.Workflow
             }
             set
             {
-                SetPropertyAndNotifyCanExecuteChanged(ref _smtpPort, value, ApplyChangesCommand, SendTestEmailCommand, "SmtpPort");
+                SetPropertyAndNotifyCanExecuteChanged(ref _smtpPort, value, new[] { ApplyChangesCommand, SendTestEmailCommand }, "SmtpPort");
             }
         }
 
@@ -145,7 +145,7 @@ namespace ContentManager.UI.ViewModels.Workflow
             }
             set
             {
-                SetPropertyAndNotifyCanExecuteChanged(ref _smtpUsername, value, ApplyChangesCommand, SendTestEmailCommand, "SmtpUsername");
+                SetPropertyAndNotifyCanExecuteChanged(ref _smtpUsername, value, new[] { ApplyChangesCommand, SendTestEmailCommand }, "SmtpUsername");
             }
         }
 
@@ -157,7 +157,7 @@ namespace ContentManager.UI.ViewModels.Workflow
             }
             set
             {
-                SetPropertyAndNotifyCanExecuteChanged(ref _smtpPassword, value, ApplyChangesCommand, SendTestEmailCommand, "SmtpPassword");
+                SetPropertyAndNotifyCanExecuteChanged(ref _smtpPassword, value, new[] { ApplyChangesCommand, SendTestEmailCommand }, "SmtpPassword");
             }
         }
 
@@ -169,7 +169,7 @@ namespace ContentManager.UI.ViewModels.Workflow
             }
             set
             {
-                SetPropertyAndNotifyCanExecuteChanged(ref _smtpSourceAddress, value, ApplyChangesCommand, SendTestEmailCommand, "SmtpSourceAddress");
+                SetPropertyAndNotifyCanExecuteChanged(ref _smtpSourceAddress, value, new[] { ApplyChangesCommand, SendTestEmailCommand }, "SmtpSourceAddress");
             }
         }
 
@@ -181,7 +181,7 @@ namespace ContentManager.UI.ViewModels.Workflow
             }
             set
             {
-                SetPropertyAndNotifyCanExecuteChanged(ref _smtpUseSsl, value, ApplyChangesCommand, SendTestEmailCommand, "SmtpUseSsl");
+                SetPropertyAndNotifyCanExecuteChanged(ref _smtpUseSsl, value, new[] { ApplyChangesCommand, SendTestEmailCommand }, "SmtpUseSsl");
             }
         }
 

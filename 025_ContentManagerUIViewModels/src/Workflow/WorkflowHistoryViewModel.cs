@@ -6,7 +6,7 @@ using System.Windows;
 
 using CommunityToolkit.Mvvm.Input;
 
-using ZalvaTro.UtilWpf.ViewModels.Threading;
+using GalaSoft.MvvmLight.Threading;
 
 using ContentManager.DataModel;
 using ContentManager.Services;

@@ -8,7 +8,7 @@ using System.Windows.Data;
 
 using CommunityToolkit.Mvvm.Input;
 
-using ZalvaTro.UtilWpf.ViewModels.Threading;
+using GalaSoft.MvvmLight.Threading;
 
 using ContentManager.DataModel;
 using ContentManager.DataModel.Security;
@@ -154,7 +154,7 @@ namespace ContentManager.UI.ViewModels.Workflow
                 {
                     _selectedApprovalType = value;
 
-                    if (_selectedApprovalType == WorkflowApprovalType.InOrder)
+                    if (_selectedApprovalType == WorkflowApprovalType.AllSerial)
                     {
                         // In-order approval shows the real sequence, so the view must not sort it.
                         _approversView.SortDescriptions.Clear();
@@ -502,7 +502,7 @@ namespace ContentManager.UI.ViewModels.Workflow
         private bool CanMoveUp()
         {
             return
-                this.SelectedApprovalType == WorkflowApprovalType.InOrder
+                this.SelectedApprovalType == WorkflowApprovalType.AllSerial
                 && this.CanEdit
                 && this.SelectedApprover != null
                 && this._approvers.IndexOf(this.SelectedApprover) > 0;
@@ -519,7 +519,7 @@ namespace ContentManager.UI.ViewModels.Workflow
         private bool CanMoveDown()
         {
             return
-                this.SelectedApprovalType == WorkflowApprovalType.InOrder
+                this.SelectedApprovalType == WorkflowApprovalType.AllSerial
                 && this.CanEdit
                 && this.SelectedApprover != null
                 && this._approvers.IndexOf(this.SelectedApprover) < (this._approvers.Count - 1);
@@ -556,7 +556,7 @@ namespace ContentManager.UI.ViewModels.Workflow
 
             try
             {
-                workflowItems = _dataHelper.FindWorkflowItemsForCriteria(WorkflowTaskSearchCriteria.ApproveAssignedTo);
+                workflowItems = _dataHelper.FindWorkflowItemsForCriteria(WorkflowTaskSearchCriteria.Approver);
             }
             catch (Exception exception)
             {

@@ -8,7 +8,7 @@ using ContentManager.DataModel;
 using ContentManager.DataModel.Security;
 using ContentManager.Services;
 using ZalvaTro.UtilWpf.ViewModels;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.Workflow;
 
@@ -42,7 +42,7 @@ public class WorkflowTasksViewModel : MvvmViewModelBase
 		// is called.
 		if (dataHelper.IsAdministrator)
 		{
-			_searchCriteria = WorkflowTaskSearchCriteria.Administrator;
+			_searchCriteria = WorkflowTaskSearchCriteria.Admin;
 			// IsAdministrator records the user's role and stays set even if SearchCriteria later
 			// switches to another view; IsAdminView follows the current criteria instead.
 			IsAdministrator = true;
@@ -92,7 +92,7 @@ public class WorkflowTasksViewModel : MvvmViewModelBase
 			}
 		}
 	}
-    public bool IsAdminView => (SearchCriteria == WorkflowTaskSearchCriteria.Administrator);
+    public bool IsAdminView => (SearchCriteria == WorkflowTaskSearchCriteria.Admin);
 
     public bool IsApproverView => (SearchCriteria == WorkflowTaskSearchCriteria.Approver);
 
@@ -295,7 +295,7 @@ public class WorkflowTasksViewModel : MvvmViewModelBase
 		{
             // This runs the add directly when already on the UI thread and otherwise queues it
             // there.
-            ZalvaTro.UtilWpf.ViewModels.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
 				_results.Add(wfeViewModel);
 			});

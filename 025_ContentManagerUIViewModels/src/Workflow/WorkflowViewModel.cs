@@ -4,7 +4,7 @@ using System.Linq;
 using CommunityToolkit.Mvvm.Input;
 using ContentManager.DataModel;
 using ContentManager.Services;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.Workflow;
 

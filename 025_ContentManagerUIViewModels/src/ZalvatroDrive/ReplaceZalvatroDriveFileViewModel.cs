@@ -8,6 +8,7 @@ using ZALVATRO.ContentManagerShared.Upload;
 using ZalvaTro.UtilWpf.ViewModels;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
+using RelayCommand = GalaSoft.MvvmLight.Command.RelayCommand;
 using Nito.Mvvm;
 using ZalvaTro.DriveClient;
 

@@ -5,7 +5,7 @@ using ContentManager.DataModel;
 using ZALVATRO.ContentManagerShared.Upload;
 using ZalvaTro.DriveClient;
 using GalaSoft.MvvmLight;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.ZalvatroDrive
 {

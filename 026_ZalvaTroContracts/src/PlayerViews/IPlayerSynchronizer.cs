@@ -10,6 +10,6 @@ namespace ZalvaTro.Contracts.PlayerViews
         bool CanInvoke { get; }
         bool InvokeRequired { get; }
         void BeginInvoke(Delegate method);
-        void BeginInvoke(Delegate method, object[] args);
+        void BeginInvoke(Delegate method, params object[] args);
     }
 }

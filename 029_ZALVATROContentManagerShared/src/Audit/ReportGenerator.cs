@@ -10,11 +10,12 @@ using System.Xml.Serialization;
 using System.Xml.Xsl;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging = ZALVATRO.ContentManagerShared.Logging;
+using static Logging;
 using ZALVATRO.ContentManagerShared.Audit.Report;
 using Advertiser = ZALVATRO.ContentManagerShared.Audit.Report.Advertiser;
 using Campaign = ZALVATRO.ContentManagerShared.Audit.Report.Campaign;
 using Content = ZALVATRO.ContentManagerShared.Audit.Report.Content;
+using PlayLogItem = ZALVATRO.ContentManagerShared.Audit.Report.PlayLogItem;
 
 namespace ZALVATRO.ContentManagerShared.Audit
 {

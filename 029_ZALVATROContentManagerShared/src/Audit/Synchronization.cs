@@ -43,7 +43,7 @@ namespace ZALVATRO.ContentManagerShared.Audit
 
 			foreach (var machine in selectedMachines)
 			{
-				if (machine.DeploymentType == MachineDeploymentType.ContentPlayer || machine.DeploymentType == MachineDeploymentType.DigitalSignEye)
+				if (machine.DeploymentType == MachineDeploymentType.Local || machine.DeploymentType == MachineDeploymentType.Custom)
 				{
 					string contentPlayerPath = Deployment.ContentPlayerProfileLogPath(machine);
 

@@ -87,10 +87,7 @@ namespace ZALVATRO.ContentManagerShared.Conditions
             // Negated operators are joined with OR, positive ones with AND; only the first rule's
             // operator decides, which matches the parser requiring all rules of a variable to
             // share one operator.
-            if (id_operator == EventListFilterOperator.NotContains || id_operator == EventListFilterOperator.NotStartsWith ||
-                id_operator == EventListFilterOperator.NotEndsWith || id_operator == EventListFilterOperator.NotLike ||
-                id_operator == EventListFilterOperator.NotEquals || id_operator == EventListFilterOperator.IsNot ||
-                id_operator == EventListFilterOperator.ValueIsNot)
+            if (id_operator == EventListFilterOperator.NotEqualTo || id_operator == EventListFilterOperator.DoesNotMatch)
             {
                 connectOperator = BinaryOperator.Or;
             }

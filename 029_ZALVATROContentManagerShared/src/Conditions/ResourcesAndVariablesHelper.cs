@@ -2,7 +2,7 @@ using ContentManager.DataModel;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

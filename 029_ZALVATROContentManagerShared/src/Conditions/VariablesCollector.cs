@@ -1,5 +1,5 @@
 using ContentManager.DataModel;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -272,7 +272,7 @@ namespace ZALVATRO.ContentManagerShared.Conditions
                         // If this throws, labels stays null and the exception is returned
                         // alongside it. Callers must therefore handle a null label dictionary when
                         // the error is set.
-                        labels = await cloudClient.GetLabelDefinitions();
+                        labels = await cloudClient.GetLabelDefinitions(false, System.Threading.CancellationToken.None);
                     }
                     catch (Exception ex)
                     {

@@ -404,7 +404,7 @@ namespace ZALVATRO.ContentManagerShared.Export
 						filename = specifiedPath;
 						missingFiles.Add(filename);
 					}
-					else if(!checkedFiles.Contains(filename) && filename.IsPathValid() && !File.Exists(filename) && !Directory.Exists(filename))
+					else if(!checkedFiles.Contains(filename) && IO.IsPathValid(filename) && !File.Exists(filename) && !Directory.Exists(filename))
 					{
 						// Resolved path that does not exist. Record as missing.
 						missingFiles.Add(filename);
@@ -582,7 +582,7 @@ namespace ZALVATRO.ContentManagerShared.Export
 		                                                        Func<ICollection<Conflict>, bool> onConflictsDetected, out bool aborted) where T : Content
 		{
 			// Name conflicts offer only auto-naming or aborting, with aborting as the default.
-			var autonames = new ResolutionType[] { ResolutionType.AutoName, ResolutionType.Abort };
+			var autonames = new ResolutionType[] { ResolutionType.Copy, ResolutionType.Ignore };
 
 			aborted = false;
 
@@ -595,8 +595,8 @@ namespace ZALVATRO.ContentManagerShared.Export
 					Conflict conflict = new Conflict(
 						item,
 						item.Name,
-						ConflictType.ObjectNameConflict,
-						ResolutionType.Abort,
+						ConflictType.ItemExists,
+						ResolutionType.Ignore,
 						autonames);
 
 					conflicts.Add(conflict);
@@ -620,7 +620,7 @@ namespace ZALVATRO.ContentManagerShared.Export
 					{
 						// Only items resolved to AutoName are added; any other resolution drops
 						// the item.
-						if(conflict.Resolution == ResolutionType.AutoName)
+						if(conflict.Resolution == ResolutionType.Copy)
 							initialList.Add((T)conflict.AffectedObject);
 					}
 				}

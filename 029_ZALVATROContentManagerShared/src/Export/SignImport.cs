@@ -14,7 +14,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Logging = ContentManager.Util.Logging;
+using static Logging;
 
 namespace ZALVATRO.ContentManagerShared.Export
 {
@@ -245,16 +245,16 @@ namespace ZALVATRO.ContentManagerShared.Export
             IEnumerable<SignApp> addedAppDatas = AddApps(DataHelper, 5);
 
             Machine machine = DeploymentData.Company.Machines.First();
-            machine.FixParentRefsOfKids();
-            Machine machineCopy = machine.CopyLevel<Machine>();
+            ExternallyReferencedLevel.FixParentRefsOfKids(machine);
+            Machine machineCopy = BaseLevel.CopyLevel<Machine>(machine);
             SaveToWorkflowHelper.SetWorkflowStatusOnScheduledAppConfigurations(machineCopy, DataHelper.Settings.WorkflowEnabled);
 
-            if (machineCopy.DeploymentType == MachineDeploymentType.Default)
+            if (machineCopy.DeploymentType == MachineDeploymentType.Local)
             {
-                machineCopy.DeploymentType = MachineDeploymentType.LivePreview;
+                machineCopy.DeploymentType = MachineDeploymentType.CloudApp;
             }
 
-            Location.AddPlayer(DeviceFamily.Sign, machineCopy);
+            Location.AddPlayer(machineCopy);
 
             Logging.Logger.InfoFormat("Completed sign import");
 
@@ -298,8 +298,8 @@ namespace ZALVATRO.ContentManagerShared.Export
 
                     if (directory == null)
                     {
-                        _pathConflicts[sourcePath] = new Conflict(sourcePath, null, ConflictType.Error, ResolutionType.ModreplaceCancel,
-                                                                  new[] { ResolutionType.ModreplaceCancel });
+                        _pathConflicts[sourcePath] = new Conflict(sourcePath, null, ConflictType.ItemUnavailable, ResolutionType.Ignore,
+                                                                  new[] { ResolutionType.Ignore });
                         conflictingPaths.Add(sourcePath);
                         return;
                     }
@@ -310,8 +310,8 @@ namespace ZALVATRO.ContentManagerShared.Export
                     {
                         if (File.Exists(officialPath) || Directory.Exists(officialPath))
                         {
-                            _pathConflicts[sourcePath] = new Conflict(officialPath, null, ConflictType.Unreferenced,
-                                                                      ResolutionType.ModreplaceCancel,
+                            _pathConflicts[sourcePath] = new Conflict(officialPath, null, ConflictType.ItemExists,
+                                                                      ResolutionType.Ignore,
                                 (ResolutionType[])Enum.GetValues(typeof(ResolutionType)));
                             conflictingPaths.Add(sourcePath);
                         }
@@ -537,9 +537,9 @@ namespace ZALVATRO.ContentManagerShared.Export
                         {
                             case ResolutionType.Replace:
                                 break;
-                            case ResolutionType.ModreplaceCancel:
+                            case ResolutionType.Ignore:
                                 continue;   // ignore since nothing to do
-                            case ResolutionType.ModreplaceCopy:
+                            case ResolutionType.Copy:
                                 string oldDestPath = destPath;
                                 do
                                 {
@@ -663,13 +663,13 @@ namespace ZALVATRO.ContentManagerShared.Export
                         {
                             switch (conflict.Resolution)
                             {
-                                case ResolutionType.ModreplaceCopy:
+                                case ResolutionType.Copy:
                                     addedItem = CopyAndAddContent(dataHelper, deploymentData, c);
                                     if (addedItem == null) break;
 
                                     UpdateScheduledReferences(c, addedItem, deploymentData);
                                     break;
-                                case ResolutionType.ModreplaceCancel:
+                                case ResolutionType.Ignore:
                                     // set the content to approved if workflow is enabled to prevent it from disappearing
                                     SetContentApprovedIfWorkflowEnabled(dataHelper, c.UniqueId);
                                     break;
@@ -747,9 +747,9 @@ namespace ZALVATRO.ContentManagerShared.Export
                         {
                             switch (conflict.Resolution)
                             {
-                                case ResolutionType.ModreplaceCancel:
+                                case ResolutionType.Ignore:
                                     break;   // ignore since nothing to do
-                                case ResolutionType.ModreplaceCopy:
+                                case ResolutionType.Copy:
                                     FormatTemplate copiedTemplate = dataHelper.CopyTemplate(template, null);
                                     dataHelper.SetAclForEntity(copiedTemplate, null);
                                     copiedTemplate.UpdateReferences(dataHelper);
@@ -832,14 +832,14 @@ namespace ZALVATRO.ContentManagerShared.Export
 
                             switch (conflict.Resolution)
                             {
-                                case ResolutionType.ModreplaceCopy:
+                                case ResolutionType.Copy:
                                     SignApp copiedApp = (SignApp)dataHelper.CopyContent(app);
                                     dataHelper.SetAclForEntity(copiedApp, null);
                                     dataHelper.AddApp(copiedApp);
                                     result.Add(copiedApp);
                                     UpdateScheduledReferences(app, copiedApp, deploymentData);
                                     break;
-                                case ResolutionType.ModreplaceCancel:
+                                case ResolutionType.Ignore:
                                     // set the content to approved if workflow is enabled to prevent it from
                                     // disappearing
                                     SetAppApprovedIfWorkflowEnabled(dataHelper, app.UniqueId);
@@ -968,7 +968,7 @@ namespace ZALVATRO.ContentManagerShared.Export
             if (IsCancellationPending())
                 return null;
 
-            ResolutionType[] allResolutions = { ResolutionType.ModreplaceCancel, ResolutionType.Replace, ResolutionType.ModreplaceCopy };
+            ResolutionType[] allResolutions = { ResolutionType.Ignore, ResolutionType.Replace, ResolutionType.Copy };
             ComputeContentConflicts(DataHelper, allResolutions, 10);
 
             if (IsCancellationPending())
@@ -977,7 +977,7 @@ namespace ZALVATRO.ContentManagerShared.Export
 
             if (IsCancellationPending())
                 return null;
-            ResolutionType[] appAllResolutions = { ResolutionType.ModreplaceCancel, ResolutionType.Replace };
+            ResolutionType[] appAllResolutions = { ResolutionType.Ignore, ResolutionType.Replace };
             ComputeAppConflicts(DataHelper, appAllResolutions, 5);
 
             if (IsCancellationPending())
@@ -1018,7 +1018,7 @@ namespace ZALVATRO.ContentManagerShared.Export
                 }
             }
 
-            Content copiedContent = content.CopyLevel<Content>();
+            Content copiedContent = BaseLevel.CopyLevel<Content>(content);
             foreach (KeyValuePair<string, Guid> kvEntry in content.Contents)
             {
                 if (kvEntry.Value.ToString() == kvEntry.Key) // empty entry

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using ContentManager.DataModel;
-using Logging;
+using static Logging;
 
 namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 {

@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ContentManager.DataModel;
-using Logging;
+using static Logging;
 using System.Threading.Tasks;
 using System.Threading;
 using ZalvaTro.Base;
 using ZalvaTro.Download.Layers;
+using ContentManager.Util;
 
 namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 {
@@ -159,8 +160,8 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
                 var machine = deviceData.DeploymentMachine;
                 // Regular installs and installs with SQL count as local deployments. All other
                 // non-virtual types go through a remote connection.
-                var isRegularInstallOrDbLess = machine.DeploymentType == MachineDeploymentType.ZalvaTro ||
-                                               machine.DeploymentType == MachineDeploymentType.ZalvaTroWithSql;
+                var isRegularInstallOrDbLess = machine.DeploymentType == MachineDeploymentType.Local ||
+                                               machine.DeploymentType == MachineDeploymentType.Custom;
 
                 var zalvatroConnectionProperties = SftpConnectionProperties.FindZalvatroServicesConnectionProperties(machine);
                 // Non-local types use web monitoring whenever services connection properties
@@ -169,7 +170,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 
                 // Virtual machines are checked first and never reach a retriever. They receive an
                 // empty status after all batches have been started.
-                if (machine.DeploymentType == MachineDeploymentType.Virtual)
+                if (machine.DeploymentType == MachineDeploymentType.CloudApp)
                 {
                     noProcessBatches.Add(deviceData);
                 }
@@ -196,7 +197,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
             {
                 var connectionProperties = batch.Key;
                 var devices = batch.Value;
-                var dataRetriever = _statusRetrieverFactory.GetStatusAndScreenshotRetriever(false, MachineDeploymentType.Remote);
+                var dataRetriever = _statusRetrieverFactory.GetStatusAndScreenshotRetriever(false, MachineDeploymentType.Sftp);
                 Start(dataItemsToRetrieve, connectionProperties, dataRetriever, devices, delay);
             }
 
@@ -204,7 +205,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
             {
                 var connectionProperties = batch.Key;
                 var devices = batch.Value;
-                var dataRetriever = _statusRetrieverFactory.GetStatusAndScreenshotRetriever(true, MachineDeploymentType.Remote);
+                var dataRetriever = _statusRetrieverFactory.GetStatusAndScreenshotRetriever(true, MachineDeploymentType.Sftp);
                 Start(dataItemsToRetrieve, connectionProperties, dataRetriever, devices, delay);
             }
 

@@ -266,7 +266,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 				_isRunning = (DateTime.UtcNow - WhenReceived).TotalMilliseconds < SendStatusInterval.TotalMilliseconds * 3; // If the player hasn't reported in 3 times its update interval it is ASSUMED to be not running.
 
 			// Set device status value.
-			if (request != null && request.DeploymentIdentifier?.DeploymentType == MachineDeploymentType.Sideloud)
+			if (request != null && request.DeploymentIdentifier?.DeploymentType == MachineDeploymentType.CloudApp)
 			{
 				// For this deployment type the device status is always unknown, and none of the
 				// checks below run.
@@ -355,7 +355,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 			{
 				MachineDisplayType result;
 				if (!Enum.TryParse(StringValue(ElementDisplayType, ""), out result))
-					result = MachineDisplayType.None;
+					result = MachineDisplayType.NonRs232;
 				return result;
 			}
 		}
@@ -493,7 +493,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 		/// <summary>
 		/// Requires both a known display type and a non-empty port.
 		/// </summary>
-		public bool IsRs232Enabled => DisplayType != MachineDisplayType.None && !string.IsNullOrEmpty(DisplayPort);
+		public bool IsRs232Enabled => DisplayType != MachineDisplayType.NonRs232 && !string.IsNullOrEmpty(DisplayPort);
 		
 		public bool IsDisplayConnected => BoolValue(ElementIsDisplayConnected);
 

@@ -24,7 +24,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
         /// <summary>
         /// Fetch status data from a player device by actual device name.
         /// </summary>
-        public void FetchDeviceStatusDataAsync(StatusDataItems dataItemsToRetrieve, DataModel.Machine machine, string deviceName)
+        public void FetchDeviceStatusDataAsync(StatusDataItems dataItemsToRetrieve, ContentManager.DataModel.Machine machine, string deviceName)
         {
             if (machine == null)
                 throw new ArgumentNullException("machine");
@@ -33,15 +33,15 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
         }
 
         /// <see cref="IStatusRetriever.FetchStatusDataAsync(StatusDataItems)."/>
-        public void FetchStatusDataAsync(StatusDataItems dataItemsToRetrieve, DataModel.Machine machine)
+        public void FetchStatusDataAsync(StatusDataItems dataItemsToRetrieve, ContentManager.DataModel.Machine machine)
         {
             if (machine == null)
                 throw new ArgumentNullException("machine");
 
-            FetchStatusDataAsync(dataItemsToRetrieve, new List<DataModel.Machine> { machine });
+            FetchStatusDataAsync(dataItemsToRetrieve, new List<ContentManager.DataModel.Machine> { machine });
         }
 
-        public void FetchStatusDataAsync(StatusDataItems dataItemsToRetrieve, IEnumerable<DataModel.Machine> machineList)
+        public void FetchStatusDataAsync(StatusDataItems dataItemsToRetrieve, IEnumerable<ContentManager.DataModel.Machine> machineList)
         {
             if (machineList == null)
                 throw new ArgumentNullException("machineList");

@@ -1,6 +1,6 @@
 using ZalvaTro.Download;
 using ZalvaTro.Download.Layers;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,7 +36,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
         {
         }
 
-        public IEnumerable<MachineStatusData> FetchStatusData(StatusDataItems dataItemsToRetrieve, DataModel.SftpConnectionProperties connProps, IEnumerable<MachineStatusDataRequest> statusDataRequests)
+        public IEnumerable<MachineStatusData> FetchStatusData(StatusDataItems dataItemsToRetrieve, ContentManager.DataModel.SftpConnectionProperties connProps, IEnumerable<MachineStatusDataRequest> statusDataRequests)
         {
             // The Status folder listing and each download arrive as callbacks on the layer; this
             // call only starts them and then waits.
@@ -243,7 +243,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
                 // The completion handler reads the transferred data from the event's stream
                 // instead.
                 Stream destination = new MemoryStream(); // destination not used
-                Layer.DownloadStream(deviceFilePath, destination, LayerFileTransferMode.Default);
+                Layer.DownloadStream(deviceFilePath, destination, LayerFileTransferMode.Overwrite);
             }
             else
             {

@@ -45,7 +45,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
         {
         }
 
-        public override string ValueOf(ContentManager.Services.PlayerStatusData status)
+        public override string ValueOf(PlayerStatusData status)
         {
             string playerStatus = "Not available";
             if (status !=null)

@@ -21,9 +21,11 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
         public IStatusDataRetriever GetStatusAndScreenshotRetriever(bool isZalvatroServices, MachineDeploymentType deploymentType)
         {
             IStatusDataRetriever retriever;
-            // Network-accessible and cloud players are always queried over the LAN, whatever the
-            // services setting.
-            if (deploymentType == MachineDeploymentType.NetworkAccessible ||
+            // Network-accessible, local and cloud players are always queried over the LAN (file
+            // share), whatever the services setting; local installs come here with no connection
+            // properties, which the remote retriever cannot connect without.
+            if (deploymentType == MachineDeploymentType.Lan ||
+                deploymentType == MachineDeploymentType.Local || deploymentType == MachineDeploymentType.Custom ||
                 deploymentType == MachineDeploymentType.Cloud)
             {
                 retriever = new LanStatusDataRetriever();

@@ -56,7 +56,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
                             {
                                 // PowerPoint hosted on the server is exempt, since the player does
                                 // not need to render it itself.
-                                if (content is PowerPointContent && (((PowerPointContent)content).Host == PowerPointHost.Server))
+                                if (content is PowerPointContent && (((PowerPointContent)content).Host == PowerPointHost.InternetExplorer))
                                     break;
 
                                 unsupportedItems.Add(content);

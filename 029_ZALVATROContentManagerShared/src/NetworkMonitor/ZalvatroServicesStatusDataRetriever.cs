@@ -6,7 +6,7 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Linq;
 using System.Collections.Generic;
-using Logging;
+using static Logging;
 
 namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 {

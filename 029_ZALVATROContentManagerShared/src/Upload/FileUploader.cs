@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using ZalvaTro.Download;
 
 using ContentManager.DataModel;
-using ContentManager.DataModel.Web;
 
 namespace ZALVATRO.ContentManagerShared.Upload
 {

@@ -27,7 +27,7 @@ namespace ZALVATRO.ContentManagerShared.Upload
 			LayerFactory = layerFactory;
 			Location = this.LocationFromConnection(connectionProperties, name);
 
-			_server = new RemoteDeployServer(RemoteDeployBase.RemoteDeploymentType.ContentFileUploading, LayerFactory);
+			_server = new RemoteDeployServer(RemoteDeployServer.RemoteDeploymentType.Files, LayerFactory);
 			_server.ConnectionProperties = connectionProperties;
 			_server.Ready += new EventHandler(Server_Ready);
 			_server.FatalError += Server_FatalError;

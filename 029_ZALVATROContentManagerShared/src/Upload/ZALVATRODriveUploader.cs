@@ -149,7 +149,7 @@ namespace ZALVATRO.ContentManagerShared.Upload
 				case ZalvatroDriveClientState.Connecting:
 					State = UploadState.Connecting;
 					break;
-				case ZalvatroDriveClientState.Sending:
+				case ZalvatroDriveClientState.Executing:
 					State = UploadState.Uploading;
 					break;
 			}

@@ -1,5 +1,4 @@
 using ContentManager.DataModel;
-using ContentManager.DataModel.Web;
 using ContentManager.Util;
 using ZALVATRO.CloudClient.ContentLibrary;
 using ZalvaTro.WebServicesClient;

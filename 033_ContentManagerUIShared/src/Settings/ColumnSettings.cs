@@ -22,7 +22,7 @@ public class ColumnSettings
     /// index 0.
     /// </summary>
     public ColumnSettings()
-        : this(String.Empty, String.Empty, 0, SortOrder.Unspecified, true)
+        : this(String.Empty, String.Empty, 0, SortOrder.None, true)
     {
     }
 

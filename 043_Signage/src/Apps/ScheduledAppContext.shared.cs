@@ -59,15 +59,15 @@ namespace Signage.Apps {
 				return true;
 			}
 
-			if (TryGetOverridingVariableValue(name, ref value)) {
+			if (TryGetOverridingVariableValue(name, out value)) {
 				return true;
 			}
 
-			if (ParentContext != null && ParentContext.TryGetCloudLabelValue(name, ref value)) {
+			if (ParentContext != null && ParentContext.TryGetCloudLabelValue(name, out value)) {
 				return true;
 			}
 
-			if (Player != null && Player.TryGetVariableValue(name, null, ref value)) {
+			if (Player != null && Player.TryGetVariableValue(name, null, out value)) {
 				return true;
 			}
 
@@ -176,7 +176,7 @@ namespace Signage.Apps {
 				result = TryGetDomainRuntimeVariableValue(name, out value);
 				if (result) return result;
 
-				result = RootContext.TryGetGlobalRuntimeVariableValue(name, ref value);
+				result = RootContext.TryGetGlobalRuntimeVariableValue(name, out value);
 				return result;
 			}
 
@@ -195,7 +195,7 @@ namespace Signage.Apps {
 			if (RootContext != null) {
 				while (!result && context != null) {
 					Guid domain = context.GetDomain();
-					result = RootContext.TryGetDomainRuntimeVariable(domain, name, ref value);
+					result = RootContext.TryGetDomainRuntimeVariable(domain, name, out value);
 
 					if (!result) {
 						context = (context as ScheduledAppContext)?.ParentContext is ScheduledContentContext scc

@@ -3,7 +3,7 @@ using ContentManager.DataModel.Apps;
 using ContentManager.Util;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Cache;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 

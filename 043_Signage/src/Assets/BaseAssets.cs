@@ -6,7 +6,6 @@ using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
 using Signage.Contents;
-using Util;
 using System;
 
 namespace Signage.Assets
@@ -317,7 +316,7 @@ namespace Signage.Assets
             if (doc != null)
             {
                 // Only plain paths give a value, and web request documents return an empty string.
-                if (doc.DynamicUrl.Method == DynamicUrl.RequestMethod.None)
+                if (doc.DynamicUrl.Method == DynamicUrl.RequestMethod.Get)
                 {
                     path = doc.DynamicUrl.Path; // Returns empty for web requests
                 }

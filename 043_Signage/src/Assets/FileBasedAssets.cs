@@ -4,12 +4,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using ContentManager.Util.IO;
+using static ContentManager.Util.IO;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
-using Logging;
+using static Logging;
 
 
 namespace Signage.Assets;
@@ -290,20 +290,20 @@ public class FileBasedAssets : BaseAssets
 			return;
 		}
 
-		if (result == CachedDocumentChangingResult.OriginalExpired)
+		if (result == CachedDocumentChangingResult.Pending)
 		{
 			// We will be replacing this original.
 			return;
 		}
 
-		if (result == CachedDocumentChangingResult.UseProposed)
+		if (result == CachedDocumentChangingResult.Success)
 		{
 			// Once a document has been delivered, later proposed versions are cancelled, so the
 			// file is not replaced while shown.
 			if (HaveCachedDoc)
 			{
 				// Don't need to do anything with this update.
-				result = CachedDocumentChangingResult.Cancel;
+				result = CachedDocumentChangingResult.Failure;
 			}
 		}
 	}

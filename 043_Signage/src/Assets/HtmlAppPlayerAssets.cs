@@ -24,7 +24,7 @@ internal class HtmlAppPlayerAssets : HtmlPlayerAssets
 	#endregion
 
 
-	protected override HtmlAppContent TypedContent => (HtmlAppContent)Content;
+	protected new HtmlAppContent TypedContent => (HtmlAppContent)Content;
 
 	protected override void HandleCachedDocumentUpdate(CachedDocument cachedDoc)
 	{

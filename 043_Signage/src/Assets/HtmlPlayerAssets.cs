@@ -1,7 +1,7 @@
 using System;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using ContentManager.Util.IO;
+using static ContentManager.Util.IO;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
@@ -41,7 +41,7 @@ public class HtmlPlayerAssets : BaseAssets
 			var path = location.Path;
 			if (!string.IsNullOrEmpty(path))
 			{
-				var foundPath = path.FindFileOrDirectory(Context, true, false);
+				var foundPath = DynamicUrlUtil.FindFileOrDirectory(path, Context, true, false);
 				url = string.IsNullOrEmpty(foundPath) ? null : new Uri(foundPath);
 			}
 		}

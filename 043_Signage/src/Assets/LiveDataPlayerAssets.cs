@@ -7,7 +7,7 @@ using ZalvaTro.Base;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
-using Logging;
+using static Logging;
 
 
 namespace Signage.Assets;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ContentManager.Util;
 using ZalvaTro.Base;
 using ContentManager.DataModel;
-using ContentManager.DataModel.Common;
 using ContentManager.DataModel.Progressive;
 using ZalvaTro.Download.Context;
 

@@ -5,7 +5,7 @@ using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 namespace Signage.Assets
 {
 	/// <summary>
@@ -110,7 +110,7 @@ namespace Signage.Assets
 
 			// Another listener has already vetoed this update, so parsing it again would only
 			// repeat the work.
-			if (result == CachedDocumentChangingResult.Cancel)
+			if (result == CachedDocumentChangingResult.Failure)
 			{
 				return;
 			}
@@ -157,7 +157,7 @@ namespace Signage.Assets
 					Logger.Error(message, parseException);
 
 					// Cancel cache update.
-					result = CachedDocumentChangingResult.Cancel;
+					result = CachedDocumentChangingResult.Failure;
 			}
 		}
 		public override void CachedDocumentChanged(CachedDocument doc, object content)
@@ -264,7 +264,7 @@ namespace Signage.Assets
 			catch (Exception exc)
 			{
 				Logger.Error("Error deserializing feed.", exc);
-				if (Logging.Logging.IsDebugEnabled)
+				if (Logging.IsDebugEnabled)
 				{
 					Logger.Debug("Feed XML: " + xml.OuterXml);
 				}

@@ -5,7 +5,7 @@ using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 namespace Signage.Assets
 {
 	/// <summary>

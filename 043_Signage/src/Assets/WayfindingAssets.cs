@@ -5,7 +5,7 @@ using ZalvaTro.Base;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 using ContentManager.DataModel;
 using ContentManager.Util;
 namespace Signage.Assets

@@ -7,7 +7,7 @@ using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Weather;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 namespace Signage.Assets
 {
 	/// <summary>
@@ -108,7 +108,7 @@ namespace Signage.Assets
 			if (IsDisposed) return;
 
 			// Another listener has already vetoed this update.
-			if (result == CachedDocumentChangingResult.Cancel)
+			if (result == CachedDocumentChangingResult.Failure)
 			{
 				return;
 			}
@@ -153,7 +153,7 @@ namespace Signage.Assets
 				Logger.Error(message, parseException);
 
 				// Cancel cache update.
-				result = CachedDocumentChangingResult.Cancel;
+				result = CachedDocumentChangingResult.Failure;
 			}
 		}
 		public override void CachedDocumentChanged(CachedDocument doc, object content)

@@ -58,7 +58,7 @@ namespace Signage.Assets
                     }
                     else
                     {
-                        resourceName += mapType == MapType.BingMaps ? "BingMaps" : "GoogleMaps";
+                        resourceName += mapType == MapType.Bing ? "BingMaps" : "GoogleMaps";
                         resourceName += ".html";
                     }
                     // The name is an embedded resource in this assembly, so it must match a
@@ -95,7 +95,7 @@ namespace Signage.Assets
 
             // Non-HTML content and these deployment behaviors are sent straight to the browser;
             // only HTML with another behavior is fetched through the cache.
-            if (docInfo.ContentType != BrowserContentType.Html ||
+            if (docInfo.ContentType != BrowserDocumentInfoContentType.Uri ||
                 deploymentBehavior == DeploymentBehavior.ReinitializeOnChange ||
                 deploymentBehavior == DeploymentBehavior.DownloadWhenChanged ||
                 deploymentBehavior == DeploymentBehavior.SingleFixedFile)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ContentManager.DataModel;
 using ZalvaTro.Base;
-using Logging;
+using static Logging;
 
 namespace Signage.Browser
 {
@@ -57,6 +57,21 @@ namespace Signage.Browser
         }
 
         /// <summary>
+        /// Invokes the script function named by the "Script" argument, passing the "ScriptArg"
+        /// argument when there is one.
+        /// </summary>
+        public void InvokeScript(QueryContainer arguments)
+        {
+            if (arguments == null || !arguments.Pairs.TryGetValue(ArgumentKeyScript, out var functionName))
+                return;
+
+            var parameters = arguments.Pairs.TryGetValue(ArgumentKeyScriptArg, out var scriptArg)
+                ? new object[] { scriptArg }
+                : new object[0];
+            InvokeScript(functionName, parameters);
+        }
+
+        /// <summary>
         /// Invokes any previously queued calls to scripts. To be invoked once the content is ready (e.g. once the DOM is complete).
         /// </summary>
         public void InvokeQueuedScriptCalls()
@@ -105,7 +120,7 @@ namespace Signage.Browser
         {
             // Printing with a dialog is requested when the first argument, quotes removed, is
             // "ShowDialog" in any letter case.
-            var showDialog = args.Length > 0 && String.Equals(args[0].RemoveQuotes(), "ShowDialog", StringComparison.CurrentCultureIgnoreCase);
+            var showDialog = args.Length > 0 && String.Equals(ZalvaTro.Base.Text.RemoveQuotes(args[0]), "ShowDialog", StringComparison.CurrentCultureIgnoreCase);
             var e = new PrintBrowserFromScriptEventArgs(showDialog, args);
             OnPrintFromScriptRequested(e);
             return e.Result;

@@ -7,7 +7,7 @@ namespace Signage.Browser
     [ContentType(typeof(HtmlAppContent))]
     class HtmlAppPlayer : HtmlPlayer
     {
-        public override HtmlAppContent TypedContent => (HtmlAppContent)base.TypedContent;
+        public new HtmlAppContent TypedContent => (HtmlAppContent)base.TypedContent;
 
         public HtmlAppPlayer(HtmlAppContent content, InitialState state)
             : base(content, state)

@@ -3,7 +3,7 @@ using ContentManager.Util;
 using ZalvaTro.Base;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Cache;
-using Logging;
+using static Logging;
 using Signage.Assets;
 using Signage.Contents;
 using System;

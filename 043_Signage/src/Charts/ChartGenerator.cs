@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Text.Json;
+using System.Xml;
 using ContentManager.DataModel;
 
 namespace Signage.Charts
@@ -20,6 +22,71 @@ namespace Signage.Charts
         /// Gets data events associated with this chart.
         /// </summary>
         private IEnumerable<Event> Data { get; }
+
+        /// <summary>
+        /// Builds the chart page: a pie chart or a data chart (bar, column, line) as the layout
+        /// says, its legend in the row or column the layout places it in, and a script that gives
+        /// the rows to the chart's components.
+        /// </summary>
+        public string Generate()
+        {
+            var (jsonData, minValue, maxValue) = DataToJson();
+            ChartTypeGeneratorBase chart = Content.Layout.Type == ChartType.Pie
+                ? new PieChartGenerator(Content)
+                : new DataChartGenerator(Content);
+
+            var scripts = new StringBuilder();
+            scripts.AppendLine("let " + DataId + " = " + jsonData + ";");
+            scripts.AppendLine(GetElementScriptLine(ChartId));
+            if (Content.Layout.Legend != null)
+            {
+                scripts.AppendLine(GetElementScriptLine(LegendId));
+                scripts.AppendLine(ChartId + ".legend = " + LegendId + ";");
+            }
+            chart.GenerateScripts(scripts);
+
+            var html = new StringBuilder("<!DOCTYPE html>");
+            var settings = new XmlWriterSettings { OmitXmlDeclaration = true, ConformanceLevel = ConformanceLevel.Fragment };
+            using (var writer = XmlWriter.Create(html, settings))
+            {
+                writer.WriteStartElement("html");
+                writer.WriteStartElement("head");
+                writer.WriteStartElement("meta");
+                writer.WriteAttributeString("charset", "utf-8");
+                writer.WriteEndElement();
+                writer.WriteStartElement("style");
+                writer.WriteString("html, body { margin: 0; width: 100%; height: 100%; overflow: hidden; background: " + ColorToCss(Content.Layout.BackColor) + "; } "
+                    + "body { display: flex; flex-direction: column; } "
+                    + ".legend-row { display: flex; justify-content: center; } "
+                    + ".chart-row { display: flex; flex: 1; min-height: 0; } "
+                    + ".chart-cell { flex: 1; min-width: 0; }");
+                writer.WriteEndElement();   // style
+                writer.WriteEndElement();   // head
+
+                writer.WriteStartElement("body");
+                GenerateDiv(writer, "legend-row");
+                chart.GenerateLegend(writer, ChartLegendPlacement.TopLeft, ChartLegendPlacement.TopMiddle, ChartLegendPlacement.TopRight);
+                WriteComponentEndElement(writer);
+                GenerateDiv(writer, "chart-row");
+                chart.GenerateLegend(writer, ChartLegendPlacement.MiddleLeft);
+                GenerateDiv(writer, "chart-cell");
+                chart.GenerateChart(writer, minValue, maxValue);
+                WriteComponentEndElement(writer);
+                chart.GenerateLegend(writer, ChartLegendPlacement.MiddleRight);
+                WriteComponentEndElement(writer);
+                GenerateDiv(writer, "legend-row");
+                chart.GenerateLegend(writer, ChartLegendPlacement.BottomLeft, ChartLegendPlacement.BottomMiddle, ChartLegendPlacement.BottomRight);
+                WriteComponentEndElement(writer);
+
+                writer.WriteStartElement("script");
+                writer.WriteRaw(scripts.ToString());
+                writer.WriteEndElement();   // script
+                writer.WriteEndElement();   // body
+                writer.WriteEndElement();   // html
+            }
+
+            return html.ToString();
+        }
 
         /// <summary>
         /// This returns the rows as JSON, plus axis bounds taken from the value fields across all

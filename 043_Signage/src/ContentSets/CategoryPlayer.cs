@@ -6,7 +6,7 @@ using ContentManager.DataModel;
 using ZalvaTro.Contracts.PlayerViews;
 using ZalvaTro.Download.Context;
 
-using Logging;
+using static Logging;
 
 namespace Signage.ContentSets
 {

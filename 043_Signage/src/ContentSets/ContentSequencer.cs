@@ -360,7 +360,7 @@ namespace Signage.ContentSets
 
 		public ContentSequencerIteratorResult<T> IterateCandidates(bool goForward, bool canWrap, Func<T, bool> callback)
 		{
-			ArgumentNullException.ThrowIfNull(nameof(callback));
+			ArgumentNullException.ThrowIfNull(callback);
 
 			var oldCandidate = RefreshCandidates();
 

@@ -4,9 +4,7 @@ using ZalvaTro.Contracts.PlayerViews;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using Signage.Contents;
-using Signage.External.ContentFeeds;
-using Signage.Logging;
-using Signage.Mixing;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -809,7 +807,7 @@ namespace Signage.ContentSets
             // player stopped is dropped here rather than stacking a second player.
             if (this.ActiveContentPlayer != null)
             {
-                if (Logging.Logging.IsDebugEnabled)
+                if (Logging.IsDebugEnabled)
                 {
                     Logger.Debug($"{this}: Content player already exists during HandlePlayRequest. Ignoring play request.");
                 }
@@ -879,7 +877,7 @@ namespace Signage.ContentSets
         /// Maps the sequencer's stop reason to the reason reported with SetEnded. Only
         /// WrapNotAllowed counts as the set naturally reaching its end. It sets
         /// DidDurationNaturallyElapse, which makes every stop trigger apply, not only the
-        /// AlwaysRaise ones.
+        /// Always ones.
         /// </summary>
         private void RaiseSetEnded(ContentSequencerIteratorReason iterResult, bool goForward)
         {
@@ -1623,11 +1621,11 @@ namespace Signage.ContentSets
         public IEnumerable<TriggeredBehavior> ApplicableStopTriggers => this.AllStopTriggers.Where(trigger => DoesStopTriggerEventApply((StopTriggerEvent)trigger.Event));
 
         /// <summary>
-        /// Without a natural end of the set, only stop triggers marked AlwaysRaise apply.
+        /// Without a natural end of the set, only stop triggers marked Always apply.
         /// </summary>
         private bool DoesStopTriggerEventApply(StopTriggerEvent ste)
         {
-            return DidDurationNaturallyElapse || ste.InvokeCondition == StopTriggerInvokeCondition.AlwaysRaise;
+            return DidDurationNaturallyElapse || ste.InvokeCondition == StopTriggerInvokeCondition.Always;
         }
 
         #endregion

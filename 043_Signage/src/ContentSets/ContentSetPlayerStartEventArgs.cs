@@ -1,5 +1,4 @@
 using System;
-using Util;
 
 namespace Signage.ContentSets
 {

@@ -157,7 +157,7 @@ namespace Signage.Contents
             var url = urlFromArgs ?? c.DynamicUrl;
             // Only URL-based content with a non-empty GET URL gets a path key; other requests fall
             // back to content ID.
-            if (c.IsUrlBased() && !DynamicUrl.IsNullOrEmpty(url) && url.Method == DynamicUrl.RequestMethod.GET)
+            if (c.IsUrlBased() && !DynamicUrl.IsNullOrEmpty(url) && url.Method == DynamicUrl.RequestMethod.Get)
             {
                 path = DynamicUrlUtil.GetResolved(url, context)?.Path;
             }

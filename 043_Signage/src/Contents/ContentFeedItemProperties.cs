@@ -42,7 +42,7 @@ namespace Signage.Contents
             {
                 try
                 {
-                    retval = JsonSerializer.Deserialize<ContentFeedItemProperties>(propertiesJson, ContentManager.Util.JsonUtil.SerializerOptions);
+                    retval = System.Text.Json.JsonSerializer.Deserialize<ContentFeedItemProperties>(propertiesJson, ContentManager.Util.JsonUtil.SerializerOptions);
                 }
                 catch (Exception e)
                 {

@@ -10,13 +10,11 @@ using ZalvaTro.Contracts.PlayerViews;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
-using ZalvaTro.Util.Common;
 using ZalvaTro.Wayfinding;
 using Signage.Assets;
 using Signage.ContentSets;
 using Signage.LiveData;
 using Signage.Playlists;
-using Util;
 using Timer = System.Timers.Timer;
 
 namespace Signage.Contents;

@@ -7,7 +7,7 @@ using ZalvaTro.Contracts;
 using ZalvaTro.Contracts.PlayerViews;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 using Signage.ContentSets;
 using Signage.Playlists;
 

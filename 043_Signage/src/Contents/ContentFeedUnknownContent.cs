@@ -5,7 +5,7 @@ using ContentManager.DataModel.Apps;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZALVATRO.Import.Apps;
-using Logging;
+using static Logging;
 
 
 namespace Signage.Contents;

@@ -3,7 +3,7 @@ using System.Linq;
 using ContentManager.DataModel;
 using ZalvaTro.Download.LiveData;
 using ZalvaTro.Serialization;
-using Logging;
+using static Logging;
 using ContentFeedJsonSerializer = ZalvaTro.Serialization.ContentFeedJsonSerializer;
 
 

@@ -29,7 +29,7 @@ namespace Signage.Contents {
 	///
 	/// Player for a single Content instance.
 	/// 
-	public class ContentPlayer : ZalvaTro.Contracts.Players.IContentPlayer, ZalvaTro.Contracts.Players.IAnyPlayer, ZalvaTro.Contracts.PlayerViews.IPlayerSynchronizer, INotifyPropertyChanged {
+	public class ContentPlayer : ZalvaTro.Contracts.Players.IContentPlayer, ZalvaTro.Contracts.Players.IAnyPlayer, ZalvaTro.Contracts.PlayerViews.IPlayerSynchronizer, INotifyPropertyChanged, IPlayer {
 		
 		/// <summary>
 		/// Set once in the constructor; the player is bound to this one content for its lifetime.
@@ -148,6 +148,13 @@ namespace Signage.Contents {
 		/// The host, or null.
 		public IPlayer HostPlayer {
 			get { return _hostPlayer; }
+		}
+
+		/// <summary>
+		/// The playlist player of the host, or null without a host.
+		/// </summary>
+		PlaylistPlayer IPlayer.PlaylistPlayer {
+			get { return _hostPlayer?.PlaylistPlayer; }
 		}
 		
 		///

@@ -4,7 +4,6 @@ using System.Linq;
 using ContentManager.DataModel;
 using Signage.Playlists;
 using Signage.ContentSets;
-using Signage.Util.Time;
 using ContentManager.DataModel.Apps;
 
 namespace Signage.Contents;
@@ -377,7 +376,7 @@ internal class RowContentFactory
         {
             app.ConfigurationUrl = new DynamicUrl(configUrl)
             {
-                Behavior = DynamicUrlBehavior.CacheAfterLoad
+                Behavior = DynamicUrlBehavior.UseCurrentLocation
             };
         }
 

@@ -186,7 +186,7 @@ internal class ScriptHandler
             // "webdav" is an alias for the Search method.
             case "search":
             case "webdav":
-                return DynamicUrl.RequestMethod.Search;
+                return DynamicUrl.RequestMethod.WebDAV;
             case "sql":
                 return DynamicUrl.RequestMethod.Sql;
             default:

@@ -4,7 +4,7 @@ using System.Linq;
 
 using ZalvaTro.Contracts.PlayerViews;
 
-using Logging;
+using static Logging;
 
 namespace Signage.Contents
 {
@@ -224,7 +224,7 @@ namespace Signage.Contents
 		/// <returns>
 		/// An arbitrary object that is required by <see cref="ListenerReady(object)">ListenerReady(Object)</see>.
 		/// </returns>
-		public object WaitForListener(TimeSpan timeout)
+		public ZalvaTro.Base.Operation.Timing.OperationToken WaitForListener(TimeSpan timeout)
 		{
 			// The list is created lazily, so HasWaiters must treat a null list as having no
 			// waiters.

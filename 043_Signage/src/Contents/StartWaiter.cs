@@ -1,5 +1,6 @@
 using System;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 using ZalvaTro.Contracts.PlayerViews;
 
@@ -8,7 +9,7 @@ namespace Signage.Contents
 	/// <summary>
 	/// Signals when wait has ended or a timeout has occurred.
 	/// </summary>
-	public class StartWaiter : IDisposable
+	public class StartWaiter : ZalvaTro.Base.Operation.Timing.OperationToken, IDisposable
 	{
 		private readonly IPlayerSynchronizer _synchronizer;
 		private Timer _timer;

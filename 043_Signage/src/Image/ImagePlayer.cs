@@ -2,7 +2,7 @@ using ContentManager.DataModel;
 using ZalvaTro.Base;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.LiveData;
-using Logging;
+using static Logging;
 using Signage.Assets;
 using Signage.Contents;
 using System;

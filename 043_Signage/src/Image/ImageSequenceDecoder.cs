@@ -37,7 +37,7 @@ namespace Signage.Image
             int? retval = null;
             if (url.Query.TryGetValue(LoopKey, out var loopArg))
             {
-                retval = LoopCountFromText(loopArg.Value(_context));
+                retval = LoopCountFromText(DynamicUrlValueUtil.Value(loopArg, _context));
             }
             return retval;
         }
@@ -96,7 +96,7 @@ namespace Signage.Image
             ImageSequenceFrameRate? retval = null;
             if (url.Query.TryGetValue(FpsKey, out var fpsArgument))
             {
-                retval = FrameRateFromText(fpsArgument.Value(_context));
+                retval = FrameRateFromText(DynamicUrlValueUtil.Value(fpsArgument, _context));
             }
             return retval;
         }

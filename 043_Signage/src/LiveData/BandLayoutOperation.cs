@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using ContentManager.DataModel;
 using ZalvaTro.Download.LiveData;
-using Logging;
+using static Logging;
 
 namespace Signage.LiveData
 {

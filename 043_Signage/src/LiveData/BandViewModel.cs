@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using ContentManager.DataModel;
 using System.ComponentModel;
-using Base.Extensions;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
-using Logging;
+using static Logging;
 
 namespace Signage.LiveData
 {

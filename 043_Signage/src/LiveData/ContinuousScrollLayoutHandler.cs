@@ -1,9 +1,8 @@
 using ContentManager.DataModel;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 using Signage.Scripts;
 using Signage.Video;
-using Signage.Video.VideoRenderer;
 
 namespace Signage.LiveData
 {
@@ -59,7 +58,7 @@ namespace Signage.LiveData
 		{
 			bool ok;
 			bool didExtend;
-			if (request.Direction == LayoutDirection.Forward)
+			if (request.Direction == BandLayoutDirection.Forward)
 				ok = GetBandPositionForward(request, out left, out top, out didExtend);
 			else
 				ok = GetBandPositionReverse(request, out left, out top, out didExtend);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ContentManager.DataModel;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 
 namespace Signage.LiveData
 {

@@ -1,7 +1,7 @@
 using System;
 using ContentManager.DataModel;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 
 namespace Signage.LiveData
 {

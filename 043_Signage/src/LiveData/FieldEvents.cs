@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 using Signage.Scripts;
 using Signage.Video;
 

@@ -179,7 +179,7 @@ public class FreeFormLayoutHandler : IBandLayoutHandler, IDisposable
     {
         // Both grow modes wrap. Only these two modes can start a new column or row when space runs
         // out.
-        bool isMultiColumn = Layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.GrowVerticalOnly || Layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.GrowHorizontalOnly;
+        bool isMultiColumn = Layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTile || Layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTileHorizontal;
 
         bool isFirstBand = request.PrevBounds.IsEmpty;
         if (isFirstBand)
@@ -189,7 +189,7 @@ public class FreeFormLayoutHandler : IBandLayoutHandler, IDisposable
         }
         else
         {
-            if (Layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.GrowHorizontalOnly)
+            if (Layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTileHorizontal)
             {
                 // GrowHorizontalOnly lays bands side by side on the same top. The other modes
                 // stack each band below the previous one.
@@ -206,7 +206,7 @@ public class FreeFormLayoutHandler : IBandLayoutHandler, IDisposable
             // row at the left margin (horizontal growth), without first trying the current one.
             if (request.WantNewTile && isMultiColumn)
             {
-                if (Layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.GrowVerticalOnly)
+                if (Layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTile)
                 {
                     top = TopMargin;
                     left = NextColumnLeft(left);
@@ -220,7 +220,7 @@ public class FreeFormLayoutHandler : IBandLayoutHandler, IDisposable
         }
 
         bool fits;
-        if (Layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.GrowHorizontalOnly)
+        if (Layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTileHorizontal)
         {
             // Horizontal growth checks only the width, and vertical growth checks only the height.
             // The other axis is not checked.
@@ -233,7 +233,7 @@ public class FreeFormLayoutHandler : IBandLayoutHandler, IDisposable
         // The first band is never wrapped. If it does not fit, false is returned as is.
         if (!fits && !isFirstBand && isMultiColumn)
         {
-            if (Layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.GrowVerticalOnly)
+            if (Layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTile)
             {
                 top = TopMargin;
                 left = NextColumnLeft(left);

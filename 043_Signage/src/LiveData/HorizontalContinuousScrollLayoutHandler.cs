@@ -12,7 +12,7 @@ public class HorizontalContinuousScrollLayoutHandler(LiveDataPlayer player, IEle
 
         // In the wrapping modes, bands go down a column until the next band's bottom would pass
         // the container height, and then start a new column to the right at TopMargin.
-        if (layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.GrowVerticalOnly || layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.GrowHorizontalOnly)
+        if (layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTile || layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTileHorizontal)
         {
             double nextTop = prevBounds.Top + Player.BandHeightIncludingMargin(request.BandViewModel.BandType);
             // The fit test uses the height without margin, so the last band in a column may have
@@ -49,7 +49,7 @@ public class HorizontalContinuousScrollLayoutHandler(LiveDataPlayer player, IEle
         var prevBounds = request.PrevBounds;
         double newLeft; // new primary dimension position of band
 
-        if(layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.GrowVerticalOnly || layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.GrowHorizontalOnly)
+        if(layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTile || layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTileHorizontal)
         {
             double nextTop = prevBounds.Top - Player.BandHeightIncludingMargin(request.BandViewModel.BandType);
 

@@ -6,7 +6,7 @@ using ZalvaTro.Download;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
-using Logging;
+using static Logging;
 using Signage.Image;
 using System;
 using System.Collections.Generic;

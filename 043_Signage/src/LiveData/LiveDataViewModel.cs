@@ -2,7 +2,7 @@ using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
-using Logging;
+using static Logging;
 using Signage.Contents;
 using System;
 using System.Collections;
@@ -947,11 +947,11 @@ namespace Signage.LiveData
             {
                 switch (pk)
                 {
-                    case PaginationKind.Previous:
+                    case PaginationKind.Back:
                         SeekPrevPage(false);
                         break;
 
-                    case PaginationKind.Next:
+                    case PaginationKind.Forward:
                         SeekNextPage(false);
                         break;
 
@@ -1449,7 +1449,7 @@ namespace Signage.LiveData
             IEnumerable<InteractiveClickBehavior> clickBehaviors = Player.FreeFormLayout.ClickBehaviors;
             if (clickBehaviors != null)
             {
-                matchingBehaviors = clickBehaviors.Where(x => x.Gesture == GestureType.Tap);
+                matchingBehaviors = clickBehaviors.Where(x => x.Gesture == GestureType.Touch);
 
                 if (matchingBehaviors.Any())
                 {

@@ -17,8 +17,8 @@ namespace Signage.LiveData
         {
             var layout = Layout;
             var prevBandBounds = request.PrevBounds;
-            if (layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.Column ||
-                layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.ColumnExceptGroupBy)
+            if (layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTileHorizontal ||
+                layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTile)
             {
                 // Left edge of the next slot: the previous band's left plus one band width and the
                 // gap. A new row starts when that slot would pass the container's right edge.
@@ -51,8 +51,8 @@ namespace Signage.LiveData
         {
             var layout = Layout;
             var prevBandBounds = request.PrevBounds;
-            if (layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.Column ||
-                layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.ColumnExceptGroupBy)
+            if (layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTileHorizontal ||
+                layout.BandTransverseLayoutBehavior == LiveDataBandTransverseLayoutBehavior.DesignedSizeTile)
             {
                 // Mirrors the forward case. Running past the left margin moves to the rightmost
                 // slot of the row above.
@@ -96,7 +96,7 @@ namespace Signage.LiveData
                 if (!_multiColumnRightmostBandLeft.HasValue)
                 {
                     var layout = Layout;
-                    var rightmostBandLeft = layout.LeftMargin;
+                    double rightmostBandLeft = layout.LeftMargin;
                     while (true)
                     {
                         var candidate = rightmostBandLeft + Player.BandWidth + layout.RightMargin;

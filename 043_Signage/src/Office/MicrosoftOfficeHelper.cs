@@ -1,6 +1,6 @@
 using System;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 
 namespace Signage.Office
 {

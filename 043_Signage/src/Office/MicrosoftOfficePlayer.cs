@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 using Signage.Assets;
 using Signage.Contents;
 

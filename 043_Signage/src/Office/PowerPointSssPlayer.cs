@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using ContentManager.DataModel;
 using ZalvaTro.Assets.Office;
-using Logging;
+using static Logging;
 using Signage.Assets;
 using Signage.Contents;
 using Signage.LiveData;

@@ -4,7 +4,7 @@ using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Cache;
-using Logging;
+using static Logging;
 using Signage.Assets;
 using Signage.Contents;
 using Signage.LiveData;

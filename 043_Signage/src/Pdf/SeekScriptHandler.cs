@@ -1,6 +1,6 @@
 using System;
 using ContentManager.DataModel;
-using Logging;
+using static Logging;
 using Signage.Contents;
 using Signage.LiveData;
 

@@ -44,7 +44,7 @@ namespace Signage.Performers
             // Stays empty, so the event always reports an empty key string.
             string sentKeys = string.Empty;
 
-            if (beh.TypeOfKey == KeyboardEventBehavior.KeyType.Normal)
+            if (beh.TypeOfKey == KeyboardEventBehavior.KeyType.CUSTOM)
             {
                 if (_keyboardHandler != null)
                 {
@@ -83,11 +83,11 @@ namespace Signage.Performers
                         {
                             switch (key)
                             {
-                                case KeyboardEventBehavior.KeyType.Shift:
+                                case KeyboardEventBehavior.KeyType.SHIFT:
                                     states.Shift = true; break;
-                                case KeyboardEventBehavior.KeyType.Control:
+                                case KeyboardEventBehavior.KeyType.CTRL:
                                     states.Ctrl = true; break;
-                                case KeyboardEventBehavior.KeyType.Alt:
+                                case KeyboardEventBehavior.KeyType.ALT:
                                     states.Alt = true; break;
                                 default:
                                     // Only Shift, Control and Alt may be stored, since only those

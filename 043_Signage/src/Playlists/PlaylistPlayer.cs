@@ -5,10 +5,9 @@ using System.Net;
 using System.Speech.Synthesis;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
-using ContentManager.DataModel.DeploymentData;
+using static ContentManager.DataModel.DeploymentData;
 using ContentManager.Util;
 using ZalvaTro.Contracts.Contents;
-using ZalvaTro.Contracts.DataModel;
 using ZalvaTro.Contracts.Players;
 using ZalvaTro.Contracts.PlayerViews;
 using ZalvaTro.Download;
@@ -18,7 +17,6 @@ using ZalvaTro.Download.Sync;
 using Signage.ContentSets;
 using Signage.Contents;
 using Signage.Interruptions;
-using Signage.Players;
 using Signage.Progressive;
 using Signage.Regions;
 using Signage.ScreenFlush;
@@ -26,6 +24,7 @@ using Signage.Scripts;
 using Signage.Sync;
 using Signage.Templates;
 using ContentSetPlayerSetEndReason = Signage.ContentSets.ContentSetPlayerSetEndReason;
+using SyncType = ZalvaTro.Download.Sync.SyncType;
 
 namespace Signage.Playlists
 {
@@ -194,7 +193,7 @@ namespace Signage.Playlists
 
             // If interruption is "end of template", then set flag that playlist was interrupted.
             // This allows regions to hand off to different regions in the background during Set.
-            if (_pendingInterruptionBehavior == RestartBehavior.EndOfTemplate &&
+            if (_pendingInterruptionBehavior == RestartBehavior.WhenTemplateEnds &&
                 e.RegionArgs.SetArgs.PlayerArgs != null)
             {
                 e.RegionArgs.SetArgs.PlayerArgs.Result.PlaylistInterrupted = true;
@@ -301,7 +300,7 @@ namespace Signage.Playlists
         public void Interrupt(RestartBehavior behavior)
         {
             if (IsDisposed) { return; }
-            if (behavior == RestartBehavior.Immediately || (TemplatePlayer != null && TemplatePlayer.IsStalled))
+            if (behavior == RestartBehavior.Immediate || (TemplatePlayer != null && TemplatePlayer.IsStalled))
             {
                 _pendingInterruptionBehavior = null;
                 OnInterrupted(EventArgs.Empty);
@@ -1226,7 +1225,7 @@ namespace Signage.Playlists
 
             // If interruption is "end of media", then set flag that playlist was interrupted.
             // This allows regions to hand off to different regions in the background during Set.
-            if (_pendingInterruptionBehavior == RestartBehavior.EndOfMedia &&
+            if (_pendingInterruptionBehavior == RestartBehavior.WhenSequenceRegionContentEnds &&
                 e.RegionPlayer.IsSequencePlayer &&
                 e.SetArgs.PlayerArgs != null)
             {
@@ -1248,7 +1247,7 @@ namespace Signage.Playlists
 
             // Completes an end-of-media interruption, but only for the stop flagged in the
             // Stopping handler. Other regions ending do not fire it.
-            if (_pendingInterruptionBehavior == RestartBehavior.EndOfMedia &&
+            if (_pendingInterruptionBehavior == RestartBehavior.WhenSequenceRegionContentEnds &&
                 e.RegionPlayer.IsSequencePlayer &&
                 e.SetArgs.PlayerArgs != null &&
                 e.SetArgs.PlayerArgs.Result.PlaylistInterrupted)
@@ -1354,7 +1353,7 @@ namespace Signage.Playlists
                 return;
             }
 
-            if (!address.TemplateId.IsNullOrEmptyGuid())
+            if (!Forms.IsNullOrEmptyGuid(address.TemplateId))
             {
                 Guid templateOrAppId = new Guid(address.TemplateId);
 
@@ -1430,7 +1429,7 @@ namespace Signage.Playlists
                 // With an empty template ID the current template is cleared first, so Play builds
                 // a new player and does not reuse it. Replaying the current template then restarts
                 // it from scratch.
-                if (address.TemplateId.IsNullOrEmptyGuid() && TemplatePlayer != null)
+                if (Forms.IsNullOrEmptyGuid(address.TemplateId) && TemplatePlayer != null)
                 {
                     SetScheduledTemplate(null, null, null);
                 }
@@ -2099,13 +2098,13 @@ namespace Signage.Playlists
             if (string.Equals(text, "master", StringComparison.InvariantCultureIgnoreCase) ||
                 string.Equals(text, "leader", StringComparison.InvariantCultureIgnoreCase))
             {
-                result = SyncType.Master;
+                result = SyncType.Leader;
                 return true;
             }
             if (string.Equals(text, "slave", StringComparison.InvariantCultureIgnoreCase) ||
                 string.Equals(text, "follower", StringComparison.InvariantCultureIgnoreCase))
             {
-                result = SyncType.Slave;
+                result = SyncType.Follower;
                 return true;
             }
             if (string.Equals(text, "none", StringComparison.InvariantCultureIgnoreCase))

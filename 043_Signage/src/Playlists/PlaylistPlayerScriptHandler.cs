@@ -8,7 +8,6 @@ using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
 using ContentManager.Util;
 using Signage.Contents;
-using Signage.DeploymentEvaluationFilters;
 using Signage.PersistentVariables;
 using Signage.Scripts;
 
@@ -546,7 +545,7 @@ namespace Signage.Playlists
             }
 
             string seekMethod = statement.Args[0];
-            bool canWrap = ScriptHandler.ParseCanWrap(statement.Args, defValue: true);
+            bool canWrap = ScriptHandler.ParseCanWrap(statement.Args, defaultValue: true);
             switch (seekMethod.ToLowerInvariant())
             {
                 case "first":

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ContentManager.DataModel;
-using ContentManager.DataModel.DeploymentData;
+using static ContentManager.DataModel.DeploymentData;
 using Signage.Contents;
 using Signage.ContentSets;
 using Signage.Templates;
@@ -33,7 +33,7 @@ namespace Signage.Playlists
         {
             TemplatePlayerStoppedResponse response;
 
-            if (pendingInterruptionBehavior == RestartBehavior.StickyWithInterruption)
+            if (pendingInterruptionBehavior == RestartBehavior.WhenTemplateEnds)
             {
                 response = TemplatePlayerStoppedResponse.Interruption;
             }

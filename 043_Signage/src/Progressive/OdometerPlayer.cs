@@ -7,7 +7,7 @@ namespace Signage.Progressive
     using ContentManager.Util;
     using ZalvaTro.Download;
     using ZalvaTro.Download.Context;
-    using Logging;
+    using static Logging;
     using Signage.Assets;
     using Signage.Contents;
 
@@ -150,7 +150,7 @@ namespace Signage.Progressive
             {
                 switch (rule.NavigationType)
                 {
-                    case SlotTopperNavigationType.LandingPage:
+                    case SlotTopperNavigationType.PlayContent:
                         // A landing page needs content, region and template ids together to find
                         // the exact content to play.
                         behaviors.Add(new PlayContentClickBehavior()
@@ -163,13 +163,13 @@ namespace Signage.Progressive
                             }
                         });
                         break;
-                    case SlotTopperNavigationType.Template:
+                    case SlotTopperNavigationType.PlayTemplate:
                         behaviors.Add(new PlayContentClickBehavior()
                         {
                             Address = new ContentAddress() { TemplateId = rule.ContentUniqueTemplateId.ToString() }
                         });
                         break;
-                    case SlotTopperNavigationType.Channel:
+                    case SlotTopperNavigationType.SwitchToChannel:
                         var behavior = new PlayerCommandBehavior() { CommandClassName = typeof(PlayerCommandOverrideChannel).Name };
                         // The rule gives a channel GUID, but the command needs the subscription's
                         // deployment id, so the id is looked up through the playlist's machine.

@@ -9,8 +9,7 @@ namespace Signage.Progressive
     using ZalvaTro.Download;
     using ZalvaTro.Download.Cache;
     using ZalvaTro.Download.Context;
-    using ZalvaTro.Download.NamedServices;
-    using Logging;
+    using static Logging;
     using Signage;
     using Signage.Assets;
 

@@ -4,7 +4,7 @@ namespace Signage.Progressive
     using System.Collections.Generic;
     using ContentManager.DataModel;
     using ContentManager.Util;
-    using Logging;
+    using static Logging;
 
     /// <summary>
     /// Handles all raw data received from the progressive data source.  All players receive information 

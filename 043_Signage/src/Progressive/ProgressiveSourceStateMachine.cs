@@ -460,7 +460,7 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
                             // We only add one copy of a rule per batch of levels.
                             switch (rule.RuleEvent)
                             {
-                                case SlotTopperRuleEvent.LevelWasHit:
+                                case SlotTopperRuleEvent.JackpotHit:
                                     // A hit fires once per distinct CurrentHitTime. Copying that
                                     // time into LastHitTime stops the same jackpot, reported again
                                     // in later updates, from firing the rule again.
@@ -475,7 +475,7 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
                                     }
                                     break;
 
-                                case SlotTopperRuleEvent.LeveIsAtXOrAbove:
+                                case SlotTopperRuleEvent.MeterThresholdHit:
                                     if (levelInfo.Amount >= rule.MinimumValue)
                                     {
                                         // For an "Any" rule only the first level to cross the
@@ -493,7 +493,7 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
                                         levelInfo.AboveThreshold = false;
                                     break;
 
-                                case SlotTopperRuleEvent.NoCommunication:
+                                case SlotTopperRuleEvent.LostContact:
                                     // AlreadyNoComms makes the no-comms rule fire once per outage.
                                     // It is cleared only when the meter timestamp changes again.
                                     if (levelInfo.NoComms && !levelInfo.AlreadyNoComms && !addedNoCommsRule)
@@ -523,7 +523,7 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
                             continue;
                         switch (rule.RuleEvent)
                         {
-                            case SlotTopperRuleEvent.LevelWasHit:
+                            case SlotTopperRuleEvent.JackpotHit:
                                 if (levelInfo.HitPending && levelInfo.LastHitTime != levelInfo.CurrentHitTime && levelInfo.Amount >= rule.MinimumValue)
                                 {
                                     CloneAndAddRule(rule, activeRules);
@@ -531,7 +531,7 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
                                 }
                                 break;
 
-                            case SlotTopperRuleEvent.LeveIsAtXOrAbove:
+                            case SlotTopperRuleEvent.MeterThresholdHit:
                                 if (levelInfo.Amount >= rule.MinimumValue)
                                 {
                                     if (!levelInfo.AboveThreshold)
@@ -544,7 +544,7 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
                                     levelInfo.AboveThreshold = false;
                                 break;
 
-                            case SlotTopperRuleEvent.NoCommunication:
+                            case SlotTopperRuleEvent.LostContact:
 
                                 if (levelInfo.NoComms && !levelInfo.AlreadyNoComms)
                                 {

@@ -14,7 +14,6 @@ using ZalvaTro.Download.LiveData;
 using Signage.ContentSets;
 using Signage.Contents;
 using Signage.Interruptions;
-using Signage.Media;
 using Signage.Performers;
 using Signage.Playlists;
 using Signage.Scripts;
@@ -2103,10 +2102,10 @@ namespace Signage.Regions
 			InvokeStopTriggers(player);
 			_contentSetPlayers.Pop();
 
-			// A stop reason of CurrentPlayEnded maps to LastCandidateEnded, and every other reason
+			// A stop reason of Elapsed maps to LastCandidateEnded, and every other reason
 			// maps to RegionEnded.
 			ContentSetPlayerSetEndReason endReason = ContentSetPlayerSetEndReason.LastCandidateEnded;
-			if (reason != ContentPlayerStopReason.CurrentPlayEnded)
+			if (reason != ContentPlayerStopReason.Elapsed)
 				endReason = ContentSetPlayerSetEndReason.RegionEnded;
 
 			RaiseSetPlayerStopEvent(endReason, player);

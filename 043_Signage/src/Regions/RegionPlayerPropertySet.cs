@@ -1,6 +1,6 @@
 using System;
 using ZalvaTro.Base;
-using Logging;
+using static Logging;
 
 namespace Signage.Regions
 {

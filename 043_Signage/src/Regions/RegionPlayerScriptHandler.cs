@@ -1,10 +1,9 @@
 using System;
 using ContentManager.DataModel;
 using ZalvaTro.Base;
-using Logging;
+using static Logging;
 using Signage.Contents;
 using Signage.Scripts;
-using Util;
 
 namespace Signage.Regions
 {

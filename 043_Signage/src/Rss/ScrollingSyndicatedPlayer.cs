@@ -12,7 +12,7 @@ using ZalvaTro.Download.Parsers;
 using Signage.Contents;
 using Signage.Text;
 using ContentManager.DataModel;
-using TelbeNex.Logging;
+using static Logging;
 using Signage.Assets;
 
 namespace Signage.Rss

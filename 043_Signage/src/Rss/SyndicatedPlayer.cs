@@ -12,7 +12,7 @@ using ContentManager.DataModel;
 using Signage.Assets;
 using Signage.Browser;
 using Signage.Contents;
-using TelbeNex.Logging;
+using static Logging;
 
 namespace Signage.Rss
 {

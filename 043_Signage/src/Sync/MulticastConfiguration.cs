@@ -6,6 +6,7 @@ using ZalvaTro.Download.LiveData;
 using ZalvaTro.Download.Markup;
 using ZalvaTro.Download.Sync;
 using Signage.Playlists;
+using SyncType = ZalvaTro.Download.Sync.SyncType;
 
 namespace Signage.Sync
 {

@@ -16,7 +16,7 @@ using Signage.Performers;
 using Signage.Playlists;
 using Signage.Regions;
 using Signage.Scripts;
-using Util.Windows;
+using SyncType = ZalvaTro.Download.Sync.SyncType;
 
 namespace Signage.Sync
 {
@@ -273,7 +273,7 @@ namespace Signage.Sync
             return false; // no sync group on AssetCollectionSets
          }
 
-         if(!container.TryGetVariableValue("SyncGroup", includeFallBackLevels: false, outputValue: out result))
+         if(!container.TryGetVariableValue("SyncGroup", includeContext: false, value: out result))
             return false;
 
          if(string.IsNullOrWhiteSpace(result))
@@ -307,7 +307,7 @@ namespace Signage.Sync
       {
          SyncType result = SyncRoleFromActiveContentSet(regionPlayer);
 
-         if(result == SyncType.Off)
+         if(result == SyncType.None)
             result = _configuration.DefaultSyncRole;
 
          return result;
@@ -320,7 +320,7 @@ namespace Signage.Sync
          if(container != null)
             return SyncRoleFromVariableContainer(container, regionPlayer);
 
-         return SyncType.Off;
+         return SyncType.None;
       }
 
       public SyncType SyncRoleFromRootSet(RegionPlayer regionPlayer)
@@ -329,7 +329,7 @@ namespace Signage.Sync
 
          SyncType result = SyncRoleFromVariableContainer(container, regionPlayer);
 
-         if(result == SyncType.Off)
+         if(result == SyncType.None)
             result = _configuration.DefaultSyncRole;
 
          return result;
@@ -337,11 +337,11 @@ namespace Signage.Sync
 
       private SyncType SyncRoleFromVariableContainer(IScheduledAny variableContainer, RegionPlayer regionPlayer)
       {
-         SyncType result = SyncType.Off;
+         SyncType result = SyncType.None;
 
          string syncRoleExpr;
 
-         if(variableContainer.TryGetVariableValue("SyncRole", includeFallBackLevels: false, outputValue: out syncRoleExpr))
+         if(variableContainer.TryGetVariableValue("SyncRole", includeContext: false, value: out syncRoleExpr))
          {
             Evaluator eval = new Evaluator();
 
@@ -350,7 +350,7 @@ namespace Signage.Sync
             if(!Enum.TryParse(syncRoleText, out result))
             {
                Logging.Logger.Warn("Sync role expression \"" + syncRoleExpr + "\" yielded unparsable value \"" + syncRoleText + "\" for region " + regionPlayer + ". Using default player sync.");
-               result = SyncType.Off;
+               result = SyncType.None;
             }
          }
 

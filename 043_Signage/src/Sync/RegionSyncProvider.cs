@@ -35,13 +35,13 @@ namespace Signage.Sync
       private void RegionPlayer_ContentPlayerBeforeStart(object sender, RegionPlayerStartEventArgs e)
       {
          if(IsActive)
-            OnContentPlayerBeforeStart(e.SetArgs.PlayerArgs);
+            OnContentPlayerBeforeStart((BeforeStartEventArgs)e.SetArgs.PlayerArgs);
       }
 
       private void RegionPlayer_ContentPlayerAfterStart(object sender, RegionPlayerStartEventArgs e)
       {
          if(IsActive)
-            OnContentPlayerAfterStart(e.SetArgs.PlayerArgs);
+            OnContentPlayerAfterStart((AfterStartEventArgs)e.SetArgs.PlayerArgs);
       }
 
       public override bool IsActive

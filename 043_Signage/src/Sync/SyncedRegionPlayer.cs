@@ -66,7 +66,7 @@ namespace Signage.Sync
 
         private struct State
         {
-            public static readonly State Empty = new State(SyncType.Off, string.Empty);
+            public static readonly State Empty = new State(SyncType.None, string.Empty);
 
             public SyncType Role { get; }
 

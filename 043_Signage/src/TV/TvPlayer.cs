@@ -90,7 +90,7 @@ namespace Signage.TV
                         // and it wins over the subchannel taken from the fraction.
                         if (arguments.Pairs.ContainsKey(ArgumentKeySubChannel))
                         {
-                            I18n.TryParseInt(Uri.UnescapeDataString(arguments.Pairs[ArgumentKeySubChannel]), ref subChannel);
+                            subChannel = I18n.TryParseInt(Uri.UnescapeDataString(arguments.Pairs[ArgumentKeySubChannel]), out var explicitSubChannel) ? explicitSubChannel : subChannel;
                         }
                     }
                 }

@@ -2,10 +2,8 @@ using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Base;
 using ZalvaTro.Contracts.Contents;
-using ZalvaTro.Contracts.Languages;
 using ZalvaTro.Contracts.Players;
 using ZalvaTro.Contracts.PlayerViews;
-using ZalvaTro.Contracts.Schedules;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
@@ -14,7 +12,7 @@ using Signage.Apps;
 using Signage.Contents;
 using Signage.Playlists;
 using Signage.Regions;
-using Logging = ZalvaTro.Base.Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -33,7 +31,7 @@ using RegionPlayerTransitionOutEventArgs = Signage.Regions.RegionPlayerTransitio
 
 namespace Signage.Templates
 {
-    public class TemplatePlayer : ITemplatePlayer, IPlayerSynchronizer, INotifyPropertyChanged, IDisposable
+    public class TemplatePlayer : ITemplatePlayer, IPlayerSynchronizer, INotifyPropertyChanged, IDisposable, IPlayer
     {
         private static readonly TimeSpan StallTimeout = TimeSpan.FromMinutes(1);
 
@@ -634,7 +632,7 @@ namespace Signage.Templates
             bool liftTemplatePlayerLevelNotification = false;
             // A Dataless end stalls the template only when every region player is stalled. A
             // single dataless region on its own raises nothing at template level.
-            if (e.EndReason == ContentSetPlayerSetEndReason.Dataless)
+            if (e.EndReason == ContentSetPlayerSetEndReason.NoCandidates)
             {
                 if (AreAllRegionPlayersStalled())
                 {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using ContentManager.DataModel;
-using Logging;
+using static Logging;
 using Signage.Playlists;
 using Signage.Regions;
 using Signage.Scripts;

@@ -5,7 +5,6 @@ namespace Signage.Text
     using ZalvaTro.Download;
     using ContentManager.DataModel;
     using Signage.Contents;
-    using Signage.Text.PlayEngines;
     using System;
 
     /// <summary>

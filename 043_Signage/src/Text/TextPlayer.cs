@@ -5,12 +5,8 @@ namespace Signage.Text
     using ZalvaTro.Download;
     using ZalvaTro.Wayfinding;
     using ContentManager.DataModel;
-    using ContentManager.DataModel.Contracts.Wayfinding;
-    using ContentManager.DataModel.RegionAttributes;
-    using ZalvaTro.Core;
     using Signage.Assets;
     using Signage.Contents;
-    using Signage.Properties;
     using System;
 
     

@@ -260,12 +260,12 @@ namespace Signage.Wayfinding
             points = new[] { new Point(0, 0), new Point(100, 100), new Point(100, 0) };
 
             // Actual coordinates are captured before the transform overwrites the array.
-            var originP = points[0].GdiPointToPointI();
-            var scaleP = points[1].GdiPointToPointI();
+            var originP = Forms.GdiPointToPointI(points[0]);
+            var scaleP = Forms.GdiPointToPointI(points[1]);
 
             m.TransformPoints(points);
 
-            var pixelP = points.Select(p => p.GdiPointToPointI()).ToArray();
+            var pixelP = points.Select(p => Forms.GdiPointToPointI(p)).ToArray();
 
             var pixelP1 = pixelP[0];
             var pixelP2Prime = pixelP[1];

@@ -13,6 +13,7 @@ using ZalvaTro.Download.Cache;
 using ZalvaTro.Wayfinding;
 using Signage.Scripts;
 using System.ComponentModel;
+using MapLocation = ZalvaTro.Wayfinding.MapLocation;
 
 // SignagePlayers classes for Wayfinding content
 namespace Signage.Wayfinding
@@ -127,7 +128,7 @@ namespace Signage.Wayfinding
         /// player.
         /// </para>
         /// </summary>
-        public IComparer<Cost> CostComparer { get; private set; } = new DefaultCostComparer(RouteOptimizationMethod.Distance);
+        public IComparer<Cost> CostComparer { get; private set; } = new DefaultCostComparer(RouteOptimizationMethod.Shortest);
 
         /// <summary>
         /// Gets the coordinate systems for the content.

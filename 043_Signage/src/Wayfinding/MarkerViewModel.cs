@@ -9,6 +9,7 @@ using Signage.Playlists;
 using ZalvaTro.Download.Wayfinding;
 using ZalvaTro.Base;
 using ZalvaTro.Wayfinding;
+using MapLocation = ZalvaTro.Wayfinding.MapLocation;
 
 namespace Signage.Wayfinding
 {

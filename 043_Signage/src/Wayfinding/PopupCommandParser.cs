@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ZalvaTro.Base;
-using Logging;
+using static Logging;
 using Signage.Scripts;
 
 namespace Signage.Wayfinding

@@ -2,7 +2,7 @@ using ContentManager.DataModel;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Wayfinding;
-using Logging;
+using static Logging;
 using Signage.Scripts;
 using System;
 

@@ -4,7 +4,7 @@ using ContentManager.Util;
 using ZalvaTro.Base;
 using ZalvaTro.Download.LiveData;
 using ZalvaTro.Download.Markup;
-using Logging;
+using static Logging;
 using Signage.Assets;
 using Signage.Browser;
 using Signage.Contents;

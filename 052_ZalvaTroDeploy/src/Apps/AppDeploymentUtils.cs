@@ -84,7 +84,7 @@ namespace ZalvaTro.Deploy.Apps
             {
                 // Only URL-control meta parameters are recorded, sorted as JSON or plain string by
                 // OutputDynamicUrlAsJson.
-                foreach ( SignAppMetaParameter mp in manifest.MetaParameters.Where( delegate ( SignAppMetaParameter x ) { return x.Control == SignAppMetaParameter.ControlType.URL; } ) )
+                foreach ( SignAppMetaParameter mp in manifest.MetaParameters.Where( delegate ( SignAppMetaParameter x ) { return x.Control == SignAppMetaParameter.ControlType.Url; } ) )
                 {
                     ParameterControlInfo parameterControlInfo = new ParameterControlInfo( mp );
                     ret.AddParameter( parameterControlInfo.OutputDynamicUrlAsJson, mp.Name );

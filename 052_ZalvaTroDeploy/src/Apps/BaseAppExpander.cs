@@ -98,7 +98,7 @@ namespace ZalvaTro.Deploy.Apps
 					
 					// File-type and long-text values are written out verbatim and also stored raw
 					// in the result; markup in them is never evaluated here.
-					if (parameterControlInfo.DataType == ParameterControlInfo.ParameterDataType.LocalFile || parameterControlInfo.DataType == ParameterControlInfo.ParameterDataType.LongText)
+					if (parameterControlInfo.DataType == ParameterControlInfo.ParameterDataType.Table || parameterControlInfo.DataType == ParameterControlInfo.ParameterDataType.TextFormat)
 					{
 						// save long text and local file data to disk as separate files in the temp directory
 						if (!string.IsNullOrEmpty(tempDirectory) && !string.IsNullOrEmpty(parameterControlInfo.OutputFileName))
@@ -112,8 +112,8 @@ namespace ZalvaTro.Deploy.Apps
 					else
 					{
 						// resolve sign app parameter markup statements only
-						if (parameterControlInfo.DataType == ParameterControlInfo.ParameterDataType.ContentReference && !string.IsNullOrWhiteSpace(paramValue))
-							paramValue = paramValue.GetResolvedContentUrlString(context);
+						if (parameterControlInfo.DataType == ParameterControlInfo.ParameterDataType.UrlDialog && !string.IsNullOrWhiteSpace(paramValue))
+							paramValue = DynamicUrlUtil.GetResolvedContentUrlString(paramValue, context);
 						// Content references are turned into URLs before markup evaluation; null
 						// or empty values skip evaluation and pass through unchanged.
 						paramValue = string.IsNullOrEmpty(paramValue) ? paramValue : evaluator.Value(paramValue, liveDataContainer);
@@ -305,7 +305,7 @@ namespace ZalvaTro.Deploy.Apps
 			if (string.IsNullOrEmpty(TempDirectory))
 			{
 				// Created lazily and only once per instance; Dispose removes it.
-				TempDirectory = ContentManager.Util.IO.CreateTempDirectory();
+				TempDirectory = ContentManager.Util.IO.CreateTempDirectory(null);
 			}
 		}
 
@@ -439,8 +439,8 @@ namespace ZalvaTro.Deploy.Apps
 					}
 				}
 				else if (_isForPlayer && resolvedLocation.IsContent &&
-				         resolvedLocation.DeploymentBehavior != ContentManager.DataModel.DeploymentBehavior.PathLocatorOnly &&
-				         resolvedLocation.DeploymentBehavior != ContentManager.DataModel.DeploymentBehavior.ContentManagerWeb &&
+				         resolvedLocation.DeploymentBehavior != ContentManager.DataModel.DeploymentBehavior.PlayFromPath &&
+				         resolvedLocation.DeploymentBehavior.ToString() != "ContentManagerWeb" &&
 				         resolvedLocation.IsContentVariable)
 				{
 					ContentManager.DataModel.Apps.SignAppMetaParameter matchedMetaParameter = null;
@@ -456,7 +456,7 @@ namespace ZalvaTro.Deploy.Apps
 					if (matchedMetaParameter != null)
 					{
 						var paramControlInfo = new ParameterControlInfo(matchedMetaParameter);
-						if (paramControlInfo.DataType == ParameterControlInfo.ParameterDataType.LocalFile &&
+						if (paramControlInfo.DataType == ParameterControlInfo.ParameterDataType.Table &&
 						    paramControlInfo.OutputFileName != null)
 						{
 							CreateTempDirectory();
@@ -466,7 +466,7 @@ namespace ZalvaTro.Deploy.Apps
 							resolvedLocation.Path = specifiedPath = Path.Combine(TempDirectory, paramControlInfo.OutputFileName);
 
 							// We have already paved the path to this file. No need to write it out in the iteration pass.
-							resolvedLocation.DeploymentBehavior = ContentManager.DataModel.DeploymentBehavior.FilesLocatorOnly;
+							resolvedLocation.DeploymentBehavior = ContentManager.DataModel.DeploymentBehavior.PlayFromPath;
 						}
 					}
 				}
@@ -574,9 +574,9 @@ namespace ZalvaTro.Deploy.Apps
 						appsDirectory = import.OutputDirectory(appsPath);
 						// Expansion is skipped when the app directory already has files, so a
 						// previously expanded copy is reused as it is.
-						if (!Directory.Exists(appsDirectory) || appsDirectory.IsDirectoryEmpty())
+						if (!Directory.Exists(appsDirectory) || IO.IsDirectoryEmpty(appsDirectory))
 						{
-							import.ExpandApp(appsPath);
+							import.ExpandApp(appsPath, null);
 						}
 
 						// compute the deployment file path...

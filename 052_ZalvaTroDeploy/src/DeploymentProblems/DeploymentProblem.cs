@@ -35,7 +35,7 @@ namespace ZalvaTro.Deploy.DeploymentProblems
 		public DeploymentProblem(DeploymentData deploymentData, PathIterator pathIterator, IPlayerContext context) : this(deploymentData, pathIterator, context, null, null)
 		{
 		}
-		public DeploymentProblem(DeploymentData deploymentData, PathIterator pathIterator, IPlayerContext context, ILevel source, DynamicUrl sourceDynamicUrl)
+		public DeploymentProblem(DeploymentData deploymentData, PathIterator pathIterator, IPlayerContext context, ILevel source, DynamicUrl sourceDynamicUrl = null)
         {
             DeploymentData = deploymentData;
             _pathIterator = pathIterator;

@@ -9,7 +9,7 @@ using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Deployment;
 using System.IO;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Deploy.DeploymentProblems
 {
@@ -174,7 +174,7 @@ namespace ZalvaTro.Deploy.DeploymentProblems
 			// Check for correct deployment type
 			string playerUrl;
 			// Stops at the first failing check, so at most one machine problem is added per call.
-			if (DeploymentChecker.IsMachineConfiguredForSignage(machine, hwnd, CredentialsMap, out playerUrl) != DeploymentResult.Success)
+			if (DeploymentChecker.IsMachineConfiguredForSignage(machine, hwnd, CredentialsMap, out playerUrl) != DeploymentChecker.CheckResult.Success)
 			{
 				var problem = new DeploymentProblemMachineNotConfigured(_deploymentData, playerUrl, PathIterator, context, machine);
                 _problems.Add(problem);
@@ -344,7 +344,7 @@ namespace ZalvaTro.Deploy.DeploymentProblems
             var deploymentType = _deploymentData.FindMachine().DeploymentType;
             // Export deployments count as local; every other deployment type goes to the remote
             // checks.
-            bool isMachineLocal = (deploymentType == MachineDeploymentType.WirelessExport || deploymentType == MachineDeploymentType.LocalExport);
+            bool isMachineLocal = (deploymentType == MachineDeploymentType.Custom);
 
 			// Check for local-only DeployThenUse URLs
 			if (!isMachineLocal && doesntExistOnPlayer && dynamicUrl.IsFile() && IO.IsOnLocalDrive(dynamicUrl.Path))

@@ -57,14 +57,14 @@ namespace ZalvaTro.Deploy.DeploymentProblems
         {
             // Combined with XOR over the same fields that Matches compares, so equal objects get
             // equal hashes.
-            return Machine.ObjectGetHashCode()
-                   ^ SourceText.ObjectGetHashCode()
-                   ^ Description.ObjectGetHashCode()
+            return EqualsHelpers.ObjectGetHashCode(Machine)
+                   ^ EqualsHelpers.ObjectGetHashCode(SourceText)
+                   ^ EqualsHelpers.ObjectGetHashCode(Description)
                    ^ Severity.GetHashCode()
-                   ^ PossibleResolutions.ListGetHashCode()
-                   ^ SelectedResolution.ObjectGetHashCode()
-                   ^ ProblemType.ObjectGetHashCode()
-                   ^ DisplayParameters.ListGetHashCode();
+                   ^ EqualsHelpers.ListGetHashCode(PossibleResolutions)
+                   ^ EqualsHelpers.ObjectGetHashCode(SelectedResolution)
+                   ^ EqualsHelpers.ObjectGetHashCode(ProblemType)
+                   ^ EqualsHelpers.ListGetHashCode(DisplayParameters);
         }
 
         public static bool operator ==(DeploymentProblemInfo a, DeploymentProblemInfo b)
@@ -94,14 +94,14 @@ namespace ZalvaTro.Deploy.DeploymentProblems
         /// </summary>
         private bool Matches(DeploymentProblemInfo other)
         {
-            return (Machine.ObjectEquals(other.Machine)
-                    && SourceText.ObjectEquals(other.SourceText)
-                    && Description.ObjectEquals(other.Description)
+            return (EqualsHelpers.ObjectEquals(Machine, other.Machine)
+                    && EqualsHelpers.ObjectEquals(SourceText, other.SourceText)
+                    && EqualsHelpers.ObjectEquals(Description, other.Description)
                     && Severity == other.Severity
-                    && PossibleResolutions.ListEquals(other.PossibleResolutions)
-                    && SelectedResolution.ObjectEquals(other.SelectedResolution)
-                    && ProblemType.ObjectEquals(other.ProblemType)
-                    && DisplayParameters.ListEquals(other.DisplayParameters));
+                    && EqualsHelpers.ListEquals(PossibleResolutions, other.PossibleResolutions)
+                    && EqualsHelpers.ObjectEquals(SelectedResolution, other.SelectedResolution)
+                    && EqualsHelpers.ObjectEquals(ProblemType, other.ProblemType)
+                    && EqualsHelpers.ListEquals(DisplayParameters, other.DisplayParameters));
         }
     }
 }

@@ -9,7 +9,7 @@ namespace ZalvaTro.Deploy.DeploymentProblems
     {
         private readonly Machine _targetPlayer;
 
-        public DeploymentProblemInsufficientPermissions(Machine targetPlayer, DeploymentProblemFactory deploymentProblemFactory) : base(null, null, null, targetPlayer, null)
+        public DeploymentProblemInsufficientPermissions(Machine targetPlayer, DeploymentProblemFactory deploymentProblemFactory = null) : base(null, null, null, targetPlayer, null)
         {
             _targetPlayer = targetPlayer;
             // Skipping the machine is the only resolution offered.

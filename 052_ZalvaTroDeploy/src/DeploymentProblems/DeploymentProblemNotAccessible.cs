@@ -8,7 +8,7 @@ using ZalvaTro.Download.Deployment;
 using ZalvaTro.Deploy.DeploymentResolutions;
 using System.IO;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Deploy.DeploymentProblems
 {

@@ -5,8 +5,7 @@ using ContentManager.DataModel;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Deployment;
 using ZalvaTro.Deploy.DeploymentResolutions;
-using Util;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Deploy.DeploymentProblems
 {

@@ -4,7 +4,7 @@ using ContentManager.DataModel;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Deployment;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Deploy.DeploymentResolutions
 {

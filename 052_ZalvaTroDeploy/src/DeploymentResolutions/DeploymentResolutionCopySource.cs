@@ -5,7 +5,7 @@ using ContentManager.Util;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Deployment;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.Deploy.DeploymentResolutions
 {

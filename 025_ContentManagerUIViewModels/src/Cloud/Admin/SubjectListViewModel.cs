@@ -1,6 +1,4 @@
 using CommunityToolkit.Mvvm.Input;
-using ContentManager.DataModel.Repository;
-using ContentManager.UI.ViewModels.Cloud.Administration.Activity;
 using ZALVATRO.CloudClient.Admin;
 using ZalvaTro.UtilWpf.ViewModels;
 using System;

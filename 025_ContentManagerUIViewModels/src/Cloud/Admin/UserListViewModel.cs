@@ -1,5 +1,3 @@
-using ContentManager.DataModel.Repository;
-using ContentManager.UI.ViewModels.Cloud.Administration.Activity;
 using ZALVATRO.CloudClient.Admin;
 using ZalvaTro.UtilWpf.ViewModels;
 using System;

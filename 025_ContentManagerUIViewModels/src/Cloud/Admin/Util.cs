@@ -1,4 +1,3 @@
-using ContentManager.DataModel.Cloud;
 using ZALVATRO.CloudClient.Admin;
 using System.Collections.Generic;
 using System.Linq;

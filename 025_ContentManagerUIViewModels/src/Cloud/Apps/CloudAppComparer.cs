@@ -217,22 +217,22 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps
 
     private static PropertyUpdateAction Compare(PublishParameterType previous, PublishParameterType current)
     {
-      // Changing to None or BitmapTimeStamped is minor whatever the old type was.
-      if (current == PublishParameterType.None || current == PublishParameterType.BitmapTimeStamped)
+      // Changing to Unknown is minor whatever the old type was.
+      if (current == PublishParameterType.Unknown || current == PublishParameterType.Unknown)
         return PropertyUpdateAction.TypeChanged;
 
       if (
-        previous == PublishParameterType.BitmapTimeStamped &&
-        current == PublishParameterType.Bitmap
+        previous == PublishParameterType.Unknown &&
+        current == PublishParameterType.Unknown
       )
       {
         return PropertyUpdateAction.TypeChanged;
       }
 
-      // Switching between the two numeric kinds is minor; every pair not handled above is major.
-      if (previous is PublishParameterType.Numeric or PublishParameterType.NumericWithScroller)
+      // Every pair not handled above is major.
+      if (previous is PublishParameterType.Number or PublishParameterType.Number)
       {
-        if (current is PublishParameterType.Numeric or PublishParameterType.NumericWithScroller)
+        if (current is PublishParameterType.Number or PublishParameterType.Number)
           return PropertyUpdateAction.TypeChanged;
       }
 

@@ -64,22 +64,22 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps
 			// type without its own case produce a StringParameter. settings must not be null.
 			return this.ParameterType switch
 			{
-				PublishParameterType.BooleanData => new BooleanParameter(settings.UndoManager),
-				PublishParameterType.ColorData => new ColorParameter(settings.UndoManager),
-				PublishParameterType.DateData => new DateParameter(settings.UndoManager),
+				PublishParameterType.Bool => new BooleanParameter(settings.UndoManager),
+				PublishParameterType.Color => new ColorParameter(settings.UndoManager),
+				PublishParameterType.Date => new DateParameter(settings.UndoManager),
 				PublishParameterType.Dropdown => new DropdownParameter(settings.UndoManager),
-				PublishParameterType.EmbeddedFontData => new FontParameter(settings.UndoManager),
-				PublishParameterType.FontStyleInfo => new TextFormatParameter(settings.UndoManager),
-				PublishParameterType.ExternalFontLocation => new ExternalFontUrlParameter(settings.UndoManager),
-				PublishParameterType.Generic => new GeneralParameter(settings.UndoManager),
-				PublishParameterType.HiddenField => new HiddenParameter(settings.UndoManager),
-				PublishParameterType.IntegrationConnection => new IntegrationParameter(settings.UndoManager),
-				PublishParameterType.MediaSelector => new MediaParameter(settings.UndoManager),
-				PublishParameterType.NumberData => new NumberParameter(settings.UndoManager),
+				PublishParameterType.FontUrl => new FontParameter(settings.UndoManager),
+				PublishParameterType.Font => new TextFormatParameter(settings.UndoManager),
+				PublishParameterType.ExternalFont => new ExternalFontUrlParameter(settings.UndoManager),
+				PublishParameterType.General => new GeneralParameter(settings.UndoManager),
+				PublishParameterType.Hidden => new HiddenParameter(settings.UndoManager),
+				PublishParameterType.Integration => new IntegrationParameter(settings.UndoManager),
+				PublishParameterType.MediaUrl => new MediaParameter(settings.UndoManager),
+				PublishParameterType.Number => new NumberParameter(settings.UndoManager),
 				PublishParameterType.RadioButton => new RadioButtonParameter(settings.UndoManager),
 				PublishParameterType.Table => new TableParameter(settings.UndoManager),
-				PublishParameterType.ThumbnailSelector => new ThumbnailParameter(settings.UndoManager),
-				PublishParameterType.TimeSpanData => new TimespanParameter(settings.UndoManager),
+				PublishParameterType.Thumbnail => new ThumbnailParameter(settings.UndoManager),
+				PublishParameterType.TimeSpan => new TimespanParameter(settings.UndoManager),
 				_ => new StringParameter(settings.UndoManager)
 			};
 		}
@@ -331,29 +331,29 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps
 		{
 			// Created first because the same instance is placed in AllControlTypes. The
 			// SelectedType lookup and the constructor therefore share one object.
-			DefaultControlType = new ParameterTypeViewModel(PublishParameterType.StringData, "Text box");
+			DefaultControlType = new ParameterTypeViewModel(PublishParameterType.String, "Text box");
 
 			// Sorted by description for display. Each entry's type must also be handled in
 			// CreateParameter, or it falls back to a string parameter.
 			AllControlTypes = new List<ParameterTypeViewModel>()
 			{
-				new ParameterTypeViewModel(PublishParameterType.ColorData, "Color"),
-				new ParameterTypeViewModel(PublishParameterType.DateData, "Date"),
+				new ParameterTypeViewModel(PublishParameterType.Color, "Color"),
+				new ParameterTypeViewModel(PublishParameterType.Date, "Date"),
 				new ParameterTypeViewModel(PublishParameterType.Dropdown, "Dropdown"),
-				new ParameterTypeViewModel(PublishParameterType.EmbeddedFontData, "Embedded font selector"),
-				new ParameterTypeViewModel(PublishParameterType.FontStyleInfo, "Text format"),
-				new ParameterTypeViewModel(PublishParameterType.ExternalFontLocation, "External font location"),
-				new ParameterTypeViewModel(PublishParameterType.Generic, "General"),
-				new ParameterTypeViewModel(PublishParameterType.HiddenField, "Hidden"),
-				new ParameterTypeViewModel(PublishParameterType.IntegrationConnection, "IF connection"),
-				new ParameterTypeViewModel(PublishParameterType.MediaSelector, "Media selector"),
-				new ParameterTypeViewModel(PublishParameterType.NumberData, "Number"),
+				new ParameterTypeViewModel(PublishParameterType.FontUrl, "Embedded font selector"),
+				new ParameterTypeViewModel(PublishParameterType.Font, "Text format"),
+				new ParameterTypeViewModel(PublishParameterType.ExternalFont, "External font location"),
+				new ParameterTypeViewModel(PublishParameterType.General, "General"),
+				new ParameterTypeViewModel(PublishParameterType.Hidden, "Hidden"),
+				new ParameterTypeViewModel(PublishParameterType.Integration, "IF connection"),
+				new ParameterTypeViewModel(PublishParameterType.MediaUrl, "Media selector"),
+				new ParameterTypeViewModel(PublishParameterType.Number, "Number"),
 				new ParameterTypeViewModel(PublishParameterType.RadioButton, "Radio button"),
-				new ParameterTypeViewModel(PublishParameterType.BooleanData, "Switch"),
+				new ParameterTypeViewModel(PublishParameterType.Bool, "Switch"),
 				new ParameterTypeViewModel(PublishParameterType.Table, "Table"),
 				DefaultControlType, // "Text box"
-				new ParameterTypeViewModel(PublishParameterType.ThumbnailSelector, "Thumbnail selector"),
-				new ParameterTypeViewModel(PublishParameterType.TimeSpanData, "Time span")
+				new ParameterTypeViewModel(PublishParameterType.Thumbnail, "Thumbnail selector"),
+				new ParameterTypeViewModel(PublishParameterType.TimeSpan, "Time span")
 			};
 		}
 
@@ -840,7 +840,7 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps
 		{
 			// A media selector can never be required. Clearing IsRequired goes through its setter,
 			// so DefaultValue is revalidated.
-			this.IsRequiredEnabledType = this.SelectedType != PublishParameterType.MediaSelector;
+			this.IsRequiredEnabledType = this.SelectedType != PublishParameterType.MediaUrl;
 			if (!this.IsRequiredEnabledType)
 			{
 				this.IsRequired = false;
@@ -1071,7 +1071,7 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps
 		{
 			// Every meta parameter is written as a dynamic control. The definition is written as
 			// Domain, and the title is not written.
-			parameter.Control = SignAppMetaParameter.ControlType.Dynamic;
+			parameter.Control = SignAppMetaParameter.ControlType.Best;
 			parameter.DefaultValue = this.DefaultValue.Value;
 			parameter.Description = this.Description;
 			parameter.Domain = this.Definition.Value;

@@ -7,8 +7,6 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps
   using ContentManager.DataModel;
   using ContentManager.UI.ViewModels.Cloud.Apps.Parameters;
   using ContentManager.UI.ViewModels.Cloud.Apps.Serialization;
-  using ContentManager.UI.Shared.Helpers;
-  using ContentManager.UI.Shared.Services;
 
   /// <summary>
   /// A base view model for editors and designers. This type includes sub-view models types that subscribe to the parent undo manager.

@@ -4,14 +4,12 @@ using ContentManager.DataModel.Apps;
 using ContentManager.UI.ViewModels.Apps;
 using ContentManager.UI.ViewModels.Cloud.Apps.Serialization;
 using ContentManager.UI.ViewModels.Cloud.ContentLibrary;
-using ContentManager.UI.ViewModels.Parameters;
 using ContentManager.Util;
 using CommunityToolkit.Mvvm.Input;
 using ZalvaTro.Base;
 using ZALVATRO.CloudClient.ContentLibrary;
 using ZalvaTro.UtilWpf.ViewModels;
-using Logging;
-using Util;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.Cloud.Apps
 {

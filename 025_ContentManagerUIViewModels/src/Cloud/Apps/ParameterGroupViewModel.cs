@@ -6,7 +6,6 @@ using System.Linq;
 using ZalvaTro.Base;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using ZalvaTro.Contracts.Utilities.CloudApp;
 using Infragistics.Undo;
 
 namespace ContentManager.UI.ViewModels.Cloud.Apps

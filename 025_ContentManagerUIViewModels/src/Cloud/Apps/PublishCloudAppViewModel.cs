@@ -4,13 +4,12 @@ using ContentManager.UI.Shared.Settings;
 using ContentManager.UI.ViewModels.Apps;
 using ContentManager.UI.ViewModels.Cloud.ContentLibrary;
 using ContentManager.Util;
-using ZalvaTro.Base.ExceptionHandling;
 using ZalvaTro.Deploy;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.UtilWpf.ViewModels;
 using ZALVATRO.CloudClient.ContentLibrary;
-using Logging;
+using static Logging;
 using System;
 using System.Linq;
 using System.Net.Http;
@@ -250,7 +249,7 @@ public class PublishCloudAppViewModel : MvvmViewModelBase, ICachedDocumentListen
                 // displayed name stays "/", and _resetFolder marks it to be undone if the dialog
                 // stays open.
                 folderId = await GetRootFolderId();
-                _selectedFolder = new FolderViewModel( new FolderResponse { FolderId = folderId, IsRoot = true }, true, null );
+                _selectedFolder = new ContentLibrary.FolderViewModel( new FolderResponse { FolderId = folderId, IsRoot = true }, true, null );
                 _resetFolder = true;
             }
 
@@ -262,7 +261,7 @@ public class PublishCloudAppViewModel : MvvmViewModelBase, ICachedDocumentListen
                     PageSize = 10000, // all apps
                     SortAscending = false,
                     SortFieldName = "last_modified"
-                } );
+                }, System.Threading.CancellationToken.None );
 
             // The user may have cancelled while the query was running; nothing more is done then.
             if (_isClosing)
@@ -298,7 +297,7 @@ public class PublishCloudAppViewModel : MvvmViewModelBase, ICachedDocumentListen
                             bool isRetrieved = false;
                             CachedDocument cachedContent = 
                                 Signage.Settings.DownloadService.RequestCachedDocument(
-                                    new DynamicUrl( downloadPath ), Context, StrategyInfo.App ).Retrieve( this, ref isRetrieved );
+                                    new DynamicUrl( downloadPath ), Context, StrategyInfo.App ).Retrieve( this, out isRetrieved );
 
                             // When the document was already cached, Retrieve reports it at once
                             // and no change event follows, so the handler is called directly.
@@ -336,7 +335,7 @@ public class PublishCloudAppViewModel : MvvmViewModelBase, ICachedDocumentListen
 
     private async Task<string> GetRootFolderId()
     {
-        FoldersResponse response = await Client.GetFoldersAsync();
+        FoldersResponse response = await Client.GetFoldersAsync(System.Threading.CancellationToken.None);
         FolderResponse rootFolder = response.Folders.FirstOrDefault(f => f.IsRoot);
         if ( rootFolder == null )
         {

@@ -13,7 +13,7 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps
       Created, Deleted, Reordered,
       NameChanged,
       TypeChanged, TypeChangedMajor,
-      RequiredChanged,
+      RequiredChanged, RequiredRemoved,
       DefinitionChanged, DefinitionChangedMajor,
       DefaultValueChanged,
       ValueChanged,

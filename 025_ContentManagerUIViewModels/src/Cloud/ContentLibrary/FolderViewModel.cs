@@ -26,7 +26,7 @@ namespace ContentManager.UI.ViewModels.Cloud.ContentLibrary
 			base(item, (TableFormat?)null, null, parent)
 		{
 			// Throws for any item type other than Folder.
-			if (item.ItemType != ItemType.Folder)
+			if (item.ItemType != ZALVATRO.CloudClient.ContentLibrary.ItemType.Folder)
 			{
 				throw new InvalidOperationException("Item must be a folder.");
 			}
@@ -34,9 +34,9 @@ namespace ContentManager.UI.ViewModels.Cloud.ContentLibrary
 			HasChildren = item.HasChildren;
 			if (HasChildren)
 			{
-				// A placeholder child marked with ItemSubType.Loading gives the tree an expandable
+				// A placeholder child marked with ItemSubType.Unknown gives the tree an expandable
 				// entry before the real children are fetched.
-				Items.Add(new ItemViewModel(new ItemResponse() { Name = "Loading...", ItemType = default(ItemType), ItemSubType = ItemSubType.Loading }, (TableFormat?)null, null, this));
+				Items.Add(new ItemViewModel(new ItemResponse() { Name = "Loading...", ItemType = default(ItemType), ItemSubType = ItemSubType.Unknown }, (TableFormat?)null, null, this));
 			}
 		}
 
@@ -47,7 +47,7 @@ namespace ContentManager.UI.ViewModels.Cloud.ContentLibrary
 		/// <param name="hasChildren">Indicates if folder has children</param>
 		/// <param name="parent">Parent folder's view model. Null if root folder.</param>
 		public FolderViewModel(FolderResponse folder, Boolean hasChildren, ItemViewModelBase parent) :
-			this(new ItemResponse() { ItemId = folder.FolderId, ItemType = ItemType.Folder, ItemSubType = ItemSubType.Folder, Name = folder.IsRoot ? RootName : folder.Name, HasChildren = hasChildren }, parent)
+			this(new ItemResponse() { ItemId = folder.FolderId, ItemType = ZALVATRO.CloudClient.ContentLibrary.ItemType.Folder, ItemSubType = ItemSubType.Folder, Name = folder.IsRoot ? RootName : folder.Name, HasChildren = hasChildren }, parent)
 		{
 		}
 

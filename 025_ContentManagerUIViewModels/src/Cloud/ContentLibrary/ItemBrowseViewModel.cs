@@ -474,7 +474,7 @@ namespace ContentManager.UI.ViewModels.Cloud.ContentLibrary
                     {
                         string _parentFolderId = null;
 
-                        if (metadata.ItemType == ItemType.Object)
+                        if (metadata.ItemType == ItemType.DriveItem)
                         {
                             var response = await Client.GetObjectAsync(metadata, cancelTokenSource.Token);
                             if (response == null)

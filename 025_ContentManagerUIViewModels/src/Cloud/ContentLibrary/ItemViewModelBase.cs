@@ -87,7 +87,7 @@ namespace ContentManager.UI.ViewModels.Cloud.ContentLibrary
             {
                 string path = null;
 
-                if (OriginalItem.ItemType == ZALVATRO.CloudClient.ContentLibrary.ItemType.Object)
+                if (OriginalItem.ItemType == ZALVATRO.CloudClient.ContentLibrary.ItemType.DriveItem)
                 {
                     path = OriginalItem.Links?.Download?.Path;
                 }
@@ -178,8 +178,8 @@ namespace ContentManager.UI.ViewModels.Cloud.ContentLibrary
         {
             var list = new List<ItemViewModelBase>();
 
-            // Widgets and the Preprogram subtype are left out, which gives an empty list.
-            if (itemResponse.ItemType == ZALVATRO.CloudClient.ContentLibrary.ItemType.Widget || itemResponse.ItemSubType == ItemSubType.Preprogram)
+            // Unknown item types and subtypes are left out, which gives an empty list.
+            if (itemResponse.ItemType == ZALVATRO.CloudClient.ContentLibrary.ItemType.Unknown || itemResponse.ItemSubType == ItemSubType.Unknown)
             {
                 // do not support these types
             }

@@ -6,7 +6,7 @@ using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.UtilWpf.ViewModels;
 using ZALVATRO.CloudClient.ContentLibrary;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -278,7 +278,7 @@ public class UploadDialogViewModel : MvvmViewModelBase, IDisposable
 			// a path.
 			if (ConnectionProperties != null && ConnectionProperties.Protocol == Protocol.Cloud && !string.IsNullOrWhiteSpace(ConnectionProperties.Path))
 			{
-				var itemViewModel = await FolderViewModel.ControlViewModel.SelectItemAsync(new ItemMetadata { ItemType = ItemType.Directory, ItemId = ConnectionProperties.Path });
+				var itemViewModel = await FolderViewModel.ControlViewModel.SelectItemAsync(new ItemMetadata { ItemType = ItemType.Folder, ItemId = ConnectionProperties.Path });
 
 				SelectedFolder = itemViewModel;
             }

@@ -6,10 +6,10 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
 using ContentManager.UI.Shared.Settings;
 using ZalvaTro.UtilWpf.ViewModels;
-using ZalvaTro.UtilWpf.ViewModels.Threading;
+using GalaSoft.MvvmLight.Threading;
 using ZALVATRO.CloudClient;
 using ZALVATRO.CloudClient.Labels;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.Cloud.Devices
 {

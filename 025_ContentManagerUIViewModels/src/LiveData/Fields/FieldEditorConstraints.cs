@@ -32,8 +32,8 @@ internal static class FieldEditorConstraints
         {
             switch (constraint.SourceProperty)
             {
-                case ConstraintProperty.X: return AnchorStyles.Left;
-                case ConstraintProperty.Y: return AnchorStyles.Top;
+                case ConstraintProperty.Left: return AnchorStyles.Left;
+                case ConstraintProperty.Top: return AnchorStyles.Top;
                 case ConstraintProperty.Bottom: return AnchorStyles.Bottom;
                 case ConstraintProperty.Right: return AnchorStyles.Right;
             }
@@ -82,8 +82,8 @@ internal static class FieldEditorConstraints
         {
             switch (anchor)
             {
-                case AnchorStyles.Left: yield return ConstraintProperty.X; break;
-                case AnchorStyles.Top: yield return ConstraintProperty.Y; break;
+                case AnchorStyles.Left: yield return ConstraintProperty.Left; break;
+                case AnchorStyles.Top: yield return ConstraintProperty.Top; break;
                 case AnchorStyles.Bottom: yield return ConstraintProperty.Bottom; break;
                 case AnchorStyles.Right: yield return ConstraintProperty.Right; break;
             }

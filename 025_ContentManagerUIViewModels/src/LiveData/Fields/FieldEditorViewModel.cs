@@ -10,6 +10,8 @@ using ContentManager.UI.ViewModels.PropertyPanel;
 using ZalvaTro.Base;
 using ZalvaTro.UtilWpf.ViewModels;
 using ZalvaTro.UtilWpf.ViewModels.Fonts;
+using ContentAlignment = ZalvaTro.Base.ContentAlignment;
+using TextFormatUtil = ContentManager.DataModel.TextFormatUtil;
 
 namespace ContentManager.UI.ViewModels.LiveData.Fields
 {
@@ -171,7 +173,7 @@ namespace ContentManager.UI.ViewModels.LiveData.Fields
             get { return _foreColor; }
             // AsTransparent runs on every colour before it is stored, including the frame colours
             // in Sanitize.
-            set { Set(ref _foreColor, value.AsTransparent()); }
+            set { Set(ref _foreColor, ColorUtil.AsTransparent(value)); }
         }
 
         public EventListLabelFrame Frame
@@ -213,7 +215,7 @@ namespace ContentManager.UI.ViewModels.LiveData.Fields
             {
                 // Compared by contents, so assigning an equal list raises no change and adds no
                 // undo entry. TextConverters works the same way.
-                if (!_interactiveBehaviors.ListEquals(value))
+                if (!EqualsHelpers.ListEquals(_interactiveBehaviors, value))
                 {
                     var previous = _interactiveBehaviors;
                     _interactiveBehaviors = value;
@@ -332,7 +334,7 @@ namespace ContentManager.UI.ViewModels.LiveData.Fields
             get { return _textConverters; }
             set
             {
-                if (!_textConverters.ListEquals(value))
+                if (!EqualsHelpers.ListEquals(_textConverters, value))
                 {
                     var previous = _textConverters;
                     _textConverters = value;
@@ -628,8 +630,8 @@ namespace ContentManager.UI.ViewModels.LiveData.Fields
         {
             if (frame != null)
             {
-                frame.BackColor = frame.BackColor.AsTransparent();
-                frame.BorderColor = frame.BorderColor.AsTransparent();
+                frame.BackColor = ColorUtil.AsTransparent(frame.BackColor);
+                frame.BorderColor = ColorUtil.AsTransparent(frame.BorderColor);
             }
             return frame;
         }

@@ -1,7 +1,6 @@
 using RelayCommand = CommunityToolkit.Mvvm.Input.RelayCommand;
 using ContentManager.UI.ViewModels.PropertyPanel;
 using ContentManager.UI.Shared.ComponentModel;
-using ContentManager.UI.Shared.Dialogs;
 using ContentManager.UI.Shared.PropertyPanel;
 
 namespace ContentManager.UI.ViewModels.LiveData.Fields

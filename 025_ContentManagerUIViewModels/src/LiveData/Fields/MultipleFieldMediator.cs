@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using CommunityToolkit.Mvvm.Input;
 using ContentManager.UI.ViewModels.PropertyPanel;
 using ContentManager.UI.Shared.ComponentModel;
-using ContentManager.UI.Shared.Dialogs;
 using ContentManager.UI.Shared.PropertyPanel;
 
 namespace ContentManager.UI.ViewModels.LiveData.Fields

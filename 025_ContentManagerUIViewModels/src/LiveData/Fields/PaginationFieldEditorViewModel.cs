@@ -1,11 +1,9 @@
 using ContentManager.DataModel;
-using ContentManager.DataModel.Resources;
 using ContentManager.UI.Shared.ComponentModel;
 using ContentManager.UI.ViewModels.PropertyPanel;
 using Infragistics.Undo;
 using ZalvaTro.Base;
 using Signage;
-using Signage.Players;
 
 namespace ContentManager.UI.ViewModels.LiveData.Fields
 {

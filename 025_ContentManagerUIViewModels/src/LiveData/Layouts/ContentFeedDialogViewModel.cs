@@ -1,5 +1,4 @@
 using ContentManager.DataModel;
-using ContentManager.DataModel.Dynamic;
 using ContentManager.UI.ViewModels.Controls;
 using ContentManager.UI.ViewModels.LiveData.Fields;
 

@@ -5,7 +5,7 @@ using ZalvaTro.Download;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Deployment;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -392,14 +392,14 @@ namespace ZALVATRO.Import.Apps
 
 		public static string OutputDirectory(SignAppManifest appManifest, string parentDirectory)
 		{
-			string appName = appManifest.Name.CleanFileName().Trim();
+			string appName = IO.CleanFileName(appManifest.Name).Trim();
 			if(string.IsNullOrWhiteSpace(appName))
 			{
 				Logger.Warn("AppImport: Invalid application name: \"" + appManifest.Name + "\".");
 				throw new Exception("Invalid application name.");
 			}
 
-			string appVersion = appManifest.Version.CleanFileName().Trim();
+			string appVersion = IO.CleanFileName(appManifest.Version).Trim();
 			if(string.IsNullOrWhiteSpace(appVersion))
 			{
 				Logger.Warn("AppImport: Invalid application version: \"" + appManifest.Version + "\".");
@@ -416,7 +416,7 @@ namespace ZALVATRO.Import.Apps
 				Directory.Delete(outputDirectory, true);
 			}
 			DirectoryInfo parent = Directory.GetParent(outputDirectory);
-			if(parent.Exists && parent.IsDirectoryEmpty())
+			if(parent.Exists && IO.IsDirectoryEmpty(parent))
 			{
 				parent.Delete();
 			}

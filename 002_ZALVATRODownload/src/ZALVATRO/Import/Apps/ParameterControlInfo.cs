@@ -105,11 +105,11 @@ namespace ZALVATRO.Import.Apps
                 var explicitType = TypeFromDomainOrNull();
                 switch (ControlType)
                 {
-                    case SignAppMetaParameter.ControlType.Default:
+                    case SignAppMetaParameter.ControlType.Best:
                         type = explicitType ?? ParameterDataType.String;
                         break;
 
-                    case SignAppMetaParameter.ControlType.Text:
+                    case SignAppMetaParameter.ControlType.Hidden:
                         type = ParameterDataType.String;
                         break;
 
@@ -118,7 +118,7 @@ namespace ZALVATRO.Import.Apps
                         valid = ValidateTextBox(type, out validationMessage);
                         break;
 
-                    case SignAppMetaParameter.ControlType.TextFormatter:
+                    case SignAppMetaParameter.ControlType.TextFormat:
                         type = ParameterDataType.TextFormat;
                         break;
 
@@ -141,19 +141,19 @@ namespace ZALVATRO.Import.Apps
                         valid = ValidateNumberSpinner(type, out min, out max, out delta, out validationMessage);
                         break;
 
-                    case SignAppMetaParameter.ControlType.DateAndTimePicker:
+                    case SignAppMetaParameter.ControlType.Time:
                         type = ParameterDataType.DateTime;
                         break;
 
-                    case SignAppMetaParameter.ControlType.DatePicker:
+                    case SignAppMetaParameter.ControlType.Date:
                         type = ParameterDataType.DateTime;
                         break;
 
-                    case SignAppMetaParameter.ControlType.TimePicker:
+                    case SignAppMetaParameter.ControlType.TimeSpan:
                         type = ParameterDataType.TimeSpan;
                         break;
 
-                    case SignAppMetaParameter.ControlType.UrlPicker:
+                    case SignAppMetaParameter.ControlType.Url:
                         type = ParameterDataType.Url;
                         break;
 
@@ -161,11 +161,11 @@ namespace ZALVATRO.Import.Apps
                         type = ParameterDataType.UrlDialog;
                         break;
 
-                    case SignAppMetaParameter.ControlType.ColorPicker:
+                    case SignAppMetaParameter.ControlType.Color:
                         type = ParameterDataType.Color;
                         break;
 
-                    case SignAppMetaParameter.ControlType.ContentFeedPicker:
+                    case SignAppMetaParameter.ControlType.ContentFeed:
                         type = ParameterDataType.ContentFeed;
                         break;
 
@@ -545,7 +545,7 @@ namespace ZALVATRO.Import.Apps
             {
 
                 SignAppMetaParameter.ControlType result;
-                if (ControlType != SignAppMetaParameter.ControlType.Default)
+                if (ControlType != SignAppMetaParameter.ControlType.Best)
                 {
                     result = ControlType;
                 }
@@ -575,11 +575,11 @@ namespace ZALVATRO.Import.Apps
                             break;
 
                         case ParameterDataType.DateTime:
-                            result = SignAppMetaParameter.ControlType.DateAndTimePicker;
+                            result = SignAppMetaParameter.ControlType.Time;
                             break;
 
                         case ParameterDataType.Url:
-                            result = SignAppMetaParameter.ControlType.UrlPicker;
+                            result = SignAppMetaParameter.ControlType.Url;
                             break;
 
                         case ParameterDataType.UrlDialog:
@@ -587,11 +587,11 @@ namespace ZALVATRO.Import.Apps
                             break;
 
                         case ParameterDataType.TextFormat:
-                            result = SignAppMetaParameter.ControlType.TextFormatter;
+                            result = SignAppMetaParameter.ControlType.TextFormat;
                             break;
 
                         case ParameterDataType.TimeSpan:
-                            result = SignAppMetaParameter.ControlType.TimePicker;
+                            result = SignAppMetaParameter.ControlType.TimeSpan;
                             break;
 
                         case ParameterDataType.Table:
@@ -603,11 +603,11 @@ namespace ZALVATRO.Import.Apps
                             break;
 
                         case ParameterDataType.Color:
-                            result = SignAppMetaParameter.ControlType.ColorPicker;
+                            result = SignAppMetaParameter.ControlType.Color;
                             break;
 
                         case ParameterDataType.ContentFeed:
-                            result = SignAppMetaParameter.ControlType.ContentFeedPicker;
+                            result = SignAppMetaParameter.ControlType.ContentFeed;
                             break;
 
                         default:

@@ -2,7 +2,7 @@ using System.Windows.Media;
 
 using ZalvaTro.UtilWpf.ViewModels;
 
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.ViewModels.Cloud.Apps.Editors
 {

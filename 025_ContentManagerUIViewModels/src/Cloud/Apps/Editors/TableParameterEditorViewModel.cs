@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using ContentManager.Logging;
+using static Logging;
 using ContentManager.UI.ViewModels.Cloud.Apps.Parameters;
 using ContentManager.Util;
 using CommunityToolkit.Mvvm.Input;

@@ -6,7 +6,7 @@ using ContentManager.UI.ViewModels.Cloud.Apps.Editors;
 using ContentManager.UI.ViewModels.Cloud.Apps.Visibility;
 using Infragistics.Undo;
 using ZalvaTro.Base;
-using Logging;
+using static Logging;
 using Util = ContentManager.Util;
 
 namespace ContentManager.UI.ViewModels.Cloud.Apps.Parameters

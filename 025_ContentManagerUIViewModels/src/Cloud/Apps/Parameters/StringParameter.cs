@@ -309,7 +309,7 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps.Parameters
                 Placeholder = placeholder.AsNullIfWhiteSpace(),
                 RegularExpression = regularExpression.AsNullIfWhiteSpace()
             };
-            return stringObject.PrettyPrint();
+            return JsonUtil.PrettyPrint(stringObject);
         }
 
         #endregion [Support Methods]

@@ -421,12 +421,11 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps.Parameters
                 return string.Empty;
             }
 
-            return new TableObject
+            return JsonUtil.PrettyPrint(new TableObject
             {
                 Columns = definitions,
                 CustomName = customName.AsNullIfWhiteSpace()
-            }
-            .PrettyPrint();
+            });
         }
 
         #endregion [Support Methods]

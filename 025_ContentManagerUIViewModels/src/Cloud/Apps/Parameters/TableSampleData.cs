@@ -94,7 +94,7 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps.Parameters
                 return string.Empty;
             }
 
-            return sampleData.PrettyPrint();
+            return JsonUtil.PrettyPrint(sampleData);
         }
 
         #endregion [Support Methods]

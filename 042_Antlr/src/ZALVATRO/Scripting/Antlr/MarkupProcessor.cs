@@ -21,7 +21,7 @@ namespace ZALVATRO.Scripting.Antlr
 
         public MarkupProcessor(string text, bool recover)
         {
-            var inputStream = CharStreams.fromString(text);
+            var inputStream = CharStreams.fromstring(text);
             // Without recovery, the bail lexer is used so that a lexing error stops the parse
             // instead of the lexer skipping characters and going on.
             var lexer = recover ? (ITokenSource)new MarkupLexer(inputStream) : new BailMarkupLexer(inputStream);

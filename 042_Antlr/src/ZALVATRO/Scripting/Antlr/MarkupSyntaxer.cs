@@ -258,7 +258,7 @@ namespace ZALVATRO.Scripting.Antlr
             var iifOperator = operationText switch
             {
                 "<" => IifOperator.LessThan,
-                "=" => IifOperator.Equal,
+                "=" => IifOperator.Equals,
                 ">" => IifOperator.GreaterThan,
                 _ => throw new ArgumentException($"Unexpected iif operator value: \"{operationText}\". " +
                     $"Expected <, =, or >.")

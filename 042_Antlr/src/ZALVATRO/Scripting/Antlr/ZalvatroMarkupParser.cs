@@ -4,7 +4,7 @@ using System.Linq;
 using Antlr4.Runtime;
 using Antlr4.Runtime.Tree;
 using ZalvaTro.Download.Markup;
-using Logging;
+using static Logging;
 
 namespace ZALVATRO.Scripting.Antlr
 {
@@ -125,7 +125,7 @@ namespace ZALVATRO.Scripting.Antlr
 
         private ITokenSource CreateLexer(string text)
         {
-            ICharStream chars = CharStreams.fromString(text);
+            ICharStream chars = CharStreams.fromstring(text);
             // BailMarkupLexer goes with recovery off; the plain lexer reports errors and carries
             // on.
             return _recover ? new MarkupLexer(chars) : new BailMarkupLexer(chars);

@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using ContentManager.DataModel;
+using ContentManager.UI.Shared.Settings;
+using ContentManager.UI.ViewModels;
+using ContentManager.UI.ViewModels.Cloud.Apps;
+using ContentManager.UI.ViewModels.Cloud.Apps.Parameters;
+using ContentManager.UI.ViewModels.Cloud.Apps.Serialization;
+using ContentManager.UI.ViewModels.Controls;
+using ContentManager.UI.ViewModels.PropertyPanel;
+using Infragistics.Undo;
+using Xunit;
+using ContentAlignment = ZalvaTro.Base.ContentAlignment;
+
+namespace ContentManager.UI.ViewModels.Tests;
+
+public class ViewModelTests
+{
+    private sealed class Editable : ViewModelUndoBase
+    {
+        private string _name;
+        private int _size;
+
+        public Editable(UndoManager manager) : base(manager) { }
+
+        public string Name { get => _name; set => Set(ref _name, value); }
+        public int Size { get => _size; set => Set(ref _size, value); }
+    }
+
+    private sealed class UserSettings : IUserSettings
+    {
+        public uint[] CustomColors46 { get; set; }
+        public LayoutContentUserSettings LiveDataLayout { get; set; }
+        public CloudAppContentUserSettings CloudAppSettings { get; set; }
+        public double AppConfigurationDialogWpfWidth { get; set; }
+        public double AppConfigurationDialogWpfHeight { get; set; }
+        public double AppConfigurationDialogWpfPropertiesStarWidth { get; set; }
+        public double AppConfigurationDialogWpfPreviewStarWidth { get; set; }
+        public Size VariablesDialogSize { get; set; }
+        public bool ShowAllContentStorageOptions => false;
+        public string ZalvatroCloudServerUrl => null;
+        public Rectangle DeploymentDialogBounds { get; set; }
+    }
+
+    private static CloudAppSettings NewSettings() =>
+        new(new CloudAccessSettings(), null, new ZalvaTro.Download.Context.BasicContext(), new UserSettings(), new CloudApp());
+
+    [Fact]
+    public void UndoTransactionGroupsChangesAndUndoButtonsFollowHistory()
+    {
+        var manager = new UndoManager { AllowMerging = false };
+        var buttons = new UndoButtonsViewModel(manager);
+        var vm = new Editable(manager);
+        Assert.False(buttons.UndoCommand.CanExecute(null));
+
+        vm.ExecuteUndoTransaction(() => { vm.Name = "a"; vm.Size = 3; }, "Edit");
+        Assert.True(buttons.UndoCommand.CanExecute(null));
+
+        buttons.UndoCommand.Execute(null);
+        Assert.Equal((null, 0), (vm.Name, vm.Size));
+        Assert.False(buttons.UndoCommand.CanExecute(null));
+        Assert.True(buttons.RedoCommand.CanExecute(null));
+
+        buttons.RedoCommand.Execute(null);
+        Assert.Equal(("a", 3), (vm.Name, vm.Size));
+    }
+
+    [Fact]
+    public void FailingTransactionIsRolledBackAndLeavesNoUndoStep()
+    {
+        var manager = new UndoManager();
+        var vm = new Editable(manager);
+
+        vm.ExecuteUndoTransaction(() => { vm.Size = 5; throw new InvalidOperationException("boom"); }, "Fail");
+
+        Assert.Equal(0, vm.Size);
+        Assert.False(manager.CanUndo);
+        Assert.Null(manager.CurrentTransaction);
+    }
+
+    [Fact]
+    public void ZoomCommandsStepThroughLevelsAndStopAtTheEnds()
+    {
+        var zoom = new ZoomButtonsViewModel(allowFit: true);
+        Assert.Equal(1M, zoom.Zoom);
+
+        zoom.ZoomInCommand.Execute(null);
+        Assert.Equal(2M, zoom.Zoom);
+        zoom.ZoomThriceCommand.Execute(null);
+        zoom.ZoomInCommand.Execute(null);
+        Assert.Equal(6, zoom.ZoomLevel);
+
+        zoom.ZoomLevel = ZoomButtonsViewModel.FitZoomLevel;
+        Assert.True(zoom.IsFit);
+        zoom.ZoomOutCommand.Execute(null);
+        Assert.Equal((false, 0.64M), (zoom.IsFit, zoom.Zoom));
+    }
+
+    [Fact]
+    public void FitWithoutFitItemThrows()
+    {
+        var zoom = new ZoomButtonsViewModel(allowFit: false);
+        Assert.Throws<InvalidOperationException>(() => zoom.ZoomLevel = ZoomButtonsViewModel.FitZoomLevel);
+    }
+
+    [Fact]
+    public void MixedSelectionKeepsOnlyTheSharedAlignmentPart()
+    {
+        var aggregate = new AlignmentAggregator(ContentAlignment.TopLeft);
+        aggregate.Aggregate(new AlignmentAggregator(ContentAlignment.BottomLeft));
+
+        Assert.True(aggregate.LeftAlign);
+        Assert.False(aggregate.TopAlign);
+        Assert.Equal(ContentAlignment.MiddleLeft, aggregate.JoinForControl(ContentAlignment.MiddleRight));
+    }
+
+    [Theory]
+    [InlineData("7.5", true)]
+    [InlineData("12", false)]
+    [InlineData("7", false)]
+    [InlineData("seven", false)]
+    public void NumberParameterChecksRangeStepAndFormat(string value, bool valid)
+    {
+        var settings = NewSettings();
+        var parameter = new NumberParameter(new UndoManager());
+        parameter.ValidateDefinition(new ParameterValueViewModel(settings, "{\"minimum\":0,\"maximum\":10,\"multipleOf\":2.5}", null, null));
+
+        var candidate = new ParameterValueViewModel(settings, value, null, null);
+        parameter.ValidateValue(candidate);
+
+        Assert.Equal(valid, candidate.IsValid);
+    }
+
+    private static CloudAppJson App(string description, PublishParameterType type, bool required) => new()
+    {
+        Name = "app",
+        Description = description,
+        Groups = new List<GroupJson>
+        {
+            new() { Id = "g", Parameters = new List<ParameterJson> { new() { Id = "p", Name = "size", ParameterType = type, IsRequired = required } } }
+        }
+    };
+
+    [Theory]
+    [InlineData("changed", PublishParameterType.String, false, true)]
+    [InlineData("same", PublishParameterType.String, true, false)]
+    [InlineData("same", PublishParameterType.Number, false, false)]
+    [InlineData("same", PublishParameterType.Unknown, false, true)]
+    public void ComparerTellsMinorFromMajorChanges(string description, PublishParameterType type, bool required, bool minor)
+    {
+        var comparer = new CloudAppComparer { PreviousState = App("same", PublishParameterType.String, false) };
+
+        Assert.Equal(minor, comparer.Compare(App(description, type, required)));
+    }
+
+    [Fact]
+    public void ComparerReportsNoChangeAsNullAndNoBaselineAsMajor()
+    {
+        Assert.Null(new CloudAppComparer { PreviousState = App("same", PublishParameterType.String, true) }
+            .Compare(App("same", PublishParameterType.String, true)));
+        Assert.False(new CloudAppComparer().Compare(App("same", PublishParameterType.String, true)));
+    }
+
+    [Fact]
+    public void DroppingTheRequirementIsMinor()
+    {
+        var comparer = new CloudAppComparer { PreviousState = App("same", PublishParameterType.String, true) };
+
+        Assert.True(comparer.Compare(App("same", PublishParameterType.String, false)));
+    }
+}

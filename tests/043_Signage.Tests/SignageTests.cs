@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using System.Xml.Xsl;
+using ContentManager.DataModel;
+using Signage.Assets;
+using Signage.Contents;
+using Signage.ContentSets;
+using Signage.Playlists;
+using Xunit;
+using ZalvaTro.Contracts.Contents;
+using ZalvaTro.Contracts.PlayerViews;
+using ZalvaTro.Download.Cache;
+using ZalvaTro.Download.Context;
+using ZalvaTro.Download.Parsers;
+
+namespace Signage.Tests
+{
+    /// <summary>
+    /// A host player for content players; marshalled calls are queued while InvokeRequired is set.
+    /// </summary>
+    internal class TestHost : IPlayer, IPlayerSynchronizer
+    {
+        public readonly Queue<Action> Queued = new Queue<Action>();
+        public bool InvokeRequired { get; set; }
+        public bool CanInvoke => true;
+        public IPlayerContext Context { get; } = new BasicContext();
+        public bool IsDisposed => false;
+        public PlaylistPlayer PlaylistPlayer => null;
+        public IScheduledAny ScheduledItem => null;
+        public void BeginInvoke(Delegate method) => BeginInvoke(method, new object[0]);
+        public void BeginInvoke(Delegate method, params object[] args)
+        {
+            lock (Queued) { Queued.Enqueue(() => method.DynamicInvoke(args)); }
+        }
+    }
+
+    public class PlaylistSequencingTests
+    {
+        private static ScheduledContent Item(string name, bool scheduled) => new ScheduledContent
+        {
+            Name = name,
+            Content = new TextContent { Name = name },
+            Recurrences = scheduled ? new[] { new Recurrence() } : new Recurrence[0]
+        };
+
+        private static ContentSequencer<ScheduledContent> Sequencer(params ScheduledContent[] items)
+        {
+            var sequencer = new ContentSequencer<ScheduledContent>(new BasicContext(), new ConditionEvaluator(null));
+            sequencer.SetContents(items, false);
+            return sequencer;
+        }
+
+        [Fact]
+        public void Advance_PlaysOnlyScheduledItemsInOrderAndWraps()
+        {
+            ScheduledContent a = Item("A", true), b = Item("B", false), c = Item("C", true);
+            var sequencer = Sequencer(a, b, c);
+
+            var played = new List<string>();
+            for (int i = 0; i < 3; i++)
+            {
+                sequencer.Advance();
+                played.Add(sequencer.Current.Name);
+            }
+
+            Assert.Equal(new[] { "A", "C", "A" }, played);
+        }
+
+        [Fact]
+        public void Seek_UnscheduledItem_LandsOnEarlierCandidate_UnlessScheduleIsIgnored()
+        {
+            ScheduledContent a = Item("A", true), b = Item("B", false), c = Item("C", true);
+            var sequencer = Sequencer(a, b, c);
+            sequencer.Restart();
+            sequencer.Seek(b);
+            Assert.Same(a, sequencer.Current);
+
+            sequencer.UseSchedule = false;
+            sequencer.Restart();
+            sequencer.Seek(b);
+            Assert.Same(b, sequencer.Current);
+        }
+
+        [Theory]
+        [InlineData(true, false, ContentSequencerIteratorReason.Completed, 3)]
+        [InlineData(false, false, ContentSequencerIteratorReason.WrapNotAllowed, 0)]
+        [InlineData(true, true, ContentSequencerIteratorReason.CallbackStopped, 1)]
+        public void IterateCandidates_FromLastItem(bool canWrap, bool stopAtFirst, ContentSequencerIteratorReason expected, int visits)
+        {
+            var sequencer = Sequencer(Item("A", true), Item("B", true), Item("C", true));
+            sequencer.Advance();
+            sequencer.Advance();
+            sequencer.Advance();   // at C
+
+            var visited = new List<string>();
+            var result = sequencer.IterateCandidates(true, canWrap, candidate =>
+            {
+                visited.Add(candidate?.Name);
+                return !stopAtFirst;
+            });
+
+            Assert.Equal(expected, result.Reason);
+            Assert.Equal(visits, visited.Count);
+            if (stopAtFirst) Assert.Equal("A", result.Candidate.Name);
+        }
+
+        [Fact]
+        public void IterateCandidates_NothingScheduled_OrNoCallback()
+        {
+            var sequencer = Sequencer(Item("A", false));
+            Assert.Equal(ContentSequencerIteratorReason.NoCandidates, sequencer.IterateCandidates(true, true, _ => true).Reason);
+            Assert.Throws<ArgumentNullException>(() => sequencer.IterateCandidates(true, true, null));
+        }
+    }
+
+    public class StartOperationTests
+    {
+        private static ContentPlayer Player(TestHost host) =>
+            new ContentPlayer(new TextContent { Name = "Text" }, new InitialState(host, null, false, host.Context));
+
+        [Fact]
+        public void Operation_IsReadyWhenTheLastListenerIsReady()
+        {
+            using var operation = new StartOperation(Player(new TestHost()));
+            var first = operation.WaitForListener(TimeSpan.FromMinutes(1));
+            var second = operation.WaitForListener(TimeSpan.FromMinutes(1));
+            int completed = 0;
+            operation.BeginWaitingForListeners(_ => completed++);
+            Assert.Equal(StartOperationState.WaitingForListeners, operation.State);
+
+            operation.ListenerReady(first);
+            Assert.Equal(StartOperationState.WaitingForListeners, operation.State);
+            operation.ListenerReady(second);
+
+            Assert.Equal(StartOperationState.Ready, operation.State);
+            Assert.Equal(1, completed);
+        }
+
+        [Fact]
+        public void Operation_ExpiresWhenAListenerNeverAnswers()
+        {
+            using var operation = new StartOperation(Player(new TestHost()));
+            operation.WaitForListener(TimeSpan.FromMilliseconds(50));
+            using var done = new ManualResetEventSlim();
+            operation.BeginWaitingForListeners(_ => done.Set());
+
+            Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(StartOperationState.Expired, operation.State);
+        }
+
+        [Fact]
+        public void Operation_RejectsBadTokensAndSecondBegin()
+        {
+            using var operation = new StartOperation(Player(new TestHost()));
+            Assert.Throws<ArgumentNullException>(() => operation.ListenerReady(null));
+            Assert.Throws<ArgumentException>(() => operation.ListenerReady("token"));
+            operation.BeginWaitingForListeners(_ => { });
+            Assert.Equal(StartOperationState.Ready, operation.State);
+            Assert.Throws<InvalidOperationException>(() => operation.BeginWaitingForListeners(_ => { }));
+        }
+
+        [Theory]
+        [InlineData(false, 1)]
+        [InlineData(true, 0)]
+        public void Waiter_RaisesExpiredOnTheSynchronizerThread_UnlessDisposedMeanwhile(bool disposeFirst, int expectedExpired)
+        {
+            var host = new TestHost { InvokeRequired = true };
+            var waiter = new StartWaiter(TimeSpan.FromMilliseconds(20), host);
+            int expired = 0;
+            waiter.Expired += (_, _) => expired++;
+            waiter.Start();
+
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (DateTime.UtcNow < deadline && host.Queued.Count == 0) Thread.Sleep(10);
+            Assert.Equal(0, expired);
+
+            host.InvokeRequired = false;
+            if (disposeFirst) waiter.Dispose();
+            host.Queued.Dequeue()();
+            Assert.Equal(expectedExpired, expired);
+        }
+
+        [Fact]
+        public void Waiter_WithoutTimeout_WaitsIndefinitely()
+        {
+            Assert.True(new StartWaiter(TimeSpan.Zero, new TestHost()).WaitIndefinitely);
+            Assert.Throws<ArgumentNullException>(() => new StartWaiter(TimeSpan.FromSeconds(1), null));
+        }
+    }
+
+    public class SyndicatedFeedTests
+    {
+        private const string Rss = "<rss version=\"2.0\"><channel><title>News</title><item><title>One</title></item><item><title> Two </title></item></channel></rss>";
+        private const string Atom = "<feed xmlns=\"http://www.w3.org/2005/Atom\"><title>News</title><entry><title>One</title></entry><entry><title>Two</title></entry></feed>";
+        private const string Rdf = "<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\" xmlns=\"http://purl.org/rss/1.0/\"><channel><title>News</title></channel><item><title>One</title></item><item><title>Two</title></item></rdf:RDF>";
+
+        // What SyndicatedPlayer does with a feed when its region names no transform.
+        private static string DefaultTransform(XmlDocument feed)
+        {
+            var transform = new XslCompiledTransform();
+            using (var reader = XmlReader.Create(new System.IO.StringReader(Signage.Rss.Resources.DefaultRssTransform)))
+                transform.Load(reader, XmlDataParser.CreateXsltSettings(), XmlDataParser.CreateStylesheetResolver());
+            var text = new StringBuilder();
+            using (var writer = XmlWriter.Create(text, new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment }))
+                transform.Transform(feed, writer);
+            return text.ToString();
+        }
+
+        private static SyndicatedAssets Assets(Action<ValidationEventArgs<XmlDocument, string>> validate)
+        {
+            var assets = new SyndicatedAssets(new SyndicatedContent { Name = "News" }, new BasicContext());
+            assets.ValidateFeed += (_, e) => validate(e);
+            return assets;
+        }
+
+        [Theory]
+        [InlineData(Rss)]
+        [InlineData(Atom)]
+        [InlineData(Rdf)]
+        public void FeedUpdate_IsAccepted_AndGivesItemTitles(string xml)
+        {
+            string text = null;
+            var assets = Assets(e => e.Output = text = DefaultTransform(e.Input));
+            var feed = new XmlDocument();
+            feed.LoadXml(xml);
+
+            var result = CachedDocumentChangingResult.Success;
+            assets.CachedDocumentChanging(null, null, feed, ref result);
+
+            Assert.Equal(CachedDocumentChangingResult.Success, result);
+            Assert.Equal("One  \u25CF  Two", text);
+        }
+
+        [Fact]
+        public void FeedUpdate_IsVetoed_WhenNotXmlInvalidOrThrowing()
+        {
+            var document = new XmlDocument();
+            document.LoadXml(Rss);
+            var cases = new (object Proposed, Action<ValidationEventArgs<XmlDocument, string>> Validate)[]
+            {
+                ("<rss/>", e => e.Output = "x"),
+                (document, e => e.IsValid = false),
+                (document, e => throw new XmlException("bad feed")),
+            };
+            foreach (var c in cases)
+            {
+                var result = CachedDocumentChangingResult.Success;
+                Assets(c.Validate).CachedDocumentChanging(null, null, c.Proposed, ref result);
+                Assert.Equal(CachedDocumentChangingResult.Failure, result);
+            }
+        }
+    }
+
+    public class ContentFeedRowTests
+    {
+        [Fact]
+        public void Recurrences_FromPropertiesWin_ElseFromColumn()
+        {
+            var row = new Event();
+            row.SetValue(ContentFeedUtil.RecurrencesKey, "[{\"isAllDay\":true},{\"isAllDay\":true}]");
+
+            var fromColumn = ContentFeedUtil.GetRecurrences(row, null, out bool columnParsed);
+            Assert.True(columnParsed);
+            Assert.Equal(2, fromColumn.Count());
+
+            var properties = ContentFeedItemProperties.FromJson("{\"Recurrences\":{\"isAllDay\":true}}");
+            var fromProperties = ContentFeedUtil.GetRecurrences(row, properties, out bool propertiesParsed);
+            Assert.True(propertiesParsed);
+            Assert.True(Assert.Single(fromProperties).IsAllDay);
+        }
+
+        [Fact]
+        public void Recurrences_BadJson_IsReported()
+        {
+            var row = new Event();
+            row.SetValue(ContentFeedUtil.RecurrencesKey, "{not json");
+            Assert.Null(ContentFeedUtil.GetRecurrences(row, null, out bool parsed));
+            Assert.False(parsed);
+            Assert.Null(ContentFeedItemProperties.FromJson("{not json"));
+        }
+    }
+}
