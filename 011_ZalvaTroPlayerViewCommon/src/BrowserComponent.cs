@@ -161,7 +161,7 @@ namespace ZalvaTro.PlayerViewCommon
 
                 switch (documentInfo.ContentType)
                 {
-                    case BrowserDocumentInfoContentType.Url:
+                    case BrowserDocumentInfoContentType.Uri:
                         await Navigate(documentInfo.Uri!);
                         break;
                     case BrowserDocumentInfoContentType.Stream:

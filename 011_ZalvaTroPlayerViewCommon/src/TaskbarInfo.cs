@@ -135,6 +135,22 @@ namespace ZalvaTro.PlayerViewCommon
 			);
 		}
 
+		/// <summary>
+		/// Hides the taskbar window, so a full-screen player is not covered by it.
+		/// </summary>
+		public static void Hide()
+		{
+			PInvoke.ShowWindow(PInvoke.FindWindow(WindowClassName, null), PInvoke.SW_HIDE);
+		}
+
+		/// <summary>
+		/// Shows the taskbar window again after <see cref="Hide"/>.
+		/// </summary>
+		public static void Show()
+		{
+			PInvoke.ShowWindow(PInvoke.FindWindow(WindowClassName, null), PInvoke.SW_SHOW);
+		}
+
         public enum TaskbarPosition
         {
             Unknown = -1,

@@ -153,15 +153,15 @@ namespace ZalvaTro.PlayerViewCommon
 
                 switch (taskBar.Position)
                 {
-                    case ContentManager.Util.PInvoke.TaskbarPosition.Left:
-                    case ContentManager.Util.PInvoke.TaskbarPosition.Bottom:
+                    case TaskbarInfo.TaskbarPosition.Left:
+                    case TaskbarInfo.TaskbarPosition.Bottom:
                         {
                             x = SystemParameters.VirtualScreenWidth;
                             y = SystemParameters.VirtualScreenTop;
                             break;
                         }
-                    case ContentManager.Util.PInvoke.TaskbarPosition.Top:
-                    case ContentManager.Util.PInvoke.TaskbarPosition.Right:
+                    case TaskbarInfo.TaskbarPosition.Top:
+                    case TaskbarInfo.TaskbarPosition.Right:
                         {
                             x = SystemParameters.VirtualScreenLeft;
                             y = SystemParameters.VirtualScreenHeight;
