@@ -71,7 +71,7 @@ internal sealed class TestDownloadService : IDownloadService, IDownloadContext, 
     public IDbConnectionFactory DatabaseConnectionFactory => null;
     public IHttpClientFactory HttpClientFactory { get; } = new HttpClientFactory();
 
-    // ILayerFactory: FTP only (LayerFactory itself waits for 023's DirectoryChoice).
+    // ILayerFactory: FTP only, the one layer these tests serve.
     public IHttpClientFactory ClientFactory => HttpClientFactory;
     public ILayer LayerForConnectionProperties(SftpConnectionProperties connectionProperties) => new FtpLayer();
     public TimeSpan Timeout { get; set; }
@@ -163,7 +163,7 @@ internal sealed class TestHttpServer : IDisposable
 
 /// <summary>
 /// A small FTP server on 127.0.0.1 (passive mode only) over a temp folder: USER/PASS (one
-/// account), TYPE, PASV, LIST, RETR, STOR, DELE, MKD, CWD, CDUP, QUIT.
+/// account), TYPE, PASV, LIST (folders and files), RETR, STOR, DELE, MKD, RNFR/RNTO, CWD, CDUP, QUIT.
 /// </summary>
 internal sealed class TestFtpServer : IDisposable
 {
@@ -192,7 +192,7 @@ internal sealed class TestFtpServer : IDisposable
         using (var reader = new StreamReader(client.GetStream()))
         using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
         {
-            string cwd = Root, user = null;
+            string cwd = Root, user = null, renameFrom = null;
             TcpListener pasv = null;
             writer.WriteLine("220 ready");
             string line;
@@ -215,6 +215,8 @@ internal sealed class TestFtpServer : IDisposable
                     case "CDUP": cwd = Path.GetDirectoryName(cwd); writer.WriteLine("250 ok"); break;
                     case "MKD": Directory.CreateDirectory(path); writer.WriteLine("257 created"); break;
                     case "DELE": File.Delete(path); writer.WriteLine("250 deleted"); break;
+                    case "RNFR": renameFrom = path; writer.WriteLine("350 ready"); break;
+                    case "RNTO": File.Move(renameFrom, path); writer.WriteLine("250 renamed"); break;
                     case "QUIT": writer.WriteLine("221 bye"); return;
                     case "RETR" when !File.Exists(path): writer.WriteLine("550 No such file"); break;
                     case "RETR": case "STOR": case "LIST":
@@ -227,6 +229,8 @@ internal sealed class TestFtpServer : IDisposable
                             else
                             {
                                 var sb = new StringBuilder();
+                                foreach (string d in Directory.GetDirectories(cwd))
+                                    sb.Append($"drwxr-xr-x 1 u g 0 Jan 05 12:34 {Path.GetFileName(d)}\r\n");
                                 foreach (string f in Directory.GetFiles(cwd))
                                     sb.Append($"-rw-r--r-- 1 u g {new FileInfo(f).Length} Jan 05 12:34 {Path.GetFileName(f)}\r\n");
                                 byte[] b = Encoding.UTF8.GetBytes(sb.ToString());
