@@ -11,6 +11,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using LicenseManager = ZALVATRO.DeviceManagement.LicenseManager;
 
 namespace ZalvaTro.PlayerManagerLink
 {

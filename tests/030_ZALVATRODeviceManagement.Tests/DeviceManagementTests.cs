@@ -39,7 +39,7 @@ namespace ZALVATRO.DeviceManagement.Tests
             if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
         }
 
-        private class Protector : IDataProtector
+        internal class Protector : IDataProtector
         {
             public List<string> Protected { get; } = new List<string>();
             public string Protect(string data) { Protected.Add(data); return Convert.ToBase64String(Encoding.UTF8.GetBytes(new string(data.Reverse().ToArray()))); }
@@ -47,7 +47,7 @@ namespace ZALVATRO.DeviceManagement.Tests
         }
 
         /// <summary>Keeps the certificate in the licence JSON as a PFX under its password.</summary>
-        private class PfxRepository : ICloudLicenseCertificateRepository
+        internal class PfxRepository : ICloudLicenseCertificateRepository
         {
             public X509Certificate2 Read(JsonElement json, string certPassword) => new X509Certificate2(Convert.FromBase64String(json.GetNonEmptyString("pfx")), certPassword, X509KeyStorageFlags.Exportable);
             public void Write(X509Certificate2 clientCert, IDictionary<string, object> dict, string certPassword) => dict["pfx"] = Convert.ToBase64String(clientCert.Export(X509ContentType.Pfx, certPassword));
@@ -61,7 +61,7 @@ namespace ZALVATRO.DeviceManagement.Tests
             protected override IDictionary<string, object> CertificateContent => new Dictionary<string, object> { ["inviteCode"] = _code };
         }
 
-        private class FakeMqtt : IMqttClient, IMqttClientFactory, ICommandExecutorFactory, ICommandExecutor
+        internal class FakeMqtt : IMqttClient, IMqttClientFactory, ICommandExecutorFactory, ICommandExecutor
         {
             public MqttConnectionType PreferredConnectionType { get; set; }
             public bool IsConnected { get; private set; }
