@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 using LibVLCSharp.Shared;
 using LibVLCSharp.WinForms;
 using ZalvaTro.PlayerViewCommon;
