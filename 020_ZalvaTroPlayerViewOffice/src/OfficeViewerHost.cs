@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Logging;
+using static Logging;
 using ZalvaTro.PlayerViewCommon;
 using Signage.Contents;
 using Signage.Office;
