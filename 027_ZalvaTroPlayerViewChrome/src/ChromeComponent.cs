@@ -11,8 +11,7 @@ using ContentManager.Util;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.PlayerViewCommon;
 using ZalvaTro.Serialization;
-using ZalvaTro.Util;
-using Logging;
+using static Logging;
 using Signage;
 using Signage.Browser;
 using Signage.Contents;
@@ -86,7 +85,7 @@ namespace ZalvaTro.PlayerViewChrome
 
             CreateBrowser();
 
-            await SetBrowserVisibility(visible: !HideBrowserUntilDocumentRendered, reason: BrowserVisibilityChangeReason.PlayerInitialization);
+            await SetBrowserVisibility(value: !HideBrowserUntilDocumentRendered, reason: BrowserVisibilityChangeReason.Initializing);
             InitializeBrowserPlayerEventHandlers();
 
             LoadPendingDocument();

@@ -10,7 +10,7 @@ using ContentManager.Util;
 using ContentManager.DataModel;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.PlayerViewCommon;
-using Logging;
+using static Logging;
 using Signage;
 using Signage.Browser;
 using Signage.Contents;
@@ -63,7 +63,7 @@ namespace ZalvaTro.PlayerViewChrome
             {
                 var requestContextSettings = new RequestContextSettings();
                 var persistSessionCookies = false;
-                if (Player.Content is HtmlContent htmlContent && htmlContent.CookieBehavior == CookieBehavior.Persistent)
+                if (Player.Content is HtmlContent htmlContent && htmlContent.CookieBehavior == CookieBehavior.OnPersisted)
                 {
                     persistSessionCookies = true;
                     var cachePath = Path.Combine(Paths.CefSharpRootDataPath, htmlContent.UniqueId.ToString());                    
@@ -365,7 +365,7 @@ namespace ZalvaTro.PlayerViewChrome
 
         public override string GetData(string jsonLocation)
         {
-            if (jsonLocation.TryParseJsonString(out DynamicUrl location))
+            if (JsonSerializer.TryParseJsonString(jsonLocation, out DynamicUrl location))
             {
                 var cached = ((ICachedDocumentRequester)Settings.DownloadService).RequestCachedDocument(location, Player.Context, StrategyInfo.File,
                     Player.Content.UpdateInterval).RetrieveOnceSync();
@@ -526,7 +526,7 @@ namespace ZalvaTro.PlayerViewChrome
             get
             {
                 if (Player.Content is not HtmlContent htmlContent) return false;
-                return htmlContent.CookieBehavior is CookieBehavior.Ephemeral or CookieBehavior.Persistent;
+                return htmlContent.CookieBehavior is CookieBehavior.OnNotPersisted or CookieBehavior.OnPersisted;
             }
         }
         

@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Windows;
 using CefSharp;
 using CefSharp.WinForms;
-using ContentManager.DataModel.Datamodel;
 using Signage.Contents;
 using ZalvaTro.PlayerViewCommon;
 using Point = System.Windows.Point;

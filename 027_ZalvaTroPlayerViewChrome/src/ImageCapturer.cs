@@ -4,7 +4,7 @@ using CefSharp;
 using CefSharp.DevTools.Page;
 using CefSharp.OffScreen;
 using ZalvaTro.UtilWpf;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.PlayerViewChrome;
 
@@ -86,7 +86,7 @@ public static class ImageCapturer
             return null;
         }
 
-        await using var stream = new MemoryStream(screenShotByteArray);
+        using var stream = new MemoryStream(screenShotByteArray);
         return new Bitmap(stream);
     }
 
