@@ -1,5 +1,4 @@
 using ContentManager.UI.ViewModels;
-using ContentManager.UI.ViewModels.Converters;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -29,7 +28,7 @@ namespace ContentManager.UI.Forms
             previewTextControl.CanShowTextFormatMenuItems = true;
 
             // Only size-to-fit and fixed size are offered here, overriding the control's own list.
-            AvailableSizeBehaviors = new[] { TextSizeBehavior.SizeToFit, TextSizeBehavior.MaintainFixedSize };
+            AvailableSizeBehaviors = new[] { TextSizeBehavior.ShrinkToFit, TextSizeBehavior.Fixed };
 
             // When the editor is a text box it becomes multi-line with wrapping and fills the
             // preview control.

@@ -45,7 +45,7 @@ namespace ContentManager.UI.Forms
         /// </summary>
         public static Font FontFromTextFormat(TextFormat textFormat)
         {
-            ZalvaTro.Base.FontStyle fontStyle = ZalvaTro.Base.FontStyle.Normal;
+            ZalvaTro.Base.FontStyle fontStyle = ZalvaTro.Base.FontStyle.Regular;
     
             string fstText = ContentManager.DataModel.TextFormatUtil.FontStyleTextFromTextFormat(textFormat);
             // Italic and Oblique both map to italic.
@@ -95,7 +95,7 @@ namespace ContentManager.UI.Forms
             // content.
             var settings = new MagickReadSettings { Format = MagickFormat.Svg };
             using var image = new MagickImage(s, settings);
-            return image.ToBitmap();
+            return new Bitmap(new MemoryStream(image.ToByteArray(MagickFormat.Png)));
         }
 
         /// <summary>

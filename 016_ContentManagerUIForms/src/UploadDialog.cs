@@ -9,7 +9,7 @@ using ZALVATRO.ContentManagerShared.Upload;
 using ZalvaTro.Base;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 using Signage;
 using System;
 using System.Collections.Generic;

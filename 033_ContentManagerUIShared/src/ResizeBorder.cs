@@ -1,7 +1,7 @@
 namespace ContentManager.UI.Shared;
 
 /// <summary>
-/// Which edge or corner a resize handle drags; None when no handle is hit.
+/// Which edge or corner a resize handle drags, Middle for the body (a move); None when no handle is hit.
 /// </summary>
 public enum ResizeBorder
 {
@@ -13,5 +13,6 @@ public enum ResizeBorder
     Bottom,
     Left,
     Right,
+    Middle,
     None
 };

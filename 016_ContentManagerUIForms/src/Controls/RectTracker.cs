@@ -3,7 +3,6 @@ using System.Windows.Forms.Design;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using Util.Collections;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -127,7 +126,7 @@ public class RectTracker : Control
             case ResizeBorder.BottomLeft:
                 Cursor.Current = Cursors.SizeNESW;
                 break;
-            case ResizeBorder.MoveBorder:
+            case ResizeBorder.Middle:
                 Cursor.Current = Cursors.SizeAll;
                 break;
             default:
@@ -189,7 +188,7 @@ public class RectTracker : Control
             // Have we hit the client rectangle
             if (ClientRectangle.Contains(point))
             {
-                _currentBorder = ResizeBorder.MoveBorder;
+                _currentBorder = ResizeBorder.Middle;
             }
 
         }
@@ -674,7 +673,7 @@ public class RectTracker : Control
             case ResizeBorder.Left:
                 ResizeTrackedControlLeft(dx, newRight, ref newLeft);
                 break;
-            case ResizeBorder.MoveBorder:
+            case ResizeBorder.Middle:
                 MoveTrackedControl(dx, dy, ref newLeft, ref newTop, ref newRight, ref newBottom);
                 break;
         }

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using ZalvaTro.Base;
-using ContentManager.UI.ViewModels.Common;
 using ZalvaTro.Download.Context;
 using ContentManager.DataModel;
 

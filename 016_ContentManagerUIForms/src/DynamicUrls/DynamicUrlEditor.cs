@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using ContentManager.DataModel;
-using ContentManager.UI.Common;
 using ContentManager.UI.Forms.DataFormats;
 using ContentManager.UI.Forms.Properties;
 using ContentManager.UI.Shared;
@@ -23,11 +22,11 @@ namespace ContentManager.UI.Forms.DynamicUrls
         /// </summary>
         private static readonly List<UrlMethodItem> _allMethodItems = new List<UrlMethodItem>
                                                                 {
-                                                                    new UrlMethodItem(DynamicUrl.RequestMethod.GET, "Get"),
-                                                                    new UrlMethodItem(DynamicUrl.RequestMethod.POST, "Post"),
-                                                                    new UrlMethodItem(DynamicUrl.RequestMethod.EXCHANGE, "Exchange (unsupported)"),
-                                                                    new UrlMethodItem(DynamicUrl.RequestMethod.SQL, "SQL..."),
-                                                                    new UrlMethodItem(DynamicUrl.RequestMethod.UDP, "UDP")
+                                                                    new UrlMethodItem(DynamicUrl.RequestMethod.Get, "Get"),
+                                                                    new UrlMethodItem(DynamicUrl.RequestMethod.Post, "Post"),
+                                                                    new UrlMethodItem(DynamicUrl.RequestMethod.WebDAV, "Exchange (unsupported)"),
+                                                                    new UrlMethodItem(DynamicUrl.RequestMethod.Sql, "SQL..."),
+                                                                    new UrlMethodItem(DynamicUrl.RequestMethod.Udp, "UDP")
                                                                 };
 
         /// <summary>
@@ -344,19 +343,19 @@ namespace ContentManager.UI.Forms.DynamicUrls
                 switch (i)
                 {
                     case 0:
-                        behavior = DynamicUrlBehavior.Deploy;
+                        behavior = DynamicUrlBehavior.CopySource;
                         break;
                     case 1:
-                        behavior = DynamicUrlBehavior.DeployAndDownloadOnDemand;
+                        behavior = DynamicUrlBehavior.DownloadSource;
                         break;
                     case 2:
-                        behavior = DynamicUrlBehavior.DeployAndDownload;
+                        behavior = DynamicUrlBehavior.DownloadSourceImmediate;
                         break;
                     case 3:
-                        behavior = DynamicUrlBehavior.AddAndPlay;
+                        behavior = DynamicUrlBehavior.UseCurrentLocation;
                         break;
                     case 4:
-                        behavior = DynamicUrlBehavior.AddAndPlayNoCache;
+                        behavior = DynamicUrlBehavior.UseCurrentLocationNoCache;
                         break;
                     default:
                         Logging.Logger.Error($"Internal error. Control {nameof(DynamicUrlEditor)} needs to be able to handle all behaviors. No matching behavior for \"{DeploymentBehaviorDescriptions[i]}\".");
@@ -473,7 +472,7 @@ namespace ContentManager.UI.Forms.DynamicUrls
                     queryControl.QueryPairs = value.Query;
                     if (value.UploadData != null)
                     {
-                        dataTextBox.Text = value.UploadData.TextForMultilineTextBox();
+                        dataTextBox.Text = UiUtil.TextForMultilineTextBox(value.UploadData);
                         // Both the raw data and its displayed form are kept so the getter can tell
                         // whether the user has edited the text.
                         OriginalDataText = value.UploadData;
@@ -565,7 +564,7 @@ namespace ContentManager.UI.Forms.DynamicUrls
             {
                 // A SQL location needs no path, because it uses a connection string and command
                 // text. When UseValidation is false, every state counts as valid.
-                return !UseValidation || ((SelectedRequestMethod == DynamicUrl.RequestMethod.SQL || !string.IsNullOrEmpty(pathTextBox.Text)) && queryControl.IsValid);
+                return !UseValidation || ((SelectedRequestMethod == DynamicUrl.RequestMethod.Sql || !string.IsNullOrEmpty(pathTextBox.Text)) && queryControl.IsValid);
             }
         }
 
@@ -611,7 +610,7 @@ namespace ContentManager.UI.Forms.DynamicUrls
                 {
                     dlg.Filter = FileDialogFilter;
                 }
-                if (pathTextBox.Text.IsPathValid())
+                if (IO.IsPathValid(pathTextBox.Text))
                 {
                     dlg.FileName = pathTextBox.Text;
                 }
@@ -639,7 +638,7 @@ namespace ContentManager.UI.Forms.DynamicUrls
             var newMethod = SelectedRequestMethod;
             
             var dialogOk = true;            
-            if (newMethod == DynamicUrl.RequestMethod.SQL)
+            if (newMethod == DynamicUrl.RequestMethod.Sql)
             {
                 var dr = ShowMethodPropertiesDialog(newMethod);
                 dialogOk = (dr == DialogResult.OK);
@@ -664,7 +663,7 @@ namespace ContentManager.UI.Forms.DynamicUrls
         private DialogResult ShowMethodPropertiesDialog(DynamicUrl.RequestMethod method)
         {
             DialogResult result;
-            if (method == DynamicUrl.RequestMethod.SQL)
+            if (method == DynamicUrl.RequestMethod.Sql)
             {
                 using (var dlg = new SqlDataFormatPropertiesDialog
                                     {
@@ -693,7 +692,7 @@ namespace ContentManager.UI.Forms.DynamicUrls
 
         private void CheckMethodPropertiesButton()
         {
-            methodPropertiesButton.Enabled = SelectedRequestMethod == DynamicUrl.RequestMethod.SQL;
+            methodPropertiesButton.Enabled = SelectedRequestMethod == DynamicUrl.RequestMethod.Sql;
         }
 
         private void MethodPropertiesButton_Click(object sender, EventArgs e)
@@ -773,7 +772,7 @@ namespace ContentManager.UI.Forms.DynamicUrls
         private void FolderButton_Click(object sender, EventArgs e)
         {
             var folderDescription = "Select folder to retrieve resources from.";
-            var startingPath = (pathTextBox.Text.IsPathValid()) ? pathTextBox.Text : null;
+            var startingPath = (IO.IsPathValid(pathTextBox.Text)) ? pathTextBox.Text : null;
             if (DialogHelper.ShowFolderBrowserDialog(folderDescription, true, startingPath, this, out var selectedFolder))
             {
                 pathTextBox.Text = selectedFolder;
@@ -1406,7 +1405,7 @@ namespace ContentManager.UI.Forms.DynamicUrls
             {
                 get
                 {
-                    return Method == DynamicUrl.RequestMethod.EXCHANGE;
+                    return Method == DynamicUrl.RequestMethod.WebDAV;
                 }
             }
 
@@ -1417,7 +1416,7 @@ namespace ContentManager.UI.Forms.DynamicUrls
             {
                 get
                 {
-                    return Method == DynamicUrl.RequestMethod.GET || Method == DynamicUrl.RequestMethod.POST;
+                    return Method == DynamicUrl.RequestMethod.Get || Method == DynamicUrl.RequestMethod.Post;
                 }
             }
         }

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Util.Extensions;
 
 using ContentManager.DataModel;
 using ContentManager.UI.Forms.Controls;

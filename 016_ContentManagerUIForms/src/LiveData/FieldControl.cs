@@ -14,7 +14,7 @@ using ContentManager.UI.Shared.Triggers;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.UtilWpf.ViewModels.Fonts;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.Forms.LiveData
 {
@@ -525,7 +525,7 @@ namespace ContentManager.UI.Forms.LiveData
 
         public TextFormat CreateTextFormat()
         {
-            var tf = new TextFormat(FontUtil.CleanFamilyName(_familyName), (float)_fontSizeInPoints, TextFormatUtil.ConvertFromSystemStyleToBaseStyle(_gdiFontStyle), ForeColor, TextAlign)
+            var tf = new TextFormat(FontUtil.CleanFamilyName(_familyName), (float)_fontSizeInPoints, ZalvaTro.UtilWpf.ViewModels.Fonts.TextFormatUtil.ConvertFromSystemStyleToBaseStyle(_gdiFontStyle), ForeColor, (ZalvaTro.Base.ContentAlignment)TextAlign)
             {
                 Frame = Frame,
                 HasLeading = Leading.HasValue,
@@ -556,7 +556,7 @@ namespace ContentManager.UI.Forms.LiveData
                 Frame = value.Frame;
                 Leading = value.HasLeading ? value.Leading : (double?)null;
                 SizeBehavior = value.SizeBehavior;
-                TextAlign = value.Alignment;
+                TextAlign = (System.Drawing.ContentAlignment)value.Alignment;
                 TextFormatVariableName = value.VariableName;
                 SetGdiFont(UiUtil.FontFromTextFormat(value));
                 UpdateAlignmentMenuItems();
@@ -1237,7 +1237,7 @@ namespace ContentManager.UI.Forms.LiveData
         {
             var dlg = new TriggerPropertiesDialog(PlayerContext, ListBehaviorControlFactory)
             {
-                AllowedEventTypes = new[] { TriggerEventType.Interactive },
+                AllowedEventTypes = new[] { TriggerEventType.Interactivity },
                 Triggers = InteractiveTrigger,
                 Text = "Interactivity"
             };

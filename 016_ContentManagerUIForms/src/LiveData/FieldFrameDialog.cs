@@ -5,7 +5,6 @@ using ContentManager.DataModel;
 using ContentManager.UI.Forms.Properties;
 using ContentManager.UI.Shared.Settings;
 
-using Infragistics.Win;
 
 namespace ContentManager.UI.Forms.LiveData
 {
@@ -102,13 +101,12 @@ namespace ContentManager.UI.Forms.LiveData
         private Color _frameBorderColor = System.Drawing.Color.Black;
         private void borderColorButton_Click(object sender, EventArgs e)
         {
-            // Border and background use separate settings names, so each keeps its own custom
-            // colour list.
+            // Border and background each pass their own dialog title.
             var result = this.DialogFactory.ShowColorDialog(
                 owner: this, 
-                initialColor: this._frameBorderColor, 
-                userSettings: this.UserSettings,
-                customColorsSettingsName: "Border Color");
+                selectedColor: this._frameBorderColor, 
+                settings: this.UserSettings,
+                title: "Border Color");
             if (result.HasValue)
             {
                 this._frameBorderColor = result.Value;
@@ -136,9 +134,9 @@ namespace ContentManager.UI.Forms.LiveData
         {
             var result = this.DialogFactory.ShowColorDialog(
                 owner: this,
-                initialColor: this._frameBackgroundColor,
-                userSettings: this.UserSettings, 
-                customColorsSettingsName: "Background Color");
+                selectedColor: this._frameBackgroundColor,
+                settings: this.UserSettings, 
+                title: "Background Color");
             if (result.HasValue)
             {
                 this._frameBackgroundColor = result.Value;

@@ -61,8 +61,8 @@ namespace ContentManager.UI.Forms.LiveData
 
         private static AnchorStyles ConstraintAsRowAnchor(Signage.LiveData.Constraint constraint)
         {
-            // A row constraint maps Top to Top and Left to Left, while Height maps to Bottom and
-            // Width to Right, so anchoring to the far edge means following the row's size.
+            // A row constraint maps each edge to the anchor of the same edge, so anchoring to the
+            // far edge means following the row's size.
             if (constraint.IsSourceRow && constraint.TargetProperty == constraint.SourceProperty)
             {
                 switch (constraint.SourceProperty)
@@ -73,10 +73,10 @@ namespace ContentManager.UI.Forms.LiveData
                     case Signage.LiveData.ConstraintProperty.Left:
                         return AnchorStyles.Left;
 
-                    case Signage.LiveData.ConstraintProperty.Height:
+                    case Signage.LiveData.ConstraintProperty.Bottom:
                         return AnchorStyles.Bottom;
 
-                    case Signage.LiveData.ConstraintProperty.Width:
+                    case Signage.LiveData.ConstraintProperty.Right:
                         return AnchorStyles.Right;
                 }
             }
@@ -144,9 +144,8 @@ namespace ContentManager.UI.Forms.LiveData
 
         private static IEnumerable<Signage.LiveData.ConstraintProperty> ConstraintPropertiesFromAnchors(AnchorStyles anchors)
         {
-            // Each set anchor flag yields one property, and the inverse mapping is used: Right
-            // becomes Width and Bottom becomes Height.
-            foreach (var anchor in anchors.TrueBits())
+            // Each set anchor flag yields the constraint property of the same edge.
+            foreach (AnchorStyles anchor in CollectionsUtil.TrueBits(anchors))
             {
                 switch (anchor)
                 {
@@ -156,7 +155,7 @@ namespace ContentManager.UI.Forms.LiveData
                         break;
 
                     case AnchorStyles.Right:
-                        yield return Signage.LiveData.ConstraintProperty.Width;
+                        yield return Signage.LiveData.ConstraintProperty.Right;
 
                         break;
 
@@ -166,7 +165,7 @@ namespace ContentManager.UI.Forms.LiveData
                         break;
 
                     case AnchorStyles.Bottom:
-                        yield return Signage.LiveData.ConstraintProperty.Height;
+                        yield return Signage.LiveData.ConstraintProperty.Bottom;
 
                         break;
                 }

@@ -96,9 +96,9 @@ namespace ContentManager.UI.Forms.LiveData
                     converter.ScaleMode = imageScaleModeComboBox.ScaleMode;
                     converter.IsCached = cacheToLocalDiskCheckBox.Checked;
                     converter.UpdateInterval = updateIntervalControl.Value;
-                    // The checkbox maps to a media state: checked is Started, unchecked is
-                    // Stopped.
-                    converter.InitialMediaState = (playWhenLoadedCheckBox.Checked) ? MediaState.Started : MediaState.Stopped;
+                    // The checkbox maps to a media state: checked is Play, unchecked is
+                    // Stop.
+                    converter.InitialMediaState = (playWhenLoadedCheckBox.Checked) ? MediaState.Play : MediaState.Stop;
                     converter.IsMuted = muteCheckBox.Checked;
                     converter.UseVideoDuration = this.durationCheckBox.Checked;
                     // The combo box holds exactly one item per entry of _allowedPlayers in the
@@ -221,7 +221,7 @@ namespace ContentManager.UI.Forms.LiveData
             imageScaleModeComboBox.ScaleMode = itc.ScaleMode;
             cacheToLocalDiskCheckBox.Checked = itc.IsCached;
             updateIntervalControl.Value = itc.UpdateInterval;
-            playWhenLoadedCheckBox.Checked = itc.InitialMediaState == MediaState.Started;
+            playWhenLoadedCheckBox.Checked = itc.InitialMediaState == MediaState.Play;
             muteCheckBox.Checked = itc.IsMuted;
             this.durationCheckBox.Checked = itc.UseVideoDuration;
             // A stored player outside the allowed set (any type other than Windows Media Player or

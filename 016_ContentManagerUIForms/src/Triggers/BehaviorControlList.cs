@@ -5,7 +5,7 @@ using ContentManager.DataModel;
 using ContentManager.UI.Shared.Triggers;
 using ContentManager.Util;
 using System.Windows.Forms;
-using Logging;
+using static Logging;
 using ZalvaTro.Download.Context;
 
 namespace ContentManager.UI.Forms.Triggers;

@@ -89,7 +89,7 @@ namespace ContentManager.UI.Forms.Triggers
 					{
 						foreach (var attr in attrs)
 						{
-							if (attr.Kind == SuggestedAttributeKind.Generic)
+							if (attr.Kind == SuggestedAttributeKind.Explicit)
 							{
 								string value;
 								if (!originalValues.TryGetValue(attr.Name, out value))

@@ -76,7 +76,7 @@ namespace ContentManager.UI.Forms.Triggers
 			// 
 			this._operatorControl.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right)));
 			this._operatorControl.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-			this._operatorControl.Image = ((System.Drawing.Image)(resources.GetObject("_operatorControl.Image")));
+			this._operatorControl.Image = global::ContentManager.UI.Forms.Properties.Resources.DownArrow;
 			this._operatorControl.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
 			this._operatorControl.Location = new System.Drawing.Point(383, 1);
 			this._operatorControl.Margin = new System.Windows.Forms.Padding(5, 0, 0, 0);

@@ -175,8 +175,8 @@ namespace ContentManager.UI.Forms.Triggers
 			}
 
 			_comboBox.BeginUpdate();
-			_comboBox.ValueMember = nameof(BaseScheduledContainer.ContentUniqueId);
-			_comboBox.DisplayMember = nameof(BaseScheduledContainer.Name);
+			_comboBox.ValueMember = nameof(ScheduledContent.ContentUniqueId);
+			_comboBox.DisplayMember = nameof(ScheduledContent.Name);
 			_comboBox.DataSource = scheduledRegionList;
 			_comboBox.EndUpdate();
 

@@ -34,13 +34,13 @@ namespace ContentManager.UI.Forms.Triggers
 			{
 				// Any index other than 0 is read as Always.
 				return (_invokeConditionComboBox.SelectedIndex == 0) ?
-					StopTriggerInvokeCondition.Default :
+					StopTriggerInvokeCondition.DurationComplete :
 					StopTriggerInvokeCondition.Always;
 			}
 			set
 			{
 				// Every value other than Default selects the second item.
-				_invokeConditionComboBox.SelectedIndex = (value == StopTriggerInvokeCondition.Default) ? 0 : 1;
+				_invokeConditionComboBox.SelectedIndex = (value == StopTriggerInvokeCondition.DurationComplete) ? 0 : 1;
 			}
 		}
 

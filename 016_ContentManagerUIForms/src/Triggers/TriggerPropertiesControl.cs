@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using ContentManager.DataModel;
 using ContentManager.UI.Shared.Triggers;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 using ZalvaTro.Download.Context;
 
 namespace ContentManager.UI.Forms.Triggers
