@@ -10,7 +10,7 @@ using System.Xml.Linq;
 
 namespace Microsoft.Reporting.WinForms
 {
-    public class LocalReport
+    public partial class LocalReport
     {
         private XDocument _definition;
         private readonly Dictionary<string, string[]> _values = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);

@@ -10,7 +10,7 @@ namespace Microsoft.Reporting.WinForms
         Remote
     }
 
-    public class ReportViewer : UserControl
+    public partial class ReportViewer : UserControl
     {
         public ReportViewer()
         {

@@ -1,5 +1,5 @@
 using ContentManager.UI.ViewModels.Conditions;
-using Logging;
+using static Logging;
 using System;
 using System.Windows;
 using System.Windows.Controls;

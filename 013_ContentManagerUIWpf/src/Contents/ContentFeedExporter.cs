@@ -4,7 +4,7 @@ using ContentManager.UI.ViewModels;
 using ContentManager.Util;
 using ZalvaTro.Download;
 using ZalvaTro.Reporting;
-using Logging;
+using static Logging;
 using Signage;
 using Signage.Assets;
 using System;

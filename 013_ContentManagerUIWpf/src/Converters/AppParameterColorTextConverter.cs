@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows.Media;
 using static ContentManager.Util.Forms;
 using ZalvaTro.UtilWpf.ViewModels;
-using Logging;
+using static Logging;
 using WpfConverter = System.Windows.Data.IValueConverter;
 using WpfBinding = System.Windows.DependencyProperty;
 

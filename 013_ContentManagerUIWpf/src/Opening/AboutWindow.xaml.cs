@@ -1,5 +1,5 @@
 using ZalvaTro.UtilWpf;
-using Logging;
+using static Logging;
 using System;
 using System.Windows;
 using xWF = System.Windows.Forms;

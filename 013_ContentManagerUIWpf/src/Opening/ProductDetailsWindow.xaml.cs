@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows;
-using ContentManager.UI.Wpf.Logging;
+using static Logging;
 
 namespace ContentManager.UI.Wpf.Opening
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Logging;
+using static Logging;
 using Signage.Performers;
 
 namespace ContentManager.UI.Wpf.Preview

@@ -2,7 +2,7 @@ using ContentManager.UI.ViewModels.PropertyPanel;
 using ContentManager.UI.Shared.ComponentModel;
 using ContentManager.UI.Shared.PropertyPanel;
 using ContentManager.UI.Shared.Settings;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms.Integration;
 using System.Windows.Input;
-using Logging;
+using static Logging;
 using Signage;
 
 namespace ContentManager.UI.Wpf.Reporting;

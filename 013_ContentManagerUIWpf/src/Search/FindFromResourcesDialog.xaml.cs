@@ -1,6 +1,6 @@
 using ContentManager.UI.ViewModels.Search;
 using ZalvaTro.UtilWpf;
-using Logging;
+using static Logging;
 using System;
 using System.Windows;
 using MessageBox = System.Windows.MessageBox;

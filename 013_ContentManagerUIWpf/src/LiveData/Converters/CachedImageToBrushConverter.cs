@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
-using Logging;
+using static Logging;
 using ContentManager.UI.ViewModels.LiveData;
 using ZalvaTro.UtilWpf;
 
