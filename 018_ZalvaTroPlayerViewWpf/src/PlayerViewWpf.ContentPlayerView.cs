@@ -14,7 +14,6 @@ using ZalvaTro.Contracts.PlayerViews;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
-using ZalvaTro.Download.ServiceModel;
 using ZalvaTro.PlayerViewCommon;
 using ZalvaTro.PlayerViewWpf.Bindings;
 using ZalvaTro.PlayerViewWpf.Controls;
@@ -119,7 +118,7 @@ namespace ZalvaTro.PlayerViewWpf
                 new Binding("BackgroundImage")
                 {
                     Source = player,
-                    Converter = new CachedImageToBrushConverter(CachedImageType.Background),
+                    Converter = new CachedImageToBrushConverter(CachedImageType.ContentBackground),
                     TargetNullValue = Brushes.Transparent
                 });
 
@@ -409,7 +408,7 @@ namespace ZalvaTro.PlayerViewWpf
                 return;
             }
 
-            Player.Stop(ContentPlayerStopReason.TransitionComplete);
+            Player.Stop(ContentPlayerStopReason.Elapsed);
         }
 
 

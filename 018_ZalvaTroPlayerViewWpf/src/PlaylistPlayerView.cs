@@ -1037,7 +1037,7 @@ namespace ZalvaTro.PlayerViewWpf
                     {
                         // Every tuner type, including unknown ones, currently maps to the same
                         // view.
-                        contentView = tvPlayer.Content.TunerType switch
+                        contentView = tvPlayer.TypedContent.TunerType switch
                         {
                             TvContent.TunerTypeEnum.Hcw => new HauppaugePlayerView(tvPlayer, regionView, _playlistPlayer.IsPreviewing),
                             TvContent.TunerTypeEnum.CustomResolution => new HauppaugePlayerView(tvPlayer, regionView, _playlistPlayer.IsPreviewing),

@@ -110,7 +110,7 @@ namespace ZalvaTro.PlayerViewWpf
 
                         // Names are lowercased so they match the lowercase key constants in the
                         // switch.
-                        HandleParameter(pair[0].ToLowerInvariant(), value.RemoveQuotes());
+                        HandleParameter(pair[0].ToLowerInvariant(), Base.Text.RemoveQuotes(value));
                     }
                 }
             }

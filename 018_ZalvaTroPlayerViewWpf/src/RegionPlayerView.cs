@@ -13,7 +13,7 @@ using ZalvaTro.PlayerViewWpf.Transitions;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.UtilWpf;
-using Logging;
+using static Logging;
 using Signage;
 using Signage.ContentSets;
 using Signage.Contents;
@@ -549,7 +549,7 @@ namespace ZalvaTro.PlayerViewWpf
 			DisposeAllViews();
 			// Views are disposed whatever the end reason, but Ended is reported only when every
 			// content set was played.
-			if (e.EndReason == ContentSetPlayerSetEndReason.AllContentSetsPlayed)
+			if (e.EndReason == ContentSetPlayerSetEndReason.LastCandidateEnded)
 				OnStateChange(new RegionPlayerViewStateChangedEventArgs(RegionPlayerViewState.Ended));
 		}
 
@@ -585,7 +585,7 @@ namespace ZalvaTro.PlayerViewWpf
 				var viewModel = UserInputViewModel.GetUserInputViewModel(_userInputControl);
 				// An input that already has a result keeps it. Only a pending input is marked
 				// Aborted.
-				if (viewModel != null && viewModel.Result == UserInputResult.None)
+				if (viewModel != null && viewModel.Result == UserInputResult.Unset)
 					viewModel.Result = UserInputResult.Aborted;
 			}
 		}

@@ -12,7 +12,7 @@ using ZalvaTro.PlayerViewWpf.Bindings;
 using ZalvaTro.PlayerViewWpf.Controls;
 using ZalvaTro.UtilWpf;
 using ZalvaTro.UtilWpf.ViewModels.Effects;
-using Logging;
+using static Logging;
 using ShaderEffectLibrary;
 using Signage.Regions;
 using Panel = System.Windows.Controls.Panel;
@@ -95,7 +95,7 @@ namespace ZalvaTro.PlayerViewWpf
             _regionView.SetBinding(Panel.BackgroundProperty, new Binding("BackgroundImage")
             {
                 Source = Player,
-                Converter = new CachedImageToBrushConverter(CachedImageType.RemoteBackground),
+                Converter = new CachedImageToBrushConverter(CachedImageType.RegionBackground),
                 TargetNullValue = Brushes.Transparent,
             });
 

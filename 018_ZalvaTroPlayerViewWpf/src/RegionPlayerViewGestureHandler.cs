@@ -48,8 +48,8 @@ namespace ZalvaTro.PlayerViewWpf
             _lastManipulationPoint = p;
             switch (RuntimeProperties.DragZIndexBehavior)
             {
-                case RegionManipulationZIndexBehavior.Revert:
-                case RegionManipulationZIndexBehavior.Top:
+                case RegionManipulationZIndexBehavior.TopAndRestore:
+                case RegionManipulationZIndexBehavior.TopAndStay:
                     TemplatePlayerView formatView = _controller.TemplateView;
                     if (formatView != null)
                     {
@@ -66,7 +66,7 @@ namespace ZalvaTro.PlayerViewWpf
             if (!_isManipulating) return;
             _isManipulating = false;
 
-            if (RuntimeProperties.DragZIndexBehavior == RegionManipulationZIndexBehavior.Revert)
+            if (RuntimeProperties.DragZIndexBehavior == RegionManipulationZIndexBehavior.TopAndRestore)
             {
                 _controller.ViewZIndex = _preManipulationZIndex;
             }
@@ -100,12 +100,12 @@ namespace ZalvaTro.PlayerViewWpf
 
             if (RuntimeProperties.CanManipulateWithMultiTouch)
             {
-                info.RegisterResponse(this, HitTestGestureTypes.Multi);
+                info.RegisterResponse(this, HitTestGestureTypes.TwoTouch);
             }
 
             if (RuntimeProperties.CanManipulateWithSingleTouch)
             {
-                info.RegisterResponse(this, HitTestGestureTypes.Single);
+                info.RegisterResponse(this, HitTestGestureTypes.Pan);
             }
 
             if (!info.IsHitTest)
@@ -240,8 +240,8 @@ namespace ZalvaTro.PlayerViewWpf
             foreach (var b in TemplateBoundaries)
             {
                 IntersectionType result = MathUtil.Intersection(b.Item1.X, b.Item1.Y, b.Item2.X, b.Item2.Y,
-                    oldPoint.X, oldPoint.Y, newPoint.X, newPoint.Y, ref ix, ref iy, ref itx, ref ity);
-                if (result != IntersectionType.None)
+                    oldPoint.X, oldPoint.Y, newPoint.X, newPoint.Y, out ix, out iy, out itx, out ity);
+                if (result != IntersectionType.Disjoint)
                 {
                     Vector actualDelta = new Vector(ix - oldPoint.X, iy - oldPoint.Y);
                     // The fraction of the step taken before the hit: a step of length 10 that hits

@@ -13,7 +13,7 @@ using ZalvaTro.Base;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
-using ZalvaTro.Logging;
+using static Logging;
 using ZalvaTro.PlayerViewWpf.Bindings;
 using ZalvaTro.PlayerViewWpf.Controls;
 using ZalvaTro.PlayerViewWpf.Gestures;
@@ -203,7 +203,7 @@ namespace ZalvaTro.PlayerViewWpf
       {
         if (IO.IsFlashFile(bgUrl.Path))
         {
-          LoggingExtensions.Warn(Logging.Logger, "Flash backgrounds are not supported in this player.");
+          Logging.Logger.Warn("Flash backgrounds are not supported in this player.");
           return;
         }
 
@@ -226,7 +226,7 @@ namespace ZalvaTro.PlayerViewWpf
 
     private int _backgroundMediaPlayCount;
 
-    private ImageSequenceFrameRate _backgroundMediaFrameRate = ImageSequenceFrameRate.Default;
+    private ImageSequenceFrameRate _backgroundMediaFrameRate = ImageSequenceFrameRate.Fps30;
 
     private CachedDocument _backgroundMedia;
 
@@ -255,7 +255,7 @@ namespace ZalvaTro.PlayerViewWpf
       // On a failed retrieve the error is logged and the current background is left unchanged.
       if (!cachedMedia.HasContent)
       {
-        LoggingExtensions.Error(Logging.Logger, "TemplatePlayerView: Error retrieving background media at \"" + cachedMedia.DynamicUrl + "\".", error);
+        Logging.Logger.Error("TemplatePlayerView: Error retrieving background media at \"" + cachedMedia.DynamicUrl + "\".", error);
         return;
       }
 
@@ -330,14 +330,14 @@ namespace ZalvaTro.PlayerViewWpf
       }
       else
       {
-        Background = CachedImageToBrushConverter.BrushFromImage(cachedMedia, CachedImageType.Document);
+        Background = CachedImageToBrushConverter.BrushFromImage(cachedMedia, CachedImageType.TemplateBackground);
       }
     }
 
 
     private static void BackgroundRenderer_Failed(object sender, FieldEventArgs<Exception> e)
     {
-      LoggingExtensions.Warn(Logging.Logger, "TemplatePlayerView: BackgroundRenderer failed.", e.Value);
+      Logging.Logger.Warn("TemplatePlayerView: BackgroundRenderer failed.", e.Value);
     }
 
 
@@ -658,7 +658,7 @@ namespace ZalvaTro.PlayerViewWpf
       // Only one fader is ever created; a second TransitioningOut is logged and ignored.
       if (_fadeOut != null)
       {
-        LoggingExtensions.Error(Logging.Logger, "TemplatePlayer_TransitioningOut: Fader already created.");
+        Logging.Logger.Error("TemplatePlayer_TransitioningOut: Fader already created.");
         return;
       }
 

@@ -1,6 +1,6 @@
 using ZalvaTro.Base;
 using ZalvaTro.Download;
-using ZalvaTro.Logging;
+using static Logging;
 using ZalvaTro.PlayerViewWpf.Controls;
 using ZalvaTro.PlayerViewWpf.Performers;
 using ZalvaTro.UtilWpf;

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using ContentManager.DataModel;
-using Contracts.Download.Context;
 using Signage;
 using UtilWpf.ViewModels;
 using Effect = System.Windows.Media.Effects.Effect;
@@ -294,7 +293,7 @@ public class WpfTextFormatViewModel : TextFormatViewModel
     /// </summary>
     private static Brush BrushFromGdiColor(global::System.Drawing.Color gdiColor)
     {
-        var color = gdiColor.Convert();
+        var color = ColorUtil.Convert(gdiColor);
         return color.A < 1 ? null : new SolidColorBrush(color);
     }
 
@@ -316,7 +315,7 @@ public class WpfTextFormatViewModel : TextFormatViewModel
     /// </summary>
     public double FrameCornerRadius => FrameType switch
     {
-        TextFormatFrameType.Pillow or TextFormatFrameType.Round => double.MaxValue,
+        TextFormatFrameType.Ellipse or TextFormatFrameType.Circle => double.MaxValue,
         _ => 0
     };
 
@@ -401,11 +400,11 @@ public class WpfTextFormatViewModel : TextFormatViewModel
         var element = d as UIElement;
         if (element is not null)
         {
-            element.SetEffectAndRelease(EffectFromEffectData((EffectData)e.NewValue));
+            EffectUtils.SetEffectAndRelease(element, EffectFromEffectData((EffectData)e.NewValue));
         }
         else
         {
-            ((ContainerVisual)d).SetEffectAndRelease(EffectFromEffectData((EffectData)e.NewValue));
+            EffectUtils.SetEffectAndRelease((ContainerVisual)d, EffectFromEffectData((EffectData)e.NewValue));
         }
     }
 
@@ -455,7 +454,7 @@ public class WpfTextFormatViewModel : TextFormatViewModel
             global::System.Globalization.CultureInfo culture)
         {
             var frameType = (TextFormatFrameType)values[0];
-            if (frameType is not (TextFormatFrameType.Round or TextFormatFrameType.Square))
+            if (frameType is not (TextFormatFrameType.Circle or TextFormatFrameType.Square))
             {
                 return DependencyProperty.UnsetValue;
             }

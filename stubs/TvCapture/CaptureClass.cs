@@ -3,7 +3,7 @@
 // signal; the settings sent to it are only kept.
 namespace ZalvaTroTvCapLib
 {
-    public class CaptureClass : ICapture
+    public partial class CaptureClass : ICapture
     {
         private const int DeviceNotFound = 0;
 

@@ -2,7 +2,7 @@
 // interop library). Called members only, shaped from their callers in ZalvaTro.PlayerViewTv.
 namespace ZalvaTroTvCapLib
 {
-    public interface ICapture
+    public partial interface ICapture
     {
         /// <summary>Selects the capture device (tuner model), its video source and tuner type.
         /// Returns -1 when selecting failed, 0 when the device is not found, above 0 otherwise.</summary>

@@ -11,8 +11,8 @@ using Input = ContentManager.DataModel.TvContent.InputTypeEnum;
 // Adapters are disposed so that no finalizer queues a stop while the test host shuts down.
 public class HauppaugeVideoAdapterTests
 {
-    /// <summary>Records what the adapter sends to the capture server.</summary>
-    private class RecordingCapture : ICapture
+    /// <summary>Records what the adapter sends to the capture server; members it does not record are the stand-in's.</summary>
+    private class RecordingCapture : CaptureClass, ICapture
     {
         public int DeviceResult = 1;
         public readonly List<string> Calls = new List<string>();

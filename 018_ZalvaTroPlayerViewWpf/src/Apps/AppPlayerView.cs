@@ -8,7 +8,6 @@ using ContentManager.Util;
 using ZalvaTro.Contracts.PlayerViews;
 using ZalvaTro.Download.Context;
 using ZalvaTro.PlayerViewCommon;
-using ZalvaTro.PlayerViewWpf.Iwt;
 using ZalvaTro.PlayerViewWpf.Controls;
 using ZalvaTro.UtilWpf;
 using Signage.Apps;

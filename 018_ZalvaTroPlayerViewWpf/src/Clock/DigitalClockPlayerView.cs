@@ -34,7 +34,7 @@ public class DigitalClockPlayerView : TypedContentPlayerView<DigitalClockPlayer>
             TypedPlayer.Layout.ItemData,
             null);
         BandViewModel bandViewModel = WpfLabelViewModel.CreateBandViewModel(
-            BandType.SingleColumn,
+            BandType.Item,
             template,
             Player.Context,
             Player.Container);
@@ -79,7 +79,7 @@ public class DigitalClockPlayerView : TypedContentPlayerView<DigitalClockPlayer>
 
     private ImageBrush? CreateBackgroundBrushFromCachedImage(Download.Cache.CachedDocument? cachedImage)
     {
-        return cachedImage is null || !cachedImage.HasContent ? null : CachedImageToBrushConverter.BrushFromImage(cachedImage, Base.CachedImageType.ContentSnapshot);
+        return cachedImage is null || !cachedImage.HasContent ? null : CachedImageToBrushConverter.BrushFromImage(cachedImage, Base.CachedImageType.ContentBackground);
     }
 
     private void TypedPlayer_TimeChanged(Object? sender, EventArgs e)

@@ -1,6 +1,6 @@
 using LibAPNG;
 
-using Logging;
+using static Logging;
 
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using System.Windows.Threading;
 
 using ZalvaTro.PlayerViewCommon;
 
-using Logging;
+using static Logging;
 
 using ZalvaTro.UtilWpf;
 
@@ -178,7 +178,7 @@ internal class AVElementVideoComponent : VideoComponent
             this.OnStarted(EventArgs.Empty);
 
             if (GpuIssueWorkaround.IsResizeEnabled &&
-                GpuIssueWorkaround.RunTrigger == GpuIssueWorkaround.Trigger.Open &&
+                GpuIssueWorkaround.RunTrigger == GpuIssueWorkaroundRunTrigger.FirstVideo &&
                 !GpuIssueWorkaround.HasRun)
             {
                 GpuIssueWorkaround.Run();

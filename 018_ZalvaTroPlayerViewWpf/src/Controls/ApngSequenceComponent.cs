@@ -6,7 +6,7 @@ using System.Windows.Media;
 using ZalvaTro.PlayerViewCommon;
 using ZalvaTro.UtilWpf;
 
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.PlayerViewWpf.Controls;
 

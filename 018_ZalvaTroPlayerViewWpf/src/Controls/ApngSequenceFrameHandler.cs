@@ -1,10 +1,9 @@
 using ZalvaTro.PlayerViewCommon;
 
-using Logging;
+using static Logging;
 
 using System.Windows.Media;
 
-using Util;
 
 namespace ZalvaTro.PlayerViewWpf.Controls;
 

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Media;
 using ZalvaTro.Base;
 using ZalvaTro.PlayerViewCommon;
+using ZalvaTro.UtilWpf;
 using static ZalvaTro.UtilWpf.Presentation;
 
 namespace ZalvaTro.PlayerViewWpf.Controls

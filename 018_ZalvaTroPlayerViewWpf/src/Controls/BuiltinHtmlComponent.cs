@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using ZalvaTro.PlayerViewCommon;
 using ZalvaTro.UtilWpf;
-using Logging;
+using static Logging;
 using Size = System.Windows.Size;
 
 namespace ZalvaTro.PlayerViewWpf.Controls

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using ZalvaTro.PlayerViewChrome;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.PlayerViewWpf.Controls
 {

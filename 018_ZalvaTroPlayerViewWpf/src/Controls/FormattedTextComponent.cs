@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using ContentManager.DataModel;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.PlayerViewWpf.Controls;
 

@@ -1,5 +1,5 @@
 using System.Windows;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.PlayerViewWpf.Controls;
 

@@ -107,7 +107,7 @@ namespace ZalvaTro.PlayerViewWpf.Controls
 
         #region FrameRate
 
-        private ImageSequenceFrameRate _frameRate = ImageSequenceFrameRate.Standard;
+        private ImageSequenceFrameRate _frameRate = ImageSequenceFrameRate.Fps30;
 
         /// <summary>
         /// Gets or sets the <see cref="ImageSequenceFrameRate" />.

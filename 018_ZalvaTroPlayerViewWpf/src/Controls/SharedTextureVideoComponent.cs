@@ -6,7 +6,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static Logging.Logger;
+using static Logging;
 
 namespace ZalvaTro.PlayerViewWpf.Controls;
 
@@ -71,7 +71,7 @@ internal class SharedTextureVideoComponent : VideoComponent
         }
         catch (Exception ex)
         {
-            Warn("SharedTextureVideoComponent: Unable to get volume.", ex);
+            Logger.Warn("SharedTextureVideoComponent: Unable to get volume.", ex);
         }
     }
 
@@ -333,7 +333,7 @@ internal class SharedTextureVideoComponent : VideoComponent
             if (!_renderErrorLogged)
             {
                 _renderErrorLogged = true;
-                Warn("Unexpected exception while rendering video frame.", ex);
+                Logger.Warn("Unexpected exception while rendering video frame.", ex);
             }
             return false;
         }
@@ -357,7 +357,7 @@ internal class SharedTextureVideoComponent : VideoComponent
                 }
                 catch (Exception ex)
                 {
-                    Warn("SharedTextureVideoComponent: Unable to get position.", ex);
+                    Logger.Warn("SharedTextureVideoComponent: Unable to get position.", ex);
                     position = "Unknown";
                 }
                 diagnosticText += Environment.NewLine +

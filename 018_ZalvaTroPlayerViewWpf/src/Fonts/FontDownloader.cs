@@ -16,10 +16,10 @@ namespace ZalvaTro.PlayerViewWpf.Fonts
         {
 			// Blocks until the download finishes. A zero lifetime is passed for the cache entry.
 			CachedDocument cachedDoc = Signage.Settings.DownloadService.RequestCachedDocument(
-				uri: font.FontUrl,
+				url: font.FontUrl,
 				context: context,
 				strategyInfo: StrategyInfo.File,
-				lifetime: TimeSpan.Zero
+				updateInterval: TimeSpan.Zero
 			).RetrieveOnceSync();
 
 			string localPath = cachedDoc.LocalPath;
@@ -47,10 +47,10 @@ namespace ZalvaTro.PlayerViewWpf.Fonts
         public Task<string> RetrieveAsync(CustomFont font, IPlayerContext context)
         {
             Signage.Settings.DownloadService.RequestCachedDocument(
-                uri: font.FontUrl,
+                url: font.FontUrl,
                 context: context,
                 strategyInfo: StrategyInfo.File,
-                lifetime: TimeSpan.Zero
+                updateInterval: TimeSpan.Zero
             ).RetrieveOnceAsync(RetrieveOnceCallback);
 
             // Completes only when the download callback runs.

@@ -159,7 +159,7 @@ namespace ZalvaTro.PlayerViewWpf.Gestures
                 case GestureType.Swipe:
                 case GestureType.Pan:
                     // Match event/behavior with no specified direction.
-                    return direction == GestureDirection.Unspecified || direction == Direction;
+                    return direction == GestureDirection.Any || direction == Direction;
                 default:
                     return true;
             }
@@ -179,19 +179,19 @@ namespace ZalvaTro.PlayerViewWpf.Gestures
         #region Static Builder Methods
         public static GestureCompletedEventArgs CreateTouch(Point startPosition)
         {
-            return new GestureCompletedEventArgs(startPosition, GestureType.Touch, GestureDirection.Unspecified, null);
+            return new GestureCompletedEventArgs(startPosition, GestureType.Touch, GestureDirection.Any, null);
         }
 
         public static GestureCompletedEventArgs CreatePan(Point startPosition, InputCompleteEventArgs sourceArgs)
         {
-            return new GestureCompletedEventArgs(startPosition, GestureType.Pan, GestureDirection.Unspecified, sourceArgs);
+            return new GestureCompletedEventArgs(startPosition, GestureType.Pan, GestureDirection.Any, sourceArgs);
         }
 
         public static GestureCompletedEventArgs CreateSwipe(Point startPosition, InputCompleteEventArgs sourceArgs, GestureDirection swipeDirection)
         {
             // A completed swipe must carry a concrete direction, while pan, touch and multi-touch
             // are always Unspecified.
-            if (swipeDirection == GestureDirection.Unspecified)
+            if (swipeDirection == GestureDirection.Any)
                 throw new System.ArgumentException("Invalid swipe direction for completed swipe gesture: " + swipeDirection, "swipeDirection");
 
             return new GestureCompletedEventArgs(startPosition, GestureType.Swipe, swipeDirection, sourceArgs);
@@ -199,7 +199,7 @@ namespace ZalvaTro.PlayerViewWpf.Gestures
 
         public static GestureCompletedEventArgs CreateMultiTouch(Point startPosition, InputCompleteEventArgs sourceArgs)
         {
-            return new GestureCompletedEventArgs(startPosition, GestureType.MultiTouch, GestureDirection.Unspecified, sourceArgs);
+            return new GestureCompletedEventArgs(startPosition, GestureType.TwoTouch, GestureDirection.Any, sourceArgs);
         }
         #endregion
     }

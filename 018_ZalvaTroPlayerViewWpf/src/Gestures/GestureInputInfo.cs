@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Logging;
+using static Logging;
 
 // ReSharper disable once CheckNamespace
 namespace ZalvaTro.PlayerViewWpf.Gestures

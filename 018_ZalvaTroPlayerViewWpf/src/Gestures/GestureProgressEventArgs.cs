@@ -54,7 +54,7 @@ namespace ZalvaTro.PlayerViewWpf.Gestures
             // Multi-input progress matches only MultiTouch behaviours. Single input matches Swipe
             // and Pan, whatever their direction.
             return IsMultiInput ?
-                behaviors.Where(b => b.Gesture == GestureType.MultiTouch) :
+                behaviors.Where(b => b.Gesture == GestureType.TwoTouch) :
                 behaviors.Where(b => b.Gesture == GestureType.Swipe || b.Gesture == GestureType.Pan);
         }
     }

@@ -139,9 +139,9 @@ public static class GestureUtils
         return gesture switch
         {
             GestureType.Touch => HitTestGestureTypes.Touch,
-            GestureType.SwipeLeft => HitTestGestureTypes.SwipeLeft,
-            GestureType.SwipeRight => HitTestGestureTypes.SwipeRight,
-            GestureType.SwipeUp => HitTestGestureTypes.SwipeUp,
+            GestureType.Swipe => HitTestGestureTypes.Swipe,
+            GestureType.TwoTouch => HitTestGestureTypes.TwoTouch,
+            GestureType.Pan => HitTestGestureTypes.Pan,
             _ => throw new ArgumentException("ResponseFromBehavior: Unknown gesture value \"" + gesture + "\".")
         };
     }

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 using ContentManager.DataModel;
-using ZalvaTro.PlayerViewCommon.LibWrap;
 using RenderOptions=System.Windows.Media.RenderOptions;
 
 namespace ZalvaTro.PlayerViewWpf.Images

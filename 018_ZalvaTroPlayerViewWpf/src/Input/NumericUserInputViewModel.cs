@@ -3,12 +3,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
 using ContentManager.DataModel;
-using ContentManager.DataModel.Walker;
 using ZalvaTro.PlayerViewWpf.Bindings;
-using ZalvaTro.Wayfinding.Content;
-using ObjectWalker;
 using Signage;
-using Canvas=ContentManager.DataModel.Canvas;
 using ColorUtil = ZalvaTro.UtilWpf.ViewModels.ColorUtil;
 using ZalvaTro.Download.Cache;
 

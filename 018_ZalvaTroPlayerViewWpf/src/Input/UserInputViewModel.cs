@@ -5,8 +5,7 @@ using System.Windows.Media;
 using ContentManager.Util;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
-using Logging;
-using ObjectWalker;
+using static Logging;
 using Signage;
 using Rect=System.Windows.Rect;
 using ZalvaTro.PlayerViewWpf.Bindings;
@@ -250,7 +249,7 @@ namespace ZalvaTro.PlayerViewWpf.Input
 
 		void HandleBackgroundImageRetrieved(CachedDocument image)
 		{
-			Background = ZalvaTro.PlayerViewWpf.Bindings.CachedImageToBrushConverter.BrushFromImage(image, Base.CachedImageType.Background);
+			Background = ZalvaTro.PlayerViewWpf.Bindings.CachedImageToBrushConverter.BrushFromImage(image, Base.CachedImageType.ContentBackground);
 			// The cached image is released once the brush has been built from it.
 			image.Release();
 		}

@@ -122,8 +122,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
     {
       switch(e.GestureType)
       {
-        case ContentManager.DataModel.GestureType.KineticThrow:
-        case ContentManager.DataModel.GestureType.Throw:
+        case ContentManager.DataModel.GestureType.Swipe:
           PlayerView.TakeOwnershipOfInteractivityEvent(e);
           // Throws switch to inertial scrolling with the release velocity along the scroll axis;
           // other gesture types are not handled.

@@ -1,6 +1,5 @@
 using ContentManager.DataModel;
 
-using ZalvaTro.Download.Util;
 using ZalvaTro.PlayerViewWpf.Controls;
 using ZalvaTro.PlayerViewWpf.Gestures;
 using ZalvaTro.Download.Context;
@@ -259,7 +258,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 		protected override Boolean HandleGestureCompleted(GestureCompletedEventArgs e)
 		{
 			if(e.GestureType == GestureType.Swipe ||
-			   e.GestureType == GestureType.Drag)
+			   e.GestureType == GestureType.Pan)
 			{
 				// Swipes and drags are claimed here even when they end up cancelled, so they are
 				// not handled as other interactions.
@@ -285,20 +284,20 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 		private Boolean IsSwipeDirectionAccepted(GestureDirection direction) =>
 			Dimensions.ScrollOrientation switch
 			{
-				BandLayoutOrientation.Horizontal => direction == GestureDirection.NegativeX ||
-													direction == GestureDirection.PositiveX,
-				BandLayoutOrientation.Vertical => direction == GestureDirection.NegativeY ||
-												  direction == GestureDirection.PositiveY,
+				BandLayoutOrientation.Horizontal => direction == GestureDirection.Left ||
+													direction == GestureDirection.Right,
+				BandLayoutOrientation.Vertical => direction == GestureDirection.Up ||
+												  direction == GestureDirection.Down,
 				_ => false,
 			};
 
 		private Boolean HasPageInDirectionOfSwipe(GestureDirection direction) =>
 			direction switch
 			{
-				GestureDirection.NegativeX or
-				GestureDirection.NegativeY => _nextLayout != null,
-				GestureDirection.PositiveX or
-				GestureDirection.PositiveY => _prevLayout != null,
+				GestureDirection.Left or
+				GestureDirection.Up => _nextLayout != null,
+				GestureDirection.Right or
+				GestureDirection.Down => _prevLayout != null,
 				_ => false,
 			};
 
@@ -308,10 +307,10 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 
 			double toValue;
 	
-			if(direction == GestureDirection.NegativeX ||
-			   direction == GestureDirection.NegativeY)
+			if(direction == GestureDirection.Left ||
+			   direction == GestureDirection.Up)
 			{
-				_pageGestureKind = PaginationKind.NextPage;
+				_pageGestureKind = PaginationKind.Forward;
 
 				// Moving to the next page means scrolling past the current page and, if present,
 				// the previous one in front of it.
@@ -324,7 +323,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 			}
 			else
 			{
-				_pageGestureKind = PaginationKind.PrevPage;
+				_pageGestureKind = PaginationKind.Back;
 
 				toValue = 0;
 			}
@@ -386,7 +385,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 
 			switch(paginationKind)
 			{
-				case PaginationKind.PrevPage:
+				case PaginationKind.Back:
 				{
 					// Going back moves the data index down by the number of bands on the previous
 					// page.
@@ -401,7 +400,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 		
 					break;
 				}
-				case PaginationKind.NextPage:
+				case PaginationKind.Forward:
 				{
 					dataIndexDelta = CurrentPageLayout.PageItemBands.Count();
 
@@ -437,7 +436,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 			// index.
 			actualDataIndex = Math.Max(ViewModel.DataIndex + dataIndexDelta, 0);
 
-			ViewModel.SetDataIndex(actualDataIndex, DataInvalidationReason.DataIndexChanged);
+			ViewModel.SetDataIndex(actualDataIndex, DataInvalidationReason.Paging);
 
 			UpdateVisibleItemBandCount();
 			UpdatePrevPage();

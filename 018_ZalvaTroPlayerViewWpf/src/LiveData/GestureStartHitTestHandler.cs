@@ -43,7 +43,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 			{
 				QuickIndexLabelController = labelController;
 
-				_info.RegisterResponse(labelElement, HitTestGestureTypes.Drag);
+				_info.RegisterResponse(labelElement, HitTestGestureTypes.Pan);
 			}
 			else if(fieldData is PaginationData)
 			{
@@ -89,12 +89,12 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 				// paging is turned on.
 				if(Player!.IsContinuous)
 				{
-					_info.RegisterResponse(element, HitTestGestureTypes.Drag);
+					_info.RegisterResponse(element, HitTestGestureTypes.Pan);
 				}
 				else if(Player!.PaginateOnHorizontalSwipe ||
 					    Player!.PaginateOnVerticalSwipe)
 				{
-					_info.RegisterResponse(element, HitTestGestureTypes.Flick);
+					_info.RegisterResponse(element, HitTestGestureTypes.Swipe);
 				}
 			}
 

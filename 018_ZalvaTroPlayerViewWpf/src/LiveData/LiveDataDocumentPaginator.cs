@@ -213,7 +213,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
             foreach (var band in allBands)
             {
                 var labelViewModels = band.ViewModel;
-                if (band.ViewModel.BandType == BandType.Group)
+                if (band.ViewModel.BandType == BandType.GroupBy)
                 {
                     _allGroupBandInfos.Add(new BandInfo(labelViewModels.Bounds, band, null, Container.Event));
                 }
@@ -870,10 +870,10 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
                         var text = viewModel.Text;
                         switch (viewModel.Format)
                         {
-                            case LiveDataLabelFormat.HTML:
+                            case LiveDataLabelFormat.Html:
                                 text = System.Net.WebUtility.HtmlDecode(text);
                                 break;
-                            case LiveDataLabelFormat.XML:
+                            case LiveDataLabelFormat.Media:
                                 // XML-format labels add no text to plain output, though a
                                 // separator space is still added for them.
                                 text = String.Empty;
@@ -901,10 +901,10 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
                     {
                         switch (viewModel.Format)
                         {
-                            case LiveDataLabelFormat.HTML:
+                            case LiveDataLabelFormat.Html:
                                 writer.InnerWriter.Write(viewModel.Text);
                                 break;
-                            case LiveDataLabelFormat.XML:
+                            case LiveDataLabelFormat.Media:
                                 writer.RenderBeginTag(HtmlTextWriterTag.Img);
                                 // The value is written as an encoded image source. HTML-format
                                 // text is written raw, while other text is encoded.

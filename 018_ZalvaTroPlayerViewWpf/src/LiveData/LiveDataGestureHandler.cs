@@ -137,7 +137,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
             var paginationData = viewModel.FieldData as PaginationData;
             if (paginationData != null)
             {
-                if (e.GestureType == GestureType.Tap)
+                if (e.GestureType == GestureType.Touch)
                 {
                     // Pagination labels consume taps only; other gesture types still fall through
                     // to click behavior matching below.
@@ -156,7 +156,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
                 // Header and footer taps toggle highlight filters only when the band has a
                 // highlighted-label behavior; otherwise the value is collected like any other
                 // label.
-                if (_playerView.IsHeaderOrFooterBand(bandElement) && e.GestureType == GestureType.Tap && bandViewModel.HasHighlightedLabelBehavior)
+                if (_playerView.IsHeaderOrFooterBand(bandElement) && e.GestureType == GestureType.Touch && bandViewModel.HasHighlightedLabelBehavior)
                 {
                     _playerView.TakeOwnershipOfInteractivityEvent(e);
 
@@ -215,7 +215,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
             if (itemIndex < 0)
                 return;
             ViewModel.SetHighlightedIndex(itemIndex);
-            if (e.GestureType == GestureType.Tap)
+            if (e.GestureType == GestureType.Touch)
             {
                 bool showDetails;
                 IEnumerable<InteractiveClickBehavior> matchingBehaviors;

@@ -9,7 +9,6 @@ using ContentManager.Util;
 using ZalvaTro.Download.Context;
 using ZalvaTro.PlayerViewWpf.Controls;
 using Signage.LiveData;
-using Signage.Players;
 
 namespace ZalvaTro.PlayerViewWpf.LiveData
 {
@@ -115,7 +114,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 
             switch (e.PropertyName)
             {
-                case nameof(LabelViewModel.Background):
+                case nameof(WpfLabelViewModel.Background):
                     UpdateBackground();
                     break;
 
@@ -558,12 +557,12 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
                 // The when filters react only to the page flag this label's pagination kind
                 // depends on. A Next label ignores HasPrevPage changes.
                 case nameof(LiveDataViewModel.HasPrevPage)
-                  when DoesLabelPaginate(PaginationKind.Prev):
+                  when DoesLabelPaginate(PaginationKind.Back):
                     HandleLiveDataPaginateDataChanged();
                     break;
 
                 case nameof(LiveDataViewModel.HasNextPage)
-                  when DoesLabelPaginate(PaginationKind.Next):
+                  when DoesLabelPaginate(PaginationKind.Forward):
                     HandleLiveDataPaginateDataChanged();
                     break;
             }
@@ -666,7 +665,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
                     // A Prev label follows HasPrevPage, and any other pagination kind follows
                     // HasNextPage. Labels without pagination data, or with no live data bound,
                     // stay visible.
-                    return paginationData.Kind == PaginationKind.Prev
+                    return paginationData.Kind == PaginationKind.Back
                         ? _liveDataViewModel.HasPrevPage
                         : _liveDataViewModel.HasNextPage;
                 }

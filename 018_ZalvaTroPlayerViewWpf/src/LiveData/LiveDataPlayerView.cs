@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
-using ZalvaTro.Base.Log;
 using ZalvaTro.Contracts.Gestures;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Cache;
@@ -17,7 +16,7 @@ using ZalvaTro.PlayerViewWpf.Gestures;
 using ZalvaTro.UtilWpf;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using Signage.Contents;
@@ -441,23 +440,23 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
         {
             switch (e.Operation)
             {
-                case MediaTransportOperation.PauseClip:
+                case MediaTransportOperation.Pause:
                     labelController.Pause();
                     break;
 
-                case MediaTransportOperation.ResumeClip:
+                case MediaTransportOperation.Play:
                     labelController.Play();
                     break;
 
-                case MediaTransportOperation.StopClip:
+                case MediaTransportOperation.Stop:
                     labelController.Stop();
                     break;
 
-                case MediaTransportOperation.ToggleResumePause:
+                case MediaTransportOperation.TogglePlay:
                     labelController.TogglePlay();
                     break;
 
-                case MediaTransportOperation.Seek:
+                case MediaTransportOperation.SeekTo:
                     labelController.SeekTo(e.Data);
                     break;
 
@@ -789,14 +788,14 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
         private void ViewModel_DataInvalidated(object sender, DataInvalidationEventArgs e)
         {
             // A FileReady invalidation is ignored here.
-            if (IsDisposed || e.InvalidationReason == DataInvalidationReason.FileReady)
+            if (IsDisposed || e.InvalidationReason == DataInvalidationReason.ResourcesChanged)
             {
                 return;
             }
             
             // Filter changes update the existing page in place and are skipped while a page
             // transition is running. Any other reason rebuilds the current page.
-            if (e.InvalidationReason == DataInvalidationReason.FilterParametersChanged || e.InvalidationReason == DataInvalidationReason.FilterParameterVariableChanged)
+            if (e.InvalidationReason == DataInvalidationReason.VariableChanged)
             {
                 if (IsPaging)
                 {

@@ -2,7 +2,7 @@ using Signage.LiveData;
 
 using ZalvaTro.PlayerViewWpf.Controls;
 
-using Logging = ZalvaTro.Logging;
+using static Logging;
 
 namespace ZalvaTro.PlayerViewWpf.LiveData
 {

@@ -10,7 +10,7 @@ using ContentManager.DataModel;
 using ZalvaTro.Contracts.Base.Controls;
 using ZalvaTro.PlayerViewWpf.Gestures;
 
-using Logging = ZalvaTro.Logging;
+using static Logging;
 
 namespace ZalvaTro.PlayerViewWpf.LiveData
 {
@@ -111,7 +111,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 
             // Pointer position as a fraction of the label along the scroll axis, clamped to 0..1;
             // for example X 150 on a 600 wide label gives 0.25, and X -20 gives 0.
-            var ratio = (Data.Orientation == ScrollOrientation.Horizontal) ? (pt.X / _label.ActualWidth) : (pt.Y / _label.ActualHeight);
+            var ratio = (Data.Orientation == ScrollOrientation.HorizontalScroll) ? (pt.X / _label.ActualWidth) : (pt.Y / _label.ActualHeight);
             ratio = Math.Max(0, Math.Min(1, ratio));
             ViewModel.QuickIndex.Ratio = (float)ratio;
         }
@@ -133,7 +133,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 
             // Horizontal lists move the letter along X with the ratio and keep it beside the label
             // in Y; vertical ones only get the X side placement here.
-            if (Data.Orientation == ScrollOrientation.Horizontal)
+            if (Data.Orientation == ScrollOrientation.HorizontalScroll)
             {
                 CreateHorizontalScrollBindings();
             }

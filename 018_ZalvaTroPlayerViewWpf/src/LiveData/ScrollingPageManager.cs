@@ -7,7 +7,7 @@ using Signage.LiveData;
 
 using ZalvaTro.Contracts.Base.Controls;
 
-using Logging = ZalvaTro.Logging;
+using static Logging;
 
 namespace ZalvaTro.PlayerViewWpf.LiveData
 {

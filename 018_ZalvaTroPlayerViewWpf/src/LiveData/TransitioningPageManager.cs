@@ -7,7 +7,7 @@ using Signage.LiveData;
 using ContentManager.DataModel;
 using ZalvaTro.PlayerViewWpf.Controls;
 
-using Logging = ZalvaTro.Logging;
+using static Logging;
 
 namespace ZalvaTro.PlayerViewWpf.LiveData
 {

@@ -110,7 +110,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 		{
 			var template = new BandTemplate(Player.HeaderBandData);
 
-			var viewModel = WpfLabelViewModel.CreateBandViewModel(BandType.Static, template, Player.Context, _viewModel.Container);
+			var viewModel = WpfLabelViewModel.CreateBandViewModel(BandType.Item, template, Player.Context, _viewModel.Container);
 			var runtimeProperties = Player.HostRegionPlayer.RuntimeProperties;
 			viewModel.Width = runtimeProperties.Width;
 			viewModel.Height = Player.HeaderHeight;
@@ -132,7 +132,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 		public IBand CreateFooterBand()
 		{
 			var template = new BandTemplate(Player.Layout.FooterData);
-			var viewModel = WpfLabelViewModel.CreateBandViewModel(BandType.Static, template, Player.Context, _viewModel.Container);
+			var viewModel = WpfLabelViewModel.CreateBandViewModel(BandType.Item, template, Player.Context, _viewModel.Container);
 			var runtimeProperties = Player.HostRegionPlayer.RuntimeProperties;
 			viewModel.Width = runtimeProperties.Width;
 			viewModel.Height = Player.FooterHeight;

@@ -50,7 +50,7 @@ namespace ZalvaTro.PlayerViewWpf.Office
 
       switch(propertyName)
       {
-        case nameof(PowerPointSssPlayer.CurrentImage):
+        case PowerPointSssPlayer.CurrentImagePropertyName:
           HandleCurrentImageChanged();
           break;
       }

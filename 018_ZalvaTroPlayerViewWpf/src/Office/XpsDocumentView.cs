@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Xps.Packaging;
 
-using Logging;
+using static Logging;
 using Signage.Contents;
 using Signage.Office;
 

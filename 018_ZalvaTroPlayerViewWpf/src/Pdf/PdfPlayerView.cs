@@ -237,16 +237,16 @@ namespace ZalvaTro.PlayerViewWpf.Pdf
 
 			switch (e.Operation)
 			{
-				case SeekOperation.First:
+				case SeekOperation.FirstPage:
 					_slideShow.SeekFirstPageAsync();
 					break;
-				case SeekOperation.Last:
+				case SeekOperation.LastPage:
 					_slideShow.SeekLastPageAsync();
 					break;
-				case SeekOperation.Previous:
+				case SeekOperation.PrevPage:
 					_slideShow.SeekPrevPageAsync(e.CanWrap);
 					break;
-				case SeekOperation.Next:
+				case SeekOperation.NextPage:
 					// A forward seek that fails, for example at the last page without wrapping,
 					// asks the player to stop.
 					if (!_slideShow.SeekNextPageAsync(e.CanWrap))
@@ -254,7 +254,7 @@ namespace ZalvaTro.PlayerViewWpf.Pdf
 						e.WantStop = true;
 					}
 					break;
-				case SeekOperation.Absolute:
+				case SeekOperation.PageNumber:
 					// Seek page numbers start at 1 and the slide show counts from 0, so page 1 is
 					// index 0.
 					if (!_slideShow.SeekPageIndexAsync(e.PageNumber - 1))

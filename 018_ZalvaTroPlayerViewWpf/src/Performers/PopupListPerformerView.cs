@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Orientation = System.Windows.Controls.Orientation;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -93,7 +94,7 @@ namespace ZalvaTro.PlayerViewWpf.Performers
 			// Captions sort in ascending ordinal-string order. For Top and Bottom the order is
 			// reversed, so "A", "B", "C" are stacked as "C", "B", "A".
 			Array.Sort(indices);
-			if (behavior.Orientation == PopupListOrientation.Bottom || behavior.Orientation == PopupListOrientation.Top)
+			if (behavior.Orientation == PopupListOrientation.Below || behavior.Orientation == PopupListOrientation.Above)
 			{
 				Array.Reverse(indices);
 			}
@@ -166,14 +167,14 @@ namespace ZalvaTro.PlayerViewWpf.Performers
 			// starts at the region's right edge. Bottom is bound to the pop-up's own width.
 			switch (behavior.Orientation)
 			{
-				case PopupListOrientation.Top:
+				case PopupListOrientation.Above:
 				case PopupListOrientation.Left:
 					_popup.Left = regionTopLeft.X;
 					break;
 				case PopupListOrientation.Right:
 					_popup.Left = regionBottomRight.X;
 					break;
-				case PopupListOrientation.Bottom:
+				case PopupListOrientation.Below:
 					// The pop-up's width is known only after layout, so Left is bound to
 					// ActualWidth. The window's right edge then sits on the region's left edge.
 					// For example, a region at x=500 and a 120-wide pop-up give Left=380.
@@ -197,14 +198,14 @@ namespace ZalvaTro.PlayerViewWpf.Performers
 			// bottom edge sits on the region's top edge.
 			switch (behavior.Orientation)
 			{
-				case PopupListOrientation.Bottom:
+				case PopupListOrientation.Below:
 				case PopupListOrientation.Right:
 					_popup.Top = regionTopLeft.Y;
 					break;
 				case PopupListOrientation.Left:
 					_popup.Top = regionBottomRight.Y;
 					break;
-				case PopupListOrientation.Top:
+				case PopupListOrientation.Above:
 					var topMultiBinding = new MultiBinding
 					{
 						Converter = new AlignConverter(regionTopLeft.Y),

@@ -1,7 +1,6 @@
 using ContentManager.DataModel;
 using ZalvaTro.Download.Cache;
-using ZalvaTro.PlayerViewWpf.Progressive.XamlResources;
-using Logging;
+using static Logging;
 using System;
 using System.IO.Compression;
 using System.Windows;

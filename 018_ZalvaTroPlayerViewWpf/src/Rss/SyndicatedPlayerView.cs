@@ -56,7 +56,7 @@ public class SyndicatedPlayerView : BrowserBasedPlayerView<SyndicatedPlayer>
             Logging.Logger.Error("Error setting feed text.", x);
             // A load failure is reported as unable to play rather than being passed on to the
             // caller.
-            Player.InvokeUnableToPlay("Error setting feed text: " + x.Message, null, reportToSupport: true);
+            Player.InvokeUnableToPlay("Error setting feed text: " + x.Message, null);
         }
     }
 }

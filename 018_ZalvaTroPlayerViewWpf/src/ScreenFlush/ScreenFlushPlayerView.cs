@@ -50,7 +50,7 @@ public class ScreenFlushPlayerView : TypedContentPlayerView<ScreenFlushPlayer>
     public ScreenFlushPlayerView(ScreenFlushPlayer sfp, RegionPlayerView regionView) : base(sfp, regionView)
     {
         //We don't want screen flash effects to animate.
-        Transitionability.SetTransitionability(this, new Transitionability(doTransitionsIn: false));
+        Transitionability.SetTransitionability(this, new Transitionability(allowByDefault: false));
     }
 
     protected override Task HandlePlayerStarting(StartingEventArgs e)
@@ -98,7 +98,7 @@ public class ScreenFlushPlayerView : TypedContentPlayerView<ScreenFlushPlayer>
         // Unsubscribes before closing so the window cannot complete twice into an already stopping
         // player.
         DisposeWindow(true);
-        Player.Stop(reason: ContentPlayerStopReason.ContentComplete);
+        Player.Stop(reason: ContentPlayerStopReason.Elapsed);
     }
 
     protected override void Dispose(bool disposing)

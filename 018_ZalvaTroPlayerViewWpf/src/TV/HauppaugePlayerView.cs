@@ -1,5 +1,4 @@
 using ContentManager.DataModel;
-using ContentManager.DataModel.Uris;
 using ContentManager.Util;
 using ZalvaTro.PlayerViewCommon;
 using ZalvaTro.PlayerViewTv;

@@ -137,7 +137,7 @@ namespace ZalvaTro.PlayerViewWpf.TV
 			uint result = 0;
 
 			// Exception is thrown if HRESULT is an error
-			Marshal.ThrowExceptionForHR(TvComServer.GetVolume(out result));
+			Marshal.ThrowExceptionForHR(TvComServer.GetVolume(ref result));
 
 			return result;
 		}

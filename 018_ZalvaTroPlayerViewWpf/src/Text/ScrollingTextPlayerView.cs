@@ -1,4 +1,15 @@
+using System;
+using System.Globalization;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Media;
+using Signage.Contents;
 using Signage.Text;
+using System.Text.RegularExpressions;
+using System.Windows.Threading;
+using ContentManager.DataModel;
+using ZalvaTro.Base;
+using Color = System.Drawing.Color;
 
 namespace ZalvaTro.PlayerViewWpf.Text;
 
@@ -198,7 +209,7 @@ internal class ScrollingTextPlayerView : ContentPlayerView
         // A stop request takes effect only between passes, so the current pass always finishes.
         if (TypedPlayer.StopRequested)
         {
-            Player.Stop(ContentPlayerStopReason.Ended);
+            Player.Stop(ContentPlayerStopReason.Elapsed);
             return;
         }
 

@@ -1,5 +1,14 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using Signage.Contents;
 using ZalvaTro.PlayerViewWpf.LiveData;
 using Signage.Text;
+using System.Windows.Data;
+using ContentManager.DataModel;
+using ZalvaTro.Base;
+using Color = System.Drawing.Color;
 
 namespace ZalvaTro.PlayerViewWpf.Text;
 

@@ -1,3 +1,7 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+using ContentManager.DataModel;
 namespace ZalvaTro.PlayerViewWpf.Text;
 
 internal class TextScaleConverter : IMultiValueConverter

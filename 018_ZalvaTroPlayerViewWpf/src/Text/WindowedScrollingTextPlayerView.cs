@@ -36,7 +36,7 @@ internal class WindowedScrollingTextPlayerView : ContentPlayerView
         _tokenSource = new CancellationTokenSource();
 
         //We don't want Ticker view elements to animate in as the text within is always changing.
-        Transitionability.SetTransitionability(this, new Transitionability(doTransitionsIn: false));
+        Transitionability.SetTransitionability(this, new Transitionability(allowByDefault: false));
 
         //The COM ticker has opinions about the render size of this element, that's handled in the Render Size Changed event.
     }
@@ -110,8 +110,8 @@ internal class WindowedScrollingTextPlayerView : ContentPlayerView
             // unless the current culture reads right to left.
             bool scrollRight = RegionView.Player.ScheduledRegion.Region.ScrollBehavior switch
             {
-                TextScrollBehavior.ScrollRight => true,
-                TextScrollBehavior.ScrollLeft => false,
+                TextScrollBehavior.LeftToRight => true,
+                TextScrollBehavior.RightToLeft => false,
                 _ => !System.Globalization.CultureInfo.CurrentCulture.TextInfo.IsRightToLeft,
             };
             _comTicker.SetScrollDirection(scrollRight);
@@ -368,7 +368,7 @@ internal class WindowedScrollingTextPlayerView : ContentPlayerView
         // The ticker loops by reloading text after each pass; it only stops once a stop has been
         // requested.
         if (TypedPlayer.StopRequested)
-            Player.Stop(reason: ContentPlayerStopReason.ContentComplete);
+            Player.Stop(reason: ContentPlayerStopReason.Elapsed);
         else
             UpdateText();
     }

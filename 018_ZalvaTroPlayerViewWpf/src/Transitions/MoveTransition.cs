@@ -3,8 +3,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ContentManager.DataModel;
-using Logging;
-using ContentManager.DataAccess;
+using static Logging;
 
 namespace ZalvaTro.PlayerViewWpf.Transitions
 {
@@ -41,12 +40,12 @@ namespace ZalvaTro.PlayerViewWpf.Transitions
             // real sizes, not the zeros of an element not yet measured.
             NewElement.UpdateLayout();
 
-            TransitionDirection direction = Data.Direction();
+            TransitionDirection direction = Data.Direction(TransitionDirection.Random);
 
             // In case user has "default" 
             //  direction, select a 
             //  random (non-default) one.
-            if (direction == TransitionDirection.Default)
+            if (direction == TransitionDirection.Random)
                 direction = RandomDirection;
 
             var newTemplateView = TemplatePlayerView.GetTemplateView(NewElement);

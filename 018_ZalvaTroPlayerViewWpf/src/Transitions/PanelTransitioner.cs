@@ -1,8 +1,7 @@
-using ContentManager.DataAccess;
 using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.PlayerViewWpf.Transitions;
-using Logging;
+using static Logging;
 using System;
 using System.Linq;
 using System.Runtime;

@@ -1,6 +1,5 @@
-using ContentManager.DataAccess;
 using ContentManager.DataModel;
-using Logging;
+using static Logging;
 using System;
 using System.Linq;
 using System.Windows;
@@ -230,11 +229,11 @@ namespace ZalvaTro.PlayerViewWpf.Transitions
                 var tmp = new SlideInTransitionEffect();
                 // Only Slide takes a direction; a default one is replaced by a random one, as in
                 // the move transition.
-                TransitionDirection dir = data.Direction();
+                TransitionDirection dir = data.Direction(TransitionDirection.Random);
                 // In case user has "default" 
                 //  direction, select a 
                 //  random (non-default) one.
-                if (dir == TransitionDirection.Default)
+                if (dir == TransitionDirection.Random)
                     dir = Transition.RandomDirection;
                 tmp.SlideAmount = Transition.SlideAmount(dir);
                 effect = tmp;

@@ -1,3 +1,8 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Media.Animation;
+using ContentManager.DataModel;
 namespace ZalvaTro.PlayerViewWpf.Transitions;
 
 public abstract class Transition
@@ -115,28 +120,28 @@ public abstract class Transition
         // Determine amount to slide along X
         switch (direction)
         {
-            case TransitionDirection.RightUp:
-            case TransitionDirection.RightIn:
-            case TransitionDirection.RightDown:
+            case TransitionDirection.UpperRight:
+            case TransitionDirection.Right:
+            case TransitionDirection.LowerRight:
                 slide.X = 1.0;
                 break;
-            case TransitionDirection.LeftUp:
-            case TransitionDirection.LeftIn:
-            case TransitionDirection.LeftDown:
+            case TransitionDirection.UpperLeft:
+            case TransitionDirection.Left:
+            case TransitionDirection.LowerLeft:
                 slide.X = -1.0;
                 break;
         }
         // Determine amount to slide along Y
         switch (direction)
         {
-            case TransitionDirection.UpIn:
-            case TransitionDirection.LeftUp:
-            case TransitionDirection.RightUp:
+            case TransitionDirection.Up:
+            case TransitionDirection.UpperLeft:
+            case TransitionDirection.UpperRight:
                 slide.Y = 1.0;
                 break;
-            case TransitionDirection.DownIn:
-            case TransitionDirection.LeftDown:
-            case TransitionDirection.RightDown:
+            case TransitionDirection.Down:
+            case TransitionDirection.LowerLeft:
+            case TransitionDirection.LowerRight:
                 slide.Y = -1.0;
                 break;
         }

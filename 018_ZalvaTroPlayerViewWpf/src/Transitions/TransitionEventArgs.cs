@@ -1,3 +1,6 @@
+using System;
+using System.Windows;
+using System.Windows.Media;
 namespace ZalvaTro.PlayerViewWpf.Transitions;
 
 /// <summary>

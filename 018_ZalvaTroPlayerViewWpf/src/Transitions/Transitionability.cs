@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
 namespace ZalvaTro.PlayerViewWpf.Transitions;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
-using Logging;
+using static Logging;
 
 
 namespace ZalvaTro.PlayerViewWpf.Video

@@ -15,9 +15,9 @@ using ZalvaTro.PlayerViewWpf.Controls;
 using ZalvaTro.PlayerViewWpf.TV;
 using ZalvaTro.UtilWpf;
 using ZalvatroMoviePlayerLib;
-using Logging;
-using ZalvaTro.PlayerViewWpf.Engine;
-using Util.DotNet;
+using static Logging;
+using SyncType = ZalvaTro.Download.Sync.SyncType;
+using PInvoke = ContentManager.Util.PInvoke;
 using Size = System.Windows.Size;
 
 namespace ZalvaTro.PlayerViewWpf.Video
@@ -300,7 +300,7 @@ namespace ZalvaTro.PlayerViewWpf.Video
             // The addresses are passed as strings, and the port and TTL are widened to the types
             // the COM server expects.
             MovieComServer.SetSyncingInfo(multicastAddress.ToString(), (int)port, bindingAddress.ToString(), (uint)ttl);
-            var syncTypeIsNetSync = syncType == SyncType.NetSync;
+            var syncTypeIsNetSync = syncType != SyncType.None; // 002's SyncType (the node's role) has no NetSync member: every role but None takes part in net sync
             MovieComServer.SetNetSyncMode(syncTypeIsNetSync);
         }
 

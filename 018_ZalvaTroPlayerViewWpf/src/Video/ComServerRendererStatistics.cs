@@ -1,4 +1,4 @@
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.PlayerViewWpf.Video
 {

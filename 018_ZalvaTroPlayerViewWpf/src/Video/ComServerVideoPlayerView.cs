@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using Util;
 
 using Signage.Contents;
 using Signage.Templates;
@@ -12,6 +11,7 @@ using Signage.Video;
 using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Download.Sync;
+using SyncType = ZalvaTro.Download.Sync.SyncType;
 
 namespace ZalvaTro.PlayerViewWpf.Video
 {
@@ -241,7 +241,7 @@ namespace ZalvaTro.PlayerViewWpf.Video
         {
             // Sync settings are configured only when this region has a network sync role.
             var syncType = HostRegionPlayer.PlaylistPlayer.NetSyncRole(HostRegionPlayer);
-            if (syncType != SyncType.NONE)
+            if (syncType != SyncType.None)
             {
                 var syncSettings = new VideoPlayerSyncSettings(syncType, this);
                 syncSettings.Configure(_comServerRenderer);
@@ -480,7 +480,7 @@ namespace ZalvaTro.PlayerViewWpf.Video
 
             if (!e.Value)
             {
-                Player.Stop(ContentPlayerStopReason.Complete);
+                Player.Stop(ContentPlayerStopReason.Elapsed);
             }
         }
 

@@ -4,6 +4,7 @@ using ContentManager.Util;
 using ZalvaTro.Contracts;
 using ZalvaTro.Download.Sync;
 using Signage.Playlists;
+using SyncType = ZalvaTro.Download.Sync.SyncType;
 
 namespace ZalvaTro.PlayerViewWpf.Video
 {

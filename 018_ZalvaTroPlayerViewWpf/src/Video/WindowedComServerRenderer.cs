@@ -5,6 +5,7 @@ using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.PlayerViewCommon;
 using ZalvaTro.PlayerViewWpf.Controls;
+using PInvoke = ContentManager.Util.PInvoke;
 
 namespace ZalvaTro.PlayerViewWpf.Video
 {

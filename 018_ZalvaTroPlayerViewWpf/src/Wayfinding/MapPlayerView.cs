@@ -1,4 +1,4 @@
-using Logging;
+using static Logging;
 using ZalvaTro.Base;
 using ZalvaTro.Contracts;
 using ZalvaTro.Contracts.Base.Controls;
@@ -30,6 +30,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using Orientation = System.Windows.Controls.Orientation;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -115,9 +116,9 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 			_egressPen.Freeze();
 		}
 
-		Color PathColor => TypedPlayer.TypedContent.PathColor.Convert();
+		Color PathColor => ColorUtil.Convert(TypedPlayer.TypedContent.PathColor);
 
-		Color EgressColor => TypedPlayer.TypedContent.EgressColor.Convert();
+		Color EgressColor => ColorUtil.Convert(TypedPlayer.TypedContent.EgressColor);
 
 		protected override Task HandlePlayerStarting(StartingEventArgs e)
 		{
@@ -179,7 +180,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 				CheckMarkersForGestureStarted(info, screenPoint);
 
 				if ((TypedPlayer).IsMapGesturable)
-					info.RegisterResponse(this, HitTestGestureTypes.Tap | HitTestGestureTypes.DoubleTap);
+					info.RegisterResponse(this, HitTestGestureTypes.Touch);
 			}
 
 			return base.HandleGestureStarted(info);
@@ -194,7 +195,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 			{
 				if (_zapState.CloseState == ZoomAndPanOperationState.Enabled)
 				{
-					info.RegisterResponse(_closeButton, HitTestGestureTypes.Click);
+					info.RegisterResponse(_closeButton, HitTestGestureTypes.Touch);
 					handled = true;
 				}
 			}
@@ -202,13 +203,13 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 			{
 				if (_zapState.ZoomInState == ZoomAndPanOperationState.Enabled)
 				{
-					info.RegisterResponse(_zoomInButton, HitTestGestureTypes.Click);
+					info.RegisterResponse(_zoomInButton, HitTestGestureTypes.Touch);
 					handled = true;
 				}
 			}
 			else if (button != null && button == _zoomOutButton && _zapState.ZoomOutState == ZoomAndPanOperationState.Enabled)
 			{
-				info.RegisterResponse(_zoomOutButton, HitTestGestureTypes.Click);
+				info.RegisterResponse(_zoomOutButton, HitTestGestureTypes.Touch);
 				handled = true;
 			}
 
@@ -441,7 +442,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 
 		void CheckControlButtonsForInteractivity(GestureCompletedEventArgs e)
 		{
-			if (e.GestureType != GestureType.Click)
+			if (e.GestureType != GestureType.Touch)
 				return;
 
 			FrameworkElement? button = HitTestButtons(e.HitTestPosition);
@@ -452,7 +453,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 				{
 					if (_zapState.CloseState == ZoomAndPanOperationState.Enabled)
 					{
-						Player.Stop(ContentPlayerStopReason.UserStopped);
+						Player.Stop(ContentPlayerStopReason.UserInteraction);
 					}
 
 					// The click on a button is consumed even when the button is disabled, so it
@@ -970,7 +971,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 
 				RouteFeatureSet routeFeatureSet = new RouteFeatureSetBuilder(clonedRPE, clonedRPE.CostCalculator, TypedPlayer.Context)
 				{
-					Behavior = RouteFeatureSetBuilderBehavior.DistinctBreadcrumbsOnly
+					Behavior = RouteFeatureSetBuilderBehavior.BreadcrumbsOnly
 				}.CreateRouteFeatureSet();
 
 				// Ensure each route point feature set has a MapMarkerData
@@ -1078,7 +1079,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 		internal static void UpdateEasingFunction(ZoomAndPanControl zoomAndPanControl, AnimationEasingMode easingMode)
 		{
 			// Set zoomAndPanControl.EasingFunction if needed
-			if (easingMode == AnimationEasingMode.Linear)
+			if (easingMode == AnimationEasingMode.None)
 				zoomAndPanControl.EasingFunction = null;
 			else
 			{
@@ -1094,7 +1095,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 		{
 			switch (value)
 			{
-				case AnimationEasingMode.Linear:
+				case AnimationEasingMode.None:
 					return null;
 				case AnimationEasingMode.EaseInOut:
 					return EasingMode.EaseInOut;
@@ -1234,7 +1235,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 				liveDataContainerYAH.Event = Player.SourceEvent;
 				var yahData = new MapMarkerData { Location = ContentManager.DataModel.MapLocation.FromImpl(yahLoc) };
 				yahData.TextFormat = _yahProperties.TextFormat;
-				yahData.StaticValue = Text.EnsureFullNewLine(Player.MarkupValue(_yahProperties.DefaultText));
+				yahData.StaticValue = Base.Text.EnsureFullNewLine(Player.MarkupValue(_yahProperties.DefaultText));
 				MarkerViewModel yahMVM = new MarkerViewModel(yahData, liveDataContainerYAH);
 				_yahTextLabel = CreateMarkerLabel(yahMVM);
 
@@ -1329,8 +1330,8 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 				props.EndThickness / 2.0,
 				TimeSpan.FromMilliseconds(props.Duration),
 				TimeSpan.FromMilliseconds(props.IterationInterval),
-				props.BeginRingColor.Convert(),
-				props.EndRingColor.Convert(),
+				ColorUtil.Convert(props.BeginRingColor),
+				ColorUtil.Convert(props.EndRingColor),
 				from x in props.Alphas select (byte)x);
 		}
 

@@ -135,12 +135,25 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 		{
 			// The host's actual size is the viewport, and the popup's own view size is passed so
 			// alignment can shift the popup relative to its anchor.
-			return new PopupAlignmentDelta(Alignment, viewportSize: new SizeD(_host.ActualWidth, _host.ActualHeight))
+			return new PopupAlignmentDelta(Alignment, containerSize: new SizeD(_host.ActualWidth, _host.ActualHeight))
 			{
 				Offset = this.Offset,
 				PopupSize = new SizeD(Controller.ViewWidth, Controller.ViewHeight)
 			}
 			.Value(new PointD(contentLocation.X, contentLocation.Y));
+		}
+
+		/// <summary>
+		/// Stops following the map, gives the region view back to its template and puts it back
+		/// where and at the z-order it was before it popped up.
+		/// </summary>
+		public void Release()
+		{
+			_zapProperties.ContentTransformPropertyChanged -= ZapProperties_ContentTransformPropertyChanged;
+			TemplateView.ReclaimRegionPlayer(_rehostToken);
+			Controller.ViewLeft = _originalLocation.X;
+			Controller.ViewTop = _originalLocation.Y;
+			Controller.ViewZIndex = _originalZIndex;
 		}
 
 		private void ZapProperties_ContentTransformPropertyChanged(object sender, EventArgs e)

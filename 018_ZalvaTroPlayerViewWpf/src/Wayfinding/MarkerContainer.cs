@@ -340,8 +340,8 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 			var dRadiusScaled = _ringSpacing / (_endRadius - _startRadius);
 			var scale = 1.0 / ((_drawings.Length - 1) * dRadiusScaled + 1.0);
 			var scaledIntervalFraction = dRadiusScaled * scale;
-			var scaledAnimationDuration = _animationDuration.TimeSpanMultiply(scale);
-			var scaledInterval = _animationDuration.TimeSpanMultiply(scaledIntervalFraction);
+			var scaledAnimationDuration = TimeUtil.TimeSpanMultiply(_animationDuration, scale);
+			var scaledInterval = TimeUtil.TimeSpanMultiply(_animationDuration, scaledIntervalFraction);
 
 			// Stagger the ring animations to begin at specified intervals
 			var startTime = TimeSpan.Zero;

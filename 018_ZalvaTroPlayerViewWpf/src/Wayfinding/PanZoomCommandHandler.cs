@@ -38,7 +38,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 
 			switch (this.Action)
 			{
-				case PanZoomCommandAction.FitContentToScreen:
+				case PanZoomCommandAction.ScaleToFit:
 					ScaleToFit();
 					return PanZoomCommandHandlerResult.Success;
 

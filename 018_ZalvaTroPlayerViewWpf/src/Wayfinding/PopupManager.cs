@@ -12,7 +12,7 @@ using ZoomAndPan;
 namespace ZalvaTro.PlayerViewWpf.Wayfinding;
 
 using Base;
-using Logging;
+using static Logging;
 
 /// <summary>
 /// Shows region players as popups pinned to map points, keyed by their region controller, so one

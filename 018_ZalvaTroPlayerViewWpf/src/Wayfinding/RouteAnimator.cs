@@ -7,7 +7,7 @@ using RouteLegSectionCollection = System.Windows.Media.GeometryCollection;
 namespace ZalvaTro.PlayerViewWpf.Wayfinding;
 
 using Base;
-using Logging;
+using static Logging;
 
 /// <summary>
 /// Drives the cycle state machine: Stopped goes to BeforeFirstCycle, then Running, then
@@ -133,13 +133,13 @@ internal class RouteAnimationTiming
 
     public RouteAnimationTiming(TimeSpan duration)
     {
-        Basis = RouteAnimationTimingBasis.Duration;
+        Basis = RouteAnimationTimingBasis.FixedTime;
         Duration = duration;
     }
 
     public RouteAnimationTiming(double speed)
     {
-        Basis = RouteAnimationTimingBasis.Speed;
+        Basis = RouteAnimationTimingBasis.FixedSpeed;
         // Speeds below 1 px/sec, including zero and negatives, are replaced by 96 px/sec.
         if(speed < 1.0)
         {
@@ -166,7 +166,7 @@ internal class RouteAnimationTiming
         {
             return false;
         }
-        else if(Basis == RouteAnimationTimingBasis.Duration)
+        else if(Basis == RouteAnimationTimingBasis.FixedTime)
         {            
             return Duration == other.Duration;
         }
@@ -179,7 +179,7 @@ internal class RouteAnimationTiming
     public override int GetHashCode()
     {
         // Hashes the same field Equals compares, keeping equal timings on equal hashes.
-        return Basis == RouteAnimationTimingBasis.Duration
+        return Basis == RouteAnimationTimingBasis.FixedTime
             ? HashHelper.GetHashCode(Basis, Duration)
             : HashHelper.GetHashCode(Basis, Speed);
     }

@@ -237,7 +237,7 @@ internal class RouteContainer : UIElement
         var cycleCount = isLastLeg 
             && EndBreadcrumb == null ? settings.LegCount : 1;
 
-        var timing = settings.TimingBasis == RouteAnimationTimingBasis.Duration
+        var timing = settings.TimingBasis == RouteAnimationTimingBasis.FixedTime
             ? new RouteAnimationTiming(settings.LegDuration)
             : new RouteAnimationTiming(settings.LegSpeed);
 

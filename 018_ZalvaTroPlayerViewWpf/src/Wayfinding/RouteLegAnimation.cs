@@ -77,7 +77,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 
         private RouteAnimationTiming SectionAnimationTiming(RouteLegSection section)
         {
-            if (_timing.Basis == RouteAnimationTimingBasis.Section)
+            if (_timing.Basis == RouteAnimationTimingBasis.FixedSpeed)
                 return _timing;
 
             // With leg-based timing, the total duration is split in proportion to length. For

@@ -9,7 +9,7 @@ using ContentManager.DataModel.Wayfinding;
 using ContentManager.Util;
 using ZalvaTro.Base;
 using ZalvaTro.Download.Wayfinding;
-using Logging;
+using static Logging;
 using Signage.Wayfinding;
 
 namespace ZalvaTro.PlayerViewWpf.Wayfinding
@@ -44,7 +44,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 
 			// Only a zero Duration basis is replaced with one tick, so the section-fraction times
 			// are never all zero. A speed basis passes through unchanged.
-			if (timing.Basis == RouteAnimationTimingBasis.Duration && timing.Duration == TimeSpan.Zero)
+			if (timing.Basis == RouteAnimationTimingBasis.FixedTime && timing.Duration == TimeSpan.Zero)
 			{
 				_timing = new RouteAnimationTiming(TimeSpan.FromTicks(1));
 			}
@@ -237,7 +237,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 		{
 			var distanceToBreadcrumb = Section.DeviceDistance(fromPoint, toPoint);
 
-			if (_timing.Basis == RouteAnimationTimingBasis.BreadcrumbUnitsPerSecond)
+			if (_timing.Basis == RouteAnimationTimingBasis.FixedSpeed)
 			{
 				// Speed basis: for example, 50 device units at 25 units per second gives 2
 				// seconds. A zero speed is not guarded here.
@@ -308,7 +308,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 
 		private TimeSpan BreadcrumbDelay(string durationText)
 		{
-			if (PanZoomCommand.TryParseAnimationDuration(durationText, allowDefault: true, out var duration))
+			if (PanZoomCommand.TryParseAnimationDuration(durationText, allowForever: true, out var duration))
 			{
 				return duration;
 			}

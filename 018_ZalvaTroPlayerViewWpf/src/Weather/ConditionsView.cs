@@ -51,7 +51,7 @@ namespace ZalvaTro.PlayerViewWpf.Weather
             // ConditionPicture
             var conditionLabelController = new LiveDataLabelController(_viewModel.ConditionViewModel, _bandPanel)
             {
-                Format = Signage.LiveData.LiveDataLabelFormat.Image,
+                Format = Signage.LiveData.LiveDataLabelFormat.Media,
                 ScaleMode = ImageScalingFromTextAlignment(_viewModel.ConditionViewModel.TextFormat?.Alignment),
                 PlayWhenLoaded = true,
                 IsMuted = true
@@ -103,7 +103,7 @@ namespace ZalvaTro.PlayerViewWpf.Weather
         public void AddToGrid(Grid grid, int index)
         {
             // Add to grid
-            if (Player.Layout.PanelArrangement == WeatherConditionsLayout.Arrangement.Columns)
+            if (Player.Layout.PanelArrangement == WeatherConditionsLayout.Arrangement.Horizontal)
             {
                 _bandPanel.Margin = new Thickness(0, 0, 6, 0);
                 grid.ColumnDefinitions.Add(new ColumnDefinition());

@@ -34,7 +34,7 @@ namespace ZalvaTro.PlayerViewWpf.Weather
 
         public ConditionsViewModel(WeatherPlayerView playerView)
         {
-            System.ArgumentNullException.ThrowIfNull(playerView, nameof(playerView));
+            if (playerView is null) throw new System.ArgumentNullException(nameof(playerView)); // net48 has no ArgumentNullException.ThrowIfNull
 
             _playerView = playerView;
 

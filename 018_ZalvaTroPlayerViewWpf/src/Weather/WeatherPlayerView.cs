@@ -27,7 +27,7 @@ namespace ZalvaTro.PlayerViewWpf.Weather
         public HeaderBand(WeatherPlayerView playerView)
         {
             var bandTemplate = new Signage.LiveData.BandTemplate(playerView.TypedPlayer.Layout.HeaderItemData);
-            var viewModel = LiveData.WpfLabelViewModel.CreateBandViewModel(Signage.LiveData.BandType.Vertical, bandTemplate,
+            var viewModel = LiveData.WpfLabelViewModel.CreateBandViewModel(Signage.LiveData.BandType.Item, bandTemplate,
                 playerView.TypedPlayer.Context, playerView.TypedPlayer.Container);
             viewModel.Height = playerView.TypedPlayer.Layout.HeaderHeight;
             _bandPanel = new LiveData.BandPanel {Height = viewModel.Height};
@@ -357,7 +357,7 @@ namespace ZalvaTro.PlayerViewWpf.Weather
             _conditionsGrid.Children.Clear();
             _conditionsViews.Clear();
 
-            if (TypedPlayer.Layout.PanelArrangement == WeatherConditionsLayout.Arrangement.Columns)
+            if (TypedPlayer.Layout.PanelArrangement == WeatherConditionsLayout.Arrangement.Horizontal)
             {
                 _conditionsGrid.ColumnDefinitions.Clear();
             }

@@ -11,7 +11,6 @@ using System.Windows;
 using Browser;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Contracts.Download.Context;
 using LiveData;
 using Signage;
 using Signage.Contents;
