@@ -1,6 +1,6 @@
 using ZalvaTro.ContentPlayerShared.IPC;
 using static ContentManager.Util.ContentPlayerConstants;
-using Logging = ZalvaTro.ContentPlayerShared.Logging;
+using static Logging;
 
 namespace ZalvaTro.ContentPlayerShared;
 

@@ -6,7 +6,7 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.ContentPlayerShared
 {

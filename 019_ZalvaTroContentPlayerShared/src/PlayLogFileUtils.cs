@@ -1,5 +1,5 @@
 using ContentManager.Util;
-using ContentManager.Util.Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,7 +47,7 @@ namespace ZalvaTro.ContentPlayerShared
             var toPath = Path.Combine(toDirectory, toFileName);
             // The random suffix avoids name clashes in the target directory; overwriting is
             // allowed anyway in case a generated name repeats.
-            IO.MoveFile(logFilePath, toPath, allowOverwriting: true);
+            IO.MoveFile(logFilePath, toPath, clobber: true);
         }
 
         /// <summary>

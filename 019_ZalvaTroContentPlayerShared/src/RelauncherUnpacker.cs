@@ -5,7 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using ContentManager.Util.Logging;
+using static Logging;
 
 namespace ZalvaTro.ContentPlayerShared
 {

@@ -4,7 +4,7 @@ using ZalvaTro.PlayerManagerLink;
 using System.Drawing;
 using System;
 using System.Windows.Forms;
-using ContentManager.Util.Logging;
+using static Logging;
 using System.Drawing.Imaging;
 using System.IO;
 using ZalvaTro.Base;
@@ -122,7 +122,7 @@ namespace ZalvaTro.ContentPlayerShared
             if (File.Exists(screenshotPath))
             {
                 // Ignore file permissions, since this is in "user data" area, they belong to the current user
-                IO.MoveFile(screenshotPath, screenshotPrevPath, allowOverwriting: false);
+                IO.MoveFile(screenshotPath, screenshotPrevPath, clobber: false);
             }
         }
     }

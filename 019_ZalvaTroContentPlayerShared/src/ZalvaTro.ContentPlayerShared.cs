@@ -7,7 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using ContentManager.Util.Windows;
+using static ContentManager.Util.Windows;
 
 using ZALVATRO.DeviceManagement;
 

@@ -1,6 +1,6 @@
 using ContentManager.DataModel;
 using ContentManager.Util;
-using ContentManager.Util.IO;
+using static ContentManager.Util.IO;
 using ZalvaTro.PlayerManagerLink;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 using System.Security.AccessControl;
-using Logging = ZALVATRO.CoreLogging.LogContext;
+using static Logging;
 using ComponentModel = System.ComponentModel;
 
 
@@ -33,6 +33,7 @@ namespace ZalvaTro.ContentPlayerShared.IPC
         protected const uint GENERIC_READ = (0x80000000);
         protected const uint GENERIC_WRITE = (0x40000000);
         protected const int OPEN_EXISTING = 3;
+        protected const int ERROR_MORE_DATA = 234;
 
         /// <summary>
         /// SetLastError = true is what lets OpenPipe read the CreateFile error through

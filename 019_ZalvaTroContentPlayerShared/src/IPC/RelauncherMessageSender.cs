@@ -136,7 +136,7 @@ namespace ZalvaTro.ContentPlayerShared.IPC
             // With no packet there is no task to fail, so the error is only logged.
             if (e.UserData == null)
             {
-                ZALVATRO.CoreLogging.LogContext.Logger.Error("RelauncherMessageSender: ClientPipe_SendAsyncError returned null for UserData. Ignoring.");
+                Logging.Logger.Error("RelauncherMessageSender: ClientPipe_SendAsyncError returned null for UserData. Ignoring.");
                 return;
             }
 
