@@ -12,14 +12,13 @@ using static ContentManager.Util.Windows;
 using ZALVATRO.DeviceManagement;
 
 using ZalvaTro.Base;
-using ZalvaTro.CloudClient;
+using ZALVATRO.CloudClient;
 using ZalvaTro.Download;
 using ZalvaTro.PlayerViewWpf;
 using ZalvaTro.ContentPlayerShared.IPC;
-using ZALVATRO.PlayerManagerLink;
-using ZalvaTro.Virtual;
+using ZalvaTro.PlayerManagerLink;
 
-using PInvoke;
+using User32 = ContentManager.Util.PInvoke;
 
 using Signage;
 

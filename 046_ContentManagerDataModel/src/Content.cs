@@ -67,6 +67,7 @@ public class Content : ExternallyReferencedLevel, IContent, IComparable <Content
   private          ApprovalStatus       _workflowStatus;
   private          bool                 _isOriginalItem = true;
   private          Guid                 _relatedItemId  = Guid.Empty;
+  private          Guid                 _advertiser     = Guid.Empty;
   private          Workflow             _workflowInfo;
   private          IDictionary <string, Guid> _contents = new Dictionary<string, Guid>();
   private ISet <GuidPair> _dbSerializableContentsSet = new HashSet<GuidPair>();
@@ -824,6 +825,7 @@ public class Content : ExternallyReferencedLevel, IContent, IComparable <Content
     WorkflowInfo = Cloning ? Clone (content.WorkflowInfo) : content.WorkflowInfo;
     IsOriginalItem = content.IsOriginalItem;
     RelatedItemId = content.RelatedItemId;
+    Advertiser = content.Advertiser;
     WorkflowStatus = content.WorkflowStatus;
     Label = content.Label;
   }
@@ -891,6 +893,15 @@ public class Content : ExternallyReferencedLevel, IContent, IComparable <Content
   {
     get => _relatedItemId;
     set => ProcessChange (ref _relatedItemId, value, "Related item");
+  }
+
+  /// <summary>
+  /// UniqueId of the Advertiser whose campaign this item belongs to; Guid.Empty when none.
+  /// </summary>
+  public virtual Guid Advertiser
+  {
+    get => _advertiser;
+    set => ProcessChange (ref _advertiser, value, "Advertiser");
   }
 
   public virtual Workflow WorkflowInfo

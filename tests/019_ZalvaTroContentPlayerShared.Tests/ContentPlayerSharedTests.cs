@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using System.Linq;
+using ContentManager.Util;
+using Xunit;
+using ZalvaTro.ContentPlayerShared;
+using ZalvaTro.ContentPlayerShared.IPC;
+
+public class ServiceMessageTests
+{
+    [Fact]
+    public void ServiceRequest_RoundTripsThroughPipeBytes_AsItsConcreteType()
+    {
+        var ser = new XmlSerializer<ServiceRequest>();
+        var sent = new ServiceRequestWritePersistentVariable
+        {
+            ProfileName = "(default)", DeploymentId = "7", Domain = Guid.NewGuid(), Key = "k", Value = "v"
+        };
+        var got = Assert.IsType<ServiceRequestWritePersistentVariable>(
+            PipeUtil.RequestFromBytes(PipeUtil.RequestToBytes<ServiceRequest>(sent, ser), ser));
+        Assert.Equal(sent.Id, got.Id);
+        Assert.Equal(sent.Domain, got.Domain);
+        Assert.Equal("v", got.Value);
+    }
+
+    [Fact]
+    public void ServiceResponse_CarriesResultAndMaps()
+    {
+        var ser = new XmlSerializer<ServiceResponse>();
+        var labels = new SerializableDictionary<string, string> { ["site"] = "north" };
+        ServiceResponse sent = new ServiceResponseReadCloudLabels { Success = true, FailureMessage = "", CloudLabels = labels };
+        var got = Assert.IsType<ServiceResponseReadCloudLabels>(
+            PipeUtil.ResponseFromBytes(PipeUtil.ResponseToBytes(sent, ser), ser));
+        Assert.True(got.Success);
+        Assert.Equal("north", got.CloudLabels["site"]);
+    }
+}
+
+public class PlayLogFileUtilsTests : IDisposable
+{
+    readonly string _dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+    public PlayLogFileUtilsTests() { Directory.CreateDirectory(_dir); }
+    public void Dispose() { try { Directory.Delete(_dir, true); } catch { } }
+
+    [Fact]
+    public void DeleteEmptyFiles_RemovesOnlyOldNearlyEmptyLogs()
+    {
+        string oldEmpty = PlayLogFileUtils.FilePath(DateTime.Now.AddDays(-10), "play", ".log", _dir);
+        string oldFull = PlayLogFileUtils.FilePath(DateTime.Now.AddDays(-9), "play", ".log", _dir);
+        string newEmpty = PlayLogFileUtils.FilePath(DateTime.Now, "play", ".log", _dir);
+        File.WriteAllText(oldEmpty, "");
+        File.WriteAllText(oldFull, "0123456789");
+        File.WriteAllText(newEmpty, "");
+
+        PlayLogFileUtils.DeleteEmptyFiles("play", ".log", _dir, 3);
+
+        Assert.False(File.Exists(oldEmpty));
+        Assert.True(File.Exists(oldFull));
+        Assert.True(File.Exists(newEmpty));
+    }
+
+    [Fact]
+    public void MoveFiles_MovesMatchingLogsOnly()
+    {
+        string log = PlayLogFileUtils.FilePath(DateTime.Now, "play", ".log", _dir);
+        File.WriteAllText(log, "x");
+        File.WriteAllText(Path.Combine(_dir, "other.txt"), "x");
+        string to = Path.Combine(_dir, "upload");
+        Directory.CreateDirectory(to);
+
+        PlayLogFileUtils.MoveFiles("play", ".log", _dir, to);
+
+        // The moved copy gets a random suffix so names never clash in the upload folder.
+        string moved = Assert.Single(Directory.GetFiles(to));
+        Assert.StartsWith(Path.GetFileNameWithoutExtension(log) + "-", Path.GetFileName(moved));
+        Assert.False(File.Exists(log));
+        Assert.True(File.Exists(Path.Combine(_dir, "other.txt")));
+    }
+}
+
+public class FileEncryptorTests
+{
+    [Fact]
+    public void EncryptThenDecrypt_RestoresContent_AndCipherDiffers()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(dir);
+        try
+        {
+            string xml = Path.Combine(dir, "Deployment.xml"), bin = Path.Combine(dir, "Deployment.bin"), back = Path.Combine(dir, "back.xml");
+            File.WriteAllText(xml, "<DeploymentData/>");
+            var enc = new FileEncryptor();
+            enc.EncryptFile(xml, bin);
+            Assert.DoesNotContain("DeploymentData", File.ReadAllText(bin));
+            enc.DecryptFile(bin, back);
+            Assert.Equal("<DeploymentData/>", File.ReadAllText(back));
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+}
