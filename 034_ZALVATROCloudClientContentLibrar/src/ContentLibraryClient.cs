@@ -10,7 +10,7 @@ namespace ZALVATRO.CloudClient.ContentLibrary
     /// Client for one company's content library. Every endpoint is scoped to the company id given
     /// here, and download links are accepted only for that same company.
     /// </summary>
-    public partial class ContentLibraryClient(
+    public class ContentLibraryClient(
         string baseUrlString,
         int? port,
         IAccessTokenContainer accessTokenContainer,

@@ -131,6 +131,12 @@ public abstract class WebApiClientBase
         return SendAsync(HttpMethod.Delete, endpoint, queryString, null, cancelToken);
     }
 
+    /// <summary>A DELETE that carries a JSON body (the content library's bulk delete).</summary>
+    protected Task<HttpResponseMessage> DeleteObjectJsonAsync<TParam>(string endpoint, string? queryString, TParam data, CancellationToken cancelToken)
+    {
+        return SendAsync(HttpMethod.Delete, endpoint, queryString, JsonContent(data), cancelToken);
+    }
+
     protected static Task<T> DeserializeJsonAsync<T>(HttpResponseMessage response, CancellationToken cancelToken)
     {
         return DeserializeJsonAsync<T>(response, DefaultSerializerOptions, cancelToken);
