@@ -2,7 +2,7 @@ using System;
 using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.ContentPlayerShared;
-using Logging;
+using static Logging;
 
 namespace ContentPlayerService
 {

@@ -284,7 +284,7 @@ namespace ContentPlayerService
 					DisplayId = monitorControl.DisplayIDs[0],
 					DisplayIds = monitorControl.DisplayIDs,
 					DisplayPort = monitorControl.SerialPortName,
-					DisplayType = MachineDisplayType.SerialGeneric,
+					DisplayType = MachineDisplayType.Generic,
 				};
 
 				// These defaults stand until a reply replaces them.
@@ -292,7 +292,7 @@ namespace ContentPlayerService
 				infoEventArgs.MonitorSerialNumber = "UNKNOWN";
 				infoEventArgs.MonitorVideoInput = "EMPTY";
 
-				string powerValue = monitorControl.GetCurrentSettingValue(monitorControl, "power", ZalvaTro.Base.LogLevel.Warning);
+				string powerValue = monitorControl.GetCurrentSettingValue("power", ZalvaTro.Base.LogLevel.Warn);
 				// Connected requires a power reply of ON or OFF in any letter case; null or
 				// anything else marks the display disconnected. Only ON counts as powered on.
 				if (powerValue == default(string) || (powerValue.ToUpper() != "ON" && powerValue.ToUpper() != "OFF"))
@@ -305,7 +305,7 @@ namespace ContentPlayerService
 				}
 
 				// Every '0' is removed, so "HDMI01" becomes "HDMI1" and "10" becomes "1".
-				string inputValue = monitorControl.GetCurrentSettingValue(monitorControl, "input", ZalvaTro.Base.LogLevel.Warning)?.Replace("0", "");
+				string inputValue = monitorControl.GetCurrentSettingValue("input", ZalvaTro.Base.LogLevel.Warn)?.Replace("0", "");
 
 				// If monitor returned input data, we'll report it.
 				if (!string.IsNullOrEmpty(inputValue))
@@ -320,7 +320,7 @@ namespace ContentPlayerService
 					}
 				}
 
-				string volumeValue = monitorControl.GetCurrentSettingValue(monitorControl, "volume", ZalvaTro.Base.LogLevel.Warning);
+				string volumeValue = monitorControl.GetCurrentSettingValue("volume", ZalvaTro.Base.LogLevel.Warn);
 				// The volume is set only when the reply parses as an integer; otherwise it keeps
 				// its default.
 				if (int.TryParse(volumeValue, out int volumeLevel))
@@ -332,7 +332,7 @@ namespace ContentPlayerService
 				// keeps UNKNOWN.
 				if (monitorControl.DisplayIDs.Count == 1)
 				{
-					string serialNumber = monitorControl.GetCurrentSettingValue(monitorControl, "serialNumber", ZalvaTro.Base.LogLevel.Info);
+					string serialNumber = monitorControl.GetCurrentSettingValue("serialNumber", ZalvaTro.Base.LogLevel.Info);
 					if (!string.IsNullOrEmpty(serialNumber))
 					{
 						infoEventArgs.MonitorSerialNumber = serialNumber;
@@ -352,7 +352,7 @@ namespace ContentPlayerService
 		public void UpdateDisplayInfo(MonitorRs232Request request)
 		{
 			// We can only check status for configurable TVs that have valid settings
-			if (request.DisplayType != MachineDisplayType.None && !string.IsNullOrEmpty(request.DisplayPort))
+			if (request.DisplayType != MachineDisplayType.NonRs232 && !string.IsNullOrEmpty(request.DisplayPort))
 			{
 				// Opening here can replace the shared controller that the poll loop queries.
 				lock (_processCommandLock)

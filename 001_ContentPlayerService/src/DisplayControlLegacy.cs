@@ -1,6 +1,6 @@
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 using System;
 using System.Threading;
 
@@ -16,7 +16,7 @@ namespace ContentPlayerService
         /// and the settings it was opened with.
         /// </summary>
         static private ZalvaTro.MonitorControl.MonitorControl _monitorControl = null;
-        static private MachineDisplayType _displayType = MachineDisplayType.UnknownDisplay;
+        static private MachineDisplayType _displayType = MachineDisplayType.NonRs232;
         static private string _displayPort = string.Empty;
         static private uint _displayId = 0;
 
@@ -53,7 +53,7 @@ namespace ContentPlayerService
                     }
 
                     // If this fails there's nothing else left for us to do.
-                    if (MachineDisplayType.UnknownDisplay == displayType || string.IsNullOrEmpty(displayPort))
+                    if (MachineDisplayType.NonRs232 == displayType || string.IsNullOrEmpty(displayPort))
                     {
                         return null;
                     }
@@ -299,7 +299,7 @@ namespace ContentPlayerService
         /// </summary>
         public void UpdateDisplayInfo(MonitorRs232Request request)
         {
-            if (MachineDisplayType.UnknownDisplay != request.DisplayType)
+            if (MachineDisplayType.NonRs232 != request.DisplayType)
             {
                 bool connected = false;
                 MachineDisplayInfoEventArgs infoChanged = new MachineDisplayInfoEventArgs();

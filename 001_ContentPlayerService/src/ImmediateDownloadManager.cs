@@ -11,7 +11,7 @@ using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Deployment;
 using ZALVATRO.PlayerCache;
-using Logging;
+using static Logging;
 
 namespace ContentPlayerService
 {

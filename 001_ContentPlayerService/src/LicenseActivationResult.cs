@@ -1,3 +1,4 @@
+using ZALVATRO.DeviceManagement.Interface;
 namespace ContentPlayerService
 {
 	/// <summary>

@@ -6,7 +6,7 @@ using System.Linq;
 using ZalvaTro.Download;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Util;
+
 
 namespace ContentPlayerService
 {

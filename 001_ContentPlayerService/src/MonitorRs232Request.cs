@@ -26,7 +26,7 @@ namespace ContentPlayerService
 
         public MachineDisplayType DisplayType { get; private set; }
         public string DisplayPort { get; private set; }
-        public IEnumerable<uint> DisplayIds { get { return _displayIds; } }
+        public IReadOnlyList<uint> DisplayIds { get { return _displayIds; } }
         public string ConfigurationFileName { get; private set; }
 
         /// <summary>
@@ -34,11 +34,11 @@ namespace ContentPlayerService
         /// </summary>
         public IEnumerable<uint> DisplayId { get { return _displayIds; } }
 
-        public bool UseGenericDisplayControl { get { return DisplayType == MachineDisplayType.GenericRs232Display; } }
+        public bool UseGenericDisplayControl { get { return DisplayType == MachineDisplayType.Generic; } }
         /// <summary>
         /// True for every type except NoDisplay, including GenericRs232Display.
         /// </summary>
-        public bool IsRs232DisplayType { get { return DisplayType != MachineDisplayType.NoDisplay; } }
+        public bool IsRs232DisplayType { get { return DisplayType != MachineDisplayType.NonRs232; } }
 
         /// <summary>
         /// Ids are compared in order, and GetHashCode hashes the same four values so equal requests

@@ -41,7 +41,7 @@ namespace ContentPlayerService
 		/// </summary>
 		public static MonitorRs232Request CreateMonitorRs232Request(MachineDisplayType displayType, string displayPort, IEnumerable<uint> displayIds, DeploymentConfigurationManager deploymentConfigMgr)
 		{
-			DeploymentConfiguration deploymentConfiguration = deploymentConfigMgr.FindConfiguration();
+			DeploymentConfiguration deploymentConfiguration = deploymentConfigMgr.FindConfiguration(null);
 			Machine learnedSettings = null;
 			if (deploymentConfiguration != null)
 			{

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using ContentManager.DataModel;
-using ContentManager.Logging;
+using static Logging;
 using ContentManager.Util;
 
 namespace ContentPlayerService

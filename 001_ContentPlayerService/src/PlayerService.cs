@@ -18,7 +18,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Serialization;
 using ContentManager.DataModel;
-using ContentManager.Logging;
+using static Logging;
 using ContentManager.Util;
 
 namespace ContentPlayerService

@@ -4,7 +4,7 @@ using ContentPlayerService.Properties;
 using ZALVATRO.DeviceManagement;
 using ZalvaTro.ContentPlayerShared.DeploymentManagement;
 using ZalvaTro.ContentPlayerShared.IPC;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -3,7 +3,7 @@ using ContentPlayerService.Commands;
 using ContentPlayerService.Properties;
 using ZALVATRO.DeviceManagement;
 using ZalvaTro.Base;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 

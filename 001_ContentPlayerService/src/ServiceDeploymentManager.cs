@@ -12,7 +12,7 @@ using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Layers;
 using ZALVATRO.PlayerCache;
-using Logging = ZALVATRO.CoreLogging.Logging;
+using static Logging;
 using ContentManager.DataModel;
 using ContentManager.Util;
 

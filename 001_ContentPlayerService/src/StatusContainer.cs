@@ -1,7 +1,7 @@
 using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.ContentPlayerShared.DeploymentManagement;
-using Logging;
+using static Logging;
 using System;
 using System.IO;
 using System.Collections.Generic;

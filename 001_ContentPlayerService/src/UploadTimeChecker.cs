@@ -1,5 +1,5 @@
 using ContentManager.Util;
-using Logging;
+using static Logging;
 using System;
 
 namespace ContentPlayerService

@@ -3,7 +3,7 @@ using ContentManager.DataModel;
 using ZalvaTro.ContentPlayerShared.DeploymentManagement;
 using ZalvaTro.WebServicesClient;
 using ZalvaTro.WebServicesShared;
-using Logging;
+using static Logging;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -8,9 +8,9 @@ using System.Net;
 using System.Threading.Tasks;
 using ContentManager.Util;
 using ZalvaTro.WebServicesClient;
-using Logging;
+using static Logging;
 using ZalvaTro.WebServicesShared;
-using ZalvaTro.ContentPlayerShared.WebApi;
+
 
 namespace ContentPlayerService
 {

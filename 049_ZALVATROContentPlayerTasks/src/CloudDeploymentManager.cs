@@ -1,13 +1,10 @@
 using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Base;
-using ZalvaTro.Base.Util;
 using ZalvaTro.ContentPlayerShared.DeploymentManagement;
 using ZalvaTro.ContentPlayerShared.IPC;
-using ZalvaTro.DownloadManagement.Interface;
 using ZALVATRO.DeviceManagement;
 using ZALVATRO.PlayerCache;
-using ZALVATRO.PlayerShared.CloudChannels;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

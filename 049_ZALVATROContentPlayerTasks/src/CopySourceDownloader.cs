@@ -10,7 +10,6 @@ using ZalvaTro.Base;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Deployment;
-using Util;
 
 namespace ZALVATRO.ContentPlayerTasks
 {
@@ -175,7 +174,7 @@ namespace ZALVATRO.ContentPlayerTasks
 			// Matched on the original URL, since the URL passed in has its path rewritten after a
 			// download.
 			CloudContentItem entry =
-				_manifestItems.FirstOrDefault(x => x.OriginalLocation.ObjectEquals(url));
+				_manifestItems.FirstOrDefault(x => EqualsHelpers.ObjectEquals(x.OriginalLocation, url));
 			// May as well get rid of it now. We'll clone it later anyway.
 			// Also need to check if file still exists if DWCs did clean up and deleted the file.
 			if (entry?.FileName != null && !File.Exists(Path.Combine(Paths.LocalContentPath(DefaultChannelId), entry.FileName)))

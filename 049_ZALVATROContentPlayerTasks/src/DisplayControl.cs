@@ -1,4 +1,3 @@
-using Util;
 using ContentManager.DataModel;
 using ZalvaTro.MonitorControl;
 using ZalvaTro.GenericMonitorControl;
@@ -146,7 +145,7 @@ namespace ZALVATRO.ContentPlayerTasks
         /// type, port and ID.
         /// </summary>
         private static ZalvaTro.MonitorControl.MonitorControl _monitorControl = null;
-        private static MachineDisplayType _displayType = MachineDisplayType.None;
+        private static MachineDisplayType _displayType = MachineDisplayType.NonRs232;
         private static string _displayPort = string.Empty;
         private static uint _displayId = 0;
         private static readonly object _lock = new object();
@@ -176,7 +175,7 @@ namespace ZALVATRO.ContentPlayerTasks
                     // have a display type and display port.  We should do this since we don't want to
                     // close an existing monitor control and receive a monitor control that doesn't end
                     // up getting used.
-                    if (displayType == MachineDisplayType.None ||
+                    if (displayType == MachineDisplayType.NonRs232 ||
                         string.IsNullOrEmpty(displayPort))
                     {
                         return null;
@@ -406,7 +405,7 @@ namespace ZALVATRO.ContentPlayerTasks
         /// </summary>
         public void UpdateDisplayInfo(MonitorRs232Request request)
         {
-            if (request.DisplayType != MachineDisplayType.None)
+            if (request.DisplayType != MachineDisplayType.NonRs232)
             {
                 bool bConnected = false;
                 var e = new MachineDisplayInfoEventArgs();
@@ -703,7 +702,7 @@ namespace ZALVATRO.ContentPlayerTasks
                 DisplayId = monitorControl.DisplayIDs.FirstOrDefault(),
                 DisplayIds = monitorControl.DisplayIDs,
                 DisplayPort = monitorControl.SerialPortName,
-                DisplayType = MachineDisplayType.SamsungDM,
+                DisplayType = MachineDisplayType.Samsung,
                 IsDisplayPoweredOn = true,
                 MonitorSerialNumber = "UNKNOWN",
                 MonitorVideoInput = "EMPTY"
@@ -743,7 +742,7 @@ namespace ZALVATRO.ContentPlayerTasks
             // single value cannot describe several displays.
             if (monitorControl.DisplayIDs.Count == 1)
             {
-                var serialNumber = monitorControl.GetCurrentSettingValue("serialNumber", ZalvaTro.Base.LogLevel.None);
+                var serialNumber = monitorControl.GetCurrentSettingValue("serialNumber", ZalvaTro.Base.LogLevel.Debug);
                 if (!string.IsNullOrEmpty(serialNumber))
                 {
                     e.MonitorSerialNumber = serialNumber;
@@ -756,7 +755,7 @@ namespace ZALVATRO.ContentPlayerTasks
 
         public void UpdateDisplayInfo(MonitorRs232Request request)
         {
-            if (request.DisplayType != MachineDisplayType.None && !string.IsNullOrEmpty(request.DisplayPort))
+            if (request.DisplayType != MachineDisplayType.NonRs232 && !string.IsNullOrEmpty(request.DisplayPort))
             {
                 lock (this._processCommandLock)
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using FontStyle = System.Drawing.FontStyle;
 using System.IO;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Layers;

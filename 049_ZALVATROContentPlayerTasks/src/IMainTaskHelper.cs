@@ -1,4 +1,3 @@
-using ZALVATRO.ContentPlayerTasks.DeployToDisk;
 using ZALVATRO.DeviceManagement;
 
 namespace ZALVATRO.ContentPlayerTasks

@@ -11,7 +11,7 @@ using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Deployment;
 using ZALVATRO.PlayerCache;
-using Logging;
+using static Logging;
 
 namespace ZALVATRO.ContentPlayerTasks
 {
@@ -174,15 +174,14 @@ namespace ZALVATRO.ContentPlayerTasks
                 semaphore.Release();
             }
             // Runs outside the semaphore so file writing does not hold a download slot.
-            var localCopy = cachedResult.CreatePermanentCopy();
+            var localCopy = cachedResult.CreatePermanentCopy(false);
 
             var writer = new CachedDocumentWriter();
             writer.Write(
                 null,
                 localCopy,
                 _localDeploymentManagerCachePath,
-                downloadService.PermissionsHandler,
-                out _, out _);
+                downloadService.PermissionsHandler);
         }
     }
 }

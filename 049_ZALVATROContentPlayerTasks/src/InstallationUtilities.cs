@@ -3,8 +3,7 @@ using System.Drawing;
 using System.IO;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
-using Util;
+using static Logging;
 using System.Linq;
 
 namespace ZALVATRO.ContentPlayerTasks

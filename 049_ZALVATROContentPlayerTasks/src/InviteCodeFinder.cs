@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Logging;
+using static Logging;
 
 namespace ZALVATRO.ContentPlayerTasks
 {

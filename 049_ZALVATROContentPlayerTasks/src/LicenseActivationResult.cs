@@ -1,3 +1,5 @@
+using ZALVATRO.DeviceManagement.Interface;
+
 namespace ZALVATRO.ContentPlayerTasks
 {
     /// <summary>

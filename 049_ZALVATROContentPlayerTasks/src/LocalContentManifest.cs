@@ -6,7 +6,7 @@ using System.IO;
 using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Download;
-using Logging = ContentManager.Util.Logging;
+using static Logging;
 using IO = ContentManager.Util.IO;
 using Paths = ContentManager.Util.Paths;
 

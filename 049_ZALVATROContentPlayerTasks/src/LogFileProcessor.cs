@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Logging = ContentManager.Util.Logging;
+using static Logging;
 using ZalvaTro.ContentPlayerShared;
-using ZalvaTro.ContentPlayerShared.CloudPlayLog;
 using ZalvaTro.ContentPlayerShared.IPC;
 using ContentPaths = ContentManager.Util.Paths;
 

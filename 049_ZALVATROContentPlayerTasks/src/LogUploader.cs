@@ -2,11 +2,11 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using ContentManager.Util;
-using ZalvaTro.ContentPlayerShared.DeploymentInfoLog;
 using ZalvaTro.WebServicesClient;
 using ZalvaTro.WebServicesShared;
 using ContentPaths = ContentManager.Util.Paths;
-using Logging = ContentManager.Util.Logging;
+using ErrorEventArgs = ZalvaTro.WebServicesShared.ErrorEventArgs;
+using static Logging;
 
 namespace ZALVATRO.ContentPlayerTasks
 {

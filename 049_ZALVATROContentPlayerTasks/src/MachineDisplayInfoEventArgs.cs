@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using ContentManager.DataModel;
-using ZalvaTro.ContentPlayerShared.ProfileSettings;
 
 namespace ZALVATRO.ContentPlayerTasks
 {

@@ -14,7 +14,6 @@ using ContentManager.DataModel;
 using ContentManager.DataModel.Progressive;
 using ContentManager.Util;
 using ZALVATRO.CloudClient;
-using ZALVATRO.ContentPlayerTasks.DeployToDisk;
 using ZALVATRO.MQTTnet;
 using ZalvaTro.ContentPlayerShared;
 using ZalvaTro.ContentPlayerShared.DeploymentManagement;

@@ -25,7 +25,7 @@ namespace ZALVATRO.ContentPlayerTasks
         /// </summary>
         public MonitorRs232Request(
             DeviceSettings deviceSettings, DeploymentConfigurationManager deploymentConfigMgr)
-            : this(MachineDisplayType.None, null, null, deviceSettings, deploymentConfigMgr)
+            : this(MachineDisplayType.NonRs232, null, null, deviceSettings, deploymentConfigMgr)
         {
         }
 
@@ -49,7 +49,7 @@ namespace ZALVATRO.ContentPlayerTasks
                 throw new ArgumentNullException(nameof(deploymentConfigMgr));
 
             // get current configuration (if any), used for DisplayPort and DisplayIds and ConfigurationFileName:
-            var deployedMachine = deploymentConfigMgr.FindConfiguration()?.Data?.FindMachine();
+            var deployedMachine = deploymentConfigMgr.FindConfiguration("(default)")?.Data?.FindMachine();
 
             // create a list with the display IDs:
             var ids = new List<uint>();
@@ -151,14 +151,14 @@ namespace ZALVATRO.ContentPlayerTasks
         /// <summary>
         /// Whether to use GenericDisplayControl instead of MonitorControl 3.x
         /// </summary>
-        public bool UseGenericDisplayControl => DisplayType == MachineDisplayType.GenericCommandLine;
+        public bool UseGenericDisplayControl => DisplayType == MachineDisplayType.Generic;
 
         //--------------------------------------------------------------------------------------------------------
 
         /// <summary>
         /// Whether the display type specifies to use some RS232 monitoring at all.
         /// </summary>
-        public bool IsRs232DisplayType => DisplayType != MachineDisplayType.None;
+        public bool IsRs232DisplayType => DisplayType != MachineDisplayType.NonRs232;
 
         //--------------------------------------------------------------------------------------------------------
         //--------------------------------------------------------------------------------------------------------

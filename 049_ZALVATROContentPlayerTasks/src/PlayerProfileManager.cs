@@ -1,6 +1,6 @@
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -112,7 +112,7 @@ namespace ZALVATRO.ContentPlayerTasks
                     _restartTimeOfDay = value;
                     // The default mode before any setter runs is the enum's default value, which
                     // sends ShouldRestart down the time-of-day branch using the 2:00 default.
-                    _restartRecurrenceType = RecurringTimeType.DailyTimeOfDay;
+                    _restartRecurrenceType = RecurringTimeType.TimeOfDay;
                 }
             }
         }

@@ -1,6 +1,6 @@
 using ContentManager.Util;
 using ZalvaTro.ContentPlayerShared.DeploymentManagement;
-using Logging;
+using static Logging;
 using System;
 
 namespace ZALVATRO.ContentPlayerTasks

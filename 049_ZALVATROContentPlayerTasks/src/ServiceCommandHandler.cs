@@ -4,7 +4,7 @@ using ContentManager.DataModel;
 using ZALVATRO.ContentPlayerTasks.Commands;
 using ZalvaTro.Base;
 using ZalvaTro.Download.Parsers;
-using ZalvaTro.PlayerCache;
+using ZALVATRO.PlayerCache;
 using ZALVATRO.DeviceManagement;
 
 namespace ZALVATRO.ContentPlayerTasks;

@@ -13,7 +13,6 @@ using ZalvaTro.Download.Context;
 using ZalvaTro.Download;
 using ZALVATRO.PlayerCache;
 using System.Windows.Forms;
-using ZALVATRO.ContentPlayerTasks.DeployToDisk;
 using ZalvaTro.Download.Layers;
 
 namespace ZALVATRO.ContentPlayerTasks

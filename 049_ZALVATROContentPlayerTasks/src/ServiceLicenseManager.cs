@@ -11,6 +11,7 @@ using ZalvaTro.Base;
 using ZalvaTro.ContentPlayerShared;
 using ZalvaTro.ContentPlayerShared.IPC;
 using ZALVATRO.DeviceManagement;
+using ZALVATRO.DeviceManagement.Interface;
 using ZALVATRO.ContentPlayerTasks.Commands;
 using ZALVATRO.PlayerCache;
 using ZALVATRO.PlayerSoftwareUpdate;

@@ -1,6 +1,4 @@
 using ZalvaTro.Base;
-using ZalvaTro.ContentPlayerShared.Config;
-using ZalvaTro.ContentPlayerShared.DataModel;
 using ContentManager.DataModel;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using ContentManager.Util;
 using ZalvaTro.ContentPlayerShared.DeploymentManagement;
 using ZalvaTro.WebServicesClient;
 using ZalvaTro.WebServicesShared;
-using Logging;
+using static Logging;
 
 namespace ZALVATRO.ContentPlayerTasks;
 

@@ -9,7 +9,7 @@ using ZalvaTro.WebServicesShared;
 
 namespace ZALVATRO.ContentPlayerTasks;
 
-using UtilWebApiClient;
+using ZALVATRO.UtilWebApiClient;
 using ContentFileInfo = ZalvaTro.WebServicesShared.ContentFileInfo;
 using PlayerProfile = ZalvaTro.WebServicesShared.PlayerProfile;
 using SystemFileInfo = System.IO.FileInfo;

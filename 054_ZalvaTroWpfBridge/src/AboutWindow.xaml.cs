@@ -1,4 +1,4 @@
-using Logging;
+using static Logging;
 using System.Reflection;
 using System.Windows;
 

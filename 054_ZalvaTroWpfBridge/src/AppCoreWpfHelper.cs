@@ -1,5 +1,5 @@
 using ZalvaTro.PlayerViewWpf;
-using Logging;
+using static Logging;
 using System;
 using System.Diagnostics;
 using System.Reflection;

@@ -7,7 +7,7 @@ using ZalvaTro.UtilWpf;
 using ZalvaTro.UtilWpf.ViewModels.Dialogs;
 using ZalvaTro.WpfBridge.Controls;
 using ZalvaTro.WpfBridge.Dialogs;
-using Logging;
+using static Logging;
 using ZalvaTro.PlayerManagerLink;
 using ZALVATRO.PlayerSoftwareUpdate;
 using ZALVATRO.PlayerCache;

@@ -6,7 +6,7 @@ using ZalvaTro.UtilWpf.ViewModels.Dialogs;
 using ZalvaTro.WpfBridge.Controls;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -438,7 +438,7 @@ public class DeviceActivationDialogViewModel : GalaSoft.MvvmLight.ViewModelBase 
             default:
                 throw new InvalidOperationException($"Cannot create {nameof(LicenseActivationOperation)}: unexpected {nameof(method)} value {method}");
             case DeviceActivationViewModelActivationMethod.InviteCode: {
-                return new LicenseActivationOperation(InviteCode);
+                return LicenseActivationOperation.CreateCloud(InviteCode);
             }
         }
     }

@@ -10,7 +10,7 @@ namespace ZalvaTro.WpfBridge
 	/// </summary>
 	public class MessageCustomConfigurationDialog : MessageCustom
 	{
-		public MessageCustomConfigurationDialog(string caption, string message, Dialogs.MessageButtons buttons, Dialogs.MessageImage icon, Dialogs.MessageResult defaultResult, Action<Dialogs.MessageResult> callback) 
+		public MessageCustomConfigurationDialog(string caption, string message, MessageButtons buttons, MessageImage icon, MessageResult defaultResult, Action<MessageResult> callback) 
 			: base(caption, message, buttons, icon, defaultResult, callback)
 		{
 		}

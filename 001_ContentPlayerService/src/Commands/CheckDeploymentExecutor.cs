@@ -1,5 +1,5 @@
 using ContentManager.DataModel;
-using Logging;
+using static Logging;
 using System;
 
 namespace ContentPlayerService.Commands

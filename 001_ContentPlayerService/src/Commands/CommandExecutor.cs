@@ -2,7 +2,7 @@ using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.ContentPlayerShared.DeploymentManagement;
 using ZALVATRO.DeviceManagement;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using ZALVATRO.ContentPlayerTasks.DisplayControls;
 
 namespace ZALVATRO.ContentPlayerTasks.Commands
 {

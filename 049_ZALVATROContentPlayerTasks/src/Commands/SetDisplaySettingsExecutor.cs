@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZALVATRO.ContentPlayerTasks.DisplayControls;
 
 namespace ZALVATRO.ContentPlayerTasks.Commands
 {

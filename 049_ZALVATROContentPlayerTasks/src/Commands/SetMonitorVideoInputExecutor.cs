@@ -1,5 +1,4 @@
 using ContentManager.DataModel;
-using ZALVATRO.ContentPlayerTasks.DisplayControls;
 
 namespace ZALVATRO.ContentPlayerTasks.Commands
 {

@@ -12,7 +12,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Util.Windows;
+// using Util.Windows; (names no namespace in the tree; nothing from it is used)
 
 namespace ZalvaTro.WpfBridge.Controls
 {

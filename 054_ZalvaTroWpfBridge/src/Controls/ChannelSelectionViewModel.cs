@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows.Input;
-using ContentManager.Model;
+// using ContentManager.Model; (names no namespace in the tree; nothing from it is used)
 using ContentManager.Util;
 using ZalvaTro.Base;
 using ZalvaTro.PlayerManagerLink;

@@ -66,7 +66,7 @@ namespace ZalvaTro.WpfBridge.Controls
                 if (_accessCode != value)
                 {
                     _accessCode = value;
-                    RaisePropertyChanged(nameof(AccessCode));
+                    OnPropertyChanged(nameof(AccessCode));
 
                     MarkDirty();
                 }
@@ -86,8 +86,8 @@ namespace ZalvaTro.WpfBridge.Controls
                     // IsValid.
                     UpdateIsValid();
 
-                    RaisePropertyChanged(nameof(Script));
-                    RaisePropertyChanged(DescriptionPropertyName);
+                    OnPropertyChanged(nameof(Script));
+                    OnPropertyChanged(DescriptionPropertyName);
                     MarkDirty();
                 }
             }
@@ -146,7 +146,7 @@ namespace ZalvaTro.WpfBridge.Controls
         {
             UpdateIsValid();
 
-            RaisePropertyChanged(DescriptionPropertyName);
+            OnPropertyChanged(DescriptionPropertyName);
         }
 
         public string Description => PlayerHotSpotSequence.HotSpotToString(_shapes, Script);
@@ -164,7 +164,7 @@ namespace ZalvaTro.WpfBridge.Controls
                     _overlappingHotSpot = value;
 
                     UpdateIsValid();
-                    RaisePropertyChanged(OverlappingHotSpotPropertyName);
+                    OnPropertyChanged(OverlappingHotSpotPropertyName);
                 }
             }
         }
@@ -202,7 +202,7 @@ namespace ZalvaTro.WpfBridge.Controls
                 if (_isSelected != value)
                 {
                     _isSelected = value;
-                    RaisePropertyChanged(IsSelectedPropertyName);
+                    OnPropertyChanged(IsSelectedPropertyName);
                 }
             }
         }

@@ -32,11 +32,11 @@ namespace ZalvaTro.WpfBridge.Controls
         public static string PurgeActionToString(ContentManager.DataModel.PurgeAction p) {
             switch(p)
             {
-                case ContentManager.DataModel.PurgeAction.PermanentDelete:
+                case ContentManager.DataModel.PurgeAction.DeletePermanently:
                     return "Permanently delete files from disk";
-                case ContentManager.DataModel.PurgeAction.RecycleBin:
+                case ContentManager.DataModel.PurgeAction.MoveToRecycleBin:
                     return "Move files to the Recycle Bin";
-                case ContentManager.DataModel.PurgeAction.SpecifiedFolder:
+                case ContentManager.DataModel.PurgeAction.MoveToFolder:
                     return "Move files to this folder:";
                 default:
                     // Any enum value not listed here throws, so Name and ToString fail for values
