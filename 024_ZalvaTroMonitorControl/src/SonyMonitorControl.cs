@@ -1,64 +1,16 @@
-using ContentManager.DataModel;
 using System;
 
 namespace ZalvaTro.MonitorControl
 {
     /// <summary>
-    /// Driver slot for Sony displays, which makeMonitorControlObject creates. The tree holds no
-    /// command set for this display, so the port is opened and every queued operation is logged
-    /// as unsent; no status is read, so the display never reports connected and no input is
-    /// offered.
+    /// Driver slot for Sony displays, which makeMonitorControlObject creates; the tree holds no
+    /// command set for them (see <see cref="NoCommandSetMonitorControl"/>).
     /// </summary>
-    public class SonyMonitorControl : ZalvaTro.MonitorControl.MonitorControl
+    public class SonyMonitorControl : NoCommandSetMonitorControl
     {
         public SonyMonitorControl(string a_portName, int a_setID, string a_logDir, Action a_callback)
-            : base(a_portName, 9600, 8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One, 1000, a_logDir, a_callback)
+            : base("Sony", a_portName, a_setID, a_logDir, a_callback)
         {
-            m_setID = a_setID;
-        }
-
-        public override bool isInputAvailable(MonitorVideoInput a_input)
-        {
-            return false;
-        }
-
-        public override void closeMonitor()
-        {
-            ShutDown();
-        }
-
-        protected override void monitorSetPower(int a_val)
-        {
-            notSent("Power " + (a_val != 0 ? "ON" : "OFF"));
-        }
-
-        protected override void monitorSetInput(int a_val)
-        {
-            notSent("Input " + ((MonitorVideoInput)a_val).ToString());
-        }
-
-        protected override void monitorSetOSD(int a_val)
-        {
-            notSent("On Screen Display " + (a_val != 0 ? "ON" : "OFF"));
-        }
-
-        protected override void monitorSetVolume(int a_val)
-        {
-            notSent("Volume " + a_val.ToString() + "%");
-        }
-
-        protected override void monitorAutoSetup(int a_val)
-        {
-            notSent("Auto Setup");
-        }
-
-        protected override void readStatus()
-        {
-        }
-
-        private void notSent(string a_what)
-        {
-            m_EventLog.LogLine("Sony Monitor " + a_what + " not sent: no command set for this display");
         }
     }
 }
