@@ -1,23 +1,15 @@
-// Stand-in for the cloud REST API, a service that is not here: device activation (a device is registered and
-// handed a new client certificate for an invite code or a hardware ID the web console set up), a device's
+// Stand-in for the cloud REST API, a service that is not here: device activation, which hands a device the
+// certificate that is its cloud licence (a licence server: this stand-in refuses every activation), a device's
 // status, the move of a device from TLS+ALPN to WebSocket, software update packages, and the storage that
-// receives screenshots and log zips (multipart form posts signed with a per-upload signature). Invite codes,
-// hardware IDs, device access tokens (sent to devices over MQTT by the real service), update packages and upload
-// forms come in through the public methods below.
+// receives screenshots and log zips (multipart form posts signed with a per-upload signature). The devices the
+// service knows (AddDevice), device access tokens (sent to devices over MQTT by the real service), update
+// packages and upload forms come in through the public methods below.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.OpenSsl;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Asn1.X509;
 
 namespace CloudApi
 {
@@ -25,8 +17,6 @@ namespace CloudApi
     {
         private const string Devices = "device-management/v1/companies/{companyId}/devices/{deviceId}";
 
-        private readonly Dictionary<string, Guid> _inviteCodes = new Dictionary<string, Guid>();
-        private readonly Dictionary<string, Guid> _hardwareIds = new Dictionary<string, Guid>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, string> _deviceTokens = new Dictionary<string, string>();
         private readonly Dictionary<string, byte[]> _softwarePackages = new Dictionary<string, byte[]>();
         private readonly Dictionary<string, UploadForm> _uploadForms = new Dictionary<string, UploadForm>();
@@ -37,7 +27,7 @@ namespace CloudApi
         }
 
         /// <summary>
-        /// What activation recorded for a device beside its DeviceData.
+        /// What the service keeps of a device's connection beside its DeviceData.
         /// </summary>
         public class DeviceRegistration
         {
@@ -52,30 +42,6 @@ namespace CloudApi
             public string Signature = NewToken();
             public byte[]? File;
             public string? FileName;
-        }
-
-        /// <summary>
-        /// An invite code the web console made: one device of the company may activate with it, once.
-        /// </summary>
-        public void AddInviteCode(Guid companyId, string inviteCode)
-        {
-            lock (_lock)
-            {
-                Company(companyId);
-                _inviteCodes[inviteCode] = companyId;
-            }
-        }
-
-        /// <summary>
-        /// A hardware ID the company registered: the device with it may activate.
-        /// </summary>
-        public void AddHardwareId(Guid companyId, string hardwareId)
-        {
-            lock (_lock)
-            {
-                Company(companyId);
-                _hardwareIds[hardwareId] = companyId;
-            }
         }
 
         public DeviceRegistration? Registration(Guid companyId, string deviceId)
@@ -166,57 +132,10 @@ namespace CloudApi
         }
 
         /// <summary>
-        /// An invite code (used up here) or a registered hardware ID names the company; an unknown one gives 404, a
-        /// request without a device name or with an unknown connection type 422, both with a "message".
+        /// A licence server: every activation is refused the way the service refuses a registration it doesn't know.
         /// </summary>
-        private CloudResponse Activate(CloudRequest request)
-        {
-            var body = request.Json();
-            string inviteCode = (string?)body["inviteCode"] ?? string.Empty;
-            string hardwareId = (string?)body["hardwareId"] ?? string.Empty;
-            string deviceName = (string?)body["deviceName"] ?? string.Empty;
-            string connectionType = (string?)body["mqttConnectionType"] ?? string.Empty;
-
-            if (deviceName.Length == 0 || (connectionType != "TlsAlpn" && connectionType != "WebSocket"))
-            {
-                return CloudResponse.Json(new JsonObject { ["message"] = "A device name and a connection type of TlsAlpn or WebSocket are required." }, 422);
-            }
-
-            Guid companyId;
-            if (inviteCode.Length > 0 && _inviteCodes.TryGetValue(inviteCode, out companyId))
-            {
-                _inviteCodes.Remove(inviteCode);
-            }
-            else if (inviteCode.Length > 0 || !_hardwareIds.TryGetValue(hardwareId, out companyId))
-            {
-                return CloudResponse.Json(new JsonObject { ["message"] = "No device registration matches the request." }, 404);
-            }
-
-            var attributes = body["attributes"] as JsonObject ?? new JsonObject();
-            body.Remove("attributes");
-            var company = Company(companyId);
-            var device = new DeviceData { DeviceId = Guid.NewGuid().ToString(), Name = deviceName, Status = "activated" };
-            company.Devices.Add(device);
-            company.Registrations[device.DeviceId] = new DeviceRegistration
-            {
-                MqttConnectionType = connectionType,
-                Attributes = attributes
-            };
-
-            var (certificatePem, privateKeyPem) = NewClientCertificate(device.DeviceId);
-            var response = new JsonObject
-            {
-                ["certificate"] = new JsonObject { ["certificatePem"] = certificatePem, ["privateKey"] = privateKeyPem },
-                ["thing"] = new JsonObject
-                {
-                    ["thingName"] = device.DeviceId,
-                    ["attributes"] = new JsonObject { ["companyId"] = companyId.ToString() }
-                },
-                ["endpointAddress"] = new Uri(BaseUrl).Host,
-                ["cloudAttributes"] = new JsonObject { ["name"] = deviceName }
-            };
-            return CloudResponse.Json(connectionType == "WebSocket" ? WebSocketSettings(response) : response, 201);
-        }
+        private static CloudResponse Activate(CloudRequest request)
+            => CloudResponse.Json(new JsonObject { ["message"] = "No device registration matches the request." }, 404);
 
         private JsonObject WebSocketSettings(JsonObject json)
         {
@@ -339,37 +258,6 @@ namespace CloudApi
                 }
             }
             return -1;
-        }
-
-        /// <summary>
-        /// A new RSA key and a certificate for it naming the device, both PEM.
-        /// </summary>
-        private static (string CertificatePem, string PrivateKeyPem) NewClientCertificate(string deviceId)
-        {
-            var random = new SecureRandom();
-            var keyGenerator = new RsaKeyPairGenerator();
-            keyGenerator.Init(new KeyGenerationParameters(random, 2048));
-            AsymmetricCipherKeyPair keyPair = keyGenerator.GenerateKeyPair();
-
-            var certGenerator = new X509V3CertificateGenerator();
-            certGenerator.SetSerialNumber(new BigInteger(64, random).Add(BigInteger.One));
-            certGenerator.SetIssuerDN(new X509Name("CN=CloudApi device CA"));
-            certGenerator.SetSubjectDN(new X509Name("CN=" + deviceId));
-            certGenerator.SetNotBefore(DateTime.UtcNow.AddMinutes(-5));
-            certGenerator.SetNotAfter(DateTime.UtcNow.AddYears(1));
-            certGenerator.SetPublicKey(keyPair.Public);
-            var certificate = certGenerator.Generate(new Asn1SignatureFactory("SHA256WithRSA", keyPair.Private, random));
-
-            return (Pem(certificate), Pem(keyPair.Private));
-        }
-
-        private static string Pem(object value)
-        {
-            using (var writer = new StringWriter())
-            {
-                new PemWriter(writer).WriteObject(value);
-                return writer.ToString();
-            }
         }
     }
 }

@@ -62,7 +62,8 @@ namespace CloudApi
         }
 
         /// <summary>
-        /// A device with its status ("activated", ...) and labels (name -> value, each one a defined label value).
+        /// A device the service knows, with its status ("activated", ...) and labels (name -> value, each one a defined
+        /// label value); it connects over TLS+ALPN until it moves to WebSocket.
         /// </summary>
         public void AddDevice(Guid companyId, string deviceId, string name, string status, string? parentFolderId, IDictionary<string, string> labels)
         {
@@ -81,6 +82,7 @@ namespace CloudApi
                     DeviceId = deviceId, Name = name, Status = status, ParentFolderId = parentFolderId,
                     Labels = new Dictionary<string, string>(labels)
                 });
+                company.Registrations[deviceId] = new DeviceRegistration { MqttConnectionType = "TlsAlpn" };
             }
         }
 

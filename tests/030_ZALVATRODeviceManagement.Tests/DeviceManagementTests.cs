@@ -11,11 +11,24 @@ using System.Threading;
 using System.Threading.Tasks;
 using CloudApi;
 using ContentManager.Util;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.OpenSsl;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 using Xunit;
 using ZALVATRO.UtilWebApiClient;
 
 namespace ZALVATRO.DeviceManagement.Tests
 {
+    /// <summary>
+    /// The cloud stand-in refuses every activation (LicenseManagerTests keeps that), so what the licence guards is
+    /// tested behind it: a CloudClient built straight from a device configuration and certificate the test makes
+    /// for a device the stand-in knows.
+    /// </summary>
     public class DeviceManagementTests : IDisposable
     {
         private static readonly Guid CompanyId = Guid.NewGuid();
@@ -23,14 +36,12 @@ namespace ZALVATRO.DeviceManagement.Tests
         private readonly HttpClientFactory _http = new HttpClientFactory();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "dm-tests-" + Guid.NewGuid());
         private readonly Protector _protector = new Protector();
-        private readonly CloudLicenseRepository _repo;
         private readonly FakeMqtt _mqtt = new FakeMqtt();
 
         public DeviceManagementTests()
         {
             _server.Start();
             Settings.BaseUrl = _server.BaseUrl + "device-management";
-            _repo = new CloudLicenseRepository(_folder, _protector, new PfxRepository());
         }
 
         public void Dispose()
@@ -52,13 +63,6 @@ namespace ZALVATRO.DeviceManagement.Tests
             public X509Certificate2 Read(JsonElement json, string certPassword) => new X509Certificate2(Convert.FromBase64String(json.GetNonEmptyString("pfx")), certPassword, X509KeyStorageFlags.Exportable);
             public void Write(X509Certificate2 clientCert, IDictionary<string, object> dict, string certPassword) => dict["pfx"] = Convert.ToBase64String(clientCert.Export(X509ContentType.Pfx, certPassword));
             public void Erase(X509Certificate2 clientCert) { }
-        }
-
-        private class InviteActivator : CloudActivator
-        {
-            private readonly string _code;
-            public InviteActivator(string code, MqttConnectionType type = MqttConnectionType.TlsAlpn) : base("6.5.0", type) => _code = code;
-            protected override IDictionary<string, object> CertificateContent => new Dictionary<string, object> { ["inviteCode"] = _code };
         }
 
         internal class FakeMqtt : IMqttClient, IMqttClientFactory, ICommandExecutorFactory, ICommandExecutor
@@ -87,39 +91,41 @@ namespace ZALVATRO.DeviceManagement.Tests
             Assert.True(condition());
         }
 
-        private async Task<CloudLicense> ActivateAsync(MqttConnectionType type = MqttConnectionType.TlsAlpn)
+        /// <summary>A device the stand-in knows, and a client holding a certificate made here for it.</summary>
+        private CloudClient Client()
         {
-            string code = Guid.NewGuid().ToString();
-            _server.AddInviteCode(CompanyId, code);
-            var response = await new InviteActivator(code, type).ExecuteAsync(_http);
-            return new CloudLicense(_repo, Assert.IsType<ActivationSuccess>(response));
+            string deviceId = Guid.NewGuid().ToString();
+            _server.AddDevice(CompanyId, deviceId, "Lobby", "activated", null, new Dictionary<string, string>());
+            var (certificatePem, privateKeyPem) = NewClientCertificate(deviceId);
+            var config = new IotClientConfiguration(new Uri(_server.BaseUrl).Host, null, deviceId, "Lobby", CompanyId.ToString(), _protector.Protect("pw"), null)
+            {
+                ClientCertificate = IotClientConfiguration.CertficateFromBytes(CryptoUtil.ConvertToPfx(certificatePem, privateKeyPem, "pw"), "pw")
+            };
+            return new CloudClient(config, _mqtt, _mqtt, _http);
         }
 
-        private CloudClient Client(CloudLicense license) => license.CreateClient(_mqtt, _mqtt, _http);
-
-        [Fact]
-        public async Task Activation_StoresTheLicence_AndReadsItBackWithTheProtectedPassword()
+        private static (string CertificatePem, string PrivateKeyPem) NewClientCertificate(string deviceId)
         {
-            var license = await ActivateAsync();
-            Assert.Equal(CloudLicenseState.Activated, license.LicenseState);
-            Assert.Equal($"{CompanyId}/{license.DeviceId}", license.InstallationSerial);
-            Assert.Equal(Environment.MachineName, license.DeviceName);
-            Assert.Equal("TlsAlpn", _server.Registration(CompanyId, license.DeviceId!)!.MqttConnectionType);
-
-            string stored = File.ReadAllText(Path.Combine(_folder, "CloudLicense.json"));
-            Assert.DoesNotContain(_protector.Protected.Single(), stored);
-            var reloaded = new CloudLicense(_repo);
-            Assert.Equal((CloudLicenseState.Activated, license.DeviceId, MqttConnectionType.TlsAlpn), (reloaded.LicenseState, reloaded.DeviceId, reloaded.MqttConnectionType));
-            Assert.True(_repo.Read()!.ClientCertificate!.HasPrivateKey);
+            var random = new SecureRandom();
+            var keyGenerator = new RsaKeyPairGenerator();
+            keyGenerator.Init(new KeyGenerationParameters(random, 2048));
+            AsymmetricCipherKeyPair keyPair = keyGenerator.GenerateKeyPair();
+            var certGenerator = new X509V3CertificateGenerator();
+            certGenerator.SetSerialNumber(new BigInteger(64, random).Add(BigInteger.One));
+            certGenerator.SetIssuerDN(new X509Name("CN=test device CA"));
+            certGenerator.SetSubjectDN(new X509Name("CN=" + deviceId));
+            certGenerator.SetNotBefore(DateTime.UtcNow.AddMinutes(-5));
+            certGenerator.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            certGenerator.SetPublicKey(keyPair.Public);
+            var certificate = certGenerator.Generate(new Asn1SignatureFactory("SHA256WithRSA", keyPair.Private, random));
+            return (Pem(certificate), Pem(keyPair.Private));
         }
 
-        [Fact]
-        public async Task Activation_WithAnUnknownInviteCode_IsAFailure()
+        private static string Pem(object value)
         {
-            var failure = Assert.IsType<ActivationFailure>(await new InviteActivator("no-such-code").ExecuteAsync(_http));
-            Assert.Equal(HttpStatusCode.NotFound, failure.StatusCode);
-            Assert.Equal("No device registration matches the request.", failure.Message);
-            Assert.Equal(CloudLicenseState.Expired, new CloudLicense(new CloudLicenseRepository(Path.Combine(_folder, "none"), _protector, new PfxRepository())).LicenseState);
+            using var writer = new StringWriter();
+            new PemWriter(writer).WriteObject(value);
+            return writer.ToString();
         }
 
         [Theory]
@@ -134,28 +140,18 @@ namespace ZALVATRO.DeviceManagement.Tests
         }
 
         [Fact]
-        public async Task Migration_MovesTheLicenceToWebSocket_AndStoresIt()
+        public async Task Client_Connects_TakesTheToken_AndReportsCommands()
         {
-            var license = await ActivateAsync();
-            await new CloudLicenseMigrator(license, _http).Execute();
-            Assert.Equal(MqttConnectionType.WebSocket, new CloudLicense(_repo).MqttConnectionType);
-            Assert.Equal("WebSocket", _server.Registration(CompanyId, license.DeviceId!)!.MqttConnectionType);
-        }
-
-        [Fact]
-        public async Task Manager_Connects_TakesTheToken_AndReportsCommands()
-        {
-            using var manager = new CloudLicenseManager(await ActivateAsync(), "6.6.0", _mqtt, _mqtt, _http);
+            using var client = Client();
             string? token = null;
-            manager.TokenReceived += (s, e) => token = e.Value.Token;
-            await manager.Initialize();
+            client.TokenReceived += (s, e) => token = e.Value.Token;
+            await client.ConnectMqtt();
+            await client.RequestToken();
 
-            Assert.Equal(CloudLicenseManagerState.ValidAndConnected, manager.State);
             Assert.Equal(6, _mqtt.Subscriptions.Count);
             Assert.Contains("\"Request\":\"token\"", _mqtt.PublishedTo("/request").Single());
-            Assert.Contains("\"playerVersion\":\"6.6.0\"", _mqtt.PublishedTo("/attributes").Single());
 
-            string deviceTopic = $"companies/{CompanyId}/devices/{manager.DeviceId}";
+            string deviceTopic = $"companies/{CompanyId}/devices/{client.DeviceId}";
             _mqtt.Receive(deviceTopic, "{\"token\":\"tok-1\"}");
             WaitFor(() => token == "tok-1");
             _mqtt.Receive(deviceTopic, "{\"command\":\"playerCommand\",\"commandName\":\"Reboot\",\"requestId\":\"r1\",\"eventId\":\"e1\"}");
@@ -165,23 +161,14 @@ namespace ZALVATRO.DeviceManagement.Tests
         }
 
         [Fact]
-        public async Task DeletedDevice_ReportsItsStatus_AndADeletedMessageDeactivatesTheLicence()
+        public async Task DeviceStatus_IsRead_AndAnUnknownStatusThrows()
         {
-            using var manager = new CloudLicenseManager(await ActivateAsync(), "6.5.0", _mqtt, _mqtt, _http);
-            await manager.Initialize();
-            Assert.Equal(DeviceStatus.Activated, await manager.GetStatusAsync());
-            _server.SetDeviceStatus(CompanyId, manager.DeviceId, "suspended");
-            await Assert.ThrowsAsync<Exception>(() => manager.GetStatusAsync());
-            _server.SetDeviceStatus(CompanyId, manager.DeviceId, "deleted");
-            Assert.Equal(DeviceStatus.Deleted, await manager.GetStatusAsync());
-
-            bool deactivated = false;
-            manager.LicenseDeactivated += (s, e) => deactivated = true;
-            _mqtt.Receive($"companies/{CompanyId}/devices/{manager.DeviceId}", "{\"status\":\"DELETED\"}");
-            WaitFor(() => deactivated);
-            Assert.Equal(CloudLicenseManagerState.Expired, manager.State);
-            Assert.Null(_repo.Read());
-            Assert.False(_mqtt.IsConnected);
+            using var client = Client();
+            Assert.Equal(DeviceStatus.Activated, await client.GetStatus());
+            _server.SetDeviceStatus(CompanyId, client.DeviceId, "suspended");
+            await Assert.ThrowsAsync<Exception>(() => client.GetStatus());
+            _server.SetDeviceStatus(CompanyId, client.DeviceId, "deleted");
+            Assert.Equal(DeviceStatus.Deleted, await client.GetStatus());
         }
 
         private static byte[] Zip(string entryName)
@@ -198,7 +185,7 @@ namespace ZALVATRO.DeviceManagement.Tests
         [InlineData("../outside.exe", false)]
         public async Task SoftwareUpdate_FromTheShadow_IsDownloadedWithTheTokenAndUnzipped(string entryName, bool installs)
         {
-            using var client = Client(await ActivateAsync());
+            using var client = Client();
             await client.ConnectMqtt();
             _server.SetSoftwareUpdate(CompanyId, client.DeviceId, Zip(entryName));
             string[]? files = null;
@@ -217,7 +204,7 @@ namespace ZALVATRO.DeviceManagement.Tests
         [Fact]
         public async Task Uploads_PostLogsAsAZip_AndScreenshotsFallBackToTheAlternativeUrl()
         {
-            using var client = Client(await ActivateAsync());
+            using var client = Client();
             Directory.CreateDirectory(_folder);
             string log = Path.Combine(_folder, "Service.log");
             File.WriteAllText(log, "log line");

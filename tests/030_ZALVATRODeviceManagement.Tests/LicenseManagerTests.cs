@@ -14,7 +14,6 @@ namespace ZALVATRO.DeviceManagement.Tests
 {
     public class LicenseManagerTests : IDisposable
     {
-        private static readonly Guid CompanyId = Guid.NewGuid();
         private readonly CloudApiServer _server = new CloudApiServer();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "lm-tests-" + Guid.NewGuid());
         private readonly DeviceManagementTests.FakeMqtt _mqtt = new DeviceManagementTests.FakeMqtt();
@@ -39,44 +38,12 @@ namespace ZALVATRO.DeviceManagement.Tests
             return manager;
         }
 
-        [Fact]
-        public async Task CloudActivation_LicensesTheDevice_ConnectsIt_AndIsStored()
-        {
-            string code = Guid.NewGuid().ToString("N");
-            _server.AddInviteCode(CompanyId, code);
-            string? deviceId;
-            using (var manager = NewManager())
-            {
-                bool connected = false;
-                manager.CloudConnected += (s, e) => { connected = true; e.ShadowState = new Dictionary<string, object> { ["volume"] = 7 }; };
-                await manager.Initialize();
-                Assert.Equal(LicenseManagerLicenseState.Unlicensed, manager.LicenseState);
-
-                var op = LicenseActivationOperation.CreateCloud(code);
-                manager.Activate(op);
-                await op.Task;
-
-                Assert.Equal(LicenseManagerLicenseState.Licensed, manager.LicenseState);
-                Assert.Equal(new[] { (LicenseManagerLicenseState.Unlicensed, LicenseManagerLicenseState.Unlicensed), (LicenseManagerLicenseState.Unlicensed, LicenseManagerLicenseState.Licensed) }, _changes.Take(2));
-                deviceId = manager.DeviceId;
-                Assert.NotNull(_server.Registration(CompanyId, deviceId!));
-                for (int i = 0; i < 100 && _mqtt.PublishedTo("/shadow/update").Length == 0; i++) await Task.Delay(50);
-                Assert.True(connected);
-                Assert.Contains("\"volume\":7", _mqtt.PublishedTo("/shadow/update").Single());
-            }
-
-            using var reloaded = NewManager();
-            await reloaded.Initialize();
-            Assert.Equal((LicenseManagerLicenseState.Licensed, deviceId), (reloaded.LicenseState, reloaded.DeviceId));
-        }
-
         [Theory]
-        [InlineData(false, "not-a-code", "No device registration matches the request.")]
+        [InlineData(false, "ABCDE-12345", "No device registration matches the request.")]
         [InlineData(true, "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY-Z", "Legacy license keys cannot be validated. Activate with an invite code instead.")]
         public async Task RefusedActivation_LeavesTheDeviceUnlicensed(bool legacy, string key, string message)
         {
-            // A legacy key that happens to be a valid invite code is still refused.
-            if (legacy) _server.AddInviteCode(CompanyId, key);
+            // The cloud stand-in, a licence server, refuses every invite code; the code itself refuses legacy keys.
             using var manager = NewManager();
             await manager.Initialize();
 
