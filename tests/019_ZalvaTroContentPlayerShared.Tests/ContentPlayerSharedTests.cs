@@ -98,3 +98,32 @@ public class FileEncryptorTests
         finally { Directory.Delete(dir, true); }
     }
 }
+
+public class HotSpotTests
+{
+    [Fact]
+    public void Sampler_MatchesASequencePartlyThenExactly_AndStartsOverOnAMiss()
+    {
+        var sequence = new ContentManager.DataModel.PlayerHotSpotSequence
+        {
+            Spots = new ContentManager.DataModel.PlayerHotSpotShape[]
+            {
+                new ContentManager.DataModel.PlayerHotSpotRectangle(0, 0, 50, 50),
+                new ContentManager.DataModel.PlayerHotSpotRectangle(0.5, 0.5, 50, 50)
+            }
+        };
+        var size = new ZalvaTro.Base.SizeD(100, 100);
+        var sampler = new PlayerHotSpotSampler();
+
+        sampler.Add(10, 10);
+        Assert.Same(sequence, sampler.Test(new[] { sequence }, size).PartialMatches.Single());
+        sampler.Add(60, 60);
+        Assert.Same(sequence, sampler.Test(new[] { sequence }, size).ExactMatches.Single());
+
+        sampler.Add(60, 60); // the exact match cleared the touches: this one starts the sequence and misses
+        var miss = sampler.Test(new[] { sequence }, size);
+        Assert.Empty(miss.PartialMatches.Concat(miss.ExactMatches));
+        sampler.Add(10, 10);
+        Assert.Single(sampler.Test(new[] { sequence }, size).PartialMatches);
+    }
+}
