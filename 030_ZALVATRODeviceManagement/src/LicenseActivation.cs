@@ -11,6 +11,12 @@ namespace ZALVATRO.DeviceManagement
     public interface ILicenseActivator
     {
         void Activate(LicenseActivationOperation op);
+
+        /// <summary>
+        /// The licence was activated with no operation of this activator pending (e.g. the device
+        /// activated itself by its hardware ID).
+        /// </summary>
+        event EventHandler ActivatedWithoutOperation;
     }
 
     /// <summary>

@@ -90,6 +90,8 @@ namespace ZALVATRO.DeviceManagement
 
         public event EventHandler<LicenseManagerLicenseStateChangedEventArgs> LicenseStateChanged;
 
+        public event EventHandler ActivatedWithoutOperation;
+
         public LicenseManagerLicenseState LicenseState
         {
             get

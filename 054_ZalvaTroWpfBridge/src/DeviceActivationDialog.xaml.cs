@@ -9,7 +9,7 @@ namespace ZalvaTro.WpfBridge;
 /// <summary>
 /// Modal window for activating a device.
 /// </summary>
-public partial class DeviceActivationDialog : Window {
+public partial class DeviceActivationDialog : Window, ZalvaTro.ContentPlayerShared.IDeviceActivationControl {
     /// <summary>
     /// Creates an instance of <see cref="DeviceActivationDialog"/>.
     /// </summary>
