@@ -136,7 +136,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                 // overriding any value set from outside.
                 if (this._Digits != null)
                 {
-                    for (Int32 i = 0; i < OdometerConstants.MAX_DIGITS; ++i)
+                    for (Int32 i = 0; i < MAX_DIGITS; ++i)
                         if (this._Digits[i] != null)
                             this._Digits[i].Scale = value;
                 }
@@ -172,7 +172,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                 this._Position = value;
                 if (this._Digits != null)
                 {
-                    for (Int32 i = 0; i < OdometerConstants.MAX_DIGITS; ++i)
+                    for (Int32 i = 0; i < MAX_DIGITS; ++i)
                         if (this._Digits[i] != null)
                             this._Digits[i].Position = this._Position;
                 }
@@ -192,7 +192,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                 this._Depth = value;
                 if (_Digits != null)
                 {
-                    for (Int32 i = 0; i < OdometerConstants.MAX_DIGITS; ++i)
+                    for (Int32 i = 0; i < MAX_DIGITS; ++i)
                         if (this._Digits[i] != null)
                             this._Digits[i].Depth = this._Depth;
                 }
@@ -251,7 +251,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                 this._SpinDirection = value;
                 if (this._Digits != null)
                 {
-                    for (Int32 i = 0; i < OdometerConstants.MAX_DIGITS; ++i)
+                    for (Int32 i = 0; i < MAX_DIGITS; ++i)
                         if (_Digits[i] != null)
                             _Digits[i].SpinDirection = _SpinDirection;
                 }

@@ -1,50 +1,77 @@
-using System.Globalization;
-using System.Threading.Tasks;
+using System;
+using System.Diagnostics;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
+using ContentManager.DataModel;
 using Signage.Contents;
 using Signage.Progressive;
 
 namespace ZalvaTro.PlayerViewWpf.Progressive
 {
     /// <summary>
-    /// Shows a slot-topper (progressive jackpot) content. A renderer: plain stand-in. The odometer
-    /// that would roll the digits with the content's odometer font (Odometer, OdoDigit) needs
-    /// OdometerFont, OdoWheel and OdoSpinner, which are in no part of the tree, so this view shows
-    /// the jackpot value as plain text, refreshed whenever the player reports a change.
+    /// Shows a slot-topper (progressive jackpot) content: an odometer, set up as the content says,
+    /// that rolls with the content's odometer font to the jackpot value the player reports.
     /// </summary>
     internal class SlotTopperPlayerView : TypedContentPlayerView<OdometerPlayer>
     {
-        private readonly TextBlock _text = new TextBlock
-        {
-            Foreground = Brushes.White,
-            FontSize = 48.0,
-            HorizontalAlignment = HorizontalAlignment.Center,
-            VerticalAlignment = VerticalAlignment.Center
-        };
+        private readonly Odometer _odometer;
+        private readonly Stopwatch _frameClock = new Stopwatch();
+        private ulong _jackpotValue;
 
         public SlotTopperPlayerView(OdometerPlayer player, RegionPlayerView regionView) : base(player, regionView)
         {
-            Children.Add(_text);
+            var content = player.TypedContent;
+            // The font is handed on once the player has loaded it (see CompositionTarget_Rendering).
+            _odometer = new Odometer(content.OdometerType == OdometerType.Spinner ? Odometer.OdometerType.Spinner : Odometer.OdometerType.Wheel, null, new Rect(), 0, out _)
+            {
+                Spindirection = content.OdometerType == OdometerType.WheelBottomToTop ? Odometer.SpinDirections.BottomToTop : Odometer.SpinDirections.TopToBottom,
+                Justify = content.Justify,
+                DisplayCurrencySymbol = content.DisplayCurrencySymbol,
+                TrailingCurrencySymbol = content.TrailingCurrencySymbol,
+                DisplaySeparators = content.DisplaySeparators,
+                DisplayFractionals = content.DisplayFractionals,
+                IncrementFractionals = content.IncrementFractionals,
+                OptimumDigits = (byte)content.OptimumDigits,
+                // The odometer counts in hundredths.
+                SnapThreshold = (ulong)(content.SnapThreshold * 100),
+                Acceleration = player.Acceleration,
+                Deceleration = player.Deceleration
+            };
+            SizeChanged += (sender, e) => _odometer.SetPosition(new Rect(e.NewSize));
         }
 
-        protected override Task HandlePlayerStarting(StartingEventArgs e)
+        protected override void HandlePlayerAfterStart(AfterStartEventArgs e)
         {
-            UpdateText();
-            return Task.CompletedTask;
+            _frameClock.Restart();
+            CompositionTarget.Rendering += CompositionTarget_Rendering;
         }
 
-        protected override async Task HandlePlayerPropertyChanged(string propertyName)
+        private void CompositionTarget_Rendering(object sender, EventArgs e)
         {
-            await base.HandlePlayerPropertyChanged(propertyName);
-            if (!IsDisposed)
-                UpdateText();
+            if (_odometer.CachedOdometerFont == null && TypedPlayer.CachedOdometerFont != null)
+                _odometer.CachedOdometerFont = TypedPlayer.CachedOdometerFont;
+            if (TypedPlayer.JackpotValue != _jackpotValue)
+            {
+                _jackpotValue = TypedPlayer.JackpotValue;
+                _odometer.RollToValue(_jackpotValue);
+            }
+
+            _odometer.Update(_frameClock.Elapsed);
+            _frameClock.Restart();
+            InvalidateVisual();
         }
 
-        private void UpdateText()
+        protected override void OnRender(DrawingContext dc)
         {
-            _text.Text = TypedPlayer.JackpotValue.ToString("N0", CultureInfo.CurrentCulture);
+            base.OnRender(dc);
+            _odometer.Draw(dc);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                CompositionTarget.Rendering -= CompositionTarget_Rendering;
+            base.Dispose(disposing);
         }
     }
 }
