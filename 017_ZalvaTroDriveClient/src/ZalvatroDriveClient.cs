@@ -235,7 +235,8 @@ namespace ZalvaTro.DriveClient
             if (jwtToken != null)
             {
                 //Drop the first section (header)
-                string[] jwtSections = jwtToken.Split('.');                
+                // The sections are base64url: '-' and '_' stand for '+' and '/'.
+                string[] jwtSections = jwtToken.Replace('-', '+').Replace('_', '/').Split('.');                
                 string paddedMainPayLoad = jwtSections[0].PadRight(jwtSections[0].Length + (jwtSections[0].Length % 4 == 0 ? 0 : 4 - jwtSections[0].Length % 4), '=');
                 System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(paddedMainPayLoad));
                 string paddedJsonPayload = jwtSections[1].PadRight(jwtSections[1].Length + (jwtSections[1].Length % 4 == 0 ? 0 : 4 - jwtSections[1].Length % 4), '=');
@@ -378,7 +379,7 @@ namespace ZalvaTro.DriveClient
             {
                 // Expected message is something like: Upload failed, storage size limit exceeded (available: 530432:521371).
                 // Available bytes is the first number, current usage is the second.
-                Regex quotaExceedCheck = new Regex(@".+\:(\d+).+\:(\d+)");
+                Regex quotaExceedCheck = new Regex(@".+\:\s*(\d+).*\:(\d+)");
                 Match match = quotaExceedCheck.Match(stringResponse);
                 if (match.Success && 
                     ulong.TryParse(match.Groups[1].Value, out ulong quotaTotal) && 

@@ -96,8 +96,8 @@ public static class DeploymentValidator
             catch (InvalidOperationException ex)
             {
                 Logger.Warn("Deployment is either invalid or incompatible with current version. Will attempt to remove incompatible items.", ex);
-                // The stream has already been read by the first attempt. Reloading works only if
-                // the stream is positioned back at the data, which this code never does.
+                // The first attempt has read the stream, so it is rewound before reloading.
+                deploymentDataStream.Seek(0, SeekOrigin.Begin);
                 deployment = RemoveIncompatibleItems(XDocument.Load(deploymentDataStream), serializer);
             }
 

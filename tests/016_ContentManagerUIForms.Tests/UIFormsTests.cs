@@ -98,6 +98,35 @@ public class UIFormsTests
     }
 
     [Fact]
+    public void VariablesControl_TextFormatMenu_OpensTheDialog()
+    {
+        using var form = new Form();
+        var control = new ContentManager.UI.Forms.Variables.VariablesControl { CanEditTextFormat = true };
+        form.Controls.Add(control);
+        form.Show();
+        control.Variables = new Dictionary<string, string> { ["greeting"] = "" };
+        T Field<T>(string name) => (T)typeof(ContentManager.UI.Forms.Variables.VariablesControl)
+            .GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(control);
+        Field<ContextMenuStrip>("contextMenu").Tag = 0;
+        var opened = false;
+        using var timer = new Timer { Interval = 100 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (var dialog in Application.OpenForms.OfType<ContentManager.UI.Forms.TextFormatDialog>().ToList())
+            {
+                opened = true;
+                dialog.DialogResult = DialogResult.Cancel;
+            }
+        };
+        timer.Start();
+
+        Field<ToolStripMenuItem>("textFormatVariableToolStripMenuItem").PerformClick();
+
+        Assert.True(opened);
+        Assert.Equal("", control.Variables["greeting"]);
+    }
+
+    [Fact]
     public void TriggerPropertiesDialog_DropsTriggersWhoseEventIsNotAllowed()
     {
         using var dialog = new TriggerPropertiesDialog(null, null)

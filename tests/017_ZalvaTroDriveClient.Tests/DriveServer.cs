@@ -18,7 +18,7 @@ sealed class DriveServer : IDisposable
     public readonly string Url;
     public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
     public readonly Dictionary<string, string> LastForm = new Dictionary<string, string>();
-    public string Drives = "{\"cust1\":\"rw\"}", FailBody = "";
+    public string Drives = "{\"cust1\":\"rw\"}", FailBody = "", Roles = "admin";
     public HttpStatusCode? FailWith;
     readonly HttpListener _listener = new HttpListener();
     readonly string _header = B64("{\"alg\":\"none\"}");
@@ -36,7 +36,7 @@ sealed class DriveServer : IDisposable
 
     public void Dispose() => _listener.Close();
 
-    static string B64(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s)).TrimEnd('=');
+    static string B64(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 
     void Loop()
     {
@@ -64,7 +64,7 @@ sealed class DriveServer : IDisposable
             var creds = JObject.Parse(OpenSslDecrypt(bearer, ekey));
             string hash = string.Concat(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(ekey + Password)).Select(b => b.ToString("x2")));
             if ((string)creds["username"] != User || (string)creds["password"] != hash) { status = 401; return ""; }
-            string payload = JsonConvert.SerializeObject(new { drives = Drives, roles = "admin" });
+            string payload = JsonConvert.SerializeObject(new { drives = Drives, roles = Roles });
             return JsonConvert.SerializeObject(new { jwttoken = _header + "." + B64(payload) + ".sig" });
         }
         if (!bearer.StartsWith(_header + ".")) { status = 401; return ""; }

@@ -55,6 +55,14 @@ public class ZalvatroDriveClientTests : IDisposable
     }
 
     [Fact]
+    public async Task UploadFile_ReadsTheRolesFromAUrlSafeJwtPayload()
+    {
+        _server.Roles = "admin????";  // encodes with '/', which base64url writes as '_'
+        await Upload("c.png", new byte[] { 1 });
+        Assert.Equal("admin????", _server.LastForm["roles"]);
+    }
+
+    [Fact]
     public async Task UploadFile_ToOwnDownloadUrl_ReplacesTheStoredFile()
     {
         _server.Files["cust1/Talia/a.png"] = new byte[] { 1 };
@@ -67,6 +75,7 @@ public class ZalvatroDriveClientTests : IDisposable
 
     [Theory]
     [InlineData("Upload failed, storage size limit exceeded (available:530432, used:521371).", "Drive quota has been exceeded. Current usage: 521371 bytes of 530432.")]
+    [InlineData("Upload failed, storage size limit exceeded (available: 530432:521371).", "Drive quota has been exceeded. Current usage: 521371 bytes of 530432.")]
     [InlineData("storage size limit exceeded", "Drive quota has been exceeded.")]
     [InlineData("disk on fire", "Response code: InternalServerError.")]
     public async Task UploadFile_ServerRefusal_GivesQuotaOrStatusMessage(string serverMessage, string expectedEnd)

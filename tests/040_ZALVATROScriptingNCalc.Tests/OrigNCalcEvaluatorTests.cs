@@ -48,6 +48,15 @@ public class OrigNCalcEvaluatorTests
         Assert.Equal("Total: 10", new Evaluator().Value("Total: {&exp:[Qty] * 2 + LEN([Name])}", container));
     }
 
+    [Fact]
+    public void RowDirective_TakesItsOffsetFromTheFormula()
+    {
+        var container = Row(("Qty", "3"));
+        container.Event.Row = 4;
+        // Row index 4 is row number 5; ROW(2) adds the offset, which arrives as text.
+        Assert.Equal("7", Evaluate("ROW(2)", container));
+    }
+
     [Theory]
     [InlineData("A1", "True")]
     [InlineData("12", "False")]  // 12 is typed as a number: comparing it with 'A1' fails and is retried as text

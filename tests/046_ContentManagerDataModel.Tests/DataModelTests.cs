@@ -107,8 +107,10 @@ namespace ContentManager.DataModel.Tests
             Assert.Null(read.FindByHashValueAndPath("ABCDEF01", "menu.xml"));
         }
 
-        [Fact]
-        public void Validator_DropsContentOfAnUnknownType_AndKeepsTheRest()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Validator_DropsContentOfAnUnknownType_AndKeepsTheRest(bool fromStream)
         {
             var data = MakeDeployment(out _, out var welcome);
             var xml = new XmlSerializer<DeploymentData>().ToString(data);
@@ -118,7 +120,9 @@ namespace ContentManager.DataModel.Tests
             Assert.NotEqual(xml, planted);
             Assert.ThrowsAny<InvalidOperationException>(() => new XmlSerializer<DeploymentData>().FromString(planted));
 
-            var repaired = DeploymentValidator.ValidateDeploymentFromString<DeploymentData>(planted);
+            var repaired = fromStream
+                ? DeploymentValidator.ValidateDeploymentFromStream<DeploymentData>(new MemoryStream(System.Text.Encoding.Unicode.GetPreamble().Concat(System.Text.Encoding.Unicode.GetBytes(planted)).ToArray()))
+                : DeploymentValidator.ValidateDeploymentFromString<DeploymentData>(planted);
 
             var kept = Assert.Single(repaired.AvailableContent);
             Assert.Equal(welcome.UniqueId, kept.UniqueId);

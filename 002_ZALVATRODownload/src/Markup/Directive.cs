@@ -161,7 +161,7 @@ namespace ZalvaTro.Download.Markup
 
       private static int OffsetFromArgs(IEnumerable<object> args)
       {
-         return !args.Any() ? 0 : (int)args.First();
+         return !args.Any() ? 0 : Convert.ToInt32(args.First());
       }
 
       private static string FirstArgAsString(IEnumerable<object> args, string name)

@@ -407,7 +407,7 @@ namespace ContentManager.UI.Forms.Variables
         {
             using TextFormatDialog textFormatDlg = new TextFormatDialog(this.UISettings, this.DialogFactory)
             {
-                AvailableSizeBehaviors = new TextSizeBehavior[] { TextSizeBehavior.FixedSize, TextSizeBehavior.ScaleBestFit, TextSizeBehavior.ScaleBestWidth },
+                AvailableSizeBehaviors = new TextSizeBehavior[] { TextSizeBehavior.Fixed, TextSizeBehavior.ShrinkToFit, TextSizeBehavior.GrowToFit },
             };
 
             int rowIndex = (int)contextMenu.Tag;
