@@ -272,8 +272,7 @@ namespace ZalvaTro.PlayerViewTv
             {
                 lock(_comServerLock)
                 {
-                    // An input type not listed leaves iRet at 0, and this method still reports
-                    // success.
+                    // An input type not listed leaves iRet at 0, which reports failure.
                     switch(_Content.InputType)
                     {
                         case TvContent.InputTypeEnum.QAM:
@@ -298,7 +297,7 @@ namespace ZalvaTro.PlayerViewTv
                 //-1 means tuning failed for some reason
                 //0 means tuner not found
                 //> 0 means pretty much everything else
-                if(iRet > -1)
+                if(iRet > 0)
                 {
                     success = true;
                 }
@@ -353,7 +352,7 @@ namespace ZalvaTro.PlayerViewTv
                 //-1 means tuning failed for some reason
                 //0 means tuner not found
                 //> 0 means pretty much everything else
-                if(iRet > -1)
+                if(iRet > 0)
                 {
                     success = true;
                 }

@@ -109,13 +109,12 @@ namespace ContentManager.Inspector
             Components = new List<Component>();
         }
 
-        /// <summary>
-        /// Clear drops the previous Components list but not the bucket contents, so repeated calls
-        /// can add the same references to a bucket again.
-        /// </summary>
         private void Compare()
         {
             Clear();
+            _referencesFoundOnlyInFirst.References.Clear();
+            _referencesFoundOnlyInSecond.References.Clear();
+            _referencesThatDiffer.References.Clear();
             Compare(ReportType.VariableListing);
             Compare(ReportType.ResourceListing);
             Compare(ReportType.ContentInspector);

@@ -41,7 +41,8 @@ public class VariableReportCategory : ReportCategory
 		_variablesByName = new Dictionary<string, Component>();
 		GetInheritedVariables(_rootNode);
 		GetVariables(_rootNode.Nodes);
-		foreach (Playlist p in _playlists)
+		// A root location's own playlists are among its nodes, walked just above.
+		foreach (Playlist p in _playlists.Except(_rootNode.Nodes.OfType<Playlist>()))
 		{
 			GetVariables(p.Nodes);
 		}

@@ -71,9 +71,9 @@ public class HauppaugeVideoAdapterTests
     }
 
     [Theory]
-    // The HVR tuners accept 0 ("not found"); the capture devices need a positive answer.
-    [InlineData(Tuner.HauppaugeHVR950Q, Input.ATSC, 0, true)]
-    [InlineData(Tuner.HauppaugeHVR955Q, Input.QAM, -1, false)]
+    // Every device needs a positive answer: 0 is "not found".
+    [InlineData(Tuner.HauppaugeHVR950Q, Input.ATSC, 0, false)]
+    [InlineData(Tuner.HauppaugeHVR955Q, Input.QAM, 0, false)]
     [InlineData(Tuner.HauppaugeColossus, Input.HDMI, 0, false)]
     [InlineData(Tuner.HauppaugeHDPVR2, Input.HDMI, -1, false)]
     [InlineData(Tuner.HauppaugeHVR950Q, Input.ATSC, int.MinValue, false)]

@@ -132,6 +132,24 @@ namespace ContentManager.Inspector.Tests
         }
 
         [Fact]
+        public void VariableListing_OfALocation_ListsItsPlaylistsDeclarationsOnce()
+        {
+            using (var temp = new TempProvider())
+            {
+                var lobby = new Location { Name = "Lobby" };
+                var menu = new Playlist { Name = "Menu" };
+                lobby.AddChildLevel(menu, 0);
+                var layout = new ScheduledFormatTemplate { Content = new FormatTemplate { Name = "Layout" } };
+                layout.Variables["Color"] = "red";
+                menu.AddChildLevel(layout, 0);
+
+                var color = Assert.Single(new Report(lobby, temp.Provider).Data(ReportType.VariableListing).Components, c => c.Name == "Color");
+
+                Assert.Equal("Declaration", Assert.Single(color.References).ReferenceContext);
+            }
+        }
+
+        [Fact]
         public void Comparison_SortsReferencesIntoFirstOnlySecondOnlyAndDifferent()
         {
             using (var temp = new TempProvider())
@@ -139,7 +157,11 @@ namespace ContentManager.Inspector.Tests
                 var first = new Report(MakePlayer("LobbyA", "a = 1"), temp.Provider);
                 var second = new Report(MakePlayer("LobbyB", "a = 2", behavior: DeploymentBehavior.UseCurrentLocation, banner: false), temp.Provider);
 
-                var buckets = new ComparisonReport(first, second, false).Data(ReportType.ComparisonReport).Components;
+                var comparison = new ComparisonReport(first, second, false);
+                var once = comparison.Data(ReportType.ComparisonReport).Components.Select(b => b.References.Count).ToList();
+                // Each call compares afresh: asking again gives the same buckets, not doubled ones.
+                var buckets = comparison.Data(ReportType.ComparisonReport).Components;
+                Assert.Equal(once, buckets.Select(b => b.References.Count));
 
                 Assert.Equal(new[] { "Exists only in first player", "Exists only in second player", "Different in each player" }, buckets.Select(b => b.Name));
                 Assert.Contains(buckets[0].References, r => r.ReferenceContext == "DeploymentDownload");
