@@ -163,13 +163,13 @@ public class RemoteFileDownloader: IDisposable
         {
             _state = DownloadState.Idle;
 
-            // The stream is rewound so the caller reads from the start; the layer leaves it
-            // positioned at the end of the written data.
-            e.Stream.Seek(0, SeekOrigin.Begin);
+            // A layer may close its stream once this event returns (the FTP layer does), so the
+            // caller gets its own stream on the finished temp file, read from the start.
+            e.Stream.Dispose();
             
             var eventArgs  = new CompletedEventArgs
             {
-                Stream   = e.Stream,
+                Stream   = new FileStream(_downloadTempPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite),
                 FilePath = _downloadTempPath
             };
             
@@ -218,8 +218,8 @@ public class RemoteFileDownloader: IDisposable
     private void DownloadFile()
     {
         _state = DownloadState.Downloading;
-        // The file stream is handed to the layer and later returned to the caller in
-        // CompletedEventArgs; this class never closes it itself.
+        // The file stream is handed to the layer; on completion the caller gets a read stream of
+        // its own on the same file.
         _layer!.DownloadStream(_connectionProperties.Path!, new FileStream(_downloadTempPath, FileMode.Create), LayerFileTransferMode.Overwrite);
     }
     

@@ -84,10 +84,9 @@ public class DownloadTests
 
             using (var downloader = new DynamicUrlDownloader(new DynamicUrl($"ftp://tester:secret@127.0.0.1:{server.Port}/pub/a.txt"), _context, _service))
             {
+                // The result's stream stays readable after the layer closes the one it wrote.
                 var result = await downloader.ExecuteAsync();
-                // The layer closes the stream it wrote; the data is in the result's temp file.
-                using (var file = new FileStream(result.TempPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                    Assert.Equal("over ftp", ReadAll(file));
+                Assert.Equal("over ftp", ReadAll(result.Stream));
             }
 
             using (var downloader = new DynamicUrlDownloader(new DynamicUrl($"ftp://tester:secret@127.0.0.1:{server.Port}/pub/none.txt"), _context, _service))
