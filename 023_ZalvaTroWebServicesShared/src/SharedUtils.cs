@@ -162,16 +162,16 @@ namespace ZalvaTro.WebServicesShared
         {
             parsedDateTime = DateTime.MinValue;
 
-            // Splitting into at most 3 parts means a "--" inside the player name breaks parsing,
-            // because the name must be the first field.
-            var args = Path.GetFileNameWithoutExtension(path).Split(new string[] { LogFileNameFieldSeparator }, 3, StringSplitOptions.None);
+            // The date and time are the last two fields, so a "--" inside the player name does not
+            // shift them.
+            var args = Path.GetFileNameWithoutExtension(path).Split(new string[] { LogFileNameFieldSeparator }, StringSplitOptions.None);
 
-            var result = args.Length == 3;
+            var result = args.Length >= 3;
 
             if (result)
             {
-                var dateString = args[1];
-                var timeString = args[2];
+                var dateString = args[args.Length - 2];
+                var timeString = args[args.Length - 1];
 
                 result = DateTime.TryParseExact(dateString + timeString, LogDateFormat + LogTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out parsedDateTime);
 

@@ -146,6 +146,9 @@ public class WebServicesSharedTests : IDisposable
         Assert.Equal(DateTimeKind.Utc, when.Kind);
         Assert.InRange(when, before, DateTime.UtcNow.AddSeconds(1));
         Assert.False(SharedUtils.TryParseDateTimeFromLogFileName("lobby--bad.zip", out _));
+        // A player name holding the separator still parses.
+        Assert.True(SharedUtils.TryParseDateTimeFromLogFileName(SharedUtils.GenerateLogUploadServerFilename("east--lobby"), out var named));
+        Assert.InRange(named, before, DateTime.UtcNow.AddSeconds(1));
     }
 
     [Fact]
