@@ -283,4 +283,18 @@ namespace Signage.Tests
             Assert.Null(ContentFeedItemProperties.FromJson("{not json"));
         }
     }
+
+    public class ChartGeneratorTests
+    {
+        [Fact]
+        public void PieChart_WithNoFieldsChosenYet_IsStillWritten()
+        {
+            var content = new ChartContent { Layout = new ChartLayout { Type = ChartType.Pie } };
+
+            var html = new Signage.Charts.ChartGenerator(content, null).Generate();
+
+            Assert.Contains("<igc-pie-chart", html);
+            Assert.DoesNotContain("value-member-path", html);
+        }
+    }
 }

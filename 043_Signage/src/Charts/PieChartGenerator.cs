@@ -53,13 +53,13 @@ namespace Signage.Charts
 
             // Only the first value field and the first category field are used; a pie chart shows
             // one series.
-            var valField = Content.Layout.ValueFields.Fields.FirstOrDefault();
+            var valField = Content.Layout.ValueFields?.Fields?.FirstOrDefault();
             if (valField != null)
             {
                 writer.WriteAttributeString("value-member-path", valField.FieldName);
             }
 
-            var catField = Content.Layout.CategoryFields.Fields.FirstOrDefault();
+            var catField = Content.Layout.CategoryFields?.Fields?.FirstOrDefault();
             if (catField != null)
             {
                 writer.WriteAttributeString("label-member-path", catField.FieldName);
