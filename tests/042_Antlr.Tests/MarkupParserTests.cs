@@ -113,7 +113,7 @@ public class MarkupParserTests
         var parser = Parser();
 
         Assert.Empty(parser.Syntax(markup + "{&var:a}", out bool didMatch).Components);
-        Assert.True(didMatch);
+        Assert.False(didMatch);
         Assert.Empty(parser.MachineVariables(markup + "{&var:a}"));
         Assert.False(parser.TryGetVariable(markup + "{&var:a}", out _));
     }

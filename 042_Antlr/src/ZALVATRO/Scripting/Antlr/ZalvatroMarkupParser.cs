@@ -58,11 +58,12 @@ namespace ZALVATRO.Scripting.Antlr
 
         public Syntax Syntax(string text, out bool didMatch)
         {
-            // Always true, even when the text is null or fails to parse.
-            didMatch = true;
+            // False when the text is null or fails to parse.
+            didMatch = false;
 
             if (text != null && TryCreateTree(text, out var tree))
             {
+                didMatch = true;
                 var processor = new MarkupSyntaxer();
 
                 WalkTree(processor, tree);
