@@ -661,13 +661,11 @@ namespace ZALVATRO.DeviceManagement
                 Logging.Logger.Debug("CloudClient.NotifyPlayerStopped 6/6 " + reason);
             }
 
-            // Connected stays true here as in NotifyPlayerStarted; the disconnection is carried by
-            // Status and Code.
             return Publish(DeviceStateTopic, new
             {
                 DeviceId = DeviceId,
                 Status = "disconnected",
-                Connected = true,
+                Connected = false,
                 Code = reason,
                 When = DateTime.UtcNow
             });

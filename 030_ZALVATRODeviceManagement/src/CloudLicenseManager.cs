@@ -37,15 +37,11 @@ namespace ZALVATRO.DeviceManagement
         private readonly IHttpClientFactory _httpClientFactory;
 
         /// <summary>
-        /// Overwrites the player version passed to the constructor with a fixed value before
-        /// storing the attributes on the licence. Nothing is sent to the cloud here;
-        /// SendAttributesIfDirty does the sending.
+        /// Stores the attributes, with the player version passed to the constructor, on the
+        /// licence. Nothing is sent to the cloud here; SendAttributesIfDirty does the sending.
         /// </summary>
         public void TriggerAttributesUpdate()
         {
-            //this method is called when there is a player version change, otherwise the player version wil be set by the constructor
-            _playerVersion = "6.5.0.15584";
-
             var attributes = new PlayerAttributes(_playerVersion);
             _cloudLicense.UpdatePlayerAttributes(attributes);
         }
