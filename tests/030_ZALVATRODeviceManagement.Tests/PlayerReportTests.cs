@@ -15,17 +15,9 @@ namespace ZALVATRO.DeviceManagement.Tests
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "pr-tests-" + Guid.NewGuid());
         private readonly DeviceManagementTests.FakeMqtt _mqtt = new DeviceManagementTests.FakeMqtt();
 
-        public PlayerReportTests()
-        {
-            _server.Start();
-            Settings.BaseUrl = _server.BaseUrl + "device-management";
-        }
+        public PlayerReportTests() { _server.Start(); Settings.BaseUrl = _server.BaseUrl + "device-management"; }
 
-        public void Dispose()
-        {
-            _server.Stop();
-            if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
-        }
+        public void Dispose() { _server.Stop(); if (Directory.Exists(_folder)) Directory.Delete(_folder, true); }
 
         private async Task<LicenseManager> ConnectedManagerAsync()
         {
