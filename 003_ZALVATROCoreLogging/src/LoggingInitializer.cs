@@ -72,6 +72,9 @@ public static class LoggingInitializer
         // appenders added here.
         _loggingProvider.Initialize(null, false);
         Logging.RegisterLogProvider(_loggingProvider);
+        // The level goes through Logging, so it is set once the provider is registered.
+        if (parameters != null)
+            _loggingProvider.SetLoggingLevel(parameters.LogLevel);
     }
 
     public static void InitializeFromConfigFile(string configFile, bool enableFileConfig = false)

@@ -57,8 +57,8 @@ public class LoggingTests : IDisposable
             Pattern = "%level %message%newline",
             EnableRollingLog = true,
             Filters = new[] { "Auxiliary" },
+            LogLevel = "Warning",
         });
-        Logging.RootLevel = LogLevel.Warn;
 
         Logging.Logger.Info("below level");
         Logging.Logger.Warn("warn line");
