@@ -243,9 +243,9 @@ public static class EffectUtils
     /// <returns>Instance of effect that corresponds to <paramref name="name"/>. Null on error.</returns>
     public static Effect? EffectFromData(string name, IDictionary<string, string> attributes)
     {
-        // Uses object.Equals against EffectMetadata.None, so the match is exact and
-        // case-sensitive, unlike the name comparisons below.
-        if (string.IsNullOrEmpty(name) || Equals(name, EffectMetadata.None))
+        // The "None" name is matched exactly and case-sensitively, unlike the name comparisons
+        // below.
+        if (string.IsNullOrEmpty(name) || Equals(name, EffectMetadata.None.Name))
         {
             // No effect to create.
             return null;
