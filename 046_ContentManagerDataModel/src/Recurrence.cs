@@ -538,5 +538,28 @@ namespace ContentManager.DataModel
                 Pattern = new DailyRecurrencePattern(),
                 Range = new EternalRange()
             };
+
+        /// <summary>
+        /// All-day, every day, from <paramref name="start"/> to <paramref name="end"/> (no end date
+        /// when none is given).
+        /// </summary>
+        public static Recurrence ForPeriod(DateTime start, DateTime? end = null)
+        {
+            RecurrenceRange range = end == null ? new EternalRange() : new EndDateRange { EndDate = end.Value };
+            range.StartDate = start;
+            return new Recurrence { IsAllDay = true, Pattern = new DailyRecurrencePattern(), Range = range };
+        }
+
+        /// <summary>The first date of the range; null without a range.</summary>
+        [XmlIgnore]
+        public virtual DateTime? StartDate
+        {
+            get { return Range?.StartDate; }
+            set { if (value.HasValue && Range != null) Range.StartDate = value.Value; }
+        }
+
+        /// <summary>The last date of an end-date range; null when the range never ends.</summary>
+        [XmlIgnore]
+        public virtual DateTime? EndDate => (Range as EndDateRange)?.EndDate;
     }
 }

@@ -9,7 +9,7 @@ using System.Xml.Serialization;
 
 namespace ContentManager.DataModel;
 
-[XmlInclude(typeof(ScheduledFormatTemplate)), XmlInclude(typeof(ScheduledFormatTemplateRegion)), XmlInclude(typeof(ContentManager.DataModel.Apps.ScheduledSignApp)), XmlInclude(typeof(ScheduledCategory))]
+[XmlInclude(typeof(ScheduledFormatTemplate)), XmlInclude(typeof(ScheduledFormatTemplateRegion)), XmlInclude(typeof(ContentManager.DataModel.Apps.ScheduledSignApp)), XmlInclude(typeof(ScheduledCategory)), XmlInclude(typeof(ScheduledEvent))]
 [Serializable]
 public class ScheduledContent : ExternallyReferencedLevel, IScheduled, IScheduledContent, IScheduledAny, ICompanyItem, ITriggeredBehaviorProvider, ILevel, IAssignable, ICloneable, IVariablesProvider
 {
@@ -330,6 +330,33 @@ public class ScheduledContent : ExternallyReferencedLevel, IScheduled, ISchedule
         // Make it our content
         Content = data.FindContent(contentId);
     }
+
+    /// <summary>
+    /// What deployment does with the referenced item, from the item's type: templates and their
+    /// regions by the scheduled item's class, library contents by their type; any other library
+    /// content, or one not resolved yet, is a file to ship.
+    /// </summary>
+    [XmlIgnore]
+    public virtual ContentKind ContentKind
+    {
+        get
+        {
+            if (this is ScheduledFormatTemplate) return ContentKind.Template;
+            if (this is ScheduledFormatTemplateRegion) return ContentKind.TemplateRegion;
+
+            var type = Content?.GetType() ?? ContentType;
+            if (type == null) return ContentKind.File;
+            if (typeof(ImageContent).IsAssignableFrom(type)) return ContentKind.Image;
+            if (typeof(VideoContent).IsAssignableFrom(type)) return ContentKind.Video;
+            if (typeof(TvContent).IsAssignableFrom(type)) return ContentKind.LiveVideo;
+            if (typeof(PowerPointContent).IsAssignableFrom(type)) return ContentKind.Presentation;
+            if (typeof(SyndicatedContent).IsAssignableFrom(type)) return ContentKind.RSSFeed;
+            return ContentKind.File;
+        }
+    }
+
+    /// <summary>How the player scales and places this item; null leaves it to the content.</summary>
+    public virtual TransformationSettings Transformation { get; set; }
 
     public virtual BooleanValue Condition
     {
@@ -1354,6 +1381,7 @@ public class ScheduledContent : ExternallyReferencedLevel, IScheduled, ISchedule
             Interruptions = Cloning ? CloneEnumerable(sched.Interruptions) : sched.Interruptions;
             Recurrences = Cloning ? CloneEnumerable(sched.Recurrences) : sched.Recurrences;
             Condition = Cloning ? Clone(sched.Condition) : sched.Condition;
+            Transformation = sched.Transformation;
             ScheduledContents = Cloning ? CloneEnumerable(sched.ScheduledContents) : sched.ScheduledContents;
             ClickBehaviors = Cloning ? CloneEnumerable(sched.ClickBehaviors) : sched.ClickBehaviors;
             PlayBehaviors = Cloning ? CloneEnumerable(sched.PlayBehaviors) : sched.PlayBehaviors;

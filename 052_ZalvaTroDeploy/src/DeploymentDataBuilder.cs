@@ -278,7 +278,7 @@ namespace ZalvaTro.Deploy
 
                             if (scheduledEvent.ReleaseEvent != null)
                             {
-                                if (scheduledEvent.ReleaseEvent is ScheduledEvent && context.Settings.SerializationVersion
+                                if (scheduledEvent.ReleaseEvent is ScheduledEvent && ContentManagerSerializer.SerializationVersion
                                                                                   >= ContentManagerSerializer.SerializationVersion2022Jan28)
                                 {
                                     scheduledEvent.SetEventEndsWhen((ScheduledEvent) scheduledEvent.ReleaseEvent);
@@ -339,7 +339,7 @@ namespace ZalvaTro.Deploy
                 {
                     // NOTE: Existing presentation formats/deployment should work if MediaOptions.ScaleImagePreserveAspect is explicitly selected.
                     if (video.MediaOptions.ScaleImagePreserveAspect.GetValueOrDefault()
-                        && context.Settings.SerializationVersion >= ContentManagerSerializer.SerializationVersion2015Feb15)
+                        && ContentManagerSerializer.SerializationVersion >= ContentManagerSerializer.SerializationVersion2015Feb15)
                     {
                         scheduledContent.Transformation = new TransformationSettings.Builder
                         {
@@ -354,7 +354,7 @@ namespace ZalvaTro.Deploy
                 {
                     // NOTE: Existing presentation formats/deployment should work if PresentationOptions.ScaleImagePreserveAspect is explicitly selected.
                     if (pres.PresentationOptions.ScaleImagePreserveAspect.GetValueOrDefault()
-                        && context.Settings.SerializationVersion >= ContentManagerSerializer.SerializationVersion2015Feb15)
+                        && ContentManagerSerializer.SerializationVersion >= ContentManagerSerializer.SerializationVersion2015Feb15)
                     {
                         scheduledContent.Transformation = new TransformationSettings.Builder
                         {
@@ -400,6 +400,7 @@ namespace ZalvaTro.Deploy
                         break;
 
                     case ContentKind.MetaEvent:
+                    case ContentKind.TemplateRegion:
                         break;
 
                     default:
