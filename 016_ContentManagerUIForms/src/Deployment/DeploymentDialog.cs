@@ -7,9 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using ContentManager.DataModel;
-using ContentManager.Common;
 using ContentManager.Services;
-using ContentManager.UI.Forms.Common;
 using ContentManager.UI.Shared.Settings;
 using ZalvaTro.Deploy;
 using ZalvaTro.Deploy.Apps;
@@ -73,12 +71,12 @@ namespace ContentManager.UI.Forms.Deployment
             _publisher.ProblemProgress += Publisher_ProblemProgress;
 
             Text = ModeMessage(false, false, null, null);
-            if (_publisher.Mode == DeploymentMode.CloudApp)
+            if (_publisher.Mode == DeploymentMode.ExportCloudApp)
             {
                 _machineColumn.HeaderText = "Cloud App";
                 _deploymentItemColumn.HeaderText = "Cloud App";
             }
-            else if (_publisher.Mode == DeploymentMode.AppMaker)
+            else if (_publisher.Mode == DeploymentMode.ExportConfigurableCloudApp)
             {
                 _machineColumn.HeaderText = "Cloud Appmaker";
                 _deploymentItemColumn.HeaderText = "Cloud Appmaker";
@@ -174,31 +172,31 @@ namespace ContentManager.UI.Forms.Deployment
 
             switch (e.CurrentState)
             {
-                case DeploymentState.AnalyzingDeploymentContent:
+                case DeploymentState.ProblemFinder:
                     HandleProblemFinderProgress(e);
                     break;
-                case DeploymentState.ResolvingProblems:
+                case DeploymentState.ProblemResolver:
                     HandleProblemResolverProgress(e);
                     break;
-                case DeploymentState.PerformMetadataServerOperations:
+                case DeploymentState.MetadataPublisher:
                     HandleMetadataPublisherProgress(e);
                     break;
-                case DeploymentState.ExportingContentToTarget:
+                case DeploymentState.Export:
                     HandleExporterProgress(e);
                     break;
-                case DeploymentState.DetermineTargetHashCodes:
+                case DeploymentState.HashValueComputer:
                     HandleHashValueComputerProgress(e);
                     break;
-                case DeploymentState.PerformRemoteServerOperations:
+                case DeploymentState.RemoteServerUploader:
                     HandleRemoteServerUploaderProgress(e);
                     break;
-                case DeploymentState.AnalyzingCloudDeploymentContent:
+                case DeploymentState.CloudProblemFinder:
                     HandleCloudProblemFinderProgress(e);
                     break;
-                case DeploymentState.PerformCloudUploadOperations:
+                case DeploymentState.CloudUpload:
                     HandleCloudUploadProgress(e);
                     break;
-                case DeploymentState.AnalyzingWebSignsDeploymentContent:
+                case DeploymentState.WebSignProblemFinder:
                     HandleWebSignsProblemFinderProgress(e);
                     break;
             }
@@ -211,13 +209,13 @@ namespace ContentManager.UI.Forms.Deployment
             var map = new Dictionary<DeploymentProgressEvent, string>
                 {
                     { DeploymentProgressEvent.Connecting, "Connecting to '{0}'..." },
-                    { DeploymentProgressEvent.CurrentOperation, "Connected to '{0}'. Reading content repository..." },
-                    { DeploymentProgressEvent.Uploading, "Uploading content files to '{0}'..." },
-                    { DeploymentProgressEvent.UploadingManifests, "Deploying manifests to '{0}'..." },
-                    { DeploymentProgressEvent.Committing, "Committing content upload to '{0}'..." },
+                    { DeploymentProgressEvent.Connected, "Connected to '{0}'. Reading content repository..." },
+                    { DeploymentProgressEvent.UploadingContent, "Uploading content files to '{0}'..." },
+                    { DeploymentProgressEvent.DeployingManifests, "Deploying manifests to '{0}'..." },
+                    { DeploymentProgressEvent.CommittingContent, "Committing content upload to '{0}'..." },
                 };
 
-            if (e.StatusEvent == DeploymentProgressEvent.Complete)
+            if (e.StatusEvent == DeploymentProgressEvent.StateChanged)
                 HandleStateChanged("Deploying to remote servers...");
             else
                 _statusLabel.Text = String.Format(map[e.StatusEvent], e.ConnectionProperties.GetDeploymentLocationName());
@@ -225,23 +223,23 @@ namespace ContentManager.UI.Forms.Deployment
 
         private void HandleHashValueComputerProgress(DeploymentProgressEventArgs e)
         {
-            if (e.StatusEvent == DeploymentProgressEvent.Complete)
+            if (e.StatusEvent == DeploymentProgressEvent.StateChanged)
                 HandleStateChanged("Computing hash codes for remote deployment content...");
             else if (e.StatusEvent == DeploymentProgressEvent.DownloadingContentManifests)
             {
                 HandleStateChanged("Computing hash codes for remote deployment content - downloading content manifests...");
             }
-            else if (e.StatusEvent == DeploymentProgressEvent.CurrentItem && e.ConnectionProperties != null && !String.IsNullOrWhiteSpace(e.StatusSubItem))
+            else if (e.StatusEvent == DeploymentProgressEvent.Executing && e.ConnectionProperties != null && !String.IsNullOrWhiteSpace(e.StatusSubItem))
                 _statusLabel.Text = String.Format("Computing hash code for content '{0}' for remote server {1}", e.StatusSubItem, e.ConnectionProperties.GetDeploymentLocationName());
         }
 
         private void HandleMetadataPublisherProgress(DeploymentProgressEventArgs e)
         {
-            if (e.StatusEvent == DeploymentProgressEvent.Complete)
+            if (e.StatusEvent == DeploymentProgressEvent.StateChanged)
                 HandleStateChanged(ModeMessage(true, false, null, " metadata..."));
-            else if (e.StatusEvent == DeploymentProgressEvent.CurrentItem)
+            else if (e.StatusEvent == DeploymentProgressEvent.Executing)
                 _statusLabel.Text = ModeMessage(true, false, null, " metadata...");
-            else if (e.StatusEvent == DeploymentProgressEvent.Uploading)
+            else if (e.StatusEvent == DeploymentProgressEvent.UploadingContent)
             {
                 // Falls back to the connection's location name when the event has no target
                 // device.
@@ -252,25 +250,25 @@ namespace ContentManager.UI.Forms.Deployment
 
         private void HandleExporterProgress(DeploymentProgressEventArgs e)
         {
-            if (e.StatusEvent == DeploymentProgressEvent.Complete)
+            if (e.StatusEvent == DeploymentProgressEvent.StateChanged)
                 HandleStateChanged(ModeMessage(true, false, null, "..."));
-            else if (e.StatusEvent == DeploymentProgressEvent.CurrentItem)
+            else if (e.StatusEvent == DeploymentProgressEvent.Executing)
                 _statusLabel.Text = ModeMessage(true, false, null, "...");
-            else if (e.StatusEvent == DeploymentProgressEvent.Uploading)
+            else if (e.StatusEvent == DeploymentProgressEvent.UploadingContent)
                 _itemTransferStatusLabel.Text = ModeMessage(true, false, null, " content.");
         }
 
         private void HandleProblemResolverProgress(DeploymentProgressEventArgs e)
         {
-            if (e.StatusEvent == DeploymentProgressEvent.Complete)
+            if (e.StatusEvent == DeploymentProgressEvent.StateChanged)
                 HandleStateChanged("Performing requested operations...");
         }
 
         private void HandleProblemFinderProgress(DeploymentProgressEventArgs e)
         {
-            if (e.StatusEvent == DeploymentProgressEvent.Complete)
+            if (e.StatusEvent == DeploymentProgressEvent.StateChanged)
                 HandleStateChanged(_publisher.IsExporting ? "Analyzing content..." : "Analyzing deployment content...");
-            else if (e.StatusEvent == DeploymentProgressEvent.CurrentItem)
+            else if (e.StatusEvent == DeploymentProgressEvent.Executing)
             {
                 if (String.IsNullOrWhiteSpace(e.StatusSubItem))
                     _statusLabel.Text = String.Format("Analyzing content on player machine '{0}' for changes", e.TargetDevice.Name);
@@ -282,19 +280,19 @@ namespace ContentManager.UI.Forms.Deployment
 
         private void HandleWebSignsProblemFinderProgress(DeploymentProgressEventArgs e)
         {
-            if (e.StatusEvent == DeploymentProgressEvent.Complete)
+            if (e.StatusEvent == DeploymentProgressEvent.StateChanged)
                 HandleStateChanged("Publishing signs.");
         }
 
         private void HandleCloudProblemFinderProgress(DeploymentProgressEventArgs e)
         {
-            if (e.StatusEvent == DeploymentProgressEvent.Complete)
+            if (e.StatusEvent == DeploymentProgressEvent.StateChanged)
                 HandleStateChanged("Analyzing deployment content...");
         }
 
         private void HandleCloudUploadProgress(DeploymentProgressEventArgs e)
         {
-            if (e.StatusEvent == DeploymentProgressEvent.Complete)
+            if (e.StatusEvent == DeploymentProgressEvent.StateChanged)
                 HandleStateChanged("Uploading deployments...");
         }
 
@@ -440,19 +438,19 @@ namespace ContentManager.UI.Forms.Deployment
             // through DeploymentComplete instead.
             switch (e.CurrentState)
             {
-                case DeploymentState.ResolvingProblems:
+                case DeploymentState.ProblemResolver:
 
                     errorMessage = ModeMessage(false, true, "There were errors during the problem resolution phase.\nReview each operation's status below. If you still want to ", " the content, click " + (_publisher.IsExporting ? "Export." : "Deploy."));
                     DisplayError(errorMessage, e.CanContinue);
                     break;
 
-                case DeploymentState.PerformMetadataServerOperations:
+                case DeploymentState.MetadataPublisher:
 
                     errorMessage = ModeMessage(true, true, "There were errors ", " the metadata.\nReview each operation's status below.");
                     DisplayError(errorMessage, e.CanContinue);
                     break;
 
-                case DeploymentState.ExportingContentToTarget:
+                case DeploymentState.Export:
 
                     errorMessage = ModeMessage(true, true, "There were errors ", ".\nReview each operation's status below.");
                     DisplayError(errorMessage, e.CanContinue);
@@ -769,7 +767,7 @@ namespace ContentManager.UI.Forms.Deployment
 
             // In this state the listed problems are cleared before continuing, so no progress rows
             // are left to update for them.
-            if (_publisher.CurrentState == DeploymentState.DetermineTargetHashCodes)
+            if (_publisher.CurrentState == DeploymentState.HashValueComputer)
                 _problemGrid.Rows.Clear();
 
             _publisher.ContinueDeploy();
@@ -912,9 +910,9 @@ namespace ContentManager.UI.Forms.Deployment
             // Export and the app/cloud modes are built without an app expander; only the other
             // modes expand apps through the download service.
             IAppExpander appExpander = mode == DeploymentMode.Export ||
-                                       mode == DeploymentMode.App ||
-                                       mode == DeploymentMode.CloudApp ||
-                                       mode == DeploymentMode.AppMaker
+                                       mode == DeploymentMode.ExportApp ||
+                                       mode == DeploymentMode.ExportCloudApp ||
+                                       mode == DeploymentMode.ExportConfigurableCloudApp
                                            ? null
                                            : new DeploymentAppExpander(true, Settings.DownloadService);
 
@@ -944,7 +942,7 @@ namespace ContentManager.UI.Forms.Deployment
 
             // Mode decides the verb: Publish, Export, Deploy, or "Publish App"-style names for the
             // app modes.
-            if (_publisher.Mode == DeploymentMode.Publish)
+            if (_publisher.Mode == DeploymentMode.SignPublish)
             {
                 message = "Publish";
             }
@@ -952,7 +950,7 @@ namespace ContentManager.UI.Forms.Deployment
             {
                 message = "Export";
             }
-            else if (_publisher.Mode == DeploymentMode.App)
+            else if (_publisher.Mode == DeploymentMode.ExportApp)
             {
                 message = "Publish" +
                     (ing ? "ing" : "") +
@@ -961,14 +959,14 @@ namespace ContentManager.UI.Forms.Deployment
                 // App"), so the general suffix step below is turned off.
                 ing = false;
             }
-            else if (_publisher.Mode == DeploymentMode.CloudApp)
+            else if (_publisher.Mode == DeploymentMode.ExportCloudApp)
             {
                 message = "Publish" +
                     (ing ? "ing" : "") +
                     " Cloud App";
                 ing = false;
             }
-            else if (_publisher.Mode == DeploymentMode.AppMaker)
+            else if (_publisher.Mode == DeploymentMode.ExportConfigurableCloudApp)
             {
                 message = "Publish" +
                     (ing ? "ing" : "") +

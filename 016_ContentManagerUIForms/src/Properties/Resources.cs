@@ -86,6 +86,10 @@ namespace ContentManager.UI.Forms.Properties
             }
         }
 
+        /// <summary>The strings the forms look up by key (Properties/Strings.resx).</summary>
+        internal static System.Resources.ResourceManager ResourceManager { get; } =
+            new System.Resources.ResourceManager("ContentManager.UI.Forms.Properties.Strings", typeof(Resources).Assembly);
+
         private static Bitmap Draw(System.Action<Graphics> paint)
         {
             var bitmap = new Bitmap(16, 16);

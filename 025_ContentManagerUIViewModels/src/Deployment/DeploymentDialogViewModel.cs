@@ -117,7 +117,7 @@ public class DeploymentDialogViewModel : MvvmViewModelBase
 		{
 			return;
 		}
-		if (Publisher.Mode == DeploymentMode.CloudApp)
+		if (Publisher.Mode == DeploymentMode.ExportCloudApp)
 		{
 			Publisher.Options.CloudAppErrorCallback?.Invoke();
 		}
@@ -225,7 +225,7 @@ public class DeploymentDialogViewModel : MvvmViewModelBase
 			return;
 		}
 
-		if (Publisher.CurrentState == DeploymentState.Exporting)
+		if (Publisher.CurrentState == DeploymentState.Export)
 		{
 			// Maps transfer percent 0–100 onto 50–100. For example, 40% transferred shows as 50 +
 			// 20 = 70.
@@ -271,17 +271,17 @@ public class DeploymentDialogViewModel : MvvmViewModelBase
 			return;
 		}
 
-		if (e.CurrentState == DeploymentState.Analyzing)
+		if (e.CurrentState == DeploymentState.ProblemFinder)
 		{
 			Message = "Performing system checks...";
 		}
-		else if (e.CurrentState == DeploymentState.AssetSwapping)
+		else if (e.CurrentState == DeploymentState.ProblemResolver)
 		{
 			Progress = 10f;
 		}
-		else if (e.CurrentState == DeploymentState.Packing)
+		else if (e.CurrentState == DeploymentState.MetadataPublisher)
 		{
-			if (e.StatusEvent == DeploymentProgressEvent.IdentifyContentComplete)
+			if (e.StatusEvent == DeploymentProgressEvent.Executing)
 			{
 				Progress = 25f;
 				// The accessibility success line is skipped once any warning or error has already
@@ -294,16 +294,16 @@ public class DeploymentDialogViewModel : MvvmViewModelBase
 
 			Message = "Packaging...";
 		}
-		else if (e.CurrentState == DeploymentState.Exporting)
+		else if (e.CurrentState == DeploymentState.Export)
 		{
-			if (e.StatusEvent == DeploymentProgressEvent.BeginExportPackageToWeb)
+			if (e.StatusEvent == DeploymentProgressEvent.UploadingContent)
 			{
 				Message = "Uploading...";
 			}
-			else if (e.StatusEvent == DeploymentProgressEvent.IdentifyContentComplete)
+			else if (e.StatusEvent == DeploymentProgressEvent.Executing)
 			{
 				Progress = ExportStartPercent;
-				if (Publisher.Mode == DeploymentMode.CloudApp)
+				if (Publisher.Mode == DeploymentMode.ExportCloudApp)
 				{
 					if (System.IO.File.Exists(Publisher.Options.CloudAppThumbnailPath))
 					{

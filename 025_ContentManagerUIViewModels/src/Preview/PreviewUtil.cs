@@ -128,7 +128,7 @@ namespace ContentManager.UI.ViewModels.Preview
         {
             // A daily, all-day, never-ending recurrence keeps the app scheduled whenever the
             // preview runs.
-            var recurrence = new Recurrence {IsAllDay = true, Pattern = {Pattern = new DailyRecurrencePattern(), Range = new EternalRange()}};
+            var recurrence = new Recurrence {IsAllDay = true, Pattern = new DailyRecurrencePattern(), Range = new EternalRange()};
             // This changes the caller's scheduledApp, which is used without a clone.
             scheduledApp.AddRecurrence(recurrence);
 
@@ -137,7 +137,7 @@ namespace ContentManager.UI.ViewModels.Preview
 
             // The caller's machine is changed in place and must already reference a Channel.
             machine.Playlist = expectedPlaylist;
-            machine.ContentScalingBehavior = ScalingBehavior.Stretch;
+            machine.ContentScalingBehavior = ScalingBehavior.FitToScreen;
 
             // With no settings the machine gets an empty variable set instead of a null.
             var variables = cmDataHelper.Settings == null ? new Dictionary<string, string>() : cmDataHelper.Settings.Variables;
@@ -175,7 +175,7 @@ namespace ContentManager.UI.ViewModels.Preview
         {
             // One recurrence instance is shared by the template, the scheduled content and the
             // scheduled template.
-            var recurrence = new Recurrence { IsAllDay = true, Pattern = { Pattern = new DailyRecurrencePattern(), Range = new EternalRange() } };
+            var recurrence = new Recurrence { IsAllDay = true, Pattern = new DailyRecurrencePattern(), Range = new EternalRange() };
 
             // Create a template of the specified size.
             var template = new FormatTemplate { Name = "Preview Template", Size = templateSize, BackColor = Color.FromKnownColor(KnownColor.AppWorkspace) };
@@ -214,7 +214,7 @@ namespace ContentManager.UI.ViewModels.Preview
             var expectedMachine = new Machine
             {
                 Playlist = expectedPlaylist,
-                ContentScalingBehavior = ScalingBehavior.Stretch,
+                ContentScalingBehavior = ScalingBehavior.FitToScreen,
                 Fonts = fonts
             };
 
