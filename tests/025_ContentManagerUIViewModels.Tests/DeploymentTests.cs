@@ -25,7 +25,7 @@ public sealed class SignageStore : IDisposable
     public DataProvider Provider { get; }
     public Machine Player { get; }
 
-    public SignageStore(Action<Machine, string> deployTo, bool withVideoFile = true)
+    public SignageStore(Action<Machine, string> deployTo, bool withVideoFile = true, string? contentBaseUrl = null)
     {
         var store = Path.Combine(Folder, "store");
         Directory.CreateDirectory(store);
@@ -42,8 +42,10 @@ public sealed class SignageStore : IDisposable
             dp.Company.Name = "Acme";
             var lobby = new Location { Name = "Lobby", Parent = dp.Company };
             dp.AddLevel(lobby);
-            var logo = dp.AddContent(new ImageContent { Name = "logo", DynamicUrl = new DynamicUrl(Path.Combine(Folder, "logo.png")) });
-            var clip = dp.AddContent(new VideoContent { Name = "clip", DynamicUrl = new DynamicUrl(Path.Combine(Folder, "clip.mp4")) });
+            // The contents are these files, or the same names on a web server.
+            DynamicUrl At(string name) => new DynamicUrl(contentBaseUrl == null ? Path.Combine(Folder, name) : contentBaseUrl + name);
+            var logo = dp.AddContent(new ImageContent { Name = "logo", DynamicUrl = At("logo.png") });
+            var clip = dp.AddContent(new VideoContent { Name = "clip", DynamicUrl = At("clip.mp4") });
             var template = new FormatTemplate { Name = "Full screen", Size = new Size(1920, 1080) };
             var region = new FormatTemplateRegion { Name = "Main", Size = template.Size };
             template.AddRegion(region);
@@ -92,9 +94,9 @@ public class DeploymentTests
     /// Runs a deployment of the player through DeploymentPublisher, made as DeploymentDialogViewModel makes
     /// it; returns the problems reported and the players completed.
     /// </summary>
-    static (List<Type> problems, List<string> completed) Deploy(SignageStore store)
+    static (List<Type> problems, List<string> completed) Deploy(SignageStore store, DeploymentOptions? options = null)
     {
-        var options = new DeploymentOptions();
+        options ??= new DeploymentOptions();
         using var publisher = new DeploymentPublisher(store.Provider, "lobby1", store.Player, Signage.Settings.DownloadService, options,
             null, new[] { store.Player.DeploymentType }, DeploymentMode.Default)
         {
@@ -169,6 +171,47 @@ public class DeploymentTests
         Assert.Empty(problems);
         Assert.Equal(new[] { "Player1 " }, completed);
         AssertPlayerFindsTheDeployment(server.Root);
+    }
+
+    sealed class Tokens : ZalvaTro.Base.IAccessTokenContainer
+    {
+        public string? AccessToken { get; set; }
+    }
+
+    [Fact]
+    public void Deploy_ToTheCloud_IsFoundThereByThePlayer()
+    {
+        using var server = new CloudApi.CloudApiServer();
+        server.Start();
+        var http = new ZALVATRO.UtilWebApiClient.HttpClientFactory();
+        ZALVATRO.CloudClient.CloudClientFactory.RegisterHttpClientFactory(http);
+        var companyId = Guid.NewGuid();
+        const string verifier = "a-pkce-code-verifier-of-enough-length-0123456789";
+        string code = server.SignIn(companyId, "author@example.com", "content-manager", "http://127.0.0.1/in", CloudApi.CloudApiServer.CodeChallengeOf(verifier));
+        var tokens = new Tokens
+        {
+            AccessToken = ZALVATRO.CloudClient.CloudClientFactory.CreateAuthenticationClient(server.BaseUrl)
+                .GetTokensForAuthCodeAsync(code, "http://127.0.0.1/in", "content-manager", verifier, "openid", CancellationToken.None).Result.AccessToken
+        };
+        using var store = new SignageStore((player, folder) =>
+        {
+            player.DeploymentType = MachineDeploymentType.Cloud;
+            player.DeploymentId = "lobby1";
+        }, contentBaseUrl: server.BaseUrl + "media/");
+
+        var (problems, completed) = Deploy(store, new DeploymentOptions
+        {
+            ZalvatroCloudBaseUrl = server.BaseUrl, ZalvatroCompanyId = companyId, AccessTokenContainer = tokens
+        });
+
+        Assert.Empty(problems);
+        Assert.Equal(new[] { "Player1 " }, completed);
+        var channelId = server.FindChannel(companyId, "lobby1");
+        var xml = new ZALVATRO.CloudClient.Deployment.DeploymentDownloader(server.BaseUrl, http)
+            .DownloadPreviewDeploymentAsync(companyId.ToString(), channelId, tokens.AccessToken).Result;
+        var read = new ContentManager.Util.XmlSerializer<DeploymentData>().FromString(xml);
+        Assert.Equal("Player1", read.FindMachine().Name);
+        Assert.Equal(new[] { "clip", "logo" }, read.AvailableContent.Select(c => c.Name).OrderBy(n => n));
     }
 
     [Fact]
