@@ -187,7 +187,8 @@ namespace ContentManager.Services.DataAccess
             drivername = "NHibernate.Driver.MySqlConnector.MySqlConnectorDriver, NHibernate.Driver.MySqlConnector";
             VendorSettings.Add(Vendor.MySql, new VendorInfo(drivername, "NHibernate.Dialect.MySQL8Dialect"));
 
-            VendorSettings.Add(Vendor.PostgreSql, new VendorInfo("NHibernate.Driver.NpgsqlDriver", "NHibernate.Dialect.PostgreSQLDialect"));
+            // The plain PostgreSQLDialect has no column type for Guid, the entities' id: PostgreSQL83Dialect adds uuid.
+            VendorSettings.Add(Vendor.PostgreSql, new VendorInfo("NHibernate.Driver.NpgsqlDriver", "NHibernate.Dialect.PostgreSQL83Dialect"));
         }
 
 		// NHibernate CFG does not have an option to dispose of itself.
@@ -241,6 +242,12 @@ namespace ContentManager.Services.DataAccess
             }
 
             cfg.AddXmlString(Resources.zalvatro_queries_hbm);
+
+            // The schema's metadata row, written when the schema is created. SQL Server's insert
+            // names getdate(); the MySQL one is plain SQL that PostgreSQL runs too.
+            cfg.AddAuxiliaryDatabaseObject(Vendor.MsSql.Equals(vendor)
+                ? new NHibernateAuxSqlServerDatabaseObject()
+                : (NHibernateAuxiliaryDatabaseObject)new NHibernateAuxMySqlDatabaseObject());
 
 		    var auditListener = new AuditUpdateListener();
 		    // All factories share the single static _listener, so session data set through
