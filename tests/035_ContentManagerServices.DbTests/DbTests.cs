@@ -35,10 +35,8 @@ namespace ContentManager.Services.DbTests
     {
         private static readonly User Admin = new User { Name = "admin", IsAdministrator = true };
 
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
-        public void CompanyTreeIsSavedAndFoundByANewProvider(string vendor)
+        /// <summary>A fresh repository on the server holding one saved company, "Acme".</summary>
+        private static ConnectionInfo NewRepositoryWithCompany(string vendor)
         {
             var ci = Servers.Connect(vendor);
             using (var dp = new DataProvider(ci, null, null))
@@ -48,13 +46,94 @@ namespace ContentManager.Services.DbTests
                 dp.Company.Name = "Acme";
                 Assert.Equal(Result.Succeeded, dp.Save());
             }
-            using (var dp = new DataProvider(ci, null, null))
+            return ci;
+        }
+
+        private static DataProvider OpenCompany(ConnectionInfo ci)
+        {
+            var dp = new DataProvider(ci, null, null);
+            dp.Open(Admin, ci, Assert.Single(dp.ConnectionCompanies(ci)));
+            return dp;
+        }
+
+        [Theory]
+        [InlineData("MySql")]
+        [InlineData("PostgreSql")]
+        public void CompanyTreeIsSavedAndFoundByANewProvider(string vendor)
+        {
+            var ci = NewRepositoryWithCompany(vendor);
+            Guid lobbyId, machineId, channelId, playlistId, contentId;
+            using (var dp = OpenCompany(ci))
             {
-                var company = Assert.Single(dp.ConnectionCompanies(ci));
-                Assert.Equal("Acme", company.Name);
-                dp.Open(Admin, ci, company);
-                Assert.Equal("Acme", dp.Company.Name);
+                Assert.Equal(Schema.Latest, dp.CheckDatabaseSchema(ci).ConnectionSchema);
+                var lobby = new Location { Name = "Lobby", City = "Springfield" };
+                dp.Company.AddChildLevel(lobby, 0);
+                var machine = new Machine { Name = "Kiosk" };
+                lobby.AddChildLevel(machine, 0);
+                var channel = new Channel { Name = "News" };
+                lobby.AddChildLevel(channel, 0);
+                var playlist = new Playlist { Name = "Morning" };
+                lobby.AddChildLevel(playlist, 0);
+                var content = dp.AddContent(new TextContent { Name = "Welcome", Text = "Hello" });
+                (lobbyId, machineId, channelId, playlistId, contentId) = (lobby.UniqueId, machine.UniqueId, channel.UniqueId, playlist.UniqueId, content.UniqueId);
+                Assert.Equal(Result.Succeeded, dp.Save());
             }
+            using (var dp = OpenCompany(ci))
+            {
+                Assert.Equal("Acme", dp.Company.Name);
+                var lobby = dp.FindLocation(lobbyId);
+                Assert.Equal("Springfield", lobby.City);
+                Assert.Equal("Kiosk", dp.FindMachine(machineId).Name);
+                Assert.Equal("News", dp.FindChannel(channelId).Name);
+                Assert.Equal("Morning", dp.FindPlaylist(playlistId).Name);
+                Assert.Equal("Hello", Assert.IsType<TextContent>(dp.FindContent(contentId)).Text);
+            }
+        }
+
+        [Theory]
+        [InlineData("MySql")]
+        [InlineData("PostgreSql")]
+        public void AChangeIsInTheItemsHistory(string vendor)
+        {
+            var ci = NewRepositoryWithCompany(vendor);
+            Guid id;
+            using (var dp = OpenCompany(ci))
+            {
+                var content = dp.AddContent(new TextContent { Name = "Welcome", Text = "Hello" });
+                id = content.UniqueId;
+                Assert.Equal(Result.Succeeded, dp.Save());
+                content.Name = "Greeting";
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var dp = OpenCompany(ci))
+            {
+                Assert.Equal("Greeting", dp.FindContent(id).Name);
+                var history = dp.FindAllHistory(id);
+                Assert.Equal(2, history.Count);
+                Assert.All(history, e => Assert.Equal(Admin.UniqueId, e.UserId));
+                Assert.Equal(typeof(TextContent), history[0].LevelType);
+            }
+        }
+
+        [Theory]
+        [InlineData("MySql")]
+        [InlineData("PostgreSql")]
+        public void SecondWriterOfAChangedItemGetsASaveConflict(string vendor)
+        {
+            var ci = NewRepositoryWithCompany(vendor);
+            using (var first = OpenCompany(ci))
+            using (var second = OpenCompany(ci))
+            {
+                first.Company.Name = "First";
+                Assert.Equal(Result.Succeeded, first.Save());
+
+                Assert.True(second.StorageHasUpdates());
+                second.Company.Name = "Second";
+                var ex = Assert.Throws<SaveConflicts.SaveConflictException>(() => second.Save());
+                Assert.True(ex.Conflicts.HasConflicts);
+            }
+            using (var dp = new DataProvider(ci, null, null))
+                Assert.Equal("First", Assert.Single(dp.ConnectionCompanies(ci)).Name);
         }
     }
 }
