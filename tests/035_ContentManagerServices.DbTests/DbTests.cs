@@ -75,6 +75,8 @@ namespace ContentManager.Services.DbTests
                 var playlist = new Playlist { Name = "Morning" };
                 lobby.AddChildLevel(playlist, 0);
                 var content = dp.AddContent(new TextContent { Name = "Welcome", Text = "Hello" });
+                var template = dp.AddTemplate(new FormatTemplate { Name = "Full screen" });
+                channel.Playlist.AddScheduledItem(new ScheduledFormatTemplate { Content = template });
                 (lobbyId, machineId, channelId, playlistId, contentId) = (lobby.UniqueId, machine.UniqueId, channel.UniqueId, playlist.UniqueId, content.UniqueId);
                 Assert.Equal(Result.Succeeded, dp.Save());
             }
@@ -84,7 +86,9 @@ namespace ContentManager.Services.DbTests
                 var lobby = dp.FindLocation(lobbyId);
                 Assert.Equal("Springfield", lobby.City);
                 Assert.Equal("Kiosk", dp.FindMachine(machineId).Name);
-                Assert.Equal("News", dp.FindChannel(channelId).Name);
+                var news = dp.FindChannel(channelId);
+                Assert.Equal("News", news.Name);
+                Assert.Equal("Full screen", Assert.Single(news.Playlist.ScheduledItems).Content.Name);
                 Assert.Equal("Morning", dp.FindPlaylist(playlistId).Name);
                 Assert.Equal("Hello", Assert.IsType<TextContent>(dp.FindContent(contentId)).Text);
             }
@@ -134,6 +138,78 @@ namespace ContentManager.Services.DbTests
             }
             using (var dp = new DataProvider(ci, null, null))
                 Assert.Equal("First", Assert.Single(dp.ConnectionCompanies(ci)).Name);
+        }
+    
+        [Theory]
+        [InlineData("MySql")]
+        [InlineData("PostgreSql")]
+        public void ApprovalOfAContentIsRecorded(string vendor)
+        {
+            var ci = NewRepositoryWithCompany(vendor);
+            Guid id;
+            using (var dp = OpenCompany(ci))
+            {
+                dp.Settings.WorkflowEnabled = true;
+                dp.Settings.WorkflowSettingsConfig.Configurations = new[] { new WorkflowConfiguration { Name = "Default" } };
+                var promo = dp.AddContent(new TextContent { Name = "Promo", Text = "Sale" });
+                id = promo.UniqueId;
+                dp.RequestApproval(promo, "please");
+                Assert.True(dp.ApproveItem(promo, "ok"));
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var dp = OpenCompany(ci))
+            {
+                Assert.True(dp.Settings.WorkflowEnabled);
+                Assert.Equal(ApprovalStatus.Approved, dp.FindContent(id).WorkflowStatus);
+                var events = dp.FindAllWorkflowHistory(id);
+                Assert.Equal(new[] { "ok", "please" }, events.Select(e => e.Event.Comments));
+            }
+        }
+
+        [Theory]
+        [InlineData("MySql")]
+        [InlineData("PostgreSql")]
+        public void PublishedDeploymentOfAPlayerIsKept(string vendor)
+        {
+            var ci = NewRepositoryWithCompany(vendor);
+            using (var dp = OpenCompany(ci))
+            {
+                var player = new Machine { Name = "Kiosk" };
+                dp.Company.AddChildLevel(player, 0);
+                Assert.Equal(Result.Succeeded, dp.Save());
+                dp.SetPublishedSign(player, "<Deployment/>", dp.StorageVersion);
+                Assert.Equal("<Deployment/>", dp.GetPublishedSignData(player.UniqueId));
+                Assert.Null(dp.GetPublishedSignData(Guid.NewGuid()));
+            }
+        }
+
+        [Theory]
+        [InlineData("MySql")]
+        [InlineData("PostgreSql")]
+        public void SchemaIsExportedAsDdl(string vendor)
+        {
+            var ci = Servers.Connect(vendor);
+            using (var dp = new DataProvider(ci, null, null))
+                Assert.Contains("create table", dp.GetSchema(ci));
+        }
+
+        [Fact]
+        public void CompanyIsCopiedFromMariaDbToPostgreSql()
+        {
+            var source = NewRepositoryWithCompany("MySql");
+            var target = Servers.Connect("PostgreSql");
+            using (var dp = OpenCompany(source))
+            {
+                Assert.True(dp.CreateRepository(target));
+                dp.Company.AddChildLevel(new Location { Name = "Lobby" }, 0);
+                Assert.Equal(Result.Succeeded, dp.Save());
+                Assert.Equal(Result.Succeeded, dp.SaveTo(Admin, target, true, true));
+            }
+            using (var dp = OpenCompany(target))
+            {
+                Assert.Equal("Acme", dp.Company.Name);
+                Assert.Equal("Lobby", Assert.Single(dp.Company.Locations).Name);
+            }
         }
     }
 }
