@@ -1,0 +1,215 @@
+using System;
+using System.Linq;
+using ContentManager.DataModel;
+using Xunit;
+using ZALVATRO.CmCpWebShared;
+
+// The data-access classes keep process-wide state (session factories, locks): one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ContentManager.Services.DbTests
+{
+    /// <summary>
+    /// The servers the tests run on: each a connection string in an environment variable
+    /// (.ci/db-servers start writes them). A missing variable fails the test with why.
+    /// </summary>
+    public static class Servers
+    {
+        public const string MySqlVariable = "CM_TEST_MYSQL";
+        public const string PostgreSqlVariable = "CM_TEST_POSTGRESQL";
+
+        public static ConnectionInfo Connect(string vendor)
+        {
+            var variable = vendor == "MySql" ? MySqlVariable : PostgreSqlVariable;
+            var cs = Environment.GetEnvironmentVariable(variable);
+            if (string.IsNullOrEmpty(cs))
+                throw new InvalidOperationException($"No {vendor} server: set {variable} to its connection string (.ci/db-servers start writes it).");
+            // The Provider clause is how the program's connections name their vendor.
+            var ci = new ConnectionInfo(StorageType.Database, $"Provider={(vendor == "MySql" ? "MySql" : "PostgreSQL")};{cs}", null);
+            Assert.Equal(vendor == "MySql" ? Vendor.MySql : Vendor.PostgreSql, ci.Vendor);
+            return ci;
+        }
+    }
+
+    public class DbTests
+    {
+        private static readonly User Admin = new User { Name = "admin", IsAdministrator = true };
+
+        /// <summary>A fresh repository on the server holding one saved company, "Acme".</summary>
+        private static ConnectionInfo NewRepositoryWithCompany(string vendor)
+        {
+            var ci = Servers.Connect(vendor);
+            using (var dp = new DataProvider(ci, null, null))
+            {
+                Assert.True(dp.CreateRepository(ci));
+                Assert.True(dp.NewCompany(Admin, ci));
+                dp.Company.Name = "Acme";
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            return ci;
+        }
+
+        private static DataProvider OpenCompany(ConnectionInfo ci)
+        {
+            var dp = new DataProvider(ci, null, null);
+            dp.Open(Admin, ci, Assert.Single(dp.ConnectionCompanies(ci)));
+            return dp;
+        }
+
+        [Theory]
+        [InlineData("MySql")]
+        [InlineData("PostgreSql")]
+        public void CompanyTreeIsSavedAndFoundByANewProvider(string vendor)
+        {
+            var ci = NewRepositoryWithCompany(vendor);
+            Guid lobbyId, machineId, channelId, playlistId, contentId;
+            using (var dp = OpenCompany(ci))
+            {
+                Assert.Equal(Schema.Latest, dp.CheckDatabaseSchema(ci).ConnectionSchema);
+                var lobby = new Location { Name = "Lobby", City = "Springfield" };
+                dp.Company.AddChildLevel(lobby, 0);
+                var machine = new Machine { Name = "Kiosk" };
+                lobby.AddChildLevel(machine, 0);
+                var channel = new Channel { Name = "News" };
+                lobby.AddChildLevel(channel, 0);
+                var playlist = new Playlist { Name = "Morning" };
+                lobby.AddChildLevel(playlist, 0);
+                var content = dp.AddContent(new TextContent { Name = "Welcome", Text = "Hello" });
+                var template = dp.AddTemplate(new FormatTemplate { Name = "Full screen" });
+                channel.Playlist.AddScheduledItem(new ScheduledFormatTemplate { Content = template });
+                (lobbyId, machineId, channelId, playlistId, contentId) = (lobby.UniqueId, machine.UniqueId, channel.UniqueId, playlist.UniqueId, content.UniqueId);
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var dp = OpenCompany(ci))
+            {
+                Assert.Equal("Acme", dp.Company.Name);
+                var lobby = dp.FindLocation(lobbyId);
+                Assert.Equal("Springfield", lobby.City);
+                Assert.Equal("Kiosk", dp.FindMachine(machineId).Name);
+                var news = dp.FindChannel(channelId);
+                Assert.Equal("News", news.Name);
+                Assert.Equal("Full screen", Assert.Single(news.Playlist.ScheduledItems).Content.Name);
+                Assert.Equal("Morning", dp.FindPlaylist(playlistId).Name);
+                Assert.Equal("Hello", Assert.IsType<TextContent>(dp.FindContent(contentId)).Text);
+            }
+        }
+
+        [Theory]
+        [InlineData("MySql")]
+        [InlineData("PostgreSql")]
+        public void AChangeIsInTheItemsHistory(string vendor)
+        {
+            var ci = NewRepositoryWithCompany(vendor);
+            Guid id;
+            using (var dp = OpenCompany(ci))
+            {
+                var content = dp.AddContent(new TextContent { Name = "Welcome", Text = "Hello" });
+                id = content.UniqueId;
+                Assert.Equal(Result.Succeeded, dp.Save());
+                content.Name = "Greeting";
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var dp = OpenCompany(ci))
+            {
+                Assert.Equal("Greeting", dp.FindContent(id).Name);
+                var history = dp.FindAllHistory(id);
+                Assert.Equal(2, history.Count);
+                Assert.All(history, e => Assert.Equal(Admin.UniqueId, e.UserId));
+                Assert.Equal(typeof(TextContent), history[0].LevelType);
+            }
+        }
+
+        [Theory]
+        [InlineData("MySql")]
+        [InlineData("PostgreSql")]
+        public void SecondWriterOfAChangedItemGetsASaveConflict(string vendor)
+        {
+            var ci = NewRepositoryWithCompany(vendor);
+            using (var first = OpenCompany(ci))
+            using (var second = OpenCompany(ci))
+            {
+                first.Company.Name = "First";
+                Assert.Equal(Result.Succeeded, first.Save());
+
+                Assert.True(second.StorageHasUpdates());
+                second.Company.Name = "Second";
+                var ex = Assert.Throws<SaveConflicts.SaveConflictException>(() => second.Save());
+                Assert.True(ex.Conflicts.HasConflicts);
+            }
+            using (var dp = new DataProvider(ci, null, null))
+                Assert.Equal("First", Assert.Single(dp.ConnectionCompanies(ci)).Name);
+        }
+    
+        [Theory]
+        [InlineData("MySql")]
+        [InlineData("PostgreSql")]
+        public void ApprovalOfAContentIsRecorded(string vendor)
+        {
+            var ci = NewRepositoryWithCompany(vendor);
+            Guid id;
+            using (var dp = OpenCompany(ci))
+            {
+                dp.Settings.WorkflowEnabled = true;
+                dp.Settings.WorkflowSettingsConfig.Configurations = new[] { new WorkflowConfiguration { Name = "Default" } };
+                var promo = dp.AddContent(new TextContent { Name = "Promo", Text = "Sale" });
+                id = promo.UniqueId;
+                dp.RequestApproval(promo, "please");
+                Assert.True(dp.ApproveItem(promo, "ok"));
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var dp = OpenCompany(ci))
+            {
+                Assert.True(dp.Settings.WorkflowEnabled);
+                Assert.Equal(ApprovalStatus.Approved, dp.FindContent(id).WorkflowStatus);
+                var events = dp.FindAllWorkflowHistory(id);
+                Assert.Equal(new[] { "ok", "please" }, events.Select(e => e.Event.Comments));
+            }
+        }
+
+        [Theory]
+        [InlineData("MySql")]
+        [InlineData("PostgreSql")]
+        public void PublishedDeploymentOfAPlayerIsKept(string vendor)
+        {
+            var ci = NewRepositoryWithCompany(vendor);
+            using (var dp = OpenCompany(ci))
+            {
+                var player = new Machine { Name = "Kiosk" };
+                dp.Company.AddChildLevel(player, 0);
+                Assert.Equal(Result.Succeeded, dp.Save());
+                dp.SetPublishedSign(player, "<Deployment/>", dp.StorageVersion);
+                Assert.Equal("<Deployment/>", dp.GetPublishedSignData(player.UniqueId));
+                Assert.Null(dp.GetPublishedSignData(Guid.NewGuid()));
+            }
+        }
+
+        [Theory]
+        [InlineData("MySql")]
+        [InlineData("PostgreSql")]
+        public void SchemaIsExportedAsDdl(string vendor)
+        {
+            var ci = Servers.Connect(vendor);
+            using (var dp = new DataProvider(ci, null, null))
+                Assert.Contains("create table", dp.GetSchema(ci));
+        }
+
+        [Fact]
+        public void CompanyIsCopiedFromMariaDbToPostgreSql()
+        {
+            var source = NewRepositoryWithCompany("MySql");
+            var target = Servers.Connect("PostgreSql");
+            using (var dp = OpenCompany(source))
+            {
+                Assert.True(dp.CreateRepository(target));
+                dp.Company.AddChildLevel(new Location { Name = "Lobby" }, 0);
+                Assert.Equal(Result.Succeeded, dp.Save());
+                Assert.Equal(Result.Succeeded, dp.SaveTo(Admin, target, true, true));
+            }
+            using (var dp = OpenCompany(target))
+            {
+                Assert.Equal("Acme", dp.Company.Name);
+                Assert.Equal("Lobby", Assert.Single(dp.Company.Locations).Name);
+            }
+        }
+    }
+}
