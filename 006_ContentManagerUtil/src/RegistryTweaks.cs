@@ -45,6 +45,24 @@ public static class RegistryTweaks
         return ReadLocalMachineString(ContentPlayerConstants.ZalvatroRegistryKeyPath, ContentPlayerConstants.RegistryInstallerHasMigrated53Argument);
     }
 
+    public static void ClearInstallerHasMigratedArgument()
+    {
+        DeleteLocalMachineValue(ContentPlayerConstants.ZalvatroRegistryKeyPath, ContentPlayerConstants.RegistryInstallerHasMigrated53Argument);
+    }
+
+    /// <summary>
+    /// "true" when the installer asks for the first (welcome) deployment to be written.
+    /// </summary>
+    public static string ReadInstallerNeedsDeployment()
+    {
+        return ReadLocalMachineString(ContentPlayerConstants.ZalvatroRegistryKeyPath, ContentPlayerConstants.RegistryInstallerNeedsDeployment);
+    }
+
+    public static void ClearInstallerDeploymentValues()
+    {
+        DeleteLocalMachineValue(ContentPlayerConstants.ZalvatroRegistryKeyPath, ContentPlayerConstants.RegistryInstallerNeedsDeployment);
+    }
+
     /// <summary>
     /// The VLC folder its installer recorded, looking at the 64-bit view first; null when not installed.
     /// </summary>
@@ -119,6 +137,19 @@ public static class RegistryTweaks
             // Read before logging may be set up, so a failure only counts as "no value".
             Logger.Debug($"Unable to read registry value \"{valueName}\" under \"{keyPath}\".", ex);
             return null;
+        }
+    }
+
+    private static void DeleteLocalMachineValue(string keyPath, string valueName)
+    {
+        try
+        {
+            using var key = Registry.LocalMachine.OpenSubKey(keyPath, writable: true);
+            key?.DeleteValue(valueName, throwOnMissingValue: false);
+        }
+        catch (Exception ex)
+        {
+            Logger.Debug($"Unable to delete registry value \"{valueName}\" under \"{keyPath}\".", ex);
         }
     }
 

@@ -141,7 +141,7 @@ namespace ZALVATRO.ContentPlayerTasks
 			TimeSpan recentCheck = TimeSpan.FromMinutes(5);
 			// Skips the check if one ran within the last 5 minutes. Leaving the Active license
 			// state resets _checkTime so that the next connection checks again.
-			if (_licenseManager.LicenseState == LicenseManagerLicenseState.Active && IsConfiguredForCloudDeployments && (DateTime.UtcNow - _checkTime > recentCheck)) {
+			if (_licenseManager.LicenseState == LicenseManagerLicenseState.Licensed && IsConfiguredForCloudDeployments && (DateTime.UtcNow - _checkTime > recentCheck)) {
 				Logging.Logger.Debug("Checking deployment after connection.");
 				// Not awaited, so errors from this call are not observed here.
 				ProcessDeploymentAsync(false, null);
@@ -150,7 +150,7 @@ namespace ZALVATRO.ContentPlayerTasks
 		}
 
 		private void LicenseMgr_LicenseStateChanged(object? sender, LicenseManagerLicenseStateChangedEventArgs e) {
-			if (e.OldValue == LicenseManagerLicenseState.Active && e.NewValue != LicenseManagerLicenseState.Active) _checkTime = DateTime.MinValue;
+			if (e.OldValue == LicenseManagerLicenseState.Licensed && e.NewValue != LicenseManagerLicenseState.Licensed) _checkTime = DateTime.MinValue;
 		}
 
 		/// <summary>
@@ -242,7 +242,7 @@ namespace ZALVATRO.ContentPlayerTasks
 		}
 
 		private async Task RetainNewDeployment(string channelId, DeploymentData? newData) {
-			var helper = new ImmediateUrlsDownloader(channelId, newData);
+			var helper = new ImmediateUrlsDownloader(channelId, newData, null, null);
 			var deploymentReceivedEventArgs = await helper.Execute(_downloadService);
 			RetainNewDeploymentInternal(deploymentReceivedEventArgs.DestChannelId, deploymentReceivedEventArgs.NewData);
 		}
@@ -259,7 +259,7 @@ namespace ZALVATRO.ContentPlayerTasks
 				if (currentConfiguration != null && newData == null) newData = currentConfiguration.Data;
 			}
 			destinationChannelId = DeploymentCommitter.DestinationChannelId(channelId, newData);
-			_mainTask.HandleNewDeploymentReceived(new DeploymentReceivedEventArgs(destinationChannelId, newData));
+			_mainTask.HandleNewDeploymentReceived(new DeploymentReceivedEventArgs(destinationChannelId, newData, null, null));
 		}
 
 		static private string NewDeploymentDataPath(string channelId) {

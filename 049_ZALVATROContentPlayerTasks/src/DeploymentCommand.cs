@@ -3,6 +3,7 @@ using ZalvaTro.Base;
 using ZalvaTro.ContentPlayerShared.DeploymentManagement;
 using ContentManager.Util;
 using ContentManager.DataModel;
+using ZALVATRO.ContentManagerShared.NetworkMonitor;
 
 namespace ZALVATRO.ContentPlayerTasks
 {

@@ -372,7 +372,7 @@ namespace ZALVATRO.ContentPlayerTasks
 				FileInfo file = tup.Item1;
 				string folder = tup.Item2;
 
-				ContentManifestItem manifestItem = manifest.FindByNameAndRelativeDir(file.Name, folder);
+				ContentManifestEntry manifestItem = manifest.FindByNameAndRelativeDir(file.Name, folder);
 
 				if (manifestItem == null)
 				{

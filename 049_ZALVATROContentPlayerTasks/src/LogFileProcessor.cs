@@ -5,6 +5,7 @@ using System.Linq;
 using static Logging;
 using ZalvaTro.ContentPlayerShared;
 using ZalvaTro.ContentPlayerShared.IPC;
+using ZalvaTro.PlayerManagerLink;
 using ContentPaths = ContentManager.Util.Paths;
 
 namespace ZALVATRO.ContentPlayerTasks
@@ -45,14 +46,14 @@ namespace ZALVATRO.ContentPlayerTasks
 
                         // Interaction and All move the play logs and copy, rather than move, the
                         // deployment info log so the original stays in place.
-                        if (logsToUpload == ZalvaTro.Base.LogFileType.All || logsToUpload == ZalvaTro.Base.LogFileType.Interaction)
+                        if (logsToUpload == ZalvaTro.Base.LogFileType.All || logsToUpload == ZalvaTro.Base.LogFileType.Reporting)
                         {
                             PlayLogFileUtils.MoveFiles("Plays", ErrorLog.DefaultExtension, sourceDir, destDir);
                             var deployLogPath = Path.Combine(sourceDir, "DeploymentInfoLog.xml");
                             if (File.Exists(deployLogPath))
                                 PlayLogFileUtils.CopyFile(deployLogPath, destDir);
                         }
-                        else if (logsToUpload == ZalvaTro.Base.LogFileType.Player)
+                        else if (logsToUpload == ZalvaTro.Base.LogFileType.Application)
                         {
                             PlayLogFileUtils.MoveFiles("CloudPlaylog", PlayLog.DefaultExtension, sourceDir, destDir);
                         }
@@ -79,7 +80,7 @@ namespace ZALVATRO.ContentPlayerTasks
             {
                 // The monitor log is moved only for All or Player, so an Interaction upload leaves
                 // it in place.
-                if (logsToUpload == ZalvaTro.Base.LogFileType.All || logsToUpload == ZalvaTro.Base.LogFileType.Player)
+                if (logsToUpload == ZalvaTro.Base.LogFileType.All || logsToUpload == ZalvaTro.Base.LogFileType.Application)
                 {
                     var sourcePath = Path.Combine(ContentPaths.LocalContentPlayerServiceLogPath, "MonitorLog.txt");
 
@@ -97,7 +98,7 @@ namespace ZALVATRO.ContentPlayerTasks
             {
                 logFileNames = new[] {"PlayerLog.txt", "InteractionLog.txt", "ReportDataLog.txt"};
             }
-            else if (logsToUpload == ZalvaTro.Base.LogFileType.Player)
+            else if (logsToUpload == ZalvaTro.Base.LogFileType.Application)
             {
                 logFileNames = new[] {"PlayerLog.txt"};
             }

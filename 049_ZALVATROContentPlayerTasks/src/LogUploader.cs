@@ -50,7 +50,7 @@ namespace ZALVATRO.ContentPlayerTasks
             }
 
             // Without sendAllLogs only interaction logs are rolled and uploaded.
-            _logTypes = sendAllLogs ? ZalvaTro.Base.LogFileType.All : ZalvaTro.Base.LogFileType.Interaction;
+            _logTypes = sendAllLogs ? ZalvaTro.Base.LogFileType.All : ZalvaTro.Base.LogFileType.Reporting;
 
             await ExecuteLogUploadAsync(fromCommand, true);
         }

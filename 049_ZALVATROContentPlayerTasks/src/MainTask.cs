@@ -499,10 +499,10 @@ namespace ZALVATRO.ContentPlayerTasks
             {
                 switch (DeviceSettings.PlayerRestartRecurrenceType)
                 {
-                    case RecurringTimeType.DailyClocktime:
+                    case RecurringTimeType.TimeOfDay:
                         EnsurePlayerRestarterCreated(DeviceSettings.PlayerRestartTime);
                         break;
-                    case RecurringTimeType.EveryInterval:
+                    case RecurringTimeType.Interval:
                         EnsurePlayerRestarterCreated(DeviceSettings.PlayerRestartInterval);
                         break;
                     default:
@@ -742,7 +742,7 @@ namespace ZALVATRO.ContentPlayerTasks
                         }
                     }
                 }
-                DeploymentManager.CleanAllConfigurations(ignoreSubscriptions: false);
+                DeploymentManager.CleanAllConfigurations();
             }
             DeploymentManager.StartMonitoringPushDeploy();
             DeploymentManager.StartMonitoringDeployToDisk(_helper.CreateDriveDetector);
@@ -860,7 +860,7 @@ namespace ZALVATRO.ContentPlayerTasks
             }
             else if (DeviceSettings.IsShareManaged)
             {
-                _ = PermissionsManager.EnsureContentPlayerShareExistsAsync();
+                PermissionsManager.EnsureContentPlayerShareExistsAsync();
             }
         }
 
@@ -2068,7 +2068,11 @@ namespace ZALVATRO.ContentPlayerTasks
         /// </summary>
         public async Task StoreDataAsync(string destPath, string destChannelId, Stream sourceStream)
         {
-            destPath = ContentPlayerCore.PathFromStoreDataCommand(destPath, destChannelId);
+            // A relative path is taken from the channel's content folder.
+            if (!Path.IsPathRooted(destPath))
+            {
+                destPath = Path.Combine(Paths.LocalContentPath(destChannelId), destPath);
+            }
 
             string tempPath = Path.GetTempFileName();
             using (var tempStream = File.Create(tempPath))
@@ -2266,7 +2270,7 @@ namespace ZALVATRO.ContentPlayerTasks
                     {
                         // Saves configuration state before disposal, so it is still written when
                         // the service stops.
-                        DeploymentManager.CleanAllConfigurations(ignoreSubscriptions: false);
+                        DeploymentManager.CleanAllConfigurations();
                         DeploymentManager.Dispose();
                     }
                     catch (Exception e)
@@ -2283,7 +2287,7 @@ namespace ZALVATRO.ContentPlayerTasks
                     }
                     try
                     {
-                        _profileManager?.CleanAll(notifyPlayer: true);
+                        _profileManager?.CleanAll(updateTimestamp: true);
                     }
                     catch (Exception e)
                     {

@@ -57,7 +57,7 @@ namespace ZALVATRO.ContentPlayerTasks
                         var clientFactory = new WebSocketMqttNetClientFactory();
                         return clientFactory.Create(_httpClientFactory);
                     }
-                case MqttConnectionType.Tls:
+                case MqttConnectionType.TlsAlpn:
                     {
                         var clientFactory = new TlsMqttNetClientFactory();
                         return clientFactory.Create();

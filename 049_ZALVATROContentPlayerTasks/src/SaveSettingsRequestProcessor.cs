@@ -52,7 +52,7 @@ internal class SaveSettingsRequestProcessor
 		// The active profile counts as changed only when one of the updated profiles is the
 		// default profile.
 		bool newActiveProfile = profileUpdates.Any((ProfileUpdate pu) => Paths.IsDefaultProfile(pu.ProfileName));
-		_mainTask.CleanSettings(deviceSettingsChanged, newActiveProfile, null, handleScheduledRestart: true, deploymentSettingsChanged: false);
+		_mainTask.CleanSettings(deviceSettingsChanged, newActiveProfile, null, notifyCloud: true, notifyPlayer: false);
 		if (deviceSettingsChanged)
 		{
 			// Device settings and status are sent only when the request carried device settings,
@@ -112,7 +112,7 @@ internal class SaveSettingsRequestProcessor
 				IO.EnsureDirectoryExists(Paths.LocalProfilePath(profileName));
 				IO.EnsureDirectoryExists(Paths.LocalContentPlayerProfileLogPath(profileName));
 				IO.EnsureDirectoryExists(Paths.LocalContentPlayerProfileLogUploadPath(profileName));
-				_mainTask.SetProfile(profileName, settings, null, wasOverride: false, out var deploymentConfigurationChanged);
+				_mainTask.SetProfile(profileName, settings, null, inheritDirty: false, out var deploymentConfigurationChanged);
 				// Settings and status are read back after SetProfile, so the update holds what was
 				// stored, not the raw request values.
 				ProfileUpdate update = new ProfileUpdate

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ContentManager.DataModel;
+using ZALVATRO.ContentManagerShared.NetworkMonitor;
 using ContentManager.Util;
 using ZalvaTro.ContentPlayerShared.DeploymentManagement;
 using ZalvaTro.Download.Context;
@@ -397,7 +398,7 @@ namespace ZALVATRO.ContentPlayerTasks
 				DeploymentUtil.WriteDeploymentDataLite(Paths.DeploymentLitePath(channelId), data, fileInfo.FullName, xs);
 
 				// Create configuration.
-				conf = new DeploymentConfiguration(channelId, data, attributes: null, activation: null);
+				conf = new DeploymentConfiguration(channelId, data, attributes: null, activationData: null);
 				conf.Settings.Assign(newSettings);
 				// Both are forced dirty so that WriteIfDirty writes the settings and status files
 				// for the new channel right away.
@@ -731,7 +732,7 @@ namespace ZALVATRO.ContentPlayerTasks
 						itemsToUpload = StatusDataItems.Screenshot;
 					}
 
-					if (defaultProfileConf.Settings.IsStatusUploadEnabled && statusContainer.StatusUpdatedSince(utcLastStatusUploadTime))
+					if (defaultProfileConf.Settings.IsStatusUploadEnabled && statusContainer.StatusUpdatedSince(utcLastStatusUploadTime, null))
 					{
 						itemsToUpload = itemsToUpload == null ? StatusDataItems.Status : itemsToUpload | StatusDataItems.Status;
 					}
@@ -1388,7 +1389,7 @@ namespace ZALVATRO.ContentPlayerTasks
 					// because some of this logic is repeated there.
 					_downloadClient = new RemoteDeployClient(_layerFactory)
 					{
-						CheckEntity = IsSeparateCommandPollingEnabled(profileConf.Settings) ? RemoteDeployClient.Entity.DataFiles : RemoteDeployClient.Entity.Commands | RemoteDeployClient.Entity.DataFiles,
+						CheckEntity = IsSeparateCommandPollingEnabled(profileConf.Settings) ? (RemoteDeployClient.Entity.Deployment | RemoteDeployClient.Entity.Attributes) : RemoteDeployClient.Entity.Commands | (RemoteDeployClient.Entity.Deployment | RemoteDeployClient.Entity.Attributes),
 						UserData = new DownloadClientUserData(channelId, invokedFromCommand: invokedFromCommand),
 					};
 					InitializeRemoteDeployClient(_downloadClient);
@@ -1537,12 +1538,12 @@ namespace ZALVATRO.ContentPlayerTasks
 				status.RemoteCommandsLastCheckTime = utcStart;
 				if (client.DidDownloadCommands)
 				{
-					status.RemoteCommandsCheckResult = DeploymentCheckResult.CommandSuccess;
+					status.RemoteCommandsCheckResult = DeploymentCheckResult.DownloadedSuccess;
 					status.RemoteCommandsLastDeploymentTime = utcStart;
 				}
 				else
 				{
-					status.RemoteCommandsCheckResult = DeploymentCheckResult.NoCommands;
+					status.RemoteCommandsCheckResult = DeploymentCheckResult.NoChanges;
 				}
 			}
 
@@ -2065,7 +2066,7 @@ namespace ZALVATRO.ContentPlayerTasks
 			if (machine != null && machine.IsDynamicallyActivated)
 			{
 				// Fetch the device dynamic activation data.
-				IPlayerContext context = new BasicContext(machine);
+				IPlayerContext context = new BasicContext(machine, null);
 				DeploymentConfiguration conf = FindConfiguration(channelId);
 				var downloader = new DynamicUrlDownloader(machine.ActivationUrl, context, _downloadService)
 				{
@@ -2292,7 +2293,7 @@ namespace ZALVATRO.ContentPlayerTasks
 			else
 			{
 				status.RemoteDeploymentLastCheckTime = utcStart;
-				status.RemoteDeploymentCheckResult = data == null ? DeploymentCheckResult.NoDeployment : DeploymentCheckResult.DeploymentSuccess;
+				status.RemoteDeploymentCheckResult = data == null ? DeploymentCheckResult.NoChanges : DeploymentCheckResult.DownloadedSuccess;
 				status.DeploymentCheckRetryCount = 0;
 
 				if (data != null)
@@ -2325,7 +2326,7 @@ namespace ZALVATRO.ContentPlayerTasks
 			{
 				status.RemoteDeploymentLastErrorTime = whenLastFailed;
 				status.RemoteDeploymentLastErrorMessage = errorMessage;
-				status.RemoteDeploymentCheckResult = DeploymentCheckResult.DeploymentFailure;
+				status.RemoteDeploymentCheckResult = DeploymentCheckResult.DownloadedError;
 			}
 		}
 
@@ -2342,7 +2343,7 @@ namespace ZALVATRO.ContentPlayerTasks
 			{
 				status.RemoteCommandsLastErrorTime = whenLastFailed;
 				status.RemoteCommandsLastErrorMessage = errorMessage;
-				status.RemoteCommandsCheckResult = DeploymentCheckResult.CommandFailure;
+				status.RemoteCommandsCheckResult = DeploymentCheckResult.DownloadedError;
 			}
 		}
 
@@ -3116,13 +3117,13 @@ namespace ZALVATRO.ContentPlayerTasks
 			IO.MoveDirectoryContents(
 				Paths.LocalPushDeploymentContentPath,
 				Paths.LocalDeploymentManagerContentPath(channelId),
-				overwrite: true);
+				includeSubdirectories: true, callback: null);
 
 			// NOTE: Does not move the content sub-folder because it already potentially contains content.
 			IO.MoveDirectoryContents(
 				Paths.LocalPushDeploymentPath,
 				Paths.LocalDeploymentManagerPath(channelId),
-				false);
+				false, null);
 		}
 
 		/// <summary>

@@ -195,7 +195,7 @@ namespace ZALVATRO.ContentPlayerTasks
 
         public bool IsCloudValid
         {
-            get { return _licenseManager.LicenseState == LicenseManagerLicenseState.Valid; }
+            get { return _licenseManager.LicenseState == LicenseManagerLicenseState.Licensed; }
         }
 
         public bool IsConfiguredForCloudDeployments
@@ -373,8 +373,7 @@ namespace ZALVATRO.ContentPlayerTasks
                 {
                     _mainTask.DeploymentManager.CheckDeployment(
                         targetConfigurationId,
-                        force: true,
-                        forceIntoPreferredVersion: true);
+                        force: true);
                     return;
                 }
             }
@@ -428,7 +427,7 @@ namespace ZALVATRO.ContentPlayerTasks
                 // attempt to activate, such as in this construct.
 
                 _isLicenseStateInitialized = true;
-                if (e.NewValue != LicenseManagerLicenseState.Valid && _initialActivationAttempt == null)
+                if (e.NewValue != LicenseManagerLicenseState.Licensed && _initialActivationAttempt == null)
                 {
                     _initialActivationAttempt = new CloudActivationAttempt(this);
                     _initialActivationAttempt.Run();
@@ -445,7 +444,7 @@ namespace ZALVATRO.ContentPlayerTasks
             DeviceStatus.LicenseState = licenseState.ToString();
 
             // cache for player
-            if (licenseState == LicenseManagerLicenseState.Valid)
+            if (licenseState == LicenseManagerLicenseState.Licensed)
             {
                 DeviceStatus.CloudDeviceId = DeviceId;
                 DeviceStatus.CloudDeviceName = DeviceName;
@@ -654,7 +653,8 @@ namespace ZALVATRO.ContentPlayerTasks
 
                 _mainTask.ExecuteSoftwareUpdate(
                     connectionProperties,
-                    e.LaunchPlayerAfterEachReboot,
+                    // 030's update event carries no relaunch choice: the player is not relaunched after each reboot.
+                    false,
                     e.EventId);
             }
             catch (Exception exc)
@@ -673,11 +673,11 @@ namespace ZALVATRO.ContentPlayerTasks
             // activation, even if CheckZalvatroCloudLabels is false.
             DeviceStatus.CloudLabelsInitialized = false;
             _mainTask.CleanSettings(
-                layoutsUpdated: true,
-                scheduleModified: false,
-                configurationId: "(default)",
-                cleanScheduleMedia: false,
-                startPlayer: false);
+                wantCleanDevice: true,
+                wantCleanProfile: false,
+                profileName: null,
+                notifyCloud: false,
+                notifyPlayer: false);
         }
 
         private void LicenseManager_ConnectionTimedOut(object sender, EventArgs e)
@@ -723,11 +723,11 @@ namespace ZALVATRO.ContentPlayerTasks
                     var layoutsUpdated = true;
                     var scheduleModified = false;
                     _mainTask.CleanSettings(
-                        layoutsUpdated: layoutsUpdated,
-                        scheduleModified: scheduleModified,
-                        configurationId: "(default)",
-                        cleanScheduleMedia: true,
-                        startPlayer: true);
+                        wantCleanDevice: true,
+                        wantCleanProfile: false,
+                        profileName: null,
+                        notifyCloud: false,
+                        notifyPlayer: true);
                 }
             }
             catch (Exception ex)
@@ -801,7 +801,7 @@ namespace ZALVATRO.ContentPlayerTasks
 
                 // In "success" case, connection should still be in progress/complete,
                 // and subsequently acks will be sent to the player
-                result = _licenseManager.LicenseState == LicenseManagerLicenseState.Valid
+                result = _licenseManager.LicenseState == LicenseManagerLicenseState.Licensed
                     ? LicenseActivationResult.CreateSuccess()
                     : LicenseActivationResult.CreateFail(failureMessage);
             }
@@ -937,7 +937,7 @@ namespace ZALVATRO.ContentPlayerTasks
         {
             try
             {
-                _logFileProcessor.RollLogFiles(LogFileType.LogFileTypePlayerTask);
+                _logFileProcessor.RollLogFiles(ZalvaTro.Base.LogFileType.All);
             }
             catch (Exception ex)
             {

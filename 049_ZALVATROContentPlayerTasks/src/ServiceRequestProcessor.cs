@@ -227,7 +227,7 @@ internal class ServiceRequestProcessor
                 // marked dirty nor sent to the player.
                 if(profileWrite.SetPersistedVariable(id, domain, k, v))
                 {
-                    _mainTask.CleanSettings(updateStatus: false, updateProfiles: true, writeReq.ProfileName, markStatusDirty: false, notifyPlayer: false);
+                    _mainTask.CleanSettings(wantCleanDevice: false, wantCleanProfile: true, writeReq.ProfileName, notifyCloud: false, notifyPlayer: false);
                 }
                 return new ServiceResponseResult() { Success = true, FailureMessage = failure };
 
@@ -247,7 +247,7 @@ internal class ServiceRequestProcessor
                 // was removed, and success is returned even when it was not.
                 if(profileUnwrite.ClearPersistedVariable(did, dDomain, key))
                 {
-                    _mainTask.CleanSettings(updateStatus: false, updateProfiles: true, unwriteReq.ProfileName, markStatusDirty: false, notifyPlayer: false);
+                    _mainTask.CleanSettings(wantCleanDevice: false, wantCleanProfile: true, unwriteReq.ProfileName, notifyCloud: false, notifyPlayer: false);
                 }
 
                 return new ServiceResponseResult() { Success = true, FailureMessage = errorMessage };
@@ -315,7 +315,7 @@ internal class ServiceRequestProcessor
 
         profile.Status.IsRunning = false; // this is volatile data.
 
-        _mainTask.CleanSettings(updateStatus: false, updateProfiles: true, stoppedReq.ProfileName, markStatusDirty: true, notifyPlayer: stoppedReq.NotifyPlayer);
+        _mainTask.CleanSettings(wantCleanDevice: false, wantCleanProfile: true, stoppedReq.ProfileName, notifyCloud: true, notifyPlayer: stoppedReq.NotifyPlayer);
 
         if (Paths.IsDefaultProfile(stoppedReq.ProfileName))
         {

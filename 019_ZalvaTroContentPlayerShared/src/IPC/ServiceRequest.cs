@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Xml.Serialization;
 using ContentManager.DataModel;
 
@@ -16,6 +17,19 @@ namespace ZalvaTro.ContentPlayerShared.IPC
     [XmlInclude(typeof(ServiceRequestUnwritePersistentVariable))]
     [XmlInclude(typeof(ServiceRequestReadPersistentVariables))]
     [XmlInclude(typeof(ServiceRequestReadCloudLabels))]
+    [XmlInclude(typeof(ServiceRequestSendProgressiveData))]
+    [XmlInclude(typeof(ServiceRequestCloudInfo))]
+    [XmlInclude(typeof(ServiceRequestSetUnsupportedContent))]
+    [XmlInclude(typeof(ServiceRequestUpdatePlayerStarted))]
+    [XmlInclude(typeof(ServiceRequestUpdatePlayerStopped))]
+    [XmlInclude(typeof(ServiceRequestUpdateLastError))]
+    [XmlInclude(typeof(ServiceRequestUpdateLastPlayedContent))]
+    [XmlInclude(typeof(ServiceRequestCheckDeployment))]
+    [XmlInclude(typeof(ServiceRequestCheckCloudDeployment))]
+    [XmlInclude(typeof(ServiceRequestRebroadcastDeploymentProgress))]
+    [XmlInclude(typeof(ServiceRequestPerformPlayerCommand))]
+    [XmlInclude(typeof(ServiceRequestScreenshotUpdated))]
+    [XmlInclude(typeof(ServiceRequestPurgeCache))]
     public abstract class ServiceRequest
     {
         public int Id { get; set; }
@@ -86,5 +100,94 @@ namespace ZalvaTro.ContentPlayerShared.IPC
     [Serializable]
     public class ServiceRequestReadCloudLabels : ServiceRequest
     {
+    }
+
+    [Serializable]
+    public class ServiceRequestSendProgressiveData : ServiceRequest
+    {
+    }
+
+    [Serializable]
+    public class ServiceRequestCloudInfo : ServiceRequest
+    {
+    }
+
+    [Serializable]
+    public class ServiceRequestSetUnsupportedContent : ServiceRequest
+    {
+        public bool NotifyPlayer { get; set; }
+        public SignageStatusUnsupportedContent[] UnsupportedContent { get; set; }
+    }
+
+    [Serializable]
+    public class ServiceRequestUpdatePlayerStarted : ServiceRequest
+    {
+        public bool NotifyPlayer { get; set; }
+        public string ProfileName { get; set; }
+        public Rectangle? ScreenBounds { get; set; }
+        public SignageStatusUnsupportedContent[] UnsupportedContent { get; set; }
+    }
+
+    [Serializable]
+    public class ServiceRequestUpdatePlayerStopped : ServiceRequest
+    {
+        public bool NotifyPlayer { get; set; }
+        public string ProfileName { get; set; }
+        public Rectangle? PlayerBounds { get; set; }
+        public WindowState? PlayerWindowState { get; set; }
+        public PlayerCloseReason? Reason { get; set; }
+    }
+
+    [Serializable]
+    public class ServiceRequestUpdateLastError : ServiceRequest
+    {
+        public bool NotifyPlayer { get; set; }
+        public string ProfileName { get; set; }
+        public string LastErrorMessage { get; set; }
+        public DateTime LastErrorTime { get; set; }
+    }
+
+    [Serializable]
+    public class ServiceRequestUpdateLastPlayedContent : ServiceRequest
+    {
+        public bool NotifyPlayer { get; set; }
+        public string ProfileName { get; set; }
+        public PlayedContent PlayedContent { get; set; }
+    }
+
+    [Serializable]
+    public class ServiceRequestCheckDeployment : ServiceRequest
+    {
+        public string ChannelId { get; set; }
+        public bool Force { get; set; }
+    }
+
+    [Serializable]
+    public class ServiceRequestCheckCloudDeployment : ServiceRequest
+    {
+        public bool Force { get; set; }
+    }
+
+    [Serializable]
+    public class ServiceRequestRebroadcastDeploymentProgress : ServiceRequest
+    {
+    }
+
+    [Serializable]
+    public class ServiceRequestPerformPlayerCommand : ServiceRequest
+    {
+        public PlayerCommand[] Commands { get; set; }
+    }
+
+    [Serializable]
+    public class ServiceRequestScreenshotUpdated : ServiceRequest
+    {
+        public bool WantUpload { get; set; }
+    }
+
+    [Serializable]
+    public class ServiceRequestPurgeCache : ServiceRequest
+    {
+        public string ChannelId { get; set; }
     }
 }

@@ -17,6 +17,8 @@ namespace ZalvaTro.ContentPlayerShared.IPC
     [XmlInclude(typeof(ServiceResponseResult))]
     [XmlInclude(typeof(ServiceResponseReadCloudLabels))]
     [XmlInclude(typeof(ServiceResponseReadPersistentVariables))]
+    [XmlInclude(typeof(ServiceResponseProgressiveData))]
+    [XmlInclude(typeof(ServiceResponseCloudInfo))]
     public abstract class ServiceResponse
     {
         public int Id { get; set; }
@@ -70,5 +72,19 @@ namespace ZalvaTro.ContentPlayerShared.IPC
     public class ServiceResponseReadPersistentVariables : ServiceResponseResult
     {
         public SerializableDictionary<Guid, SerializableDictionary<string, string>> SignVariables { get; set; }
+    }
+
+    [Serializable]
+    public class ServiceResponseProgressiveData : ServiceResponse
+    {
+        public System.Collections.Generic.List<ContentManager.DataModel.Progressive.ProgressiveJackpots> ProgressiveData { get; set; }
+        public DateTime UpdateTime { get; set; }
+    }
+
+    [Serializable]
+    public class ServiceResponseCloudInfo : ServiceResponse
+    {
+        public string AccessToken { get; set; }
+        public string DeviceId { get; set; }
     }
 }

@@ -57,13 +57,13 @@ namespace ZALVATRO.ContentPlayerTasks.Commands {
             // Cleanup runs after both success and failure, because a command may have changed
             // settings before it threw. Cleanup errors are not caught, so they propagate out of
             // Execute.
-            DeploymentManager.CleanAllConfigurations(includeOnlyStoppedConfigurations: true);
+            DeploymentManager.CleanAllConfigurations();
             MainTask.CleanSettings(
-                clearPlayers: true,
-                clearTrackers: true,
-                profileExpr: "*",
-                refreshChannelIds: true,
-                includeOnlyStoppedCaches: true
+                wantCleanDevice: true,
+                wantCleanProfile: true,
+                profileName: "*",
+                notifyCloud: true,
+                notifyPlayer: true
             );
 
             return result;

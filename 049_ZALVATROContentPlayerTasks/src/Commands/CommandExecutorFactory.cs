@@ -20,7 +20,7 @@ namespace ZALVATRO.ContentPlayerTasks.Commands {
                 message.CommandName,
                 PlayerCommandMetadata.DefaultInternalTimeToLive,
                 message.Attributes,
-                verifyMetadata: true
+                checkOldStylePrefix: true
             );
 
             return CreateExecutor(command);

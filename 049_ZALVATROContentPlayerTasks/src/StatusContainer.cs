@@ -7,7 +7,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Xml;
 
-namespace ContentPlayerService
+namespace ZALVATRO.ContentPlayerTasks
 {
     /// <summary>
     /// Builds the status XML sent for a profile by flattening deployment, profile and device

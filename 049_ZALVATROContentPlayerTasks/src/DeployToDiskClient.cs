@@ -4,8 +4,18 @@ using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Download;
 
-namespace ContentPlayerService
+namespace ZALVATRO.ContentPlayerTasks
 {
+    /// <summary>
+    /// The deployment and attributes a deploy-to-disk copy brought; both null when it was
+    /// canceled.
+    /// </summary>
+    public class DeployToDiskClientResult
+    {
+        public DeploymentData DeploymentData { get; set; }
+        public DeploymentAttributes DeploymentAttributes { get; set; }
+    }
+
     /// <summary>
     /// Copies a deployment staged on a removable drive into a folder the caller chooses, and
     /// reports the outcome through Completed or Canceled.
@@ -41,7 +51,7 @@ namespace ContentPlayerService
         /// Only one Execute may run at a time. Every return path except the two disposal checks
         /// clears _isBusy before raising its event.
         /// </summary>
-        public void Execute(Func<DeploymentData, DeploymentAttributes, string> destDirectoryCallback)
+        public DeployToDiskClientResult Execute(Func<DeploymentData, DeploymentAttributes, string> destDirectoryCallback)
         {
             if (destDirectoryCallback == null) throw new ArgumentNullException("destDirectoryCallback");
 
@@ -73,7 +83,7 @@ namespace ContentPlayerService
                 if (IsDisposed)
                 {
                     OnCanceled(new FatalErrorEventArgs("Object was disposed during execution."));
-                    return;
+                    return new DeployToDiskClientResult();
                 }
 
                 // let caller choose dest dir
@@ -85,7 +95,7 @@ namespace ContentPlayerService
                 {
                     lock (_lock) _isBusy = false;
                     OnCanceled(new FatalErrorEventArgs("Operation was canceled."));
-                    return;
+                    return new DeployToDiskClientResult();
                 }
 
                 // save details for callbacks to inspect
@@ -103,26 +113,27 @@ namespace ContentPlayerService
                 {
                     lock (_lock) _isBusy = false;
                     OnCanceled(new FatalErrorEventArgs("CopyDirectory operation was canceled."));
-                    return;
+                    return new DeployToDiskClientResult();
                 }
             }
             catch (Exception ex)
             {
                 lock (_lock) _isBusy = false;
                 OnCanceled(new FatalErrorEventArgs("Error reading new deployment.", ex));
-                return;
+                return new DeployToDiskClientResult();
             }
 
             // just make sure we are not disposed
             if (IsDisposed)
             {
                 OnCanceled(new FatalErrorEventArgs("Object was disposed during execution."));
-                return;
+                return new DeployToDiskClientResult();
             }
 
             // complete
             lock (_lock) _isBusy = false;
             OnCompleted(EventArgs.Empty);
+            return new DeployToDiskClientResult { DeploymentData = DeploymentData, DeploymentAttributes = DeploymentAttributes };
         }
 
         private static string NewDeploymentDirectory(string drive)

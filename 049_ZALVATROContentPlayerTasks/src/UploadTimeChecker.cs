@@ -2,7 +2,7 @@ using ContentManager.Util;
 using static Logging;
 using System;
 
-namespace ContentPlayerService
+namespace ZALVATRO.ContentPlayerTasks
 {
     /// <summary>
     /// Handles initial uploads for failover players. Initial uploads are restart-dependent 
@@ -12,7 +12,7 @@ namespace ContentPlayerService
     ///   - The last successful and the current upload are both in the
     ///     same service execution
     /// </summary>
-    internal class UploadTimeChecker
+    public class UploadTimeChecker
     {
         /// <summary>
         /// Decides whether an upload is due. The first upload in a service run waits a randomized
