@@ -5,10 +5,10 @@ using ZalvaTro.Base;
 namespace ZalvaTro.UtilWpf;
 
 /// <summary>
-/// A downloaded image as WPF holds it (ZalvaTro.UtilWpf.WpfCachedImage is in no part of the tree): the image source,
+/// A downloaded image as WPF holds it: the image source,
 /// its size in pixels, and whether it may be an animated GIF. Also says how each background slot stretches its image.
 /// </summary>
-internal class WpfCachedImage : ICachedImage
+public class WpfCachedImage : ICachedImage
 {
     public WpfCachedImage(ImageSource? source, bool maybeAnimatedGif)
     {

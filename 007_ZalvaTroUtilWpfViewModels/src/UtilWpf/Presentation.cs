@@ -11,12 +11,11 @@ using ZalvaTro.Base;
 namespace ZalvaTro.UtilWpf;
 
 /// <summary>
-/// The WPF presentation helpers this part's views call (ZalvaTro.UtilWpf.Presentation is in no part of the tree):
-/// thickness checks, layout rounding and rectangle arithmetic as a WPF border does them, stretch scaling, brush
-/// opacity, alignment mapping, window lookup and bitmap conversion. Internal, so it does not clash with the one 027
-/// keeps for itself.
+/// The WPF presentation helpers the views call: thickness checks, layout rounding and rectangle arithmetic as a WPF
+/// border does them, stretch scaling, brush opacity, alignment mapping, tree and window lookup, bitmap and size
+/// conversion, and WPF dialogs shown from Windows Forms.
 /// </summary>
-internal static class Presentation
+public static class Presentation
 {
     /// <summary>
     /// True when every side is a finite number and not negative, except the sides flagged true, which may be
@@ -292,6 +291,122 @@ internal static class Presentation
     {
         return DoubleUtil.IsZero(size.Width) || DoubleUtil.IsZero(size.Height);
     }
+
+    /// <summary>The parent of an element in the visual tree, else in the logical tree (null at the root).</summary>
+    public static DependencyObject? GetParent(DependencyObject element)
+    {
+        var parent = element is Visual || element is System.Windows.Media.Media3D.Visual3D
+            ? VisualTreeHelper.GetParent(element)
+            : null;
+        return parent ?? LogicalTreeHelper.GetParent(element);
+    }
+
+    /// <summary>The element itself when it is a <typeparamref name="T"/>, else its nearest such ancestor (or null).</summary>
+    public static T? FindAncestorOrSelf<T>(DependencyObject? element) where T : DependencyObject
+    {
+        while (element != null)
+        {
+            if (element is T found)
+            {
+                return found;
+            }
+            element = GetParent(element);
+        }
+        return null;
+    }
+
+    /// <summary>A font size in WPF pixels (1/96 inch) as points (1/72 inch).</summary>
+    public static double PixelsToPoints(double pixels)
+    {
+        return pixels * 72.0 / 96.0;
+    }
+
+    public static Size GdiSizeToWpfSize(System.Drawing.Size size)
+    {
+        return new Size(size.Width, size.Height);
+    }
+
+    /// <summary>A WPF size as a GDI+ size, each side rounded to whole pixels.</summary>
+    public static System.Drawing.Size WpfSizeToGdiSize(Size size)
+    {
+        return new System.Drawing.Size((int)Math.Round(size.Width), (int)Math.Round(size.Height));
+    }
+
+    /// <summary>Reads an image file's width and height in pixels without loading the whole picture.</summary>
+    public static void GetImageDimensions(string path, out double width, out double height)
+    {
+        using var stream = File.OpenRead(path);
+        var frame = BitmapFrame.Create(stream, BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
+        width = frame.PixelWidth;
+        height = frame.PixelHeight;
+    }
+
+    /// <summary>The bounds a window has, or returns to, in its normal (not minimized or maximized) state.</summary>
+    public static Rect NormalWindowStateBounds(Window window)
+    {
+        return window.WindowState == WindowState.Normal
+            ? new Rect(window.Left, window.Top, window.ActualWidth, window.ActualHeight)
+            : window.RestoreBounds;
+    }
+
+    /// <summary>
+    /// When the element's value of <paramref name="property"/> fails validation, puts back the value of its bound
+    /// source, so the entry does not stay invalid.
+    /// </summary>
+    public static void RevertIfHasError(FrameworkElement element, DependencyProperty property)
+    {
+        if (Validation.GetHasError(element))
+        {
+            element.GetBindingExpression(property)?.UpdateTarget();
+        }
+    }
+
+    /// <summary>A WPF window as the Windows Forms owner of a WinForms dialog (its handle; zero when it has none).</summary>
+    public static System.Windows.Forms.IWin32Window GetIWin32Window(Window window)
+    {
+        return new Win32Window(window == null ? IntPtr.Zero : new WindowInteropHelper(window).Handle);
+    }
+
+    /// <summary>
+    /// Shows a WPF window modally over a Windows Forms control: owned by the control's form when
+    /// <paramref name="parent"/> is true (centred on it), else by the control's own window; with
+    /// <paramref name="disableOwnerWhileOpen"/> the form is disabled until the window closes.
+    /// </summary>
+    public static bool? ShowDialogFromWinForms(Window dialog, System.Windows.Forms.Control owner, bool parent = true, bool disableOwnerWhileOpen = false)
+    {
+        System.Windows.Forms.Control? ownerControl = owner == null ? null : parent ? owner.FindForm() ?? owner : owner;
+        if (ownerControl != null)
+        {
+            new WindowInteropHelper(dialog).Owner = ownerControl.Handle;
+            dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+        }
+
+        var form = owner?.FindForm();
+        var disabled = disableOwnerWhileOpen && form != null && form.Enabled;
+        if (disabled)
+        {
+            form!.Enabled = false;
+        }
+        try
+        {
+            return dialog.ShowDialog();
+        }
+        finally
+        {
+            if (disabled)
+            {
+                form!.Enabled = true;
+                form.Activate();
+            }
+        }
+    }
+
+    private sealed class Win32Window : System.Windows.Forms.IWin32Window
+    {
+        public Win32Window(IntPtr handle) => Handle = handle;
+
+        public IntPtr Handle { get; }
+    }
 }
 
 /// <summary>
@@ -299,7 +414,7 @@ internal static class Presentation
 /// the top-left corner; TopLeft: down the left edge from it, and so on). Outer radii grow by half the border
 /// thickness on each side; inner radii shrink by it, never below zero.
 /// </summary>
-internal struct BorderRadii
+public struct BorderRadii
 {
     public double LeftTop;
     public double TopLeft;

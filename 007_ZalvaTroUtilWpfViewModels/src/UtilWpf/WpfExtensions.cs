@@ -5,10 +5,10 @@ using ContentManager.DataModel;
 namespace ZalvaTro.UtilWpf;
 
 /// <summary>
-/// Conversions MapPlayerView calls as extension methods (in no part of the tree): a stored line dash style to a WPF
+/// Conversions MapPlayerView calls as extension methods: a stored line dash style to a WPF
 /// dash style, and an image's size in pixels.
 /// </summary>
-internal static class WpfExtensions
+public static class WpfExtensions
 {
     public static DashStyle FormsDashStyleToWpf(this LineDashStyle style)
     {
