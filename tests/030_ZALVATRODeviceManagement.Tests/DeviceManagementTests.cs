@@ -161,6 +161,17 @@ namespace ZALVATRO.DeviceManagement.Tests
         }
 
         [Fact]
+        public async Task PlayerStopped_IsReportedAsNotConnected()
+        {
+            using var client = Client();
+            await client.ConnectMqtt();
+            await client.NotifyPlayerStopped(3);
+            var stopped = Assert.Single(_mqtt.PublishedTo("/devicestate"));
+            Assert.Contains("\"Status\":\"disconnected\"", stopped);
+            Assert.Contains("\"Connected\":false", stopped);
+        }
+
+        [Fact]
         public async Task DeviceStatus_IsRead_AndAnUnknownStatusThrows()
         {
             using var client = Client();
