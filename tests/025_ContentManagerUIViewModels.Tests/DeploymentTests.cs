@@ -227,6 +227,16 @@ public class DeploymentTests
     }
 
     [Fact]
+    public void CanDeploy_OnlyAChannelWithSomethingScheduled()
+    {
+        using var store = new SignageStore((player, folder) => ToServer(player, Share(folder)));
+        var empty = new Machine { Name = "Player2", Parent = store.Player.Parent };
+
+        Assert.True(DeploymentDataBuilder.CanDeploy(store.Player, true));
+        Assert.False(DeploymentDataBuilder.CanDeploy(empty, true));
+    }
+
+    [Fact]
     public void PreviewOfTheChannel_PlaysItsTwoContents()
     {
         using var store = new SignageStore((player, folder) => ToServer(player, Share(folder)));
