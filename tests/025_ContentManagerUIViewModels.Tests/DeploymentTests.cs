@@ -15,81 +15,8 @@ using ZALVATRO.ContentManagerShared.NetworkMonitor;
 
 namespace ContentManager.UI.ViewModels.Tests;
 
-/// <summary>
-/// A repository on the XML folder back end holding a company with a player in the lobby, whose
-/// playlist schedules a template showing two library contents (an image and a video).
-/// </summary>
-public sealed class SignageStore : IDisposable
-{
-    public string Folder { get; } = Path.Combine(Path.GetTempPath(), "deploy-" + Guid.NewGuid().ToString("N"));
-    public DataProvider Provider { get; }
-    public Machine Player { get; }
-
-    public SignageStore(Action<Machine, string> deployTo, bool withVideoFile = true, string? contentBaseUrl = null)
-    {
-        var store = Path.Combine(Folder, "store");
-        Directory.CreateDirectory(store);
-        File.WriteAllText(Path.Combine(Folder, "logo.png"), "png bytes");
-        if (withVideoFile)
-            File.WriteAllText(Path.Combine(Folder, "clip.mp4"), "mp4 bytes");
-
-        var ci = new ConnectionInfo(store);
-        new ContentManager.Services.DataAccess.XmlDataAccess().CreateRepository(ci);
-        var admin = new User { Name = "admin", IsAdministrator = true };
-        using (var dp = new DataProvider(ci, null, null))
-        {
-            dp.Open(admin, ci, null);
-            dp.Company.Name = "Acme";
-            var lobby = new Location { Name = "Lobby", Parent = dp.Company };
-            dp.AddLevel(lobby);
-            // The contents are these files, or the same names on a web server.
-            DynamicUrl At(string name) => new DynamicUrl(contentBaseUrl == null ? Path.Combine(Folder, name) : contentBaseUrl + name);
-            var logo = dp.AddContent(new ImageContent { Name = "logo", DynamicUrl = At("logo.png") });
-            var clip = dp.AddContent(new VideoContent { Name = "clip", DynamicUrl = At("clip.mp4") });
-            var template = new FormatTemplate { Name = "Full screen", Size = new Size(1920, 1080) };
-            var region = new FormatTemplateRegion { Name = "Main", Size = template.Size };
-            template.AddRegion(region);
-            template.SequenceRegionId = region.UniqueId;
-            dp.AddTemplate(template);
-
-            var player = new Machine { Name = "Player1", Parent = lobby };
-            deployTo(player, Folder);
-            var scheduledTemplate = new ScheduledFormatTemplate { Content = template };
-            scheduledTemplate.AddRecurrence(Recurrence.CreatePlayAlways());
-            var scheduledRegion = (ScheduledFormatTemplateRegion)scheduledTemplate.ScheduledContents.Single();
-            foreach (var content in new[] { logo, clip })
-            {
-                var scheduled = new ScheduledContent { Content = content };
-                scheduled.AddRecurrence(Recurrence.CreatePlayAlways());
-                scheduledRegion.AddContent(scheduled);
-            }
-            player.Playlist.AddScheduledTemplate(scheduledTemplate);
-            dp.AddLevel(player);
-            Assert.Equal(Result.Succeeded, dp.Save());
-        }
-
-        // The authoring program opens the saved store as it does on start.
-        Provider = new DataProvider(ci, null, null);
-        Provider.Open(admin, ci, null);
-        Player = Provider.Company.Locations.Single().Machines.Single();
-    }
-
-    public void Dispose()
-    {
-        Provider.Dispose();
-        try { Directory.Delete(Folder, true); } catch (IOException) { }
-    }
-}
-
 public class DeploymentTests
 {
-    static DeploymentTests()
-    {
-        // As the authoring program's main form registers it: the real layers behind the download service.
-        Signage.Settings.RegisterDownloadService(10, Path.Combine(Path.GetTempPath(), "deploy-cache"),
-            new ContentManager.Util.DefaultFilePermissionsHandler(), new LayerFactory(), null, null);
-    }
-
     /// <summary>
     /// Runs a deployment of the player through DeploymentPublisher, made as DeploymentDialogViewModel makes
     /// it; returns the problems reported and the players completed.
@@ -134,21 +61,10 @@ public class DeploymentTests
         Assert.Equal("mp4 bytes", files["clip.mp4"]);
     }
 
-    /// <summary>Points the player at a deployment server (a share folder or an FTP server).</summary>
-    static void ToServer(Machine player, SftpConnectionProperties server)
-    {
-        player.DeploymentType = MachineDeploymentType.Sftp;
-        player.DeploymentId = "lobby1";
-        player.SftpConnectionProperties = server;
-    }
-
-    static SftpConnectionProperties Share(string folder) =>
-        new SftpConnectionProperties { Protocol = Protocol.Lan, Path = Directory.CreateDirectory(Path.Combine(folder, "share")).FullName };
-
     [Fact]
     public void Deploy_ToAShareFolder_IsFoundThereByThePlayer()
     {
-        using var store = new SignageStore((player, folder) => ToServer(player, Share(folder)));
+        using var store = new SignageStore((player, folder) => SignageStore.ToServer(player, SignageStore.Share(folder)));
 
         var (problems, completed) = Deploy(store);
 
@@ -161,7 +77,7 @@ public class DeploymentTests
     public void Deploy_ToAnFtpServer_IsFoundThereByThePlayer()
     {
         using var server = new TestFtpServer();
-        using var store = new SignageStore((player, folder) => ToServer(player, new SftpConnectionProperties
+        using var store = new SignageStore((player, folder) => SignageStore.ToServer(player, new SftpConnectionProperties
         {
             Protocol = Protocol.Ftp, Hostname = "127.0.0.1", Port = server.Port, Username = "tester", Password = "secret"
         }));
@@ -217,7 +133,7 @@ public class DeploymentTests
     [Fact]
     public void Deploy_WithAMissingContentFile_IsRefusedWithThatProblem()
     {
-        using var store = new SignageStore((player, folder) => ToServer(player, Share(folder)), withVideoFile: false);
+        using var store = new SignageStore((player, folder) => SignageStore.ToServer(player, SignageStore.Share(folder)), withVideoFile: false);
 
         var (problems, completed) = Deploy(store);
 
@@ -229,7 +145,7 @@ public class DeploymentTests
     [Fact]
     public void CanDeploy_OnlyAChannelWithSomethingScheduled()
     {
-        using var store = new SignageStore((player, folder) => ToServer(player, Share(folder)));
+        using var store = new SignageStore((player, folder) => SignageStore.ToServer(player, SignageStore.Share(folder)));
         var empty = new Machine { Name = "Player2", Parent = store.Player.Parent };
 
         Assert.True(DeploymentDataBuilder.CanDeploy(store.Player, true));
@@ -239,7 +155,7 @@ public class DeploymentTests
     [Fact]
     public void PreviewOfTheChannel_PlaysItsTwoContents()
     {
-        using var store = new SignageStore((player, folder) => ToServer(player, Share(folder)));
+        using var store = new SignageStore((player, folder) => SignageStore.ToServer(player, SignageStore.Share(folder)));
 
         var preview = PreviewUtil.PlaylistAndContextForPreview(store.Player, store.Provider, out var persistentId);
 

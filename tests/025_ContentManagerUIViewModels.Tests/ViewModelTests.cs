@@ -28,21 +28,6 @@ public class ViewModelTests
         public int Size { get => _size; set => Set(ref _size, value); }
     }
 
-    private sealed class UserSettings : IUserSettings
-    {
-        public uint[] CustomColors46 { get; set; }
-        public LayoutContentUserSettings LiveDataLayout { get; set; }
-        public CloudAppContentUserSettings CloudAppSettings { get; set; }
-        public double AppConfigurationDialogWpfWidth { get; set; }
-        public double AppConfigurationDialogWpfHeight { get; set; }
-        public double AppConfigurationDialogWpfPropertiesStarWidth { get; set; }
-        public double AppConfigurationDialogWpfPreviewStarWidth { get; set; }
-        public Size VariablesDialogSize { get; set; }
-        public bool ShowAllContentStorageOptions => false;
-        public string ZalvatroCloudServerUrl => null;
-        public Rectangle DeploymentDialogBounds { get; set; }
-    }
-
     private static CloudAppSettings NewSettings() =>
         new(new CloudAccessSettings(), null, new ZalvaTro.Download.Context.BasicContext(), new UserSettings(), new CloudApp());
 
