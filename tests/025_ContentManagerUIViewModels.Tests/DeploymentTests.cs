@@ -21,11 +21,11 @@ public class DeploymentTests
     /// Runs a deployment of the player through DeploymentPublisher, made as DeploymentDialogViewModel makes
     /// it; returns the problems reported and the players completed.
     /// </summary>
-    static (List<Type> problems, List<string> completed) Deploy(SignageStore store, DeploymentOptions? options = null)
+    static (List<Type> problems, List<string> completed) Deploy(SignageStore store, DeploymentOptions? options = null, DeploymentMode mode = DeploymentMode.Default)
     {
         options ??= new DeploymentOptions();
         using var publisher = new DeploymentPublisher(store.Provider, "lobby1", store.Player, Signage.Settings.DownloadService, options,
-            null, new[] { store.Player.DeploymentType }, DeploymentMode.Default)
+            null, new[] { store.Player.DeploymentType }, mode)
         {
             Builder = new DeploymentDataBuilder(store.Provider),
             ContentChecker = new UnsupportedContentChecker()
@@ -126,6 +126,21 @@ public class DeploymentTests
         var xml = new ZALVATRO.CloudClient.Deployment.DeploymentDownloader(server.BaseUrl, http)
             .DownloadPreviewDeploymentAsync(companyId.ToString(), channelId, tokens.AccessToken).Result;
         var read = new ContentManager.Util.XmlSerializer<DeploymentData>().FromString(xml);
+        Assert.Equal("Player1", read.FindMachine().Name);
+        Assert.Equal(new[] { "clip", "logo" }, read.AvailableContent.Select(c => c.Name).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void PublishSign_StoresItWhereTheWebPlayerReadsIt()
+    {
+        using var store = new SignageStore((player, folder) => { }, contentBaseUrl: "http://127.0.0.1:1/media/");
+        store.Provider.Settings.WebPlayerUrl = "http://127.0.0.1:1/player/";
+
+        var (problems, completed) = Deploy(store, mode: DeploymentMode.SignPublish);
+
+        Assert.Empty(problems);
+        Assert.Equal(new[] { "Player1 " }, completed);
+        var read = new ContentManager.Util.XmlSerializer<DeploymentData>().FromString(store.Provider.GetPublishedSignData(store.Player.UniqueId));
         Assert.Equal("Player1", read.FindMachine().Name);
         Assert.Equal(new[] { "clip", "logo" }, read.AvailableContent.Select(c => c.Name).OrderBy(n => n));
     }
