@@ -13,11 +13,11 @@ namespace ZalvaTro.ContentPlayerShared
         {
             if (IntPtr.Zero != hWnd)
             {
-                if (PInvoke.IsIconic(hWnd))
+                if (ContentManager.Util.PInvoke.IsIconic(hWnd))
                 {
-                    PInvoke.ShowWindowAsync(hWnd, PInvoke.SW_RESTORE);
+                    ContentManager.Util.PInvoke.ShowWindowAsync(hWnd, ContentManager.Util.PInvoke.SW_RESTORE);
                 }
-                PInvoke.SetForegroundWindow(hWnd);
+                ContentManager.Util.PInvoke.SetForegroundWindow(hWnd);
             }
         }
     }

@@ -20,6 +20,7 @@ using ZalvaTro.ContentPlayerShared.CloudPlayLog;
 using ZalvaTro.ContentPlayerShared.DeploymentManagement;
 using ZalvaTro.ContentPlayerShared.IPC;
 using ZalvaTro.Download;
+using ZalvaTro.PlayerManagerLink;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Layers;
 using ZALVATRO.CloudClient;
@@ -300,7 +301,7 @@ namespace ZalvaTro.ContentPlayerShared
             CloudClientFactory.RegisterHttpClientFactory(httpClientFactory);
             var layerFactory = new LayerFactory(httpClientFactory);
             
-            Settings.RegisterDownloadService(
+            global::Signage.Settings.RegisterDownloadService(
                 imageMemoryCacheSize, 
                 Paths.LocalContentCachePath(null), 
                 new WindowsFilePermissionsHandler(), 
@@ -428,10 +429,10 @@ namespace ZalvaTro.ContentPlayerShared
                     {
                         SetSplashPhase("Starting player instance", 3, SplashPhaseCount);
 
-                        ZalvatroCloudUtils.RegisterWhitelist(DeviceSettings);
+                        ZALVATRO.ContentPlayerTasks.ZalvatroCloudUtils.RegisterWhitelist(DeviceSettings);
 
                         // Reload settings for when license activation occurred.
-                        if (!wasLicenseValid && LicenseState == LicenseManagerLicenseState.None)
+                        if (!wasLicenseValid && LicenseState == LicenseManagerLicenseState.Licensed)
                         {
                             LoadSettingsForPlayer();
                         }
@@ -844,8 +845,8 @@ namespace ZalvaTro.ContentPlayerShared
 
             switch (rollLogReq.LogTypes)
             {
-                case LogFileType.AdminEvents:
-                case LogFileType.PlayEvents:
+                case LogFileType.All:
+                case LogFileType.Reporting:
                 {
                     var playLog = _playLog;
                     if (playLog != null)
@@ -864,7 +865,7 @@ namespace ZalvaTro.ContentPlayerShared
                     }
                     break;
                 }
-                case LogFileType.CloudPlayEvents:
+                case LogFileType.Application:
                 {
                     var cloudPlayLog = _cloudPlayLog;
                     if (cloudPlayLog != null)
@@ -1055,7 +1056,7 @@ namespace ZalvaTro.ContentPlayerShared
                 deviceId = null;
             }
 
-            ZalvatroCloudUtils.CreateAccessToken(accessToken, deviceId);
+            ZALVATRO.ContentPlayerTasks.ZalvatroCloudUtils.CreateOrUpdateAccessToken(accessToken, deviceId);
         }
 
         protected void AdjustProcessPriority()
@@ -1091,7 +1092,7 @@ namespace ZalvaTro.ContentPlayerShared
 
             if (e.IsTerminating && Debugger.IsAttached)
             {
-                TaskbarInfo.Show();
+                ZalvaTro.PlayerViewCommon.TaskbarInfo.Show();
             }
 
             // Under a debugger the exception is left alone so it can be inspected, and no restart
@@ -1105,7 +1106,7 @@ namespace ZalvaTro.ContentPlayerShared
 
         protected void ReportUnhandledException()
         {
-            TaskbarInfo.Show();
+            ZalvaTro.PlayerViewCommon.TaskbarInfo.Show();
             // The flag makes the stop report happen only once, even if several unhandled
             // exceptions arrive before the restart completes.
             if (!RestartingDueToUnhandledError)
@@ -1169,7 +1170,8 @@ namespace ZalvaTro.ContentPlayerShared
                 var pc = PlayerCommand.CreatePlayerCommand(
                     behavior.CommandClassName,
                     PlayerCommandMetadata.DefaultInternalTimeToLive,
-                    attributes);
+                    attributes,
+                    true);
 
                 ProcessCommand(pc);
             }
@@ -1449,6 +1451,29 @@ namespace ZalvaTro.ContentPlayerShared
             }
         }
 
+        /// <summary>
+        /// Hands an intercepted key to the window that asks for it (KeyboardHookHandleNeeded): the
+        /// key event is marshalled to unmanaged memory and posted with the hook's message ID; the
+        /// window reads and frees it.
+        /// </summary>
+        private void KeyboardHook_KeyIntercepted(object sender, KeyboardHookEventArgs e)
+        {
+            var handle = new FieldEventArgs<IntPtr>(IntPtr.Zero);
+            OnKeyboardHookHandleNeeded(handle);
+            if (handle.Value == IntPtr.Zero)
+            {
+                return;
+            }
+
+            var keyEvent = new ZalvaTro.ContentPlayerShared.PInvoke.KeyEvent { KeyCode = e.KeyCode, Character = e.Character, Modifiers = e.Modifiers };
+            IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(keyEvent));
+            Marshal.StructureToPtr(keyEvent, ptr, false);
+            if (!ContentManager.Util.PInvoke.PostMessage(handle.Value, _kbHookMessageId, ptr, IntPtr.Zero))
+            {
+                Marshal.FreeHGlobal(ptr);
+            }
+        }
+
         public void DisposeKeyboardHook()
         {
             if (_kbHook != null)
@@ -1601,7 +1626,7 @@ namespace ZalvaTro.ContentPlayerShared
         {
             // Load deployment or create an error one
             DeploymentData deployment = DeploymentUtil.DeploymentDataFromFile(
-                Paths.DeploymentPath(deploymentConfig.ChannelId)) ?? CreateErrorDeployment();
+                Paths.DeploymentPath(deploymentConfig.ChannelId), new ContentManager.Util.XmlSerializer<DeploymentData>()) ?? CreateErrorDeployment();
 
             // Load machine
             playerMachine = deployment.FindMachine();
@@ -1661,7 +1686,7 @@ namespace ZalvaTro.ContentPlayerShared
                         //local variables
                         foreach (var name in info.VariableNames)
                         {
-                            if (context.TryGetVariableValue(name, ref value))
+                            if (context.TryGetVariableValue(name, out value))
                             {
                                 changedVariable |= info.SetVariableValue(name, value);
                             }
@@ -1892,7 +1917,7 @@ namespace ZalvaTro.ContentPlayerShared
             }
         }
 
-        private bool HasValidLicense => LicenseState != LicenseManagerLicenseState.KeyMissingOrInvalid;
+        private bool HasValidLicense => LicenseState != LicenseManagerLicenseState.Unlicensed;
 
         public void NotifyPlayerStopped(Rectangle? playerBoundsDips, WindowState? playerWindowState)
         {
@@ -2166,6 +2191,15 @@ namespace ZalvaTro.ContentPlayerShared
             Task.Factory.StartNew(StartContentPlayerMonitor);
         }
 
+        private void SendRegisterPlayerMessage()
+        {
+            ContentManager.Util.PInvoke.PostMessage(
+                GetContentPlayerMonitorWindowHandle(),
+                ContentPlayerUtil.UWM_P2M_REGISTERPLAYER,
+                IntPtr.Zero,
+                new IntPtr(ContentPlayerConstants.ProfileNameToId(ProfileName)));
+        }
+
         public void HandleContentPlayerMonitorLaunchMessage()
         {
             // Start monitor
@@ -2187,7 +2221,7 @@ namespace ZalvaTro.ContentPlayerShared
 
                     argsList.AddRange(Environment.GetCommandLineArgs().Skip(1));
 
-                    var args = argsList.CommandLineText();
+                    var args = Forms.CommandLineText(argsList);
 
                     Process.Start(monitorFilename, args);
                     // ReSharper restore ExceptionNotDocumented
@@ -2690,7 +2724,7 @@ namespace ZalvaTro.ContentPlayerShared
                 }
 
                 var downloadService = global::Signage.Settings.DownloadService;
-                downloadService?.ClearCache();
+                downloadService?.ClearDiskCache();
                 downloadService?.DeleteLocalCopies();
 
                 if (playerRequestClearCache.RestartPlayer)
@@ -2730,7 +2764,7 @@ namespace ZalvaTro.ContentPlayerShared
 
                     // The player restarts only on a move into KeyMissingOrInvalid, not when it was
                     // already in that state.
-                    if (oldState != LicenseManagerLicenseState.KeyMissingOrInvalid && newState == LicenseManagerLicenseState.KeyMissingOrInvalid)
+                    if (oldState != LicenseManagerLicenseState.Unlicensed && newState == LicenseManagerLicenseState.Unlicensed)
                     {
                         callback = _ =>
                         {
@@ -2746,7 +2780,7 @@ namespace ZalvaTro.ContentPlayerShared
             var tokenReceived = request as PlayerRequestTokenReceived;
             if (tokenReceived != null)
             {
-                ZalvatroCloudUtils.CreateOrUpdateAccessToken(tokenReceived.AccessToken, tokenReceived.DeviceId);
+                ZALVATRO.ContentPlayerTasks.ZalvatroCloudUtils.CreateOrUpdateAccessToken(tokenReceived.AccessToken, tokenReceived.DeviceId);
                 return new PlayerResponseSuccess();
             }
 

@@ -1,6 +1,6 @@
 using ContentManager.DataModel;
 using ContentManager.Util;
-using ZalvaTro.ContentPlayerShared.ContentPlayerCore;
+using static ZalvaTro.ContentPlayerShared.ContentPlayerCore;
 using ZalvaTro.PlayerManagerLink;
 using ZalvaTro.UtilWpf.ViewModels.Dialogs;
 using ZalvaTro.WpfBridge.Controls;

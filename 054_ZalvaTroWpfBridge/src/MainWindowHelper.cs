@@ -21,7 +21,7 @@ namespace ZalvaTro.WpfBridge {
 	using ZalvaTro.UtilWpf.ViewModels.Fonts;
 	using ZALVATRO.Scripting.Antlr;
 	using ZALVATRO.Scripting.NCalc;
-	using Logging;
+	using static Logging;
 	using PInvoke;
 	using Signage.Playlists;
 	using User32 = PInvoke.User32;
@@ -384,7 +384,7 @@ namespace ZalvaTro.WpfBridge {
 			CheckCloseButton();
 		}
 
-		protected override ContentPlayerCore.ConfigurationDialogResult? ShowConfigurationDialogAsPlayerDialog ( )
+		protected override ContentPlayerCore.ConfigurationDialogResult ShowConfigurationDialogAsPlayerDialog ( )
 		{
 			var dialog = new ConfigurationDialog(this._core)
 			{
@@ -432,7 +432,7 @@ namespace ZalvaTro.WpfBridge {
 			playlistPlayer.InitializePlugins(this._playlistPlayerView, new string[] { Paths.LocalPluginsPath }, Paths.LocalPluginsPath);
 		}
 
-		protected override bool IsPlaylistPlayerDisposing { get; set; }
+		protected bool IsPlaylistPlayerDisposing { get; set; }
 
 		/// <summary>
 		/// The flag stays true for the whole teardown, including the base class's part, so code
@@ -516,22 +516,22 @@ namespace ZalvaTro.WpfBridge {
 			}
 		}
 
-		protected override ICachedImageConverterFactory GetConverterFactory()
+		protected ICachedImageConverterFactory GetConverterFactory()
 		{
 			return new WpfImageConverterFactory();
 		}
 
-		protected override ZalvaTro.Download.Markup.IMarkupParserFactory GetMarkupParserFactory()
+		protected ZalvaTro.Download.Markup.IMarkupParserFactory GetMarkupParserFactory()
 		{
 			return new MarkupParserFactory();
 		}
 
-		protected override ZalvaTro.Download.Markup.INCalcEvaluatorFactory GetNCalcEvaluatorFactory()
+		protected ZalvaTro.Download.Markup.INCalcEvaluatorFactory GetNCalcEvaluatorFactory()
 		{
 			return new ZALVATRO.Scripting.NCalc.OrigNCalcEvaluatorFactory();
 		}
 
-		protected override Signage.Performers.IKeyboardHandler GetKeyboardHandler()
+		protected Signage.Performers.IKeyboardHandler GetKeyboardHandler()
 		{
 			return new KeyboardHandler();
 		}

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
 using ContentManager.DataModel;
-using ContentManager.DataModel.DeploymentData;
+using static ContentManager.DataModel.DeploymentData;
 using ContentManager.Util;
 using ZalvaTro.Base;
 using ZalvaTro.ContentPlayerShared;
@@ -48,7 +48,7 @@ using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 using WindowState = ContentManager.DataModel.WindowState;
 using ContentAlignment = System.Drawing.ContentAlignment;
-using RECT = ZalvaTro.PlayerManagerLink.PInvoke.RECT;
+using RECT = ZalvaTro.PlayerViewCommon.PInvoke.RECT;
 
 #pragma warning disable 1534
 
@@ -307,7 +307,7 @@ namespace ZalvaTro.WpfBridge
                 TaskbarInfo.Hide();
                 IntPtr hwnd = MainWindowHandle;
                 ZalvaTro.PlayerViewCommon.PInvoke.SetWindowPos(hwnd, ZalvaTro.PlayerViewCommon.PInvoke.HWND_TOPMOST, 0, 0, 0, 0, (SWP_NOMOVE | SWP_NOSIZE | SWP_SHOWWINDOW));
-                ZalvaTro.PlayerManagerLink.PInvoke.SetForegroundWindow(hwnd);
+                ZalvaTro.PlayerViewCommon.PInvoke.SetForegroundWindow(hwnd);
             }
 
             // do our best to prevent the keyboard interrupt hook from being bypassed
@@ -884,7 +884,7 @@ namespace ZalvaTro.WpfBridge
                     // make sure we are topmost just in case we permitted another app to move over us
                     IntPtr playerHwnd = MainWindowHandle;
                     if (playerHwnd != IntPtr.Zero)
-                        ZalvaTro.PlayerManagerLink.PInvoke.SetForegroundWindow(playerHwnd);
+                        ZalvaTro.PlayerViewCommon.PInvoke.SetForegroundWindow(playerHwnd);
 
                     // restart as necessary
                     if (dialogResult == ContentPlayerCore.ConfigurationDialogResult.RestartPlayer)
@@ -926,7 +926,7 @@ namespace ZalvaTro.WpfBridge
             {
                 // Focus goes back to the player and the hook is reinstalled whatever the keypad
                 // result.
-                ZalvaTro.PlayerManagerLink.PInvoke.SetForegroundWindow(MainWindowHandle);
+                ZalvaTro.PlayerViewCommon.PInvoke.SetForegroundWindow(MainWindowHandle);
                 InstallKeyboardHook();
             }
         }
@@ -1104,7 +1104,7 @@ namespace ZalvaTro.WpfBridge
                                 if (sync.IsOurInstance)
                                 {
                                     _core.HideCursor();
-                                    ZalvaTro.PlayerManagerLink.PInvoke.SetForegroundWindow(MainWindowHandle);
+                                    ZalvaTro.PlayerViewCommon.PInvoke.SetForegroundWindow(MainWindowHandle);
                                 }
                             }
                         }

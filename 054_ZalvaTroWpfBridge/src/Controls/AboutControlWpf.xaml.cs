@@ -1,6 +1,6 @@
 namespace ZalvaTro.WpfBridge.Controls
 {
-    using DeviceManagement;
+    using ZALVATRO.DeviceManagement;
     using GalaSoft.MvvmLight;
     using GalaSoft.MvvmLight.CommandWpf;
     using PlayerManagerLink;

@@ -66,7 +66,7 @@ namespace ZalvaTro.WpfBridge.Controls
                 if (_accessCode != value)
                 {
                     _accessCode = value;
-                    OnPropertyChanged(nameof(AccessCode));
+                    RaisePropertyChanged(nameof(AccessCode));
 
                     MarkDirty();
                 }
@@ -86,8 +86,8 @@ namespace ZalvaTro.WpfBridge.Controls
                     // IsValid.
                     UpdateIsValid();
 
-                    OnPropertyChanged(nameof(Script));
-                    OnPropertyChanged(DescriptionPropertyName);
+                    RaisePropertyChanged(nameof(Script));
+                    RaisePropertyChanged(DescriptionPropertyName);
                     MarkDirty();
                 }
             }
@@ -146,7 +146,7 @@ namespace ZalvaTro.WpfBridge.Controls
         {
             UpdateIsValid();
 
-            OnPropertyChanged(DescriptionPropertyName);
+            RaisePropertyChanged(DescriptionPropertyName);
         }
 
         public string Description => PlayerHotSpotSequence.HotSpotToString(_shapes, Script);
@@ -164,7 +164,7 @@ namespace ZalvaTro.WpfBridge.Controls
                     _overlappingHotSpot = value;
 
                     UpdateIsValid();
-                    OnPropertyChanged(OverlappingHotSpotPropertyName);
+                    RaisePropertyChanged(OverlappingHotSpotPropertyName);
                 }
             }
         }
@@ -202,7 +202,7 @@ namespace ZalvaTro.WpfBridge.Controls
                 if (_isSelected != value)
                 {
                     _isSelected = value;
-                    OnPropertyChanged(IsSelectedPropertyName);
+                    RaisePropertyChanged(IsSelectedPropertyName);
                 }
             }
         }

@@ -73,10 +73,10 @@ namespace ZalvaTro.WpfBridge.Controls
                     {
                         switch(_viewModel.MonthlyPatternKind)
                         {
-                            case RecurrencePatternMonthlyKind.SpecificDayOfMonth :
+                            case RecurrencePatternMonthlyKind.SpecificDay:
                                 if (IsLoaded) { _monthlyPatternDayOfMonthUpDown.Focus(); }
                                 break;
-                            case RecurrencePatternMonthlyKind.SpecificWeekOfMonth:
+                            case RecurrencePatternMonthlyKind.SpecificWeek:
                                 if (IsLoaded) { _monthlyPatternWeekOfMonthComboBox.Focus(); }
                                 break;
                         }

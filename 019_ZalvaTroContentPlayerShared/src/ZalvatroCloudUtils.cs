@@ -8,10 +8,10 @@ using ZalvaTro.Download;
 namespace ZALVATRO.ContentPlayerTasks
 {
     /// <summary>
-    /// The service's cloud helpers: the hosts downloads may send the cloud token to, and the
+    /// The service's and the player's cloud helpers: the hosts downloads may send the cloud token to, and the
     /// device's access token for the downloads.
     /// </summary>
-    internal static class ZalvatroCloudUtils
+    public static class ZalvatroCloudUtils
     {
         /// <summary>
         /// The cloud API's own domain and the extra cloud hosts the device settings name.
