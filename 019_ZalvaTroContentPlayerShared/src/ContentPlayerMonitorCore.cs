@@ -165,7 +165,7 @@ namespace ZalvaTro.ContentPlayerShared
                     // only creates players for known profiles.
                     if(response.PlayerProfiles != null)
                     {
-                        PlayerProfiles = response.PlayerProfilesAsDictionary();
+                        PlayerProfiles = response.PlayerProfiles.ToDictionary(kvp => Paths.MassageProfileName(kvp.Key), kvp => kvp.Value);
                     }
                     else
                         Logging.Logger.Error("Service did not provide player profiles.");
@@ -513,6 +513,105 @@ namespace ZalvaTro.ContentPlayerShared
             return CloseContentPlayer(profileName, closeReason);
         }
 
+        /// <summary>
+        /// Asks the profile's player window to close (the close reason in wParam, 0 for none) and
+        /// returns that window's handle; Zero when the player has no window.
+        /// </summary>
+        public IntPtr CloseContentPlayer(string profileName, PlayerCloseReason? closeReason)
+        {
+            IntPtr hWnd = GetContentPlayerWindowHandle(profileName);
+            if(hWnd != IntPtr.Zero)
+            {
+                ContentManager.Util.PInvoke.PostMessage(hWnd, ContentPlayerUtil.UWM_M2P_CLOSEPLAYER, new IntPtr((int)(closeReason ?? 0)), IntPtr.Zero);
+            }
+            return hWnd;
+        }
+
+        /// <summary>
+        /// Tells every running player window that the monitor has started, so each registers
+        /// with it (UWM_P2M_REGISTERPLAYER).
+        /// </summary>
+        public void SendMonitorLaunchedMessage()
+        {
+            foreach(string profileName in PlayerProfiles.Keys.ToList())
+            {
+                IntPtr hWnd = GetContentPlayerWindowHandle(profileName);
+                if(hWnd != IntPtr.Zero)
+                {
+                    ContentManager.Util.PInvoke.PostMessage(hWnd, ContentPlayerUtil.UWM_M2P_MONITORLAUNCHED, IntPtr.Zero, IntPtr.Zero);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Stops monitoring, asks every player with a window to close and exits once their
+        /// processes have ended (at once when none is open).
+        /// </summary>
+        public void ShutDown(PlayerCloseReason? closeReason)
+        {
+            IsShuttingDown = true;
+            OnShuttingDown(EventArgs.Empty);
+
+            var exiting = new List<Process>();
+            foreach(MonitoredPlayer player in Players.ToList())
+            {
+                player.IsRunning = false;
+                IntPtr hWnd = CloseContentPlayer(player.ProfileName, closeReason);
+                Process? process = hWnd == IntPtr.Zero ? null : FindContentPlayerProcess(player.ProfileName);
+                if(process != null)
+                {
+                    exiting.Add(process);
+                }
+            }
+
+            lock(_exitingPlayersLock)
+            {
+                _exitingPlayers = exiting;
+            }
+
+            foreach(Process process in exiting)
+            {
+                process.EnableRaisingEvents = true;
+                process.Exited += (sender, e) =>
+                {
+                    lock(_exitingPlayersLock)
+                    {
+                        _exitingPlayers.Remove(process);
+                    }
+                    CheckExitingPlayers();
+                };
+                if(process.HasExited)
+                {
+                    lock(_exitingPlayersLock)
+                    {
+                        _exitingPlayers.Remove(process);
+                    }
+                }
+            }
+
+            CheckExitingPlayers();
+        }
+
+        private Process? FindContentPlayerProcess(string profileName)
+        {
+            foreach(Process process in Process.GetProcessesByName(ContentPlayerProcessName))
+            {
+                try
+                {
+                    string? candidate = ContentPlayerConstants.ProfileNameFromContentPlayerWindowName(process.MainWindowTitle);
+                    if(candidate != null && Paths.AreProfileNamesEqual(candidate, profileName))
+                    {
+                        return process;
+                    }
+                }
+                catch(Exception ex)
+                {
+                    Logging.Logger.Error("FindContentPlayerProcess: error getting window title name. Skipping process.", ex);
+                }
+            }
+            return null;
+        }
+
         public IntPtr GetContentPlayerWindowHandle(string profileName)
         {
             return ContentPlayerUtil.FindDotNetWindow(
@@ -710,10 +809,10 @@ namespace ZalvaTro.ContentPlayerShared
         private static void MinimizeWindows()
         {
             Type? tShellApplication = Type.GetTypeFromProgID("Shell.Application");
-            Shell32.IShellDispatch? shell = null;
+            global::Shell32.IShellDispatch? shell = null;
             if(tShellApplication != null)
             {
-                shell = Activator.CreateInstance(tShellApplication) as Shell32.IShellDispatch;
+                shell = Activator.CreateInstance(tShellApplication) as global::Shell32.IShellDispatch;
             }
             else
             {

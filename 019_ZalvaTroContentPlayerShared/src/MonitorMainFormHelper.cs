@@ -1,6 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using ContentManager.Util;
 using ZalvaTro.ContentPlayerShared.IPC;
 using static ContentManager.Util.ContentPlayerConstants;
 using static Logging;
+using static PInvoke.User32;
 
 namespace ZalvaTro.ContentPlayerShared;
 
@@ -39,7 +48,7 @@ public abstract class MonitorMainFormHelper
     protected abstract void InitializePollingTimer(TimeSpan interval);
     protected abstract TimeSpan PollingTimerInterval { get; }
     protected abstract void StopPollingTimer();
-    protected abstract nint Handle { get; }
+    protected abstract IntPtr Handle { get; }
 
     public MonitorMainFormHelper(ContentPlayerMonitorCore core, MonitoredPlayerViewModel viewModel)
     {
@@ -392,7 +401,7 @@ public abstract class MonitorMainFormHelper
 
     private void HandleNetworkInfoChanged(System.Net.IPHostEntry iphe)
     {
-        _viewModel.IpAddress = string.Join(", ", iphe.AddressList);
+        _viewModel.IpAddress = string.Join<System.Net.IPAddress>(", ", iphe.AddressList);
     }
 
     protected virtual void HandleWindowLoad()
@@ -430,7 +439,7 @@ public abstract class MonitorMainFormHelper
         }
     }
 
-    public virtual nint HandleWndProc(nint hwnd, int msg, nint wParam, nint lParam, ref bool handled)
+    public virtual IntPtr HandleWndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
     {
         // If the user tries to shutdown the computer, we have to unload
         // the player or its database file will negate the shutdown request,
@@ -568,10 +577,10 @@ public abstract class MonitorMainFormHelper
             handled = false;
         }
 
-        return nint.Zero;
+        return IntPtr.Zero;
     }
 
-    private PlayerCloseReason? CloseReasonFromWParam(nint wParam)
+    private PlayerCloseReason? CloseReasonFromWParam(IntPtr wParam)
     {
         var value = wParam.ToInt32();
 
@@ -595,7 +604,7 @@ public abstract class MonitorMainFormHelper
         }
     }
 
-    private string? ProfileNameFromPlayerId(nint lParam)
+    private string? ProfileNameFromPlayerId(IntPtr lParam)
     {
         var id = lParam.ToInt32();
         // Profiles are matched by comparing each key's ProfileNameToId with the id, so the first

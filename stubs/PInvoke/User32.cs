@@ -12,6 +12,7 @@ namespace PInvoke
             WM_MOVE = 0x0003,
             WM_SIZE = 0x0005,
             WM_ACTIVATE = 0x0006,
+            WM_QUERYENDSESSION = 0x0011,
             WM_SYSCOMMAND = 0x0112,
         }
 
