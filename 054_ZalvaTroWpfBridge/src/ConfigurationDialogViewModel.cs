@@ -209,7 +209,7 @@ namespace ZalvaTro.WpfBridge
 
 		void ExitPlayer()
 		{
-			ConfirmCloseAndSave(ConfigurationDialogResult.ExitPlayer);
+			ConfirmCloseAndSave(ConfigurationDialogResult.Exit);
 		}
 		#endregion
 
@@ -377,12 +377,12 @@ namespace ZalvaTro.WpfBridge
 			{
 				Messenger.Default.Send(new MessageCustomConfigurationDialog(caption: "Configuration",
 																			message: "The current configuration is not valid and cannot be saved. Click OK to proceed without saving.",
-																			buttons: Dialogs.MessageButtons.OkayCancel,
-																			icon: Dialogs.MessageImage.Question,
-																			defaultResult: Dialogs.MessageResult.Cancel,
-																			callback: (Dialogs.MessageResult msgResult) =>
+																			buttons: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageButtons.OKCancel,
+																			icon: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageImage.Information,
+																			defaultResult: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult.Cancel,
+																			callback: (ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult msgResult) =>
 																			{
-																				if(msgResult == Dialogs.MessageResult.Okay)
+																				if(msgResult == ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult.OK)
 																					successCallback.Invoke(); // discard any changes.
 																			}));
 			}
@@ -413,12 +413,12 @@ namespace ZalvaTro.WpfBridge
 			{
 				Messenger.Default.Send(new MessageCustomConfigurationDialog(caption: "Configuration",
 																			message: "The current configuration is not valid and cannot be saved. Click OK to proceed without saving.",
-																			buttons: Dialogs.MessageButtons.OkayCancel,
-																			icon: Dialogs.MessageImage.Question,
-																			defaultResult: Dialogs.MessageResult.Cancel,
-																			callback: (Dialogs.MessageResult msgResult) =>
+																			buttons: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageButtons.OKCancel,
+																			icon: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageImage.Information,
+																			defaultResult: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult.Cancel,
+																			callback: (ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult msgResult) =>
 																			{
-																				if(msgResult == Dialogs.MessageResult.Okay)
+																				if(msgResult == ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult.OK)
 																					successCallback.Invoke(); // discard any changes.
 																			}));
 			}
@@ -516,18 +516,18 @@ namespace ZalvaTro.WpfBridge
 
 			Messenger.Default.Send(new MessageCustomConfigurationDialog(caption: "Configuration",
 																		message: "Configuration setting to access player as a network share was unchecked. Remove the network share?",
-																		buttons: Dialogs.MessageButtons.YesNoCancel,
-																		icon: Dialogs.MessageImage.Question,
-																		defaultResult: Dialogs.MessageResult.Cancel,
-																		callback: (Dialogs.MessageResult msgResult) =>
+																		buttons: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageButtons.YesNoCancel,
+																		icon: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageImage.Information,
+																		defaultResult: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult.Cancel,
+																		callback: (ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult msgResult) =>
 																		{
 																			switch(msgResult)
 																			{
-																				case Dialogs.MessageResult.Yes:
+																				case ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult.Yes:
 																					result = true;
 																					break;
 
-																				case Dialogs.MessageResult.No:
+																				case ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult.No:
 																					result = false;
 																					break;
 																			}
@@ -563,12 +563,12 @@ namespace ZalvaTro.WpfBridge
 			{
 				Messenger.Default.Send(new MessageCustomConfigurationDialog(caption: "Configuration",
 																			message: "The current configuration is not valid and cannot be saved. Click OK to discard changes and close anyway.",
-																			buttons: Dialogs.MessageButtons.OkayCancel,
-																			icon: Dialogs.MessageImage.Question,
-																			defaultResult: Dialogs.MessageResult.Cancel,
-																			callback: (Dialogs.MessageResult msgResult) =>
+																			buttons: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageButtons.OKCancel,
+																			icon: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageImage.Information,
+																			defaultResult: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult.Cancel,
+																			callback: (ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult msgResult) =>
 																			{
-																				if(msgResult == Dialogs.MessageResult.Okay)
+																				if(msgResult == ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult.OK)
 																					SetResultAndClose(dialogResult); // discard any changes.
 																			}));
 			}
@@ -576,10 +576,10 @@ namespace ZalvaTro.WpfBridge
 			{
 				Messenger.Default.Send(new MessageCustomConfigurationDialog(caption: "Configuration",
 																			message: "Save configuration changes?",
-																			buttons: Dialogs.MessageButtons.YesNoCancel,
-																			icon: Dialogs.MessageImage.None,
-																			defaultResult: Dialogs.MessageResult.Yes,
-																			callback: (Dialogs.MessageResult msgResult) =>
+																			buttons: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageButtons.YesNoCancel,
+																			icon: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageImage.Information,
+																			defaultResult: ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult.Yes,
+																			callback: (ZalvaTro.UtilWpf.ViewModels.Dialogs.MessageResult msgResult) =>
 																			{
 																				switch(msgResult)
 																				{

@@ -1,4 +1,5 @@
 using GalaSoft.MvvmLight;
+using ZalvaTro.UtilWpf.ViewModels.Dialogs;
 
 namespace ZalvaTro.WpfBridge
 {
@@ -45,6 +46,15 @@ namespace ZalvaTro.WpfBridge
         {
             get { return _errorMessage; }
             protected set { Set(nameof(ErrorMessage), ref _errorMessage, string.IsNullOrWhiteSpace(value) ? null : value); }
+        }
+
+        /// <summary>
+        /// Sends an error message; the view registered for MessageInfo (the configuration dialog)
+        /// shows it.
+        /// </summary>
+        protected void SendErrorMessage(string messageText, string caption = "Error")
+        {
+            MessengerInstance.Send(new MessageInfo(caption, messageText, MessageImage.Error));
         }
     }
 }

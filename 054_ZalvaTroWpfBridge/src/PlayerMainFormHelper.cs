@@ -866,7 +866,7 @@ namespace ZalvaTro.WpfBridge
                     // if it's a shutdown function, then perform that function here; this approach lets us
                     // call ShowDialog from here, the location where we're being called from, so that the dialog
                     // will be properly parented to our main window
-                    ContentPlayerCore.ConfigurationDialogResult dialogResult = ContentPlayerCore.ConfigurationDialogResult.Canceled;
+                    ContentPlayerCore.ConfigurationDialogResult dialogResult = ContentPlayerCore.ConfigurationDialogResult.StandardDialogResult;
 
                     // The hook is off while the dialog is open so its keys reach the dialog;
                     // finally puts it back even if the dialog throws.
@@ -887,7 +887,7 @@ namespace ZalvaTro.WpfBridge
                         ZalvaTro.PlayerViewCommon.PInvoke.SetForegroundWindow(playerHwnd);
 
                     // restart as necessary
-                    if (dialogResult == ContentPlayerCore.ConfigurationDialogResult.RestartPlayer)
+                    if (dialogResult == ContentPlayerCore.ConfigurationDialogResult.Exit)
                     {
                         Logging.LogAdmin("Exiting due to a user request from the configuration dialog.");
                         _core.PauseContentPlayerMonitorAndExit(PlayerCloseReason.ClosedFromConfigurationDialog);

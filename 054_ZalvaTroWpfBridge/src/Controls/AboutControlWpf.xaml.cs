@@ -241,7 +241,7 @@ namespace ZalvaTro.WpfBridge.Controls
         /// been supplied.
         /// </summary>
         public bool IsCloudLicenseActivatable =>
-               ! (LicenseState == LicenseManagerLicenseState.AllEnabled)
+               ! (LicenseState == LicenseManagerLicenseState.Licensed)
             && LicenseActivator != null;
 
         public bool CanSubmitInviteCode =>
@@ -261,11 +261,11 @@ namespace ZalvaTro.WpfBridge.Controls
             IsInviteCodeUIVisible = false;
             LicenseActivationMessage = null;
 
-            var op = new LicenseActivationOperation(InviteCode);
+            var op = LicenseActivationOperation.CreateCloud(InviteCode);
             if (await ActivateLicense(op)) {
                 // Only a successful activation switches state to AllEnabled, which in turn makes
                 // activation unavailable.
-                SetLicenseState(LicenseManagerLicenseState.AllEnabled);
+                SetLicenseState(LicenseManagerLicenseState.Licensed);
             }
         }
 
@@ -299,17 +299,17 @@ namespace ZalvaTro.WpfBridge.Controls
 
         public string LicenseStatus => IsCheckingLicense
             ? "Activating license"
-            : LicenseManager.LicenseStateDescription(LicenseState);
+            : ZALVATRO.DeviceManagement.LicenseManager.LicenseStateDescription(LicenseState);
 
         public void SetLicenseState(LicenseManagerLicenseState value) {
             LicenseState = value;
         }
 
         /// <summary>
-        /// Starts as Expired until the host calls SetLicenseState, so activation is offered by
+        /// Starts as Unlicensed until the host calls SetLicenseState, so activation is offered by
         /// default once an activator is set.
         /// </summary>
-        private LicenseManagerLicenseState _licenseState = LicenseManagerLicenseState.Expired;
+        private LicenseManagerLicenseState _licenseState = LicenseManagerLicenseState.Unlicensed;
         public LicenseManagerLicenseState LicenseState {
             get => _licenseState;
             set {

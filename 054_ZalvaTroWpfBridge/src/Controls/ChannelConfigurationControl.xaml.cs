@@ -82,25 +82,25 @@ namespace ZalvaTro.WpfBridge.Controls
         private void UpdateDeploymentHyperlink_Click(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            _viewModel.UpdateDeployment(refreshContentDeployment: false);
+            _viewModel.UpdateDeployment(wantRefresh: false);
         }
 
         private void RefreshDeploymentHyperlink_Click(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            _viewModel.UpdateDeployment(refreshContentDeployment: true);
+            _viewModel.UpdateDeployment(wantRefresh: true);
         }
 
         private void UpdateCloudDeploymentHyperlink_Click(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            _viewModel.UpdateCloudDeployment(refreshContentDeployment: false);
+            _viewModel.UpdateCloudDeployment(wantRefresh: false);
         }
 
         private void RefreshCloudDeploymentHyperlink_Click(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            _viewModel.UpdateCloudDeployment(refreshContentDeployment: true);
+            _viewModel.UpdateCloudDeployment(wantRefresh: true);
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace ZalvaTro.WpfBridge.Controls
             // The caret is saved first because assigning Text moves it; if scrubbing removed
             // characters before it, the restored index points past the edit.
             var caretIdx = textBox.CaretIndex;
-            textBox.Text = RemoteConnectionPropertiesViewModel.ScrubDeploymentId(textBox.Text, useClipboardMutexWorkaround: true);
+            textBox.Text = RemoteConnectionPropertiesViewModel.ScrubDeploymentId(textBox.Text);
             textBox.CaretIndex = caretIdx;
         }
 

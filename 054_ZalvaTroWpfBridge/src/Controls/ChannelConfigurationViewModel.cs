@@ -227,6 +227,26 @@ namespace ZalvaTro.WpfBridge.Controls
       {
       }
 
+      public ChannelConfigurationViewModel(string id, bool isNew, RemoteConnectionPropertiesViewModel deploymentConnectionPropertiesViewModel)
+      {
+         _id = id;
+         _isNew = isNew;
+
+         _deploymentConnectionPropertiesViewModel = deploymentConnectionPropertiesViewModel;
+         _deploymentConnectionPropertiesViewModel.PropertyChanged += DeploymentConnectionPropertiesViewModel_PropertyChanged;
+
+         _deploymentRecurrences = new ObservableCollection<RecurrenceViewModel>();
+         _deploymentRecurrences.CollectionChanged += DeploymentRecurrences_CollectionChanged;
+         _createDeploymentRecurrenceCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(CreateDeploymentRecurrence, CanCreateDeploymentRecurrence);
+         _deleteDeploymentRecurrenceCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(DeleteDeploymentRecurrence, CanDeleteDeploymentRecurrence);
+
+         _subscriptions = new ObservableCollection<SubscriptionViewModel>();
+
+         _availablePurgeContentActions = new ObservableCollection<PurgeActionItem>(
+            ((PurgeAction[])Enum.GetValues(typeof(PurgeAction))).Select(a => new PurgeActionItem(a)));
+         _setPurgeContentFolderCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(SetPurgeContentFolder, CanSetPurgeContentFolder);
+      }
+
       #endregion
 
       #region Public ReadOnly Properties
@@ -292,7 +312,7 @@ namespace ZalvaTro.WpfBridge.Controls
       {
          // The message is dereferenced as an extension call, so a null message is passed straight
          // into RemoteDeploymentLastErrorMessage-style cleanup; callers should pass non-null text.
-         string displayMessage = System.DateTime.Now.ToString("h:mm:ss tt") + ": " + message.RemoveServerSideStackTrace();
+         string displayMessage = System.DateTime.Now.ToString("h:mm:ss tt") + ": " + Text.RemoveServerSideStackTrace(message);
          
          bool hasError = isError;
 
@@ -1258,7 +1278,7 @@ namespace ZalvaTro.WpfBridge.Controls
 
          var item = SelectedPurgeContentActionItem;
          // A folder is only needed when old content is moved to a folder.
-         return item != null && item.PurgeAction == PurgeAction.MoveFoldersAndUpwardsToFolder;
+         return item != null && item.PurgeAction == PurgeAction.MoveToFolder;
       }
 
       private void SetPurgeContentFolder()

@@ -175,14 +175,26 @@ namespace ZalvaTro.WpfBridge.Controls {
 																										_proxyConnectionPropertiesViewModel
 																									} ;
 
-		IEnumerable<ConfigurationViewModel> AllViewModels => AllConnectionPropertiesViewModels;
+		IEnumerable<ZalvaTro.PlayerManagerLink.ConfigurationViewModel> AllViewModels => AllConnectionPropertiesViewModels;
+
+		public DeviceConfigurationViewModel( RemoteConnectionPropertiesViewModel softwareUpdateRemoteConnectionPropertiesViewModel,
+		                                     RemoteConnectionPropertiesViewModel zalvatroServicesRemoteConnectionPropertiesViewModel,
+		                                     RemoteConnectionPropertiesViewModel proxyRemoteConnectionPropertiesViewModel ) {
+			_softwareUpdateLocationPropertiesViewModel = softwareUpdateRemoteConnectionPropertiesViewModel;
+			_zalvatroServicesConnectionPropertiesViewModel = zalvatroServicesRemoteConnectionPropertiesViewModel;
+			_proxyConnectionPropertiesViewModel = proxyRemoteConnectionPropertiesViewModel;
+			foreach ( var vm in AllViewModels ) {
+				vm.PropertyChanged += ViewModel_PropertyChanged;
+			}
+			_sendLogsTimeWindows.CollectionChanged += SendLogsTimeWindows_CollectionChanged;
+		}
 
 		/// <summary>
 		/// Unsubscribes from each child before cleaning it up, so a child that raises events during
 		/// its own Cleanup does not call back into this view model.
 		/// </summary>
 		public override void Cleanup() {
-			foreach ( ConfigurationViewModel vm in AllViewModels ) {
+			foreach ( ZalvaTro.PlayerManagerLink.ConfigurationViewModel vm in AllViewModels ) {
 				vm.PropertyChanged -= ViewModel_PropertyChanged;
 				vm.Cleanup();
 			}
@@ -330,9 +342,9 @@ namespace ZalvaTro.WpfBridge.Controls {
 			}
 
 			UseRestService = settings.UseRestService;
-			// Fills _existingRestServiceUsername and _existingRestServicePasswordHash through ref.
+			// Fills _existingRestServiceUsername and _existingRestServicePasswordHash through out.
 			// HasExistingCredentials and the credential checks rely on these two fields.
-			settings.CopyRestServiceCredentials( ref _existingRestServiceUsername, ref _existingRestServicePasswordHash );
+			settings.CopyRestServiceCredentials( out _existingRestServiceUsername, out _existingRestServicePasswordHash );
 			RestServiceUsername = _existingRestServiceUsername;
 			RestServicePort = settings.RestServicePort;
 			RestServiceCertificateSerialNumber = settings.RestServiceCertificateSerialNumber;

@@ -11,6 +11,11 @@ namespace ZalvaTro.WpfBridge.Controls
     {
         private RemoteConnectionPropertiesViewModel _viewModel;
 
+        public RemoteConnectionPropertiesControlWpf()
+        {
+            ViewModel = new RemoteConnectionPropertiesViewModel();
+        }
+
         public RemoteConnectionPropertiesViewModel ViewModel
         {
             get { return _viewModel; }
