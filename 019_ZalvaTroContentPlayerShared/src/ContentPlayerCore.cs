@@ -2762,7 +2762,7 @@ namespace ZalvaTro.ContentPlayerShared
                 {
                     DeviceStatus.LicenseState = newState.ToString();
 
-                    // The player restarts only on a move into KeyMissingOrInvalid, not when it was
+                    // The player restarts only on a move into Unlicensed, not when it was
                     // already in that state.
                     if (oldState != LicenseManagerLicenseState.Unlicensed && newState == LicenseManagerLicenseState.Unlicensed)
                     {
