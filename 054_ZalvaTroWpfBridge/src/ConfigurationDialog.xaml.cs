@@ -901,7 +901,7 @@ namespace ZalvaTro.WpfBridge
 
         private void HandleShowNumericKeypadMessage(ProfileConfigurationViewModel.ShowNumericKeypadMessage msg)
         {
-            var keypadWindow = new NumericKeypadDialog()
+            var keypadWindow = new Dialogs.NumericKeypadDialog()
             {
                 ShowInTaskbar              = false,
                 Topmost                    = true,
