@@ -1452,9 +1452,8 @@ namespace ZalvaTro.ContentPlayerShared
         }
 
         /// <summary>
-        /// Hands an intercepted key to the window that asks for it (KeyboardHookHandleNeeded): the
-        /// key event is marshalled to unmanaged memory and posted with the hook's message ID; the
-        /// window reads and frees it.
+        /// Hands an intercepted key to the window that asks for it (KeyboardHookHandleNeeded), posted
+        /// with the hook's message ID (KeyboardEventHandler).
         /// </summary>
         private void KeyboardHook_KeyIntercepted(object sender, KeyboardHookEventArgs e)
         {
@@ -1465,13 +1464,7 @@ namespace ZalvaTro.ContentPlayerShared
                 return;
             }
 
-            var keyEvent = new ZalvaTro.ContentPlayerShared.PInvoke.KeyEvent { KeyCode = e.KeyCode, Character = e.Character, Modifiers = e.Modifiers };
-            IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(keyEvent));
-            Marshal.StructureToPtr(keyEvent, ptr, false);
-            if (!ContentManager.Util.PInvoke.PostMessage(handle.Value, _kbHookMessageId, ptr, IntPtr.Zero))
-            {
-                Marshal.FreeHGlobal(ptr);
-            }
+            KeyboardEventHandler.Post(handle.Value, _kbHookMessageId, e.KeyCode, e.Character, e.Modifiers);
         }
 
         public void DisposeKeyboardHook()

@@ -432,7 +432,7 @@ namespace ZalvaTro.WpfBridge {
 			playlistPlayer.InitializePlugins(this._playlistPlayerView, new string[] { Paths.LocalPluginsPath }, Paths.LocalPluginsPath);
 		}
 
-		protected bool IsPlaylistPlayerDisposing { get; set; }
+		protected override bool IsPlaylistPlayerDisposing { get; set; }
 
 		/// <summary>
 		/// The flag stays true for the whole teardown, including the base class's part, so code
@@ -516,22 +516,22 @@ namespace ZalvaTro.WpfBridge {
 			}
 		}
 
-		protected ICachedImageConverterFactory GetConverterFactory()
+		protected override ICachedImageConverterFactory GetConverterFactory()
 		{
 			return new WpfImageConverterFactory();
 		}
 
-		protected ZalvaTro.Download.Markup.IMarkupParserFactory GetMarkupParserFactory()
+		protected override ZalvaTro.Download.Markup.IMarkupParserFactory GetMarkupParserFactory()
 		{
 			return new MarkupParserFactory();
 		}
 
-		protected ZalvaTro.Download.Markup.INCalcEvaluatorFactory GetNCalcEvaluatorFactory()
+		protected override ZalvaTro.Download.Markup.INCalcEvaluatorFactory GetNCalcEvaluatorFactory()
 		{
 			return new ZALVATRO.Scripting.NCalc.OrigNCalcEvaluatorFactory();
 		}
 
-		protected Signage.Performers.IKeyboardHandler GetKeyboardHandler()
+		protected override Signage.Performers.IKeyboardHandler GetKeyboardHandler()
 		{
 			return new KeyboardHandler();
 		}

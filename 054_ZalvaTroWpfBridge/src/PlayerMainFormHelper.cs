@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
 using ContentManager.DataModel;
-using static ContentManager.DataModel.DeploymentData;
+using ContentManager.DataModel.DeploymentData;
 using ContentManager.Util;
 using ZalvaTro.Base;
 using ZalvaTro.ContentPlayerShared;
@@ -48,7 +48,7 @@ using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 using WindowState = ContentManager.DataModel.WindowState;
 using ContentAlignment = System.Drawing.ContentAlignment;
-using RECT = ZalvaTro.PlayerViewCommon.PInvoke.RECT;
+using RECT = ZalvaTro.PlayerManagerLink.PInvoke.RECT;
 
 #pragma warning disable 1534
 
@@ -307,7 +307,7 @@ namespace ZalvaTro.WpfBridge
                 TaskbarInfo.Hide();
                 IntPtr hwnd = MainWindowHandle;
                 ZalvaTro.PlayerViewCommon.PInvoke.SetWindowPos(hwnd, ZalvaTro.PlayerViewCommon.PInvoke.HWND_TOPMOST, 0, 0, 0, 0, (SWP_NOMOVE | SWP_NOSIZE | SWP_SHOWWINDOW));
-                ZalvaTro.PlayerViewCommon.PInvoke.SetForegroundWindow(hwnd);
+                ZalvaTro.PlayerManagerLink.PInvoke.SetForegroundWindow(hwnd);
             }
 
             // do our best to prevent the keyboard interrupt hook from being bypassed
@@ -866,7 +866,7 @@ namespace ZalvaTro.WpfBridge
                     // if it's a shutdown function, then perform that function here; this approach lets us
                     // call ShowDialog from here, the location where we're being called from, so that the dialog
                     // will be properly parented to our main window
-                    ContentPlayerCore.ConfigurationDialogResult dialogResult = ContentPlayerCore.ConfigurationDialogResult.StandardDialogResult;
+                    ContentPlayerCore.ConfigurationDialogResult dialogResult = ContentPlayerCore.ConfigurationDialogResult.Canceled;
 
                     // The hook is off while the dialog is open so its keys reach the dialog;
                     // finally puts it back even if the dialog throws.
@@ -884,10 +884,10 @@ namespace ZalvaTro.WpfBridge
                     // make sure we are topmost just in case we permitted another app to move over us
                     IntPtr playerHwnd = MainWindowHandle;
                     if (playerHwnd != IntPtr.Zero)
-                        ZalvaTro.PlayerViewCommon.PInvoke.SetForegroundWindow(playerHwnd);
+                        ZalvaTro.PlayerManagerLink.PInvoke.SetForegroundWindow(playerHwnd);
 
                     // restart as necessary
-                    if (dialogResult == ContentPlayerCore.ConfigurationDialogResult.Exit)
+                    if (dialogResult == ContentPlayerCore.ConfigurationDialogResult.RestartPlayer)
                     {
                         Logging.LogAdmin("Exiting due to a user request from the configuration dialog.");
                         _core.PauseContentPlayerMonitorAndExit(PlayerCloseReason.ClosedFromConfigurationDialog);
@@ -926,7 +926,7 @@ namespace ZalvaTro.WpfBridge
             {
                 // Focus goes back to the player and the hook is reinstalled whatever the keypad
                 // result.
-                ZalvaTro.PlayerViewCommon.PInvoke.SetForegroundWindow(MainWindowHandle);
+                ZalvaTro.PlayerManagerLink.PInvoke.SetForegroundWindow(MainWindowHandle);
                 InstallKeyboardHook();
             }
         }
@@ -1104,7 +1104,7 @@ namespace ZalvaTro.WpfBridge
                                 if (sync.IsOurInstance)
                                 {
                                     _core.HideCursor();
-                                    ZalvaTro.PlayerViewCommon.PInvoke.SetForegroundWindow(MainWindowHandle);
+                                    ZalvaTro.PlayerManagerLink.PInvoke.SetForegroundWindow(MainWindowHandle);
                                 }
                             }
                         }
