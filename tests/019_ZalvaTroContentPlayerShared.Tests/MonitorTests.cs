@@ -41,7 +41,7 @@ public class MonitorTests : IDisposable
             p.IsRunning = true;
             p.TimeOfLastHeartbeat = DateTime.UtcNow - TimeSpan.FromMinutes(10);
 
-            var until = DateTime.UtcNow + TimeSpan.FromSeconds(30);
+            var until = DateTime.UtcNow + TimeSpan.FromSeconds(45);   // the polling timer runs every 10 s at the soonest
             while (DateTime.UtcNow < until && File.ReadAllLines(started).Length < 2)
             {
                 Application.DoEvents();
