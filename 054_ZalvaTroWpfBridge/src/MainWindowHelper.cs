@@ -21,7 +21,7 @@ namespace ZalvaTro.WpfBridge {
 	using ZalvaTro.UtilWpf.ViewModels.Fonts;
 	using ZALVATRO.Scripting.Antlr;
 	using ZALVATRO.Scripting.NCalc;
-	using Logging;
+	using static Logging;
 	using PInvoke;
 	using Signage.Playlists;
 	using User32 = PInvoke.User32;
@@ -384,7 +384,7 @@ namespace ZalvaTro.WpfBridge {
 			CheckCloseButton();
 		}
 
-		protected override ContentPlayerCore.ConfigurationDialogResult? ShowConfigurationDialogAsPlayerDialog ( )
+		protected override ContentPlayerCore.ConfigurationDialogResult ShowConfigurationDialogAsPlayerDialog ( )
 		{
 			var dialog = new ConfigurationDialog(this._core)
 			{
