@@ -31,6 +31,16 @@ namespace ContentManager.Services.DbTests
         }
     }
 
+    /// <summary>Runs a test once on MariaDB and once on PostgreSQL.</summary>
+    public sealed class OnBothServersAttribute : Xunit.Sdk.DataAttribute
+    {
+        public override System.Collections.Generic.IEnumerable<object[]> GetData(System.Reflection.MethodInfo testMethod)
+        {
+            yield return new object[] { "MySql" };
+            yield return new object[] { "PostgreSql" };
+        }
+    }
+
     public class DbTests
     {
         private static readonly User Admin = new User { Name = "admin", IsAdministrator = true };
@@ -56,9 +66,7 @@ namespace ContentManager.Services.DbTests
             return dp;
         }
 
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
+        [Theory, OnBothServers]
         public void CompanyTreeIsSavedAndFoundByANewProvider(string vendor)
         {
             var ci = NewRepositoryWithCompany(vendor);
@@ -94,9 +102,7 @@ namespace ContentManager.Services.DbTests
             }
         }
 
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
+        [Theory, OnBothServers]
         public void AChangeIsInTheItemsHistory(string vendor)
         {
             var ci = NewRepositoryWithCompany(vendor);
@@ -119,9 +125,7 @@ namespace ContentManager.Services.DbTests
             }
         }
 
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
+        [Theory, OnBothServers]
         public void SecondWriterOfAChangedItemGetsASaveConflict(string vendor)
         {
             var ci = NewRepositoryWithCompany(vendor);
@@ -140,9 +144,7 @@ namespace ContentManager.Services.DbTests
                 Assert.Equal("First", Assert.Single(dp.ConnectionCompanies(ci)).Name);
         }
     
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
+        [Theory, OnBothServers]
         public void ApprovalOfAContentIsRecorded(string vendor)
         {
             var ci = NewRepositoryWithCompany(vendor);
@@ -166,9 +168,7 @@ namespace ContentManager.Services.DbTests
             }
         }
 
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
+        [Theory, OnBothServers]
         public void PublishedDeploymentOfAPlayerIsKept(string vendor)
         {
             var ci = NewRepositoryWithCompany(vendor);
@@ -183,9 +183,7 @@ namespace ContentManager.Services.DbTests
             }
         }
 
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
+        [Theory, OnBothServers]
         public void SchemaIsExportedAsDdl(string vendor)
         {
             var ci = Servers.Connect(vendor);
