@@ -45,33 +45,46 @@ namespace ContentManager.Services.DbTests
     {
         private static readonly User Admin = new User { Name = "admin", IsAdministrator = true };
 
-        /// <summary>A fresh repository on the server holding one saved company, "Acme".</summary>
-        private static ConnectionInfo NewRepositoryWithCompany(string vendor)
+        private static readonly System.Collections.Generic.Dictionary<string, ConnectionInfo> Repositories = new System.Collections.Generic.Dictionary<string, ConnectionInfo>();
+
+        /// <summary>
+        /// A new saved company, "Acme", in the server's repository. The repository is created once
+        /// a run (on MariaDB that takes seconds); each test works in a company of its own.
+        /// </summary>
+        private static ConnectionInfo RepositoryWithNewCompany(string vendor, out CompanyInfo acme)
         {
-            var ci = Servers.Connect(vendor);
+            if (!Repositories.TryGetValue(vendor, out var ci))
+            {
+                ci = Servers.Connect(vendor);
+                using (var dp = new DataProvider(ci, null, null))
+                    Assert.True(dp.CreateRepository(ci));
+                Repositories[vendor] = ci;
+            }
             using (var dp = new DataProvider(ci, null, null))
             {
-                Assert.True(dp.CreateRepository(ci));
                 Assert.True(dp.NewCompany(Admin, ci));
                 dp.Company.Name = "Acme";
                 Assert.Equal(Result.Succeeded, dp.Save());
+                acme = new CompanyInfo(dp.Company.UniqueId, dp.Company.Name);
             }
+            var id = acme.Id;
+            Assert.Contains(new DataProvider(ci, null, null).ConnectionCompanies(ci), c => c.Id == id && c.Name == "Acme");
             return ci;
         }
 
-        private static DataProvider OpenCompany(ConnectionInfo ci)
+        private static DataProvider OpenCompany(ConnectionInfo ci, CompanyInfo company)
         {
             var dp = new DataProvider(ci, null, null);
-            dp.Open(Admin, ci, Assert.Single(dp.ConnectionCompanies(ci)));
+            dp.Open(Admin, ci, company);
             return dp;
         }
 
         [Theory, OnBothServers]
         public void CompanyTreeIsSavedAndFoundByANewProvider(string vendor)
         {
-            var ci = NewRepositoryWithCompany(vendor);
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
             Guid lobbyId, machineId, channelId, playlistId, contentId;
-            using (var dp = OpenCompany(ci))
+            using (var dp = OpenCompany(ci, acme))
             {
                 Assert.Equal(Schema.Latest, dp.CheckDatabaseSchema(ci).ConnectionSchema);
                 var lobby = new Location { Name = "Lobby", City = "Springfield" };
@@ -88,7 +101,7 @@ namespace ContentManager.Services.DbTests
                 (lobbyId, machineId, channelId, playlistId, contentId) = (lobby.UniqueId, machine.UniqueId, channel.UniqueId, playlist.UniqueId, content.UniqueId);
                 Assert.Equal(Result.Succeeded, dp.Save());
             }
-            using (var dp = OpenCompany(ci))
+            using (var dp = OpenCompany(ci, acme))
             {
                 Assert.Equal("Acme", dp.Company.Name);
                 var lobby = dp.FindLocation(lobbyId);
@@ -105,9 +118,9 @@ namespace ContentManager.Services.DbTests
         [Theory, OnBothServers]
         public void AChangeIsInTheItemsHistory(string vendor)
         {
-            var ci = NewRepositoryWithCompany(vendor);
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
             Guid id;
-            using (var dp = OpenCompany(ci))
+            using (var dp = OpenCompany(ci, acme))
             {
                 var content = dp.AddContent(new TextContent { Name = "Welcome", Text = "Hello" });
                 id = content.UniqueId;
@@ -115,7 +128,7 @@ namespace ContentManager.Services.DbTests
                 content.Name = "Greeting";
                 Assert.Equal(Result.Succeeded, dp.Save());
             }
-            using (var dp = OpenCompany(ci))
+            using (var dp = OpenCompany(ci, acme))
             {
                 Assert.Equal("Greeting", dp.FindContent(id).Name);
                 var history = dp.FindAllHistory(id);
@@ -128,9 +141,9 @@ namespace ContentManager.Services.DbTests
         [Theory, OnBothServers]
         public void SecondWriterOfAChangedItemGetsASaveConflict(string vendor)
         {
-            var ci = NewRepositoryWithCompany(vendor);
-            using (var first = OpenCompany(ci))
-            using (var second = OpenCompany(ci))
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
+            using (var first = OpenCompany(ci, acme))
+            using (var second = OpenCompany(ci, acme))
             {
                 first.Company.Name = "First";
                 Assert.Equal(Result.Succeeded, first.Save());
@@ -141,15 +154,15 @@ namespace ContentManager.Services.DbTests
                 Assert.True(ex.Conflicts.HasConflicts);
             }
             using (var dp = new DataProvider(ci, null, null))
-                Assert.Equal("First", Assert.Single(dp.ConnectionCompanies(ci)).Name);
+                Assert.Equal("First", dp.ConnectionCompanies(ci).Single(c => c.Id == acme.Id).Name);
         }
     
         [Theory, OnBothServers]
         public void ApprovalOfAContentIsRecorded(string vendor)
         {
-            var ci = NewRepositoryWithCompany(vendor);
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
             Guid id;
-            using (var dp = OpenCompany(ci))
+            using (var dp = OpenCompany(ci, acme))
             {
                 dp.Settings.WorkflowEnabled = true;
                 dp.Settings.WorkflowSettingsConfig.Configurations = new[] { new WorkflowConfiguration { Name = "Default" } };
@@ -159,20 +172,23 @@ namespace ContentManager.Services.DbTests
                 Assert.True(dp.ApproveItem(promo, "ok"));
                 Assert.Equal(Result.Succeeded, dp.Save());
             }
-            using (var dp = OpenCompany(ci))
+            using (var dp = OpenCompany(ci, acme))
             {
                 Assert.True(dp.Settings.WorkflowEnabled);
                 Assert.Equal(ApprovalStatus.Approved, dp.FindContent(id).WorkflowStatus);
                 var events = dp.FindAllWorkflowHistory(id);
                 Assert.Equal(new[] { "ok", "please" }, events.Select(e => e.Event.Comments));
+                // The setting is the repository's, which the other tests share.
+                dp.Settings.WorkflowEnabled = false;
+                Assert.Equal(Result.Succeeded, dp.Save());
             }
         }
 
         [Theory, OnBothServers]
         public void PublishedDeploymentOfAPlayerIsKept(string vendor)
         {
-            var ci = NewRepositoryWithCompany(vendor);
-            using (var dp = OpenCompany(ci))
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
+            using (var dp = OpenCompany(ci, acme))
             {
                 var player = new Machine { Name = "Kiosk" };
                 dp.Company.AddChildLevel(player, 0);
@@ -194,20 +210,19 @@ namespace ContentManager.Services.DbTests
         [Fact]
         public void CompanyIsCopiedFromMariaDbToPostgreSql()
         {
-            var source = NewRepositoryWithCompany("MySql");
-            var target = Servers.Connect("PostgreSql");
-            using (var dp = OpenCompany(source))
+            var source = RepositoryWithNewCompany("MySql", out var acme);
+            var target = RepositoryWithNewCompany("PostgreSql", out _);
+            using (var dp = OpenCompany(source, acme))
             {
-                Assert.True(dp.CreateRepository(target));
+                dp.Company.Name = "Acme copied";
                 dp.Company.AddChildLevel(new Location { Name = "Lobby" }, 0);
                 Assert.Equal(Result.Succeeded, dp.Save());
                 Assert.Equal(Result.Succeeded, dp.SaveTo(Admin, target, true, true));
             }
-            using (var dp = OpenCompany(target))
-            {
-                Assert.Equal("Acme", dp.Company.Name);
+            var copy = new DataProvider(target, null, null).ConnectionCompanies(target).Single(c => c.Name == "Acme copied");
+            Assert.NotEqual(acme.Id, copy.Id);
+            using (var dp = OpenCompany(target, copy))
                 Assert.Equal("Lobby", Assert.Single(dp.Company.Locations).Name);
-            }
         }
     }
 }
