@@ -185,7 +185,7 @@ namespace ContentManager.Services.DbTests
         }
 
         [Theory, OnBothServers]
-        public void PublishedDeploymentOfAPlayerIsKept(string vendor)
+        public void WebSignAndPublishedDeploymentOfAPlayerAreKept(string vendor)
         {
             var ci = RepositoryWithNewCompany(vendor, out var acme);
             using (var dp = OpenCompany(ci, acme))
@@ -196,6 +196,14 @@ namespace ContentManager.Services.DbTests
                 dp.SetPublishedSign(player, "<Deployment/>", dp.StorageVersion);
                 Assert.Equal("<Deployment/>", dp.GetPublishedSignData(player.UniqueId));
                 Assert.Null(dp.GetPublishedSignData(Guid.NewGuid()));
+                dp.Company.AddWebSign(new WebSign { Alias = "kiosk-" + player.UniqueId, PlayerId = player.UniqueId });
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var dp = OpenCompany(ci, acme))
+            {
+                var sign = Assert.Single(dp.Company.WebSigns);
+                Assert.Equal(dp.FindMachineByName("Kiosk").UniqueId, sign.PlayerId);
+                Assert.Contains(dp.FindAllWebSigns(), s => s.Alias == sign.Alias);
             }
         }
 
