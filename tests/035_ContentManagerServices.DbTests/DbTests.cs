@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using ContentManager.DataModel;
+using ContentManager.DataModel.Security;
 using Xunit;
 using ZALVATRO.CmCpWebShared;
 
@@ -213,6 +214,33 @@ namespace ContentManager.Services.DbTests
             var ci = Servers.Connect(vendor);
             using (var dp = new DataProvider(ci, null, null))
                 Assert.Contains("create table", dp.GetSchema(ci));
+        }
+
+        [Theory, OnBothServers]
+        public void UsersAndTheirGroupAreKept(string vendor)
+        {
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
+            var bob = new User { Name = "bob", Description = "Bob Builder" };
+            var editors = new Group { Name = "Editors" };
+            using (var dp = OpenCompany(ci, acme))
+            {
+                Assert.True(dp.AddUser(bob));
+                editors.AddUser(bob);
+                Assert.True(dp.AddGroup(editors));
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var dp = OpenCompany(ci, acme))
+            {
+                Assert.True(dp.IsSecured);
+                Assert.Equal("Bob Builder", dp.FindUser(bob.UniqueId).Description);
+                Assert.Equal(new[] { bob.UniqueId }, dp.FindGroup(editors.UniqueId).UserIds);
+                Assert.Equal("Editors", Assert.Single(dp.FindGroupsForUser(dp.FindUser(bob.UniqueId))).Name);
+                // The users are the repository's, which the other tests share.
+                Assert.True(dp.DeleteItem(dp.FindGroup(editors.UniqueId)));
+                Assert.True(dp.DeleteItem(dp.FindUser(bob.UniqueId)));
+                Assert.Equal(Result.Succeeded, dp.Save());
+                Assert.False(dp.IsSecured);
+            }
         }
 
         [Fact]
