@@ -217,6 +217,35 @@ namespace ContentManager.Services.DbTests
         }
 
         [Theory, OnBothServers]
+        public void CategoriesAndFontsAreKept(string vendor)
+        {
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
+            var layouts = new FormatTemplateCategory { Name = "Layouts" };
+            var split = new FormatTemplate { Name = "Split" };
+            var folder = new ContentCategory { Name = "Folder" };
+            var text = new TextContent { Name = "In folder", Text = "x" };
+            var lobby = new Location { Name = "Lobby" };
+            using (var dp = OpenCompany(ci, acme))
+            {
+                dp.AddTemplateCategory(layouts);
+                layouts.AddTemplate(split);
+                dp.AddTemplate(split);
+                dp.AddContent(folder);
+                dp.AddContent(text);
+                folder.AddContent(text);
+                dp.Company.AddChildLevel(lobby, 0);
+                lobby.Fonts = new[] { new CustomFont { Name = "Font", Family = "Sans" } };
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var dp = OpenCompany(ci, acme))
+            {
+                Assert.Equal(split.UniqueId, Assert.Single(dp.FindTemplateCategory(layouts.UniqueId).Templates).UniqueId);
+                Assert.Equal(new[] { text.UniqueId }, ((ContentCategory)dp.FindContent(folder.UniqueId)).ChildContentIds);
+                Assert.Equal("Sans", Assert.Single(dp.FindLocation(lobby.UniqueId).Fonts).Family);
+            }
+        }
+
+        [Theory, OnBothServers]
         public void UsersAndTheirGroupAreKept(string vendor)
         {
             var ci = RepositoryWithNewCompany(vendor, out var acme);
