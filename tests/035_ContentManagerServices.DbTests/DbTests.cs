@@ -240,6 +240,8 @@ namespace ContentManager.Services.DbTests
             using (var dp = OpenCompany(ci, acme))
             {
                 Assert.Equal(split.UniqueId, Assert.Single(dp.FindTemplateCategory(layouts.UniqueId).Templates).UniqueId);
+                // Templates are no contents.
+                Assert.DoesNotContain(dp.FindContentItems(), c => c.UniqueId == split.UniqueId);
                 Assert.Equal(new[] { text.UniqueId }, ((ContentCategory)dp.FindContent(folder.UniqueId)).ChildContentIds);
                 Assert.Equal("Sans", Assert.Single(dp.FindLocation(lobby.UniqueId).Fonts).Family);
             }
