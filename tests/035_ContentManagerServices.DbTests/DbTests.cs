@@ -159,6 +159,34 @@ namespace ContentManager.Services.DbTests
         }
     
         [Theory, OnBothServers]
+        public void SaveAfterAnotherUsersSaveTakesTheirChangesIn(string vendor)
+        {
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
+            var lobby = new Location { Name = "Lobby" };
+            using (var dp = OpenCompany(ci, acme))
+            {
+                dp.Company.AddChildLevel(lobby, 0);
+                lobby.AddChildLevel(new Channel { Name = "News" }, 0);
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var first = OpenCompany(ci, acme))
+            using (var second = OpenCompany(ci, acme))
+            {
+                first.AddContent(new TextContent { Name = "Added by first", Text = "x" });
+                Assert.Equal(Result.Succeeded, first.Save());
+
+                var channel = second.FindLocation(lobby.UniqueId).Channels.Single();
+                channel.Name = "Headlines";
+                Assert.Equal(Result.Succeeded, second.Save(out var refreshed));
+                Assert.True(refreshed);
+                Assert.NotNull(second.FindContentByName("Added by first"));
+                Assert.True(first.StorageHasUpdates());
+            }
+            using (var dp = OpenCompany(ci, acme))
+                Assert.Equal("Headlines", dp.FindLocation(lobby.UniqueId).Channels.Single().Name);
+        }
+
+        [Theory, OnBothServers]
         public void ApprovalOfAContentIsRecorded(string vendor)
         {
             var ci = RepositoryWithNewCompany(vendor, out var acme);
