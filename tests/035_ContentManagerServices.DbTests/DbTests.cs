@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using ContentManager.DataModel;
+using ContentManager.DataModel.Security;
 using Xunit;
 using ZALVATRO.CmCpWebShared;
 
@@ -31,39 +32,60 @@ namespace ContentManager.Services.DbTests
         }
     }
 
+    /// <summary>Runs a test once on MariaDB and once on PostgreSQL.</summary>
+    public sealed class OnBothServersAttribute : Xunit.Sdk.DataAttribute
+    {
+        public override System.Collections.Generic.IEnumerable<object[]> GetData(System.Reflection.MethodInfo testMethod)
+        {
+            yield return new object[] { "MySql" };
+            yield return new object[] { "PostgreSql" };
+        }
+    }
+
     public class DbTests
     {
         private static readonly User Admin = new User { Name = "admin", IsAdministrator = true };
 
-        /// <summary>A fresh repository on the server holding one saved company, "Acme".</summary>
-        private static ConnectionInfo NewRepositoryWithCompany(string vendor)
+        private static readonly System.Collections.Generic.Dictionary<string, ConnectionInfo> Repositories = new System.Collections.Generic.Dictionary<string, ConnectionInfo>();
+
+        /// <summary>
+        /// A new saved company, "Acme", in the server's repository. The repository is created once
+        /// a run (on MariaDB that takes seconds); each test works in a company of its own.
+        /// </summary>
+        private static ConnectionInfo RepositoryWithNewCompany(string vendor, out CompanyInfo acme)
         {
-            var ci = Servers.Connect(vendor);
+            if (!Repositories.TryGetValue(vendor, out var ci))
+            {
+                ci = Servers.Connect(vendor);
+                using (var dp = new DataProvider(ci, null, null))
+                    Assert.True(dp.CreateRepository(ci));
+                Repositories[vendor] = ci;
+            }
             using (var dp = new DataProvider(ci, null, null))
             {
-                Assert.True(dp.CreateRepository(ci));
                 Assert.True(dp.NewCompany(Admin, ci));
                 dp.Company.Name = "Acme";
                 Assert.Equal(Result.Succeeded, dp.Save());
+                acme = new CompanyInfo(dp.Company.UniqueId, dp.Company.Name);
             }
+            var id = acme.Id;
+            Assert.Contains(new DataProvider(ci, null, null).ConnectionCompanies(ci), c => c.Id == id && c.Name == "Acme");
             return ci;
         }
 
-        private static DataProvider OpenCompany(ConnectionInfo ci)
+        private static DataProvider OpenCompany(ConnectionInfo ci, CompanyInfo company)
         {
             var dp = new DataProvider(ci, null, null);
-            dp.Open(Admin, ci, Assert.Single(dp.ConnectionCompanies(ci)));
+            dp.Open(Admin, ci, company);
             return dp;
         }
 
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
+        [Theory, OnBothServers]
         public void CompanyTreeIsSavedAndFoundByANewProvider(string vendor)
         {
-            var ci = NewRepositoryWithCompany(vendor);
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
             Guid lobbyId, machineId, channelId, playlistId, contentId;
-            using (var dp = OpenCompany(ci))
+            using (var dp = OpenCompany(ci, acme))
             {
                 Assert.Equal(Schema.Latest, dp.CheckDatabaseSchema(ci).ConnectionSchema);
                 var lobby = new Location { Name = "Lobby", City = "Springfield" };
@@ -80,7 +102,7 @@ namespace ContentManager.Services.DbTests
                 (lobbyId, machineId, channelId, playlistId, contentId) = (lobby.UniqueId, machine.UniqueId, channel.UniqueId, playlist.UniqueId, content.UniqueId);
                 Assert.Equal(Result.Succeeded, dp.Save());
             }
-            using (var dp = OpenCompany(ci))
+            using (var dp = OpenCompany(ci, acme))
             {
                 Assert.Equal("Acme", dp.Company.Name);
                 var lobby = dp.FindLocation(lobbyId);
@@ -94,14 +116,12 @@ namespace ContentManager.Services.DbTests
             }
         }
 
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
+        [Theory, OnBothServers]
         public void AChangeIsInTheItemsHistory(string vendor)
         {
-            var ci = NewRepositoryWithCompany(vendor);
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
             Guid id;
-            using (var dp = OpenCompany(ci))
+            using (var dp = OpenCompany(ci, acme))
             {
                 var content = dp.AddContent(new TextContent { Name = "Welcome", Text = "Hello" });
                 id = content.UniqueId;
@@ -109,7 +129,7 @@ namespace ContentManager.Services.DbTests
                 content.Name = "Greeting";
                 Assert.Equal(Result.Succeeded, dp.Save());
             }
-            using (var dp = OpenCompany(ci))
+            using (var dp = OpenCompany(ci, acme))
             {
                 Assert.Equal("Greeting", dp.FindContent(id).Name);
                 var history = dp.FindAllHistory(id);
@@ -119,14 +139,12 @@ namespace ContentManager.Services.DbTests
             }
         }
 
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
+        [Theory, OnBothServers]
         public void SecondWriterOfAChangedItemGetsASaveConflict(string vendor)
         {
-            var ci = NewRepositoryWithCompany(vendor);
-            using (var first = OpenCompany(ci))
-            using (var second = OpenCompany(ci))
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
+            using (var first = OpenCompany(ci, acme))
+            using (var second = OpenCompany(ci, acme))
             {
                 first.Company.Name = "First";
                 Assert.Equal(Result.Succeeded, first.Save());
@@ -137,17 +155,43 @@ namespace ContentManager.Services.DbTests
                 Assert.True(ex.Conflicts.HasConflicts);
             }
             using (var dp = new DataProvider(ci, null, null))
-                Assert.Equal("First", Assert.Single(dp.ConnectionCompanies(ci)).Name);
+                Assert.Equal("First", dp.ConnectionCompanies(ci).Single(c => c.Id == acme.Id).Name);
         }
     
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
+        [Theory, OnBothServers]
+        public void SaveAfterAnotherUsersSaveTakesTheirChangesIn(string vendor)
+        {
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
+            var lobby = new Location { Name = "Lobby" };
+            using (var dp = OpenCompany(ci, acme))
+            {
+                dp.Company.AddChildLevel(lobby, 0);
+                lobby.AddChildLevel(new Channel { Name = "News" }, 0);
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var first = OpenCompany(ci, acme))
+            using (var second = OpenCompany(ci, acme))
+            {
+                first.AddContent(new TextContent { Name = "Added by first", Text = "x" });
+                Assert.Equal(Result.Succeeded, first.Save());
+
+                var channel = second.FindLocation(lobby.UniqueId).Channels.Single();
+                channel.Name = "Headlines";
+                Assert.Equal(Result.Succeeded, second.Save(out var refreshed));
+                Assert.True(refreshed);
+                Assert.NotNull(second.FindContentByName("Added by first"));
+                Assert.True(first.StorageHasUpdates());
+            }
+            using (var dp = OpenCompany(ci, acme))
+                Assert.Equal("Headlines", dp.FindLocation(lobby.UniqueId).Channels.Single().Name);
+        }
+
+        [Theory, OnBothServers]
         public void ApprovalOfAContentIsRecorded(string vendor)
         {
-            var ci = NewRepositoryWithCompany(vendor);
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
             Guid id;
-            using (var dp = OpenCompany(ci))
+            using (var dp = OpenCompany(ci, acme))
             {
                 dp.Settings.WorkflowEnabled = true;
                 dp.Settings.WorkflowSettingsConfig.Configurations = new[] { new WorkflowConfiguration { Name = "Default" } };
@@ -157,22 +201,23 @@ namespace ContentManager.Services.DbTests
                 Assert.True(dp.ApproveItem(promo, "ok"));
                 Assert.Equal(Result.Succeeded, dp.Save());
             }
-            using (var dp = OpenCompany(ci))
+            using (var dp = OpenCompany(ci, acme))
             {
                 Assert.True(dp.Settings.WorkflowEnabled);
                 Assert.Equal(ApprovalStatus.Approved, dp.FindContent(id).WorkflowStatus);
                 var events = dp.FindAllWorkflowHistory(id);
                 Assert.Equal(new[] { "ok", "please" }, events.Select(e => e.Event.Comments));
+                // The setting is the repository's, which the other tests share.
+                dp.Settings.WorkflowEnabled = false;
+                Assert.Equal(Result.Succeeded, dp.Save());
             }
         }
 
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
-        public void PublishedDeploymentOfAPlayerIsKept(string vendor)
+        [Theory, OnBothServers]
+        public void WebSignAndPublishedDeploymentOfAPlayerAreKept(string vendor)
         {
-            var ci = NewRepositoryWithCompany(vendor);
-            using (var dp = OpenCompany(ci))
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
+            using (var dp = OpenCompany(ci, acme))
             {
                 var player = new Machine { Name = "Kiosk" };
                 dp.Company.AddChildLevel(player, 0);
@@ -180,12 +225,18 @@ namespace ContentManager.Services.DbTests
                 dp.SetPublishedSign(player, "<Deployment/>", dp.StorageVersion);
                 Assert.Equal("<Deployment/>", dp.GetPublishedSignData(player.UniqueId));
                 Assert.Null(dp.GetPublishedSignData(Guid.NewGuid()));
+                dp.Company.AddWebSign(new WebSign { Alias = "kiosk-" + player.UniqueId, PlayerId = player.UniqueId });
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var dp = OpenCompany(ci, acme))
+            {
+                var sign = Assert.Single(dp.Company.WebSigns);
+                Assert.Equal(dp.FindMachineByName("Kiosk").UniqueId, sign.PlayerId);
+                Assert.Contains(dp.FindAllWebSigns(), s => s.Alias == sign.Alias);
             }
         }
 
-        [Theory]
-        [InlineData("MySql")]
-        [InlineData("PostgreSql")]
+        [Theory, OnBothServers]
         public void SchemaIsExportedAsDdl(string vendor)
         {
             var ci = Servers.Connect(vendor);
@@ -193,23 +244,80 @@ namespace ContentManager.Services.DbTests
                 Assert.Contains("create table", dp.GetSchema(ci));
         }
 
+        [Theory, OnBothServers]
+        public void CategoriesAndFontsAreKept(string vendor)
+        {
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
+            var layouts = new FormatTemplateCategory { Name = "Layouts" };
+            var split = new FormatTemplate { Name = "Split" };
+            var folder = new ContentCategory { Name = "Folder" };
+            var text = new TextContent { Name = "In folder", Text = "x" };
+            var lobby = new Location { Name = "Lobby" };
+            using (var dp = OpenCompany(ci, acme))
+            {
+                dp.AddTemplateCategory(layouts);
+                layouts.AddTemplate(split);
+                dp.AddTemplate(split);
+                dp.AddContent(folder);
+                dp.AddContent(text);
+                folder.AddContent(text);
+                dp.Company.AddChildLevel(lobby, 0);
+                lobby.Fonts = new[] { new CustomFont { Name = "Font", Family = "Sans" } };
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var dp = OpenCompany(ci, acme))
+            {
+                Assert.Equal(split.UniqueId, Assert.Single(dp.FindTemplateCategory(layouts.UniqueId).Templates).UniqueId);
+                // Templates are no contents.
+                Assert.DoesNotContain(dp.FindContentItems(), c => c.UniqueId == split.UniqueId);
+                Assert.Equal(new[] { text.UniqueId }, ((ContentCategory)dp.FindContent(folder.UniqueId)).ChildContentIds);
+                Assert.Equal("Sans", Assert.Single(dp.FindLocation(lobby.UniqueId).Fonts).Family);
+            }
+        }
+
+        [Theory, OnBothServers]
+        public void UsersAndTheirGroupAreKept(string vendor)
+        {
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
+            var bob = new User { Name = "bob", Description = "Bob Builder" };
+            var editors = new Group { Name = "Editors" };
+            using (var dp = OpenCompany(ci, acme))
+            {
+                Assert.True(dp.AddUser(bob));
+                editors.AddUser(bob);
+                Assert.True(dp.AddGroup(editors));
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var dp = OpenCompany(ci, acme))
+            {
+                Assert.True(dp.IsSecured);
+                Assert.Equal("Bob Builder", dp.FindUser(bob.UniqueId).Description);
+                Assert.Equal(new[] { bob.UniqueId }, dp.FindGroup(editors.UniqueId).UserIds);
+                Assert.Equal("Editors", Assert.Single(dp.FindGroupsForUser(dp.FindUser(bob.UniqueId))).Name);
+                // The users are the repository's, which the other tests share.
+                Assert.True(dp.DeleteItem(dp.FindGroup(editors.UniqueId)));
+                Assert.True(dp.DeleteItem(dp.FindUser(bob.UniqueId)));
+                Assert.Equal(Result.Succeeded, dp.Save());
+                Assert.False(dp.IsSecured);
+            }
+        }
+
         [Fact]
         public void CompanyIsCopiedFromMariaDbToPostgreSql()
         {
-            var source = NewRepositoryWithCompany("MySql");
-            var target = Servers.Connect("PostgreSql");
-            using (var dp = OpenCompany(source))
+            var source = RepositoryWithNewCompany("MySql", out var acme);
+            var target = RepositoryWithNewCompany("PostgreSql", out _);
+            using (var dp = OpenCompany(source, acme))
             {
-                Assert.True(dp.CreateRepository(target));
+                dp.Company.Name = "Acme copied";
                 dp.Company.AddChildLevel(new Location { Name = "Lobby" }, 0);
                 Assert.Equal(Result.Succeeded, dp.Save());
                 Assert.Equal(Result.Succeeded, dp.SaveTo(Admin, target, true, true));
             }
-            using (var dp = OpenCompany(target))
-            {
-                Assert.Equal("Acme", dp.Company.Name);
+            var copy = new DataProvider(target, null, null).ConnectionCompanies(target).Single(c => c.Name == "Acme copied");
+            Assert.NotEqual(acme.Id, copy.Id);
+            using (var dp = OpenCompany(target, copy))
                 Assert.Equal("Lobby", Assert.Single(dp.Company.Locations).Name);
-            }
         }
     }
 }
