@@ -41,4 +41,24 @@ public class ServiceJobTests
             () => new XmlSerializer<DeviceSettings>().FromFile(Paths.DeviceSettingsPath).WantSendStatus, TimeSpan.FromSeconds(10)));
         Assert.False(File.Exists(Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-1.xml")));
     }
+
+    [Fact]
+    public void SaveSettingsRequest_AsThePipeHandsItOn_ChangesTheSettingsFile()
+    {
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings { NetworkUnavailabilityAction = "Reboot" });
+        host.Start();
+
+        var changed = new DeviceSettings();
+        changed.Assign(host.MainTask.DeviceSettings);
+        changed.NetworkUnavailabilityAction = "Restart Service";
+        // 019's named pipes call kernel32 and do not open under Mono: the request goes to the
+        // processor the pipe's receiver hands requests to.
+        var response = new ZALVATRO.ContentPlayerTasks.ServiceRequestProcessor(host.MainTask).ProcessServiceRequest(
+            new ZalvaTro.ContentPlayerShared.IPC.ServiceRequestSaveSettings { DeviceSettings = changed });
+
+        Assert.IsType<ZalvaTro.ContentPlayerShared.IPC.ServiceResponseSuccess>(response);
+        var saved = new XmlSerializer<DeviceSettings>().FromFile(Paths.DeviceSettingsPath);
+        Assert.Equal("Restart Service", saved.NetworkUnavailabilityAction);
+    }
 }
