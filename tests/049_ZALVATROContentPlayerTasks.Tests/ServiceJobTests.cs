@@ -61,4 +61,75 @@ public class ServiceJobTests
         var saved = new XmlSerializer<DeviceSettings>().FromFile(Paths.DeviceSettingsPath);
         Assert.Equal("Restart Service", saved.NetworkUnavailabilityAction);
     }
+
+    /// <summary>
+    /// An LG display at the end of the serial link: "k" commands ("ka 01 01" powers on) answered
+    /// "a 01 OKxx". It records what it was sent.
+    /// </summary>
+    private sealed class LgDisplay : ZalvaTro.MonitorControl.ISerialPortAdapter
+    {
+        private readonly System.Collections.Generic.Queue<byte> _input = new System.Collections.Generic.Queue<byte>();
+        private readonly System.Collections.Generic.Dictionary<char, string> _state =
+            new System.Collections.Generic.Dictionary<char, string> { ['a'] = "00", ['f'] = "1E", ['l'] = "00", ['b'] = "90" };
+        private readonly System.Collections.Generic.List<string> _sent = new System.Collections.Generic.List<string>();
+        public bool HasSent(string frame) { lock (_input) return _sent.Contains(frame); }
+        public bool IsOpen { get; private set; }
+        public void Open() { IsOpen = true; }
+        public void Close() { IsOpen = false; }
+        public void DiscardInBuffer() { lock (_input) _input.Clear(); }
+
+        public void Write(byte[] data, int offset, int count)
+        {
+            var text = System.Text.Encoding.ASCII.GetString(data, offset, count);
+            lock (_input)
+            {
+                _sent.Add(text);
+                var value = text.Substring(6, 2);
+                if (value != "FF") _state[text[1]] = value;
+                foreach (var b in System.Text.Encoding.ASCII.GetBytes($"{text[1]} 01 OK{_state[text[1]]}x")) _input.Enqueue(b);
+            }
+        }
+
+        public int Read(byte[] data, int offset, int count)
+        {
+            lock (_input)
+            {
+                if (_input.Count == 0) throw new TimeoutException();
+                int n = 0;
+                while (n < count && _input.Count > 0) data[offset + n++] = _input.Dequeue();
+                return n;
+            }
+        }
+    }
+
+    [Fact]
+    public void DisplayOnCommand_ReachesTheSerialDisplayInItsProtocol()
+    {
+        var display = new LgDisplay();
+        ZalvaTro.MonitorControl.MonitorSerialPort.AdapterFactory = port => display;
+        try
+        {
+            using var host = new ServiceTestHost();
+            host.WriteDeviceSettings(new DeviceSettings());
+            host.Start();
+
+            var command = new PlayerCommandDisplayOn
+            {
+                DisplayType = MachineDisplayType.Lg,
+                DisplayPort = "COM7",
+                DisplayIds = new System.Collections.Generic.List<uint> { 1 },
+                ExpirationDate = DateTime.UtcNow.AddHours(1),
+                HasExpirationDate = true,
+            };
+            new XmlSerializer<System.Collections.Generic.List<PlayerCommand>>().ToFile(
+                new System.Collections.Generic.List<PlayerCommand> { command },
+                Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-2.xml"));
+
+            Assert.True(ServiceTestHost.WaitFor(() => display.HasSent("ka 01 01\r"), TimeSpan.FromSeconds(30)));
+        }
+        finally
+        {
+            ZalvaTro.MonitorControl.MonitorSerialPort.AdapterFactory = null;
+        }
+    }
 }
