@@ -39,7 +39,8 @@ public class ServiceJobTests
         Assert.True(ServiceTestHost.WaitFor(() => host.MainTask.DeviceSettings.WantSendStatus, TimeSpan.FromSeconds(20)));
         Assert.True(ServiceTestHost.WaitFor(
             () => new XmlSerializer<DeviceSettings>().FromFile(Paths.DeviceSettingsPath).WantSendStatus, TimeSpan.FromSeconds(10)));
-        Assert.False(File.Exists(Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-1.xml")));
+        Assert.True(ServiceTestHost.WaitFor(
+            () => !File.Exists(Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-1.xml")), TimeSpan.FromSeconds(10)));
     }
 
     [Fact]
@@ -131,5 +132,36 @@ public class ServiceJobTests
         {
             ZalvaTro.MonitorControl.MonitorSerialPort.AdapterFactory = null;
         }
+    }
+
+    [Fact]
+    public void DeploymentInALanShare_IsFoundDownloadedAndCommittedToItsChannel()
+    {
+        using var host = new ServiceTestHost();
+        var share = Path.Combine(host.Root, "share");
+        Directory.CreateDirectory(Path.Combine(share, "deployment"));
+        Directory.CreateDirectory(Path.Combine(share, "content"));
+        var published = new DeploymentData { Company = new Company { Name = "Acme" } };
+        new XmlSerializer<DeploymentData>().ToFile(published, Path.Combine(share, "deployment", "DeploymentLOBBY.xml"));
+        host.WriteDeviceSettings(new DeviceSettings());
+        host.Start();
+
+        var settings = new DeploymentSettings
+        {
+            IdRaw = "LOBBY",
+            IsRemote = true,
+            PollingInterval = TimeSpan.FromMinutes(5),
+            ConnectionProperties = new SftpConnectionProperties { Protocol = Protocol.Lan, Path = share },
+        };
+        new ZALVATRO.ContentPlayerTasks.ServiceRequestProcessor(host.MainTask).ProcessServiceRequest(
+            new ZalvaTro.ContentPlayerShared.IPC.ServiceRequestSaveSettings
+            {
+                DeploymentSettings = new[] { new SerializableKeyValuePair<string, DeploymentSettings>("(default)", settings) },
+            });
+
+        bool committed = ServiceTestHost.WaitFor(() => File.Exists(Paths.DeploymentPath(null)), TimeSpan.FromSeconds(40));
+        var status = host.MainTask.DeploymentConfigurationManager.FindConfiguration(null)?.Status;
+        Assert.True(committed, status?.RemoteDeploymentLastErrorMessage);
+        Assert.Equal("Acme", new XmlSerializer<DeploymentData>().FromFile(Paths.DeploymentPath(null)).Company.Name);
     }
 }
