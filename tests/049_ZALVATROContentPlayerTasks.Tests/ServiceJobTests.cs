@@ -135,33 +135,26 @@ public class ServiceJobTests
     }
 
     [Fact]
-    public void DeploymentInALanShare_IsFoundDownloadedAndCommittedToItsChannel()
+    public void DeploymentPushedToTheService_IsCommittedToItsChannel()
     {
         using var host = new ServiceTestHost();
-        var share = Path.Combine(host.Root, "share");
-        Directory.CreateDirectory(Path.Combine(share, "deployment"));
-        Directory.CreateDirectory(Path.Combine(share, "content"));
-        var published = new DeploymentData { Company = new Company { Name = "Acme" } };
-        new XmlSerializer<DeploymentData>().ToFile(published, Path.Combine(share, "deployment", "DeploymentLOBBY.xml"));
         host.WriteDeviceSettings(new DeviceSettings());
         host.Start();
 
-        var settings = new DeploymentSettings
-        {
-            IdRaw = "LOBBY",
-            IsRemote = true,
-            PollingInterval = TimeSpan.FromMinutes(5),
-            ConnectionProperties = new SftpConnectionProperties { Protocol = Protocol.Lan, Path = share },
-        };
-        new ZALVATRO.ContentPlayerTasks.ServiceRequestProcessor(host.MainTask).ProcessServiceRequest(
-            new ZalvaTro.ContentPlayerShared.IPC.ServiceRequestSaveSettings
-            {
-                DeploymentSettings = new[] { new SerializableKeyValuePair<string, DeploymentSettings>("(default)", settings) },
-            });
+        // as the authoring program pushes it: the deployment file into the player's push folder
+        var published = new DeploymentData { Company = new Company { Name = "Acme" } };
+        published.Company.AddChildLevel(new Machine { Name = "Player1" }, 0);
+        new XmlSerializer<DeploymentData>().ToFile(published, Paths.PushDeploymentNewDeploymentPath);
 
-        bool committed = ServiceTestHost.WaitFor(() => File.Exists(Paths.DeploymentPath(null)), TimeSpan.FromSeconds(40));
-        var status = host.MainTask.DeploymentConfigurationManager.FindConfiguration(null)?.Status;
-        Assert.True(committed, status?.RemoteDeploymentLastErrorMessage);
-        Assert.Equal("Acme", new XmlSerializer<DeploymentData>().FromFile(Paths.DeploymentPath(null)).Company.Name);
+        // the service takes the pushed files into its deployment manager; the channel gets them
+        // when the player next asks for its deployment configurations
+        Assert.True(ServiceTestHost.WaitFor(() => !File.Exists(Paths.PushDeploymentNewDeploymentPath), TimeSpan.FromSeconds(30)));
+        var processor = new ZALVATRO.ContentPlayerTasks.ServiceRequestProcessor(host.MainTask);
+        Assert.True(ServiceTestHost.WaitFor(() =>
+        {
+            processor.ProcessServiceRequest(new ZalvaTro.ContentPlayerShared.IPC.ServiceRequestSendSettings { WantDeploymentConfigurations = true });
+            return host.MainTask.DeploymentConfigurationManager.FindConfiguration(null)?.Data?.Company?.Name == "Acme";
+        }, TimeSpan.FromSeconds(30)));
+        Assert.True(File.Exists(Paths.DeploymentEncryptedPath(null)));
     }
 }
