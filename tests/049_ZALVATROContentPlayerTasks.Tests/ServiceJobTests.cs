@@ -157,4 +157,29 @@ public class ServiceJobTests
         }, TimeSpan.FromSeconds(30)));
         Assert.True(File.Exists(Paths.DeploymentEncryptedPath(null)));
     }
+
+    [Fact]
+    public void StatusUploadCommand_PostsEachProfilesStatusToTheServices()
+    {
+        using var services = new ServicesApi.ServicesApiServer();
+        services.Start();
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings
+        {
+            UseZalvatroServices = true,
+            ZalvatroServicesConnectionProperties = new SftpConnectionProperties { Hostname = services.BaseUrl, Username = "player", Password = "secret" },
+        });
+        host.Start();
+
+        var command = PlayerCommand.CreatePlayerCommand("UploadStatus", TimeSpan.FromHours(1), (System.Collections.Generic.IDictionary<string, string>)null, checkOldStylePrefix: true);
+        new XmlSerializer<System.Collections.Generic.List<PlayerCommand>>().ToFile(
+            new System.Collections.Generic.List<PlayerCommand> { command },
+            Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-3.xml"));
+
+        Assert.True(ServiceTestHost.WaitFor(() => services.PlayerNames.Count == 1, TimeSpan.FromSeconds(20)));
+        string player = services.PlayerNames[0];
+        Assert.Equal(System.Net.Dns.GetHostName(), player);
+        Assert.True(ServiceTestHost.WaitFor(() => services.StatusFor(player) != null, TimeSpan.FromSeconds(20)));
+        Assert.Equal("SignageStatus", services.StatusFor(player).DocumentElement.Name);
+    }
 }
