@@ -39,6 +39,147 @@ public class ServiceJobTests
         Assert.True(ServiceTestHost.WaitFor(() => host.MainTask.DeviceSettings.WantSendStatus, TimeSpan.FromSeconds(20)));
         Assert.True(ServiceTestHost.WaitFor(
             () => new XmlSerializer<DeviceSettings>().FromFile(Paths.DeviceSettingsPath).WantSendStatus, TimeSpan.FromSeconds(10)));
-        Assert.False(File.Exists(Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-1.xml")));
+        Assert.True(ServiceTestHost.WaitFor(
+            () => !File.Exists(Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-1.xml")), TimeSpan.FromSeconds(10)));
+    }
+
+    [Fact]
+    public void SaveSettingsRequest_AsThePipeHandsItOn_ChangesTheSettingsFile()
+    {
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings { NetworkUnavailabilityAction = "Reboot" });
+        host.Start();
+
+        var changed = new DeviceSettings();
+        changed.Assign(host.MainTask.DeviceSettings);
+        changed.NetworkUnavailabilityAction = "Restart Service";
+        // 019's named pipes call kernel32 and do not open under Mono: the request goes to the
+        // processor the pipe's receiver hands requests to.
+        var response = new ZALVATRO.ContentPlayerTasks.ServiceRequestProcessor(host.MainTask).ProcessServiceRequest(
+            new ZalvaTro.ContentPlayerShared.IPC.ServiceRequestSaveSettings { DeviceSettings = changed });
+
+        Assert.IsType<ZalvaTro.ContentPlayerShared.IPC.ServiceResponseSuccess>(response);
+        var saved = new XmlSerializer<DeviceSettings>().FromFile(Paths.DeviceSettingsPath);
+        Assert.Equal("Restart Service", saved.NetworkUnavailabilityAction);
+    }
+
+    /// <summary>
+    /// An LG display at the end of the serial link: "k" commands ("ka 01 01" powers on) answered
+    /// "a 01 OKxx". It records what it was sent.
+    /// </summary>
+    private sealed class LgDisplay : ZalvaTro.MonitorControl.ISerialPortAdapter
+    {
+        private readonly System.Collections.Generic.Queue<byte> _input = new System.Collections.Generic.Queue<byte>();
+        private readonly System.Collections.Generic.Dictionary<char, string> _state =
+            new System.Collections.Generic.Dictionary<char, string> { ['a'] = "00", ['f'] = "1E", ['l'] = "00", ['b'] = "90" };
+        private readonly System.Collections.Generic.List<string> _sent = new System.Collections.Generic.List<string>();
+        public bool HasSent(string frame) { lock (_input) return _sent.Contains(frame); }
+        public bool IsOpen { get; private set; }
+        public void Open() { IsOpen = true; }
+        public void Close() { IsOpen = false; }
+        public void DiscardInBuffer() { lock (_input) _input.Clear(); }
+
+        public void Write(byte[] data, int offset, int count)
+        {
+            var text = System.Text.Encoding.ASCII.GetString(data, offset, count);
+            lock (_input)
+            {
+                _sent.Add(text);
+                var value = text.Substring(6, 2);
+                if (value != "FF") _state[text[1]] = value;
+                foreach (var b in System.Text.Encoding.ASCII.GetBytes($"{text[1]} 01 OK{_state[text[1]]}x")) _input.Enqueue(b);
+            }
+        }
+
+        public int Read(byte[] data, int offset, int count)
+        {
+            lock (_input)
+            {
+                if (_input.Count == 0) throw new TimeoutException();
+                int n = 0;
+                while (n < count && _input.Count > 0) data[offset + n++] = _input.Dequeue();
+                return n;
+            }
+        }
+    }
+
+    [Fact]
+    public void DisplayOnCommand_ReachesTheSerialDisplayInItsProtocol()
+    {
+        var display = new LgDisplay();
+        ZalvaTro.MonitorControl.MonitorSerialPort.AdapterFactory = port => display;
+        try
+        {
+            using var host = new ServiceTestHost();
+            host.WriteDeviceSettings(new DeviceSettings());
+            host.Start();
+
+            var command = new PlayerCommandDisplayOn
+            {
+                DisplayType = MachineDisplayType.Lg,
+                DisplayPort = "COM7",
+                DisplayIds = new System.Collections.Generic.List<uint> { 1 },
+                ExpirationDate = DateTime.UtcNow.AddHours(1),
+                HasExpirationDate = true,
+            };
+            new XmlSerializer<System.Collections.Generic.List<PlayerCommand>>().ToFile(
+                new System.Collections.Generic.List<PlayerCommand> { command },
+                Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-2.xml"));
+
+            Assert.True(ServiceTestHost.WaitFor(() => display.HasSent("ka 01 01\r"), TimeSpan.FromSeconds(30)));
+        }
+        finally
+        {
+            ZalvaTro.MonitorControl.MonitorSerialPort.AdapterFactory = null;
+        }
+    }
+
+    [Fact]
+    public void DeploymentPushedToTheService_IsCommittedToItsChannel()
+    {
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings());
+        host.Start();
+
+        // as the authoring program pushes it: the deployment file into the player's push folder
+        var published = new DeploymentData { Company = new Company { Name = "Acme" } };
+        published.Company.AddChildLevel(new Machine { Name = "Player1" }, 0);
+        new XmlSerializer<DeploymentData>().ToFile(published, Paths.PushDeploymentNewDeploymentPath);
+
+        // the service takes the pushed files into its deployment manager; the channel gets them
+        // when the player next asks for its deployment configurations
+        Assert.True(ServiceTestHost.WaitFor(() => !File.Exists(Paths.PushDeploymentNewDeploymentPath), TimeSpan.FromSeconds(30)));
+        var processor = new ZALVATRO.ContentPlayerTasks.ServiceRequestProcessor(host.MainTask);
+        Assert.True(ServiceTestHost.WaitFor(() =>
+        {
+            processor.ProcessServiceRequest(new ZalvaTro.ContentPlayerShared.IPC.ServiceRequestSendSettings { WantDeploymentConfigurations = true });
+            return host.MainTask.DeploymentConfigurationManager.FindConfiguration(null)?.Data?.Company?.Name == "Acme";
+        }, TimeSpan.FromSeconds(30)));
+        Assert.True(File.Exists(Paths.DeploymentEncryptedPath(null)));
+    }
+
+    [Fact]
+    public void StatusUploadCommand_PostsEachProfilesStatusToTheServices()
+    {
+        using var services = new ServicesApi.ServicesApiServer();
+        services.Start();
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings
+        {
+            UseZalvatroServices = true,
+            ZalvatroServicesConnectionProperties = new SftpConnectionProperties { Hostname = services.BaseUrl, Username = "player", Password = "secret" },
+        });
+        host.Start();
+
+        var command = PlayerCommand.CreatePlayerCommand("UploadStatus", TimeSpan.FromHours(1), (System.Collections.Generic.IDictionary<string, string>)null, checkOldStylePrefix: true);
+        new XmlSerializer<System.Collections.Generic.List<PlayerCommand>>().ToFile(
+            new System.Collections.Generic.List<PlayerCommand> { command },
+            Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-3.xml"));
+
+        Assert.True(ServiceTestHost.WaitFor(() => services.PlayerNames.Count == 1, TimeSpan.FromSeconds(20)));
+        string player = services.PlayerNames[0];
+        Assert.Equal(System.Net.Dns.GetHostName(), player);
+        Assert.True(ServiceTestHost.WaitFor(() => services.StatusFor(player) != null, TimeSpan.FromSeconds(20)));
+        Assert.Equal("SignageStatus", services.StatusFor(player).DocumentElement.Name);
     }
 }
