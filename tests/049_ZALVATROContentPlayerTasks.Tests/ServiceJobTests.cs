@@ -182,4 +182,27 @@ public class ServiceJobTests
         Assert.True(ServiceTestHost.WaitFor(() => services.StatusFor(player) != null, TimeSpan.FromSeconds(20)));
         Assert.Equal("SignageStatus", services.StatusFor(player).DocumentElement.Name);
     }
+
+    [Fact]
+    public async System.Threading.Tasks.Task ActivationRefusedByTheCloud_LeavesTheCloudFeaturesShut()
+    {
+        using var cloud = new CloudApi.CloudApiServer();
+        cloud.Start();
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings
+        {
+            UseZalvatroCloud = true,
+            ZalvatroCloudApiBaseUrl = cloud.BaseUrl + "device-management",
+            ZalvatroCloudChannelId = "lobby",
+        });
+        host.Start();
+
+        var result = await (System.Threading.Tasks.Task<ZALVATRO.ContentPlayerTasks.LicenseActivationResult>)
+            host.MainTask.ActivateCloudLicense("CODE-NOBODY-ISSUED");
+
+        // the stand-in answered (an unreachable cloud would give Error) and refused
+        Assert.Equal(ZALVATRO.DeviceManagement.Interface.LicenseActivationResultKind.Fail, result.Kind);
+        Assert.NotEqual("Licensed", host.MainTask.DeviceStatus.LicenseState);
+        Assert.Null(host.MainTask.DeviceStatus.CloudDeviceId);
+    }
 }
