@@ -1,6 +1,7 @@
 // Stand-in for the on-premises services (a server that is not here) that the player's service posts its status,
 // and file info to through 010's PlayerWebApiClient: a small in-memory HTTP server on 127.0.0.1 that keeps what it
-// is sent and answers from it. Routes: players (register), players/{id}/status, players/{id}/fileinfo.
+// is sent and answers from it. Routes: players (register), players/{id}/status, players/{id}/fileinfo; the file
+// transfer the log client uses is in ServicesApiServer.FileTransfer.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,7 +20,7 @@ namespace ServicesApi
     /// Start() listens on a free port of 127.0.0.1; BaseUrl is "http://127.0.0.1:PORT/api/". Everything sent is
     /// kept for the server's lifetime.
     /// </summary>
-    public class ServicesApiServer : IDisposable
+    public partial class ServicesApiServer : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly object _lock = new object();
@@ -164,6 +165,10 @@ namespace ServicesApi
                     list.Add(JsonNode.Parse(body));
                     return (200, Json, null);
                 }
+            }
+            if (parts.Length == 2 && parts[0] == "filetransfer")
+            {
+                return FileTransfer(method, parts[1], query, body);
             }
             return (404, Json, "\"no such route\"");
         }

@@ -205,4 +205,31 @@ public class ServiceJobTests
         Assert.NotEqual("Licensed", host.MainTask.DeviceStatus.LicenseState);
         Assert.Null(host.MainTask.DeviceStatus.CloudDeviceId);
     }
+
+    [Fact]
+    public void LogUploadCommand_SendsTheLogsWaitingForUploadToTheServices()
+    {
+        using var services = new ServicesApi.ServicesApiServer();
+        services.Start();
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings
+        {
+            UseZalvatroServices = true,
+            ZalvatroServicesConnectionProperties = new SftpConnectionProperties { Hostname = services.BaseUrl, Username = "player", Password = "secret" },
+        });
+        host.Start();
+        Directory.CreateDirectory(Paths.LocalContentPlayerServiceLogUploadPath);
+        File.WriteAllText(Path.Combine(Paths.LocalContentPlayerServiceLogUploadPath, "ServiceLog.txt"), "service started");
+
+        var command = new PlayerCommandSendLogs { ExpirationDate = DateTime.UtcNow.AddHours(1), HasExpirationDate = true };
+        new XmlSerializer<System.Collections.Generic.List<PlayerCommand>>().ToFile(
+            new System.Collections.Generic.List<PlayerCommand> { command },
+            Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-4.xml"));
+
+        Assert.True(ServiceTestHost.WaitFor(() => services.ProcessedLogArchives.Count == 1, TimeSpan.FromSeconds(30)));
+        using var archive = new System.IO.Compression.ZipArchive(new MemoryStream(services.ProcessedLogArchives[0].Bytes));
+        var entry = Assert.Single(archive.Entries, e => e.Name == "ServiceLog.txt");
+        using var reader = new StreamReader(entry.Open());
+        Assert.Equal("service started", reader.ReadToEnd());
+    }
 }
