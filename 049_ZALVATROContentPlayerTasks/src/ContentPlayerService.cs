@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
 using ContentManager.Util;
+using ZALVATRO.CoreLogging;
 using ZALVATRO.DeviceManagement;
 
 namespace ZALVATRO.ContentPlayerTasks
@@ -30,6 +32,16 @@ namespace ZALVATRO.ContentPlayerTasks
         public static int Main(string[] args)
         {
             RegistryTweaks.CheckForCustomZalvatroCommonDataPath();
+            // The service's log: Log.txt in the service log folder (and the console in the foreground).
+            Directory.CreateDirectory(Paths.LocalContentPlayerServiceLogPath);
+            AwesomeAppender.LogFileDirectory = Paths.LocalContentPlayerServiceLogPath;
+            LoggingInitializer.SetAssembly(typeof(ContentPlayerService).Assembly);
+            LoggingInitializer.InitializeAppenders(new LoggingProviderOptions
+            {
+                Pattern = "%date %-5level %message%newline%exception",
+                EnableRollingLog = true,
+                EnableConsoleLog = true,
+            });
             using (var service = new ContentPlayerService())
             {
                 // Mono reports every process as non-interactive: there it always runs in the foreground.
