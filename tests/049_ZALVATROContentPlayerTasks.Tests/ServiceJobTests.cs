@@ -232,4 +232,31 @@ public class ServiceJobTests
         using var reader = new StreamReader(entry.Open());
         Assert.Equal("service started", reader.ReadToEnd());
     }
+
+    [Fact]
+    public void DeploymentOnADrive_IsCopiedInAndCommittedToItsChannel()
+    {
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings());
+        host.Start();
+
+        // a removable drive as the authoring program writes it for deploy to disk
+        var drive = Path.Combine(host.Root, "usb");
+        var staged = Path.Combine(drive, "iDSDeployment", "NewDeployment");
+        Directory.CreateDirectory(staged);
+        var published = new DeploymentData { Company = new Company { Name = "Acme" } };
+        published.Company.AddChildLevel(new Machine { Name = "Player1" }, 0);
+        new XmlSerializer<DeploymentData>().ToFile(published, Path.Combine(staged, "NewDeployment.xml"));
+
+        // what the drive detector's arrival hands on
+        host.MainTask.DeploymentManager.StartDeployToDiskCheck(drive);
+
+        var processor = new ZALVATRO.ContentPlayerTasks.ServiceRequestProcessor(host.MainTask);
+        Assert.True(ServiceTestHost.WaitFor(() =>
+        {
+            processor.ProcessServiceRequest(new ZalvaTro.ContentPlayerShared.IPC.ServiceRequestSendSettings { WantDeploymentConfigurations = true });
+            return host.MainTask.DeploymentConfigurationManager.FindConfiguration(null)?.Data?.Company?.Name == "Acme";
+        }, TimeSpan.FromSeconds(30)));
+        Assert.True(File.Exists(Path.Combine(staged, "NewDeployment.xml"))); // the drive is only read
+    }
 }
