@@ -259,4 +259,22 @@ public class ServiceJobTests
         }, TimeSpan.FromSeconds(30)));
         Assert.True(File.Exists(Path.Combine(staged, "NewDeployment.xml"))); // the drive is only read
     }
+
+    [Fact]
+    public void ExpiredCommand_IsDroppedWithoutRunning()
+    {
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings { WantSendStatus = false });
+        host.Start();
+
+        var command = PlayerCommand.CreatePlayerCommand("SetStatusUploadInterval", TimeSpan.FromHours(1),
+            new System.Collections.Generic.Dictionary<string, string> { ["Enabled"] = "true" }, checkOldStylePrefix: true);
+        command.ExpirationDate = DateTime.UtcNow.AddMinutes(-1);
+        var path = Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-5.xml");
+        new XmlSerializer<System.Collections.Generic.List<PlayerCommand>>().ToFile(new System.Collections.Generic.List<PlayerCommand> { command }, path);
+
+        Assert.True(ServiceTestHost.WaitFor(() => !File.Exists(path), TimeSpan.FromSeconds(20)));
+        System.Threading.Thread.Sleep(1000);
+        Assert.False(host.MainTask.DeviceSettings.WantSendStatus);
+    }
 }
