@@ -182,4 +182,99 @@ public class ServiceJobTests
         Assert.True(ServiceTestHost.WaitFor(() => services.StatusFor(player) != null, TimeSpan.FromSeconds(20)));
         Assert.Equal("SignageStatus", services.StatusFor(player).DocumentElement.Name);
     }
+
+    [Fact]
+    public async System.Threading.Tasks.Task ActivationRefusedByTheCloud_LeavesTheCloudFeaturesShut()
+    {
+        using var cloud = new CloudApi.CloudApiServer();
+        cloud.Start();
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings
+        {
+            UseZalvatroCloud = true,
+            ZalvatroCloudApiBaseUrl = cloud.BaseUrl + "device-management",
+            ZalvatroCloudChannelId = "lobby",
+        });
+        host.Start();
+
+        var result = await (System.Threading.Tasks.Task<ZALVATRO.ContentPlayerTasks.LicenseActivationResult>)
+            host.MainTask.ActivateCloudLicense("CODE-NOBODY-ISSUED");
+
+        // the stand-in answered (an unreachable cloud would give Error) and refused
+        Assert.Equal(ZALVATRO.DeviceManagement.Interface.LicenseActivationResultKind.Fail, result.Kind);
+        Assert.NotEqual("Licensed", host.MainTask.DeviceStatus.LicenseState);
+        Assert.Null(host.MainTask.DeviceStatus.CloudDeviceId);
+    }
+
+    [Fact]
+    public void LogUploadCommand_SendsTheLogsWaitingForUploadToTheServices()
+    {
+        using var services = new ServicesApi.ServicesApiServer();
+        services.Start();
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings
+        {
+            UseZalvatroServices = true,
+            ZalvatroServicesConnectionProperties = new SftpConnectionProperties { Hostname = services.BaseUrl, Username = "player", Password = "secret" },
+        });
+        host.Start();
+        Directory.CreateDirectory(Paths.LocalContentPlayerServiceLogUploadPath);
+        File.WriteAllText(Path.Combine(Paths.LocalContentPlayerServiceLogUploadPath, "ServiceLog.txt"), "service started");
+
+        var command = new PlayerCommandSendLogs { ExpirationDate = DateTime.UtcNow.AddHours(1), HasExpirationDate = true };
+        new XmlSerializer<System.Collections.Generic.List<PlayerCommand>>().ToFile(
+            new System.Collections.Generic.List<PlayerCommand> { command },
+            Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-4.xml"));
+
+        Assert.True(ServiceTestHost.WaitFor(() => services.ProcessedLogArchives.Count == 1, TimeSpan.FromSeconds(30)));
+        using var archive = new System.IO.Compression.ZipArchive(new MemoryStream(services.ProcessedLogArchives[0].Bytes));
+        var entry = Assert.Single(archive.Entries, e => e.Name == "ServiceLog.txt");
+        using var reader = new StreamReader(entry.Open());
+        Assert.Equal("service started", reader.ReadToEnd());
+    }
+
+    [Fact]
+    public void DeploymentOnADrive_IsCopiedInAndCommittedToItsChannel()
+    {
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings());
+        host.Start();
+
+        // a removable drive as the authoring program writes it for deploy to disk
+        var drive = Path.Combine(host.Root, "usb");
+        var staged = Path.Combine(drive, "iDSDeployment", "NewDeployment");
+        Directory.CreateDirectory(staged);
+        var published = new DeploymentData { Company = new Company { Name = "Acme" } };
+        published.Company.AddChildLevel(new Machine { Name = "Player1" }, 0);
+        new XmlSerializer<DeploymentData>().ToFile(published, Path.Combine(staged, "NewDeployment.xml"));
+
+        // what the drive detector's arrival hands on
+        host.MainTask.DeploymentManager.StartDeployToDiskCheck(drive);
+
+        var processor = new ZALVATRO.ContentPlayerTasks.ServiceRequestProcessor(host.MainTask);
+        Assert.True(ServiceTestHost.WaitFor(() =>
+        {
+            processor.ProcessServiceRequest(new ZalvaTro.ContentPlayerShared.IPC.ServiceRequestSendSettings { WantDeploymentConfigurations = true });
+            return host.MainTask.DeploymentConfigurationManager.FindConfiguration(null)?.Data?.Company?.Name == "Acme";
+        }, TimeSpan.FromSeconds(30)));
+        Assert.True(File.Exists(Path.Combine(staged, "NewDeployment.xml"))); // the drive is only read
+    }
+
+    [Fact]
+    public void ExpiredCommand_IsDroppedWithoutRunning()
+    {
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings { WantSendStatus = false });
+        host.Start();
+
+        var command = PlayerCommand.CreatePlayerCommand("SetStatusUploadInterval", TimeSpan.FromHours(1),
+            new System.Collections.Generic.Dictionary<string, string> { ["Enabled"] = "true" }, checkOldStylePrefix: true);
+        command.ExpirationDate = DateTime.UtcNow.AddMinutes(-1);
+        var path = Path.Combine(Paths.LocalPushDeploymentPath, "push_Command-5.xml");
+        new XmlSerializer<System.Collections.Generic.List<PlayerCommand>>().ToFile(new System.Collections.Generic.List<PlayerCommand> { command }, path);
+
+        Assert.True(ServiceTestHost.WaitFor(() => !File.Exists(path), TimeSpan.FromSeconds(20)));
+        System.Threading.Thread.Sleep(1000);
+        Assert.False(host.MainTask.DeviceSettings.WantSendStatus);
+    }
 }
