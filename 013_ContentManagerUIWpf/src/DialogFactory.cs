@@ -67,9 +67,9 @@ namespace ContentManager.UI.Wpf
                 SelectedTextDecorations = active.TextDecorations
             };
             fcvm.SetSelectedFamilyTypeface(
-                stretch: active.FontStretch,
-                style: active.FontStyle,
-                weight: active.FontWeight);
+                fontStretch: active.FontStretch,
+                fontStyle: active.FontStyle,
+                fontWeight: active.FontWeight);
 
             // With no effect data, the picker keeps its default effect.
             if (effectData != null)
@@ -80,7 +80,7 @@ namespace ContentManager.UI.Wpf
             // null is returned and no dialog is shown. Other exceptions propagate.
             try
             {
-                await DialogHelper.DownloadCustomFontsUsingSimpleTaskDialog(fcvm.CustomFontFamilies, context, Settings.DownloadService, owner.FindForm());
+                await DialogHelper.DownloadCustomFontsUsingSimpleTaskDialog(fcvm.CustomFontFamilies, context, Signage.Settings.DownloadService, owner.FindForm());
             }
             catch (OperationCanceledException)
             {

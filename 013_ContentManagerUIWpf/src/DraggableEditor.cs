@@ -82,6 +82,59 @@ public abstract partial class DraggableEditor<TViewModel, TFieldViewModel> : Use
     }
 
     /// <summary>
+    /// The editor's view model is its DataContext; drags and drops are matched against it.
+    /// </summary>
+    protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+    {
+        if (e.Property == DataContextProperty)
+        {
+            _viewModel = e.NewValue as TViewModel;
+        }
+        base.OnPropertyChanged(e);
+    }
+
+    /// <summary>
+    /// Dropping an item of this editor on another row moves it to that row's place.
+    /// </summary>
+    protected void Grid_Drop(object sender, DragEventArgs e)
+    {
+        if (IsViewModel(e) && e.Data.GetData(UiUtil.DragSourceName) is TFieldViewModel source &&
+            ((FrameworkElement)sender).DataContext is TFieldViewModel target && !ReferenceEquals(source, target))
+        {
+            target.IsHovered = false;
+            _viewModel.ReorderField(source, target);
+            e.Handled = true;
+        }
+    }
+
+    /// <summary>
+    /// Dropping on the trailing target moves the item to the end.
+    /// </summary>
+    protected void GridLast_Drop(object sender, DragEventArgs e)
+    {
+        if (IsViewModel(e) && e.Data.GetData(UiUtil.DragSourceName) is TFieldViewModel source)
+        {
+            HandleGridLastEnterLeave(sender, e, visible: false);
+            _viewModel.ReorderField(source, null);
+            e.Handled = true;
+        }
+    }
+
+    /// <summary>
+    /// A drag of this editor's items over a row shows that row as hovered.
+    /// </summary>
+    private bool HandleGridEnterLeave(object sender, DragEventArgs e, bool visible)
+    {
+        if (IsViewModel(e) && ((FrameworkElement)sender).DataContext is TFieldViewModel field)
+        {
+            field.IsHovered = visible && e.Data.GetData(UiUtil.DragSourceName) != field;
+            e.Handled = true;
+        }
+
+        return e.Handled;
+    }
+
+    /// <summary>
     /// Only drags from this editor toggle the named DropIndicator. Hidden keeps its layout space.
     /// Returns whether the event was handled.
     /// </summary>

@@ -34,7 +34,7 @@ namespace ContentManager.UI.Wpf
             _messageToken = messageToken;
             // The address is resolved against the context once, here.
             _downloader = new DynamicUrlDownloader(DynamicUrlUtil.GetResolved(_message.Url, _message.Context),
-                _message.Context, Settings.DownloadService);
+                _message.Context, Signage.Settings.DownloadService);
             _downloader.Completed += Downloader_Completed;
             _downloader.FatalError += Downloader_FatalError;
         }

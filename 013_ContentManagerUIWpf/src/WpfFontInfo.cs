@@ -32,10 +32,10 @@ public class WpfFontInfo
         FontFamilyName = FontUtil.QualifyFamilyName(tf.FamilyName, context);
         // Stored in pixels. DialogFactory converts it back to points for the picker.
         FontSize = ContentManager.Util.Forms.PointsToPixels(tf.SizeInPoints);
-        FontStretchText = TextFormatUtil.FontStretchTextFromTextFormat(tf);
-        FontStyleText = TextFormatUtil.FontStyleTextFromTextFormat(tf);
-        FontWeightText = TextFormatUtil.FontWeightTextFromTextFormat(tf);
-        TextDecorationsText = TextFormatUtil.TextDecorationsTextFromTextFormat(tf);
+        FontStretchText = ContentManager.DataModel.TextFormatUtil.FontStretchTextFromTextFormat(tf);
+        FontStyleText = ContentManager.DataModel.TextFormatUtil.FontStyleTextFromTextFormat(tf);
+        FontWeightText = ContentManager.DataModel.TextFormatUtil.FontWeightTextFromTextFormat(tf);
+        TextDecorationsText = ContentManager.DataModel.TextFormatUtil.TextDecorationsTextFromTextFormat(tf);
     }
 
     public double FontSize { get; }

@@ -102,11 +102,11 @@ namespace ContentManager.UI.Wpf.Apps
             dlg.Owner = this;
             bool? result = dlg.ShowDialog();
             // Set after the modal dialog closes, so cancelling or closing the editor always leaves
-            // Unspecified.
-            e.ConfigurationDialogResult = ConfigurationDialogResult.Unspecified;
+            // Cancel.
+            e.ConfigurationDialogResult = ConfigurationDialogResult.Cancel;
             if (result.HasValue && result.Value)
             {
-                e.ConfigurationDialogResult = viewModel.ApprovalRequested ? ConfigurationDialogResult.RequestApproval : ConfigurationDialogResult.Save;
+                e.ConfigurationDialogResult = viewModel.ApprovalRequested ? ConfigurationDialogResult.RequestApproval : ConfigurationDialogResult.Ok;
             }
         }
 

@@ -128,7 +128,7 @@ namespace ContentManager.UI.Wpf.Apps
 
             dlg.Owner = this;
             dlg.ShowDialog();
-            e.ConfigurationDialogResult = ConfigurationDialogResult.Unspecified;      
+            e.ConfigurationDialogResult = ConfigurationDialogResult.Cancel;      
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
-using CM.UI.Forms.DynamicUrls;
+using ContentManager.UI.Forms.DynamicUrls;
 using ZalvaTro.UtilWpf;
 using ZalvaTro.UtilWpf.ViewModels;
 using Microsoft.Win32;
@@ -117,7 +117,7 @@ namespace ContentManager.UI.Wpf.Apps
                     dialog.Value = e.TableData.ToList();
                 }
 
-                if (dialog.ShowDialog(this.GetIWin32Window()) == Forms.DialogResult.OK)
+                if (dialog.ShowDialog(this.GetIWin32Window()) == System.Windows.Forms.DialogResult.OK)
                 {
                     List<IDictionary<String, String>> addedRows = dialog.Value;
                     // An empty result is stored as null, so deleting every row clears the data

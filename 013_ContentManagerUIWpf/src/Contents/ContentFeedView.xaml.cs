@@ -1,13 +1,11 @@
 using ZalvaTro.Base;
 using ContentManager.UI.Forms;
 using ContentManager.DataModel;
-using ContentManager.DataModel.Query;
 using ContentManager.Services;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
 using Signage.Assets;
-using Signage.Renderers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -76,7 +74,7 @@ namespace ContentManager.UI.Wpf.Contents
 			if(feedContext.Items == null)
 			{
 				MessageRow.Text = "Retrieving data.";
-				feedContext.Assets.RetrieveDataAsync();
+				feedContext.Assets.RetrieveDataAsync(null, null);
 			}
 			else
 				PopulateGrid(feedContext);
@@ -206,7 +204,7 @@ namespace ContentManager.UI.Wpf.Contents
 					// made for every channel under that playlist's location.
 					if(channel == null) // searching content channel
 					{
-						PlaylistOccurrence occurrence = schContent.FindParentPlaylist();
+						Playlist occurrence = schContent.FindParentPlaylist();
 						Location location = occurrence.FindFirstAncestor<Location>();
 
 						location.IterateLevels(delegate(ILevel level, out bool keepGoing)

@@ -1,12 +1,10 @@
 using ZalvaTro.Base;
 using ContentManager.DataModel;
-using ContentManager.DataModel.Query;
 using ContentManager.Services;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
 using Signage.Assets;
-using Signage.Renderers;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+using System.Linq;
 namespace ContentManager.UI.Wpf.Controls;
 
 /// <summary>

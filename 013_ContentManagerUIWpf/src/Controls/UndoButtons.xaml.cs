@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using ZalvaTro.UtilWpf;
 using ContentManager.UI.ViewModels.Controls;
 
 namespace ContentManager.UI.Wpf.Controls;

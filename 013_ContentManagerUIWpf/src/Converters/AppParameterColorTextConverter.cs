@@ -25,7 +25,7 @@ namespace ContentManager.UI.Wpf.Converters
             {
                 try
                 {
-                    var color = ColorUtil.Convert(ColorFromText(colorText));
+                    var color = ColorUtil.Convert(colorText.ColorFromText());
                     // Mostly transparent colours (alpha below 160) show the background through, so
                     // black is used instead of the inverse; e.g. opaque (200, 30, 10) inverts to
                     // (55, 225, 245).

@@ -17,7 +17,7 @@ namespace ContentManager.UI.Wpf.Converters
       // there.
       switch(item.WebSign.DeploymentDataStorage)
       {
-        case DeploymentDataStorage.WebSignServer:
+        case DeploymentDataStorage.Cloud:
           return "/ContentManager.UI.Wpf;component/Resources/cm-ico-16x16-channel-cloud.png";
 
         default:

@@ -30,7 +30,7 @@ namespace ContentManager.UI.Wpf.Deployment
                 case DeploymentStatusLevel.Error:
                     imageFile = "/ContentManager.UI.Wpf;component/Resources/Error.png";
                     break;
-                case DeploymentStatusLevel.Congrats:
+                case DeploymentStatusLevel.Finale:
                     imageFile = "/ContentManager.UI.Wpf;component/Resources/Trophy.png";
                     break;
                 default:

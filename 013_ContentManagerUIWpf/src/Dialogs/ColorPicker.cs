@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Infragistics.Windows.Editors;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using ZalvaTro.UtilWpf.ViewModels;

@@ -334,7 +334,7 @@ namespace ContentManager.UI.Wpf.LiveData
 
                 TriggerPropertiesDialog dialog = new TriggerPropertiesDialog(vm.Settings.Context, vm.Settings.ListBehaviorControlFactory)
                                                      {
-                                                         AllowedEventTypes = new []{TriggerEventType.Navigation}, 
+                                                         AllowedEventTypes = new []{TriggerEventType.Interactivity}, 
                                                          ScheduledItem = vm.Settings.ScheduledContent.FindParentTemplate(),
                                                          Triggers = vm.InteractiveTriggers, 
                                                          Text = "Row Interactivity"

@@ -45,12 +45,12 @@ public class FieldDescriptor : CustomDescriptor
     /// The padded display text is kept as it stands; it sets the label's shown width.
     /// </summary>
     private readonly PropertySpec _leadingSpec = new PropertySpec("Leading", null, null, "Leading        ", null, null, null, CategoryText, typeof(DoublePropertyView));
-    private readonly PropertySpec _anchorSpec = new PropertySpec("Anchor", null, null, null, AnchorStyles.BottomLeft, null, null, CategoryAdvanced, typeof(FieldAnchorView));
+    private readonly PropertySpec _anchorSpec = new PropertySpec("Anchor", null, null, null, AnchorStyles.Bottom | AnchorStyles.Left, null, null, CategoryAdvanced, typeof(FieldAnchorView));
     /// <summary>
     /// The trailing 50 is passed to the string editor as its length limit.
     /// </summary>
-    private readonly PropertySpec _textFormatVariableSpec = new PropertySpec("Text Format Variable", null, null, "Format Variable", null, null, null, CategoryAdvanced, typeof(MaxLengthStringPropertyView), 50);
-    private readonly PropertySpec _labelSpec = new PropertySpec("Label", null, null, "Label", null, null, null, CategoryAdvanced, typeof(MaxLengthStringPropertyView), 50);
+    private readonly PropertySpec _textFormatVariableSpec = new PropertySpec("Text Format Variable", null, null, "Format Variable", null, null, null, CategoryAdvanced, typeof(MaxLengthStringPropertyView), new object[] { 50 });
+    private readonly PropertySpec _labelSpec = new PropertySpec("Label", null, null, "Label", null, null, null, CategoryAdvanced, typeof(MaxLengthStringPropertyView), new object[] { 50 });
     private readonly PropertySpec _fieldFunctionsSpec = new PropertySpec("Field Functions", null, null, null, null, null, null, CategoryAdvanced, typeof(AdvancedButtonsView));
 
     /// <summary>

@@ -19,84 +19,84 @@ namespace ContentManager.UI.Wpf.LiveData
         {
             Items.Add(CreateItem("Image...",
                                  "SetPaginationImageCommand",
-                                 permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetPaginationImage)));
+                                 permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetPaginationImage)));
 
             Items.Add(_navigationItem = CreateItem("Navigation",
                                                  commandName: null,
                                                  type: ItemType.ParentItem,
-                                                 permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetPaginationKind)));
+                                                 permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetPaginationKind)));
 
             Items.Add(_fieldNameItem = CreateItem("Field Name",
                                                   commandName: null,
                                                   type: ItemType.ParentItem,
-                                                  permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanEditFieldName)));
+                                                  permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanEditFieldName)));
 
             Items.Add(_orientationItem = CreateItem("Orientation",
                                                   commandName: null,
                                                   type: ItemType.ParentItem,
-                                                  permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetOrientation)));
+                                                  permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetOrientation)));
 
             Items.Add(_builtinItem = CreateItem("Built-in...",
                                                 "SetBuiltinCommand",
-                                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetBuiltin)));
+                                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetBuiltin)));
             Items.Add(_clockItem = CreateItem("Formatting",
                                               commandName: null,
                                               type: ItemType.ParentItem,
-                                              permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetClock)));
+                                              permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetClock)));
 
             CreateCustomImageMenu();
 
             Items.Add(CreateItem("Formatting...",
                                 "SetDataTypeCommand",
-                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanConvertText)));
+                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanConvertText)));
 
             Items.Add(CreateItem("Pagination...",
                                 "SetPaginationCommand",
-                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetPagination)));
+                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetPagination)));
             Items.Add(CreateItem("Background Image...",
                                 "SetBackgroundImageCommand",
-                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetBackgroundImage)));
+                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetBackgroundImage)));
             Items.Add(CreateItem("Clear Background Image",
                                 "ClearBackgroundImageCommand",
-                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetBackgroundImage),
+                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetBackgroundImage),
                                 objectName: "BackgroundImageUrl"));
             Items.Add(CreateItem("Highlight Image...",
                                 "SetHighlightImageCommand",
-                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetHighlightedImage)));
+                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetHighlightedImage)));
             Items.Add(CreateItem("Clear Highlight Image",
                                 "ClearHighlightImageCommand",
-                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetHighlightedImage),
+                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetHighlightedImage),
                                 objectName: "HighlightedImageUrl"));
             Items.Add(CreateItem("Highlight Filter...",
                                 "SetHighlightFilterCommand",
-                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetHighlightedImage)));
+                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetHighlightedImage)));
             Items.Add(CreateItem("Interactivity...",
                                 "SetInteractivityCommand",
-                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetInteractivity)));
+                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetInteractivity)));
             Items.Add(CreateItem("Bring to Front",
                                 "BringToFrontCommand",
-                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanBringToFrontAndSendToBack)));
+                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanBringToFrontAndSendToBack)));
 
             Items.Add(CreateItem("Send to Back",
                                 "SendToBackCommand",
-                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanBringToFrontAndSendToBack)));
+                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanBringToFrontAndSendToBack)));
 
             Items.Add(CreateItem("Copy Format",
                                 "CopyFormatCommand",
-                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanCopyFormat)));
+                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanCopyFormat)));
             Items.Add(CreateItem("Paste Format",
                                 "PasteFormatCommand",
-                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanPasteFormat)));
+                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanPasteFormat)));
             XamMenuItem copyItem = CreateItem("Copy",
                                               "CopyCommand",
-                                              permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanCopy));
+                                              permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanCopy));
             copyItem.InputGestureText = "Ctrl+C";
             Items.Add(copyItem);
 
-            Items.Add(CreateSeparator(permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanDelete)));
+            Items.Add(CreateSeparator(permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanDelete)));
             XamMenuItem deleteItem = CreateItem("Delete",
                                                 "DeleteCommand",
-                                                permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanDelete));
+                                                permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanDelete));
             deleteItem.InputGestureText = "Del";
             Items.Add(deleteItem);
             base.DataContextChanged += This_DataContextChanged;
@@ -117,7 +117,7 @@ namespace ContentManager.UI.Wpf.LiveData
                 Items.Insert(index + 1,
                              CreateItem("Clear Built-in",
                                         "ClearBuiltinCommand",
-                                        permissionName: nameof(ViewModels.LiveData.Fields.IFieldPermissions.CanSetBuiltin),
+                                        permissionName: nameof(ViewModels.LiveData.Fields.FieldEditorPermissions.CanSetBuiltin),
                                         objectName: "Builtin"));
             }
 
@@ -135,13 +135,13 @@ namespace ContentManager.UI.Wpf.LiveData
             if (field.Permissions.CanSetPaginationKind)
             {
                 _navigationItem.Items.Add(CreateCheckItem("Back", "Kind", DataModel.PaginationKind.Back));
-                _navigationItem.Items.Add(CreateCheckItem("Next", "Kind", DataModel.PaginationKind.Next));
+                _navigationItem.Items.Add(CreateCheckItem("Next", "Kind", DataModel.PaginationKind.Forward));
             }
 
             if (field.Permissions.CanSetOrientation)
             {
-                _orientationItem.Items.Add(CreateCheckItem("Horizontal", "Orientation", DataModel.ScrollOrientation.Horizontal));
-                _orientationItem.Items.Add(CreateCheckItem("Vertical", "Orientation", DataModel.ScrollOrientation.Vertical));
+                _orientationItem.Items.Add(CreateCheckItem("Horizontal", "Orientation", DataModel.ScrollOrientation.HorizontalScroll));
+                _orientationItem.Items.Add(CreateCheckItem("Vertical", "Orientation", DataModel.ScrollOrientation.VerticalScroll));
             }
 
             if (field.Permissions.CanEditFieldName)

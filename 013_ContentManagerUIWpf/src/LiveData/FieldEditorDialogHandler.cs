@@ -116,7 +116,7 @@ namespace ContentManager.UI.Wpf.LiveData
                                                                 message.ViewModel.Settings.ListBehaviorControlFactory))
                     {
                         // Interactivity triggers on a field are limited to mouse events.
-                        dialog.AllowedEventTypes = new[] { TriggerEventType.Mouse };
+                        dialog.AllowedEventTypes = new[] { TriggerEventType.Interactivity };
                         dialog.Triggers = message.ViewModel.InteractiveTriggers;
                         dialog.Text = "Interactivity";
 

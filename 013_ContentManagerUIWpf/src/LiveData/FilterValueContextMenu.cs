@@ -43,13 +43,13 @@ public class FilterValueContextMenu : ContextMenuBase
         var field = CreateItem("Machine Variable", Items);
         CreateItem(CreateTextBox(nameof(FieldItemFilterViewModel.VariableValue)), field.Items);
         CreateFieldValues(filterItem, events);
-        _created = filterItem.ItemType != FieldItemType.String;
+        _created = filterItem.ItemType != FieldItemType.Field;
     }
 
     private void CreateFieldValues(FieldItemViewModel viewModel, IEnumerable<Event>? eventData)
     {
         // Only String fields get a list of literal values taken from the event data.
-        if (viewModel.ItemType != FieldItemType.String) return;
+        if (viewModel.ItemType != FieldItemType.Field) return;
 
         //Add unique values.
         var list = Event.UniqueValues(eventData, viewModel.Text);

@@ -10,7 +10,6 @@ using ContentManager.UI.Wpf.Preview;
 using ZalvaTro.UtilWpf;
 using ZalvaTro.UtilWpf.ViewModels;
 using ZalvaTro.UtilWpf.ViewModels.Fonts;
-using Infragistics.Windows.DockManager;
 using System;
 using System.Collections.Generic;
 using System.Windows;

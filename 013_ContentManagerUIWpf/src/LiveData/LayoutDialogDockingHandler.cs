@@ -141,7 +141,7 @@ internal class LayoutDialogDockingHandler
 
         // The message carries the new state. A null window means the panel is about to be
         // detached, so true is sent.
-        Messenger.Send(new ChangePanelDockingMessage(PanelType.RightPanel, _propertyWindow is null), _dockingSource.MessengerId);
+        Messenger.Send(new ChangePanelDockingMessage(PanelType.Right, _propertyWindow is null), _dockingSource.MessengerId);
 
         if (_propertyWindow is null)
         {
@@ -204,7 +204,7 @@ internal class LayoutDialogDockingHandler
     private void ShowLeft()
     {
         _canvas.IsEditingText = false;
-        Messenger.Send(new ChangePanelDockingMessage(PanelType.LeftSidebar, _sidebarWindow is null), _dockingSource.MessengerId);
+        Messenger.Send(new ChangePanelDockingMessage(PanelType.Left, _sidebarWindow is null), _dockingSource.MessengerId);
 
         if (_sidebarWindow is null)
         {
@@ -279,10 +279,10 @@ internal class LayoutDialogDockingHandler
                 _allDetached = message.Detached;
                 ShowAll();
                 break;
-            case PanelType.LeftSidebar:
+            case PanelType.Left:
                 ShowLeft();
                 break;
-            case PanelType.RightPanel:
+            case PanelType.Right:
                 ShowRight();
                 break;
         }
@@ -310,7 +310,7 @@ internal class LayoutDialogDockingHandler
         // Skipped while the owner window is closing, so no docking state is broadcast during
         // shutdown.
         if (!_owningWindow.IsClosing)
-            Messenger.Send(new ChangePanelDockingMessage(PanelType.RightPanel, false), _dockingSource.MessengerId);
+            Messenger.Send(new ChangePanelDockingMessage(PanelType.Right, false), _dockingSource.MessengerId);
     }
 
     private void SidebarWindow_Closed(object? sender, EventArgs e)
@@ -330,7 +330,7 @@ internal class LayoutDialogDockingHandler
         }
 
         if (!_owningWindow.IsClosing)
-            Messenger.Send(new ChangePanelDockingMessage(PanelType.LeftSidebar, false), _dockingSource.MessengerId);
+            Messenger.Send(new ChangePanelDockingMessage(PanelType.Left, false), _dockingSource.MessengerId);
     }
 
     private void CheckShowAll()

@@ -182,7 +182,7 @@ public partial class LayoutEditor
         {
             Rulers.TypedAdorner?.ClearGuideLines();
         }
-        else if (message.Setting == ViewSetting.GuideLineColor || message.Setting == ViewSetting.LayoutGuideColor)
+        else if (message.Setting == ViewSetting.GuideLineColor || message.Setting == ViewSetting.GuideLineColor)
         {
             var color = ColorUtil.Convert(Util.ColorTranslator.FromHtml(message.Text));
 

@@ -1,4 +1,3 @@
-using ContentManager.UI.Shared.Desktop;
 using ContentManager.UI.Shared.Settings;
 using ContentManager.UI.ViewModels.LiveData.Layouts;
 using System.Windows;

@@ -1,4 +1,3 @@
-using ContentManager.UI.Shared.Desktop;
 using ContentManager.UI.ViewModels.LiveData.Layouts;
 
 namespace ContentManager.UI.Wpf.LiveData

@@ -1,6 +1,5 @@
 using ContentManager.UI.ViewModels.LiveData;
 using ContentManager.UI.ViewModels.LiveData.Fields;
-using ContentManager.UI.Wpf.LiveData.Fields;
 
 namespace ContentManager.UI.Wpf.LiveData
 {

@@ -2,6 +2,7 @@ using ContentManager.UI.ViewModels.LiveData;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using ZalvaTro.UtilWpf;
 
 namespace ContentManager.UI.Wpf.LiveData
 {

@@ -16,7 +16,7 @@ namespace ContentManager.UI.Wpf.Opening
 				// cached.
 				if (_computedVersion == string.Empty)
 				{
-					var productVersion = ContentManager.ApplicationVersion.ProductVersion;
+					var productVersion = ContentManager.Util.Forms.ApplicationVersion;
 					var buildIndex = productVersion.LastIndexOf('.') + 1;
 					var build = productVersion.Substring(buildIndex, productVersion.Length - buildIndex);
 					_computedVersion = _versionInfo + build;

@@ -93,7 +93,7 @@ namespace ContentManager.UI.Wpf.PlayerStatus
 						TemplatedColumn(column, "screenshotColumnTemplate", "Screenshot");
 						break;
 					}
-					case StatusColumn.ActionColumn:
+					case StatusColumn.ScreenshotButton:
                     {
 
 						TemplatedColumn(column, "getScreenshotColumnTemplate", null);

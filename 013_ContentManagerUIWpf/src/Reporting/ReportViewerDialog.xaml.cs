@@ -319,7 +319,7 @@ public partial class ReportViewerDialog : Window
 
             // The manager is given the viewer control, so it must be built only after
             // InitializeComponent has created ReportViewerControl.
-            _reportManager = new(_zalvatroServicesConnection, _dataProvider, Settings.DownloadService, _httpClientFactory, ReportViewerControl);
+            _reportManager = new(_zalvatroServicesConnection, _dataProvider, Signage.Settings.DownloadService, _httpClientFactory, ReportViewerControl);
             
             await _reportManager.InitializeAsync(_zalvatroServicesConnection);
             ClearProgressMessage();

@@ -3,11 +3,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using ContentManager.UI.ViewModels.Messages;
 using ContentManager.UI.ViewModels.Wayfinding;
-using ContentManager.UI.Wpf.Input;
-using ContentManager.UI.Wpf.Interfaces;
 using CommunityToolkit.Mvvm.Messaging;
 using ZalvaTro.UtilWpf;
-using VMC = ContentManager.UI.ViewModels.Constants;
 
 namespace ContentManager.UI.Wpf.Wayfinding;
 

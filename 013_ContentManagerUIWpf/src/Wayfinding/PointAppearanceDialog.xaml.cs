@@ -4,10 +4,10 @@ using System.Windows.Forms;
 using System.Diagnostics.CodeAnalysis;
 using ContentManager.UI.Shared.Settings;
 using ContentManager.UI.ViewModels.Wayfinding;
-using ContentManager.UI.Wpf.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using System.ComponentModel;
 using ZalvaTro.UtilWpf;
+using ZalvaTro.PlayerViewWpf.Wayfinding;
 using ContentManager.UI.ViewModels;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -110,7 +110,7 @@ public partial class PointAppearanceDialog : Window
 	{
 		// A cancelled colour dialog returns null; msg.DidSubmit and msg.Value then stay unchanged
 		// for the view model.
-		var color = UiUtil.ShowColorDialog( this, msg.Value, _userSettings, uiMessage: "Point Color" );
+		var color = UiUtil.ShowColorDialog( this, msg.Value, _userSettings, title: "Point Color" );
 		if( color is Color selectedColor )
 		{
 			msg.DidSubmit = true;

@@ -1,7 +1,6 @@
 using System.Windows;
 using ContentManager.UI.Forms;
 using ContentManager.UI.ViewModels.Workflow;
-using Signage.Players;
 using Signage.Playlists;
 using ZalvaTro.UtilWpf;
 

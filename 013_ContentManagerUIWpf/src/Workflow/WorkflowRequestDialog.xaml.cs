@@ -1,6 +1,5 @@
 using System.Windows;
 using ContentManager.UI.ViewModels.Workflow;
-using Signage.Players;
 using Signage.Playlists;
 using ZalvaTro.UtilWpf;
 

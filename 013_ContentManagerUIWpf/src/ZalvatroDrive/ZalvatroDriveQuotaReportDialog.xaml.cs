@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Windows.Interop;
 using ZalvaTro.UtilWpf.ViewModels;
 using Xceed.Wpf.Toolkit;
-using Util.Windows;
 using ContentManager.UI.ViewModels.ZalvatroDrive;
 using TextBlock = System.Windows.Controls.TextBlock;
 using Window = System.Windows.Window;

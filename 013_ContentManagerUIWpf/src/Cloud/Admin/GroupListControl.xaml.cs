@@ -12,4 +12,12 @@ public partial class GroupListControl
     {
         InitializeComponent();
     }
+
+    private void DataGridRow_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+    {
+        if (DataContext is ContentManager.UI.ViewModels.Cloud.Admin.GroupListViewModel viewModel)
+        {
+            viewModel.EditCommand.Execute(((FrameworkElement)sender).DataContext);
+        }
+    }
 }

@@ -19,5 +19,13 @@ namespace ContentManager.UI.Wpf.Cloud.Admin
         {
             this.InitializeComponent();
         }
+
+        private void DataGridRow_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (DataContext is UserListViewModel viewModel)
+            {
+                viewModel.EditCommand.Execute(((FrameworkElement)sender).DataContext);
+            }
+        }
     }
 }

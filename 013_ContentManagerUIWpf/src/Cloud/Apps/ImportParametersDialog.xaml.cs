@@ -19,7 +19,7 @@ public partial class ImportParametersDialog : System.Windows.Window
   public ImportParametersDialog(ParameterImportViewModel viewModel)
     : this()
   {
-    ArgumentNullException.ThrowIfNull(viewModel);
+    _ = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
 
     DataContext = viewModel;
 

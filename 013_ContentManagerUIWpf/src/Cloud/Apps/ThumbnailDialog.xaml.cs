@@ -9,7 +9,7 @@ namespace ContentManager.UI.Wpf.Cloud.Apps
     /// Wraps the system file picker so that a confirmed pick is written back to the view model as a
     /// new dynamic URL.
     /// </summary>
-    public class ThumbnailDialog
+    public class ThumbnailDialog : IUrlBrowseDialog
     {
         public ThumbnailDialog(UrlBrowseViewModel viewModel)
         {

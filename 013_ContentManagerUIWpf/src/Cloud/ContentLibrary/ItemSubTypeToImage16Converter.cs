@@ -37,13 +37,13 @@ namespace ContentManager.UI.Wpf.Cloud.ContentLibrary
         }
 
         /// <summary>
-        /// Etch shares the generic document icon; every other entry has its own image.
+        /// Documents get the generic document icon; every other entry has its own image.
         /// </summary>
         private static readonly IDictionary<ItemSubType, string> _allImages = new Dictionary<ItemSubType, string>
         {
             { ItemSubType.App, "App16.png" },
             { ItemSubType.Audio, "Audio16.png" },
-            { ItemSubType.Etch, "Document16.png" },
+            { ItemSubType.Document, "Document16.png" },
             { ItemSubType.Folder, "Folder16.png" },
             { ItemSubType.HtmlApp, "HtmlApp16.png" },
             { ItemSubType.Image, "Image16.png" },

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using ContentManager.UI.ViewModels.Cloud.ContentLibrary;
-using ContentManager.UI.Wpf.Cloud.Workspaces;
 using ContentManager.Util;
 
 namespace ContentManager.UI.Wpf.Cloud.ContentLibrary;

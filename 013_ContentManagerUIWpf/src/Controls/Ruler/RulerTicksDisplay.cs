@@ -1,4 +1,5 @@
 using ZalvaTro.Base;
+using Orientation = System.Windows.Controls.Orientation;
 using System;
 using System.Windows;
 using System.Windows.Controls;

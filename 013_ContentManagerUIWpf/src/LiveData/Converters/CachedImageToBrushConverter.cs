@@ -28,7 +28,7 @@ public class CachedImageToBrushConverter : IValueConverter
    {
       if (value is WpfCachedImage cachedImage)
       {
-         ImageSource? imageSource = cachedImage.Source;
+         ImageSource? imageSource = cachedImage.NativeImage as ImageSource;
 
          // With convert info, the image is first laid out in a container-sized bitmap and then cut
          // to the viewbox, so the brush shows only that part of the image.
@@ -37,7 +37,7 @@ public class CachedImageToBrushConverter : IValueConverter
             try
             {
                // Create a brush to draw with.
-               ImageBrush imageBrush = new ImageBrush(cachedImage.Source)
+               ImageBrush imageBrush = new ImageBrush(imageSource)
                {
                   AlignmentX = AlignmentX.Left,
                   AlignmentY = AlignmentY.Top,

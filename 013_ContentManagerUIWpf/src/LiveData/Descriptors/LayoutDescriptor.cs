@@ -26,10 +26,10 @@ namespace ContentManager.UI.Wpf.LiveData.Descriptors
         private const string CategoryBackground = "Background";
         protected const string CategoryMargin = "Margin";
 
-        protected readonly PropertySpec BackgroundUrlSpec = new PropertySpec("Background Image", typeof(DynamicUrl), CategoryLayout, "Image", category: CategoryBackground, editorTypeName: typeof(ImagePropertyView));
-        protected readonly PropertySpec BusyBackgroundUrlSpec = new PropertySpec("Busy Background Image", typeof(DynamicUrl), CategoryLayout, "Loading Image", category: CategoryBackground, editorTypeName: typeof(ImagePropertyView));
-        protected readonly PropertySpec BackgroundColorSpec = new PropertySpec("Background Color", typeof(Color), CategoryLayout, "Color", category: CategoryBackground, converterTypeName: typeof(CustomColorConverter), editorTypeName: typeof(ColorChoiceView), defaultValue: Color.Transparent);
-        protected readonly PropertySpec MarginsSpec = new PropertySpec("Margins", typeof(MarginsInfo), CategoryLayout, category: CategoryMargin, editorTypeName: typeof(MarginsView));
+        protected readonly PropertySpec BackgroundUrlSpec = new PropertySpec("Background Image", typeof(DynamicUrl), CategoryLayout, "Image", categoryNew: CategoryBackground, editorTypeNew: typeof(ImagePropertyView), defaultValue: null, editorType: null, converterType: null);
+        protected readonly PropertySpec BusyBackgroundUrlSpec = new PropertySpec("Busy Background Image", typeof(DynamicUrl), CategoryLayout, "Loading Image", categoryNew: CategoryBackground, editorTypeNew: typeof(ImagePropertyView), defaultValue: null, editorType: null, converterType: null);
+        protected readonly PropertySpec BackgroundColorSpec = new PropertySpec("Background Color", typeof(Color), CategoryLayout, "Color", categoryNew: CategoryBackground, converterType: typeof(CustomColorConverter), editorTypeNew: typeof(ColorChoiceView), defaultValue: Color.Transparent, editorType: null);
+        protected readonly PropertySpec MarginsSpec = new PropertySpec("Margins", typeof(MarginsInfo), CategoryLayout, categoryNew: CategoryMargin, editorTypeNew: typeof(MarginsView), description: null, defaultValue: null, editorType: null, converterType: null);
 
         protected LayoutDescriptor(LayoutSettings settings)
             : base(settings?.Context)

@@ -23,18 +23,18 @@ namespace ContentManager.UI.Wpf.LiveData.Descriptors
         /// Row specs share the "Row" category; the two spacing specs sit under Margin with the base
         /// margins.
         /// </summary>
-        private readonly PropertySpec _groupByBandInfoSpec = new PropertySpec("Group-By Band", typeof(GroupByBandInfo), CategoryLayout, category: CategoryRow, editorTypeName: typeof(GroupByBandView));
+        private readonly PropertySpec _groupByBandInfoSpec = new PropertySpec("Group-By Band", typeof(GroupByBandInfo), CategoryLayout, categoryNew: CategoryRow, editorTypeNew: typeof(GroupByBandView), description: null, defaultValue: null, editorType: null, converterType: null);
         /// <summary>
         /// Size.Empty is the default value for the item band size.
         /// </summary>
-        private readonly PropertySpec _itemBandSizeSpec = new PropertySpec("Item Band Size", typeof(Size), CategoryLayout, "Size", category: CategoryRow, editorTypeName: typeof(RowSizePropertyView), defaultValue: Size.Empty);
-        private readonly PropertySpec _layoutBehaviorSpec = new PropertySpec("Band Layout Behavior", typeof(LiveDataBandTransverseLayoutBehavior), CategoryLayout, "Layout Behavior", category: CategoryRow, editorTypeName: typeof(LayoutBehaviorComboboxView), defaultValue: LiveDataBandTransverseLayoutBehavior.None);
-        private readonly PropertySpec _headerSpacingSpec = new PropertySpec("Header Spacing", typeof(int), CategoryLayout, "Space from Header to Row", category: CategoryMargin, editorTypeName: typeof(IntPropertyView), defaultValue: 0);
-        private readonly PropertySpec _itemBandSpacingSpec = new PropertySpec("Item Band Spacing", typeof(int), CategoryLayout, "Space Between Rows", category: CategoryMargin, editorTypeName: typeof(IntPropertyView), defaultValue: 0);
-        private readonly PropertySpec _pagingBehaviorSpec = new PropertySpec("Paging Behavior", typeof(EventListContent.PagingType), CategoryLayout, "Paging", category: CategoryRow, editorTypeName: typeof(PagingBehaviorComboboxView), defaultValue: EventListContent.PagingType.Page);
-        private readonly PropertySpec _isBandMultiHighlightEnabledSpec = new PropertySpec("Band Multi-Highlight", typeof(bool), CategoryLayout, "Multi Highlight", category: CategoryRow, editorTypeName: typeof(BoolCheckView), defaultValue: false);
-        private readonly PropertySpec _pageRowsSpec = new PropertySpec("Rows Per Page", typeof(PageRowsViewModel), CategoryLayout, category: CategoryRow, editorTypeName: typeof(PageRowsView));
-        private readonly PropertySpec _rowButtonsSpec = new PropertySpec("Row Buttons", typeof(BandEditorViewModel), CategoryLayout, category: CategoryRow, editorTypeName: typeof(RowButtonsView));
+        private readonly PropertySpec _itemBandSizeSpec = new PropertySpec("Item Band Size", typeof(Size), CategoryLayout, "Size", categoryNew: CategoryRow, editorTypeNew: typeof(RowSizePropertyView), defaultValue: Size.Empty, editorType: null, converterType: null);
+        private readonly PropertySpec _layoutBehaviorSpec = new PropertySpec("Band Layout Behavior", typeof(LiveDataBandTransverseLayoutBehavior), CategoryLayout, "Layout Behavior", categoryNew: CategoryRow, editorTypeNew: typeof(LayoutBehaviorComboboxView), defaultValue: LiveDataBandTransverseLayoutBehavior.DesignedSize, editorType: null, converterType: null);
+        private readonly PropertySpec _headerSpacingSpec = new PropertySpec("Header Spacing", typeof(int), CategoryLayout, "Space from Header to Row", categoryNew: CategoryMargin, editorTypeNew: typeof(IntPropertyView), defaultValue: 0, editorType: null, converterType: null);
+        private readonly PropertySpec _itemBandSpacingSpec = new PropertySpec("Item Band Spacing", typeof(int), CategoryLayout, "Space Between Rows", categoryNew: CategoryMargin, editorTypeNew: typeof(IntPropertyView), defaultValue: 0, editorType: null, converterType: null);
+        private readonly PropertySpec _pagingBehaviorSpec = new PropertySpec("Paging Behavior", typeof(EventListContent.PagingType), CategoryLayout, "Paging", categoryNew: CategoryRow, editorTypeNew: typeof(PagingBehaviorComboboxView), defaultValue: EventListContent.PagingType.Horizontal, editorType: null, converterType: null);
+        private readonly PropertySpec _isBandMultiHighlightEnabledSpec = new PropertySpec("Band Multi-Highlight", typeof(bool), CategoryLayout, "Multi Highlight", categoryNew: CategoryRow, editorTypeNew: typeof(BoolCheckView), defaultValue: false, editorType: null, converterType: null);
+        private readonly PropertySpec _pageRowsSpec = new PropertySpec("Rows Per Page", typeof(ContentManager.UI.ViewModels.LiveData.PageRowsViewModel), CategoryLayout, categoryNew: CategoryRow, editorTypeNew: typeof(PageRowsView), description: null, defaultValue: null, editorType: null, converterType: null);
+        private readonly PropertySpec _rowButtonsSpec = new PropertySpec("Row Buttons", typeof(BandEditorViewModel), CategoryLayout, categoryNew: CategoryRow, editorTypeNew: typeof(RowButtonsView), description: null, defaultValue: null, editorType: null, converterType: null);
 
         #endregion
 

@@ -19,8 +19,8 @@ namespace ContentManager.UI.Wpf.LiveData.Descriptors
         /// <summary>
         /// Both weather specs use the Layout category, so they appear together apart from Margin.
         /// </summary>
-        private readonly PropertySpec _arrangementSpec = new PropertySpec("Weather Arrangement", typeof(WeatherConditionsLayout.Arrangement), CategoryLayout, "Arrangement", category: CategoryLayout, editorTypeName: typeof(WeatherArrangementComboboxView), defaultValue: WeatherConditionsLayout.Arrangement.Spacious);
-        private readonly PropertySpec _shadeDaySpec = new PropertySpec("Weather Shading", typeof(bool), CategoryLayout, "Shade Day Header", category: CategoryLayout, editorTypeName: typeof(BoolCheckView), defaultValue: false);
+        private readonly PropertySpec _arrangementSpec = new PropertySpec("Weather Arrangement", typeof(WeatherConditionsLayout.Arrangement), CategoryLayout, "Arrangement", categoryNew: CategoryLayout, editorTypeNew: typeof(WeatherArrangementComboboxView), defaultValue: WeatherConditionsLayout.Arrangement.Horizontal, editorType: null, converterType: null);
+        private readonly PropertySpec _shadeDaySpec = new PropertySpec("Weather Shading", typeof(bool), CategoryLayout, "Shade Day Header", categoryNew: CategoryLayout, editorTypeNew: typeof(BoolCheckView), defaultValue: false, editorType: null, converterType: null);
 
         #endregion
 

@@ -32,25 +32,24 @@ public partial class TableDefaultValueEditorControl
             // named by item.Value, which also becomes the header.
             DataGridColumn column = item.Type switch
             {
-                ColumnType.CheckBox => new DataGridCheckBoxColumn { Binding = new Binding(item.Value) },
-                ColumnType.Date => new DataGridTextColumn { Binding = new Binding(item.Value) { Converter = new DateTimeConverter { FormatString = "d" } } },
-                ColumnType.DateTime => new DataGridTextColumn { Binding = new Binding(item.Value) { Converter = new DateTimeConverter { FormatString = "G" } } },
-                ColumnType.Dropdown => new DataGridComboBoxColumn
+                ColumnType.boolean => new DataGridCheckBoxColumn { Binding = new Binding(item.Value) },
+                ColumnType.date => new DataGridTextColumn { Binding = new Binding(item.Value) { Converter = new DateTimeConverter { FormatString = "d" } } },
+                ColumnType.dateTime => new DataGridTextColumn { Binding = new Binding(item.Value) { Converter = new DateTimeConverter { FormatString = "G" } } },
+                ColumnType.dropdown => new DataGridComboBoxColumn
                 {
                     ItemsSource = item.DropdownItems,
                     DisplayMemberPath = "Value",
                     SelectedValuePath = "Value",
                     SelectedValueBinding = new Binding(item.Value)
                 },
-                ColumnType.Hidden => new DataGridTextColumn { Binding = new Binding(item.Value), IsReadOnly = true },
-                ColumnType.Number => new DataGridTextColumn { Binding = new Binding(item.Value) { Converter = NumberConverter } },
+                ColumnType.number => new DataGridTextColumn { Binding = new Binding(item.Value) { Converter = NumberConverter } },
                 _ => new DataGridTextColumn { Binding = new Binding(item.Value) }
             };
 
             column.Header = item.Value;
             // DateTime columns get twice the star width of the others, so with one DateTime and
             // two text columns the shares are 2/4, 1/4 and 1/4.
-            column.Width = new DataGridLength(item.Type == ColumnType.DateTime ? 2 : 1, DataGridLengthUnitType.Star);
+            column.Width = new DataGridLength(item.Type == ColumnType.dateTime ? 2 : 1, DataGridLengthUnitType.Star);
 
             SampleDataGrid.Columns.Add(column);
         }

@@ -1,0 +1,19 @@
+using ContentManager.UI.Shared.Settings;
+using ContentManager.UI.ViewModels.PropertyPanel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace ContentManager.UI.Wpf.PropertyPanel;
+
+/// <summary>
+/// The edges a field keeps its distance to when the layout is resized.
+/// </summary>
+public partial class FieldAnchorView : UserControl
+{
+    public FieldAnchorView()
+    {
+        InitializeComponent();
+        DataContext = new FieldAnchorViewModel();
+    }
+}

@@ -1,0 +1,19 @@
+using ContentManager.UI.Shared.Settings;
+using ContentManager.UI.ViewModels.PropertyPanel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace ContentManager.UI.Wpf.PropertyPanel;
+
+/// <summary>
+/// Whether the rows are grouped, and the group-by band's height.
+/// </summary>
+public partial class GroupByBandView : UserControl
+{
+    public GroupByBandView()
+    {
+        InitializeComponent();
+        DataContext = new GroupByBandViewModel();
+    }
+}
