@@ -19,7 +19,7 @@ public partial class ImportParametersDialog : System.Windows.Window
   public ImportParametersDialog(ParameterImportViewModel viewModel)
     : this()
   {
-    _ = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
+    ArgumentNullException.ThrowIfNull(viewModel);
 
     DataContext = viewModel;
 
