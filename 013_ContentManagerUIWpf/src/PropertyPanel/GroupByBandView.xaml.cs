@@ -1,8 +1,5 @@
-using ContentManager.UI.Shared.Settings;
 using ContentManager.UI.ViewModels.PropertyPanel;
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace ContentManager.UI.Wpf.PropertyPanel;
 

@@ -1,8 +1,6 @@
 using ContentManager.UI.Shared.Settings;
 using ContentManager.UI.ViewModels.PropertyPanel;
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using ContentManager.UI.Shared;
 
 namespace ContentManager.UI.Wpf.PropertyPanel;
