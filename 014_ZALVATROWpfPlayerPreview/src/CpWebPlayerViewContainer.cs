@@ -296,7 +296,7 @@ namespace ZALVATRO.WpfPlayerPreview
 
                 string logLevel = Logging.RootLevel.ToString().ToUpperInvariant();
                 html = html.Replace("%LOGLEVEL%", System.Web.HttpUtility.HtmlEncode(logLevel));
-                html = html.Replace("%DEPLOYMENTSTORAGE%", DeploymentDataStorage.InMemory.ToString());
+                html = html.Replace("%DEPLOYMENTSTORAGE%", "InMemory");
                 string playerClientName = _controller.Client;
                 if (string.IsNullOrWhiteSpace(playerClientName))
                 {
@@ -317,7 +317,7 @@ namespace ZALVATRO.WpfPlayerPreview
                 // newer JavaScript API features (including the fetch API) otherwise:
                 string htmlFilePath = Path.Combine(_controller.PreviewDir, "Preview.html");
                 // FileMode.Create overwrites the previous Preview.html on each start.
-                using (var writer = new StreamWriter(htmlFilePath, encoding: System.Text.Encoding.UTF8, new FileStreamOptions() { Access = FileAccess.Write, Mode = FileMode.Create }))
+                using (var writer = new StreamWriter(htmlFilePath, append: false, encoding: System.Text.Encoding.UTF8))
                 {
                     writer.Write(html);
                 }

@@ -2,11 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Runtime.InteropServices;
 
-using Signage.Util;
 using Signage.Browser;
-using ZalvaTro.PlayerCache.Util;
 using ContentManager.DataModel;
-using ContentManager.DataModel.Download;
 
 using ZalvaTro.Base;
 

@@ -28,7 +28,7 @@ namespace ZALVATRO.WpfPlayerPreview
 
         public IPreviewController Create(PlaylistPlayerService playlistPlayerService)
         {
-            return new CpwinPreviewController(playlistPlayerService, _cacheFolder);
+            return new PreviewControllerWpf(playlistPlayerService, _cacheFolder);
         }
     }
 }

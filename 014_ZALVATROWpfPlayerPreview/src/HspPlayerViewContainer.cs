@@ -1,7 +1,7 @@
 using System;
 using ContentManager.DataModel.Common;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using ContentManager.DataModel;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 
 using Signage.Playlists;
 
-using ZalvaTro.Util;
 using ZalvaTro.UtilWpf;
 using ZalvaTro.PlayerViewWpf;
 
@@ -38,7 +37,7 @@ namespace ZALVATRO.WpfPlayerPreview
 		{
 			// The view is created once here and then moved between the Viewbox and the
 			// ScrollViewer; it is never recreated.
-			_playlistPlayerView = new PlaylistPlayerView(playlistPlayer, new PlaylistPlayerViewContext(new DispatcherContext()))
+			_playlistPlayerView = new PlaylistPlayerView(playlistPlayer)
 			{
 				HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
 				VerticalAlignment = System.Windows.VerticalAlignment.Top,

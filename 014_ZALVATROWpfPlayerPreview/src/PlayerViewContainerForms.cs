@@ -6,7 +6,6 @@ using Signage;
 using Signage.Regions;
 using Signage.Playlists;
 
-using ZalvaTro.Util;
 using ZalvaTro.UtilWpf;
 using ZalvaTro.PlayerViewWpf;
 using ZalvaTro.Contracts.PlayerViews;

@@ -4,7 +4,6 @@ using Signage.Playlists;
 using Signage.PersistentVariables;
 using Signage.Progressive;
 
-using ZalvaTro.Util;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Cache;
@@ -31,7 +30,7 @@ namespace ZALVATRO.WpfPlayerPreview
 
         #region Members
 
-        private IPlayerViewContainer _playerViewContainer;
+        private PlayerViewContainer _playerViewContainer;
         private PersistentVariablesSerializer _persistentVariableSerializer;
         private PlaylistPlayer _playlistPlayer;
         private readonly PlaylistPlayerService _playlistPlayerService;
@@ -78,7 +77,57 @@ namespace ZALVATRO.WpfPlayerPreview
         /// <summary>
         /// Returns an empty sequence rather than null when there is no player or template yet.
         /// </summary>
-        public IEnumerable<RegionPlayer> RegionPlayers => _playlistPlayer?.TemplatePlayer == null ? Enumerable.Empty<RegionPlayer>() : _playlistPlayer.TemplatePlayer.RegionPlayers;
+        public Task<IEnumerable<IPreviewControllerRegionPlayer>> RegionPlayers() => Task.FromResult<IEnumerable<IPreviewControllerRegionPlayer>>(
+            (_playlistPlayer?.TemplatePlayer == null ? Enumerable.Empty<RegionPlayer>() : _playlistPlayer.TemplatePlayer.RegionPlayers)
+            .Select(regionPlayer => new PreviewControllerRegionPlayer(regionPlayer)).ToList());
+
+        /// <summary>Advances one of the regions <see cref="RegionPlayers"/> gave.</summary>
+        public Task Advance(IPreviewControllerRegionPlayer controllerRegion, bool canWrap)
+        {
+            ((PreviewControllerRegionPlayer)controllerRegion).RegionPlayer.Advance(canWrap);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>True once a player was made (the container handed to Initialize was one this controller hosts in).</summary>
+        public bool IsInitialized => _playlistPlayer != null;
+
+        /// <summary>The player in this process evaluates its labels itself.</summary>
+        public bool NeedsLabelsInitially => false;
+
+        private bool _isActualSize;
+
+        public bool IsActualSize
+        {
+            get => _isActualSize;
+            set
+            {
+                _isActualSize = value;
+                CheckPreviewActualSize(value);
+            }
+        }
+
+        /// <summary>
+        /// The preview window's form of Initialize: this controller changes no preview state and previews no cloud
+        /// device, so those are not handed on.
+        /// </summary>
+        public void Initialize(object previewContainer, int previewControlPanelHeight, IPreviewStateController controllerState, Playlist playlist,
+            PlayerContext context, string cloudDeviceId, Guid persistentVarsId)
+        {
+            Initialize(previewContainer, previewControlPanelHeight, playlist, context, persistentVarsId);
+        }
+
+        public event EventHandler<FieldEventArgs<string>> ErrorReported;
+
+        public void Dispose()
+        {
+            DisposePreview();
+        }
+
+        public ValueTask DisposeAsync()
+        {
+            DisposePreview();
+            return default;
+        }
 
         public void CheckPreviewActualSize(bool isActualSize)
         {
@@ -106,7 +155,7 @@ namespace ZALVATRO.WpfPlayerPreview
         {
             if (_playerViewContainer != null)
             {
-                IPlayerViewContainer container = _playerViewContainer;
+                PlayerViewContainer container = _playerViewContainer;
                 _playerViewContainer = null;
                 container.Dispose();
             }
@@ -177,7 +226,7 @@ namespace ZALVATRO.WpfPlayerPreview
 
         abstract protected void DisposePreviewPanel();
 
-        abstract protected IPlayerViewContainer CreatePlayerViewContainer(PlaylistPlayer playlistPlayer);
+        abstract protected PlayerViewContainer CreatePlayerViewContainer(PlaylistPlayer playlistPlayer);
 
         /// <summary>
         /// Front-end for base core PlaylistPlayer members

@@ -76,7 +76,7 @@ namespace ZALVATRO.WpfPlayerPreview
 
         #region Protected method overrides of base class
 
-        protected override IPlayerViewContainer CreatePlayerViewContainer(PlaylistPlayer playlistPlayer)
+        protected override PlayerViewContainer CreatePlayerViewContainer(PlaylistPlayer playlistPlayer)
         {
             // The cast holds because CreatePreviewPanel always creates an ElementHost.
             return new PlayerViewContainerForms(playlistPlayer, (System.Windows.Forms.Integration.ElementHost)_previewPanel);

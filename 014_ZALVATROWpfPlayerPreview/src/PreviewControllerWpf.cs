@@ -58,7 +58,7 @@ namespace ZALVATRO.WpfPlayerPreview
 
         #region PreviewController Implementation
 
-        protected override IPlayerViewContainer CreatePlayerViewContainer(PlaylistPlayer playlistPlayer)
+        protected override PlayerViewContainer CreatePlayerViewContainer(PlaylistPlayer playlistPlayer)
         {
             return new PlayerViewContainerWpf(playlistPlayer, _panel);
         }

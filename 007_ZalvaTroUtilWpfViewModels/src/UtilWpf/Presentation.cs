@@ -162,7 +162,7 @@ public static class Presentation
         }
     }
 
-    public static Window GetParentWindow(DependencyObject element)
+    public static Window GetParentWindow(this DependencyObject element)
     {
         return Window.GetWindow(element);
     }
@@ -362,7 +362,7 @@ public static class Presentation
     }
 
     /// <summary>A WPF window as the Windows Forms owner of a WinForms dialog (its handle; zero when it has none).</summary>
-    public static System.Windows.Forms.IWin32Window GetIWin32Window(Window window)
+    public static System.Windows.Forms.IWin32Window GetIWin32Window(this Window window)
     {
         return new Win32Window(window == null ? IntPtr.Zero : new WindowInteropHelper(window).Handle);
     }
@@ -372,7 +372,7 @@ public static class Presentation
     /// <paramref name="parent"/> is true (centred on it), else by the control's own window; with
     /// <paramref name="disableOwnerWhileOpen"/> the form is disabled until the window closes.
     /// </summary>
-    public static bool? ShowDialogFromWinForms(Window dialog, System.Windows.Forms.Control owner, bool parent = true, bool disableOwnerWhileOpen = false)
+    public static bool? ShowDialogFromWinForms(this Window dialog, System.Windows.Forms.Control owner, bool parent = true, bool disableOwnerWhileOpen = false)
     {
         System.Windows.Forms.Control? ownerControl = owner == null ? null : parent ? owner.FindForm() ?? owner : owner;
         if (ownerControl != null)

@@ -36,7 +36,7 @@ internal class HspClient : IDisposable
 
     try
     {
-      await using var stream = new System.IO.Pipes.NamedPipeClientStream(".", _serverPipeName, System.IO.Pipes.PipeDirection.InOut,
+      using var stream = new System.IO.Pipes.NamedPipeClientStream(".", _serverPipeName, System.IO.Pipes.PipeDirection.InOut,
         System.IO.Pipes.PipeOptions.Asynchronous);
       // The connect waits until Dispose cancels the token, so a missing server keeps the call
       // pending.

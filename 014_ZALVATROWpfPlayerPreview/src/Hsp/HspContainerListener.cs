@@ -52,7 +52,7 @@ internal class HspContainerListener : IDisposable
       try
       {
         // Allow one instance at a time, but that's all that HSP uses
-        await using var serverStream = new System.IO.Pipes.NamedPipeServerStream(_pipeName, System.IO.Pipes.PipeDirection.InOut,
+        using var serverStream = new System.IO.Pipes.NamedPipeServerStream(_pipeName, System.IO.Pipes.PipeDirection.InOut,
           1, System.IO.Pipes.PipeTransmissionMode.Message, System.IO.Pipes.PipeOptions.Asynchronous);
         if (Logging.IsDebugEnabled)
         {

@@ -86,7 +86,7 @@ internal class HspContainerService : IDisposable
                 default:
                     throw new ArgumentOutOfRangeException(
                         $"{nameof(HspContainerService)}: invalid request type value "
-                            + $"{Enum.GetName(requestType)}.");
+                            + $"{Enum.GetName(typeof(HspContainerRequestType), requestType)}.");
             }
             
             // Subscribers run synchronously here, before the reply is serialized, so a throwing

@@ -136,7 +136,7 @@ internal class HspPreviewController : BasePreviewController
             AnchorStyles.Left |
             AnchorStyles.Right |
             AnchorStyles.Bottom;
-        previewPanel.BackColor = ColorTranslator.FromHtml("#778089");
+        previewPanel.BackColor = System.Drawing.ColorTranslator.FromHtml("#778089");
         previewPanel.Location = new Point(0, previewControlPanelHeight);
         previewPanel.Margin = new Padding(0);
         previewPanel.Name = "_previewPanel";
