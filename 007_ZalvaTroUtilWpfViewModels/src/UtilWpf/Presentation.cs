@@ -361,10 +361,19 @@ public static class Presentation
         }
     }
 
-    /// <summary>A WPF window as the Windows Forms owner of a WinForms dialog (its handle; zero when it has none).</summary>
-    public static System.Windows.Forms.IWin32Window GetIWin32Window(this Window window)
+    /// <summary>
+    /// A WPF window, or the window a visual is shown in, as the Windows Forms owner of a WinForms dialog (its handle;
+    /// zero when it has none).
+    /// </summary>
+    public static System.Windows.Forms.IWin32Window GetIWin32Window(this Visual visual)
     {
-        return new Win32Window(window == null ? IntPtr.Zero : new WindowInteropHelper(window).Handle);
+        var handle = visual switch
+        {
+            null => IntPtr.Zero,
+            Window window => new WindowInteropHelper(window).Handle,
+            _ => HandleFromVisual(visual),
+        };
+        return new Win32Window(handle);
     }
 
     /// <summary>
