@@ -8,7 +8,7 @@ namespace ContentManager.UI.Wpf.Controls
     /// Base for controls that own at most one adorner. It removes and forgets the adorner on
     /// unload, so a later show builds a fresh one.
     /// </summary>
-    public abstract class DecoratorBase : Control
+    public abstract class DecoratorBase : ContentControl
     {
         protected DecoratorBase()
         {
