@@ -9,7 +9,7 @@ using ZALVATRO.OpenIdConnect;
 using ZALVATRO.OpenIdConnect.WebView;
 using ZALVATRO.OpenIdConnectControls;
 using ZALVATRO.OpenIdConnectControls.WinForms;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -33,6 +33,23 @@ namespace ContentManager.UI
                 : new List<string>(userSettings.ZalvatroCloudHosts);
         }
 
+        /// <summary>
+        /// The user's values over the defaults of the first region (Usa).
+        /// </summary>
+        public SsoSettings(SsoUserSettings userSettings)
+            : this(userSettings, LoginRegion.Usa)
+        {
+        }
+
+        /// <summary>
+        /// With useDefaultValues the defaults of the first region (Usa) alone, the user's values left aside; else as
+        /// SsoSettings(userSettings).
+        /// </summary>
+        public SsoSettings(bool useDefaultValues, SsoUserSettings userSettings)
+            : this(useDefaultValues ? new SsoUserSettings() : userSettings, LoginRegion.Usa)
+        {
+        }
+
         public SsoSettings(LoginRegion loginRegion)
         {
             var regionalDefaultSettings = SsoDefaultSettings.GetSettings(loginRegion);

@@ -13,7 +13,7 @@ using ContentManager.UI.ViewModels;
 using ContentManager.UI.Wpf;
 using ContentManager.UI.Wpf.Dialogs;
 using ContentManager.Util;
-using ContentManager.Util.Logging;
+using static Logging;
 using ZALVATRO.CloudClient.ContentLibrary;
 using ZALVATRO.ContentManagerShared;
 using ZalvaTro.Download.Context;

@@ -12,7 +12,7 @@ using ContentManager.UI.Settings;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Parsers;
-using Logging;
+using static Logging;
 using Environment = System.Environment;
 
 namespace ContentManager.UI

@@ -11,7 +11,7 @@ using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using ContentManager.UI.Properties;
 using ZalvaTro.Download.Parsers;
-using Logging;
+using static Logging;
 using Signage;
 
 namespace ContentManager.UI

@@ -35,7 +35,7 @@ using ContentManager.UI.Wpf.Workflow;
 using ContentManager.Util;
 using Infragistics.Win.UltraWinDock;
 using Infragistics.Win.UltraWinStatusBar;
-using Logging;
+using static Logging;
 using NineRays.Windows.Forms;
 using Signage.Progressive;
 using static ContentManager.UI.Util;

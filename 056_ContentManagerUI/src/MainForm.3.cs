@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using Infragistics.Win.UltraWinTree;
-using Logging;
+using static Logging;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
 using ContentManager.DataModel.Security;

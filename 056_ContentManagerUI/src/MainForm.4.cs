@@ -22,7 +22,7 @@ using ZALVATRO.ContentManagerShared.Export;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Resources;
 using ZalvaTro.UtilWpf.Helpers;
-using Logging;
+using static Logging;
 using ContentManager.DataModel.Apps;
 using ContentManager.UI.ViewModels.Workflow;
 using ContentManager.UI.Wpf.CloudGroups;

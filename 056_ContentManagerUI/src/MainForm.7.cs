@@ -42,7 +42,7 @@ using ZalvaTro.Download;
 using Infragistics.Win.Presentation.Sizing;
 using Infragistics.Win.UltraWinDock;
 
-using Logging;
+using static Logging;
 
 using Microsoft.Web.WebView2.Wpf;
 

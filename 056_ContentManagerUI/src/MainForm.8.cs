@@ -37,7 +37,7 @@ using ContentManager.UI.Plugins;
 using ContentManager.UI.Plugins.WPF.Input;
 using ContentManager.UI.Timelines;
 using ContentManager.UI.Wpf;
-using Logging;
+using static Logging;
 using Signage.Players;
 using ContentManager.UI.Controls;
 using ContentManager.UI.TreeGrid.Styles;

@@ -26,7 +26,7 @@ using ZalvaTro.Download.Context;
 using ZALVATRO.ContentManagerShared.Conditions;
 
 
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI
 {

@@ -13,7 +13,7 @@ using ContentManager.UI.ViewModels;
 using ContentManager.Util;
 using ZALVATRO.ContentManagerShared.Data;
 using ZALVATRO.ContentManagerShared.NetworkMonitor;
-using Logging;
+using static Logging;
 using Signage;
 
 namespace ContentManager.UI

@@ -25,7 +25,7 @@ using ZalvaTro.Download.Context;
 using ZALVATRO.ContentManagerShared.Upload;
 using ZalvaTro.UtilWpf;
 
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI
 {

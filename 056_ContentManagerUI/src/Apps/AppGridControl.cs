@@ -2,7 +2,7 @@ using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
 using ContentManager.Util;
 using ZALVATRO.Import.Apps;
-using Logging;
+using static Logging;
 using NineRays.Windows.Forms.Grids;
 using System;
 using System.Collections.Generic;

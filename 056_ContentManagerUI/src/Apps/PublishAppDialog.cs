@@ -10,7 +10,7 @@ using ContentManager.DataModel.Apps;
 using ContentManager.UI.Channels;
 using ContentManager.Util;
 
-using Logging;
+using static Logging;
 using ContentManager.UI.Properties;
 using ZALVATRO.Import.Apps;
 using ZalvaTro.Download;

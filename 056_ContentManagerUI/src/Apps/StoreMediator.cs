@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using ContentManager.DataModel;
 using ZalvaTro.Base;
 using ZALVATRO.BaseLicensing;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.Apps
 {

@@ -17,7 +17,7 @@ using System.Windows;
 using System.Windows.Forms;
 using ContentManager.UI.Shared;
 using ZalvaTro.Download;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.Channels
 {

@@ -3,7 +3,7 @@ using ContentManager.UI.Resources;
 using ContentManager.UI.Utilities;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;

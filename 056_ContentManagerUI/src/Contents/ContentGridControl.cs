@@ -24,7 +24,7 @@ using ContentManager.UI.Wpf.Settings;
 using ContentManager.UI.Wpf.Workflow;
 using ZalvaTro.Base;
 using ZalvaTro.UtilWpf;
-using Logging;
+using static Logging;
 using NineRays.Windows.Forms.Grids;
 using Signage.Playlists;
 using DragDropEffects = System.Windows.Forms.DragDropEffects;

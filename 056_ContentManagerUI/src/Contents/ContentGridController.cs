@@ -23,7 +23,7 @@ using ZALVATRO.ContentManagerShared;
 using ZALVATRO.ContentManagerShared.Export;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 using Infragistics.Win.UltraWinTree;
 
 using Settings = ContentManager.UI.Properties.Settings;

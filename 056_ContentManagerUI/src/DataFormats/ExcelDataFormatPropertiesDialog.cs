@@ -9,7 +9,7 @@ using ZalvaTro.Download;
 using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.PlayerManagerLink;
-using Logging;
+using static Logging;
 using Signage;
 
 namespace ContentManager.UI.DataFormats

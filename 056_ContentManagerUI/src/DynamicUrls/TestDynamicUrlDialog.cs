@@ -2,7 +2,7 @@ using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 using Signage;
 using System;
 using System.ComponentModel;

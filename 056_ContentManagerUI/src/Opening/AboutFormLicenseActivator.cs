@@ -1,7 +1,7 @@
 using System;
 using ZALVATRO.BaseLicensing;
 using ZALVATRO.DeviceManagement;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.Opening
 {

@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
-using Logging;
+using static Logging;
 
 using ZALVATRO.UtilWebApiClient;
 

@@ -8,7 +8,7 @@ using ContentManager.DataModel;
 using ZALVATRO.ContentManagerShared.NetworkMonitor;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.PlayerStatus
 {

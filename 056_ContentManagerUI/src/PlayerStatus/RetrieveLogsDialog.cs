@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Xml;
 using ContentManager.UI.Utilities;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.PlayerStatus
 {

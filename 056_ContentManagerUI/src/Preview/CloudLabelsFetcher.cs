@@ -1,7 +1,7 @@
 using ContentManager.UI.Shared.Settings;
 using ContentManager.UI.ViewModels.Cloud.Devices;
 using ZALVATRO.CloudClient;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -13,7 +13,7 @@ using ZalvaTro.Base;
 using ZalvaTro.Download.Context;
 using ZALVATRO.CloudClient;
 using ZalvaTro.UtilWpf;
-using Logging;
+using static Logging;
 using Signage.Playlists;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Logging;
+using static Logging;
 using ContentManager.Services;
 using ContentManager.Services.SaveConflicts;
 using ContentManager.UI.Controls;

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using ContentManager.DataModel;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.Saving
 {

@@ -8,7 +8,7 @@ using ContentManager.UI.Forms;
 using ContentManager.UI.Shared;
 using ContentManager.UI.ViewModels;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 using System.Windows.Forms;
 
 namespace ContentManager.UI.Saving

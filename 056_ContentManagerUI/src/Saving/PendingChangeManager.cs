@@ -1,7 +1,7 @@
 using ContentManager.UI.Shared;
 using ZalvaTro.CloudClient.ContentLibrary.Model.Data;
 using Util;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

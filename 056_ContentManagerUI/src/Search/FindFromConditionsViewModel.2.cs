@@ -1,6 +1,6 @@
 using ContentManager.DataModel;
 using ZALVATRO.ContentManagerShared.Conditions;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

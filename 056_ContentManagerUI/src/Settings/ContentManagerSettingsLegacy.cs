@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
-using Logging;
+using static Logging;
 using ContentManager.DataModel;
 using ContentManager.Util;
 

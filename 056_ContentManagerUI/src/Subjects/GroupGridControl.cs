@@ -23,7 +23,7 @@ using ContentManager.UI.Wpf.Cloud.Admin;
 using ContentManager.UI.ViewModels.Cloud.Admin;
 using ContentManager.UI.Wpf.Subjects;
 using ContentManager.UI.ViewModels.Subjects;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.Subjects
 {

@@ -4,7 +4,7 @@ using ContentManager.UI.Shared;
 using ContentManager.UI.ViewModels.Cloud;
 using ContentManager.UI.ViewModels.Cloud.Admin;
 using ContentManager.Services;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

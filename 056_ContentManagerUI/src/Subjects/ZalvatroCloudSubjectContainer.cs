@@ -8,7 +8,7 @@ using ZalvaTro.Base;
 using ZALVATRO.CloudClient;
 using ZALVATRO.CmCpWebShared.ZalvatroCloud;
 
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.Subjects;
 

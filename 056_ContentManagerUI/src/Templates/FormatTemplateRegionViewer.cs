@@ -3,7 +3,7 @@ using ContentManager.UI.Utilities;
 using ContentManager.Util;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.Templates
 {

@@ -9,7 +9,7 @@ using ContentManager.DataModel.Apps;
 using ContentManager.UI.Shared;
 using ContentManager.UI.Utilities;
 using ContentManager.UI.Properties;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.TreeGrid
 {

@@ -1,6 +1,6 @@
 using ZalvaTro.Base;
 using ZalvaTro.Wayfinding;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

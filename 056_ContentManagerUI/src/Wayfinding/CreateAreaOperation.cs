@@ -2,7 +2,7 @@ using ContentManager.UI.Utilities;
 using ZalvaTro.Base;
 using ZalvaTro.ManagerContracts;
 using ZalvaTro.Wayfinding;
-using Logging;
+using static Logging;
 using System.Collections.Generic;
 using Point = System.Drawing.Point;
 

@@ -4,7 +4,7 @@ using ContentManager.UI.ViewModels.DynamicUrls;
 using ContentManager.Util;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Cache;
-using Logging;
+using static Logging;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

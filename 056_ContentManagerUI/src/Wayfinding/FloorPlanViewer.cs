@@ -8,7 +8,7 @@ using ContentManager.UI.Forms;
 using ContentManager.UI.ViewModels.Wayfinding;
 using ZalvaTro.Base;
 using ZalvaTro.Wayfinding;
-using Logging;
+using static Logging;
 using ContentManager.Util;
 
 namespace ContentManager.UI.Wayfinding

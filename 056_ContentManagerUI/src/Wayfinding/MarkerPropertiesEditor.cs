@@ -6,7 +6,7 @@ using System.Windows.Forms.Design;
 
 using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.Wayfinding
 {

@@ -6,7 +6,7 @@ using System.Drawing;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
 using ZalvaTro;
-using Logging;
+using static Logging;
 using ContentManager.UI.Utilities;
 
 namespace ContentManager.UI.Wayfinding

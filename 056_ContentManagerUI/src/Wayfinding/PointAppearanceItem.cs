@@ -12,7 +12,7 @@ using ContentManager.UI.Settings;
 using ContentManager.UI.Wpf.Wayfinding;
 using ZalvaTro.Base;
 using ZalvaTro.UtilWpf.ViewModels;
-using Logging;
+using static Logging;
 
 namespace ContentManager.UI.Wayfinding
 {

@@ -1,5 +1,5 @@
 using System;
-using Logging;
+using static Logging;
 using System.Drawing.Design;
 using System.ComponentModel;
 using System.Windows.Forms;

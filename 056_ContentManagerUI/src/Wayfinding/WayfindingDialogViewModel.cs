@@ -4,7 +4,7 @@ using ContentManager.UI.ViewModels.DynamicUrls;
 using ContentManager.Util;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Wayfinding;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

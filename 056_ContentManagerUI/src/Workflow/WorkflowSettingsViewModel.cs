@@ -4,7 +4,7 @@ using ContentManager.UI.Subjects;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Threading;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -5,7 +5,7 @@ using ContentManager.UI.ViewModels;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Threading;
-using Logging;
+using static Logging;
 using System;
 using System.Collections.ObjectModel;
 using System.Drawing;
