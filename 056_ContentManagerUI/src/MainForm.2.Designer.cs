@@ -98,7 +98,7 @@ namespace ContentManager.UI
             this.treeGridDragDropContextMenuPasteSibling = new System.Windows.Forms.ToolStripMenuItem();
             this.treeGridDragDropContextMenuSeparator1 = new System.Windows.Forms.ToolStripSeparator();
             this.treeGridDragDropContextMenuCancel = new System.Windows.Forms.ToolStripMenuItem();
-            this.ultraDockManager1 = new ContentManager.UI.Controls.UltraDockManager(this.components);
+            this.ultraDockManager1 = new Infragistics.Win.UltraWinDock.UltraDockManager(this.components);
             this._MainFormUnpinnedTabAreaLeft = new Infragistics.Win.UltraWinDock.UnpinnedTabArea();
             this._MainFormUnpinnedTabAreaRight = new Infragistics.Win.UltraWinDock.UnpinnedTabArea();
             this._MainFormUnpinnedTabAreaTop = new Infragistics.Win.UltraWinDock.UnpinnedTabArea();

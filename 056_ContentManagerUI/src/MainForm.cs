@@ -694,7 +694,7 @@ namespace ContentManager.UI
         private ToolStripSeparator treeGridDragDropContextMenuSeparator1;
         private ToolStripMenuItem treeGridDragDropContextMenuCancel;
         private ImageList _structureTreeImageList;
-        private ContentManager.UI.Controls.UltraDockManager ultraDockManager1;
+        private Infragistics.Win.UltraWinDock.UltraDockManager ultraDockManager1;
         private AutoHideControl _MainFormAutoHideControl;
         private UnpinnedTabArea _MainFormUnpinnedTabAreaTop;
         private UnpinnedTabArea _MainFormUnpinnedTabAreaBottom;
