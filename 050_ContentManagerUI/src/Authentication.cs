@@ -15,7 +15,6 @@ using ContentManager.Util;
 using ZALVATRO.CloudClient;
 using ZALVATRO.CmCpWebShared;
 using ZALVATRO.OpenIdConnect;
-using Util;
 using ContentManager.UI.Shared;
 
 namespace ContentManager.UI

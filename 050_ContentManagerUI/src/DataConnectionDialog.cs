@@ -1,6 +1,5 @@
 using Microsoft.Data.ConnectionUI;
 using System.Windows.Forms;
-using Util;
 
 namespace ContentManager.UI
 {

@@ -1,7 +1,6 @@
 using ContentManager.DataModel;
 using ContentManager.Services;
 using ContentManager.UI.Shared;
-using ZALVATRO.CmCpWebShared.Authentication;
 
 namespace ContentManager.UI;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization.Json;
-using Util;
 
 namespace ContentManager.UI
 {

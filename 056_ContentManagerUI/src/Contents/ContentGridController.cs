@@ -929,24 +929,24 @@ namespace ContentManager.UI.Contents
             _grid.SetColumnVisible("Status", DataProviderService.Settings != null && DataProviderService.Settings.WorkflowEnabled);
         }
 
-        public void RestoreColumnOrder(Settings settings)
+        public void RestoreColumnOrder(Properties.Settings settings)
         {
             ColumnSettingsDefault = _grid.GetColumnSettings();
             _grid.RestoreColumnOrderForGrid(_gridColumnMap, settings.ContentColumns);
         }
 
-        public void RestoreColumnVisibility(Settings settings)
+        public void RestoreColumnVisibility(Properties.Settings settings)
         {
             _grid.RestoreColumnVisibilityForGrid(settings.ContentColumns);
         }
 
-        public void ResetColumnOrder(Settings settings)
+        public void ResetColumnOrder(Properties.Settings settings)
         {
             settings.ContentColumns = ColumnSettingsDefault;
             _grid.RestoreColumnOrderForGrid(_gridColumnMap, settings.ContentColumns);
         }
 
-        public void SaveTreeGridSettings(Settings userSettings)
+        public void SaveTreeGridSettings(Properties.Settings userSettings)
         {
             userSettings.ContentColumns = _grid.GetColumnSettings();
         }

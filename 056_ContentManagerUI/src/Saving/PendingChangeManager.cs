@@ -1,6 +1,5 @@
 using ContentManager.UI.Shared;
 using ZalvaTro.CloudClient.ContentLibrary.Model.Data;
-using Util;
 using static Logging;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using ContentManager.DataModel;
 using ContentManager.Services;
-using Util;
 
 namespace ContentManager.UI.Templates
 {

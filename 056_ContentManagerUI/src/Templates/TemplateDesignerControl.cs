@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using ContentManager.DataModel;
 using ContentManager.UI.Properties;
 using ZalvaTro.Download.Context;
-using Util;
 
 namespace ContentManager.UI.Templates {
   public partial class TemplateDesignerControl : UserControl {

@@ -573,24 +573,24 @@ namespace ContentManager.UI.Templates
 			return OpChecker.CanDuplicateInTemplateCategory(templateOrCategory, DataProviderService);
 		}
 
-		public void RestoreColumnOrder(Settings settings)
+		public void RestoreColumnOrder(Properties.Settings settings)
 		{
 			ColumnSettingsDefault = _grid.GetColumnSettings();
 			_grid.RestoreColumnOrderForGrid(_gridColumnMap, settings.TemplateColumns);
 		}
 
-		public void RestoreColumnVisibility(Settings settings)
+		public void RestoreColumnVisibility(Properties.Settings settings)
 		{
 			_grid.RestoreColumnVisibilityForGrid(settings.TemplateColumns);
 		}
 
-		public void ResetColumnOrder(Settings settings)
+		public void ResetColumnOrder(Properties.Settings settings)
 		{
 			settings.TemplateColumns = ColumnSettingsDefault;
 			_grid.RestoreColumnOrderForGrid(_gridColumnMap, settings.TemplateColumns);
 		}
 
-		public void SaveTreeGridSettings(Settings userSettings)
+		public void SaveTreeGridSettings(Properties.Settings userSettings)
 		{
 			userSettings.TemplateColumns = _grid.GetColumnSettings();
 		}
