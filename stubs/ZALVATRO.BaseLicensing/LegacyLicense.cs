@@ -47,6 +47,12 @@ namespace ZALVATRO.BaseLicensing
         /// <summary>Always Invalid: no licence is installed.</summary>
         public LegacyLicenseState LicenseState => LegacyLicenseState.Invalid;
 
+        /// <summary>Whether the licence has been looked at: always, as there is none to look for.</summary>
+        public bool HasChecked => true;
+
+        /// <summary>The licence state as shown to the user.</summary>
+        public string LicenseStateDescription() => "License expired or invalid";
+
         /// <summary>The serial of this installation's licence; empty, as none is installed.</summary>
         public string InstallationSerial => string.Empty;
 

@@ -55,7 +55,7 @@ namespace ContentManager.UI.Saving
                     // These flags only ever go from false to true, so a bulk button is enabled if
                     // any conflict offers that resolution.
                     hasReplaceAbility = hasReplaceAbility || resolution == ResolutionType.Replace;
-                    hasCopyAbility = hasCopyAbility || resolution == ResolutionType.SaveAsCopy;
+                    hasCopyAbility = hasCopyAbility || resolution == ResolutionType.Copy;
                 }
                 resolutionCell.ReadOnly = false;
                 // The value must be one of the items added above or the combo cell reports a data
@@ -89,11 +89,11 @@ namespace ContentManager.UI.Saving
         {
             switch (conflictType)
             {
-                case ConflictType.AlreadyExists:
+                case ConflictType.ItemExists:
                     return "The item already exists.";
-                case ConflictType.ExistsTargetScheduled:
+                case ConflictType.ItemExistsSourceNoRefTargetRef:
                     return "The item exists, does not match, and is scheduled in the target data.";
-                case ConflictType.ExistsSourceScheduled:
+                case ConflictType.ItemExistsSourceRefTargetNoRef:
                     return "The item exists, does not match, and is scheduled in the source data.";
                 default:
                     throw new NotSupportedException($"Unsupported conflict type: {conflictType}");
@@ -142,7 +142,7 @@ namespace ContentManager.UI.Saving
 
         private void Button_CopyAll_Click(object sender, EventArgs e)
         {
-            SetAll(ResolutionType.SaveAsCopy);
+            SetAll(ResolutionType.Copy);
         }
 
         private readonly IDictionary<Conflict, DataGridViewRow> _conflictRows;

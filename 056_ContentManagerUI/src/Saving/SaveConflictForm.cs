@@ -45,11 +45,11 @@ namespace ContentManager.UI.Saving
             bool copyExists = false;
 
             // Map between string and resolution type for later lookup.
-            _stringToResolutionTypeMap.Add(Resources.SaveConflicts_Replace, ResolutionType.ACCEPT_A);
+            _stringToResolutionTypeMap.Add(Resources.SaveConflicts_Replace, ResolutionType.Replace);
             // The keys are resource strings, so two resolutions sharing the same text would make
             // Add throw an ArgumentException.
-            _stringToResolutionTypeMap.Add(Resources.SaveConflicts_Ignore, ResolutionType.ACCEPT_B);
-            _stringToResolutionTypeMap.Add(Resources.SaveConflicts_Copy, ResolutionType.ACCEPT_BOTH);
+            _stringToResolutionTypeMap.Add(Resources.SaveConflicts_Ignore, ResolutionType.Ignore);
+            _stringToResolutionTypeMap.Add(Resources.SaveConflicts_Copy, ResolutionType.Copy);
 
             // The designer marks the grid read-only; these settings reopen it so only the
             // resolution cell, left writable per cell, can be edited, and edited on first click.
@@ -141,7 +141,7 @@ namespace ContentManager.UI.Saving
 
                     // Tracks whether any conflict offers a copy, so the copy description label can
                     // be hidden when none does.
-                    if (resolution == ResolutionType.ACCEPT_BOTH)
+                    if (resolution == ResolutionType.Copy)
                     {
                         copyExists = true;
                     }
@@ -222,13 +222,13 @@ namespace ContentManager.UI.Saving
             string returnValue = string.Empty;
             switch (resolution)
             {
-                case ResolutionType.ACCEPT_BOTH:
+                case ResolutionType.Copy:
                     returnValue = Resources.SaveConflicts_Copy;
                     break;
-                case ResolutionType.ACCEPT_B:
+                case ResolutionType.Ignore:
                     returnValue = Resources.SaveConflicts_Ignore;
                     break;
-                case ResolutionType.ACCEPT_A:
+                case ResolutionType.Replace:
                     returnValue = Resources.SaveConflicts_Replace;
                     break;
                 default:

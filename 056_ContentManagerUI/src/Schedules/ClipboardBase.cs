@@ -34,17 +34,17 @@ namespace ContentManager.UI.Schedules
 				RecurrenceRange range;
 				switch (RangeKind)
 				{
-					case RecurrenceRangeKind.NoEnd:
+					case RecurrenceRangeKind.None:
 						range = new NoRange();
 						break;
-					case RecurrenceRangeKind.AfterOccurrences:
+					case RecurrenceRangeKind.OccurrenceCount:
 						range = new OccurrenceCountRange() { Count = OccurrenceCount };
 						break;
-					case RecurrenceRangeKind.EndByDate:
+					case RecurrenceRangeKind.EndDate:
 						range = new EndDateRange();
 						((EndDateRange)range).SetStartAndEndDate(StartDate, EndDate);
 						break;
-					case RecurrenceRangeKind.EternalRecurring:
+					case RecurrenceRangeKind.Eternal:
 						range = new EternalRange();
 						break;
 					default:
@@ -63,18 +63,18 @@ namespace ContentManager.UI.Schedules
 				switch (value)
 				{
 					case NoRange noRange:
-						RangeKind = RecurrenceRangeKind.NoEnd;
+						RangeKind = RecurrenceRangeKind.None;
 						return;
 					case OccurrenceCountRange occurrenceCountRange:
-						RangeKind = RecurrenceRangeKind.AfterOccurrences;
+						RangeKind = RecurrenceRangeKind.OccurrenceCount;
 						OccurrenceCount = occurrenceCountRange.Count;
 						return;
 					case EndDateRange endDateRange:
-						RangeKind = RecurrenceRangeKind.EndByDate;
+						RangeKind = RecurrenceRangeKind.EndDate;
 						EndDate = endDateRange.EndDate;
 						return;
 					case EternalRange:
-						RangeKind = RecurrenceRangeKind.EternalRecurring;
+						RangeKind = RecurrenceRangeKind.Eternal;
 						return;
 					default:
 						throw new ArgumentException("Unknown range: " + value.GetType());
@@ -89,7 +89,7 @@ namespace ContentManager.UI.Schedules
 				RecurrencePattern pattern;
 				// A range that never ends has no pattern, so the pattern fields are ignored and
 				// null is returned whatever they hold.
-				if (RangeKind == RecurrenceRangeKind.NoEnd)
+				if (RangeKind == RecurrenceRangeKind.None)
 				{
 					pattern = null;
 				}
@@ -111,15 +111,15 @@ namespace ContentManager.UI.Schedules
 								weeklyPattern.SerializableDays = WeeklyPatternDays.Select(d => d.ToString()).ToArray();
 							pattern = weeklyPattern;
 							break;
-						case RecurrencePatternKind.MonthlyDays:
+						case RecurrencePatternKind.Monthly:
 							var monthlyPattern = new MonthlyRecurrencePattern();
 							switch (MonthlyPatternKind)
 							{
-								case RecurrencePatternMonthlyKind.DayWithIndex:
+								case RecurrencePatternMonthlyKind.SpecificDay:
 									monthlyPattern.IsSpecificDay = true;
 									monthlyPattern.SpecificDay = MonthlyPatternSpecificDay;
 									break;
-								case RecurrencePatternMonthlyKind.DayInWeek:
+								case RecurrencePatternMonthlyKind.SpecificWeek:
 									monthlyPattern.SetWeekAndDay(MonthlyPatternWeekOfMonth, MonthlyPatternDayOfWeek);
 									break;
 								default:
@@ -155,10 +155,10 @@ namespace ContentManager.UI.Schedules
 						Frequency = weekly.Frequency;
 						return;
 					case MonthlyRecurrencePattern monthly:
-						PatternKind = RecurrencePatternKind.MonthlyDays;
+						PatternKind = RecurrencePatternKind.Monthly;
 						// Every monthly field is copied whichever kind is set, so switching kind
 						// later still has both sets of values.
-						MonthlyPatternKind = monthly.IsSpecificDay ? RecurrencePatternMonthlyKind.DayWithIndex : RecurrencePatternMonthlyKind.DayInWeek;
+						MonthlyPatternKind = monthly.IsSpecificDay ? RecurrencePatternMonthlyKind.SpecificDay : RecurrencePatternMonthlyKind.SpecificWeek;
 						MonthlyPatternSpecificDay = monthly.SpecificDay;
 						MonthlyPatternWeekOfMonth = monthly.Week;
 						MonthlyPatternDayOfWeek = monthly.Day;

@@ -308,7 +308,7 @@ namespace ContentManager.UI.Subjects
 
             switch (e.ErrorCategory)
             {
-                    case OperationError.EntityExists:
+                    case OperationError.PostConflict:
                     {
                         var msg = String.Format("Failed to create the {0} '{1}'. " +
                         "This {0} already exists in the system.", entity, e.EntityName);
@@ -318,7 +318,7 @@ namespace ContentManager.UI.Subjects
                             MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         break;
                     }
-                    case OperationError.QuotaExceeded:
+                    case OperationError.PostQuota:
                     {
                         var msg = String.Format("Failed to create the {0} '{1}'. " +
                         "The AUTHOR user quota has been reached.",
@@ -329,7 +329,7 @@ namespace ContentManager.UI.Subjects
                             MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         break;
                     }
-                    case OperationError.EntityAddFailed:
+                    case OperationError.PostBadRequest:
                     {
                         var msg = String.Format("Failed to create the {0} '{1}'. " +
                         "One or more associated {2} may not exist.",
@@ -340,7 +340,7 @@ namespace ContentManager.UI.Subjects
                             MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         break;
                     }
-                    case OperationError.EntityNotFound:
+                    case OperationError.PutNotFound:
                     {
                         var msg = String.Format("Failed to edit the {0} '{1}'. " +
                         "Failed to find this {0} in the system.",
@@ -351,7 +351,7 @@ namespace ContentManager.UI.Subjects
                             MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         break;
                     }
-                    case OperationError.EntityEditFailed:
+                    case OperationError.PutBadRequest:
                     {
                         var msg = String.Format("Failed to edit the {0} '{1}'. " +
                         "One or more associated {2} may not exist.",
@@ -362,7 +362,7 @@ namespace ContentManager.UI.Subjects
                             MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         break;
                     }
-                    case OperationError.EntityDeleteFailed:
+                    case OperationError.DeleteNotFound:
                     {
                         var msg = String.Format("Failed to delete the {0} '{1}'. " +
                         "Failed to find this {0} in the system.",
@@ -373,7 +373,7 @@ namespace ContentManager.UI.Subjects
                             MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         break;
                     }
-                    case OperationError.OperationFailed:
+                    case OperationError.Unknown:
                     {
                         Logger.Warn("Unexpected error in Admin Center operation.", e.Error);
 
