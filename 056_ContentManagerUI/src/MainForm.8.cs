@@ -1,3 +1,5 @@
+using System.Drawing;
+using System.Windows.Forms;
 using System.Net.Http.Headers;
 using System.Windows.Interop;
 using Infragistics.Win.UltraWinGrid;

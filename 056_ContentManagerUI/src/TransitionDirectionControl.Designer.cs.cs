@@ -1,3 +1,6 @@
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
 using ComboBox = System.Windows.Forms.ComboBox;
 
 namespace ContentManager.UI;

@@ -1,3 +1,6 @@
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
 using ContentManager.DataModel;
 using Label = System.Windows.Forms.Label;
 

@@ -1,3 +1,4 @@
+using ContentManager.UI.Shared;
 using System;
 using System.Windows.Input;
 using ContentManager.DataModel;

@@ -2,7 +2,7 @@ namespace ContentManager.UI.Converters
 {
     using static ContentManager.Util.Forms;
     using ZalvaTro.UtilWpf.ViewModels;
-    using Logging;
+    using static Logging;
     using System;
     using System.Globalization;
     using System.Windows.Data;

@@ -1,5 +1,5 @@
 using System;
-using ContentManager.DataModel.DeploymentData;
+using static ContentManager.DataModel.DeploymentData;
 
 namespace ContentManager.UI.Deployment
 {

@@ -1,3 +1,5 @@
+using System.Drawing;
+using System.Windows.Forms;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using ContentManager.DataModel;

@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Windows.Forms;
 
 using ContentManager.DataModel;

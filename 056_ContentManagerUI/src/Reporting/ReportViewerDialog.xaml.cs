@@ -7,7 +7,7 @@ namespace ContentManager.UI.Reporting {
     using ZalvaTro.UtilWpf;
     using ContentManager.DataModel;
     using Microsoft.Reporting.WinForms;
-    using Logging;
+    using static Logging;
     using System;
     using System.ComponentModel;
     using System.Threading;

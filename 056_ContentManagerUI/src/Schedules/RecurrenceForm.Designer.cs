@@ -1,3 +1,5 @@
+using System.Drawing;
+using System.Windows.Forms;
 namespace ContentManager.UI.Schedules;
 
 partial class RecurrenceForm : Form

@@ -4,7 +4,7 @@ namespace ContentManager.UI.Settings
     using System.Configuration;
     using System.IO;
     using System.Linq;
-    using Logging;
+    using static Logging;
     using Opening;
     using Properties;
     using Util;

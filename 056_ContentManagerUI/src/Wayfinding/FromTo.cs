@@ -2,7 +2,7 @@ using System.Linq;
 
 using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
-using ContentManager.DataModel.FloorData;
+using static ContentManager.DataModel.FloorData;
 
 using ZalvaTro.Wayfinding;
 

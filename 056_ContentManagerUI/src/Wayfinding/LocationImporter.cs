@@ -4,7 +4,7 @@ namespace ContentManager.UI.Wayfinding
     using DataModel.Wayfinding;
     using ZalvaTro.Base;
     using ZalvaTro.Wayfinding;
-    using global::Logging;
+    using static global::Logging;
     using Signage.Wayfinding;
     using System;
     using System.Collections.Generic;

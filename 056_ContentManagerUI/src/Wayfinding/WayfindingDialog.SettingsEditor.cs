@@ -6,7 +6,7 @@ using System.Drawing.Drawing2D;
 using ContentManager.UI.Shared;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
-using ContentManager.DataModel.FloorData;
+using static ContentManager.DataModel.FloorData;
 using ContentManager.UI.ViewModels;
 
 using ZalvaTro.Wayfinding;

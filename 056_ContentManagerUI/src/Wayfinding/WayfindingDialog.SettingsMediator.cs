@@ -5,7 +5,7 @@ using ContentManager.UI.Shared;
 using ContentManager.UI.Shared.ComponentModel;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
-using ContentManager.DataModel.FloorData;
+using static ContentManager.DataModel.FloorData;
 
 using ZalvaTro.Wayfinding;
 

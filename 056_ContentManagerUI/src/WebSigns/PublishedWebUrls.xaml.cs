@@ -1,3 +1,4 @@
+using ContentManager.UI.Shared;
 using ContentManager.DataModel;
 using ContentManager.UI.Deployment;
 using ContentManager.UI.DynamicUrls;
