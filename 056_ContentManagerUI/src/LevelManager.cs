@@ -1,3 +1,4 @@
+using ZALVATRO.CmCpWebShared;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -54,7 +54,7 @@ namespace ContentManager.UI.Controls
         } 
 
         [DllImport("user32.dll")]
-        public static extern int GetSystemMetrics(SystemMetric smIndex);
+        public static extern int GetSystemMetrics(ContentManager.Util.PInvoke.SystemMetric smIndex);
 
         /// <summary>
         /// SetLastError lets callers read the Win32 error through Marshal.GetLastWin32Error when

@@ -1,3 +1,4 @@
+using ZalvaTro.Contracts.Contents;
 using ZalvaTro.ManagerContracts.Contents;
 using ContentManager.DataModel;
 

@@ -1,3 +1,4 @@
+using IContent = ZalvaTro.Contracts.Contents.IContent;
 using ContentManager.DataModel;
 using ZalvaTro.ManagerContracts.Contents;
 using System;

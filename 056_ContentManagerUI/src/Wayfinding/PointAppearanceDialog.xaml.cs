@@ -1,3 +1,4 @@
+using ZalvaTro.PlayerViewWpf.Wayfinding;
 using ContentManager.DataModel.Wayfinding;
 using ContentManager.UI.Settings;
 using ContentManager.UI.Wpf;

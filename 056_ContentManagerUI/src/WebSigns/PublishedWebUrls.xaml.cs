@@ -1,3 +1,4 @@
+using ContentManager.UI.ViewModels.DynamicUrls;
 using ContentManager.UI.Shared;
 using ContentManager.DataModel;
 using ContentManager.UI.Deployment;
