@@ -7,7 +7,7 @@ namespace ContentManager.UI.Timelines
     /// </summary>
     public class CenturyScale : MultiYearScale
     {
-        public override string ShortCaption(System.DateTime dt)
+        protected override string ShortCaption(System.DateTime dt)
         {
             return dt.ToString("yyyy");
         }
