@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using ContentManager.UI.Channels;
-using ContentManager.UI.Data;
 using ContentManager.UI.Forms.Variables;
 using ContentManager.UI.LiveData;
 using ContentManager.UI.Settings;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Security;
-using ContentManager.Inspector.Presentation;
 using ContentManager.Services;
 using ContentManager.UI.Controls;
 using ContentManager.UI.Shared;

@@ -7,7 +7,6 @@ using ZalvaTro.Download.Context;
 using ContentManager.DataModel;
 using ContentManager.Services;
 using ContentManager.DataModel.Apps;
-using ContentManager.DataModel.Media;
 using ZALVATRO.ContentManagerShared.Conditions;
 using ContentManager.DataModel.Security;
 

@@ -17,9 +17,7 @@ using ContentManager.DataModel.Apps;
 using ContentManager.DataModel.Security;
 using ContentManager.Services;
 using ContentManager.UI.Controls;
-using ContentManager.UI.Controls.TabPanes;
 using ContentManager.UI.Opening;
-using ContentManager.UI.PlayerSelection;
 using ContentManager.UI.Plugins;
 using ContentManager.UI.PlayerStatus;
 using ContentManager.UI.Properties;
@@ -30,7 +28,6 @@ using ContentManager.UI.Utilities;
 using ContentManager.UI.ViewModels;
 using ContentManager.UI.ViewModels.Workflow;
 using ContentManager.UI.Wpf;
-using ContentManager.UI.Wpf.TemplateBuilder;
 using ContentManager.UI.Wpf.Workflow;
 using ContentManager.Util;
 using Infragistics.Win.UltraWinDock;
@@ -38,8 +35,6 @@ using Infragistics.Win.UltraWinStatusBar;
 using static Logging;
 using NineRays.Windows.Forms;
 using Signage.Progressive;
-using static ContentManager.UI.Util;
-using static ZalvaTro.Download.ContentExperienceDownloader;
 
 namespace ContentManager.UI
 {

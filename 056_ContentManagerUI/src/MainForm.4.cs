@@ -12,7 +12,6 @@ using ContentManager.UI.LiveData;
 using ContentManager.UI.Progressives;
 using ContentManager.UI.Saving;
 using ContentManager.UI.Shared;
-using ContentManager.UI.TimeAggregation;
 using ContentManager.UI.TreeGrid;
 using ContentManager.UI.Wpf;
 using ContentManager.UI.Wpf.Conditions;
@@ -20,12 +19,9 @@ using ContentManager.UI.Wpf.Workflow;
 using ZALVATRO.ContentManagerShared.Conditions;
 using ZALVATRO.ContentManagerShared.Export;
 using ZalvaTro.Download.Context;
-using ZalvaTro.Download.Resources;
-using ZalvaTro.UtilWpf.Helpers;
 using static Logging;
 using ContentManager.DataModel.Apps;
 using ContentManager.UI.ViewModels.Workflow;
-using ContentManager.UI.Wpf.CloudGroups;
 using ZalvaTro.Deploy;
 
 namespace ContentManager.UI

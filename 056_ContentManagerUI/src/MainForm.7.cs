@@ -5,16 +5,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
-using ContentManager.DataModel.AccessControl;
 using ContentManager.DataModel.Apps;
 using ContentManager.Inspector;
 using ContentManager.Services;
 using ContentManager.UI.Controls;
-using ContentManager.UI.Grid;
-using ContentManager.UI.Inspector;
 using ContentManager.UI.Opening;
-using ContentManager.UI.Operations;
-using ContentManager.UI.Opening.Migration;
 using ContentManager.UI.Preview;
 using ContentManager.UI.Saving;
 using ContentManager.UI.Search;
@@ -31,10 +26,8 @@ using ContentManager.UI.Wpf.Workflow;
 using ContentManager.UI.Wpf;
 
 using ZalvaTro.UtilWpf;
-using ZalvaTro.UtilWpf.Extensions;
 
 using ZALVATRO.CmCpWebShared;
-using ZALVATRO.CmCpWebShared.Model;
 using ZALVATRO.ContentManagerShared.Conditions;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download;
@@ -49,25 +42,16 @@ using Microsoft.Web.WebView2.Wpf;
 using NineRays.FlyGrid;
 using NineRays.Windows.Forms;
 
-using ViewModels.Preview;
-using ViewModels.Preview.Previewers;
-using ViewModels.Preview.PreviewStarters;
-using ViewModels.Preview.Proxy;
+using ContentManager.UI.ViewModels.Preview;
 
 using ContentManager.DataModel;
-using ContentManager.DataModel.Inspect;
 using ContentManager.UI.Shared;
 using ContentManager.UI.ViewModels;
-using ContentManager.UI.Wpf.Security;
-using ContentManager.UI.PlayerManager;
 using ContentManager.UI.Timelines;
-using ContentManager.UI.Sounds;
 
 using Size = System.Drawing.Size;
-using ZalvaTro.Logging.Shared.Models;
 using ContentManager.UI.ViewModels.Conditions;
 using System.Threading.Channels;
-using ZalvaTro.ServiceCommunication.WebApi.Contracts;
 using Signage.Playlists;
 using System.Diagnostics.CodeAnalysis;
 

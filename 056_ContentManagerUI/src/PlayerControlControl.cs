@@ -11,7 +11,6 @@ using ContentManager.UI.PlayerStatus;
 using ContentManager.UI.Utilities;
 using ContentManager.UI.ViewModels;
 using ContentManager.Util;
-using ZALVATRO.ContentManagerShared.Data;
 using ZALVATRO.ContentManagerShared.NetworkMonitor;
 using static Logging;
 using Signage;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using ContentManager.DataModel;
 using ContentManager.Services;
 using ContentManager.UI.Shared.Settings;
-using ContentManager.UI.Shared.ViewModels;
 using ContentManager.UI.ViewModels.Cloud.ContentLibrary;
 using ContentManager.UI.Wpf.Cloud.ContentLibrary;
 using ContentManager.Util;

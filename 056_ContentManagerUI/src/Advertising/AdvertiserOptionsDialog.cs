@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using ZALVATRO.Base.Utility;
 
 using ContentManager.UI.Advertising;
 

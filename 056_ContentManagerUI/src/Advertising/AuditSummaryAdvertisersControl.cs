@@ -4,8 +4,6 @@ namespace ContentManager.UI.Advertising
     using System.Windows.Forms;
     using ContentManager.DataModel;
     using ContentManager.Services;
-    using ContentManager.Services.Advertising;
-    using ContentManager.UI.EntityPropertiesAutomation;
     using System;
     public partial class AuditSummaryAdvertisersControl :
         ContentManager.UI.EntityPropertiesAutomation.EntityPropertiesControl

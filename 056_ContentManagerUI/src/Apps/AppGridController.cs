@@ -13,7 +13,6 @@ namespace ContentManager.UI.Apps
   using ContentManager.DataModel.Security;
   using ContentManager.Services;
   using ContentManager.UI;
-  using ContentManager.UI.Common;
   using ContentManager.UI.Saving;
   using ContentManager.UI.Shared;
   using ContentManager.UI.TreeGrid;

@@ -1,5 +1,4 @@
 using ContentManager.DataModel;
-using ContentManager.UI.Resources;
 using ContentManager.UI.Utilities;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.LiveData;

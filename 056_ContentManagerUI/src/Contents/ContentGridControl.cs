@@ -10,7 +10,6 @@ using ContentManager.DataModel.Apps;
 using ContentManager.DataModel.Security;
 using ContentManager.Services;
 using ContentManager.UI.Controls;
-using ContentManager.UI.ExtensionMethods;
 using ContentManager.UI.Properties;
 using ContentManager.UI.Saving;
 using ContentManager.UI.Shared;

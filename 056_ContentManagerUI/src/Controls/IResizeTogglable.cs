@@ -1,6 +1,4 @@
 using System.Windows;
-using ContentManager.UI.Common;
-using ContentManager.UI.Common.Controls;
 
 namespace ContentManager.UI.Controls
 {

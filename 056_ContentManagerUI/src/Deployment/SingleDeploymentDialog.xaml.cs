@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using ContentManager.ApplicationStatus;
-using ContentManager.UI.Networks;
 using ContentManager.Util;
 using ZalvaTro.UtilWpf;
 

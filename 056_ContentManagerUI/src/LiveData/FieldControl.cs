@@ -26,8 +26,6 @@ using ZalvaTro.Download.Context;
 using ZalvaTro.UtilWpf.Dialogs;
 using ZalvaTro.UtilWpf.ViewModels.Fonts;
 using Signage;
-using Util;
-using Util.Windows;
 using WpfFontInfo = ContentManager.UI.Controls.FontInfo;
 
 namespace ContentManager.UI.LiveData

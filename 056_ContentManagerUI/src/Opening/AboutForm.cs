@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using ContentManager.Services;
-using ContentManager.UI.ViewModels.Opening;
 using ZALVATRO.BaseLicensing;
 using ZALVATRO.DeviceManagement;
 

@@ -1,6 +1,4 @@
 namespace ContentManager.UI.Reporting {
-    using ZalvaTro.DataModelAccess;
-    using ZalvaTro.DataModelAccess.ReportingTable.V1_03;
     using ZalvaTro.Download.LiveData;
     using ZalvaTro.Reporting;
     using ZalvaTro.Reporting.HybridReport;

@@ -1,5 +1,4 @@
 using ContentManager.UI.Shared;
-using ZalvaTro.CloudClient.ContentLibrary.Model.Data;
 using static Logging;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using ContentManager.DataModel.Apps;
 using ContentManager.UI;
 using ContentManager.UI.Shared;
 using ContentManager.UI.ViewModels;
-using ContentManager.UI.ViewModels.Shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;

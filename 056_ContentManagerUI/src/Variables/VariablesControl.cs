@@ -14,7 +14,6 @@ using ContentManager.UI.Wpf;
 using ZalvaTro.Download.Context;
 using ZALVATRO.Import.Apps;
 using ZalvaTro.Serialization;
-using ZALVATRO.ContentManagerShared.DataDrivenImport;
 
 namespace ContentManager.UI.Variables
 {

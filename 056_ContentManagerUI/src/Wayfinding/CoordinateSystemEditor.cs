@@ -1,5 +1,4 @@
 using ContentManager.DataModel.Wayfinding;
-using ContentManager.UI.NativeDialogs;
 using ContentManager.UI.Shared.ComponentModel;
 using ContentManager.UI.Utilities;
 using ContentManager.UI.ViewModels;
