@@ -17,7 +17,6 @@ using ZALVATRO.CloudClient.ContentLibrary;
 using ZALVATRO.ContentManagerShared;
 using ZalvaTro.Download.Context;
 using Infragistics.Win.UltraWinDock;
-using Microsoft.WindowsAPICodePack.Dialogs;
 
 namespace ContentManager.UI
 {

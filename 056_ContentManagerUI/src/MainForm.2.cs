@@ -31,7 +31,6 @@ using ContentManager.UI.Wpf;
 using ContentManager.UI.Wpf.Workflow;
 using ContentManager.Util;
 using Infragistics.Win.UltraWinDock;
-using Infragistics.Win.UltraWinStatusBar;
 using static Logging;
 using NineRays.Windows.Forms;
 using Signage.Progressive;

@@ -32,14 +32,12 @@ using ZALVATRO.ContentManagerShared.Conditions;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download;
 
-using Infragistics.Win.Presentation.Sizing;
 using Infragistics.Win.UltraWinDock;
 
 using static Logging;
 
 using Microsoft.Web.WebView2.Wpf;
 
-using NineRays.FlyGrid;
 using NineRays.Windows.Forms;
 
 using ContentManager.UI.ViewModels.Preview;

@@ -37,7 +37,7 @@ using Microsoft.Win32;
 using NineRays.Windows.Forms;
 using NineRays.Windows.Forms.Grids;
 using Signage.Playlists;
-using Logger = Logging.Logger;
+using static Logging;
 using IPreviewControllerService = ContentManager.UI.ViewModels.Preview.IPreviewControllerService;
 using PreviewControllerServiceHost = ContentManager.UI.ViewModels.Preview.PreviewControllerServiceHost;
 

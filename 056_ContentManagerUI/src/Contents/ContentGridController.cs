@@ -24,7 +24,6 @@ using ZALVATRO.ContentManagerShared.Export;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
 using static Logging;
-using Infragistics.Win.UltraWinTree;
 
 using Settings = ContentManager.UI.Properties.Settings;
 using PathUtil = ContentManager.Util.Paths;

@@ -18,11 +18,9 @@ using ContentManager.UI.Shared;
 using ZALVATRO.CmCpWebShared;
 using ZALVATRO.UtilWebApiClient;
 using static Logging;
-using NineRays.Collections;
 using NineRays.Windows.Forms;
 using NineRays.Windows.Forms.Data;
 using NineRays.Windows.Forms.Grids;
-using NineRays.Windows.Forms.Grids.Types;
 
 namespace ContentManager.UI.Opening
 {

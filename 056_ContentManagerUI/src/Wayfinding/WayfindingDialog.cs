@@ -2,7 +2,6 @@ using ContentManager;
 using ContentManager.Util;
 using ZalvaTro.Base;
 using Microsoft.WindowsAPICodePack.Shell;
-using NineRays.FlyGrid;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
