@@ -16,9 +16,6 @@ using ZalvaTro.Deploy;
 using ZalvaTro.ManagerContracts;
 using ZalvaTro.ManagerContracts.Contents;
 using ZalvaTro.ManagerContracts.Plugins;
-using Infragistics.Win.UltraWinDock;
-using CommandType = ContentManager.UI.MiscSettings.CommandType;
-using DockMode = ContentManager.UI.Options.DockMode;
 
 namespace ContentManager.UI
 {

@@ -49,7 +49,6 @@ using ContentManager.UI.Timelines;
 
 using Size = System.Drawing.Size;
 using ContentManager.UI.ViewModels.Conditions;
-using System.Threading.Channels;
 using Signage.Playlists;
 using System.Diagnostics.CodeAnalysis;
 

@@ -1,3 +1,4 @@
+using Nito.Mvvm;
 using ContentManager.UI.ViewModels.DynamicUrls;
 using ContentManager.UI.Shared;
 using System;
