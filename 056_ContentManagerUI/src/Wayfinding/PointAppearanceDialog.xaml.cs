@@ -96,7 +96,7 @@ namespace ContentManager.UI.Wayfinding {
 			}
 		}
 
-		public bool? ShowFromWinForms(Forms.Control control) {
+		public bool? ShowFromWinForms(System.Windows.Forms.Control control) {
 			return Presentation.ShowDialogFromWinForms(this, control);
 		}
 
