@@ -114,6 +114,12 @@ namespace ContentManager.UI
 
         public ITreeGridNodeFactory TreeGridNodeFactory { get; } = new FlyGridNodeFactory();
 
+        /// <summary>
+        /// The authoring program's legacy licence, through which the about form installs a key.
+        /// </summary>
+        public ZALVATRO.BaseLicensing.LegacyLicense LegacyLicense { get; } =
+            new ZALVATRO.BaseLicensing.LegacyLicense(ZALVATRO.BaseLicensing.LegacyLicense.ResourceContentManager);
+
         internal BidiMap<NodeInfo, ITreeGridNode> TreeMap { get; } = new BidiMap<NodeInfo, ITreeGridNode>();
 
         /// <summary>

@@ -230,6 +230,9 @@ namespace Infragistics.Win.UltraWinDock
 
         public Point FloatingLocation { get; set; }
 
+        /// <summary>The area's size when the layout does not make it fill the host.</summary>
+        public Size UnfilledSize { get; set; }
+
         public DockablePanesCollection Panes { get; }
 
         public int SelectedTabIndex { get; set; }

@@ -47,6 +47,20 @@ namespace ContentManager.UI.Properties {
             }
         }
         
+        internal static System.Drawing.Bitmap LoginUsernameDialogImage {
+            get {
+                object obj = ResourceManager.GetObject("LoginUsernameDialogImage", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap PopOutIcon {
+            get {
+                object obj = ResourceManager.GetObject("PopOutIcon", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
         internal static System.Drawing.Bitmap ActiveDirectoryIcon {
             get {
                 object obj = ResourceManager.GetObject("ActiveDirectoryIcon", resourceCulture);
