@@ -26,7 +26,10 @@ using ZalvaTro.Download.Context;
 using ZalvaTro.UtilWpf.Dialogs;
 using ZalvaTro.UtilWpf.ViewModels.Fonts;
 using Signage;
-using WpfFontInfo = ContentManager.UI.Controls.FontInfo;
+// FieldControl works with 056's own tracker and field editor (ContentManager.UI.Controls), not 016's copies.
+using IFieldEditor = ContentManager.UI.Controls.IFieldEditor;
+using IResizeTogglable = ContentManager.UI.Controls.IResizeTogglable;
+using ITrackable = ContentManager.UI.Controls.ITrackable;
 
 namespace ContentManager.UI.LiveData
 {
@@ -2374,6 +2377,7 @@ namespace ContentManager.UI.LiveData
 
         Rectangle ITrackable.Bounds
         {
+            get { return Bounds; }
             set { Bounds = value; }
         }
 
