@@ -1,3 +1,4 @@
+using ContentManager.UI.ViewModels.Saving;
 using Nito.Mvvm;
 using ContentManager.UI.ViewModels.DynamicUrls;
 using ContentManager.UI.Shared;
