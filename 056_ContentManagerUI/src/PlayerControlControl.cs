@@ -12,6 +12,9 @@ using ContentManager.UI.Utilities;
 using ContentManager.UI.ViewModels;
 using ContentManager.Util;
 using ZALVATRO.ContentManagerShared.NetworkMonitor;
+// The status retriever is 056's own (029's NetworkMonitor holds another of the same name).
+using PlayerStatusEventArgs = ContentManager.UI.PlayerStatus.PlayerStatusEventArgs;
+using PlayerStatusRetriever = ContentManager.UI.PlayerStatus.PlayerStatusRetriever;
 using static Logging;
 using Signage;
 
