@@ -29,6 +29,18 @@ namespace ContentManager.UI.Controls
         public const uint WS_EX_LAYERED = 0x00080000;
 
         [StructLayout(LayoutKind.Sequential)]
+        public struct POINT
+        {
+            public POINT(Int32 x, Int32 y)
+            {
+                this.x = x;
+                this.y = y;
+            }
+            public Int32 x;
+            public Int32 y;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
         public struct SIZE
         {
             public SIZE(Int32 cx, Int32 cy)
@@ -64,10 +76,10 @@ namespace ContentManager.UI.Controls
         public static extern BOOL UpdateLayeredWindow(
             IntPtr hwnd,
             IntPtr hdcDst,
-            ref ZalvaTro.PlayerManagerLink.PInvoke.POINT pptDst,
+            ref PInvoke.POINT pptDst,
             ref SIZE psize,
             IntPtr hdcSrc,
-            ref ZalvaTro.PlayerManagerLink.PInvoke.POINT pprSrc,
+            ref PInvoke.POINT pprSrc,
             Int32 crKey,
             ref BLENDFUNCTION pblend,
             Int32 dwFlags);

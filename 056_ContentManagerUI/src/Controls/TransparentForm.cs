@@ -75,7 +75,7 @@ namespace ContentManager.UI.Controls
             IntPtr desktopDc = PInvoke.GetDC(System.IntPtr.Zero);
 
             // Step 2: Create a memory device context compatible with the desktop.
-            IntPtr memoryDc = ZalvaTro.PlayerManagerLink.PInvoke.CreateCompatibleDC(desktopDc);
+            IntPtr memoryDc = PInvoke.CreateCompatibleDC(desktopDc);
 
             // Step 3: Handles for the bitmap to alpha blend.
             IntPtr hBitmap = IntPtr.Zero, hOldBitmap = IntPtr.Zero;
@@ -89,27 +89,27 @@ namespace ContentManager.UI.Controls
                 hBitmap = bitmap.GetHbitmap(System.Drawing.Color.FromArgb(0));
 
                 // Step 5: Copy this bitmap to the memory dc.
-                hOldBitmap = ZalvaTro.PlayerManagerLink.PInvoke.SelectObject(memoryDc, hBitmap);
+                hOldBitmap = PInvoke.SelectObject(memoryDc, hBitmap);
 
                 // Step 6: Copy and size of image.
-                ZalvaTro.PlayerManagerLink.PInvoke.SIZE size = new ZalvaTro.PlayerManagerLink.PInvoke.SIZE(bitmap.Width, bitmap.Height);
+                PInvoke.SIZE size = new PInvoke.SIZE(bitmap.Width, bitmap.Height);
 
                 // Step 7: Point to top-left of bitmap
-                ZalvaTro.PlayerManagerLink.PInvoke.POINT pointSource = new ZalvaTro.PlayerManagerLink.PInvoke.POINT(0, 0);
+                PInvoke.POINT pointSource = new PInvoke.POINT(0, 0);
 
                 // Step 8: New location of form?
-                ZalvaTro.PlayerManagerLink.PInvoke.POINT topPos = new ZalvaTro.PlayerManagerLink.PInvoke.POINT(this.Left, this.Top);
+                PInvoke.POINT topPos = new PInvoke.POINT(this.Left, this.Top);
 
                 //// Step 9: UpdateLayeredWindow wants a blend function.
-                ZalvaTro.PlayerManagerLink.PInvoke.BLENDFUNCTION blend = new ZalvaTro.PlayerManagerLink.PInvoke.BLENDFUNCTION();
-                blend.BlendOp = ZalvaTro.PlayerManagerLink.PInvoke.AC_SRC_OVER;
+                PInvoke.BLENDFUNCTION blend = new PInvoke.BLENDFUNCTION();
+                blend.BlendOp = PInvoke.AC_SRC_OVER;
                 blend.BlendFlags = 0;
                 // Full constant alpha leaves transparency to the bitmap's own per-pixel alpha.
                 blend.SourceConstantAlpha = 0xff;
-                blend.AlphaFormat = ZalvaTro.PlayerManagerLink.PInvoke.AC_SRC_ALPHA;
+                blend.AlphaFormat = PInvoke.AC_SRC_ALPHA;
 
                 // Step 10: Apply Bitmap to the form.
-                ZalvaTro.PlayerManagerLink.PInvoke.UpdateLayeredWindow(this.Handle,
+                PInvoke.UpdateLayeredWindow(this.Handle,
                     desktopDc, ref topPos, ref size, memoryDc, ref pointSource, 0, ref blend, 2);
             }
             finally
@@ -120,10 +120,10 @@ namespace ContentManager.UI.Controls
                 // Release bitmap and memory.
                 if (hBitmap != IntPtr.Zero)
                 {
-                    ZalvaTro.PlayerManagerLink.PInvoke.SelectObject(memoryDc, hOldBitmap);
+                    PInvoke.SelectObject(memoryDc, hOldBitmap);
                     ContentManager.Util.PInvoke.DeleteObject(hBitmap);
                 }
-                ZalvaTro.PlayerManagerLink.PInvoke.DeleteDC(memoryDc);
+                PInvoke.DeleteDC(memoryDc);
             }
         }
     }
