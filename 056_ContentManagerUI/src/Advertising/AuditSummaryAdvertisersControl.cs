@@ -6,7 +6,7 @@ namespace ContentManager.UI.Advertising
     using ContentManager.Services;
     using System;
     public partial class AuditSummaryAdvertisersControl :
-        ContentManager.UI.EntityPropertiesAutomation.EntityPropertiesControl
+        ContentManager.UI.EntityPropertiesControl
     {
         private AuditSummaryState _state;
         public AuditSummaryAdvertisersControl()

@@ -7,7 +7,7 @@ namespace ContentManager.UI.Advertising
     using ContentManager.Services;
     using System;
     public partial class AuditSummaryCampaignsControl :
-        ContentManager.UI.EntityPropertiesAutomation.EntityPropertiesControl
+        ContentManager.UI.EntityPropertiesControl
     {
         private AuditSummaryState _state;
         public AuditSummaryCampaignsControl()

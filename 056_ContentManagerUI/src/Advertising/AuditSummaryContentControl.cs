@@ -5,7 +5,7 @@ using ContentManager.Services;
 
 namespace ContentManager.UI.Advertising
 {
-    public partial class AuditSummaryContentControl : Forms.EntityPropertiesControl
+    public partial class AuditSummaryContentControl : ContentManager.UI.EntityPropertiesControl
     {
         /// <summary>
         /// Page state shared with the other audit summary pages. It is set in Read by a cast, so

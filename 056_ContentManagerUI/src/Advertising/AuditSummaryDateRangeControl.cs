@@ -4,7 +4,7 @@ using ContentManager.Services;
 
 namespace ContentManager.UI.Advertising
 {
-    public partial class AuditSummaryDateRangeControl : Forms.EntityPropertiesControl
+    public partial class AuditSummaryDateRangeControl : ContentManager.UI.EntityPropertiesControl
     {
         /// <summary>
         /// Page state shared with the other audit summary pages. Enter loads the pickers from it,

@@ -5,7 +5,7 @@ using ContentManager.Services;
 
 namespace ContentManager.UI.Advertising
 {
-    public partial class AuditSummaryLocationsControl : Forms.EntityPropertiesControl
+    public partial class AuditSummaryLocationsControl : ContentManager.UI.EntityPropertiesControl
     {
         private AuditSummaryState _state;
 
