@@ -24,54 +24,54 @@ namespace ContentManager.UI
     /// </summary>
     static LevelManager()
     {
-      _allowedParents[NodeType.Company] = NodeType.Company;
-      _allowedChildren[NodeType.Company] = NodeType.Company | NodeType.Location;
+      _allowedParents[NodeType.Level1] = NodeType.Level1;
+      _allowedChildren[NodeType.Level1] = NodeType.Level1 | NodeType.Level2;
 
-      _allowedParents    [NodeType.Location] = NodeType.Company | NodeType.Location;
-      _allowedChildren[NodeType.Location] = NodeType.Location |
-                                            NodeType.Sign |
-                                            NodeType.Playlist |
-                                            NodeType.Channel;
+      _allowedParents    [NodeType.Level2] = NodeType.Level1 | NodeType.Level2;
+      _allowedChildren[NodeType.Level2] = NodeType.Level2 |
+                                            NodeType.Level3 |
+                                            NodeType.LevelPlaylist |
+                                            NodeType.LevelChannel;
 
-      _allowedParents    [NodeType.Sign] = NodeType.Location | NodeType.Sign;
-      _allowedChildren[NodeType.Sign] = NodeType.Sign |
-                                        NodeType.ScheduledFormatTemplate |
-                                        NodeType.Channel |
-                                        NodeType.Subscription |
-                                        NodeType.ScheduledSignApp;
+      _allowedParents    [NodeType.Level3] = NodeType.Level2 | NodeType.Level3;
+      _allowedChildren[NodeType.Level3] = NodeType.Level3 |
+                                        NodeType.Level4 |
+                                        NodeType.LevelChannel |
+                                        NodeType.LevelSubscription |
+                                        NodeType.LevelApp;
 
-      _allowedParents    [NodeType.ScheduledSignApp] = NodeType.Sign | NodeType.Playlist | NodeType.Channel;
-      _allowedChildren[NodeType.ScheduledSignApp] = NodeType.None;
+      _allowedParents    [NodeType.LevelApp] = NodeType.Level3 | NodeType.LevelPlaylist | NodeType.LevelChannel;
+      _allowedChildren[NodeType.LevelApp] = NodeType.None;
 
-      _allowedParents    [NodeType.ScheduledFormatTemplate] = NodeType.Sign | NodeType.Playlist | NodeType.Channel;
-      _allowedChildren[NodeType.ScheduledFormatTemplate] = NodeType.ScheduledFormatTemplateRegion;
+      _allowedParents    [NodeType.Level4] = NodeType.Level3 | NodeType.LevelPlaylist | NodeType.LevelChannel;
+      _allowedChildren[NodeType.Level4] = NodeType.LevelRegion;
 
-      _allowedParents    [NodeType.ScheduledFormatTemplateRegion] = NodeType.ScheduledFormatTemplate;
-      _allowedChildren[NodeType.ScheduledFormatTemplateRegion] = NodeType.Content |
-                                                                 NodeType.ScheduledCategory |
-                                                                 NodeType.ScheduledSignApp;
+      _allowedParents    [NodeType.LevelRegion] = NodeType.Level4;
+      _allowedChildren[NodeType.LevelRegion] = NodeType.Level6 |
+                                                                 NodeType.LevelCategory |
+                                                                 NodeType.LevelApp;
 
-      _allowedParents    [NodeType.Content] = NodeType.ScheduledFormatTemplateRegion;
-      _allowedChildren[NodeType.Content] = NodeType.None;
+      _allowedParents    [NodeType.Level6] = NodeType.LevelRegion;
+      _allowedChildren[NodeType.Level6] = NodeType.None;
 
-      _allowedParents    [NodeType.ScheduledCategory] = NodeType.ScheduledFormatTemplateRegion | NodeType.ScheduledCategory;
-      _allowedChildren[NodeType.ScheduledCategory] = NodeType.ScheduledFormatTemplateRegion | NodeType.ScheduledCategory;
+      _allowedParents    [NodeType.LevelCategory] = NodeType.LevelRegion | NodeType.LevelCategory;
+      _allowedChildren[NodeType.LevelCategory] = NodeType.LevelRegion | NodeType.LevelCategory;
 
-      _allowedParents    [NodeType.Playlist] = NodeType.Location |
-                                               NodeType.Playlist |
-                                               NodeType.Channel;
-      _allowedChildren[NodeType.Playlist] = NodeType.ScheduledFormatTemplate |
-                                            NodeType.Playlist |
-                                            NodeType.ScheduledSignApp;
+      _allowedParents    [NodeType.LevelPlaylist] = NodeType.Level2 |
+                                               NodeType.LevelPlaylist |
+                                               NodeType.LevelChannel;
+      _allowedChildren[NodeType.LevelPlaylist] = NodeType.Level4 |
+                                            NodeType.LevelPlaylist |
+                                            NodeType.LevelApp;
 
-      _allowedParents    [NodeType.Channel] = NodeType.Location | NodeType.Sign | NodeType.Channel;
-      _allowedChildren[NodeType.Channel] = NodeType.ScheduledFormatTemplate |
-                                           NodeType.Playlist |
-                                           NodeType.Channel |
-                                           NodeType.ScheduledSignApp;
+      _allowedParents    [NodeType.LevelChannel] = NodeType.Level2 | NodeType.Level3 | NodeType.LevelChannel;
+      _allowedChildren[NodeType.LevelChannel] = NodeType.Level4 |
+                                           NodeType.LevelPlaylist |
+                                           NodeType.LevelChannel |
+                                           NodeType.LevelApp;
 
-      _allowedParents    [NodeType.Subscription] = NodeType.Sign | NodeType.Subscription;
-      _allowedChildren[NodeType.Subscription] = NodeType.Subscription;
+      _allowedParents    [NodeType.LevelSubscription] = NodeType.Level3 | NodeType.LevelSubscription;
+      _allowedChildren[NodeType.LevelSubscription] = NodeType.LevelSubscription;
     }
 
     private static Dictionary<NodeType, NodeType> _allowedParents = new Dictionary<NodeType, NodeType>();
@@ -144,47 +144,47 @@ namespace ContentManager.UI
       {
         if (level is Company)
         {
-          nodeType = NodeType.Company;
+          nodeType = NodeType.Level1;
         }
         else if (level is Location)
         {
-          nodeType = NodeType.Location;
+          nodeType = NodeType.Level2;
         }
         else if (level is Machine)
         {
-          nodeType = NodeType.Sign;
+          nodeType = NodeType.Level3;
         }
         else if (level is SignApp || level is ScheduledSignApp)
         {
-          nodeType = NodeType.ScheduledSignApp;
+          nodeType = NodeType.LevelApp;
         }
         else if (level is FormatTemplate || level is ScheduledFormatTemplate)
         {
-          nodeType = NodeType.ScheduledFormatTemplate;
+          nodeType = NodeType.Level4;
         }
         else if (level is ContentCategory || level is ScheduledCategory || level is CategoryBase)
         {
-          nodeType = NodeType.ScheduledCategory;
+          nodeType = NodeType.LevelCategory;
         }
         else if (level is FormatTemplateRegion || level is ScheduledContent || level is ScheduledFormatTemplateRegion)
         {
-          nodeType = NodeType.ScheduledFormatTemplateRegion;
+          nodeType = NodeType.LevelRegion;
         }
         else if (level is Content)
         {
-          nodeType = NodeType.Content;
+          nodeType = NodeType.Level6;
         }
         else if (level is Playlist)
         {
-          nodeType = NodeType.Playlist;
+          nodeType = NodeType.LevelPlaylist;
         }
         else if (level is Channel)
         {
-          nodeType = NodeType.Channel;
+          nodeType = NodeType.LevelChannel;
         }
         else if (level is Subscription)
         {
-          nodeType = NodeType.Subscription;
+          nodeType = NodeType.LevelSubscription;
         }
       }
 
@@ -545,16 +545,16 @@ namespace ContentManager.UI
       var nodeType = nodeInfo.ObjectType;
       switch (nodeType)
       {
-        case NodeType.Company:
+        case NodeType.Level1:
           matchedLevel = dataHelper.FindCompany(nodeId);
           break;
-        case NodeType.Location:
+        case NodeType.Level2:
           matchedLevel = dataHelper.FindLocation(nodeId);
           break;
-        case NodeType.Sign:
+        case NodeType.Level3:
           matchedLevel = dataHelper.FindMachine(nodeId);
           break;
-        case NodeType.ScheduledFormatTemplate:
+        case NodeType.Level4:
           // Scheduled items are looked up only when a company is loaded. For templates, a failed
           // scheduled lookup falls back to the library template with the same id.
           if (dataHelper.Company != null)
@@ -566,34 +566,34 @@ namespace ContentManager.UI
             matchedLevel = dataHelper.FindTemplate(nodeId);
           }
           break;
-        case NodeType.ScheduledFormatTemplateRegion:
+        case NodeType.LevelRegion:
           if (dataHelper.Company != null)
           {
             matchedLevel = dataHelper.FindScheduledItem(nodeId);
           }
           break;
-        case NodeType.Content:
+        case NodeType.Level6:
           matchedLevel = dataHelper.FindContent(nodeId);
           break;
-        case NodeType.ScheduledSignApp:
+        case NodeType.LevelApp:
           if (dataHelper.Company != null)
           {
             matchedLevel = dataHelper.FindScheduledItem(nodeId);
           }
           break;
-        case NodeType.ScheduledCategory:
+        case NodeType.LevelCategory:
           if (dataHelper.Company != null)
           {
             matchedLevel = dataHelper.FindScheduledItem(nodeId);
           }
           break;
-        case NodeType.Channel:
+        case NodeType.LevelChannel:
           matchedLevel = dataHelper.FindChannel(nodeId);
           break;
-        case NodeType.Playlist:
+        case NodeType.LevelPlaylist:
           matchedLevel = dataHelper.FindPlaylist(nodeId);
           break;
-        case NodeType.Subscription:
+        case NodeType.LevelSubscription:
           matchedLevel = dataHelper.FindSubscription(nodeId);
           break;
         default:
@@ -804,28 +804,28 @@ namespace ContentManager.UI
       Color color;
       switch (nodeType)
       {
-        case NodeType.Company:
+        case NodeType.Level1:
           color = Color.Red;
           break;
-        case NodeType.Location:
+        case NodeType.Level2:
           color = Color.Orange;
           break;
-        case NodeType.Sign:
+        case NodeType.Level3:
           color = Color.PaleGreen;
           break;
-        case NodeType.ScheduledFormatTemplate:
+        case NodeType.Level4:
           color = Level4Color;
           break;
-        case NodeType.ScheduledFormatTemplateRegion:
+        case NodeType.LevelRegion:
           color = Level5Color;
           break;
-        case NodeType.ScheduledCategory:
+        case NodeType.LevelCategory:
           color = LevelCategoryColor;
           break;
-        case NodeType.Content:
+        case NodeType.Level6:
           color = Level6Color;
           break;
-        case NodeType.ScheduledSignApp:
+        case NodeType.LevelApp:
           color = LevelAppColor;
           break;
         case NodeType.None:

@@ -702,21 +702,21 @@ namespace ContentManager.UI
             bool result = false;
             switch (childNodeType)
             {
-                case NodeType.Channel:
+                case NodeType.LevelChannel:
                     // Channels go before everything else
                     result = true;
                     break;
-                case NodeType.Playlist:
+                case NodeType.LevelPlaylist:
                     // Playlists go after channels but before everything else
-                    result = siblingNodeType != NodeType.Channel;
+                    result = siblingNodeType != NodeType.LevelChannel;
                     break;
-                case NodeType.Location:
+                case NodeType.Level2:
                     // Locations go before other locations and machines
-                    result = (siblingNodeType == NodeType.Location || siblingNodeType == NodeType.Machine);
+                    result = (siblingNodeType == NodeType.Level2 || siblingNodeType == NodeType.Level3);
                     break;
-                case NodeType.Machine:
+                case NodeType.Level3:
                     // Machines go before other machines
-                    result = siblingNodeType == NodeType.Machine;
+                    result = siblingNodeType == NodeType.Level3;
                     break;
             }
             return result;
@@ -910,7 +910,7 @@ namespace ContentManager.UI
             {
                 // Keys are copied before the loop so the map can change while subscription nodes
                 // are rebuilt.
-                if (templateId == key.AssociatedId && key.ObjectType == NodeType.ScheduledFormatTemplate)
+                if (templateId == key.AssociatedId && key.ObjectType == NodeType.Level4)
                 {
                     // Look for a node to update
                     var schedFormatTemplate = LevelManager.FindLevel(DataProviderService, key) as ScheduledFormatTemplate;
@@ -956,8 +956,8 @@ namespace ContentManager.UI
             {
                 if (id == key.AssociatedId)
                 {
-                    if ((key.ObjectType == NodeType.ScheduledFormatTemplate) || (key.ObjectType == NodeType.ScheduledContent)
-                        || (key.ObjectType == NodeType.ScheduledSignApp))
+                    if ((key.ObjectType == NodeType.Level4) || (key.ObjectType == NodeType.LevelRegion)
+                        || (key.ObjectType == NodeType.LevelApp))
                     {
                         if (theMap.TryGetValue(key, out var treeNode))
                         {
@@ -1000,7 +1000,7 @@ namespace ContentManager.UI
             // update any subscription names
             foreach (var key in new List<NodeInfo>(TreeMap.Keys))
             {
-                if (key.ObjectType == NodeType.Subscription)
+                if (key.ObjectType == NodeType.LevelSubscription)
                 {
                     if (LevelManager.FindLevel(DataProviderService, key) is Subscription subscription
                         && subscription.ChannelUniqueId == channel.UniqueId
