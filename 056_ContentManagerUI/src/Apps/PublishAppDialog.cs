@@ -47,7 +47,7 @@ namespace ContentManager.UI.Apps
 
         private void LoadSettings()
         {
-            var dialogSize = Settings.Default.PublishAppDialogSize;
+            var dialogSize = Properties.Settings.Default.PublishAppDialogSize;
             // A zero size means no size was ever saved, so the designer size is kept.
             if (dialogSize.Width > 0 && dialogSize.Height > 0)
             {
@@ -58,15 +58,15 @@ namespace ContentManager.UI.Apps
                 dialogSize.Width = Math.Min(dialogSize.Width, workArea.Width);
                 this.Size = dialogSize;
             }
-            this.WindowState = Settings.Default.PublishAppDialogWindowState;
+            this.WindowState = Properties.Settings.Default.PublishAppDialogWindowState;
         }
 
         private void SaveSettings()
         {
             // The normal-state bounds are saved so closing while maximized does not store the
             // maximized size as the restore size.
-            Settings.Default.PublishAppDialogSize = DialogHelper.NormalWindowStateBounds(this).Size;
-            Settings.Default.PublishAppDialogWindowState = this.WindowState;
+            Properties.Settings.Default.PublishAppDialogSize = DialogHelper.NormalWindowStateBounds(this).Size;
+            Properties.Settings.Default.PublishAppDialogWindowState = this.WindowState;
         }
 
         protected override void OnLoad(EventArgs e)

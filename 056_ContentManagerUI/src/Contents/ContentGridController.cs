@@ -162,7 +162,7 @@ namespace ContentManager.UI.Contents
                 return;
             }
 
-            string defaultMediaFolder = Settings.Default.MediaPath;
+            string defaultMediaFolder = Properties.Settings.Default.MediaPath;
             // The import routines may change both the media folder and the target category through
             // ref. The category is looked up again afterwards, and the chosen folder is saved as
             // the new default.
@@ -1750,7 +1750,7 @@ namespace ContentManager.UI.Contents
 
             if (!string.IsNullOrEmpty(mediaPath))
             {
-                Settings.Default.MediaPath = mediaPath;
+                Properties.Settings.Default.MediaPath = mediaPath;
             }
         }
 

@@ -872,7 +872,7 @@ namespace ContentManager.UI.Deployment
 
         private void LoadSettings()
         {
-            var bounds = Settings.Default.DeploymentDialogBounds;
+            var bounds = Properties.Settings.Default.DeploymentDialogBounds;
             // An empty rectangle means no size has been saved yet, so the designer size and
             // CenterParent position are kept.
             if (!bounds.IsEmpty)
@@ -885,7 +885,7 @@ namespace ContentManager.UI.Deployment
         {
             // Only the in-memory setting is updated; it is written to disk only if
             // Settings.Default.Save is called.
-            Settings.Default.DeploymentDialogBounds = this.Bounds;
+            Properties.Settings.Default.DeploymentDialogBounds = this.Bounds;
         }
 
         /// <summary>

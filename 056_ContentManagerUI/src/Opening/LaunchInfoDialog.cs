@@ -14,11 +14,11 @@ namespace ContentManager.UI.Opening
 
         public static void ShowInfoDialog(IWin32Window owner)
         {
-            if (Settings.Default.LaunchInfoDialogVersion < CurrentVersion)
+            if (Properties.Settings.Default.LaunchInfoDialogVersion < CurrentVersion)
             {
                 // The version is recorded before the dialog opens, so closing or crashing inside
                 // it still counts as seen.
-                Settings.Default.LaunchInfoDialogVersion = CurrentVersion;
+                Properties.Settings.Default.LaunchInfoDialogVersion = CurrentVersion;
                 new LaunchInfoDialog().ShowDialog(owner);
             }
         }

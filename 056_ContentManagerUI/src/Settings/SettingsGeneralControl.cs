@@ -83,7 +83,7 @@ namespace ContentManager.UI.Settings
         /// </summary>
         public void Read()
         {
-            var settings = Settings.Default;
+            var settings = Properties.Settings.Default;
             _checkBoxAutosave.Checked = settings.AutosaveInterval > 0;
             if (settings.AutosaveInterval > 0)
             {
@@ -96,7 +96,7 @@ namespace ContentManager.UI.Settings
         public void Write()
         {
             // Unchecking stores 0, which Read treats as disabled.
-            Settings.Default.AutosaveInterval = _checkBoxAutosave.Checked
+            Properties.Settings.Default.AutosaveInterval = _checkBoxAutosave.Checked
                 ? (int) _autosaveMinutesUpDown.Value
                 : 0;
         }

@@ -514,7 +514,7 @@ namespace ContentManager.UI.Templates
 			if (!OpChecker.CheckAddTemplateRecursive(DataProviderService))
 				return;
 
-			string defaultMediaFolder = Settings.Default.MediaPath;
+			string defaultMediaFolder = Properties.Settings.Default.MediaPath;
 			// Guid.Empty stands for the top level. The import can change the category and the
 			// media folder through these ref values.
 			Guid cat = category == null ? Guid.Empty : category.UniqueId;
@@ -544,7 +544,7 @@ namespace ContentManager.UI.Templates
 				// The media folder is remembered in user settings only after an import that added
 				// templates.
 				if (!string.IsNullOrEmpty(defaultMediaFolder))
-					Settings.Default.MediaPath = defaultMediaFolder; //store it in user settings for next time
+					Properties.Settings.Default.MediaPath = defaultMediaFolder; //store it in user settings for next time
 			}
 		}
 
