@@ -18,10 +18,10 @@ namespace ContentManager.UI
             FontFamilyName = FontUtil.QualifyFamilyName(tf.FamilyName, context);
             // FontSize holds pixels, not the points stored in the TextFormat.
             FontSize = ContentManager.Util.Forms.PointsToPixels(tf.SizeInPoints);
-            FontStretchText = Signage.TextFormatUtil.FontStretchTextFromTextFormat(tf);
-            FontStyleText = Signage.TextFormatUtil.FontStyleTextFromTextFormat(tf);
-            FontWeightText = Signage.TextFormatUtil.FontWeightTextFromTextFormat(tf);
-            TextDecorationsText = Signage.TextFormatUtil.TextDecorationsTextFromTextFormat(tf);
+            FontStretchText = ContentManager.DataModel.TextFormatUtil.FontStretchTextFromTextFormat(tf);
+            FontStyleText = ContentManager.DataModel.TextFormatUtil.FontStyleTextFromTextFormat(tf);
+            FontWeightText = ContentManager.DataModel.TextFormatUtil.FontWeightTextFromTextFormat(tf);
+            TextDecorationsText = ContentManager.DataModel.TextFormatUtil.TextDecorationsTextFromTextFormat(tf);
         }
 
         public double FontSize { get; }
