@@ -28,6 +28,34 @@ namespace ContentManager.UI.Controls
         public const Int32 ULW_ALPHA = 2;
         public const uint WS_EX_LAYERED = 0x00080000;
 
+        /// <summary>Window messages handled in WndProc overrides.</summary>
+        public enum WindowMessages
+        {
+            WMSizing = 0x0214,
+        }
+
+        /// <summary>The edge a WM_SIZING message drags (its wParam).</summary>
+        public enum WindowsMessageWParam
+        {
+            WmszLeft = 1,
+            WmszRight = 2,
+            WmszTop = 3,
+            Wmsz_TopLeft = 4,
+            Wmsz_TopRight = 5,
+            WmszBottom = 6,
+            Wmsz_BottomLeft = 7,
+            Wmsz_BottomRight = 8,
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct RECT
+        {
+            public Int32 Left;
+            public Int32 Top;
+            public Int32 Right;
+            public Int32 Bottom;
+        }
+
         [StructLayout(LayoutKind.Sequential)]
         public struct POINT
         {
