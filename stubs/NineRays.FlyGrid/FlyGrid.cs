@@ -210,7 +210,7 @@ namespace NineRays.Windows.Forms
                 return info;
             }
             info.Row = row;
-            info.HitTest = HitTest.Cell | HitTest.InCellArea;
+            info.HitTest = HitTest.Row | HitTest.Cell | HitTest.InCellArea;
             int left = 0;
             for (int i = 0; i < Columns.Items.Count; i++)
             {
@@ -221,8 +221,14 @@ namespace NineRays.Windows.Forms
                 if (x >= left && x < left + width)
                 {
                     info.Column = Columns.FieldMapIndexOf(column);
-                    if (column is TreeViewColumn && OutlineRect(node, left, RowTop(row)).Contains(x, y))
-                        info.HitTest |= HitTest.HierarchyButton;
+                    if (column is TreeViewColumn)
+                    {
+                        var outline = OutlineRect(node, left, RowTop(row));
+                        if (outline.Contains(x, y))
+                            info.HitTest |= HitTest.HierarchyButton;
+                        if (x < outline.Right)
+                            info.HitTest |= HitTest.Hierarchy;
+                    }
                     break;
                 }
                 left += width;

@@ -342,6 +342,10 @@ namespace NineRays.Windows.Forms.Grids
         CellEditButtonArea = 0x10,
         HierarchyButton = 0x20,
         EmptyArea = 0x40,
+        /// <summary>On a row (anywhere across it).</summary>
+        Row = 0x80,
+        /// <summary>On the tree part of a row (indent, outline button, image).</summary>
+        Hierarchy = 0x100,
     }
 
     /// <summary>Where a point falls: the part, the row and column, and the port (view) of the rows.</summary>
