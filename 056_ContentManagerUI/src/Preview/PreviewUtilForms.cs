@@ -128,7 +128,7 @@ namespace ContentManager.UI.Preview
             {
                 // '+' for zoom in
                 if ((e.KeyData == (Keys.Add | Keys.Control)) ||
-                    (e.KeyData == (Keys.OemPlus | Keys.Control)))
+                    (e.KeyData == (Keys.Oemplus | Keys.Control)))
                 {
                     zoom.ZoomIn();
                     e.Handled = true;
