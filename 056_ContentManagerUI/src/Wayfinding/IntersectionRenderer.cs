@@ -1,3 +1,6 @@
+// The wayfinding editor works on the data model's map locations, paths and assets (009 holds others of the same names).
+using MapLocation = ContentManager.DataModel.MapLocation;
+using Path = ContentManager.DataModel.Wayfinding.Path;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;

@@ -1,5 +1,8 @@
 namespace ContentManager.UI.Wayfinding
 {
+    // The wayfinding editor works on the data model's map locations and assets (009 holds others of the same names).
+    using MapLocation = ContentManager.DataModel.MapLocation;
+    using Asset = ContentManager.DataModel.Wayfinding.Asset;
     using DataModel;
     using DataModel.Wayfinding;
     using ZalvaTro.Base;

@@ -1,3 +1,7 @@
+// The wayfinding editor works on the data model's map locations, paths and assets (009 holds others of the same names).
+using MapLocation = ContentManager.DataModel.MapLocation;
+using Path = ContentManager.DataModel.Wayfinding.Path;
+using Asset = ContentManager.DataModel.Wayfinding.Asset;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
 using ContentManager.UI.ViewModels.DynamicUrls;
