@@ -265,12 +265,12 @@ namespace ContentManager.UI.Channels
             this._createVariablesRadioButton = new System.Windows.Forms.RadioButton();
             this._preloadDataRadioButton = new System.Windows.Forms.RadioButton();
             this._filterButton = new System.Windows.Forms.Button();
-            this._joinedDataSetsControl = new ContentManager.UI.Channels.JoinedDataSetPropertiesControl();
+            this._joinedDataSetsControl = new ContentManager.UI.JoinedDataSetPropertiesControl();
             this._labelLabel = new System.Windows.Forms.Label();
             this._labelTextBox = new System.Windows.Forms.TextBox();
-            this._updateIntervalControl = new ContentManager.UI.Channels.UpdatablePropertiesControl();
+            this._updateIntervalControl = new ContentManager.UI.UpdatablePropertiesControl();
             this._urlPropertiesControl = new ContentManager.UI.PropertyControls.UrlBasedPropertiesControl();
-            this._dataFormatControl = new ContentManager.UI.Channels.DataFormatControl();
+            this._dataFormatControl = new ContentManager.UI.DataFormatControl();
             this.groupBox1.SuspendLayout();
             this._dataPropertiesGroupBox.SuspendLayout();
             this.SuspendLayout();
@@ -368,7 +368,7 @@ namespace ContentManager.UI.Channels
             this._joinedDataSetsControl.Name = "_joinedDataSetsControl";
             this._joinedDataSetsControl.Size = new System.Drawing.Size(376, 23);
             this._joinedDataSetsControl.TabIndex = 4;
-            this._joinedDataSetsControl.JoinedDataSetDialogShow += new System.EventHandler<ContentManager.UI.Channels.EntityPropertiesDialogEventArgs>(this.JoinedDataSetsControl_JoinedDataSetDialogShow);
+            this._joinedDataSetsControl.JoinedDataSetDialogShow += new System.EventHandler<ContentManager.UI.EntityPropertiesDialogEventArgs>(this.JoinedDataSetsControl_JoinedDataSetDialogShow);
             // 
             // _labelLabel
             // 
