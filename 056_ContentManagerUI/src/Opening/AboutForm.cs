@@ -45,8 +45,8 @@ namespace ContentManager.UI.Opening
         }
 
         /// <summary>
-        /// Only Demo and Valid keep their meaning. Every other legacy state, Invalid included, is
-        /// shown as None.
+        /// Demo stays Demo and Valid is LegacyLicensed. Every other legacy state, Invalid included, is
+        /// shown as Unlicensed.
         /// </summary>
         static LicenseManagerLicenseState OverallLicenseState(
             LegacyLicenseState legacyState)
@@ -57,10 +57,10 @@ namespace ContentManager.UI.Opening
                     return LicenseManagerLicenseState.Demo;
 
                 case LegacyLicenseState.Valid:
-                    return LicenseManagerLicenseState.Valid;
+                    return LicenseManagerLicenseState.LegacyLicensed;
 
                 default:
-                    return LicenseManagerLicenseState.None;
+                    return LicenseManagerLicenseState.Unlicensed;
             }
         }
 
