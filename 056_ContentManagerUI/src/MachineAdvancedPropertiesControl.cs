@@ -46,7 +46,7 @@ namespace ContentManager.UI
             // Runs only after loading. When LG is picked and the IDs box is empty or holds just
             // "0", it is reset to "1". Loaded values are left alone because Read sets
             // _isInitializing.
-            if (!_isInitializing && new DescriptiveDisplayType(MachineDisplayType.LG, string.Empty).Equals(_displayTypeComboBox.SelectedItem))
+            if (!_isInitializing && new DescriptiveDisplayType(MachineDisplayType.Lg, string.Empty).Equals(_displayTypeComboBox.SelectedItem))
             {
                 IEnumerable<uint> ids = GetDisplayIdsFromControl();
                 if (!ids.Any() || ids.Count() == 1 && ids.First() == 0)
@@ -71,16 +71,16 @@ namespace ContentManager.UI
 
         private void LoadLegacyDisplayTypes()
         {
-            _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.NoDisplayConfigured, "None"));
-            _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.LG, "LG - Legacy"));
-            _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.NEC, "NEC - Legacy"));
+            _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.NonRs232, "None"));
+            _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.Lg, "LG - Legacy"));
+            _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.Nec, "NEC - Legacy"));
             _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.Olevia, "Olevia - Legacy"));
             _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.Samsung, "Samsung - Legacy"));
             _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.SharpAquos, "Sharp Aquos - Legacy"));
             _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.Sony, "Sony - Legacy"));
             _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.PanelWorx, "PanelWorx - Legacy"));
-            _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.Pne, "Sharp PNE - Legacy"));
-            _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.PneVideoWall, "Sharp PNE VideoWall - Legacy"));
+            _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.SharpPNE, "Sharp PNE - Legacy"));
+            _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.SharpPNEVideowall, "Sharp PNE VideoWall - Legacy"));
             _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.SunBrite, "SunBrite - Legacy"));
             _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.Chilin, "Chilin - Legacy"));
         }
@@ -89,7 +89,7 @@ namespace ContentManager.UI
         {
             foreach (var displayInfo in dataHelper.Settings.DisplayInfoItems)
             {
-                _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.LoadedFromSettings, displayInfo.DisplayConfigurationName));
+                _descriptiveDisplayTypes.Add(new DescriptiveDisplayType(MachineDisplayType.Generic, displayInfo.DisplayConfigurationName));
             }
         }
 
@@ -128,7 +128,7 @@ namespace ContentManager.UI
                 var selectedDisplayType = _displayTypeComboBox.SelectedItem as DescriptiveDisplayType;
                 if (selectedDisplayType != null)
                 {
-                    if (!MachineDisplayType.NoDisplayConfigured.Equals(selectedDisplayType.DisplayType))
+                    if (!MachineDisplayType.NonRs232.Equals(selectedDisplayType.DisplayType))
                     {
                         // Port and IDs are required only when a real display type is chosen. IDs
                         // are comma-separated unsigned integers: "1,2,3" passes, while "1,,2" and
@@ -258,14 +258,14 @@ namespace ContentManager.UI
             }
             else
             {
-                machine.DisplayType = MachineDisplayType.NoDisplayConfigured;
+                machine.DisplayType = MachineDisplayType.NonRs232;
             }
 
             machine.DisplayPort = _displayPortTextBox.Text;
             machine.DisplayIds = GetDisplayIdsFromControl();
 
             //We SYNCONLY can not be controlled
-            machine.Controllable = machine.DisplayType != MachineDisplayType.NoDisplayConfigured;
+            machine.Controllable = machine.DisplayType != MachineDisplayType.NonRs232;
 
             machine.SyncTypeExpr = _syncTypeAdapter.SyncTypeExpr;
             machine.MulticastIPAddressExpr = _multicastIPAddressTextBox.Text;
@@ -301,7 +301,7 @@ namespace ContentManager.UI
                 // The ID and port fields are enabled only if the combo itself is enabled and a
                 // type other than "None" is selected.
                 bool isRs232TypeSelected = _displayTypeComboBox.Enabled &&
-                                           !MachineDisplayType.NoDisplayConfigured.Equals(selectedDisplayType.DisplayType);
+                                           !MachineDisplayType.NonRs232.Equals(selectedDisplayType.DisplayType);
 
                 bool v = _displayIdsTextBox.Enabled = isRs232TypeSelected;
                 _displayIdLabel.Enabled = v;
@@ -459,11 +459,11 @@ namespace ContentManager.UI
 
                 if (this == obj) return true;
 
-                // Every settings-loaded entry shares MachineDisplayType.LoadedFromSettings, so
+                // Every settings-loaded entry shares MachineDisplayType.Generic, so
                 // those entries are told apart by description as well. Legacy entries match on
                 // type alone, so any description finds them, as the empty-description LG probe
                 // above relies on.
-                return DisplayType == MachineDisplayType.LoadedFromSettings ?
+                return DisplayType == MachineDisplayType.Generic ?
                            DisplayType == displayType.DisplayType && DisplayTypeDesc == displayType.DisplayTypeDesc :
                            DisplayType == displayType.DisplayType;
             }
@@ -472,7 +472,7 @@ namespace ContentManager.UI
             {
                 // This must stay consistent with Equals. It hashes the description only for
                 // settings-loaded entries, because only those compare it.
-                return DisplayType == MachineDisplayType.LoadedFromSettings ?
+                return DisplayType == MachineDisplayType.Generic ?
                     ZalvaTro.Base.HashHelper.GetHashCode(DisplayType, DisplayTypeDesc) :
                     DisplayType.GetHashCode();
             }
