@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Security;
-using ContentManager.Inspector.Presentation;
 using ContentManager.Services;
 using ContentManager.UI.Controls;
 using ContentManager.UI.Shared;
@@ -13,12 +12,11 @@ using ContentManager.UI.ViewModels;
 using ContentManager.UI.Wpf;
 using ContentManager.UI.Wpf.Dialogs;
 using ContentManager.Util;
-using ContentManager.Util.Logging;
+using static Logging;
 using ZALVATRO.CloudClient.ContentLibrary;
 using ZALVATRO.ContentManagerShared;
 using ZalvaTro.Download.Context;
 using Infragistics.Win.UltraWinDock;
-using Microsoft.WindowsAPICodePack.Dialogs;
 
 namespace ContentManager.UI
 {

@@ -11,9 +11,11 @@ using ContentManager.UI.PlayerStatus;
 using ContentManager.UI.Utilities;
 using ContentManager.UI.ViewModels;
 using ContentManager.Util;
-using ZALVATRO.ContentManagerShared.Data;
 using ZALVATRO.ContentManagerShared.NetworkMonitor;
-using Logging;
+// The status retriever is 056's own (029's NetworkMonitor holds another of the same name).
+using PlayerStatusEventArgs = ContentManager.UI.PlayerStatus.PlayerStatusEventArgs;
+using PlayerStatusRetriever = ContentManager.UI.PlayerStatus.PlayerStatusRetriever;
+using static Logging;
 using Signage;
 
 namespace ContentManager.UI

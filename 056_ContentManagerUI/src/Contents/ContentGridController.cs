@@ -23,8 +23,7 @@ using ZALVATRO.ContentManagerShared;
 using ZALVATRO.ContentManagerShared.Export;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Context;
-using Logging;
-using Infragistics.Win.UltraWinTree;
+using static Logging;
 
 using Settings = ContentManager.UI.Properties.Settings;
 using PathUtil = ContentManager.Util.Paths;
@@ -163,7 +162,7 @@ namespace ContentManager.UI.Contents
                 return;
             }
 
-            string defaultMediaFolder = Settings.Default.MediaPath;
+            string defaultMediaFolder = Properties.Settings.Default.MediaPath;
             // The import routines may change both the media folder and the target category through
             // ref. The category is looked up again afterwards, and the chosen folder is saved as
             // the new default.
@@ -929,24 +928,24 @@ namespace ContentManager.UI.Contents
             _grid.SetColumnVisible("Status", DataProviderService.Settings != null && DataProviderService.Settings.WorkflowEnabled);
         }
 
-        public void RestoreColumnOrder(Settings settings)
+        public void RestoreColumnOrder(Properties.Settings settings)
         {
             ColumnSettingsDefault = _grid.GetColumnSettings();
             _grid.RestoreColumnOrderForGrid(_gridColumnMap, settings.ContentColumns);
         }
 
-        public void RestoreColumnVisibility(Settings settings)
+        public void RestoreColumnVisibility(Properties.Settings settings)
         {
             _grid.RestoreColumnVisibilityForGrid(settings.ContentColumns);
         }
 
-        public void ResetColumnOrder(Settings settings)
+        public void ResetColumnOrder(Properties.Settings settings)
         {
             settings.ContentColumns = ColumnSettingsDefault;
             _grid.RestoreColumnOrderForGrid(_gridColumnMap, settings.ContentColumns);
         }
 
-        public void SaveTreeGridSettings(Settings userSettings)
+        public void SaveTreeGridSettings(Properties.Settings userSettings)
         {
             userSettings.ContentColumns = _grid.GetColumnSettings();
         }
@@ -1751,7 +1750,7 @@ namespace ContentManager.UI.Contents
 
             if (!string.IsNullOrEmpty(mediaPath))
             {
-                Settings.Default.MediaPath = mediaPath;
+                Properties.Settings.Default.MediaPath = mediaPath;
             }
         }
 

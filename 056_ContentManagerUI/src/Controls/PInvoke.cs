@@ -28,6 +28,46 @@ namespace ContentManager.UI.Controls
         public const Int32 ULW_ALPHA = 2;
         public const uint WS_EX_LAYERED = 0x00080000;
 
+        /// <summary>Window messages handled in WndProc overrides.</summary>
+        public enum WindowMessages
+        {
+            WMSizing = 0x0214,
+        }
+
+        /// <summary>The edge a WM_SIZING message drags (its wParam).</summary>
+        public enum WindowsMessageWParam
+        {
+            WmszLeft = 1,
+            WmszRight = 2,
+            WmszTop = 3,
+            Wmsz_TopLeft = 4,
+            Wmsz_TopRight = 5,
+            WmszBottom = 6,
+            Wmsz_BottomLeft = 7,
+            Wmsz_BottomRight = 8,
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct RECT
+        {
+            public Int32 Left;
+            public Int32 Top;
+            public Int32 Right;
+            public Int32 Bottom;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct POINT
+        {
+            public POINT(Int32 x, Int32 y)
+            {
+                this.x = x;
+                this.y = y;
+            }
+            public Int32 x;
+            public Int32 y;
+        }
+
         [StructLayout(LayoutKind.Sequential)]
         public struct SIZE
         {
@@ -54,7 +94,7 @@ namespace ContentManager.UI.Controls
         } 
 
         [DllImport("user32.dll")]
-        public static extern int GetSystemMetrics(SystemMetric smIndex);
+        public static extern int GetSystemMetrics(ContentManager.Util.PInvoke.SystemMetric smIndex);
 
         /// <summary>
         /// SetLastError lets callers read the Win32 error through Marshal.GetLastWin32Error when
@@ -64,10 +104,10 @@ namespace ContentManager.UI.Controls
         public static extern BOOL UpdateLayeredWindow(
             IntPtr hwnd,
             IntPtr hdcDst,
-            ref ZalvaTro.PlayerManagerLink.PInvoke.POINT pptDst,
+            ref PInvoke.POINT pptDst,
             ref SIZE psize,
             IntPtr hdcSrc,
-            ref ZalvaTro.PlayerManagerLink.PInvoke.POINT pprSrc,
+            ref PInvoke.POINT pprSrc,
             Int32 crKey,
             ref BLENDFUNCTION pblend,
             Int32 dwFlags);

@@ -1,3 +1,4 @@
+using InputBox = ContentManager.UI.Forms.InputBox;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -26,9 +27,10 @@ using ZalvaTro.Download.Context;
 using ZalvaTro.UtilWpf.Dialogs;
 using ZalvaTro.UtilWpf.ViewModels.Fonts;
 using Signage;
-using Util;
-using Util.Windows;
-using WpfFontInfo = ContentManager.UI.Controls.FontInfo;
+// FieldControl works with 056's own tracker and field editor (ContentManager.UI.Controls), not 016's copies.
+using IFieldEditor = ContentManager.UI.Controls.IFieldEditor;
+using IResizeTogglable = ContentManager.UI.Controls.IResizeTogglable;
+using ITrackable = ContentManager.UI.Controls.ITrackable;
 
 namespace ContentManager.UI.LiveData
 {
@@ -2376,6 +2378,7 @@ namespace ContentManager.UI.LiveData
 
         Rectangle ITrackable.Bounds
         {
+            get { return Bounds; }
             set { Bounds = value; }
         }
 

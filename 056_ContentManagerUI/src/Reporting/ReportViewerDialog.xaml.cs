@@ -1,13 +1,11 @@
 namespace ContentManager.UI.Reporting {
-    using ZalvaTro.DataModelAccess;
-    using ZalvaTro.DataModelAccess.ReportingTable.V1_03;
     using ZalvaTro.Download.LiveData;
     using ZalvaTro.Reporting;
     using ZalvaTro.Reporting.HybridReport;
     using ZalvaTro.UtilWpf;
     using ContentManager.DataModel;
     using Microsoft.Reporting.WinForms;
-    using Logging;
+    using static Logging;
     using System;
     using System.ComponentModel;
     using System.Threading;

@@ -1,8 +1,9 @@
+using ZALVATRO.CmCpWebShared;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
-using Logging;
+using static Logging;
 using ContentManager.DataModel;
 using ContentManager.Util;
 

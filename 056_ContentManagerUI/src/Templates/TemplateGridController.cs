@@ -514,7 +514,7 @@ namespace ContentManager.UI.Templates
 			if (!OpChecker.CheckAddTemplateRecursive(DataProviderService))
 				return;
 
-			string defaultMediaFolder = Settings.Default.MediaPath;
+			string defaultMediaFolder = Properties.Settings.Default.MediaPath;
 			// Guid.Empty stands for the top level. The import can change the category and the
 			// media folder through these ref values.
 			Guid cat = category == null ? Guid.Empty : category.UniqueId;
@@ -544,7 +544,7 @@ namespace ContentManager.UI.Templates
 				// The media folder is remembered in user settings only after an import that added
 				// templates.
 				if (!string.IsNullOrEmpty(defaultMediaFolder))
-					Settings.Default.MediaPath = defaultMediaFolder; //store it in user settings for next time
+					Properties.Settings.Default.MediaPath = defaultMediaFolder; //store it in user settings for next time
 			}
 		}
 
@@ -573,24 +573,24 @@ namespace ContentManager.UI.Templates
 			return OpChecker.CanDuplicateInTemplateCategory(templateOrCategory, DataProviderService);
 		}
 
-		public void RestoreColumnOrder(Settings settings)
+		public void RestoreColumnOrder(Properties.Settings settings)
 		{
 			ColumnSettingsDefault = _grid.GetColumnSettings();
 			_grid.RestoreColumnOrderForGrid(_gridColumnMap, settings.TemplateColumns);
 		}
 
-		public void RestoreColumnVisibility(Settings settings)
+		public void RestoreColumnVisibility(Properties.Settings settings)
 		{
 			_grid.RestoreColumnVisibilityForGrid(settings.TemplateColumns);
 		}
 
-		public void ResetColumnOrder(Settings settings)
+		public void ResetColumnOrder(Properties.Settings settings)
 		{
 			settings.TemplateColumns = ColumnSettingsDefault;
 			_grid.RestoreColumnOrderForGrid(_gridColumnMap, settings.TemplateColumns);
 		}
 
-		public void SaveTreeGridSettings(Settings userSettings)
+		public void SaveTreeGridSettings(Properties.Settings userSettings)
 		{
 			userSettings.TemplateColumns = _grid.GetColumnSettings();
 		}

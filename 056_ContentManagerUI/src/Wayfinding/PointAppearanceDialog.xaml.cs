@@ -1,3 +1,4 @@
+using ZalvaTro.PlayerViewWpf.Wayfinding;
 using ContentManager.DataModel.Wayfinding;
 using ContentManager.UI.Settings;
 using ContentManager.UI.Wpf;
@@ -95,7 +96,7 @@ namespace ContentManager.UI.Wayfinding {
 			}
 		}
 
-		public bool? ShowFromWinForms(Forms.Control control) {
+		public bool? ShowFromWinForms(System.Windows.Forms.Control control) {
 			return Presentation.ShowDialogFromWinForms(this, control);
 		}
 

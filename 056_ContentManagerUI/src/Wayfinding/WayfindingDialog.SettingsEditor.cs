@@ -1,3 +1,5 @@
+// The wayfinding editor works on the data model's map locations, paths and assets (009 holds others of the same names).
+using MapLocation = ContentManager.DataModel.MapLocation;
 using System;
 using System.Windows.Forms;
 using System.Drawing;
@@ -6,7 +8,7 @@ using System.Drawing.Drawing2D;
 using ContentManager.UI.Shared;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
-using ContentManager.DataModel.FloorData;
+using static ContentManager.DataModel.FloorData;
 using ContentManager.UI.ViewModels;
 
 using ZalvaTro.Wayfinding;

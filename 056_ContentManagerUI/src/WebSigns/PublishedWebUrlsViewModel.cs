@@ -1,3 +1,7 @@
+using ContentManager.UI.ViewModels.Saving;
+using Nito.Mvvm;
+using ContentManager.UI.ViewModels.DynamicUrls;
+using ContentManager.UI.Shared;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
