@@ -17,7 +17,6 @@ using Signage.Contents;
 using Signage.Performers;
 using Signage.Playlists;
 using Signage.PersistentVariables;
-using Signage.Players;
 using Signage.Progressive;
 using Signage.Regions;
 using Signage.Scripts;
@@ -42,7 +41,7 @@ using ZalvaTro.Download.Parsers;
 using ZalvaTro.PlayerManagerLink;
 using ZalvaTro.PlayerViewCommon;
 using ZalvaTro.PlayerViewWpf;
-using ContentAlignment = System.Drawing.ContentAlignment;
+using ContentAlignment = ZalvaTro.Base.ContentAlignment;
 
 namespace ZalvaTro.ContentPlayerShared
 {
@@ -126,17 +125,17 @@ namespace ZalvaTro.ContentPlayerShared
         /// </summary>
         public virtual void Initialize()
         {
-            // A stored Maximized state starts as Normal. Fullscreen on a multi-monitor system
+            // A stored Minimized state starts as Normal. Maximized (full screen) on a multi-monitor system
             // starts as Normal too, and pseudo-maximization is applied later, when the first
             // template plays.
             WindowState contentPlayerWindowState = _core.ProfileSettings.PlayerWindowState;
 
             WindowState startupWindowState;
-            if (contentPlayerWindowState == WindowState.Maximized)
+            if (contentPlayerWindowState == WindowState.Minimized)
             {
                 startupWindowState = WindowState.Normal;
             }
-            else if (contentPlayerWindowState == WindowState.Fullscreen
+            else if (contentPlayerWindowState == WindowState.Maximized
                 && System.Windows.Forms.Screen.AllScreens.Length > 1)
             {
                 if (Logging.IsDebugEnabled)
@@ -224,7 +223,7 @@ namespace ZalvaTro.ContentPlayerShared
             if (_core.IsTopMostWindow)
             {
                 // Force the taskbar to hide and bring the window to the top.
-                ContentManager.Util.TaskbarInfo.Hide();
+                TaskbarInfo.Hide();
 
                 IntPtr handle = MainWindowHandle;
 
@@ -269,12 +268,12 @@ namespace ZalvaTro.ContentPlayerShared
         /// <param name="e"></param>
         protected virtual void HandleWindowClosing(CancelEventArgs e)
         {
-            // Under pseudo-maximization the real bounds are not meaningful, so Fullscreen is
+            // Under pseudo-maximization the real bounds are not meaningful, so Maximized is
             // stored with no bounds and the next start uses the multi-monitor path again.
             if (GpuIssueWorkaround.WantPseudoMaximization || GpuIssueWorkaround.HasAppliedPseudoMaximization)
             {
                 _windowBoundsToStore = null;
-                _windowStateToStore = WindowState.Fullscreen;
+                _windowStateToStore = WindowState.Maximized;
             }
             else
             {
@@ -302,7 +301,7 @@ namespace ZalvaTro.ContentPlayerShared
                 return;
             }
 
-            ContentManager.Util.TaskbarInfo.Show();
+            TaskbarInfo.Show();
             SystemEvents.TimeChanged -= SystemEvents_TimeChanged;
 
             _core.ActiveConfigurationChanged -= Core_ActiveConfigurationChanged;
@@ -641,7 +640,7 @@ namespace ZalvaTro.ContentPlayerShared
                     {
                         // For maximize, the chrome is updated for the fullscreen state before the
                         // default procedure applies it.
-                        if (SysCommandToWindowState(sc) == WindowState.Fullscreen)
+                        if (SysCommandToWindowState(sc) == WindowState.Maximized)
                             BeforeWindowStateMaximized();
 
                         handled = false;
@@ -678,10 +677,10 @@ namespace ZalvaTro.ContentPlayerShared
             switch (sc)
             {
                 case SC_MAXIMIZE:
-                    newState = WindowState.Fullscreen;
+                    newState = WindowState.Maximized;
                     break;
                 case SC_MINIMIZE:
-                    newState = WindowState.Maximized;
+                    newState = WindowState.Minimized;
                     break;
                 case SC_RESTORE:
                     newState = WindowState.Normal;
@@ -839,7 +838,7 @@ namespace ZalvaTro.ContentPlayerShared
         /// </summary>
         private void BeforeWindowStateMaximized()
         {
-            CheckChrome(WindowState.Fullscreen);
+            CheckChrome(WindowState.Maximized);
         }
 
         protected virtual void ShowModalMessage(string message, string caption)
@@ -897,7 +896,7 @@ namespace ZalvaTro.ContentPlayerShared
         {
             // Escape leaves fullscreen without an access code; only the exit and monitor shortcuts
             // ask for one.
-            if (!isCtrlDown && !isAltDown && ActualWindowState == WindowState.Fullscreen && keyCode == Keys.Escape)
+            if (!isCtrlDown && !isAltDown && ActualWindowState == WindowState.Maximized && keyCode == Keys.Escape)
             {
                 RequestWindowState(WindowState.Normal);
 
@@ -1230,7 +1229,7 @@ namespace ZalvaTro.ContentPlayerShared
             DownloadService.DataAdapterManager.Clear();
             DisposePlaylistPlayer();
             _core.LogChannelStop();
-            DownloadService.ClearCache();
+            DownloadService.ClearMemoryCache();
 
             // Collecting twice around WaitForPendingFinalizers also reclaims objects that were
             // only kept alive until their finalizers ran, so the old player's memory is freed
@@ -1325,7 +1324,7 @@ namespace ZalvaTro.ContentPlayerShared
                     null,
                     _playlistPlayerService)
                 {
-                    IsActualSize = !ShowChrome && PlayerMachine.ContentScalingBehavior == ScalingBehavior.Scaled
+                    IsActualSize = !ShowChrome && PlayerMachine.ContentScalingBehavior == ScalingBehavior.ActualSize
                 };
 
                 _playlistPlayer.AppPlayerAfterStart += PlaylistPlayer_AppPlayerAfterStart;
@@ -1424,7 +1423,7 @@ namespace ZalvaTro.ContentPlayerShared
             // value, including null, means running when a template plays.
             GpuIssueWorkaround.RunTrigger = "Startup".Equals(_core.DeviceSettings.ResizeWorkaroundRule, StringComparison.OrdinalIgnoreCase)
                 ? GpuIssueWorkaroundRunTrigger.Startup
-                : GpuIssueWorkaroundRunTrigger.TemplatePlayed;
+                : GpuIssueWorkaroundRunTrigger.FirstVideo;
             GpuIssueWorkaround.IsClippingDisabled = _core.DeviceSettings.IsClippingWorkaroundEnabled;
         }
 
@@ -1477,8 +1476,8 @@ namespace ZalvaTro.ContentPlayerShared
                 var partialPlay = DetermineIsPartialPlay(e.Reason);
                 _core.LogContentEndForCloud(e.TransactionGuid, partialPlay);
                 // The cloud log receives the real partial-play flag, while the local end is always
-                // logged as Natural.
-                _core.LogContentEnd(scheduledContent.Content, e.TransactionId, e.TransactionGuid, ContentPlayerStopReason.Natural);
+                // logged as Elapsed.
+                _core.LogContentEnd(scheduledContent.Content, e.TransactionId, e.TransactionGuid, ContentPlayerStopReason.Elapsed);
             }
         }
 
@@ -1582,11 +1581,11 @@ namespace ZalvaTro.ContentPlayerShared
             }
             else
             {
-                if (channel.ContentScalingBehavior == ScalingBehavior.Scaled)
+                if (channel.ContentScalingBehavior == ScalingBehavior.ActualSize)
                 {
                     clientSize = templateSize;
                 }
-                else if (channel.ContentScalingBehavior == ScalingBehavior.OriginalSizeProportionallyScaled)
+                else if (channel.ContentScalingBehavior == ScalingBehavior.FitToScreen)
                 {
                     clientSize = ProportionateResize(templateSize, templateSize);
                 }
@@ -1807,7 +1806,7 @@ namespace ZalvaTro.ContentPlayerShared
         {
             // Everything that stops while the player is being disposed counts as partial, whatever
             // the reason.
-            return IsPlaylistPlayerDisposing || reason != ContentPlayerStopReason.Natural;
+            return IsPlaylistPlayerDisposing || reason != ContentPlayerStopReason.Elapsed;
         }
 
         /// <summary>
@@ -1816,9 +1815,9 @@ namespace ZalvaTro.ContentPlayerShared
         private bool DetermineIsPartialPlay(ContentSetPlayerSetEndReason reason)
         {
             // Only a set that ended because all its children stopped counts as natural.
-            ContentPlayerStopReason stopReason = reason == ContentSetPlayerSetEndReason.AllChildrenStopped
-                ? ContentPlayerStopReason.Natural
-                : ContentPlayerStopReason.RegionPlayerStopped;
+            ContentPlayerStopReason stopReason = reason == ContentSetPlayerSetEndReason.LastCandidateEnded
+                ? ContentPlayerStopReason.Elapsed
+                : ContentPlayerStopReason.RegionRequested;
             return DetermineIsPartialPlay(stopReason);
         }
 

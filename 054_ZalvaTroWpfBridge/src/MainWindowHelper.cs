@@ -295,7 +295,7 @@ namespace ZalvaTro.WpfBridge {
 		/// </summary>
 		protected override void SetWindowClientSize ( Size clientSizeDips, ContentManager.DataModel.ScalingBehavior contentScalingBehavior )
 		{
-			if ((this._lastScalingBehavior != null && this._lastScalingBehavior.Value != contentScalingBehavior) || (contentScalingBehavior != ContentManager.DataModel.ScalingBehavior.Letterboxed && !this.ShowChrome))
+			if ((this._lastScalingBehavior != null && this._lastScalingBehavior.Value != contentScalingBehavior) || (contentScalingBehavior != ContentManager.DataModel.ScalingBehavior.FitToScreen && !this.ShowChrome))
 			{
 				this._hostViewbox.Width = clientSizeDips.Width;
 				this._hostViewbox.Height = clientSizeDips.Height;
@@ -534,6 +534,20 @@ namespace ZalvaTro.WpfBridge {
 		protected override Signage.Performers.IKeyboardHandler GetKeyboardHandler()
 		{
 			return new KeyboardHandler();
+		}
+
+		/// <summary>
+		/// The system menu's Close item (and with it the caption's close button) is enabled only
+		/// when the profile shows a close button. Before the window has a handle there is no menu.
+		/// </summary>
+		private void CheckCloseButton ( )
+		{
+			IntPtr systemMenu = User32.GetSystemMenu(this.MainWindowHandle, false);
+			if (systemMenu == IntPtr.Zero)
+				return;
+
+			EnableMenuItem(systemMenu, User32.SysCommands.SC_CLOSE, User32.MenuItemFlags.MF_BYCOMMAND
+				| (this._core.ShowChromeCloseButton ? User32.MenuItemFlags.MF_ENABLED : User32.MenuItemFlags.MF_GRAYED));
 		}
 
         #endregion

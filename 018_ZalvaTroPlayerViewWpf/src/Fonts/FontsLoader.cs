@@ -13,7 +13,7 @@ namespace ZalvaTro.PlayerViewWpf
     /// them: nothing happens when every font is already local; otherwise the fonts are downloaded
     /// in the background through the player's download service, and failures are logged.
     /// </summary>
-    internal static class FontsLoader
+    public static class FontsLoader
     {
         public static async void LoadFonts(Channel channel, IPlayerContext context)
         {
