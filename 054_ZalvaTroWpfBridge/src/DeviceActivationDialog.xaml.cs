@@ -23,6 +23,13 @@ public partial class DeviceActivationDialog : Window, ZalvaTro.ContentPlayerShar
     }
 
     /// <summary>
+    /// The core waits on the activation: the dialog is shown modally (Submit sets DialogResult).
+    /// </summary>
+    void ZalvaTro.ContentPlayerShared.IDeviceActivationControl.Show() {
+        this.ShowDialog();
+    }
+
+    /// <summary>
     /// The dialog's <see cref="DeviceActivationDialogViewModel"/>.
     /// </summary>
     public DeviceActivationDialogViewModel ViewModel => (DeviceActivationDialogViewModel) DataContext;
