@@ -1420,7 +1420,7 @@ namespace ZalvaTro.ContentPlayerShared
         {
             GpuIssueWorkaround.IsResizeEnabled = _core.DeviceSettings.IsResizeWorkaroundEnabled;
             // Only the rule "Startup", in any letter case, selects running at startup; any other
-            // value, including null, means running when a template plays.
+            // value, including null, means running when the first video plays (DeviceSettings.ResizeWorkaroundRuleFirstVideo).
             GpuIssueWorkaround.RunTrigger = "Startup".Equals(_core.DeviceSettings.ResizeWorkaroundRule, StringComparison.OrdinalIgnoreCase)
                 ? GpuIssueWorkaroundRunTrigger.Startup
                 : GpuIssueWorkaroundRunTrigger.FirstVideo;

@@ -7,7 +7,7 @@ namespace ZalvaTro.ContentPlayer
 {
     /// <summary>
     /// Shown while the player has no deployment: the core's message and a Quit button. It closes
-    /// with true once the service hands the player an active deployment, with false on Quit.
+    /// with true once the service tells the player of an active deployment, with false on Quit.
     /// </summary>
     internal class WaitForDeploymentWindow : Window
     {
@@ -33,8 +33,10 @@ namespace ZalvaTro.ContentPlayer
 
         private void Core_ActiveConfigurationChanged(object sender, ContentPlayerCore.ActiveConfigurationChangedEventArgs e)
         {
+            // The deployment is fetched from the service first, as the player's window does on this event.
             Dispatcher.BeginInvoke(new Action(() =>
             {
+                _core.RefreshDeploymentConfigurations(TimeSpan.FromSeconds(30));
                 if (IsVisible && _core.ActiveDeploymentConfiguration != null)
                     DialogResult = true;
             }));
