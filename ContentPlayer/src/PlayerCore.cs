@@ -17,11 +17,15 @@ namespace ZalvaTro.ContentPlayer
         private readonly AppCoreWpfHelper _appHelper = new AppCoreWpfHelper();
         private StatusWindow _statusWindow;
 
-        protected override string ApplicationExecutablePath => _appHelper.ApplicationExecutablePath;
+        protected override string ApplicationExecutablePath => System.Windows.Forms.Application.ExecutablePath;
 
         protected override string ApplicationStartupPath => _appHelper.ApplicationStartupPath;
 
-        protected override string ApplicationProductName => ContentPlayerConstants.ContentPlayerProcessName;
+        /// <summary>
+        /// The player window's title for this profile, which a second start of the profile looks for to
+        /// bring the running player to the front.
+        /// </summary>
+        protected override string ApplicationProductName => ContentPlayerConstants.ContentPlayerWindowName(ProfileName);
 
         public override string ContentPlayerProcessName => _appHelper.ContentPlayerProcessName;
 
@@ -66,7 +70,7 @@ namespace ZalvaTro.ContentPlayer
             var app = new App();
             _appHelper.ApplicationAvailable();
 
-            var window = new MainWindow { Title = ContentPlayerConstants.ContentPlayerWindowName(ProfileName) };
+            var window = new MainWindow { Title = ApplicationProductName };
             var helper = new MainWindowHelper(this, window);
             window.Loaded += (s, e) => MainFormLoaded();
             helper.Initialize();
