@@ -4,6 +4,7 @@ using ContentManager.UI.ViewModels.DynamicUrls;
 using ContentManager.UI.ViewModels.Preview;
 using ContentManager.UI.Wpf.Controls;
 using ContentManager.UI.Wpf.Preview;
+using PreviewUtil = ContentManager.UI.Wpf.Preview.PreviewUtil;
 using ZalvaTro.UtilWpf;
 using System;
 using System.Windows;

@@ -22,35 +22,44 @@ namespace ContentManager.UI.Wpf.Charts
         private readonly PropertySpec _backgroundColorSpec =
             new PropertySpec(
                 name: "BackgroundColor",
-                propertyType: typeof(Color),
-                displayName: "Background Color",
+                dataType: typeof(Color),
+                description: "Background Color",
                 defaultValue: Color.Transparent,
                 converterType: typeof(CustomColorConverter),
-                category: CategoryAppearance,
-                editorType: typeof(ColorChoiceView));
+                categoryNew: CategoryAppearance,
+                editorTypeNew: typeof(ColorChoiceView),
+                category: null, editorType: null);
         private readonly PropertySpec _titleSpec =
             new PropertySpec(
                 name: "ChartTitle",
-                category: CategoryAppearance,
-                displayName: "Title",
-                editorType: typeof(FixedStringPropertyView));
+                dataType: typeof(string),
+                categoryNew: CategoryAppearance,
+                description: "Title",
+                editorTypeNew: typeof(FixedStringPropertyView),
+                category: null, defaultValue: null, editorType: null, converterType: null);
         private readonly PropertySpec _subtitleSpec =
             new PropertySpec(
                 name: "ChartSubtitle",
-                category: CategoryAppearance,
-                displayName: "Subtitle",
-                editorType: typeof(FixedStringPropertyView));
+                dataType: typeof(string),
+                categoryNew: CategoryAppearance,
+                description: "Subtitle",
+                editorTypeNew: typeof(FixedStringPropertyView),
+                category: null, defaultValue: null, editorType: null, converterType: null);
         private readonly PropertySpec _fontSpec =
             new PropertySpec(
                 name: "BaseFont",
+                dataType: typeof(FontInfo),
                 defaultValue: new FontInfo(),
-                category: CategoryBaseFont,
-                editorType: typeof(FontPropertyView));
+                categoryNew: CategoryBaseFont,
+                editorTypeNew: typeof(FontPropertyView),
+                category: null, description: null, editorType: null, converterType: null);
         private readonly PropertySpec _legendSpec =
             new PropertySpec(
-                name: nameof(LayoutViewModel.Legend),
-                category: CategoryLegend,
-                editorType: typeof(ChartLegendView));
+                name: ContentManager.UI.ViewModels.Charts.DescriptorPropertyNames.LegendPropertyName,
+                dataType: typeof(ChartLegendInfo),
+                categoryNew: CategoryLegend,
+                editorTypeNew: typeof(ChartLegendView),
+                category: null, description: null, defaultValue: null, editorType: null, converterType: null);
 
 
         /// <summary>

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ContentManager.UI.ViewModels.Charts;
+using ZalvaTro.UtilWpf;
 
 namespace ContentManager.UI.Wpf.Charts
 {

@@ -1,6 +1,6 @@
 namespace Signage.Contents {
    /// <summary>
-   /// The reasons a content player stops. Values are implicit, 0 to 5.
+   /// The reasons a content player stops. Values are implicit, 0 to 6.
    /// </summary>
    public enum ContentPlayerStopReason { 
       Elapsed,
@@ -8,6 +8,7 @@ namespace Signage.Contents {
       UserInputCanceled,
       RegionRequested,
       TemplateRequested,
-      SpecificPlayRequested
+      SpecificPlayRequested,
+      Closed
    }
 }

@@ -8,7 +8,7 @@ namespace ContentManager.UI.Wpf.Charts.Converters
     public class AxesHeaderConverter : IValueConverter
     {
         /// <summary>
-        /// Doughnut yields for example "Doughnut Wedges"; every other type yields "&lt;type&gt;
+        /// Pie yields for example "Pie Wedges"; every other type yields "&lt;type&gt;
         /// Axes".
         /// </summary>
         public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
@@ -16,7 +16,7 @@ namespace ContentManager.UI.Wpf.Charts.Converters
             if (value != null)
             {
                 var type = (ChartType)value!;
-                return $"{type} {(type == ChartType.Doughnut ? "Wedges" : "Axes")}";
+                return $"{type} {(type == ChartType.Pie ? "Wedges" : "Axes")}";
             }
 
             return null;

@@ -29,10 +29,10 @@ namespace ContentManager.UI.Wpf.Charts.Converters
                     {
                         // Horizontal gives "Category (X)" or, for doughnut, "Data Points";
                         // vertical gives "Value (Y)" or "Value".
-                        return type == ChartType.Doughnut ? "Data Points" : "Category (X)";
+                        return type == ChartType.Pie ? "Data Points" : "Category (X)";
                     }
                     
-                    return type == ChartType.Doughnut ? "Value" : "Value (Y)";
+                    return type == ChartType.Pie ? "Value" : "Value (Y)";
                 }
             }
             catch
