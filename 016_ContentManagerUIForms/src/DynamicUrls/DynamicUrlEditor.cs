@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using ContentManager.DataModel;
+using ContentManager.UI.DynamicUrls;
 using ContentManager.UI.Forms.DataFormats;
 using ContentManager.UI.Forms.Properties;
 using ContentManager.UI.Shared;

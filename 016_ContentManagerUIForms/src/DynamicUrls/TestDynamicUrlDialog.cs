@@ -41,6 +41,7 @@ namespace ContentManager.UI.DynamicUrls
         private bool _successful;
 
         private DynamicUrlDownloader _downloader;
+        private readonly System.Threading.CancellationTokenSource _cancellation = new System.Threading.CancellationTokenSource();
         private DynamicUrl _dynamicUrl;
 
         readonly IPlayerContext _context;
@@ -97,6 +98,14 @@ namespace ContentManager.UI.DynamicUrls
             get; set;
         }
 
+        /// <summary>
+        /// Gets or sets the file dialog filter of the editor the URL is tested from.
+        /// </summary>
+        public string FileDialogFilter
+        {
+            get; set;
+        }
+
         #endregion
 
 
@@ -110,14 +119,14 @@ namespace ContentManager.UI.DynamicUrls
         {
             DynamicUrl dynamicUrl = DynamicUrlUtil.GetResolved( _dynamicUrl, _context );
 
-            // Handlers are attached before ExecuteAsync so an early Connected or FatalError event
+            // Handlers are attached before PerformAsyncExecution so an early Connected or FatalError event
             // is not missed.
             _downloader = new DynamicUrlDownloader( dynamicUrl, _context, Signage.Settings.DownloadService );
             _downloader.Connected += Downloader_Connected;
             _downloader.Progress += Downloader_Progress;
             _downloader.Completed += Downloader_Completed;
             _downloader.FatalError += Downloader_FatalError;
-            _downloader.ExecuteAsync();
+            _downloader.PerformAsyncExecution( _cancellation.Token );
         }
 
         /// <summary>
@@ -367,7 +376,7 @@ namespace ContentManager.UI.DynamicUrls
         private void CancelButton_Click( object sender, EventArgs e )
         {
             if ( _downloader != null )
-                _downloader.CancelAsync();
+                _cancellation.Cancel();
         }
 
         private void ResponseTextBox_KeyDown( object sender, KeyEventArgs e )
@@ -479,7 +488,7 @@ namespace ContentManager.UI.DynamicUrls
             this.ClientSize = new System.Drawing.Size( 416, 340 );
             this.Controls.Add( this.cancelButton );
             this.Controls.Add( this.groupBox1 );
-            this.Icon = global::ContentManager.UI.Properties.Resources.ContentManagerClient;
+            this.Icon = global::ContentManager.UI.Forms.Properties.Resources.ContentManagerClient;
             this.Name = "TestDynamicUrlDialog";
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
