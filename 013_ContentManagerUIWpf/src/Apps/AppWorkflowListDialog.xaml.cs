@@ -6,6 +6,7 @@ using ContentManager.UI.ViewModels.Apps;
 using ContentManager.UI.ViewModels.Preview;
 using ContentManager.UI.ViewModels.Workflow;
 using ContentManager.UI.Wpf.Preview;
+using PreviewUtil = ContentManager.UI.Wpf.Preview.PreviewUtil;
 using ContentManager.UI.Wpf.Workflow;
 using System;
 using System.Windows;

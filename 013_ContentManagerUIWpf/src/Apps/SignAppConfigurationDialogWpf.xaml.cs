@@ -53,11 +53,11 @@ namespace ContentManager.UI.Wpf.Apps
         private void ViewModel_ShowFolderBrowseDialogRequested(object sender, ShowBrowseDialogEventArgs e)
         {
             String path;
-            if (ContentManager.UI.Forms.DialogHelper.ShowFolderBrowserDialog(path: null, 
-                                                   showEditBox: true, 
+            if (ContentManager.UI.Forms.DialogHelper.ShowFolderBrowserDialog(selectedPath: null, 
+                                                   showNewFolderButton: true, 
                                                    description: null, 
                                                    owner: this.GetIWin32Window(), 
-                                                   dialogPath: out path))
+                                                   path: out path))
             {
                 e.Path = path;
             }
@@ -278,7 +278,7 @@ namespace ContentManager.UI.Wpf.Apps
         public bool? ShowFromWinForms(System.Windows.Forms.Control control)
         {
             // Shows this window modally with the Windows Forms control as its owner.
-            return control.ShowDialogFromWinForms(this, true);
+            return this.ShowDialogFromWinForms(control, true);
         }
 
         #endregion

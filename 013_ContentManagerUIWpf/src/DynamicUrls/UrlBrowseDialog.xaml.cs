@@ -7,11 +7,11 @@ using ZalvaTro.UtilWpf.ViewModels;
 using ZalvaTro.UtilWpf;
 using ContentManager.UI.Wpf;
 using ContentManager.UI.Wpf.Preview;
+using PreviewUtil = ContentManager.UI.Wpf.Preview.PreviewUtil;
 using ContentManager.UI.ViewModels.Preview;
 using ContentManager.UI.Forms.DynamicUrls;
 using ContentManager.UI.Forms;
 using System.ComponentModel;
-using ContentManager.UI.Forms.CloudContent;
 
 namespace ContentManager.UI.Wpf.DynamicUrls;
 

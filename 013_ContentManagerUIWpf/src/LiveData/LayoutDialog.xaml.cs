@@ -6,6 +6,7 @@ using ContentManager.UI.ViewModels.LiveData;
 using ContentManager.UI.ViewModels.LiveData.Messages;
 using ContentManager.UI.ViewModels.Messages;
 using ContentManager.UI.ViewModels.Preview;
+using PreviewUtil = ContentManager.UI.ViewModels.Preview.PreviewUtil;
 using ContentManager.UI.Wpf.Preview;
 using ZalvaTro.UtilWpf;
 using ZalvaTro.UtilWpf.ViewModels;

@@ -72,7 +72,7 @@ public partial class PublishedWebUrls : Window
 			e.Player,
 			e.Options,
 			null,
-			ZalvaTro.Deploy.DeploymentMode.MirrorFileSystem,
+			ZalvaTro.Deploy.DeploymentMode.SignPublish,
 			UserSettings );
 
 		winForm.ShowDialog( this.GetIWin32Window() );
