@@ -98,6 +98,39 @@ public class UIFormsTests
     }
 
     [Fact]
+    public void DynamicUrlEditor_TestUrl_ShowsWhatTheUrlReturns()
+    {
+        // As the authoring program's main form registers it: the real layers behind the download service.
+        Signage.Settings.RegisterDownloadService(10, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "test-url-cache"),
+            new ContentManager.Util.DefaultFilePermissionsHandler(), new ZalvaTro.Download.Layers.LayerFactory(), null, null);
+        var file = System.IO.Path.GetTempFileName();
+        System.IO.File.WriteAllText(file, "price,42");
+        using var editor = new DynamicUrlEditor(null);
+        // The path as typed (the DynamicUrl setter lays out the query rows with LogicalToDeviceUnits, which Mono lacks).
+        editor.Controls.Find("pathTextBox", true).Single().Text = file;
+        string shown = null;
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        using var timer = new Timer { Interval = 100 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (var dialog in Application.OpenForms.OfType<ContentManager.UI.DynamicUrls.TestDynamicUrlDialog>().ToList())
+            {
+                var response = dialog.Controls.Find("responseTextBox", true).Single().Text;
+                if (response != "" || clock.Elapsed > TimeSpan.FromSeconds(30))
+                {
+                    shown = response;
+                    dialog.DialogResult = DialogResult.Cancel;
+                }
+            }
+        };
+        timer.Start();
+
+        editor.TestUrl();
+
+        Assert.Equal("price,42", shown);
+    }
+
+    [Fact]
     public void VariablesControl_TextFormatMenu_OpensTheDialog()
     {
         using var form = new Form();
