@@ -96,13 +96,15 @@ namespace ZalvaTro.Deploy.Tests
             var done = new ManualResetEventSlim();
             var events = new List<string>();
             publisher.Completed += (s, e) => done.Set();
-            publisher.Error += (s, e) => { events.Add("error " + e.Message); done.Set(); };
-            publisher.DeploymentComplete += (s, e) => events.Add("complete " + e.Machine.Name + " " + e.Error?.Message);
+            publisher.Error += (s, e) => { lock (events) events.Add("error " + e.Message); done.Set(); };
+            publisher.DeploymentComplete += (s, e) => { lock (events) events.Add("complete " + e.Machine.Name + " " + e.Error?.Message); };
 
             publisher.DeployToLocalMachines(new[] { data }, new Dictionary<Guid, DeploymentProblem>());
 
             Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
-            Assert.Equal(new[] { "complete Player1 " }, events);
+            // The machine's own completion may still be on its way from the publisher's thread when Completed is raised.
+            SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, TimeSpan.FromSeconds(30));
+            lock (events) Assert.Equal(new[] { "complete Player1 " }, events);
             var newDeployment = System.IO.Path.Combine(playerFolder, "NewDeployment");
             Assert.Equal("soup;3", File.ReadAllText(System.IO.Path.Combine(newDeployment, "Content", "menu.csv")));
             var read = new XmlSerializer<DeploymentData>().FromFile(System.IO.Path.Combine(newDeployment, "NewDeployment.xml"));
