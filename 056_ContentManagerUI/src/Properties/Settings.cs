@@ -285,6 +285,29 @@ namespace ContentManager.UI.Properties {
             }
         }
         
+        /// <summary>The network monitor's refresh interval (0: no refresh on an interval).</summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        public int StatusRefreshInterval {
+            get {
+                return ((int)(this["StatusRefreshInterval"]));
+            }
+            set {
+                this["StatusRefreshInterval"] = value;
+            }
+        }
+        
+        /// <summary>The network monitor's columns as the user left them.</summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public global::System.Collections.Generic.List<global::ContentManager.UI.ViewModels.PlayerStatus.StatusColumnViewModel> StatusColumnSettings {
+            get {
+                return ((global::System.Collections.Generic.List<global::ContentManager.UI.ViewModels.PlayerStatus.StatusColumnViewModel>)(this["StatusColumnSettings"]));
+            }
+            set {
+                this["StatusColumnSettings"] = value;
+            }
+        }
+        
         [global::System.Configuration.UserScopedSettingAttribute()]
         public global::System.Collections.Generic.List<global::ContentManager.UI.Shared.Settings.ColumnSettings> ContentColumns {
             get {
