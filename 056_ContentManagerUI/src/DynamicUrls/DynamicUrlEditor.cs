@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using ContentManager.DataModel;
 using ContentManager.UI.DataFormats;
+using ContentManager.UI.Forms.DynamicUrls;
 using ContentManager.UI.Forms;
 using ContentManager.UI.Shared;
 using ZalvaTro.Download.Context;
