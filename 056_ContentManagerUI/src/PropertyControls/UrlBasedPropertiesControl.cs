@@ -208,6 +208,7 @@ namespace ContentManager.UI.PropertyControls
                 if (!String.IsNullOrEmpty(value))
                 {
                     _propertyName = value;
+                    _dynamicUrlPropertiesControl.PropertyName = value;
                 }
             }
         }
