@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using ContentManager.DataModel;
 using ContentManager.UI.Forms.DataFormats;
 using ContentManager.UI.Forms.Properties;
+using ContentManager.UI.DynamicUrls;
 using ContentManager.UI.Shared;
 using ContentManager.Util;
 using ZalvaTro.Download.Context;

@@ -41,6 +41,7 @@ namespace ContentManager.UI.DynamicUrls
         private bool _successful;
 
         private DynamicUrlDownloader _downloader;
+        private readonly System.Threading.CancellationTokenSource _cancellation = new System.Threading.CancellationTokenSource();
         private DynamicUrl _dynamicUrl;
 
         readonly IPlayerContext _context;
@@ -97,6 +98,11 @@ namespace ContentManager.UI.DynamicUrls
             get; set;
         }
 
+        /// <summary>
+        /// Gets or sets the file types the address's editor browses for.
+        /// </summary>
+        public string FileDialogFilter { get; set; }
+
         #endregion
 
 
@@ -117,7 +123,7 @@ namespace ContentManager.UI.DynamicUrls
             _downloader.Progress += Downloader_Progress;
             _downloader.Completed += Downloader_Completed;
             _downloader.FatalError += Downloader_FatalError;
-            _downloader.ExecuteAsync();
+            _downloader.ExecuteAsync(_cancellation.Token);
         }
 
         /// <summary>
@@ -367,7 +373,7 @@ namespace ContentManager.UI.DynamicUrls
         private void CancelButton_Click( object sender, EventArgs e )
         {
             if ( _downloader != null )
-                _downloader.CancelAsync();
+                _cancellation.Cancel();
         }
 
         private void ResponseTextBox_KeyDown( object sender, KeyEventArgs e )
@@ -479,7 +485,7 @@ namespace ContentManager.UI.DynamicUrls
             this.ClientSize = new System.Drawing.Size( 416, 340 );
             this.Controls.Add( this.cancelButton );
             this.Controls.Add( this.groupBox1 );
-            this.Icon = global::ContentManager.UI.Properties.Resources.ContentManagerClient;
+            this.Icon = global::ContentManager.UI.Forms.Properties.Resources.ContentManagerClient;
             this.Name = "TestDynamicUrlDialog";
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
