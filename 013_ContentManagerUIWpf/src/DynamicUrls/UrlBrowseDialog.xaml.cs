@@ -11,7 +11,6 @@ using ContentManager.UI.ViewModels.Preview;
 using ContentManager.UI.Forms.DynamicUrls;
 using ContentManager.UI.Forms;
 using System.ComponentModel;
-using ContentManager.UI.Forms.CloudContent;
 
 namespace ContentManager.UI.Wpf.DynamicUrls;
 
@@ -26,7 +25,7 @@ public partial class UrlBrowseDialog
    /// </summary>
    public UrlBrowseDialog(UrlBrowseViewModel viewModel, IUserSettings userSettings) : this()
    {
-      var playlistPlayerService = PreviewUtil.CreatePlaylistPlayerServiceWpf(this);
+      var playlistPlayerService = Preview.PreviewUtil.CreatePlaylistPlayerServiceWpf(this);
       ViewModel = viewModel ?? throw new ArgumentException("A view model must be supplied.", nameof(viewModel));
       DataContext = ViewModel;
       DynamicUrlControl.UploadSettings = new UploadSettings(userSettings, new DialogFactory());
