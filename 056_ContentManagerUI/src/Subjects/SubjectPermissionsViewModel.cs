@@ -14,6 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using ContentManager.UI.ViewModels.Search;
 
 namespace ContentManager.UI.Subjects
 {

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Control = System.Windows.Forms.Control;
 using DialogResult = System.Windows.Forms.DialogResult;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
+using ContentManager.UI.ViewModels.Search;
 
 namespace ContentManager.UI.Utilities
 {
