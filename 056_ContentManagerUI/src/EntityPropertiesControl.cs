@@ -210,7 +210,7 @@ namespace ContentManager.UI
             List<FontFamilyExtended> customFonts = new();
             try
             {
-                await DialogHelper.DownloadCustomFontsUsingSimpleTaskDialog(customFonts, Context!, Settings.DownloadService, mainForm);
+                await DialogHelper.DownloadCustomFontsUsingSimpleTaskDialog(customFonts, Context!, Signage.Settings.DownloadService, mainForm);
             }
             catch (OperationCanceledException)
             {

@@ -220,10 +220,10 @@ namespace ContentManager.UI
 			string validatableFileName = null;
 			string[] files = null;
 
-			if (e.Data.GetDataPresent(DataFormats.FileDrop))
+			if (e.Data.GetDataPresent(System.Windows.Forms.DataFormats.FileDrop))
 			{
 				// Media file dropped.
-				files = e.Data.GetData(DataFormats.FileDrop) as string[];
+				files = e.Data.GetData(System.Windows.Forms.DataFormats.FileDrop) as string[];
 				// Only the first file decides whether the drag is accepted at all. The loop below
 				// then checks every file.
 				if ((files != null) && (files.Length >= 1))
@@ -373,7 +373,7 @@ namespace ContentManager.UI
 
 			ConnectionManager.UpdateConnectionsInSettings();
 			// Settings are saved here before the data provider and controller shut down below.
-			Settings.Default.Save();
+			Properties.Settings.Default.Save();
 
 			StopNetworkMonitor();
 			StopPreview(false);
@@ -397,7 +397,7 @@ namespace ContentManager.UI
 
 		private void SaveUserState()
 		{
-			Settings settings = Settings.Default;
+			Properties.Settings settings = Properties.Settings.Default;
 			settings.MainFormBounds = DialogHelper.NormalWindowStateBounds(this);
 			settings.MainFormWindowState = WindowState;
 
@@ -899,7 +899,7 @@ namespace ContentManager.UI
 
 			CheckDesignerStatusForLevel(level);
 
-			bool monitorAdded = Settings.Default.ShowNetworkMonitor;
+			bool monitorAdded = Properties.Settings.Default.ShowNetworkMonitor;
 			networkMonitorMenuItem.Visible = monitorAdded;
 			_networkMonitorButton.Visible = monitorAdded;
 			if (monitorAdded)

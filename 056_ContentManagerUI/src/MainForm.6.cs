@@ -560,7 +560,7 @@ namespace ContentManager.UI
 			IPreviewControllerService controllerService = (IPreviewControllerService)((ToolStripMenuItem)sender).Tag;
 			// The service name is saved in the settings so the choice carries over to later
 			// sessions.
-			Settings.Default.PreviewController = controllerService.ServiceName;
+			Properties.Settings.Default.PreviewController = controllerService.ServiceName;
 			PreviewControllerServiceHost.Current = controllerService;
 		}
 

@@ -94,10 +94,10 @@ public class FormDragDropHandler
 	{
 		// File lists win over mail attachments; an attachment is only used when it has been
 		// written out as an existing file.
-		if ( e.Data!.GetDataPresent( DataFormats.FileDrop ) )
+		if ( e.Data!.GetDataPresent( System.Windows.Forms.DataFormats.FileDrop ) )
 		{
 			// If we have the FileDrop format in the output data, that's nice and easy.
-			this.ProcessDroppedFiles( sender, e.Data.GetData( DataFormats.FileDrop ) as string[], e.X, e.Y );
+			this.ProcessDroppedFiles( sender, e.Data.GetData( System.Windows.Forms.DataFormats.FileDrop ) as string[], e.X, e.Y );
 		}
 		else if ( UiUtil.IsOutlookAttachment( e ) )
 		{

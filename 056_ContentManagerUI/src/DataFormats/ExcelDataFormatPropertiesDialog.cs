@@ -123,7 +123,7 @@ namespace ContentManager.UI.DataFormats
             DynamicUrl resolved = DynamicUrlUtil.GetResolved(url, _context);
             resolved.CacheData = false;
             resolved.DeploymentBehavior = DeploymentBehavior.AlwaysLoadedOnPlayer;
-            CachedDocumentRequest request = ((ICachedDocumentRequester) Settings.DownloadService).RequestCachedDocument(resolved, _context, StrategyInfo.File);
+            CachedDocumentRequest request = ((ICachedDocumentRequester) Signage.Settings.DownloadService).RequestCachedDocument(resolved, _context, StrategyInfo.File);
 
             _cachedDoc = request.Retrieve(this, out bool updated);
             _cachedDoc.AddListener(this);

@@ -119,7 +119,7 @@ namespace ContentManager.UI.DataFormats
 
                     // The call blocks on .Result until parsing finishes. Its output replaces the
                     // raw response text.
-                    var result = XmlDataParser.ParsedDataAsync(xmlDocument, dynamicUrl, xpath, useChildNodes, useAttributes, _context, Settings.DownloadService.FileRetriever, new LiveDataContainer(_context), null, null).Result;
+                    var result = XmlDataParser.ParsedDataAsync(xmlDocument, dynamicUrl, xpath, useChildNodes, useAttributes, _context, Signage.Settings.DownloadService.FileRetriever, new LiveDataContainer(_context), null, null).Result;
 
                     e.Value.Clear();
 

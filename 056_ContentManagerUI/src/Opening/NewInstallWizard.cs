@@ -60,7 +60,7 @@ namespace ContentManager.UI.Opening
                     // Finish leaves the page without passing through NextClicked, so the last
                     // page's edits are written here.
                     CommitPage(wizard.CurrentPage);
-                    Autosave.Start(dps, Settings.Default.AutosaveInterval);
+                    Autosave.Start(dps, Properties.Settings.Default.AutosaveInterval);
                 }
             }
             return result;
@@ -111,7 +111,7 @@ namespace ContentManager.UI.Opening
                 bool isEmptyRepository = IsEmptyRepository(cpc, connInfo, dataHelper);
                 if (!isEmptyRepository)
                 {
-                    ResolveUserResult authentication = await Authentication.ResolveAdministratorUserAsync(wizard, dataHelper, connInfo, UserInfo, OpenIdConnectSession, Settings.Default.DisableADAutoLogon);
+                    ResolveUserResult authentication = await Authentication.ResolveAdministratorUserAsync(wizard, dataHelper, connInfo, UserInfo, OpenIdConnectSession, Properties.Settings.Default.DisableADAutoLogon);
                     // Continues when the connection is unsecured or a user was resolved; a secured
                     // connection with no resolved user means access denied.
                     if (!authentication.IsSecured || authentication.ResolvedUser != null)

@@ -4,10 +4,8 @@ using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using ContentManager.DataModel;
 using ContentManager.Services;
-using ContentManager.UI.Properties;
 using ContentManager.UI.ViewModels.PlayerStatus;
 using ContentManager.UI.Wpf.PlayerStatus;
-using ZALVATRO.ContentManagerShared.NetworkMonitor;
 using ZalvaTro.Download.Layers;
 
 namespace ContentManager.UI.PlayerStatus
@@ -21,7 +19,7 @@ namespace ContentManager.UI.PlayerStatus
         ElementHost _host;
         PlayerStatusView _view;
         PlayerStatusViewModel _viewModel;
-        IStatusRetriever _retriever;
+        ZALVATRO.ContentManagerShared.NetworkMonitor.IStatusRetriever _retriever;
         ILevel _level;
 
         /// <summary>Raised when the user closes the monitor.</summary>
@@ -57,7 +55,7 @@ namespace ContentManager.UI.PlayerStatus
                 return;
             }
 
-            _retriever = new PlayerStatusRetriever(layerFactory);
+            _retriever = new ZALVATRO.ContentManagerShared.NetworkMonitor.PlayerStatusRetriever(layerFactory);
             _viewModel = new PlayerStatusViewModel(_retriever, new StatusSettings(), _level, dataProvider);
             _view = new PlayerStatusView { DataContext = _viewModel };
             _view.CloseRequested += View_CloseRequested;
@@ -93,14 +91,14 @@ namespace ContentManager.UI.PlayerStatus
         {
             public int StatusRefreshInterval
             {
-                get => Settings.Default.StatusRefreshInterval;
-                set => Settings.Default.StatusRefreshInterval = value;
+                get => Properties.Settings.Default.StatusRefreshInterval;
+                set => Properties.Settings.Default.StatusRefreshInterval = value;
             }
 
             public List<StatusColumnViewModel> ColumnSettings
             {
-                get => Settings.Default.StatusColumnSettings;
-                set => Settings.Default.StatusColumnSettings = value;
+                get => Properties.Settings.Default.StatusColumnSettings;
+                set => Properties.Settings.Default.StatusColumnSettings = value;
             }
         }
     }

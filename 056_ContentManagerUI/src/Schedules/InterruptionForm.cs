@@ -597,7 +597,7 @@ namespace ContentManager.UI.Schedules
 
         private void CopyToClipboard()
         {
-            var dataFormat = DataFormats.GetFormat(DataFormatName);
+            var dataFormat = System.Windows.Forms.DataFormats.GetFormat(DataFormatName);
             var dataObject = new DataObject();
             // The format name is the full type name of ClipboardInterrupt, so only data written by
             // this form is recognised. Passing false turns off automatic conversion to other

@@ -677,7 +677,7 @@ public partial class RecurrenceForm
 
     private void CopyToClipboard()
     {
-        var format = DataFormats.GetFormat(DataFormatName);
+        var format = System.Windows.Forms.DataFormats.GetFormat(DataFormatName);
         DataObject dataObj = new();
         dataObj.SetData(format.Name, false, new ClipboardRecurrence(Recurrence));
         Clipboard.SetDataObject(dataObj, false);

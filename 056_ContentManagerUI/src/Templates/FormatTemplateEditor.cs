@@ -222,7 +222,7 @@ namespace ContentManager.UI.Templates
 			{
 				// Create new image on the fly
 				var downloader = new DynamicUrlDownloader(
-					DynamicUrlUtil.GetResolved(backgroundUrl, _context), _context, Settings.DownloadService);
+					DynamicUrlUtil.GetResolved(backgroundUrl, _context), _context, Signage.Settings.DownloadService);
 
 				downloader.Completed += BackgroundImageDownloder_Completed;
 				downloader.FatalError += BackgroundImageDownloder_FatalError;

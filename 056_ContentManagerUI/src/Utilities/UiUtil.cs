@@ -103,9 +103,9 @@ namespace ContentManager.UI.Utilities
         {
             string fileName;
 
-            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            if (e.Data.GetDataPresent(System.Windows.Forms.DataFormats.FileDrop))
             {
-                if (e.Data.GetData(DataFormats.FileDrop) is string[] strings && strings.Length == 1)
+                if (e.Data.GetData(System.Windows.Forms.DataFormats.FileDrop) is string[] strings && strings.Length == 1)
                 {
                     fileName = strings[0];
                 }
