@@ -26,6 +26,7 @@ using ZALVATRO.ContentManagerShared.Upload;
 using ZalvaTro.UtilWpf;
 
 using static Logging;
+using FontStyle = System.Drawing.FontStyle;
 
 namespace ContentManager.UI
 {

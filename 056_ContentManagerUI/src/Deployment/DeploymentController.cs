@@ -115,10 +115,10 @@ namespace ContentManager.UI.Deployment
                     machine_.CustomDeploymentPath = Path.Combine(path, "iDSDeployment");
 
                     // ensure directories exist
-                    IO.EnsureDirectoryExists(Deployment.SignagePath(machine_));
-                    IO.EnsureDirectoryExists(Deployment.ContentPath(machine_));
-                    IO.EnsureDirectoryExists(Deployment.NewDeploymentPath(machine_));
-                    IO.EnsureDirectoryExists(Deployment.NewDeploymentContentPath(machine_));
+                    IO.EnsureDirectoryExists(DataModel.Deployment.SignagePath(machine_));
+                    IO.EnsureDirectoryExists(DataModel.Deployment.ContentPath(machine_));
+                    IO.EnsureDirectoryExists(DataModel.Deployment.NewDeploymentPath(machine_));
+                    IO.EnsureDirectoryExists(DataModel.Deployment.NewDeploymentContentPath(machine_));
 
                     ShowDeploymentDialog(machine_, showAdvancedOptions);
                 }
@@ -233,13 +233,13 @@ namespace ContentManager.UI.Deployment
             machine.CustomDeploymentPath = tempPath;
 
             // ensure directories exist
-            IO.EnsureDirectoryExists(Deployment.SignagePath(machine));
-            IO.EnsureDirectoryExists(Deployment.ContentPath(machine));
-            IO.EnsureDirectoryExists(Deployment.NewDeploymentPath(machine));
-            IO.EnsureDirectoryExists(Deployment.NewDeploymentContentPath(machine));
+            IO.EnsureDirectoryExists(DataModel.Deployment.SignagePath(machine));
+            IO.EnsureDirectoryExists(DataModel.Deployment.ContentPath(machine));
+            IO.EnsureDirectoryExists(DataModel.Deployment.NewDeploymentPath(machine));
+            IO.EnsureDirectoryExists(DataModel.Deployment.NewDeploymentContentPath(machine));
             // Export also needs an "Additional Files" folder inside the new deployment path, which
             // DeployToDisk does not create.
-            IO.EnsureDirectoryExists(Path.Combine(Deployment.NewDeploymentPath(machine), "Additional Files"));
+            IO.EnsureDirectoryExists(Path.Combine(DataModel.Deployment.NewDeploymentPath(machine), "Additional Files"));
 
             _options.ExportFilePath = outputFilePath;
 

@@ -10,6 +10,9 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using ContentAlignment = System.Drawing.ContentAlignment;
+using FontStyle = System.Drawing.FontStyle;
+using Orientation = System.Windows.Forms.Orientation;
 
 namespace ContentManager.UI.Wayfinding
 {
