@@ -121,7 +121,7 @@ namespace ContentManager.UI
 
         private async Task<bool> EditLayout(bool wormhole)
         {
-            var settings = new LayoutSettings(Context, new UserSettings(), MainFormControllerHost.HostedController, new ListBehaviorControlFactory());
+            var settings = new ViewModels.LiveData.LayoutSettings(Context, new UserSettings(), MainFormControllerHost.HostedController, new ListBehaviorControlFactory());
 
             WeatherLayoutDialogViewModel viewModel = new WeatherLayoutDialogViewModel(settings);
             if (_layout != null)

@@ -30,7 +30,7 @@ namespace ContentManager.UI.Apps
                 throw new ArgumentException("A view model must be supplied.", nameof(viewModel));
             }
 
-            this._previewInitData = PreviewUtil.CreatePreviewInitDataWpf(this);
+            this._previewInitData = Wpf.Preview.PreviewUtil.CreatePreviewInitDataWpf(this);
 
             // Each subscription here has a matching removal in viewModel_Closing; keep the two
             // lists in step.

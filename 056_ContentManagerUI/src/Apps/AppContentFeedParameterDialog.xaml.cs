@@ -29,7 +29,7 @@ namespace ContentManager.UI.Apps
         {
             // The preview player service is bound to this window, so it is created before the view
             // model is initialized.
-            var playlistPlayerService = PreviewUtil.CreatePlaylistPlayerServiceWpf(this);
+            var playlistPlayerService = Wpf.Preview.PreviewUtil.CreatePlaylistPlayerServiceWpf(this);
 
             // A null view model is rejected before any use, so the rest of the dialog can assume
             // one exists.

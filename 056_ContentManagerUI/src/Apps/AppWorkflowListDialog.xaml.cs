@@ -39,7 +39,7 @@ namespace ContentManager.UI.Apps
 
             // Built before Find, so the preview data exists before the view model can raise a
             // dialog request.
-            this._previewInitData = PreviewUtil.CreatePreviewInitDataWpf(this);
+            this._previewInitData = Wpf.Preview.PreviewUtil.CreatePreviewInitDataWpf(this);
 
             viewModel.ShowWorkflowEventDialog += this.viewModel_ShowApproveRejectDialog;
             viewModel.ShowWorkflowRequestEventDialog += this.viewModel_ShowRequestDialog;

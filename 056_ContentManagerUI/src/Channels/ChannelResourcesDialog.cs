@@ -196,7 +196,7 @@ namespace ContentManager.UI.Channels
 
         private void FilterButton_Click(object sender, EventArgs e)
         {
-            var dialogModel = new ResourceSetFilterDialogViewModel(new LayoutSettings(Context, new UserSettings()))
+            var dialogModel = new ResourceSetFilterDialogViewModel(new ViewModels.LiveData.LayoutSettings(Context, new UserSettings()))
             {
                 Layout = new FreeFormEventListLayout
                 {

@@ -28,7 +28,7 @@ namespace ContentManager.UI.DynamicUrls
         {
             // The player service is created before the view model is checked, so a null view model
             // still throws only after the service exists.
-            var playlistPlayerService = PreviewUtil.CreatePlaylistPlayerServiceWpf(this);
+            var playlistPlayerService = Wpf.Preview.PreviewUtil.CreatePlaylistPlayerServiceWpf(this);
 
             // Null is rejected with ArgumentException rather than ArgumentNullException.
             ViewModel = viewModel ?? throw new ArgumentException("A view model must be supplied.", nameof(viewModel));
