@@ -34,6 +34,7 @@ using Infragistics.Win.UltraWinDock;
 using static Logging;
 using NineRays.Windows.Forms;
 using Signage.Progressive;
+using UiUtil = ContentManager.UI.Utilities.UiUtil;
 
 namespace ContentManager.UI
 {

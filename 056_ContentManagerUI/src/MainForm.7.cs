@@ -52,6 +52,7 @@ using Size = System.Drawing.Size;
 using ContentManager.UI.ViewModels.Conditions;
 using Signage.Playlists;
 using System.Diagnostics.CodeAnalysis;
+using UiUtil = ContentManager.UI.Utilities.UiUtil;
 
 namespace ContentManager.UI
 {

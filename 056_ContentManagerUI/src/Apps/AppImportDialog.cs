@@ -18,6 +18,7 @@ using ContentManager.UI.Forms;
 using ContentManager.UI.Utilities;
 using ContentManager.Util;
 using ZALVATRO.Import.Apps;
+using UiUtil = ContentManager.UI.Utilities.UiUtil;
 
 
 namespace ContentManager.UI.Apps

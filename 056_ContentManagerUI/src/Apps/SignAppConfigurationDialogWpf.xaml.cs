@@ -21,6 +21,7 @@ using ZalvaTro.UtilWpf;
 using ZalvaTro.UtilWpf.ViewModels;
 using GalaSoft.MvvmLight;
 using Microsoft.Win32;
+using UiUtil = ContentManager.UI.Utilities.UiUtil;
 
 namespace ContentManager.UI.Apps
 {

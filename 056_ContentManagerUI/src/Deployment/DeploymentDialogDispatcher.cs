@@ -19,6 +19,7 @@ using ZalvaTro.Deploy;
 using ZalvaTro.Download.Context;
 using ZalvaTro.UtilWpf;
 using MainForm = ContentManager.UI.MainForm;
+using UiUtil = ContentManager.UI.Utilities.UiUtil;
 
 namespace ContentManager.UI.Deployment
 {

@@ -3,6 +3,7 @@ using System.Drawing;
 using ContentManager.UI.Forms;
 using ContentManager.UI.Shared.Settings;
 using ContentManager.UI.Utilities;
+using UiUtil = ContentManager.UI.Utilities.UiUtil;
 
 namespace ContentManager.UI.Settings;
 

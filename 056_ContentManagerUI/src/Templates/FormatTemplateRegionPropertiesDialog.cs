@@ -14,6 +14,7 @@ using ContentManager.UI.ViewModels;
 using ContentManager.UI.Wpf;
 using ZalvaTro.Download.Context;
 using ContentManager.UI.Forms.Triggers;
+using UiUtil = ContentManager.UI.Utilities.UiUtil;
 
 namespace ContentManager.UI.Templates
 {
