@@ -16,6 +16,7 @@ using ZALVATRO.CloudClient;
 using ZALVATRO.CmCpWebShared;
 using ZALVATRO.OpenIdConnect;
 using ContentManager.UI.Shared;
+using PInvoke = ContentManager.Util.PInvoke;
 
 namespace ContentManager.UI
 {

@@ -161,7 +161,7 @@ namespace ContentManager.UI {
 			var viewModel = fontChooser.EffectViewModel;
 			// On OK with no name given, the result holds whatever the user selected, starting from
 			// the view model's defaults.
-			var dialog = FontDialog.CreateEffectDialog(fontChooser);
+			var dialog = Wpf.Dialogs.FontDialog.CreateEffectDialog(fontChooser);
 			if (name != null) {
 				viewModel.SetSelectedEffectData(name, attributes);
 			}

@@ -10,6 +10,7 @@ using ZalvaTro.Deploy;
 using ZalvaTro.Download.Context;
 using ContentManager.Services;
 using ZalvaTro.Download.Sync;
+using SyncType = ZalvaTro.Download.Sync.SyncType;
 
 namespace ContentManager.UI
 {

@@ -35,6 +35,7 @@ using static Logging;
 using NineRays.Windows.Forms;
 using Signage.Progressive;
 using UiUtil = ContentManager.UI.Utilities.UiUtil;
+using PInvoke = ContentManager.Util.PInvoke;
 
 namespace ContentManager.UI
 {

@@ -1,5 +1,6 @@
 namespace ContentManager.UI.Apps
 {
+  using LevelManager = ContentManager.UI.LevelManager;
   using System;
   using System.Collections;
   using System.Collections.Generic;

@@ -31,6 +31,8 @@ using Signage;
 using IFieldEditor = ContentManager.UI.Controls.IFieldEditor;
 using IResizeTogglable = ContentManager.UI.Controls.IResizeTogglable;
 using ITrackable = ContentManager.UI.Controls.ITrackable;
+using TextBoxFieldEditor = ContentManager.UI.Controls.TextBoxFieldEditor;
+using TextFormatUtil = ContentManager.DataModel.TextFormatUtil;
 
 namespace ContentManager.UI.LiveData
 {

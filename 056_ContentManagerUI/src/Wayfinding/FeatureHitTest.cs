@@ -6,6 +6,8 @@ using ZalvaTro.Wayfinding;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using MapLocation = ContentManager.DataModel.MapLocation;
+using Path = ContentManager.DataModel.Wayfinding.Path;
 
 namespace ContentManager.UI.Wayfinding
 {

@@ -11,6 +11,7 @@ using ContentManager.UI.ViewModels;
 
 using ZalvaTro.Download.Context;
 using ZalvaTro.Wayfinding;
+using MapLocation = ContentManager.DataModel.MapLocation;
 
 namespace ContentManager.UI.Wayfinding
 {

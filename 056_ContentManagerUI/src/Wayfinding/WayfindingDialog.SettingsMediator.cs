@@ -8,6 +8,7 @@ using ContentManager.DataModel.Wayfinding;
 using static ContentManager.DataModel.FloorData;
 
 using ZalvaTro.Wayfinding;
+using MapLocation = ContentManager.DataModel.MapLocation;
 
 namespace ContentManager.UI.Wayfinding
 {
