@@ -7,7 +7,7 @@ using ContentManager.UI.Shared;
 using ContentManager.UI.ViewModels.DynamicUrls;
 using ContentManager.UI.Wpf.DynamicUrls;
 using ZalvaTro.Download.Context;
-using Logging = global::Logging;
+using static Logging;
 
 namespace ContentManager.UI.DynamicUrls;
 
