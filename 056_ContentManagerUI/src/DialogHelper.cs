@@ -37,10 +37,10 @@ namespace ContentManager.UI {
 		public static void ShowRepositoryCreationOutcome(bool success, ZALVATRO.CmCpWebShared.ConnectionInfo ci) {
 			String databaseType;
 			String credentialsDetail;
-			if (ci.StorageType == ZALVATRO.CmCpWebShared.StorageType.BundledDatabase) {
+			if (ci.StorageType == ZALVATRO.CmCpWebShared.StorageType.Database) {
 				databaseType = "tables in this database.\nWhen connecting via the internet, define the connection with a large timeout value";
 				credentialsDetail = "the specified database";
-			} else if (ci.StorageType == ZALVATRO.CmCpWebShared.StorageType.HostedDatabase) {
+			} else if (ci.StorageType == ZALVATRO.CmCpWebShared.StorageType.Hosted) {
 				databaseType = "a hosted database";
 				credentialsDetail = "your hosted";
 			} else {

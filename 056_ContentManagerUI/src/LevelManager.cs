@@ -624,9 +624,9 @@ namespace ContentManager.UI
     {
       switch (st)
       {
-        case StorageType.Sql:
+        case StorageType.Database:
           return "db-sql";
-        case StorageType.Xml:
+        case StorageType.Filesystem:
           return "db-xml";
         case StorageType.Hosted:
           return "db-hosted";

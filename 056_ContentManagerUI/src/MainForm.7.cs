@@ -244,7 +244,7 @@ namespace ContentManager.UI
         /// </summary>
         private static void RemoveSearchPathForConnection(ConnectionInfo connectionInfo)
         {
-            if (connectionInfo != null && StorageType.File.Equals(connectionInfo.StorageType))
+            if (connectionInfo != null && StorageType.Filesystem.Equals(connectionInfo.StorageType))
             {
                 DynamicUrlSearch.RemoveSearchPath(connectionInfo.Path);
             }
@@ -252,7 +252,7 @@ namespace ContentManager.UI
 
         public static void AddSearchPathForConnection(ConnectionInfo connectionInfo)
         {
-            if (connectionInfo != null && StorageType.File.Equals(connectionInfo.StorageType))
+            if (connectionInfo != null && StorageType.Filesystem.Equals(connectionInfo.StorageType))
             {
                 DynamicUrlSearch.AddSearchPath(connectionInfo.Path);
             }

@@ -334,7 +334,7 @@ namespace ContentManager.UI
 		private async Task HandleRefreshTokenExpired()
 		{
 			var msg = "Access token has expired. You need to log in again to continue.";
-			if (DataProvider.ConnectionInfo is { StorageType: StorageType.CloudInfragistics })
+			if (DataProvider.ConnectionInfo is { StorageType: StorageType.Hosted })
 			{
 				msg += " The database will close if not logged in.";
 			}
@@ -372,7 +372,7 @@ namespace ContentManager.UI
 					// A cloud database cannot stay open without a signed-in user, so it is closed,
 					// unless unsaved changes are at stake and the user chooses to keep it.
 					if (DataProvider.ConnectionInfo != null &&
-						DataProvider.ConnectionInfo.StorageType == StorageType.CloudInfragistics)
+						DataProvider.ConnectionInfo.StorageType == StorageType.Hosted)
 					{
 						var doClose = true;
 						if (DataProvider.IsDirty)

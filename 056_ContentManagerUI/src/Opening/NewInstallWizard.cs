@@ -180,7 +180,7 @@ namespace ContentManager.UI.Opening
         static private bool IsSsoConnection(CmCpWebShared.ConnectionInfo connInfo, BasicHttpResponseException bex)
         {
             bool result = false;
-            if (connInfo.StorageType == CmCpWebShared.StorageType.WebCube &&
+            if (connInfo.StorageType == CmCpWebShared.StorageType.Hosted &&
                 bex.StatusCode == HttpStatusCode.Forbidden)
             {
                 result = true;

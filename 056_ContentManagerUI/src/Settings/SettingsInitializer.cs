@@ -253,7 +253,7 @@ namespace ContentManager.UI.Settings
                     {
                         PathInfo = connectionPathInfo,
                         RemoteConnectionName = remoteConnectionName,
-                        StorageType = global::ZALVATRO.CmCpWebShared.StorageType.File,
+                        StorageType = global::ZALVATRO.CmCpWebShared.StorageType.Filesystem,
                         Vendor = global::ZALVATRO.CmCpWebShared.Vendor.ZALVATRO
                     };
                     var validateSettings = true;
