@@ -1,5 +1,6 @@
 namespace ContentManager.UI.Apps
 {
+  using static Logging;
   using LevelManager = ContentManager.UI.LevelManager;
   using System;
   using System.Collections;

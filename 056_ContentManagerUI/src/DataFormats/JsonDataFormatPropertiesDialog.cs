@@ -1,3 +1,4 @@
+using ContentManager.UI.DynamicUrls;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

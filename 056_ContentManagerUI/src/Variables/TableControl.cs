@@ -1,3 +1,4 @@
+using InputBox = ContentManager.UI.Forms.InputBox;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
