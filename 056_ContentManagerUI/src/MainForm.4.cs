@@ -451,7 +451,7 @@ namespace ContentManager.UI
 
     bool CanHaveInteractiveTriggers(ITriggeredBehaviorProvider item)
     {
-      return Controller.AllowedTriggerEventTypes(item).Contains(TriggerEventType.Interactive);
+      return Controller.AllowedTriggerEventTypes(item).Contains(TriggerEventType.Interactivity);
     }
 
     /// <summary>

@@ -1120,7 +1120,7 @@ namespace ContentManager.UI
             return c != null && !(c is ContentCategory) && !DynamicUrl.IsNullOrEmpty(c.DynamicUrl) &&
                 !c.DynamicUrl.IsCustomUrl && !c.DynamicUrl.IsContentUrlReference &&
                 !ZalvaTro.Download.DynamicUrlUtil.IsFile(c.DynamicUrl, context) &&
-                (c.DynamicUrl.Method == DynamicUrl.RequestMethod.GET || c.DynamicUrl.Method == DynamicUrl.RequestMethod.POST);
+                (c.DynamicUrl.Method == DynamicUrl.RequestMethod.Get || c.DynamicUrl.Method == DynamicUrl.RequestMethod.Post);
         }
 
         #endregion //Public Methods

@@ -1433,7 +1433,7 @@ namespace ContentManager.UI.LiveData
         {
             using (TriggerPropertiesDialog dialog = new TriggerPropertiesDialog(PlayerContext, new ListBehaviorControlFactory())
             {
-                AllowedEventTypes = new[] {TriggerEventType.Interactive},
+                AllowedEventTypes = new[] {TriggerEventType.Interactivity},
                 Triggers = InteractiveTrigger,
                 Text = "Interactivity"
             })

@@ -202,7 +202,7 @@ public partial class AccessControlListEditor : UserControl
         }
         else
         {
-            access = OperationAccess.NotSet;
+            access = OperationAccess.None;
         }
 
         return access;
@@ -240,7 +240,7 @@ public partial class AccessControlListEditor : UserControl
             foreach (DataGridViewRow row in dataGridView1.Rows)
             {
                 OperationAccess access = AccessForRow(row);
-                if (access != OperationAccess.NotSet)
+                if (access != OperationAccess.None)
                 {
                     Operation operation = (Operation)row.Tag;
                     AccessControlEntry acEntry = new(_lastSelectedSubject, operation, access);
@@ -286,7 +286,7 @@ public partial class AccessControlListEditor : UserControl
                 {
                     // An operation with no entry shows as neither allowed nor denied and not
                     // inherited.
-                    SetAccessForRow(row, OperationAccess.NotSet, isInheritedAce: false);
+                    SetAccessForRow(row, OperationAccess.None, isInheritedAce: false);
                 }
                 else
                 {

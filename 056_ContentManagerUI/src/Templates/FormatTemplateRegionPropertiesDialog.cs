@@ -498,7 +498,7 @@ namespace ContentManager.UI.Templates
         {
             using (var dialog = new TriggerPropertiesDialog(_context, new UI.LiveData.ListBehaviorControlFactory())
             {
-                AllowedEventTypes = [ TriggerEventType.Interactive ],
+                AllowedEventTypes = [ TriggerEventType.Interactivity ],
                 ScheduledItem =
                 (ScheduledContent)ScheduledRegion.FindParentTemplate(),
                 Triggers = InteractiveTriggers,
