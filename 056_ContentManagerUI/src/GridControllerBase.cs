@@ -457,7 +457,7 @@ namespace ContentManager.UI
                 (DataProviderService.Settings.WorkflowEnabled &&
                  WorkflowUtils.AutoApproveIsEnabledForConfigSource(parentCategory, DataProviderService))
                     ? ApprovalStatus.Approved
-                    : ApprovalStatus.Pending;
+                    : ApprovalStatus.ApprovalPending;
         }
 
         /// <summary>
@@ -499,13 +499,13 @@ namespace ContentManager.UI
         {
             switch (deleteStatus)
             {
-                case DeleteStatus.NoPermission:
+                case DeleteStatus.ErrorPermissions:
                     DialogDispatcher.ShowErrorMessage("You don't have sufficient permissions to delete all selected items.", "Permissions");
                     break;
-                case DeleteStatus.UnsupportedWorkflowStatus:
+                case DeleteStatus.ErrorWorkflow:
                     DialogDispatcher.ShowErrorMessage("You cannot delete all items due to workflow status.", "Workflow Status");
                     break;
-                case DeleteStatus.HasApprovedScheduledAppReferences:
+                case DeleteStatus.ErrorWorkflowApprovedSchedApps:
                     DialogDispatcher.ShowErrorMessage("You cannot delete all items because you have at least one approved scheduled app referencing a content item to be deleted.", "Workflow Status");
                     break;
             }

@@ -348,7 +348,7 @@ namespace ContentManager.UI
       {
         switch (wfItem.WorkflowStatus)
         {
-          case ApprovalStatus.Pending:
+          case ApprovalStatus.ApprovalPending:
             resultKey = baseKey + PendingImageKeySuffix;
             break;
           case ApprovalStatus.Revised:

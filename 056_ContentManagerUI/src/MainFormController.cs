@@ -731,20 +731,20 @@ namespace ContentManager.UI
         public bool CheckDeleteTreeItems(IEnumerable<ILevel> itemsToDelete)
         {
             var deleteStatus = DeleteUtils.CheckDeleteTreeItems(itemsToDelete, DataProviderService);
-            if (deleteStatus == DeleteStatus.DeletePermission)
+            if (deleteStatus == DeleteStatus.ErrorPermissions)
             {
                 DialogDispatcher.ShowErrorMessage(
                     "You don't have sufficient permissions to delete all selected items.",
                     "Permissions");
             }
-            else if (deleteStatus == DeleteStatus.WorkflowStatus)
+            else if (deleteStatus == DeleteStatus.ErrorWorkflow)
             {
                 DialogDispatcher.ShowErrorMessage(
                     "You cannot delete all items due to workflow status.",
                     "Workflow Status");
             }
 
-            return deleteStatus == DeleteStatus.Ok;
+            return deleteStatus == DeleteStatus.Success;
         }
 
         /// <summary>
@@ -2324,7 +2324,7 @@ namespace ContentManager.UI
                 DataProviderService.Settings.WorkflowEnabled &&
                     DataModelUtils.AutoApproveIsEnabledForConfigSource(parentCategory, DataProviderService)
                 ? ApprovalStatus.Approved
-                : ApprovalStatus.Pending;
+                : ApprovalStatus.ApprovalPending;
         }
 
         public void SetNewScheduledAppsAndContentToApproved()
