@@ -691,13 +691,13 @@ namespace ContentManager.UI.Utilities
             }
         }
 
-        public static void DrawCircle(Graphics g, Pen pen, Point location, int radius)
+        public static void DrawCircle(this Graphics g, Pen pen, Point location, int radius)
         {
             int radius2 = radius + radius;
             g.DrawEllipse(pen, location.X - radius, location.Y - radius, radius2, radius2);
         }
 
-        public static void DrawCircle(Graphics g, Pen pen, PointF location, float radius)
+        public static void DrawCircle(this Graphics g, Pen pen, PointF location, float radius)
         {
             float radius2 = radius + radius;
             g.DrawEllipse(pen, location.X - radius, location.Y - radius, radius2, radius2);
@@ -709,31 +709,31 @@ namespace ContentManager.UI.Utilities
             g.DrawLine(pen, location.X + radius, location.Y - radius, location.X - radius, location.Y + radius);
         }
 
-        public static void FillCircle(Graphics g, Brush brush, Point location, int radius)
+        public static void FillCircle(this Graphics g, Brush brush, Point location, int radius)
         {
             int radius2 = radius + radius;
             g.FillEllipse(brush, location.X - radius, location.Y - radius, radius2, radius2);
         }
 
-        public static void FillCircle(Graphics g, Brush brush, PointF location, float radius)
+        public static void FillCircle(this Graphics g, Brush brush, PointF location, float radius)
         {
             float radius2 = radius + radius;
             g.FillEllipse(brush, location.X - radius, location.Y - radius, radius2, radius2);
         }
 
-        public static void DrawSquare(Graphics g, Pen pen, PointF location, float radius)
+        public static void DrawSquare(this Graphics g, Pen pen, PointF location, float radius)
         {
             float radius2 = radius + radius;
             g.DrawRectangle(pen, location.X - radius, location.Y - radius, radius2, radius2);
         }
 
-        public static void FillSquare(Graphics g, Brush brush, PointF location, float radius)
+        public static void FillSquare(this Graphics g, Brush brush, PointF location, float radius)
         {
             float radius2 = radius + radius;
             g.FillRectangle(brush, location.X - radius, location.Y - radius, radius2, radius2);
         }
 
-        public static Point PointIToGdiPoint(PointI pointI)
+        public static Point PointIToGdiPoint(this PointI pointI)
         {
             return new Point(pointI.X, pointI.Y);
         }
@@ -741,7 +741,7 @@ namespace ContentManager.UI.Utilities
         /// <summary>
         /// SVG is rasterised through Magick.NET; every other format goes to GDI+.
         /// </summary>
-        public static Image ImageFromStream(Stream stream) => 
+        public static Image ImageFromStream(this Stream stream) => 
             Paths.IsSvg(stream) ? CreateSvgImage(stream) : Image.FromStream(stream);
 
         /// <summary>
@@ -791,7 +791,7 @@ namespace ContentManager.UI.Utilities
             return optimizedImage;
         }
 
-        public static void SetHighQualityRendering(Graphics g)
+        public static void SetHighQualityRendering(this Graphics g)
         {
             g.InterpolationMode = InterpolationMode.HighQualityBicubic;
             g.PixelOffsetMode = PixelOffsetMode.HighQuality;
