@@ -260,7 +260,7 @@ namespace ContentManager.UI.Apps
             
             // Only a file on a local drive is used in place; network shares and remote URLs go
             // through the download path so the import works on a local copy.
-            bool isLocalFile = _appSourceLocation.IsFile(new BasicContext()) && _appSourceLocation.Path.IsOnLocalDrive();
+            bool isLocalFile = _appSourceLocation.IsFile(new BasicContext()) && ContentManager.Util.IO.IsOnLocalDrive(_appSourceLocation.Path);
             
             if (isLocalFile)
             {

@@ -55,13 +55,13 @@ namespace ContentManager.UI.Wayfinding
             switch (propertyName)
             {
                 case "Pixel Origin":
-                    Editor.OriginPixels = ((System.Drawing.Point)value).GdiPointToPointI();
+                    Editor.OriginPixels = ContentManager.Util.Forms.GdiPointToPointI((System.Drawing.Point)value);
                     break;
                 case "Real-World Origin":
                     Editor.OriginActual = (PointD)value;
                     break;
                 case "Pixel Scale Point":
-                    Editor.ScalePointPixels = ((System.Drawing.Point)value).GdiPointToPointI();
+                    Editor.ScalePointPixels = ContentManager.Util.Forms.GdiPointToPointI((System.Drawing.Point)value);
                     break;
                 case "Real-World Scale Point":
                     Editor.ScalePointActual = (PointD)value;

@@ -175,7 +175,7 @@ namespace ContentManager.UI.Wayfinding
           return "error loading";
         }
 
-        return Image.Size.SizeToText();
+        return ContentManager.Util.Forms.SizeToText(Image.Size);
       }
     }
 

@@ -442,7 +442,7 @@ namespace ContentManager.UI.Wayfinding
 
         private void UpdateViewportBounds()
         {
-            ViewportBounds = ClientRectangle.GdiRectangleToRectangleI();
+            ViewportBounds = ContentManager.Util.Forms.GdiRectangleToRectangleI(ClientRectangle);
         }
 
         #endregion

@@ -503,7 +503,7 @@ namespace ContentManager.UI.Wayfinding
         {
             // Coordinates are updated before the editor sees the move, so _currentActualP always
             // holds the latest position for the copy command.
-            PointI mouseLocation = e.Location.GdiPointToPointI();
+            PointI mouseLocation = ContentManager.Util.Forms.GdiPointToPointI(e.Location);
             UpdateMouseCoordinates(mouseLocation);
 
             bool handled;
@@ -1520,7 +1520,7 @@ namespace ContentManager.UI.Wayfinding
             Image image = FloorImages.FirstOrDefault();
             if (image != null)
             {
-                importer.ConfigurePositionGenerator(image.Size.GdiSizeToSizeI());
+                importer.ConfigurePositionGenerator(ContentManager.Util.Forms.GdiSizeToSizeI(image.Size));
             }
             importer.Execute(importFileReader);
             _viewModel.FloorData = floorData;
