@@ -183,7 +183,7 @@ public class YouAreHereMarkerPropertiesControl : UserControl, ITransparentContro
       {
          // The stored text is converted for a multiline TextBox. The box accepts at most 40
          // characters.
-         _textBoxDefaultText.Text = value.TextForMultilineTextBox();
+         _textBoxDefaultText.Text = ContentManager.UI.Forms.UiUtil.TextForMultilineTextBox(value);
       }
    }
 
@@ -411,7 +411,7 @@ public class YouAreHereMarkerPropertiesControl : UserControl, ITransparentContro
 
    private void _textBoxDefaultText_KeyDown(object sender, KeyEventArgs e)
    {
-      (sender as TextBox).TextBoxSelectAllText(e);
+      ContentManager.UI.Forms.UiUtil.TextBoxSelectAllText(sender as TextBox, e);
    }
 
    protected override void Dispose(bool disposing)

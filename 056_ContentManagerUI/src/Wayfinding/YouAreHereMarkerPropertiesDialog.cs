@@ -72,7 +72,7 @@ public class YouAreHereMarkerPropertiesDialog : Form
     {
             this.okButton = new System.Windows.Forms.Button();
             this.cancelButton = new System.Windows.Forms.Button();
-            this.youAreHereMarkerPropertiesControl1 = new ContentManager.UI.Wayfinding.YouAreHereMarkerPropertiesControl();
+            this.youAreHereMarkerPropertiesControl1 = new ContentManager.UI.YouAreHereMarkerPropertiesControl();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.groupBox1.SuspendLayout();
             this.SuspendLayout();
