@@ -417,6 +417,9 @@ namespace Infragistics.Win.UltraWinDock
     /// <summary>The window holding one pane's control.</summary>
     public class DockableWindow : DockManagerControl
     {
+        /// <summary>The owner's pane whose control this window holds (null when none).</summary>
+        public DockableControlPane Pane =>
+            Owner?.ControlPanes.FirstOrDefault(p => p.Control != null && Controls.Contains(p.Control));
     }
 
     /// <summary>The docked area holding the panes' windows.</summary>
