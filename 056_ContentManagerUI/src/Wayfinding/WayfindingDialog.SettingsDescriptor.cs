@@ -77,30 +77,30 @@ namespace ContentManager.UI.Wayfinding
         /// Colour rows use the custom editor and converter so the grid's drop-down and text form go
         /// through the application's own colour handling instead of the stock ones.
         /// </summary>
-        private readonly PropertySpec _pathColorSpec = new PropertySpec(PathColorPropertyName, typeof(Color), AppearanceCategoryName, defaultValue: Color.Lime, editor: typeof(CustomColorEditor), converter: typeof(CustomColorConverter));
+        private readonly PropertySpec _pathColorSpec = new PropertySpec(PathColorPropertyName, typeof(Color), AppearanceCategoryName, description: null, defaultValue: Color.Lime, editorType: typeof(CustomColorEditor), converterType: typeof(CustomColorConverter));
         /// <summary>
         /// Style rows are typed as RouteDashStyle, not GDI+ DashStyle; the mediator casts between
         /// them, so the two enums must keep matching numeric values.
         /// </summary>
-        private readonly PropertySpec _pathStyleSpec = new PropertySpec(PathStylePropertyName, typeof(RouteDashStyle), AppearanceCategoryName, defaultValue: RouteDashStyle.Dash);
-        private readonly PropertySpec _pathThicknessSpec = new PropertySpec(PathThicknessPropertyName, typeof(Single), AppearanceCategoryName, defaultValue: 6.0f);
-        private readonly PropertySpec _egressColorSpec = new PropertySpec(EgressColorPropertyName, typeof(Color), AppearanceCategoryName, defaultValue: Color.Yellow, editor: typeof(CustomColorEditor), converter: typeof(CustomColorConverter));
-        private readonly PropertySpec _egressStyleSpec = new PropertySpec(EgressStylePropertyName, typeof(RouteDashStyle), AppearanceCategoryName, defaultValue: RouteDashStyle.Dot);
-        private readonly PropertySpec _egressThicknessSpec = new PropertySpec(EgressThicknessPropertyName, typeof(Single), AppearanceCategoryName, defaultValue: 6.0f);
+        private readonly PropertySpec _pathStyleSpec = new PropertySpec(PathStylePropertyName, typeof(RouteDashStyle), AppearanceCategoryName, description: null, defaultValue: RouteDashStyle.Dash);
+        private readonly PropertySpec _pathThicknessSpec = new PropertySpec(PathThicknessPropertyName, typeof(Single), AppearanceCategoryName, description: null, defaultValue: 6.0f);
+        private readonly PropertySpec _egressColorSpec = new PropertySpec(EgressColorPropertyName, typeof(Color), AppearanceCategoryName, description: null, defaultValue: Color.Yellow, editorType: typeof(CustomColorEditor), converterType: typeof(CustomColorConverter));
+        private readonly PropertySpec _egressStyleSpec = new PropertySpec(EgressStylePropertyName, typeof(RouteDashStyle), AppearanceCategoryName, description: null, defaultValue: RouteDashStyle.Dot);
+        private readonly PropertySpec _egressThicknessSpec = new PropertySpec(EgressThicknessPropertyName, typeof(Single), AppearanceCategoryName, description: null, defaultValue: 6.0f);
         /// <summary>
         /// The default is the enum's zero value, so reordering MultiplePathDrawBehavior changes
         /// which option counts as default.
         /// </summary>
-        private readonly PropertySpec _multipleRouteBehaviorSpec = new PropertySpec(MultipleRouteBehaviorPropertyName, typeof(MultiplePathDrawBehavior), RouteCategoryName, defaultValue: default(MultiplePathDrawBehavior), converter: typeof(MultiplePathDrawBehaviorConverter));
-        private readonly PropertySpec _routeOptimizationMethodSpec = new PropertySpec(RouteOptimizationMethodPropertyName, typeof(RouteOptimizationMethod), RouteCategoryName, defaultValue: default(RouteOptimizationMethod), converter: typeof(RouteOptimizationMethodConverter));
+        private readonly PropertySpec _multipleRouteBehaviorSpec = new PropertySpec(MultipleRouteBehaviorPropertyName, typeof(MultiplePathDrawBehavior), RouteCategoryName, description: null, defaultValue: default(MultiplePathDrawBehavior), editorType: null, converterType: typeof(MultiplePathDrawBehaviorConverter));
+        private readonly PropertySpec _routeOptimizationMethodSpec = new PropertySpec(RouteOptimizationMethodPropertyName, typeof(RouteOptimizationMethod), RouteCategoryName, description: null, defaultValue: default(RouteOptimizationMethod), editorType: null, converterType: typeof(RouteOptimizationMethodConverter));
         /// <summary>
         /// This row and the ones that follow it declare no default value.
         /// </summary>
-        private readonly PropertySpec _youAreHereLocationSpec = new PropertySpec(YouAreHereLocationPropertyName, typeof(MapLocation), RouteCategoryName, converter: typeof(MapLocationConverter));
+        private readonly PropertySpec _youAreHereLocationSpec = new PropertySpec(YouAreHereLocationPropertyName, typeof(MapLocation), RouteCategoryName, description: null, defaultValue: null, editorType: null, converterType: typeof(MapLocationConverter));
         private readonly PropertySpec _youAreHereVariableNameSpec = new PropertySpec(YouAreHereVariableNamePropertyName, typeof(String), RouteCategoryName);
-        private readonly PropertySpec _floorTransitionSpec = new PropertySpec(FloorTransitionPropertyName, typeof(TransitionData), RouteCategoryName, editor: typeof(TransitionDataEditor), converter: typeof(TransitionDataConverter));
+        private readonly PropertySpec _floorTransitionSpec = new PropertySpec(FloorTransitionPropertyName, typeof(TransitionData), RouteCategoryName, description: null, defaultValue: null, editorType: typeof(TransitionDataEditor), converterType: typeof(TransitionDataConverter));
         private readonly PropertySpec _floorDurationSpec = new PropertySpec(FloorDurationPropertyName, typeof(TimeSpan), RouteCategoryName);
-        private readonly PropertySpec _routeAnimationSpec = new PropertySpec(RouteAnimationPropertyName, typeof(RouteAnimation), RouteCategoryName, editor: typeof(RouteAnimationEditor), converter: typeof(RouteAnimationConverter));
+        private readonly PropertySpec _routeAnimationSpec = new PropertySpec(RouteAnimationPropertyName, typeof(RouteAnimation), RouteCategoryName, description: null, defaultValue: null, editorType: typeof(RouteAnimationEditor), converterType: typeof(RouteAnimationConverter));
 
         /// <summary>
         /// These fields hold PropertySpecs even though their names end in "PropertyName".
@@ -109,35 +109,35 @@ namespace ContentManager.UI.Wayfinding
         private readonly PropertySpec _yFieldNamePropertyName = new PropertySpec(YFieldNamePropertyName, typeof(String), DataCategoryName);
         private readonly PropertySpec _floorFieldNamePropertyName = new PropertySpec(FloorFieldNamePropertyName, typeof(String), DataCategoryName);
         
-        private readonly PropertySpec _canUserZoomSpec = new PropertySpec(CanUserZoomPropertyName, typeof(bool), AppearanceCategoryName, defaultValue: true);
+        private readonly PropertySpec _canUserZoomSpec = new PropertySpec(CanUserZoomPropertyName, typeof(bool), AppearanceCategoryName, description: null, defaultValue: true);
         /// <summary>
         /// Zoom sits 4 pixels in from the top-left by default.
         /// </summary>
-        private readonly PropertySpec _zoomControlLocationSpec = new PropertySpec(ZoomControlLocationPropertyName, typeof(Point), AppearanceCategoryName, defaultValue: new Point(4, 4));
+        private readonly PropertySpec _zoomControlLocationSpec = new PropertySpec(ZoomControlLocationPropertyName, typeof(Point), AppearanceCategoryName, description: null, defaultValue: new Point(4, 4));
 
-        private readonly PropertySpec _canUserCloseSpec = new PropertySpec(CanUserClosePropertyName, typeof(bool), AppearanceCategoryName, defaultValue: false);
+        private readonly PropertySpec _canUserCloseSpec = new PropertySpec(CanUserClosePropertyName, typeof(bool), AppearanceCategoryName, description: null, defaultValue: false);
         /// <summary>
         /// The close control's default has a negative X, unlike the zoom control's (4, 4).
         /// </summary>
-        private readonly PropertySpec _closeControlLocationSpec = new PropertySpec(CloseControlLocationPropertyName, typeof(Point), AppearanceCategoryName, defaultValue: new Point(-4, 4));
+        private readonly PropertySpec _closeControlLocationSpec = new PropertySpec(CloseControlLocationPropertyName, typeof(Point), AppearanceCategoryName, description: null, defaultValue: new Point(-4, 4));
 
         private readonly PropertySpec _coordinateSystemVariableNameSpec = new PropertySpec(CoordinateSystemVariableNamePropertyName, typeof(string), DataCategoryName);
 
         /// <summary>
         /// A single PointAppearanceItem instance is the default value for this row.
         /// </summary>
-        private readonly PropertySpec _pathPointAppearanceSpec = new PropertySpec(PathPointAppearancePropertyName, typeof(PointAppearanceItem), AppearanceCategoryName, defaultValue: new PointAppearanceItem());
-        private readonly PropertySpec _drawAnnotatedPathPointsOnlySpec = new PropertySpec(DrawAnnotatedPathPointsOnlyPropertyName, typeof(bool), AppearanceCategoryName, defaultValue: true);
+        private readonly PropertySpec _pathPointAppearanceSpec = new PropertySpec(PathPointAppearancePropertyName, typeof(PointAppearanceItem), AppearanceCategoryName, description: null, defaultValue: new PointAppearanceItem());
+        private readonly PropertySpec _drawAnnotatedPathPointsOnlySpec = new PropertySpec(DrawAnnotatedPathPointsOnlyPropertyName, typeof(bool), AppearanceCategoryName, description: null, defaultValue: true);
 
-        private readonly PropertySpec _youAreHereMarkerImageSpec = new PropertySpec(YouAreHereMarkerImagePropertyName, typeof(MarkerImage), AppearanceCategoryName, editor: typeof(MarkerImageEditor), converter: typeof(MarkerImageConverter));
+        private readonly PropertySpec _youAreHereMarkerImageSpec = new PropertySpec(YouAreHereMarkerImagePropertyName, typeof(MarkerImage), AppearanceCategoryName, description: null, defaultValue: null, editorType: typeof(MarkerImageEditor), converterType: typeof(MarkerImageConverter));
         /// <summary>
         /// The two marker rows share a type, editor and converter and differ only in caption and in
         /// the mediator case that serves them.
         /// </summary>
-        private readonly PropertySpec _youAreHereMarkerPropertiesSpec = new PropertySpec(YouAreHereMarkerPropertiesPropertyName, typeof(YouAreHereMarkerProperties), AppearanceCategoryName, editor: typeof(MarkerPropertiesEditor), converter: typeof(MarkerPropertiesConverter));
-        private readonly PropertySpec _destinationMarkerSpec = new PropertySpec(DestinationMarkerPropertyName, typeof(YouAreHereMarkerProperties), AppearanceCategoryName, editor: typeof(MarkerPropertiesEditor), converter: typeof(MarkerPropertiesConverter));
+        private readonly PropertySpec _youAreHereMarkerPropertiesSpec = new PropertySpec(YouAreHereMarkerPropertiesPropertyName, typeof(YouAreHereMarkerProperties), AppearanceCategoryName, description: null, defaultValue: null, editorType: typeof(MarkerPropertiesEditor), converterType: typeof(MarkerPropertiesConverter));
+        private readonly PropertySpec _destinationMarkerSpec = new PropertySpec(DestinationMarkerPropertyName, typeof(YouAreHereMarkerProperties), AppearanceCategoryName, description: null, defaultValue: null, editorType: typeof(MarkerPropertiesEditor), converterType: typeof(MarkerPropertiesConverter));
         private readonly PropertySpec _markerFieldNamePropertyName = new PropertySpec(MarkerFieldNamePropertyName, typeof(String), AppearanceCategoryName);
-        private readonly PropertySpec _isMarkerFieldImagePropertyName = new PropertySpec(IsMarkerFieldImagePropertyName, typeof(bool), AppearanceCategoryName, defaultValue: false);
+        private readonly PropertySpec _isMarkerFieldImagePropertyName = new PropertySpec(IsMarkerFieldImagePropertyName, typeof(bool), AppearanceCategoryName, description: null, defaultValue: false);
 
         /// <summary>
         /// Built once in the constructor and returned as-is, so the grid sees the same spec
