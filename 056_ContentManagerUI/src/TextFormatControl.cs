@@ -101,7 +101,7 @@ namespace ContentManager.UI
 		{
 			// The dialog gets the current format and only these three size behaviors; a cancelled
 			// dialog leaves the format unchanged.
-			using (TextFormatDialog dlg = new TextFormatDialog(new UISettings(Context, new UserSettings(), MainFormControllerHost.HostedController, new ListBehaviorControlFactory()), new DialogFactory()) { AvailableSizeBehaviors = new[] { TextSizeBehavior.AutoFit, TextSizeBehavior.ShrinkToFit, TextSizeBehavior.UseMaxSize }, TextFormat = this.TextFormat })
+			using (Forms.TextFormatDialog dlg = new Forms.TextFormatDialog(new UISettings(Context, new UserSettings(), MainFormControllerHost.HostedController, new ListBehaviorControlFactory()), new DialogFactory()) { AvailableSizeBehaviors = new[] { TextSizeBehavior.AutoFit, TextSizeBehavior.ShrinkToFit, TextSizeBehavior.UseMaxSize }, TextFormat = this.TextFormat })
 			{
 				var result = dlg.ShowDialog();
 				if (result == DialogResult.OK)

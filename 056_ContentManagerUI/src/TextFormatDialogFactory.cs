@@ -10,7 +10,7 @@ namespace ContentManager.UI
     {
         public ITextFormatDialog Create(UISettings uiSettings, IDialogFactory dialogFactory)
         {
-            return new TextFormatDialog(uiSettings, dialogFactory);
+            return new Forms.TextFormatDialog(uiSettings, dialogFactory);
         }
     }
 }

@@ -387,7 +387,7 @@ public class YouAreHereMarkerPropertiesControl : UserControl, ITransparentContro
    private void textFormatButton_Click(object sender, EventArgs e)
    {
       var viewModel = new UISettings(Context, new UserSettings(), MainFormControllerHost.HostedController, new ListBehaviorControlFactory());
-      using (var form = new TextFormatDialog(viewModel, new DialogFactory()))
+      using (var form = new Forms.TextFormatDialog(viewModel, new DialogFactory()))
       {
          form.TextFormat = _marker.TextFormat;
          form.ShowDialog();

@@ -436,7 +436,7 @@ namespace ContentManager.UI.Templates
 
         private void TextFormatButton_Click(object sender, System.EventArgs e)
         {
-            var textFormatDialog = new TextFormatDialog(new UISettings(this._context, new UserSettings(), MainFormControllerHost.HostedController, new UI.LiveData.ListBehaviorControlFactory()), new DialogFactory()) {
+            var textFormatDialog = new Forms.TextFormatDialog(new UISettings(this._context, new UserSettings(), MainFormControllerHost.HostedController, new UI.LiveData.ListBehaviorControlFactory()), new DialogFactory()) {
                 TextFormat = TextFormat
                             ?? TextFormat.DefaultTextContentFormat,
             };
