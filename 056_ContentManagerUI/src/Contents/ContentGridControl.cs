@@ -820,7 +820,7 @@ namespace ContentManager.UI.Contents
         private void Controller_ShowUploadDialogRequested(object sender, UploadDialogEventArgs e)
         {
             // The dialog result is returned to the controller through the event args.
-            e.DialogResult = new UploadDialog(e.ViewModel).ShowDialogFromWinForms(this);
+            e.DialogResult = new Wpf.Cloud.ContentLibrary.UploadDialog(e.ViewModel).ShowDialogFromWinForms(this);
         }
     }
 }

@@ -272,7 +272,7 @@ internal class DynamicUrlListEditor : UserControl
     }
     private bool ShowUrlBrowseDialog(UrlBrowseViewModel urlViewModel, out DynamicUrl? result)
     {
-        UrlBrowseDialog dlg = new UrlBrowseDialog(urlViewModel, new UserSettings());
+        Wpf.DynamicUrls.UrlBrowseDialog dlg = new Wpf.DynamicUrls.UrlBrowseDialog(urlViewModel, new UserSettings());
         // An explicit owner lets a host that is not this control, for example a closed drop-down,
         // parent the dialog.
         Control owner = UrlBrowseDialogOwner ?? this;

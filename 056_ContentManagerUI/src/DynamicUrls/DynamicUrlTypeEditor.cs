@@ -51,7 +51,7 @@ internal class DynamicUrlTypeEditor : UITypeEditor
                     // A value that is not a DynamicUrl is passed on as null.
                     urlViewModel.SetDynamicUrl(value as DynamicUrl);
 
-                    UrlBrowseDialog dlg = new UrlBrowseDialog(urlViewModel, new UserSettings());
+                    Wpf.DynamicUrls.UrlBrowseDialog dlg = new Wpf.DynamicUrls.UrlBrowseDialog(urlViewModel, new UserSettings());
 
                     bool? response = dlg.ShowFromWinForms(ctrl);
 

@@ -137,10 +137,10 @@ namespace ContentManager.UI.Settings
         private void _rs232ConfigAddButton_Click(object sender, EventArgs e)
         {
             // A new configuration starts with an empty name and no URL.
-            Rs232ConfigurationViewModel viewModel = new Rs232ConfigurationViewModel(string.Empty, null, Context, 
+            ViewModels.Settings.Rs232ConfigurationViewModel viewModel = new ViewModels.Settings.Rs232ConfigurationViewModel(string.Empty, null, Context, 
                 Utilities.UiUtil.GetZalvatroCloudUrl(),
                 MainFormControllerHost.HostedController);
-            bool? dialogClosedOk = new Rs232ConfigurationDialog(viewModel, new UserSettings()).ShowFromWinForms(this);
+            bool? dialogClosedOk = new Wpf.Settings.Rs232ConfigurationDialog(viewModel, new UserSettings()).ShowFromWinForms(this);
             if (dialogClosedOk.HasValue && dialogClosedOk.Value)
             {
                 // Reusing an existing name replaces that entry's URL.
@@ -156,7 +156,7 @@ namespace ContentManager.UI.Settings
             string       oldConfigName = (string)_rs232ConfigsComboBox.SelectedItem;
             DynamicUrl oldConfigUrl  =  _rs232Configs.ContainsKey(oldConfigName) ? _rs232Configs[oldConfigName] : null;
 
-            Rs232ConfigurationViewModel viewModel = new Rs232ConfigurationViewModel(oldConfigName, oldConfigUrl, Context,
+            ViewModels.Settings.Rs232ConfigurationViewModel viewModel = new ViewModels.Settings.Rs232ConfigurationViewModel(oldConfigName, oldConfigUrl, Context,
                 Utilities.UiUtil.GetZalvatroCloudUrl(),
                 MainFormControllerHost.HostedController);
 
@@ -166,7 +166,7 @@ namespace ContentManager.UI.Settings
                 return;
             }
 
-            bool? dialogClosedOk = new Rs232ConfigurationDialog(viewModel, new UserSettings()).ShowFromWinForms(this);
+            bool? dialogClosedOk = new Wpf.Settings.Rs232ConfigurationDialog(viewModel, new UserSettings()).ShowFromWinForms(this);
             
             if (dialogClosedOk.HasValue && dialogClosedOk.Value)
             {
@@ -215,7 +215,7 @@ namespace ContentManager.UI.Settings
         /// Shows a warning only when players use this configuration; otherwise it returns true
         /// without asking.
         /// </summary>
-        private bool CheckCanChangeConfiguration(Rs232ConfigurationViewModel viewModel)
+        private bool CheckCanChangeConfiguration(ViewModels.Settings.Rs232ConfigurationViewModel viewModel)
         {
             bool allow = true;
             IEnumerable<Machine> players = viewModel.FindPlayersUsingConfiguration();
@@ -244,7 +244,7 @@ namespace ContentManager.UI.Settings
             bool allow = true;
             // A name that is not in the map is looked up with a null URL.
             DynamicUrl url = _rs232Configs.ContainsKey(configName) ? _rs232Configs[configName] : null; 
-            Rs232ConfigurationViewModel viewModel = new Rs232ConfigurationViewModel(configName, url, Context,
+            ViewModels.Settings.Rs232ConfigurationViewModel viewModel = new ViewModels.Settings.Rs232ConfigurationViewModel(configName, url, Context,
                 Utilities.UiUtil.GetZalvatroCloudUrl(),
                 MainFormControllerHost.HostedController);
             IEnumerable<Machine> players = viewModel.FindPlayersUsingConfiguration();

@@ -293,7 +293,7 @@ namespace ContentManager.UI.Wayfinding
                     System.Windows.Forms.Control winFormsEditorService = editorService as System.Windows.Forms.Control;
                     if (winFormsEditorService != null)
                     {
-                        PointAppearanceDialog paDialog = new PointAppearanceDialog(new UserSettings());
+                        Wpf.Wayfinding.PointAppearanceDialog paDialog = new Wpf.Wayfinding.PointAppearanceDialog(new UserSettings());
 
                         PointAppearanceItem paItem = value as PointAppearanceItem;
                         if (paItem != null)
