@@ -337,7 +337,7 @@ namespace ContentManager.UI.Wayfinding
             return value;
         }
 
-        void SetContextualPathColor(PointAppearanceDialog paDialog, System.ComponentModel.ITypeDescriptorContext context)
+        void SetContextualPathColor(Wpf.Wayfinding.PointAppearanceDialog paDialog, System.ComponentModel.ITypeDescriptorContext context)
         {
             // Assumes a non-null context; a null context throws here.
             SettingsDescriptor settingsDescriptor = context.Instance as SettingsDescriptor;
