@@ -343,7 +343,7 @@ namespace ContentManager.UI
 			var repeat = true;
 			while (repeat)
 			{
-				User user = null;
+				DataModel.User user = null;
 				try
 				{
 					// Any exception from logout or sign-on is logged and leaves user null, which

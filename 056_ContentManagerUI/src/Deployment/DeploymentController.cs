@@ -56,7 +56,7 @@ namespace ContentManager.UI.Deployment
         {
             _dataHelper = dataHelper;
             _dialogDispatcher = dialogDispatcher;
-            _options = ViewModels.Deployment.DeploymentOptionsFactory.Create(dataHelper, dataHelper.ConnectionInfo, tokenContainer, ssoSettings, new WpfImageDimensionsProvider(), canHaveWebSigns);
+            _options = ViewModels.Deployment.DeploymentOptionsFactory.Create(dataHelper, dataHelper.ConnectionInfo, tokenContainer, ssoSettings, new Apps.WpfImageDimensionsProvider(), canHaveWebSigns);
         }
 
         #endregion

@@ -865,7 +865,7 @@ namespace ContentManager.UI.LiveData
             WpfFontInfo info = new WpfFontInfo(
                 CreateTextFormat(), PlayerContext);
 
-            FontChooserViewModel viewModel = new FontChooserViewModel
+            ViewModels.Fonts.FontChooserViewModel viewModel = new ViewModels.Fonts.FontChooserViewModel
             {
                 SelectedFontFamily = new FontFamilyExtended(info.FontFamily),
                 SelectedFontSize = (int) ZalvaTro.UtilWpf.Presentation.PixelsToPoints(info.FontSize),
