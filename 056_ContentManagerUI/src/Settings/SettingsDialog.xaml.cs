@@ -1,3 +1,4 @@
+using ContentManager.UI.Shared;
 namespace ContentManager.UI.Settings
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using ContentManager.UI.Shared;
 using InputBox = ContentManager.UI.Forms.InputBox;
 using System;
 using System.Collections.Generic;
