@@ -348,7 +348,7 @@ namespace ContentManager.UI
       {
         switch (wfItem.WorkflowStatus)
         {
-          case ApprovalStatus.Pending:
+          case ApprovalStatus.ApprovalPending:
             resultKey = baseKey + PendingImageKeySuffix;
             break;
           case ApprovalStatus.Revised:
@@ -624,9 +624,9 @@ namespace ContentManager.UI
     {
       switch (st)
       {
-        case StorageType.Sql:
+        case StorageType.Database:
           return "db-sql";
-        case StorageType.Xml:
+        case StorageType.Filesystem:
           return "db-xml";
         case StorageType.Hosted:
           return "db-hosted";

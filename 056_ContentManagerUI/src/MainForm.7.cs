@@ -52,6 +52,7 @@ using Size = System.Drawing.Size;
 using ContentManager.UI.ViewModels.Conditions;
 using Signage.Playlists;
 using System.Diagnostics.CodeAnalysis;
+using UiUtil = ContentManager.UI.Utilities.UiUtil;
 
 namespace ContentManager.UI
 {
@@ -243,7 +244,7 @@ namespace ContentManager.UI
         /// </summary>
         private static void RemoveSearchPathForConnection(ConnectionInfo connectionInfo)
         {
-            if (connectionInfo != null && StorageType.File.Equals(connectionInfo.StorageType))
+            if (connectionInfo != null && StorageType.Filesystem.Equals(connectionInfo.StorageType))
             {
                 DynamicUrlSearch.RemoveSearchPath(connectionInfo.Path);
             }
@@ -251,7 +252,7 @@ namespace ContentManager.UI
 
         public static void AddSearchPathForConnection(ConnectionInfo connectionInfo)
         {
-            if (connectionInfo != null && StorageType.File.Equals(connectionInfo.StorageType))
+            if (connectionInfo != null && StorageType.Filesystem.Equals(connectionInfo.StorageType))
             {
                 DynamicUrlSearch.AddSearchPath(connectionInfo.Path);
             }

@@ -183,7 +183,7 @@ public class YouAreHereMarkerPropertiesControl : UserControl, ITransparentContro
       {
          // The stored text is converted for a multiline TextBox. The box accepts at most 40
          // characters.
-         _textBoxDefaultText.Text = value.TextForMultilineTextBox();
+         _textBoxDefaultText.Text = ContentManager.UI.Forms.UiUtil.TextForMultilineTextBox(value);
       }
    }
 
@@ -387,7 +387,7 @@ public class YouAreHereMarkerPropertiesControl : UserControl, ITransparentContro
    private void textFormatButton_Click(object sender, EventArgs e)
    {
       var viewModel = new UISettings(Context, new UserSettings(), MainFormControllerHost.HostedController, new ListBehaviorControlFactory());
-      using (var form = new TextFormatDialog(viewModel, new DialogFactory()))
+      using (var form = new Forms.TextFormatDialog(viewModel, new DialogFactory()))
       {
          form.TextFormat = _marker.TextFormat;
          form.ShowDialog();
@@ -411,7 +411,7 @@ public class YouAreHereMarkerPropertiesControl : UserControl, ITransparentContro
 
    private void _textBoxDefaultText_KeyDown(object sender, KeyEventArgs e)
    {
-      (sender as TextBox).TextBoxSelectAllText(e);
+      ContentManager.UI.Forms.UiUtil.TextBoxSelectAllText(sender as TextBox, e);
    }
 
    protected override void Dispose(bool disposing)

@@ -26,7 +26,7 @@ public partial class UrlBrowseDialog
    /// </summary>
    public UrlBrowseDialog(UrlBrowseViewModel viewModel, IUserSettings userSettings) : this()
    {
-      var playlistPlayerService = PreviewUtil.CreatePlaylistPlayerServiceWpf(this);
+      var playlistPlayerService = Preview.PreviewUtil.CreatePlaylistPlayerServiceWpf(this);
       ViewModel = viewModel ?? throw new ArgumentException("A view model must be supplied.", nameof(viewModel));
       DataContext = ViewModel;
       DynamicUrlControl.UploadSettings = new UploadSettings(userSettings, new DialogFactory());

@@ -8,6 +8,7 @@ using ContentManager.DataModel;
 using ContentManager.UI.DynamicUrls;
 using ContentManager.UI.Forms.DataFormats;
 using ContentManager.UI.Forms.Properties;
+using ContentManager.UI.DynamicUrls;
 using ContentManager.UI.Shared;
 using ContentManager.Util;
 using ZalvaTro.Download.Context;

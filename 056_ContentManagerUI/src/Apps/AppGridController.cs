@@ -1,5 +1,7 @@
 namespace ContentManager.UI.Apps
 {
+  using static Logging;
+  using LevelManager = ContentManager.UI.LevelManager;
   using System;
   using System.Collections;
   using System.Collections.Generic;

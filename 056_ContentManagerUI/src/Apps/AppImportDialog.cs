@@ -18,6 +18,7 @@ using ContentManager.UI.Forms;
 using ContentManager.UI.Utilities;
 using ContentManager.Util;
 using ZALVATRO.Import.Apps;
+using UiUtil = ContentManager.UI.Utilities.UiUtil;
 
 
 namespace ContentManager.UI.Apps
@@ -259,7 +260,7 @@ namespace ContentManager.UI.Apps
             
             // Only a file on a local drive is used in place; network shares and remote URLs go
             // through the download path so the import works on a local copy.
-            bool isLocalFile = _appSourceLocation.IsFile(new BasicContext()) && _appSourceLocation.Path.IsOnLocalDrive();
+            bool isLocalFile = _appSourceLocation.IsFile(new BasicContext()) && ContentManager.Util.IO.IsOnLocalDrive(_appSourceLocation.Path);
             
             if (isLocalFile)
             {

@@ -31,6 +31,8 @@ using Signage;
 using IFieldEditor = ContentManager.UI.Controls.IFieldEditor;
 using IResizeTogglable = ContentManager.UI.Controls.IResizeTogglable;
 using ITrackable = ContentManager.UI.Controls.ITrackable;
+using TextBoxFieldEditor = ContentManager.UI.Controls.TextBoxFieldEditor;
+using TextFormatUtil = ContentManager.DataModel.TextFormatUtil;
 
 namespace ContentManager.UI.LiveData
 {
@@ -863,7 +865,7 @@ namespace ContentManager.UI.LiveData
             WpfFontInfo info = new WpfFontInfo(
                 CreateTextFormat(), PlayerContext);
 
-            FontChooserViewModel viewModel = new FontChooserViewModel
+            ViewModels.Fonts.FontChooserViewModel viewModel = new ViewModels.Fonts.FontChooserViewModel
             {
                 SelectedFontFamily = new FontFamilyExtended(info.FontFamily),
                 SelectedFontSize = (int) ZalvaTro.UtilWpf.Presentation.PixelsToPoints(info.FontSize),
@@ -1431,7 +1433,7 @@ namespace ContentManager.UI.LiveData
         {
             using (TriggerPropertiesDialog dialog = new TriggerPropertiesDialog(PlayerContext, new ListBehaviorControlFactory())
             {
-                AllowedEventTypes = new[] {TriggerEventType.Interactive},
+                AllowedEventTypes = new[] {TriggerEventType.Interactivity},
                 Triggers = InteractiveTrigger,
                 Text = "Interactivity"
             })

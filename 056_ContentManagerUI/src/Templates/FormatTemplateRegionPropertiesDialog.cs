@@ -14,6 +14,7 @@ using ContentManager.UI.ViewModels;
 using ContentManager.UI.Wpf;
 using ZalvaTro.Download.Context;
 using ContentManager.UI.Forms.Triggers;
+using UiUtil = ContentManager.UI.Utilities.UiUtil;
 
 namespace ContentManager.UI.Templates
 {
@@ -435,7 +436,7 @@ namespace ContentManager.UI.Templates
 
         private void TextFormatButton_Click(object sender, System.EventArgs e)
         {
-            var textFormatDialog = new TextFormatDialog(new UISettings(this._context, new UserSettings(), MainFormControllerHost.HostedController, new UI.LiveData.ListBehaviorControlFactory()), new DialogFactory()) {
+            var textFormatDialog = new Forms.TextFormatDialog(new UISettings(this._context, new UserSettings(), MainFormControllerHost.HostedController, new UI.LiveData.ListBehaviorControlFactory()), new DialogFactory()) {
                 TextFormat = TextFormat
                             ?? TextFormat.DefaultTextContentFormat,
             };
@@ -497,7 +498,7 @@ namespace ContentManager.UI.Templates
         {
             using (var dialog = new TriggerPropertiesDialog(_context, new UI.LiveData.ListBehaviorControlFactory())
             {
-                AllowedEventTypes = [ TriggerEventType.Interactive ],
+                AllowedEventTypes = [ TriggerEventType.Interactivity ],
                 ScheduledItem =
                 (ScheduledContent)ScheduledRegion.FindParentTemplate(),
                 Triggers = InteractiveTriggers,

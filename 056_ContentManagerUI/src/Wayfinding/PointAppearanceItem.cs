@@ -293,7 +293,7 @@ namespace ContentManager.UI.Wayfinding
                     System.Windows.Forms.Control winFormsEditorService = editorService as System.Windows.Forms.Control;
                     if (winFormsEditorService != null)
                     {
-                        PointAppearanceDialog paDialog = new PointAppearanceDialog(new UserSettings());
+                        Wpf.Wayfinding.PointAppearanceDialog paDialog = new Wpf.Wayfinding.PointAppearanceDialog(new UserSettings());
 
                         PointAppearanceItem paItem = value as PointAppearanceItem;
                         if (paItem != null)
@@ -337,7 +337,7 @@ namespace ContentManager.UI.Wayfinding
             return value;
         }
 
-        void SetContextualPathColor(PointAppearanceDialog paDialog, System.ComponentModel.ITypeDescriptorContext context)
+        void SetContextualPathColor(Wpf.Wayfinding.PointAppearanceDialog paDialog, System.ComponentModel.ITypeDescriptorContext context)
         {
             // Assumes a non-null context; a null context throws here.
             SettingsDescriptor settingsDescriptor = context.Instance as SettingsDescriptor;

@@ -10,6 +10,9 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using ContentAlignment = System.Drawing.ContentAlignment;
+using FontStyle = System.Drawing.FontStyle;
+using Orientation = System.Windows.Forms.Orientation;
 
 namespace ContentManager.UI.Wayfinding
 {
@@ -500,7 +503,7 @@ namespace ContentManager.UI.Wayfinding
         {
             // Coordinates are updated before the editor sees the move, so _currentActualP always
             // holds the latest position for the copy command.
-            PointI mouseLocation = e.Location.GdiPointToPointI();
+            PointI mouseLocation = ContentManager.Util.Forms.GdiPointToPointI(e.Location);
             UpdateMouseCoordinates(mouseLocation);
 
             bool handled;
@@ -1517,7 +1520,7 @@ namespace ContentManager.UI.Wayfinding
             Image image = FloorImages.FirstOrDefault();
             if (image != null)
             {
-                importer.ConfigurePositionGenerator(image.Size.GdiSizeToSizeI());
+                importer.ConfigurePositionGenerator(ContentManager.Util.Forms.GdiSizeToSizeI(image.Size));
             }
             importer.Execute(importFileReader);
             _viewModel.FloorData = floorData;
