@@ -48,20 +48,20 @@ namespace ContentManager.UI.Wpf.Charts
             // The property panel is added in code at column 2, row 1 of MainGrid, since it depends
             // on the view model's descriptor.
             this._propertyPanel = new PropertyPanel.PropertyPanel();
-            Grid.SetColumn(element: this._propertyPanel, column: 2);
-            Grid.SetRow(element: this._propertyPanel, row: 1);
+            Grid.SetColumn(element: this._propertyPanel, value: 2);
+            Grid.SetRow(element: this._propertyPanel, value: 1);
             this.MainGrid.Children.Add(element: this._propertyPanel);
 
-            viewModel.SetMediators(mediator: new LayoutDescriptor(settings: viewModel.Settings),
-                panel: this._propertyPanel);
+            viewModel.SetMediators(descriptor: new LayoutDescriptor(settings: viewModel.Settings),
+                propertyPanel: this._propertyPanel);
 
-            this._dockingHandler = new LayoutDialogDockingHandler(window: this,
+            this._dockingHandler = new LayoutDialogDockingHandler(owningWindow: this,
                 mainGrid: this.MainGrid,
                 canvas: this.Preview,
                 propertyPanel: this._propertyPanel,
                 sidebar: this.Sidebar,
-                settings: viewModel.Settings,
-                viewMenuViewModel: viewModel.ToolbarViewModel.ViewMenuViewModel);
+                dockingTarget: viewModel.Settings,
+                dockingSource: viewModel.ToolbarViewModel.ViewMenuViewModel);
 
             // Register for open mapping dialog messages from the view model
             StrongReferenceMessenger.Default.Register<LayoutDialog, OpenMappingDialogMessage, Guid>(this,
