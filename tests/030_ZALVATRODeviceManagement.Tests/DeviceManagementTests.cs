@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
@@ -20,6 +21,7 @@ using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using Xunit;
+using ZALVATRO.MQTTnet;
 using ZALVATRO.UtilWebApiClient;
 
 namespace ZALVATRO.DeviceManagement.Tests
@@ -47,6 +49,7 @@ namespace ZALVATRO.DeviceManagement.Tests
         public void Dispose()
         {
             _server.Stop();
+            _server.StopMqtt();
             if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
         }
 
@@ -85,6 +88,20 @@ namespace ZALVATRO.DeviceManagement.Tests
             public CommandExecutionResult Execute() => CommandExecutionResult.CreateSuccess();
         }
 
+        /// <summary>049's MQTT client over plain TCP to the stand-in's broker.</summary>
+        internal class BrokerMqtt : IMqttClientFactory
+        {
+            private readonly int _port;
+            public BrokerMqtt(int port) => _port = port;
+            public MqttConnectionType PreferredConnectionType => MqttConnectionType.TlsAlpn;
+            public IMqttClient Create(MqttConnectionType mqttConnectionType) => new MqttNetClient(async config =>
+            {
+                var tcp = new TcpClient();
+                await tcp.ConnectAsync(IPAddress.Loopback, _port);
+                return tcp.GetStream();
+            });
+        }
+
         private static void WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(50);
@@ -92,7 +109,7 @@ namespace ZALVATRO.DeviceManagement.Tests
         }
 
         /// <summary>A device the stand-in knows, and a client holding a certificate made here for it.</summary>
-        private CloudClient Client()
+        private CloudClient Client(IMqttClientFactory? mqtt = null)
         {
             string deviceId = Guid.NewGuid().ToString();
             _server.AddDevice(CompanyId, deviceId, "Lobby", "activated", null, new Dictionary<string, string>());
@@ -101,7 +118,7 @@ namespace ZALVATRO.DeviceManagement.Tests
             {
                 ClientCertificate = IotClientConfiguration.CertficateFromBytes(CryptoUtil.ConvertToPfx(certificatePem, privateKeyPem, "pw"), "pw")
             };
-            return new CloudClient(config, _mqtt, _mqtt, _http);
+            return new CloudClient(config, _mqtt, mqtt ?? _mqtt, _http);
         }
 
         private static (string CertificatePem, string PrivateKeyPem) NewClientCertificate(string deviceId)
@@ -210,6 +227,24 @@ namespace ZALVATRO.DeviceManagement.Tests
 
             WaitFor(() => _mqtt.PublishedTo("/command").Any(s => s.Contains("FAILED")));
             Assert.Equal(installs ? new[] { "setup.exe" } : null, files);
+        }
+
+        [Fact]
+        public async Task ShadowDelta_OverTheBroker_IsRaisedAndReportedBack()
+        {
+            _server.StartMqtt();
+            using var client = Client(new BrokerMqtt(_server.MqttPort));
+            IDictionary<string, JsonElement>? state = null;
+            client.ShadowUpdateDelta += (s, e) => { state = e.State; e.NewState = new Dictionary<string, object> { ["volume"] = 40 }; };
+            await client.ConnectMqtt();
+
+            // the client does not wait for its SUBACKs
+            string shadow = $"$aws/things/{client.DeviceId}/shadow/update";
+            WaitFor(() => _server.MqttSubscribed(shadow + "/delta"));
+            Assert.Equal(1, _server.PublishMqtt(shadow + "/delta", "{\"version\":4,\"state\":{\"volume\":40}}"));
+            WaitFor(() => _server.MqttPublished(shadow).Length == 1);
+            Assert.Equal(40, state!["volume"].GetInt32());
+            Assert.Contains("\"reported\":{\"volume\":40}", _server.MqttPublished(shadow)[0]);
         }
 
         [Fact]
