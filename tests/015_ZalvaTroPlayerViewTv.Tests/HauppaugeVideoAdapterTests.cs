@@ -52,7 +52,7 @@ public class HauppaugeVideoAdapterTests
         StartAndWait(adapter);
 
         Assert.Equal(new[] { "Device 1 6 1", "Source 6 18", "Channel 0 35 7 2", "Volume 0", "Play" }, server.Calls);
-        Assert.True(adapter.GraphConstructed);
+        Assert.True(SpinWait.SpinUntil(() => adapter.GraphConstructed, 5000)); // set just after playback starts, on the adapter's thread
     }
 
     [Theory]
