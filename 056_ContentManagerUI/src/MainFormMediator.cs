@@ -258,7 +258,7 @@ namespace ContentManager.UI
         }
 
         public bool ShowAppConfigurationDialog(
-            AppConfigurationManagerViewModel viewModel, SignAppConfigurationDialogWpf dialog)
+            AppConfigurationManagerViewModel viewModel, Wpf.Apps.SignAppConfigurationDialogWpf dialog)
         {
             // The view model gets the controller as its content creator and fresh user settings
             // before the dialog opens.

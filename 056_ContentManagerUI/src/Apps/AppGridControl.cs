@@ -654,7 +654,7 @@ public partial class AppGridControl : UserControl
                 DataProvider.CreateWorkingCopy(appToEdit.Configuration);
             }
 
-            var dialog = new SignAppConfigurationDialogWpf();
+            var dialog = new Wpf.Apps.SignAppConfigurationDialogWpf();
             var viewModel = new AppConfigurationManagerViewModel(
                 appToEdit, DataProvider, PreviewUtil.CreatePreviewInitDataWpf(dialog), false);
 
@@ -687,7 +687,7 @@ public partial class AppGridControl : UserControl
 
     private void ViewAppConfiguration(SignApp app)
     {
-        var dialog = new SignAppConfigurationDialogWpf();
+        var dialog = new Wpf.Apps.SignAppConfigurationDialogWpf();
         // The final true opens the same configuration dialog in view-only form, and the result is
         // ignored because nothing is saved.
         var viewModel = new AppConfigurationManagerViewModel(
