@@ -94,6 +94,7 @@ internal static class Program
 
   private static void InitializePreviewControllerFactories()
   {
+    ContentManager.UI.Preview.PreviewControllerFactoryHost.HostedFactory = new ZALVATRO.WpfPlayerPreview.PreviewControllerFactory(ContentManager.UI.Wpf.UiUtil.CachePath);
   }
 
   private static void InitializeSettings()

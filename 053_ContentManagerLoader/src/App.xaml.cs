@@ -1,5 +1,5 @@
 using System.Windows;
-using ZalvaTro.UtilWpf.ViewModels.Threading;
+using GalaSoft.MvvmLight.Threading;
 
 namespace ContentManager.Loader;
 

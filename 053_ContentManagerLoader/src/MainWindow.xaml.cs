@@ -122,7 +122,7 @@ public partial class MainWindow
         DataConnectionProperties properties = default;
         // The event args are filled only when the connection dialog reports success; otherwise
         // they keep their prior values.
-        if (dialog.NewConnectionProperties(null, options, settings, ref properties))
+        if (dialog.NewConnectionProperties(null, options, settings, out properties))
         {
             e.ConnectionString = properties.ConnectionString;
             e.DataSourceName = properties.DataSourceName;

@@ -17,7 +17,7 @@ using ZalvaTro.UtilWpf.ViewModels;
 
 using Util;
 
-using Logging = ZALVATRO.CoreLogging.Logger;
+using static Logging;
 
 namespace ContentManager.Loader
 {
@@ -426,7 +426,7 @@ namespace ContentManager.Loader
 			catch (Exception ex)
 			{
 				StatusText = "Unexpected exception when saving database - see log file for details.";
-				Logging.Error("Unexpected exception when saving database.", ex);
+				Logger.Error("Unexpected exception when saving database.", ex);
 			}
 			finally
 			{
@@ -464,7 +464,7 @@ namespace ContentManager.Loader
 				if(!Directory.Exists(DatabasePath))
 				{
 					Directory.CreateDirectory(DatabasePath);
-					Logging.DebugFormat("'{0}' does not exist. Creating directory...", DatabasePath);
+					Logger.DebugFormat("'{0}' does not exist. Creating directory...", DatabasePath);
 				}
 			}
 
@@ -489,7 +489,7 @@ namespace ContentManager.Loader
 							// under the same location.
 							if (parentLocation.Machines.Any(x => x.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase)))
 							{
-								Logging.WarnFormat("Ignoring player with name '{0}' in Location {1} that already exists.", name, parentLocation);
+								Logger.WarnFormat("Ignoring player with name '{0}' in Location {1} that already exists.", name, parentLocation);
 								createPlayer = false;
 							}
 						}
@@ -503,7 +503,7 @@ namespace ContentManager.Loader
 					}
 					else
 					{
-						Logging.WarnFormat("No parent location for {0}.", parentCompanyLocations);
+						Logger.WarnFormat("No parent location for {0}.", parentCompanyLocations);
 						warnings = true;
 					}
 				}
@@ -603,7 +603,7 @@ namespace ContentManager.Loader
 				}
 				else
 				{
-					Logging.WarnFormat("Unable to parse {0} as {1}.", valToParse,typeof(T).Name);
+					Logger.WarnFormat("Unable to parse {0} as {1}.", valToParse,typeof(T).Name);
 					result = false;
 				}
 			}
@@ -626,7 +626,7 @@ namespace ContentManager.Loader
 				}
 				else
 				{
-					Logging.WarnFormat("Unable to parse {0} value {1}.", fieldName,intValAsString);
+					Logger.WarnFormat("Unable to parse {0} value {1}.", fieldName,intValAsString);
 					result = false;
 				}
 			}
@@ -647,7 +647,7 @@ namespace ContentManager.Loader
 				}
 				else
 				{
-					Logging.WarnFormat("Unable to parse {0} value {1}.", fieldName, boolValAsString);
+					Logger.WarnFormat("Unable to parse {0} value {1}.", fieldName, boolValAsString);
 					result = false;
 				}
 			}
@@ -673,7 +673,7 @@ namespace ContentManager.Loader
 			{
 				if(dataProvider.Company.Name != allLoc[0])
 				{
-					Logging.WarnFormat("Unable to map {0} to the parent company.", allLoc[0]);
+					Logger.WarnFormat("Unable to map {0} to the parent company.", allLoc[0]);
 					return null;
 				}
 			}
@@ -798,7 +798,7 @@ namespace ContentManager.Loader
 					// stay in the mapping list.
 					_csvRows = null;
 					StatusText = "Unexpected exception when loading data - see log file for details.";
-					Logging.Error("Unexpected exception when loading CSV file.", ex);
+					Logger.Error("Unexpected exception when loading CSV file.", ex);
 				}
 			}
 			else

@@ -1,4 +1,3 @@
-using ContentManager.Common;
 
 namespace ContentManager.Loader;
 /// <summary>

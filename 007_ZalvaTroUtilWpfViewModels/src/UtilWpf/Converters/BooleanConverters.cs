@@ -69,3 +69,13 @@ public class EnumToBooleanConverter : IValueConverter
         return parameter is string name && enumType.IsEnum ? Enum.Parse(enumType, name) : parameter;
     }
 }
+
+/// <summary>False shows the element; true collapses it (the application's InverseBooleanToVisibilityConverter).</summary>
+public class InverseBooleanToVisibilityConverter : IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        => value is true ? Visibility.Collapsed : Visibility.Visible;
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        => !(value is Visibility visibility && visibility == Visibility.Visible);
+}

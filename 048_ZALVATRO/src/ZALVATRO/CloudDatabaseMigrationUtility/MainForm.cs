@@ -1,6 +1,6 @@
 using ContentManager.UI;
 using ZALVATRO.CloudDatabaseMigrationUtility.Properties;
-using ZALVATRO.Logging;
+using static Logging;
 using System.ComponentModel;
 using System.Linq;
 
