@@ -344,9 +344,9 @@ namespace ContentManager.UI.Channels
                                                       },
                                     BehaviorFilter = new HashSet<DynamicUrlBehavior>
                                                          {
-                                                             DynamicUrlBehavior.None,
-                                                             DynamicUrlBehavior.Auto,
-                                                             DynamicUrlBehavior.Embedded
+                                                             DynamicUrlBehavior.UseCurrentLocation,
+                                                             DynamicUrlBehavior.DownloadSource,
+                                                             DynamicUrlBehavior.CopySource
                                                          }
                                 };
             // Null starts an empty URL when adding. Otherwise the stored URL is edited.

@@ -215,9 +215,9 @@ namespace ContentManager.UI.Commands
                         if (problem == null)
                         {
                             msg = "Command sent successfully.";
-                            // Intelligent players pull commands at their next check, so "sent"
+                            // Sftp players get commands through the server at their next check, so "sent"
                             // here does not mean the player has run the command yet.
-                            if (machine.DeploymentType == CmData.MachineDeploymentType.Intelligent)
+                            if (machine.DeploymentType == CmData.MachineDeploymentType.Sftp)
                                 msg += " The player will receive the command at the next check.";
 							color = UiUtil.OkTextColor;
                         }

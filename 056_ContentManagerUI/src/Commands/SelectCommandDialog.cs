@@ -122,7 +122,7 @@ public class SelectCommandDialog : Form
         if (commandType != null)
         {
             // Values already typed for a suggested property are kept. Attributes that are not
-            // suggested Property entries are dropped from the result.
+            // suggested Explicit entries are dropped from the result.
             var attr = _attributesControl.Variables; // may contain some defaults.
             var suggestedAttributes = commandType.SuggestedAttributes;
             // Event.Comparer is used so the key lookups here match the comparison the rest of the
@@ -132,7 +132,7 @@ public class SelectCommandDialog : Form
             {
                 foreach (var sa in suggestedAttributes)
                 {
-                    if (sa.Kind == SuggestedAttributeKind.Property)
+                    if (sa.Kind == SuggestedAttributeKind.Explicit)
                     {
                         if (!attr.TryGetValue(sa.Name, out var defaultValue))
                         {

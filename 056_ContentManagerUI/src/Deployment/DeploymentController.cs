@@ -21,7 +21,7 @@ namespace ContentManager.UI.Deployment
     /// <summary>
     /// Encapsulates the act of initiating a deployment.
     /// </summary>
-    public class DeploymentController
+    public class DeploymentController : IDeploymentController
     {
         #region Member Variables
 
@@ -109,7 +109,7 @@ namespace ContentManager.UI.Deployment
                 // export destination (new location)
                 if (_dialogDispatcher.ShowFolderBrowserDialog("Select folder to store deployment files.", true, string.Empty, out var path))
                 {
-                    machine_.DeploymentType = MachineDeploymentType.DiskDrive;
+                    machine_.DeploymentType = MachineDeploymentType.Custom;
                     // Files go into an "iDSDeployment" subfolder of the chosen folder, e.g. D:\Out
                     // becomes D:\Out\iDSDeployment.
                     machine_.CustomDeploymentPath = Path.Combine(path, "iDSDeployment");
@@ -229,7 +229,7 @@ namespace ContentManager.UI.Deployment
             // The original deployment type is captured before the machine is redirected to the
             // temp folder, and is handed to the dialog as the type the export stands for.
             var mdt = machine.DeploymentType;
-            machine.DeploymentType = MachineDeploymentType.DiskDrive;
+            machine.DeploymentType = MachineDeploymentType.Custom;
             machine.CustomDeploymentPath = tempPath;
 
             // ensure directories exist

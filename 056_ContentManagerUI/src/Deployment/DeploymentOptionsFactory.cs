@@ -31,10 +31,10 @@ namespace ContentManager.UI.Deployment
 					// Appends a pair separator if the URL already has a query, otherwise starts
 					// one.
 					url += (url.Contains(DynamicUrl.QuerySeparator) ? DynamicUrl.QueryPairSeparator : DynamicUrl.QuerySeparator);
-					if (ci.StorageType == StorageType.Local)
+					if (ci.StorageType == StorageType.Hosted)
 					{
 						url += $"client{DynamicUrl.NameValueSeparator}{Uri.EscapeDataString(ci.RemoteConnectionName)}";
-						// For local storage the company pair is optional and added only when a
+						// For hosted storage the company pair is optional and added only when a
 						// company id exists.
 						if (dataHelper.Company.CompanyId.HasValue)
 						{
@@ -43,7 +43,7 @@ namespace ContentManager.UI.Deployment
 					}
 					else
 					{
-						// Non-local storage always writes the company pair; a null id becomes an
+						// Non-hosted storage always writes the company pair; a null id becomes an
 						// empty value.
 						url += $"company{DynamicUrl.NameValueSeparator}{Uri.EscapeDataString(dataHelper.Company.CompanyId.ToString())}" +
 							$"{DynamicUrl.QueryPairSeparator}connection{DynamicUrl.NameValueSeparator}{Uri.EscapeDataString(ci.PathInfo)}";

@@ -60,7 +60,7 @@ namespace ContentManager.UI.PlayerStatus
             _statusRetriever.StatusError += new EventHandler<MachineStatusDataRequestErrorEventArgs>(statusRetriever_StatusError);
 
             // fire off first status data request asynchronously.
-            _statusRetriever.FetchStatusDataAsync(StatusDataItems.WinserviceStatus, mac);
+            _statusRetriever.FetchStatusDataAsync(StatusDataItems.Status, mac);
             // Reset after the request is sent; a reply arriving on another thread before this line
             // runs would have its count wiped.
             _deviceCount = 0;
@@ -163,9 +163,9 @@ namespace ContentManager.UI.PlayerStatus
             }
             else
             {
-                var hasWindowsPlayer = (_machine.DeploymentType == ContentManager.DataModel.MachineDeploymentType.WindowsClient)
-                    || (_machine.DeploymentType == ContentManager.DataModel.MachineDeploymentType.WindowsDirectPlay)
-                    || (_machine.DeploymentType == ContentManager.DataModel.MachineDeploymentType.WindowsKiosk);
+                var hasWindowsPlayer = (_machine.DeploymentType == ContentManager.DataModel.MachineDeploymentType.Local)
+                    || (_machine.DeploymentType == ContentManager.DataModel.MachineDeploymentType.Lan)
+                    || (_machine.DeploymentType == ContentManager.DataModel.MachineDeploymentType.Custom);
                 // Logs need both a Windows deployment type on the machine and a status that
                 // reports a Windows player.
                 this.logsButton.Enabled = hasWindowsPlayer && StatusUtils.IsWindowsPlayer(_status);

@@ -49,7 +49,7 @@ namespace ContentManager.UI.PlayerStatus
             // unfinished request are no longer forwarded.
             DisposeStatusRetriever();
 
-            var retriever = new MachineStatusRetriever();
+            var retriever = new MachineStatusRetriever(null, MainFormControllerHost.HostedController?.LayerFactory);
             retriever.StatusReceived += status_StatusReceived;
             retriever.StatusCanceled += status_StatusCanceled;
             retriever.StatusError += status_StatusError;

@@ -8,6 +8,7 @@ using System.Xml;
 using ContentManager.UI.Utilities;
 using ContentManager.Util;
 using static Logging;
+using RuntimeError = ContentManager.UI.Utilities.RuntimeError;
 
 namespace ContentManager.UI.PlayerStatus
 {

@@ -580,7 +580,7 @@ namespace ContentManager.UI.Preview
         private async Task Advance(ToolStripItem previewAdvanceMenuItem)
         {
             IPreviewControllerRegionPlayer? regionPlayer = (IPreviewControllerRegionPlayer)previewAdvanceMenuItem.Tag;
-            await this.PreviewController!.Advance(regionPlayer, includeChildPlayers: true);
+            await this.PreviewController!.Advance(regionPlayer, canWrap: true);
         }
 
         private void PreviewDetachButton_Click(object sender, EventArgs e)
@@ -739,8 +739,7 @@ namespace ContentManager.UI.Preview
             bool isCloudChannel = false;
             if (channel is not null)
             {
-                isCloudChannel = channel.DeploymentType == MachineDeploymentType.ManagedCmsv5
-                                 || channel.DeploymentType == MachineDeploymentType.ManagedCmsv5PreferExternalContent;
+                isCloudChannel = channel.DeploymentType == MachineDeploymentType.Cloud;
             }
 
             return isCloudChannel;

@@ -22,7 +22,7 @@ namespace ContentManager.UI.Preview
             // A null content shows nothing, and no preview controller is created.
             if(content != null)
             {
-                var previewController = PreviewControllerFactoryHost.HostedFactory.CreateForms(playlistPlayerService);
+                var previewController = PreviewControllerServiceHost.Current.Create(playlistPlayerService);
                 PreviewContentItem(content, contentSize, dataHelper, scheduledContent, windowSize, previewController);
             }
 
@@ -85,8 +85,8 @@ namespace ContentManager.UI.Preview
 
                     var pwh = PreviewUtil.CreatePlaylistAndContextForContentPreview(content, contentSize, cmDataHelper, cmScheduledContent);
 
-                    previewController.Initialize(panel1, 0, pwh.PreviewPlaylist, pwh.Context, Guid.Empty);
-                    previewController.CheckPreviewActualSize(true);  // zoom control starts 'Fit' but image can start cut-off in (smaller) preview window
+                    previewController.Initialize(panel1, 0, null, pwh.PreviewPlaylist, pwh.Context, null, Guid.Empty);
+                    previewController.IsActualSize = true;  // zoom control starts 'Fit' but image can start cut-off in (smaller) preview window
                     previewController.Start();
 
                     // Fit lets the preview scale to the window; any other zoom switches to
@@ -95,11 +95,11 @@ namespace ContentManager.UI.Preview
                     {
                         if (zoom.IsFit)
                         {
-                            previewController.CheckPreviewActualSize(false);
+                            previewController.IsActualSize = false;
                         }
                         else
                         {
-                            previewController.CheckPreviewActualSize(true);
+                            previewController.IsActualSize = true;
                             previewController.Zoom = zoom.Zoom;
                         }
                     };
@@ -112,7 +112,7 @@ namespace ContentManager.UI.Preview
                 }
                 finally
                 {
-                    previewController.DisposePreview();
+                    previewController.Dispose();
                 }
             }
         }
