@@ -22,7 +22,7 @@ namespace ContentManager.UI.Preview
             // A null content shows nothing, and no preview controller is created.
             if(content != null)
             {
-                var previewController = PreviewControllerServiceHost.Current.Create(playlistPlayerService);
+                var previewController = PreviewControllerFactoryHost.HostedFactory.CreateForms(playlistPlayerService);
                 PreviewContentItem(content, contentSize, dataHelper, scheduledContent, windowSize, previewController);
             }
 
