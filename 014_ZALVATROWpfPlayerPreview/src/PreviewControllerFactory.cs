@@ -40,6 +40,9 @@ namespace ZALVATRO.WpfPlayerPreview
             return new PreviewControllerForms(playlistPlayerService, CacheFolder);
         }
 
+        /// <summary>The factory interface's controller: the WPF one.</summary>
+        public IPreviewController Create(PlaylistPlayerService playlistPlayerService) => CreateWpf(playlistPlayerService);
+
         private string CacheFolder { get; }
 	}
 }
