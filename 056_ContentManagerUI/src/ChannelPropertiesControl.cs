@@ -84,7 +84,7 @@ namespace ContentManager.UI
             scalingComboBox.Items.Add("Always show templates and content at a custom size:");
             scalingComboBox.EndUpdate();
 
-            scalingComboBox.SelectedIndex = (int)ScalingBehavior.NoScaling;
+            scalingComboBox.SelectedIndex = (int)ScalingBehavior.ActualSize;
         }
 
         /// <summary>

@@ -210,7 +210,7 @@ namespace ContentManager.UI
             List<FontFamilyExtended> customFonts = new();
             try
             {
-                await DialogHelper.DownloadCustomFontsUsingSimpleTaskDialog(customFonts, Context!, Signage.Settings.DownloadService, mainForm);
+                await Forms.DialogHelper.DownloadCustomFontsUsingSimpleTaskDialog(customFonts, Context!, Signage.Settings.DownloadService, mainForm);
             }
             catch (OperationCanceledException)
             {
@@ -226,5 +226,32 @@ namespace ContentManager.UI
 
         [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public bool IsValidityEnforced { get; set; } = true;
+
+        /// <summary>
+        /// A two-column table (labels, then the fields) at the top of this control: the layout of the
+        /// property pages built in code. <see cref="FitHeight"/> sizes the control to it once its rows are in.
+        /// </summary>
+        protected TableLayoutPanel AddTable()
+        {
+            var table = new TableLayoutPanel { ColumnCount = 2, Dock = DockStyle.Top, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
+            table.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
+            table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
+            Controls.Add(table);
+            return table;
+        }
+
+        /// <summary>Adds a labelled row to a table made by <see cref="AddTable"/>.</summary>
+        protected static T AddRow<T>(TableLayoutPanel table, string label, T control) where T : Control
+        {
+            table.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left }, 0, table.RowCount);
+            control.Anchor = AnchorStyles.Left | AnchorStyles.Right;
+            table.Controls.Add(control, 1, table.RowCount++);
+            return control;
+        }
+
+        protected void FitHeight(TableLayoutPanel table)
+        {
+            Height = table.GetPreferredSize(new System.Drawing.Size(Width, 0)).Height + 6;
+        }
     }
 }

@@ -360,7 +360,7 @@ namespace ContentManager.UI
 
 			using (var epf = new EntityPropertiesForm())
 			{
-				var epc = EntityPropertiesControlFactory.New(entity, context);
+				var epc = EntityPropertiesControlFactory.New(entity, context, MainFormControllerHost.HostedController?.ClientFactory);
 				// The general control is added before the mediator is set, so it is not registered
 				// through the guarded call in AddPropertiesControl; controls added after this
 				// point are.

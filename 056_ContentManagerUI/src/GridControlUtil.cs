@@ -189,7 +189,7 @@ namespace ContentManager.UI
 
                 if (c is DockableWindow dw)
                 {
-                    dw.Pane.Text = LevelManager.PaneLabel(itemCount);
+                    dw.Pane.Text = Shared.LevelManager.PaneLabel(itemCount);
                 }
             }
         }

@@ -181,7 +181,7 @@ namespace ContentManager.UI
 
             InitializeDisplayTypesCombo(provider);
 
-            if (machine.DisplayType == MachineDisplayType.UnInitialized)
+            if (machine.DisplayType == MachineDisplayType.NonRs232)
             {
                 // Index 0 is "None", because legacy types are always loaded before settings types.
                 _displayTypeComboBox.SelectedIndex = 0;

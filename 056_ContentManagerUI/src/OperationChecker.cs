@@ -1074,7 +1074,7 @@ namespace ContentManager.UI
         /// </summary>
         public bool CanDeleteTreeItem(ILevel level, IDataLookupHelper dataHelper)
         {
-            return level.CheckDeleteTreeItem(dataHelper).IsSuccess;
+            return DeleteUtils.CheckDeleteTreeItem(level, dataHelper).IsSuccess;
         }
 
         public bool CanDeploy(ILevel level, IDataLookupHelper dataHelper)

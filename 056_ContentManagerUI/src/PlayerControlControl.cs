@@ -126,7 +126,7 @@ namespace ContentManager.UI
       _statusRetriever = new PlayerStatusRetriever();
       _statusRetriever.StatusReceived += statusRetriever_StatusReceived;
       _statusRetriever.StatusError += statusRetriever_StatusError;
-      _statusRetriever.FetchStatusDataAsync(StatusDataItems.SignageConfiguration, mac);
+      _statusRetriever.FetchStatusDataAsync(StatusDataItems.Status, mac);
       _deviceCount = 0;
     }
 
@@ -172,7 +172,7 @@ namespace ContentManager.UI
         // An empty list sends nothing and opens no dialog.
         if (commands.Count > 0)
         {
-          DeployCommandDialog.SendAsync(commands, _machine, this.FindForm());
+          DeployCommandDialog.SendAsync(commands, _machine, this.FindForm(), MainFormControllerHost.HostedController.LayerFactory);
         }
       }
       catch (Exception ex)

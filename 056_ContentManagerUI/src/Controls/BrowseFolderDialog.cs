@@ -32,7 +32,7 @@ public partial class BrowseFolderDialog : Form
 	{
 		if ( Forms.DialogHelper.ShowFolderBrowserDialog(
 			this.DescriptionLabel,
-			rootAsDesktop: true,
+			showNewFolderButton: true,
 			this.Directory,
 			owner: this,
 			out string selectedPath

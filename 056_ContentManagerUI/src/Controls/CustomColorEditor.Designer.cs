@@ -37,10 +37,10 @@ internal class CustomColorEditor : UITypeEditor
 				if ( editorControl != null )
 				{
 					Color? outputValue = UiUtil.ShowColorDialog(
-						dialogParent: editorControl,
-						dialogInput: value is Color spci ? spci : Color.Transparent,
+						owner: editorControl,
+						selectedColor: value is Color spci ? spci : Color.Transparent,
 						settings: new UserSettings(),
-						dialogTitle: "Select Color"
+						title: "Select Color"
 					);
 					if ( outputValue != null )
 					{

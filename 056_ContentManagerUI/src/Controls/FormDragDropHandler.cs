@@ -84,7 +84,7 @@ public class FormDragDropHandler
 		// With no window handle the message is not posted, and the entry stays in the dictionary.
 		if ( this.Owner.IsHandleCreated )
 		{
-			PInvoke.PostMessage( this.Owner.Handle, FormDragDropHandler.WM_FORMDRAGDROPHANDLER, new IntPtr( key ), IntPtr.Zero );
+			ContentManager.Util.PInvoke.PostMessage( this.Owner.Handle, FormDragDropHandler.WM_FORMDRAGDROPHANDLER, new IntPtr( key ), IntPtr.Zero );
 		}
 	}
 

@@ -153,7 +153,7 @@ namespace ContentManager.UI.Controls
 
 		public void SetTextFormat(TextFormat textFormat, IPlayerContext context)
 		{
-			TextBox.Font = UiUtil.FontFromTextFormat(textFormat, context);
+			TextBox.Font = Forms.UiUtil.FontFromTextFormat(textFormat);
 
 			TextBox.ForeColor = textFormat.ForeColor;
 			TextBox.BackColor = InverseColor(TextBox.ForeColor);

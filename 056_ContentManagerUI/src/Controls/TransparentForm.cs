@@ -72,7 +72,7 @@ namespace ContentManager.UI.Controls
                 return;
             }
             // Step 1: Get the device context for the desktop
-            IntPtr desktopDc = PInvoke.GetDC(System.IntPtr.Zero);
+            IntPtr desktopDc = ContentManager.Util.PInvoke.GetDC(System.IntPtr.Zero);
 
             // Step 2: Create a memory device context compatible with the desktop.
             IntPtr memoryDc = PInvoke.CreateCompatibleDC(desktopDc);
