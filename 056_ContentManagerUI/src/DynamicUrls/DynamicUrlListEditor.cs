@@ -141,8 +141,8 @@ internal class DynamicUrlListEditor : UserControl
 
     private void UpdateOrientation()
     {
-        // Vertical puts the list above the buttons; any other value puts the buttons first.
-        if (_viewModel.Orientation == DynamicUrlListEditorOrientation.Vertical)
+        // ButtonsOnBottom puts the list above the buttons; any other value puts the buttons first.
+        if (_viewModel.Orientation == DynamicUrlListEditorOrientation.ButtonsOnBottom)
         {
             _tablePanel.SetRow(_urlListBox, 0);
             _tablePanel.SetRow(_buttonPanel, 1);

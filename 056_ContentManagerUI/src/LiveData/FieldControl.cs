@@ -558,7 +558,7 @@ namespace ContentManager.UI.LiveData
             // The GDI style comes from the last font applied by SetGdiFont, while the Wpf* strings
             // carry the WPF typeface. Both must be kept in step, which is why every font setter
             // ends in SetGdiFont.
-            global::ContentManager.DataModel.TextFormat tf = new TextFormat(FontUtil.CleanFamilyName(this._familyName), (float)this._fontSizeInPoints, TextFormatUtil.ConvertFromSDStyleToBaseStyle(_gdiFontStyle), ForeColor, TextAlign)
+            global::ContentManager.DataModel.TextFormat tf = new TextFormat(FontUtil.CleanFamilyName(this._familyName), (float)this._fontSizeInPoints, ZalvaTro.UtilWpf.ViewModels.Fonts.TextFormatUtil.ConvertFromSystemStyleToBaseStyle(_gdiFontStyle), ForeColor, (ZalvaTro.Base.ContentAlignment)TextAlign)
             {
                 Frame = Frame,
                 HasLeading = Leading.HasValue,
@@ -598,11 +598,11 @@ namespace ContentManager.UI.LiveData
                 Leading = value.HasLeading ? (double?)value.Leading : null;
                 
                 SizeBehavior = value.SizeBehavior;
-                TextAlign = value.Alignment;
+                TextAlign = (System.Drawing.ContentAlignment)value.Alignment;
                 TextFormatVariableName = value.VariableName;
                 // The GDI font is built after the family, size and WPF fields are stored, because
                 // FontFromTextFormat depends on them.
-                SetGdiFont(value.FontFromTextFormat(PlayerContext));
+                SetGdiFont(Forms.UiUtil.FontFromTextFormat(value));
                 UpdateAlignmentMenuItems();
                 EffectData = (EffectData) value.Effect?.Clone();
                 this.RaisePropertyChanged(EffectPropertyName);
@@ -860,7 +860,7 @@ namespace ContentManager.UI.LiveData
             ShowWpfFontDialog();
         }
 
-        private void ShowWpfFontDialog()
+        private async void ShowWpfFontDialog()
         {
             WpfFontInfo info = new WpfFontInfo(
                 CreateTextFormat(), PlayerContext);
@@ -879,9 +879,9 @@ namespace ContentManager.UI.LiveData
                     EffectData.Name, EffectData.Attributes);
             }
 
-            FontUtil.AddCustomFontFamilies(viewModel.CustomFontFamilies, PlayerContext);
+            await Forms.DialogHelper.DownloadCustomFontsUsingSimpleTaskDialog(viewModel.CustomFontFamilies, PlayerContext, Signage.Settings.DownloadService, FindForm());
 
-            bool? result = new ZalvaTro.UtilWpf.Dialogs.FontDialog(viewModel).ShowFromWinForms(this);
+            bool? result = new Wpf.Dialogs.FontDialog(viewModel).ShowFromWinForms(this);
             if (result == true)
             {
                 _familyName = viewModel.SelectedFontFamilyString;
@@ -905,7 +905,7 @@ namespace ContentManager.UI.LiveData
 
                 // CreateTextFormat is called after the fields above are updated, so the GDI font
                 // reflects the newly chosen font.
-                SetGdiFont(CreateTextFormat().FontFromTextFormat(PlayerContext));
+                SetGdiFont(Forms.UiUtil.FontFromTextFormat(CreateTextFormat()));
             }
         }
 
@@ -971,7 +971,7 @@ namespace ContentManager.UI.LiveData
 
         private void ForeColorToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            Color? chosen = ContentManager.UI.Wpf.UiUtil.ShowColorDialog(this, ForeColor, new UserSettings(), "Text Color");
+            Color? chosen = ContentManager.UI.Utilities.UiUtil.ShowColorDialog(this, ForeColor, new UserSettings(), "Text Color");
             if (chosen.HasValue)
             {
                 this.ForeColor = chosen.Value;
@@ -980,7 +980,7 @@ namespace ContentManager.UI.LiveData
 
         private void FrameToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            using (FieldFrameDialog dialog = new FieldFrameDialog
+            using (FieldFrameDialog dialog = new FieldFrameDialog(new ContentManager.UI.Wpf.DialogFactory(), new UserSettings())
                 {
                     Frame = Frame
                 })
@@ -1363,7 +1363,7 @@ namespace ContentManager.UI.LiveData
         {
             DynamicUrl dUrl = null;
             var fileTypes = new List<Type> {typeof(ImageContent)};
-            var viewModel = new UrlBrowseViewModel(PlayerContext, fileTypes, new SettingsResolverFactory(),
+            var viewModel = new UrlBrowseViewModel(PlayerContext, fileTypes, ContentManager.UI.Utilities.UiUtil.GetZalvatroCloudUrl(),
                 MainFormControllerHost.HostedController);
             viewModel.SetDynamicUrl(dynamicUrl);
             viewModel.DialogCaption = caption;

@@ -217,7 +217,7 @@ namespace ContentManager.UI.LiveData
         /// </summary>
         private static IEnumerable<ConstraintProperty> ConstraintPropertiesFromAnchors(AnchorStyles anchors)
         {
-            foreach(AnchorStyles bit in anchors.TrueBits())
+            foreach(AnchorStyles bit in CollectionsUtil.TrueBits(anchors))
             {
                 // Check one bit at a time, because we don't need a constraint for both
                 // left and right or top and bottom, as they are implied.

@@ -91,7 +91,7 @@ namespace ContentManager.UI.LiveData
             InitializeListDirectionComboBox();
             InitializeListOrientationComboBox();
 
-            _sampleTextControl.UISettings = new UISettings(context, new ContentManager.UI.Settings.UserSettings(), MainFormControllerHost.HostedController, new ListBehaviorControlFactory());
+            _sampleTextControl.PlayerContext = context;
             _sampleTextControl.CanAlignText = true;
             _sampleTextControl.CanConvertText = false;
             _sampleTextControl.CanDelete = false;
@@ -202,7 +202,7 @@ namespace ContentManager.UI.LiveData
         private void ListDirectoryButton_Click(object sender, System.EventArgs e)
         {
             string directory;
-            if (DialogHelper.ShowFolderBrowserDialog("Select folder where the content resides.", true, _listFromDirectoryTextBox.Text, this, out directory))
+            if (Forms.DialogHelper.ShowFolderBrowserDialog("Select folder where the content resides.", true, _listFromDirectoryTextBox.Text, this, out directory))
             {
                 _listFromDirectoryTextBox.Text = directory;
             }
@@ -433,9 +433,9 @@ namespace ContentManager.UI.LiveData
                     return "above";
                 case PopupListOrientation.Below:
                     return "below";
-                case PopupListOrientation.LeftOf:
+                case PopupListOrientation.Left:
                     return "to the left of";
-                case PopupListOrientation.RightOf:
+                case PopupListOrientation.Right:
                     return "to the right of";
                 default:
                     throw new ArgumentException("Unknown orientation: " + plo.ToString());
@@ -446,9 +446,9 @@ namespace ContentManager.UI.LiveData
         {
             switch (pld)
             {
-                case PopupListDirection.Vertically:
+                case PopupListDirection.Vertical:
                     return "vertically";
-                case PopupListDirection.Horizontally:
+                case PopupListDirection.Horizontal:
                     return "horizontally";
                 default:
                     throw new ArgumentException("Unknown direction: " + pld.ToString());

@@ -305,7 +305,7 @@ namespace ContentManager.UI.Variables
                 if (ParameterControlInfo.TryParseJsonAssociativeArraysAsTable((string)cell.Value, out var table))
                 {
                     dialog.SetColumnNamesFromTable(table);
-                    dialog.Value = table;
+                    dialog.Value = table.ConvertAll(row => new Dictionary<string, string>(row));
                 }
 
                 if (dialog.ShowDialog() == DialogResult.OK)
@@ -318,11 +318,11 @@ namespace ContentManager.UI.Variables
 
         private void DynamicUrlVariableToolStripMenuItem_Click(object sender, System.EventArgs e)
         {
-            var vm = new UrlBrowseViewModel(Context, new List<Type>(), new SettingsResolverFactory(), MainFormControllerHost.HostedController)
+            var vm = new UrlBrowseViewModel(Context, new List<Type>(), Utilities.UiUtil.GetZalvatroCloudUrl(), MainFormControllerHost.HostedController)
             {
                 IsContentBrowseVisible = false,
                 IsFileBrowseVisible = false,
-                ShowZalvatroDriveUploadOption = true
+                CanUpload = true
             };
             
             int rowIndex = (int) contextMenu.Tag;
@@ -351,7 +351,7 @@ namespace ContentManager.UI.Variables
                 // An empty link is stored as an empty string rather than serialised JSON.
                 if (!DynamicUrl.IsNullOrEmpty(newUrl))
                 {
-                    value = JsonSerializer.ToJson(newUrl).ToString() ?? string.Empty;
+                    value = System.Text.Json.JsonSerializer.Serialize(new DynamicLocationModel(newUrl), JsonUtil.SerializerOptions);
                 }
                 
                 row.Cells[1].Value = value;
@@ -382,7 +382,7 @@ namespace ContentManager.UI.Variables
                     string value = string.Empty;
                     if (newTextFormat != null)
                     {
-                        value = JsonSerializer.ToJson(newTextFormat).ToString() ?? string.Empty;
+                        value = System.Text.Json.JsonSerializer.Serialize(new TextFormatModel(newTextFormat), JsonUtil.SerializerOptions);
                     }
 
                     row.Cells[ValueIndex].Value = value;
@@ -450,18 +450,18 @@ namespace ContentManager.UI.Variables
             Color defaultColor = Color.Black;
             try
             {
-                defaultColor = Forms.ColorFromText(colorText);
+                defaultColor = ContentManager.Util.Forms.ColorFromText(colorText);
             }
             catch(System.Exception)
             {
 
             }
-            Color? useColor = UiUtil.ShowColorDialog(this, defaultColor, new UserSettings(), "Color Variable");
+            Color? useColor = Utilities.UiUtil.ShowColorDialog(this, defaultColor, new UserSettings(), "Color Variable");
 
             // Null means the dialog was cancelled, and the cell is then left unchanged.
             if (useColor != null)
             {
-                string color = Forms.ColorToText((Color)useColor);
+                string color = ContentManager.Util.Forms.ColorToText((Color)useColor);
                 row.Cells[1].Value = color;
             }
         }

@@ -123,7 +123,7 @@ namespace ContentManager.UI.Wayfinding
             var floorToImportFrom = _analysis.FloorFromCurrentRecord;
 
             // Records on skipped floors are read but not counted or imported.
-            if (floorToImportFrom.ImportAction != FloorImportAction.Skip)
+            if (floorToImportFrom.ImportAction != FloorImportAction.Ignore)
             {
                 ImportCurrentRecord(floorToImportFrom.DestinationIndex);
                 RecordCount++;

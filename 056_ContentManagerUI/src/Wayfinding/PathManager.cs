@@ -554,7 +554,7 @@ namespace ContentManager.UI.Wayfinding
             ZalvaTro.Wayfinding.SegmentPointType pointType = default;
             for (int i = 0; i < segments.Length; i++)
             {
-                var currentDistance = segments[i].Distance(p, ref closestPoint, ref pointType);
+                var currentDistance = segments[i].Distance(p, out closestPoint, out pointType);
                 // A path with fewer than two points has no segments, so the index stays -1 and the
                 // distance stays MaxValue.
                 if (currentDistance < distance)

@@ -1,5 +1,5 @@
 // The wayfinding editor works on the data model's map locations, paths and assets (009 holds others of the same names).
-using MapLocation = ContentManager.DataModel.MapLocation;
+using MapLocation = ZalvaTro.Wayfinding.MapLocation;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
 using ContentManager.UI.Utilities;

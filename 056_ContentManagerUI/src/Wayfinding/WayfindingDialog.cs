@@ -298,7 +298,7 @@ namespace ContentManager.UI.Wayfinding
                     break;
                 case nameof(_viewModel.EditorLocationColor):
                 case nameof(_viewModel.EditorSelectedLocationColor):
-                case nameof(_viewModel.EditorInactivePathColor):
+                case WayfindingDialogViewModel.EditorInactivePathColorPropertyName:
                 case nameof(_viewModel.EditorSelectedPathColor):
                 case nameof(_viewModel.EditorIntersectionColor):
                     InvalidateMapPanel();
@@ -643,7 +643,7 @@ namespace ContentManager.UI.Wayfinding
                 }
                 if (location == null)
                 {
-                    location = _viewModel.YouAreHereLocation;
+                    location = _viewModel.YouAreHereLocation?.ToImpl();
                 }
                 return location;
             }

@@ -137,7 +137,7 @@ namespace ContentManager.UI.Wayfinding
                 FileDialogFilter = ContentDescriptor.FileDialogFilter(typeof(MapContent)),
                 ItemFactory = (url, vm) => new FloorImageListItem(url, vm),
                 HideDeploymentBehavior = false,
-                Orientation = DynamicUrlListEditorOrientation.Horizontal,
+                Orientation = DynamicUrlListEditorOrientation.ButtonsOnTop,
                 ShowFolderButton = false,
                 ShowMoveButtons = true,
                 ValidExtensions = ContentDescriptor.ValidFileExtensions(typeof(ImageContent)),
