@@ -31,7 +31,7 @@ internal class DynamicUrlTypeEditor : UITypeEditor
             {
                 // The editor service has to be a Control so the WPF dialog can be given a WinForms
                 // owner.
-                if (svc is Control ctrl)
+                if (svc is System.Windows.Forms.Control ctrl)
                 {
                     DynamicUrlPropertiesAttribute? propsAttr = Attributes(context);
 
@@ -46,7 +46,7 @@ internal class DynamicUrlTypeEditor : UITypeEditor
                     {
                         // Only the first content type supplies extensions; an attribute with an
                         // empty ContentTypes list makes this throw NullReferenceException.
-                        urlViewModel.ValidExtensions = propsAttr.ContentTypes.FirstOrDefault()!.ValidFileExtensions();
+                        urlViewModel.ValidExtensions = ContentDescriptor.ValidFileExtensions(propsAttr.ContentTypes.FirstOrDefault()!);
                     }
                     // A value that is not a DynamicUrl is passed on as null.
                     urlViewModel.SetDynamicUrl(value as DynamicUrl);

@@ -107,11 +107,11 @@ namespace ContentManager.UI.Variables
 		/// new-row line. If two columns share a name, the later column's value wins.
 		/// </summary>
 		[Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		public List<Dictionary<string, string>> Value
+		public List<IDictionary<string, string>> Value
 		{
 			get
 			{
-				var table = new List<Dictionary<string, string>>();
+				var table = new List<IDictionary<string, string>>();
 				for (int r = 0; r < _grid.RowCount; r++)
 				{
 					var row = _grid.Rows[r];

@@ -69,7 +69,7 @@ namespace ContentManager.UI.Variables
 			ColumnNames = TableControl.ColumnNamesFromTable(table);
 		}
 
-		public List<Dictionary<string, string>> Value
+		public List<IDictionary<string, string>> Value
 		{
 			get { return _tableControl.Value; }
 			set { _tableControl.Value = value; }

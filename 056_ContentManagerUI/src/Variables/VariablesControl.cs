@@ -305,7 +305,7 @@ namespace ContentManager.UI.Variables
                 if (ParameterControlInfo.TryParseJsonAssociativeArraysAsTable((string)cell.Value, out var table))
                 {
                     dialog.SetColumnNamesFromTable(table);
-                    dialog.Value = table.ConvertAll(row => new Dictionary<string, string>(row));
+                    dialog.Value = table;
                 }
 
                 if (dialog.ShowDialog() == DialogResult.OK)
