@@ -879,7 +879,7 @@ namespace ContentManager.UI.LiveData
                     EffectData.Name, EffectData.Attributes);
             }
 
-            await Forms.DialogHelper.DownloadCustomFontsUsingSimpleTaskDialog(viewModel.CustomFontFamilies, PlayerContext, Signage.Settings.DownloadService, FindForm());
+            await FontUtil.AddCustomFontFamilies(viewModel.CustomFontFamilies, PlayerContext, Signage.Settings.DownloadService, new Progress<int>(), System.Threading.CancellationToken.None);
 
             bool? result = new Wpf.Dialogs.FontDialog(viewModel).ShowFromWinForms(this);
             if (result == true)
