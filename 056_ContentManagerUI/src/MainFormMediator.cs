@@ -452,5 +452,8 @@ namespace ContentManager.UI
             }
             return lvl;
         }
+
+        // The one-argument form the app grid calls: as the main form's own, the action also runs after changes are discarded.
+        public async Task HandlePendingChanges(Func<Task> postDialogAction) { await _mainForm.HandlePendingChanges(postDialogAction); }
     }
 }

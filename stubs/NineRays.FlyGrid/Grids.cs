@@ -49,6 +49,12 @@ namespace NineRays.Windows.Forms.Grids
     }
 
     [Flags]
+    public enum RowsOptions
+    {
+        None = 0,
+    }
+
+    [Flags]
     public enum ColumnsOptions
     {
         None = 0,
@@ -305,6 +311,9 @@ namespace NineRays.Windows.Forms.Grids
                 nodes.Cast<NodeBase>().SelectMany(n => new[] { n }.Concat(All(n.Items)));
             return All(Items);
         }
+
+        /// <summary>The rows' own options (the 056 template grid sets none).</summary>
+        public RowsOptions Options { get; set; }
     }
 
     /// <summary>Holds columns (the grid).</summary>

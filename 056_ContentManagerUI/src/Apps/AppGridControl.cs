@@ -126,7 +126,7 @@ public partial class AppGridControl : UserControl
 
     private void AppsImportButton_Click(object sender, EventArgs e)
     {
-        Controller.ImportApp();
+        Controller.ImportApp(null);
     }
 
     private void AppGrid_MouseDown(object sender, MouseEventArgs e)
@@ -150,7 +150,7 @@ public partial class AppGridControl : UserControl
             var signApp = level as SignApp;
             if (signApp != null)
             {
-                Controller.EditApp(signApp);
+                Controller.EditApp(signApp, null);
             }
             else
             {
@@ -239,7 +239,7 @@ public partial class AppGridControl : UserControl
 
     private void AppGridHeaderContextMenuImport_Click(object sender, EventArgs e)
     {
-        Controller.ImportApp();
+        Controller.ImportApp(null);
     }
 
     private void AppGridHeaderContextMenuAddCategory_Click(object sender, EventArgs e)
@@ -289,7 +289,7 @@ public partial class AppGridControl : UserControl
         var signApp = SelectedAppOrCategory as SignApp;
         if (signApp != null)
         {
-            Controller.EditApp(signApp);
+            Controller.EditApp(signApp, null);
         }
         else
         {
@@ -360,7 +360,7 @@ public partial class AppGridControl : UserControl
         var items = Controller.GetSelectedAppItems(SelectedAppOrCategory, true);
         if (items.Any())
         {
-            if (Controller.MoveToAppCategory(items))
+            if (Controller.MoveToAppCategory(items, null))
             {
                 RefreshAppGrid();
             }

@@ -154,7 +154,7 @@ namespace ContentManager.UI.Apps
         // always resumes it, including on an early return.
         Autosave.Pause();
 
-        if (OpChecker.CheckDeleteAppsAndCategories(itemsToDelete, forMove: false, warnIfNoPermission: true, dataProviderService: DataProviderService))
+        if (OpChecker.CheckDeleteAppsAndCategories(itemsToDelete, forMove: false, showErrorMessage: true, dataHelper: DataProviderService))
         {
           // The workflow check runs after the permission check, so a user without permission gets
           // the permission warning rather than the workflow message.
@@ -261,7 +261,7 @@ namespace ContentManager.UI.Apps
       {
         // A move counts as removing items from their current place, so delete permission is also
         // needed; the warning is suppressed because the permission error below covers it.
-        inPermissions = OpChecker.CheckDeleteAppsAndCategories(items, forMove: true, warnIfNoPermission: false, dataProviderService: DataProviderService);
+        inPermissions = OpChecker.CheckDeleteAppsAndCategories(items, forMove: true, showErrorMessage: false, dataHelper: DataProviderService);
       }
 
       if (inPermissions)
@@ -426,7 +426,7 @@ namespace ContentManager.UI.Apps
               {
                 // The download is written to its own temp directory so the finally block can
                 // remove it with everything in it, whatever step fails.
-                tempDirectory = Util.IO.CreateTempDirectory();
+                tempDirectory = ContentManager.Util.IO.CreateTempDirectory(null);
                 tempFilePath = System.IO.Path.Combine(tempDirectory, result.LocalFileName());
 
                 using (var fileStream = new System.IO.FileStream(tempFilePath, FileMode.Create))
@@ -436,7 +436,7 @@ namespace ContentManager.UI.Apps
 
                 using (var import = new AppImport(tempFilePath))
                 {
-                  await new AppImportTask(import).ExecuteAsync(Paths.LocalAppsPath, progress: null, cancellationToken: default);
+                  await new AppImportTask(import).ExecuteAsync(Paths.LocalAppsPath, progressAction: null, cancelToken: default);
                 }
 
                 // The path is set only after the import finishes without an exception, so a
@@ -577,7 +577,7 @@ namespace ContentManager.UI.Apps
       int itemCount = 0;
       // Apps at the root are added before the categories, so root apps come first until the grid
       // is sorted.
-      SignApp[] apps = DataProviderService.FindAppItems();
+      IList<SignApp> apps = DataProviderService.FindAppItems();
 
       foreach (SignApp app in apps)
       {
@@ -587,7 +587,7 @@ namespace ContentManager.UI.Apps
         }
       }
 
-      SignAppCategory[] appCategories = DataProviderService.AppCategories;
+      IEnumerable<SignAppCategory> appCategories = DataProviderService.AppCategories;
 
       foreach (var category in appCategories)
       {
@@ -690,10 +690,10 @@ namespace ContentManager.UI.Apps
       values[_gridColumnMap["Tags"]] = manifest.Tags == null ? string.Empty : string.Join(", ", manifest.Tags);
 
       values[_gridColumnMap["Resolutions"]] = manifest.SupportedResolutions == null ? string.Empty :
-        string.Join(", ", manifest.SupportedResolutions);
+        string.Join<SupportedResolution>(", ", manifest.SupportedResolutions);
 
       values[_gridColumnMap["AspectRatios"]] = manifest.SupportedAspectRatios == null ? string.Empty :
-        string.Join(", ", manifest.SupportedAspectRatios);
+        string.Join<SupportedAspectRatio>(", ", manifest.SupportedAspectRatios);
 
       values[_gridColumnMap["Hardware"]] = manifest.SupportedHardware == null ? string.Empty :
         string.Join(", ", manifest.SupportedHardware);

@@ -283,7 +283,7 @@ namespace ContentManager.UI.Apps
             // instead and no upload happens at all.
             if (_dataHelper.Settings.AutomaticallyUploadImportedItem)
             {
-                if (_dataHelper.Settings.AppStorageLocation == AppStorageLocation.ZalvatroCloudAll)
+                if (_dataHelper.Settings.AppStorageLocation == AppStorageLocation.ZALVATROCloud)
                 {
                     uploadConnectionProperties = _dataHelper.Settings.AppUploadConnectionProperties;
                     // For hosted services over secure file transfer the connection is dropped, so

@@ -76,8 +76,8 @@ public class AppParameterControl : UserControl
         if (!DesignMode)
         {
             _controlTypeColumn.DataSource = _viewModel!.AvailableControlTypes;
-            _controlTypeColumn.ValueMember = nameof(PublishAppViewModel.ControlType.Value);
-            _controlTypeColumn.DisplayMember = nameof(PublishAppViewModel.ControlType.Name);
+            _controlTypeColumn.ValueMember = nameof(PublishAppViewModel.ControlTypeItem.Value);
+            _controlTypeColumn.DisplayMember = nameof(PublishAppViewModel.ControlTypeItem.Name);
 
             ViewModel!.PropertyChanged += ViewModel_PropertyChanged;
         }

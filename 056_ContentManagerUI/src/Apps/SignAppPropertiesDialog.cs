@@ -72,8 +72,8 @@ namespace ContentManager.UI.Apps
 			// Absent manifest lists display as empty rather than failing in String.Join; the
 			// manifest fields are display-only and are never written back.
 			_tagsTextBox.Text = app.Manifest.Tags == null ? string.Empty : String.Join(", ", app.Manifest.Tags);
-			_resolutionsTextBox.Text = app.Manifest.SupportedResolutions == null ? string.Empty : String.Join(", ", app.Manifest.SupportedResolutions);
-			_aspectRatiosTextBox.Text = app.Manifest.SupportedAspectRatios == null ? string.Empty : String.Join(", ", app.Manifest.SupportedAspectRatios);
+			_resolutionsTextBox.Text = app.Manifest.SupportedResolutions == null ? string.Empty : String.Join<SupportedResolution>(", ", app.Manifest.SupportedResolutions);
+			_aspectRatiosTextBox.Text = app.Manifest.SupportedAspectRatios == null ? string.Empty : String.Join<SupportedAspectRatio>(", ", app.Manifest.SupportedAspectRatios);
 			_hardwareTextBox.Text = app.Manifest.SupportedHardware == null ? string.Empty : String.Join(", ", app.Manifest.SupportedHardware);
 			_platformsTextBox.Text = app.Manifest.SupportedPlatforms == null ? string.Empty : String.Join(", ", app.Manifest.SupportedPlatforms);
 			_verticalIndustriesTextBox.Text = app.Manifest.VerticalIndustries == null ? string.Empty : String.Join(", ", app.Manifest.VerticalIndustries);

@@ -70,18 +70,18 @@ namespace ContentManager.UI.Apps
         {
             if (this.DataHelper.Settings == null)
             {
-                return new DatabaseSettings().ZalvaTroStoreUserName;  
+                return new Settings.SettingsResolver(new DatabaseSettings()).ContentStoreUserName;  
             }
-            return this.DataHelper.Settings.ZalvaTroStoreUserName;
+            return new Settings.SettingsResolver(this.DataHelper.Settings).ContentStoreUserName;
         }
 
         public string getStoreUserPassword()
         {
             if (this.DataHelper.Settings == null)
             {
-                return new DatabaseSettings().ZalvaTroStorePassword;
+                return new Settings.SettingsResolver(new DatabaseSettings()).ContentStorePassword;
             }
-            return this.DataHelper.Settings.ZalvaTroStorePassword;
+            return new Settings.SettingsResolver(this.DataHelper.Settings).ContentStorePassword;
         }
 
         public void log(string message)

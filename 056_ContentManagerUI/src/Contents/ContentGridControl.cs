@@ -725,7 +725,7 @@ namespace ContentManager.UI.Contents
 
         private async Task EditContentAsync(Content c, WormholePropertyType wormholePropertyType = WormholePropertyType.None)
         {
-            await Controller.EditContentAsync(c, owner: null, wormholePropertyType);
+            await Controller.EditContentAsync(c, sc: null, wormholePropertyType);
         }
 
         private void RefreshContentGrid()
@@ -814,7 +814,7 @@ namespace ContentManager.UI.Contents
         {
             Type type = (Type)((ToolStripItem)sender).Tag;
 
-            Controller.CreateNewContent(type);
+            Controller.CreateNewContent(type, null);
         }
 
         private void Controller_ShowUploadDialogRequested(object sender, UploadDialogEventArgs e)

@@ -1795,6 +1795,55 @@ namespace ContentManager.UI.Contents
             return result;
         }
 
+        private IEnumerable<Guid> ShowContentSelectionDialog(IDataProviderHelper dataHelper, ZALVATRO.ContentManagerShared.Export.ContentLibrary lib, Func<ICollection<Conflict>, bool> handleConflicts, ref string defaultMediaFolder, ref Guid category)
+        {
+            var result = new List<Guid>();
+            ICollection<Content> contents = lib.Contents;
+            // As for template libraries: an empty library gets a warning, a cancelled selection, folder choice or
+            // conflict resolution imports nothing, and the chosen category and media folder go back to the caller.
+            if (contents == null || !contents.Any())
+            {
+                DialogDispatcher.ShowWarningMessage("The selected library is empty or corrupt.", "Import Failed");
+            }
+            else if (DialogDispatcher.ShowContentImportDialog(contents, dataHelper, category, out IEnumerable<Content> selectedItems, out ContentCategory contentCategory))
+            {
+                category = contentCategory == null ? Guid.Empty : contentCategory.UniqueId;
+
+                bool hasFiles = ZALVATRO.ContentManagerShared.Export.ContentLibrary.NeedFileStorage(selectedItems, dataHelper);
+                string newFilesPath = hasFiles ? defaultMediaFolder : null;
+                if (hasFiles)
+                {
+                    if (!DialogDispatcher.ShowFolderBrowserDialog("Select folder in which to place associated resource files.", true, newFilesPath, out string path))
+                    {
+                        return result;
+                    }
+                    newFilesPath = path;
+                    defaultMediaFolder = path;
+                }
+
+                ICollection<Content> extractItems = ZALVATRO.ContentManagerShared.Export.ContentLibrary.DetermineItemsToExtract(selectedItems, dataHelper.FindContentByName, handleConflicts, out bool cancelled);
+                if (cancelled)
+                {
+                    return result;
+                }
+
+                try
+                {
+                    foreach (Content content in extractItems)
+                    {
+                        result.Add(lib.ExtractContent(content, newFilesPath, dataHelper).Item1.UniqueId);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Unexpected exception while importing contents.", ex);
+                    DialogDispatcher.ShowErrorMessage($"There was an error importing the contents: {ex.Message}", "Error");
+                }
+            }
+
+            return result;
+        }
+
         private void AddLoadingRows(IList rows, BidiMap<Guid, ITreeGridNode> itemNodeMap, ICollection<Guid> itemIds, int iconIndex, ISet<Guid> expandedIds, ISet<Guid> selectedIds)
         {
             foreach (var id in itemIds)

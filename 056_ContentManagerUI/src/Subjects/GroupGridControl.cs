@@ -191,7 +191,7 @@ namespace ContentManager.UI.Subjects
             // otherwise the count is not shown.
             if (Parent is DockableWindow dockableWindow)
             {
-                dockableWindow.Pane.Text = LevelManager.PaneLabel(count);
+                dockableWindow.Pane.Text = Shared.LevelManager.PaneLabel(count);
             }
         }
 
@@ -701,14 +701,14 @@ namespace ContentManager.UI.Subjects
             switch (e.DialogType)
             {
                 case ShowDialogType.History:
-                    if (UserGroupUtils.GetGroupForSsoId(e.Id, DataProviderService) is Group historyGroup)
+                    if (UserGroupUtils.GetGroupForSsoId(e.SubjectId, DataProviderService) is Group historyGroup)
                     {
                         HistoryDialog.ShowHistory(TreeImages!, DataProviderService, historyGroup);
                     }
                     break;
                 case ShowDialogType.Permissions:
 
-                    if (UserGroupUtils.GetGroupForSsoId(e.Id, DataProviderService) is Group permissionsGroup)
+                    if (UserGroupUtils.GetGroupForSsoId(e.SubjectId, DataProviderService) is Group permissionsGroup)
                     {
                         ShowPermissions(permissionsGroup);
                     }
@@ -730,7 +730,7 @@ namespace ContentManager.UI.Subjects
             {
                 await HandleOperationCompleted(e);
                 // Only adds and deletes change the count, so updates leave the tab label alone.
-                if (sender is GroupListViewModel viewModel && (e.Operation == OperationType.Add || e.Operation == OperationType.Delete))
+                if (sender is GroupListViewModel viewModel && (e.Type == OperationType.Add || e.Type == OperationType.Delete))
                 {
                     SetGridTabLabel(viewModel.Groups.Count);
                 }
@@ -749,17 +749,17 @@ namespace ContentManager.UI.Subjects
                 Logger.Error("OperationCompleted for group does not contain a GroupViewModel instance.");
                 return;
             }
-            switch (e.Operation)
+            switch (e.Type)
             {
                 case OperationType.Add:
                     UserGroupUtils.AddNewGroupViewModel(viewModel, DataProviderService);
                     break;
-                case OperationType.Update:
+                case OperationType.Edit:
                     {
                         Group? group = UserGroupUtils.GetGroupForSsoId(viewModel.Id, DataProviderService);
                         if (group != null)
                         {
-                            group.Name = viewModel.Name; //OperationType.Update allows name change in view model, as ViewModel serves as edit viewmodel)
+                            group.Name = viewModel.Name; //OperationType.Edit allows name change in view model, as ViewModel serves as edit viewmodel)
                             UserGroupUtils.ApplyUsersFromViewModel(group, viewModel, DataProviderService);
                         }
                     }

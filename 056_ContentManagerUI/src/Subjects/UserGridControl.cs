@@ -170,7 +170,7 @@ namespace ContentManager.UI.Subjects
             var dockableWindow = Parent as DockableWindow;
             if (dockableWindow != null)
             {
-                dockableWindow.Pane.Text = $@"{LevelManager.PaneLabel(count)}";
+                dockableWindow.Pane.Text = $@"{Shared.LevelManager.PaneLabel(count)}";
             }
         }
 
@@ -372,7 +372,7 @@ namespace ContentManager.UI.Subjects
             {
                 if (sender is DataGridView)
                 {
-                    var row = _userGrid.SelectedGridNode();
+                    var row = DataGridViewUtil.SelectedGridNode(_userGrid);
                     if (row != null)
                     {
                         if (row.DataBoundItem is UserGridViewModel userViewModel)
@@ -701,7 +701,7 @@ namespace ContentManager.UI.Subjects
                         Logging.Logger.Info("AggregateException inner exception follows.", ex);
                     }
                 }
-            }, CancellationToken.None, TaskContinuationOptions.None, _scheduler);
+            }, System.Threading.CancellationToken.None, TaskContinuationOptions.None, _scheduler);
         }
 
         private void EnsureUserListControlInitialized()
@@ -813,21 +813,21 @@ namespace ContentManager.UI.Subjects
             switch (e.DialogType)
             {
                 case ShowDialogType.History:
-                    user = UserGroupUtils.GetUserForSsoId(e.Id, DataProviderService);
+                    user = UserGroupUtils.GetUserForSsoId(e.SubjectId, DataProviderService);
                     if (user != null)
                     {
                         HistoryDialog.ShowHistory(TreeImages, DataProviderService, user);
                     }
                     break;
                 case ShowDialogType.Activity:
-                    user = UserGroupUtils.GetUserForSsoId(e.Id, DataProviderService);
+                    user = UserGroupUtils.GetUserForSsoId(e.SubjectId, DataProviderService);
                     if (user != null)
                     {
                         HistoryDialog.ShowActivity(TreeImages, DataProviderService, user);
                     }
                     break;
                 case ShowDialogType.Permissions:
-                    user = UserGroupUtils.GetUserForSsoId(e.Id, DataProviderService);
+                    user = UserGroupUtils.GetUserForSsoId(e.SubjectId, DataProviderService);
                     if (user != null)
                     {
                         ShowPermissions(user);
@@ -847,7 +847,7 @@ namespace ContentManager.UI.Subjects
                 await HandleOperationCompleted(e);
                 // The tab label changes only for operations that change the number of users, and
                 // only after local handling has finished.
-                if (sender is UserListViewModel vm && e.Operation is OperationType.Add or OperationType.Delete)
+                if (sender is UserListViewModel vm && e.Type is OperationType.Add or OperationType.Delete)
                 {
                     SetGridTabLabel(vm.Users.Count);
                 }
@@ -866,9 +866,9 @@ namespace ContentManager.UI.Subjects
                 Logging.Logger.Error("OperationCompleted for user does not contain a UserViewModel instance.");
                 return;
             }
-            switch (e.Operation)
+            switch (e.Type)
             {
-                case OperationType.Activate:
+                case OperationType.ActivationLinkSent:
                     MessageBox.Show(this, "Activation link resent to user successfully.", "Re-send Activation Link Succeeded", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
                 case OperationType.Add:

@@ -28,7 +28,7 @@ public class ZalvatroCloudSubjectContainer : IAccessTokenContainer
         var settingsFactory = new Settings.CmSettingsFactory();
         var authSettings = settingsFactory.CreateCloudAuthSettings();
         AdministrationClientHelper adminClientHelper =
-            new(authSettings.ZalvatroCloudUrl, client: null);
+            new(authSettings.ZalvatroCloudUrl, acClient: null);
 
         // Cleared before the refresh, so after a failure callers see no stale container.
         AdminCenterDataContainer = null;

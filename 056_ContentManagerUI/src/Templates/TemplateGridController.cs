@@ -152,7 +152,7 @@ namespace ContentManager.UI.Templates
 			// Ids of expanded and selected rows are gathered before ItemMap is cleared, because
 			// the ids are resolved through it. The rebuilt nodes read this set to restore their
 			// expanded state.
-			templateGrid.TypedRows.GetExpandedSelected(ItemMap, selectedAndExpandedIds); // Restore here...
+			TreeUtil.GetExpandedSelected(templateGrid.TypedRows, ItemMap, selectedAndExpandedIds, selectedAndExpandedIds); // Restore here...
 
 			// BeginUpdate and EndUpdate bracket the full rebuild so the grid does not redraw once
 			// per added row. The finally block ends the update even if loading throws.
@@ -610,7 +610,7 @@ namespace ContentManager.UI.Templates
 				}
 			}
 
-			ICollection<FormatTemplateCategory> templateCategories = DataProviderService.TemplateCategories;
+			IEnumerable<FormatTemplateCategory> templateCategories = DataProviderService.TemplateCategories;
 			foreach (FormatTemplateCategory templateCategory in templateCategories)
 			{
 				count += NewNodeFromTemplateCategory(templateCategory, rows, expandedIds);
@@ -1031,8 +1031,8 @@ namespace ContentManager.UI.Templates
 						// Every extracted template is placed in the category picked in the import
 						// dialog.
 						itemToReplace.Parent = dataHelper.FindTemplateCategory(category);
-						IXferItem<FormatTemplate>	xfer = ftl.ExtractFormatTemplate(itemToReplace, newFilesPath, dataHelper);
-						itemsAddedIds.Add(xfer.Item.UniqueId);
+						var xfer = ftl.ExtractFormatTemplate(itemToReplace, newFilesPath, dataHelper);
+						itemsAddedIds.Add(xfer.Item1.UniqueId);
 					}
 				}
 				catch (Exception ex)
