@@ -1,74 +1,121 @@
+using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Apps;
+using ContentManager.UI.ViewModels.Apps;
 
-namespace ContentManager.UI.Apps;
-
-/// <summary>
-/// Edits the default-culture translations of an app parameter's texts (its name, the label key, and its
-/// description, the help text key); an empty translation removes the entry, so the key itself shows.
-/// </summary>
-public class TranslationForm : Form
+namespace ContentManager.UI.Apps
 {
-    readonly DataGridView _grid = new DataGridView
+    /// <summary>
+    /// Edits the labels of one app parameter's translatable texts (its name, description, group, columns and values),
+    /// a language at a time. The form works on copies of the translation tables; <see cref="Write"/> puts the
+    /// languages whose labels were changed back into the app's translations.
+    /// </summary>
+    public class TranslationForm : Form
     {
-        Dock = DockStyle.Fill,
-        AllowUserToAddRows = false,
-        AllowUserToDeleteRows = false,
-        RowHeadersVisible = false,
-        AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
-    };
-
-    public TranslationForm(Translations translations, SignAppMetaParameter metaParameter)
-    {
-        Text = "Translations";
-        StartPosition = FormStartPosition.CenterParent;
-        ShowInTaskbar = false;
-        ClientSize = new System.Drawing.Size(480, 200);
-        _grid.Columns.Add("text", "Text");
-        _grid.Columns.Add("translation", "Translation (" + translations.DefaultCulture.DisplayName + ")");
-        _grid.Columns[0].ReadOnly = true;
-
-        translations.TranslationTables.TryGetValue(translations.DefaultCulture, out var table);
-        foreach (var key in new[] { metaParameter.Name, metaParameter.Description })
+        readonly Translations _translations;
+        readonly SignAppMetaParameter _metaParameter;
+        readonly Dictionary<CultureInfo, TranslationViewModel> _viewModels = new Dictionary<CultureInfo, TranslationViewModel>();
+        readonly ComboBox _languageComboBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 260 };
+        readonly DataGridView _entriesGrid = new DataGridView
         {
-            if (!string.IsNullOrEmpty(key))
+            Dock = DockStyle.Fill,
+            AutoGenerateColumns = false,
+            AllowUserToAddRows = false,
+            AllowUserToDeleteRows = false,
+            AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
+        };
+        readonly BindingSource _entriesSource = new BindingSource();
+
+        public TranslationForm(Translations translations, SignAppMetaParameter metaParameter)
+        {
+            _translations = translations;
+            _metaParameter = metaParameter;
+
+            Text = "Translations - " + metaParameter.Name;
+            StartPosition = FormStartPosition.CenterParent;
+            MinimizeBox = ShowInTaskbar = false;
+
+            _entriesGrid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Text", DataPropertyName = nameof(TranslationEntryViewModel.Name), ReadOnly = true });
+            _entriesGrid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Translation", DataPropertyName = nameof(TranslationEntryViewModel.Label) });
+            _entriesGrid.DataSource = _entriesSource;
+
+            // The languages already translated come first, then every other language.
+            var cultures = translations.TranslationTables.Keys.Concat(new[] { translations.DefaultCulture })
+                .Concat(CultureInfo.GetCultures(CultureTypes.NeutralCultures).Where(c => c != CultureInfo.InvariantCulture).OrderBy(c => c.DisplayName))
+                .Distinct().ToList();
+            _languageComboBox.DisplayMember = nameof(CultureInfo.DisplayName);
+            _languageComboBox.DataSource = cultures;
+            _languageComboBox.SelectedIndexChanged += (s, e) => ShowLanguage((CultureInfo)_languageComboBox.SelectedItem);
+
+            var languagePanel = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, Padding = new Padding(4) };
+            languagePanel.Controls.Add(new Label { Text = "Language:", AutoSize = true, Anchor = AnchorStyles.Left });
+            languagePanel.Controls.Add(_languageComboBox);
+
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+            ok.Click += (s, e) => _entriesGrid.EndEdit();
+            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
+            buttons.Controls.Add(cancel);
+            buttons.Controls.Add(ok);
+            AcceptButton = ok;
+            CancelButton = cancel;
+
+            Controls.Add(_entriesGrid);
+            Controls.Add(languagePanel);
+            Controls.Add(buttons);
+            ClientSize = new Size(480, 360);
+
+            ShowLanguage(translations.DefaultCulture);
+        }
+
+        /// <summary>False when the parameter has no text to translate.</summary>
+        public bool HasItemsToTranslate => ViewModelFor(_translations.DefaultCulture).TranslationEntries.Count > 0;
+
+        /// <summary>Writes the edited languages into <paramref name="translations"/>; an emptied label removes its entry.</summary>
+        public void Write(Translations translations)
+        {
+            foreach (var pair in _viewModels.Where(p => p.Value.IsDirty))
             {
-                string value = null;
-                table?.Entries.TryGetValue(key, out value);
-                _grid.Rows.Add(key, value);
+                if (!translations.TranslationTables.TryGetValue(pair.Key, out Translation table))
+                {
+                    table = translations.TranslationTables[pair.Key] = new Translation(pair.Key);
+                }
+                pair.Value.Write(table);
             }
         }
 
-        var okButton = new Button { Text = "OK", DialogResult = DialogResult.OK };
-        var cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-        var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
-        buttons.Controls.AddRange(new Control[] { cancelButton, okButton });
-        Controls.Add(_grid);
-        Controls.Add(buttons);
-        AcceptButton = okButton;
-        CancelButton = cancelButton;
-    }
-
-    public bool HasItemsToTranslate => _grid.Rows.Count > 0;
-
-    /// <summary>Stores the translations as edited in the default culture's table.</summary>
-    public void Write(Translations translations)
-    {
-        _grid.EndEdit();
-        IDictionary<string, string> entries = translations.GetDefaultTranslation().Entries;
-        foreach (DataGridViewRow row in _grid.Rows)
+        TranslationViewModel ViewModelFor(CultureInfo culture)
         {
-            var key = (string)row.Cells[0].Value;
-            var value = row.Cells[1].Value as string;
-            if (string.IsNullOrEmpty(value))
+            if (!_viewModels.TryGetValue(culture, out TranslationViewModel viewModel))
             {
-                entries.Remove(key);
+                var table = _translations.TranslationTables.TryGetValue(culture, out Translation existing)
+                    ? (Translation)existing.Clone()
+                    : new Translation(culture);
+                viewModel = new TranslationViewModel(table, _metaParameter);
+                viewModel.SetTranslationEntries(_metaParameter);
+                // Reading the labels marks the entries changed; only the user's edits count.
+                viewModel.MarkClean();
+                _viewModels[culture] = viewModel;
             }
-            else
+            return viewModel;
+        }
+
+        void ShowLanguage(CultureInfo culture)
+        {
+            if (culture == null)
             {
-                entries[key] = value;
+                return;
+            }
+            _entriesGrid.EndEdit();
+            _entriesSource.DataSource = ViewModelFor(culture).TranslationEntries;
+            if (!Equals(_languageComboBox.SelectedItem, culture))
+            {
+                _languageComboBox.SelectedItem = culture;
             }
         }
     }
