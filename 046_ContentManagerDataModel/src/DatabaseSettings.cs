@@ -816,5 +816,10 @@ namespace ContentManager.DataModel
         public virtual int MaximumWebSignsFromLicense { get; set; }
 
         public virtual string MaximumWebSignsText { get; set; }
+
+        /// <summary>Gets or sets the account the app store and the drive quota report sign in with.</summary>
+        public virtual string ZalvaTroStoreUserName { get; set; }
+
+        public virtual string ZalvaTroStorePassword { get; set; }
     }
 }

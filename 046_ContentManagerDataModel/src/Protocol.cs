@@ -29,6 +29,7 @@ namespace ContentManager.DataModel {
 		WebDav,
 		ZalvaTroServices,
 		ZalvaTro_Web_Service,
+		Socks5,
 		// The same protocols under the names other callers use.
 		FTP = Ftp,
 		SFTP = Sftp,

@@ -86,7 +86,7 @@ namespace ContentManager.UI
             {
                 // OpenInfo may return null. The result is then treated as unsecured, no user is
                 // resolved, and the cloud flag is false.
-                securityInfo = dataProvider.OpenInfo(connInfo);
+                securityInfo = dataProvider.OpenInfo(connInfo, null);
 
                 if (securityInfo != null)
                 {
@@ -446,7 +446,7 @@ namespace ContentManager.UI
                     if (dialog.Accepted)
                     {
                         User matchedUser = ZALVATRO.CmCpWebShared.Security.AuthenticatedUser(
-                            dialog.UserName, dialog.Password, securityInfo.Users, securityInfo.Groups, ref error);
+                            dialog.UserName, dialog.Password, securityInfo.Users, securityInfo.Groups, out error);
 
                         if (matchedUser == null)
                         {

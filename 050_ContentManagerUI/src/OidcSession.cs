@@ -240,7 +240,7 @@ namespace ContentManager.UI
                 using (var ctSource = new CancellationTokenSource())
                 {
                     var helper = new AdministrationClientHelper(Settings.ZalvatroCloudUrl);
-                    userInfo = await helper.GetUserAsync(userId, companyId, this, AdministrationClientHelper.LicenseType.Holder, ctSource.Token);
+                    userInfo = await helper.GetUserAsync(userId, companyId, this, AdministrationClientHelper.LicenseType.Author | AdministrationClientHelper.LicenseType.Contributor | AdministrationClientHelper.LicenseType.Viewer, ctSource.Token);
                 }
             }
             catch (Exception ex)

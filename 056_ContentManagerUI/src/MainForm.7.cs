@@ -779,7 +779,7 @@ namespace ContentManager.UI
 
             // Any result other than Success counts as failure. It shows the warning icon, and the
             // details appear as the tooltip.
-            if (args.Result == ContentManager.Services.Result.Success)
+            if (args.Result == ContentManager.Services.Result.Succeeded)
             {
                 statusString = $"Autosave succeeded at {DateTime.Now}";
             }
@@ -787,7 +787,7 @@ namespace ContentManager.UI
             {
                 statusString = $"Autosave failed at {DateTime.Now}";
             }
-            SetStatusText(statusString, args.Result != ContentManager.Services.Result.Success, args.Details);
+            SetStatusText(statusString, args.Result != ContentManager.Services.Result.Succeeded, args.Details);
         }
 
 

@@ -542,7 +542,7 @@ namespace ContentManager.UI
 
                 // The saved layout and grid state are restored only after a successful open.
                 // Column order and autosave are set up whatever the result.
-                if (e.OperationResult == ContentManager.Services.Result.Success)
+                if (e.OperationResult == ContentManager.Services.Result.Succeeded)
                 {
                     LoadDockingState();
                     AddSearchPathForConnection(DataProvider.ConnectionInfo);

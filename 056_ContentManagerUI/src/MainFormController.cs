@@ -592,7 +592,7 @@ namespace ContentManager.UI
         /// <param name="level">The <see cref="Level"/> to update.</param>
         public void UpdateTopLevelTreeNode(ILevel level)
         {
-            var node = TreeMap[new (level)];
+            var node = TreeMap[new NodeInfo(level)];
             node.Value = TreeViewNodeCaption(DataProviderService, level);
 
             if (level is Machine mach)
@@ -1721,7 +1721,7 @@ namespace ContentManager.UI
                 // target is last, tells AddLevel where to place the record.
                 index = s.Index;
                 var subsc = parent.Subscriptions;
-                var adjustedIndex = index - parent.Channel.Playlist.ScheduledItems.Count();
+                var adjustedIndex = index - parent.Playlist.ScheduledItems.Count();
                 uniqueId = adjustedIndex < subsc.Count() - 1 ? subsc.ElementAt(adjustedIndex + 1).UniqueId : Guid.Empty;
                 index += 1;
             }
@@ -2307,7 +2307,7 @@ namespace ContentManager.UI
             var dataService = DataProviderService;
             if (dataService?.Settings?.WorkflowEnabled == true)
             {
-                var todoList = dataService.FindWorkflowItemsForCriteria(WorkflowTaskSearchCriteria.FindNeedsApproval);
+                var todoList = dataService.FindWorkflowItemsForCriteria(WorkflowTaskSearchCriteria.Approver);
                 if (todoList.Any())
                 {
                     var statusMessage = "You currently have items to approve.";
@@ -2594,8 +2594,8 @@ namespace ContentManager.UI
 
                     // save to that directory
                     var target = new ConnectionInfo(tempDir);
-                    result = dataProvider.SaveTo(dataProvider.User, target, appendExtension: false, allowAutoReconnect: true);
-                    if (result == Result.Ok)
+                    result = dataProvider.SaveTo(dataProvider.User, target, independent: false, closeAfterSave: true);
+                    if (result == Result.Succeeded)
                     {
                         // and then zip it into the target zip file
                         using (var archive = new ZipArchive(File.Create(filePath), ZipArchiveMode.Create))
@@ -2617,7 +2617,7 @@ namespace ContentManager.UI
                 {
                     // A partial zip is deleted on any failure. The temp folder is always removed,
                     // on success or failure.
-                    if (result != Result.Ok
+                    if (result != Result.Succeeded
                         && outputPath is not null && File.Exists(outputPath))
                     {
                         File.Delete(outputPath);
@@ -2629,7 +2629,7 @@ namespace ContentManager.UI
                     }
                 }
 
-                if (result != Result.Ok)
+                if (result != Result.Succeeded)
                 {
                     DialogDispatcher.ShowErrorMessage("The database could not be exported.", "Error Exporting Database");
                 }
@@ -2786,7 +2786,7 @@ namespace ContentManager.UI
                 var channel = (Channel)cs.UserState;
                 // The indexer is used rather than TryGetValue, so a channel without a node may
                 // throw before the null check is reached.
-                var node = TreeMap[new (channel)];
+                var node = TreeMap[new NodeInfo(channel)];
                 if (node is not null)
                 {
                     node.EnsureVisible();

@@ -452,5 +452,21 @@ namespace ContentManager.UI
             }
             return lvl;
         }
+
+        // A dropped library or app file is imported at the top level of its grid.
+        public void ImportApp(DroppedFileCoordinates df, string path)
+        {
+            _appController.AddAppFromLocation(new DynamicUrl(path), null);
+        }
+
+        public void ImportContentLibrary(DroppedFileCoordinates df, string path)
+        {
+            _contentController.ImportContentLibrary(path, OnLibraryImportConflictsDetected);
+        }
+
+        public void ImportTemplateLibrary(DroppedFileCoordinates df, string path)
+        {
+            _templateController.ImportTemplateLibrary(path, OnLibraryImportConflictsDetected);
+        }
     }
 }

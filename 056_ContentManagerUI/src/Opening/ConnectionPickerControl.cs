@@ -563,7 +563,7 @@ namespace ContentManager.UI.Opening
         {
             ConnectionInfo ci = null;
             var dataConnectionConfig = new DataConnectionConfiguration();
-            if (dataConnectionConfig.NewConnectionProperties(this, DataConnectionLoadOptions.ConnectionString, new DataSourceConfiguration(), out var props))
+            if (dataConnectionConfig.NewConnectionProperties(this, DataConnectionLoadOptions.All, new DataSourceConfiguration(), out var props))
             {
                 ci = new ConnectionInfo(props.ConnectionString);
             }
@@ -583,7 +583,7 @@ namespace ContentManager.UI.Opening
             };
 
             var dataConnectionConfig = new DataConnectionConfiguration();
-            if (dataConnectionConfig.EditConnectionProperties(this, props, DataConnectionLoadOptions.ConnectionString, out props))
+            if (dataConnectionConfig.EditConnectionProperties(this, props, DataConnectionLoadOptions.All, out props))
             {
                 newCi = new ConnectionInfo(props.ConnectionString);
             }
@@ -700,7 +700,7 @@ namespace ContentManager.UI.Opening
                 existingPath = ci.Path;
             }
 
-            if (DialogHelper.ShowFolderBrowserDialog("Select the folder containing the data.", true, existingPath, this, out string selectedPath))
+            if (ContentManager.UI.Forms.DialogHelper.ShowFolderBrowserDialog("Select the folder containing the data.", true, existingPath, this, out string selectedPath))
             {
                 return new ConnectionInfo(selectedPath);
             }

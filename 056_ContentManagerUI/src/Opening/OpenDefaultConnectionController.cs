@@ -45,7 +45,7 @@ namespace ContentManager.UI.Opening
         private ProgressFormAsync<Result> ProgressForm { get; set; }
 
         /// <summary>
-        /// Never throws; any exception becomes a Failure result carrying the exception.
+        /// Never throws; any exception becomes an Error result carrying the exception.
         /// </summary>
         public async Task<ProgressOperationCompletedEventArgs<Result>> ExecuteAsync()
         {
@@ -59,7 +59,7 @@ namespace ContentManager.UI.Opening
             {
                 result = new ProgressOperationCompletedEventArgs<Result>
                 {
-                    OperationResult = Result.Failure,
+                    OperationResult = Result.Error,
                     OperationException = ex
                 };
             }
@@ -70,7 +70,7 @@ namespace ContentManager.UI.Opening
         {
             var findResult = await FindAndValidateDefaultConnection(ConnectionManager.RecentConnections);
             ProgressOperationCompletedEventArgs<Result> result = null;
-            if (findResult.FindResult == Result.Success)
+            if (findResult.FindResult == Result.Succeeded)
             {
                 bool attemptOpen = true;
                 string connectionName = findResult.DefaultConnection?.ToString() ?? "<Empty>";
@@ -86,7 +86,7 @@ namespace ContentManager.UI.Opening
                         CloseApplication = true;
                     }
                     attemptOpen = false;
-                    result = new ProgressOperationCompletedEventArgs<Result> { OperationResult = Result.Failure };
+                    result = new ProgressOperationCompletedEventArgs<Result> { OperationResult = Result.Error };
                 }
                 if (attemptOpen)
                 {
@@ -162,7 +162,7 @@ namespace ContentManager.UI.Opening
         public bool CloseApplication { get; private set; }
 
         /// <summary>
-        /// Returns Locked for a DatabaseLockedException and Failure for any other error. Success
+        /// Returns Canceled for a DatabaseLockedException and Error for any other error. Succeeded
         /// needs a non-null Company after Open.
         /// </summary>
         private async Task<Result> RunOperation(User user, CmCpWebShared.ConnectionInfo ci, CompanyInfo compInfo)
@@ -173,7 +173,7 @@ namespace ContentManager.UI.Opening
                 // Open runs on a worker thread, so the ProgressMade and DatabaseLocked events
                 // arrive off the UI thread and are marshalled through Owner.
                 await Task.Run(() => DataHelper.Open(user, ci, compInfo));
-                opResult = DataHelper.Company != null ? Result.Success : Result.Failure;
+                opResult = DataHelper.Company != null ? Result.Succeeded : Result.Error;
 
                 // If no progress arrived, 1 is used, so the cloud phase reports as 0 of 1.
                 int totalPhases = TotalPhases ?? 1;
@@ -189,12 +189,12 @@ namespace ContentManager.UI.Opening
             catch (DatabaseLockedException ex)
             {
                 Logging.Logger.Debug("Default connection is locked.", ex);
-                opResult = Result.Locked;
+                opResult = Result.Canceled;
             }
             catch (Exception ex)
             {
                 Logging.Logger.Warn("Unexpected exception while trying to open default connection.", ex);
-                opResult = Result.Failure;
+                opResult = Result.Error;
             }
             return opResult;
         }
@@ -254,14 +254,14 @@ namespace ContentManager.UI.Opening
         }
 
         /// <summary>
-        /// Only the first recent connection is considered. Skip means nothing to open or unusable;
-        /// Failure carries the exception or an unresolved company choice.
+        /// Only the first recent connection is considered. Canceled means nothing to open or unusable;
+        /// Error carries the exception or an unresolved company choice.
         /// </summary>
         private async Task<FindConnectionResult> FindAndValidateDefaultConnection(IEnumerable<CmCpWebShared.ConnectionInfo> connections)
         {
             CmCpWebShared.ConnectionInfo mostRecentConnection = null;
             CompanyInfo mostRecentCompany = null;
-            Result findResult = Result.Success;
+            Result findResult = Result.Succeeded;
             Exception findConnectionException = null;
             if (connections != null && connections.Any())
             {
@@ -289,7 +289,7 @@ namespace ContentManager.UI.Opening
                         if (dbInfo == null)
                         {
                             // Rethrows the original exception if no schema info was gained; the
-                            // outer catch turns it into Failure.
+                            // outer catch turns it into Error.
                             throw;
                         }
                     }
@@ -297,21 +297,21 @@ namespace ContentManager.UI.Opening
                     if (dbInfo.UnsupportedSchema)
                     {
                         Logging.Logger.WarnFormat("Default connection has an unsupported schema {0}.", dbInfo.DatabaseVersion);
-                        findResult = Result.Skip;
+                        findResult = Result.Canceled;
                     }
                     else if (dbInfo.UnsupportedService)
                     {
                         Logging.Logger.WarnFormat("Default connection has an unsupported service {0}.", dbInfo.ServiceVersion);
-                        findResult = Result.Skip;
+                        findResult = Result.Canceled;
                     }
                     else if (dbInfo.EmptyRepository)
                     {
                         Logging.Logger.Warn("Default connection has an empty database.");
-                        findResult = Result.Skip;
+                        findResult = Result.Canceled;
                     }
                     // With several companies stored, a usable company must be found or the open
                     // fails.
-                    if (findResult == Result.Success && dbInfo.MultipleCompaniesStored)
+                    if (findResult == Result.Succeeded && dbInfo.MultipleCompaniesStored)
                     {
                         var companies = this.DataHelper.ConnectionCompanies(mostRecentConnection);
                         if (mostRecentCompany != null &&
@@ -330,20 +330,20 @@ namespace ContentManager.UI.Opening
                         // there is no most recent company and multiple companies at the connection.
                         if (mostRecentCompany == null)
                         {
-                            findResult = Result.Failure;
+                            findResult = Result.Error;
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    findResult = Result.Failure;
+                    findResult = Result.Error;
                     findConnectionException = ex;
                 }
             }
             else
             {
                 Logging.Logger.Info("No default connection to open.");
-                findResult = Result.Skip;
+                findResult = Result.Canceled;
             }
             return new FindConnectionResult(findResult, mostRecentConnection, mostRecentCompany, findConnectionException);
         }

@@ -464,9 +464,9 @@ namespace ContentManager.UI.Opening
                 // marshal back with Invoke.
                 var result = await Task.Run(() => Provider.SaveTo(user, connectionInfo, independent, false));
 
-                // Cancel is handled like Success here: the dialog closes with OK and the selected
-                // companies are still deleted. Only Success makes this connection the default.
-                if (result == Result.Success || result == Result.Cancel)
+                // Canceled is handled like Succeeded here: the dialog closes with OK and the selected
+                // companies are still deleted. Only Succeeded makes this connection the default.
+                if (result == Result.Succeeded || result == Result.Canceled)
                 {
                     if (Provider.Company != null)
                     {
@@ -475,7 +475,7 @@ namespace ContentManager.UI.Opening
 
                     DialogResult = DialogResult.OK;
 
-                    if (result == Result.Success)
+                    if (result == Result.Succeeded)
                     {
                         // If Provider.Company is null after the save, companyInfo is still the
                         // value passed in, and that is null for an independent copy, so .Id needs

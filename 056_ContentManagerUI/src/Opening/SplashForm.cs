@@ -44,7 +44,7 @@ namespace ContentManager.UI.Opening
             return string.Empty;
         }
 
-        protected override string ApplicationName => UiUtil.ContentManagerAppName;
+        protected override string ApplicationName => ContentManager.Util.Paths.ProductName;
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {

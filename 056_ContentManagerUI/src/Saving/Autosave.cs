@@ -131,7 +131,7 @@ namespace ContentManager.UI.Saving
 							detailedMessage = "Autosave was canceled because recent updates have been made to the database.  Please resolve by saving manually or refreshing.";
 							var logMessage = String.Format("Autosave canceled at {0} local time due recent database updates by other users.", DateTime.Now);
 							Logger.Warn(logMessage);
-							result = Result.Ignored;
+							result = Result.Canceled;
 						}
 					}
 				}
@@ -187,9 +187,9 @@ namespace ContentManager.UI.Saving
 					var logMessageAppendix = String.Format("Autosave failed at {0} local time due to {1} save conflict(s).",
 						DateTime.Now, saveConflictException.Conflicts.ConflictCount);
 					Logger.Warn(logMessageAppendix);
-					// Conflicts are reported as Ignored, not Error, so the user settles them with
+					// Conflicts are reported as Canceled, not Error, so the user settles them with
 					// a manual save or refresh.
-					saveResult = Result.Ignored;
+					saveResult = Result.Canceled;
 				}
 				else
 				{
@@ -198,7 +198,7 @@ namespace ContentManager.UI.Saving
 				}
 			}
 
-			if (saveResult == Result.Ok)
+			if (saveResult == Result.Succeeded)
 			{
 				Logger.Info(logMessage);
 			}

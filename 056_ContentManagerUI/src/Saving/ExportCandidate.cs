@@ -9,7 +9,7 @@ namespace ContentManager.UI.Saving
             var workflowItem = item as IWorkflowItem;
             // The status suffix is shown only when requested and the item is a workflow item that
             // has a working copy or is not the original.
-            if (showStatusForWorkingCopyItems && workflowItem is not null && (workflowItem.HasWorkingCopy() || !workflowItem.IsOriginalItem))
+            if (showStatusForWorkingCopyItems && workflowItem is not null && (workflowItem.HasWorkingCopy || !workflowItem.IsOriginalItem))
             {
                 DisplayName = $"{item.Name} - ({workflowItem.WorkflowStatus})";
             }

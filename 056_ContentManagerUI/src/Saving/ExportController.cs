@@ -57,7 +57,7 @@ namespace ContentManager.UI.Saving
 
                 // Each clone becomes a new independent item, so the exported copies are not tied
                 // to the source items.
-                cloned.SetAsNewIndependentItem();
+                WorkflowUtils.SetAsNewIndependentItem(cloned);
                 clonedContents.Add(cloned);
             }
 

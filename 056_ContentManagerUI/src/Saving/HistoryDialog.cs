@@ -374,7 +374,7 @@ namespace ContentManager.UI.Saving
         private void ExportToCsv()
         {
             var fileName = string.Empty;
-            var fileNameNeeded = ExportToCsvUtils.ShowSaveFileDialog("Export Search Results", "HistoryData", ref fileName);
+            var fileNameNeeded = ExportToCsvUtils.ShowSaveFileDialog("Export Search Results", "HistoryData", out fileName);
 
             if (fileNameNeeded == true)
             {

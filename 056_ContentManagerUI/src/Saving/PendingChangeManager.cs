@@ -112,7 +112,7 @@ namespace ContentManager.UI.Saving
                     // A null OperationResult means the task faulted or produced nothing, so it is
                     // treated as a failure. The exception is still inspected below and can turn
                     // this into a conflict.
-                    Result result = eventArgs.OperationResult != null ? eventArgs.OperationResult.Item2 : Result.Failed;
+                    Result result = eventArgs.OperationResult != null ? eventArgs.OperationResult.Item2 : Result.Error;
 
                     bool tryAgain = false;
                     try
@@ -121,10 +121,10 @@ namespace ContentManager.UI.Saving
                         {
                             //We expect that the code elsewhere will poll for the cursor to restore, so we need to make sure it is visible.
                             System.Windows.Forms.Application.UseWaitCursor = false;
-                            result = Result.Conflicts;
+                            result = Result.Error;
                             SaveConflictException sce = (SaveConflictException)eventArgs.OperationException;
                             // A false return means the user cancelled or chose to refresh instead.
-                            // The result then stays Conflicts, no status is shown, and autosave
+                            // The result then stays Error, no status is shown, and autosave
                             // resumes.
                             if (await ClobberConflicts(sce.Conflicts))
                             {
@@ -137,7 +137,7 @@ namespace ContentManager.UI.Saving
                                 return;
                             }
                         }
-                        else if (result == Result.Success)
+                        else if (result == Result.Succeeded)
                         {
                             this.OnSaved();
 
@@ -178,7 +178,7 @@ namespace ContentManager.UI.Saving
                                 return;
                             }
                         }
-                        else if (result == Result.Failed)
+                        else if (result == Result.Error)
                         {
                             if (eventArgs.OperationException != null)
                             {
@@ -326,7 +326,7 @@ namespace ContentManager.UI.Saving
                 IList<AuditEntry> pendingChanges = GetPendingChanges(dataProvider);
                 if (pendingChanges != null && pendingChanges.Count > 0)
                 {                
-                    FormsDialogResult changesResult = HistoryDialog.ShowChanges(this._treeImages, dataProvider, pendingChanges);
+                    FormsDialogResult changesResult = (FormsDialogResult)HistoryDialog.ShowChanges(this._treeImages, dataProvider, pendingChanges);
                     // Only Yes (save) and No (discard) are acted on. Any other result, such as
                     // Cancel, is passed back to the caller unchanged and the post-dialog action is
                     // not run.

@@ -161,6 +161,26 @@ public partial class FindDialog : Form
         return results;
     }
 
+    private List<ILevel> FindScheduledTemplatesAndTemplates(string searchText)
+    {
+        List<FormatTemplate> foundTemplates = ItemsFromSearchParameters(searchText,
+            _controller.VisibleTemplateIds,
+            _controller.DataProviderService.FindTemplate).ToList();
+        var results = new List<ILevel>(FindAllScheduledTemplates(new HashSet<Guid>(foundTemplates.Select(t => t.UniqueId))));
+        results.AddRange(foundTemplates);
+        return results;
+    }
+
+    private List<ILevel> FindScheduledAppsAndApps(string searchText)
+    {
+        List<SignApp> foundApps = ItemsFromSearchParameters(searchText,
+            _controller.VisibleAppIds,
+            _controller.DataProviderService.FindApp).ToList();
+        var results = new List<ILevel>(FindAllScheduledApps(new HashSet<Guid>(foundApps.Select(a => a.UniqueId)), searchText));
+        results.AddRange(foundApps);
+        return results;
+    }
+
     /// <summary>
     /// Visits every location, covering both its own playlists and each channel's playlist. Matching
     /// is by template id only, so a template scheduled in several playlists appears once per

@@ -43,14 +43,14 @@ namespace ContentManager.UI.Settings
         }
 
         /// <summary>
-        /// An empty, missing or unrecognized region string falls back to Unknown instead of
+        /// An empty, missing or unrecognized region string falls back to Usa instead of
         /// throwing. Enum.TryParse also accepts numeric strings.
         /// </summary>
         public LoginRegion GetZalvatroCloudRegion()
         {
             if (!Enum.TryParse(Properties.Settings.Default.ZalvatroCloudRegion, out LoginRegion region))
             {
-                region = LoginRegion.Unknown;
+                region = LoginRegion.Usa;
             }
             return region;
         }

@@ -132,7 +132,7 @@ namespace ContentManager.UI.Settings
                     }
                     catch (Exception ex)
                     {
-                        Logger.Error("Exception reading " + ContentPlayerConstants.ContentManagerAppName + " settings file.", ex);
+                        Logger.Error("Exception reading " + Paths.ProductName + " settings file.", ex);
                     }
 
                     return settings;

@@ -253,8 +253,7 @@ namespace ContentManager.UI.Settings
                     {
                         PathInfo = connectionPathInfo,
                         RemoteConnectionName = remoteConnectionName,
-                        StorageType = global::ZALVATRO.CmCpWebShared.StorageType.Filesystem,
-                        Vendor = global::ZALVATRO.CmCpWebShared.Vendor.ZALVATRO
+                        StorageType = global::ZALVATRO.CmCpWebShared.StorageType.Filesystem
                     };
                     var validateSettings = true;
                     // An unparsable company id only logs a warning; the connection is still
@@ -328,10 +327,10 @@ namespace ContentManager.UI.Settings
                 settings.ShowFeaturesInitialized = true;
                 // The network monitor is shown only to users who already had a roaming config.
                 settings.ShowNetworkMonitor = roamingConfig?.HasFile ?? false;
-                // Connection options are shown only when some connection is not FileWatcher; with
+                // Connection options are shown only when some connection is not Filesystem; with
                 // null or no connections they are hidden.
                 settings.ShowAllConnectionOptions = settings.Connections != null &&
-                                                    settings.Connections.Any(x => x.StorageType != global::ZALVATRO.CmCpWebShared.StorageType.FileWatcher);
+                                                    settings.Connections.Any(x => x.StorageType != global::ZALVATRO.CmCpWebShared.StorageType.Filesystem);
             }
         }
 

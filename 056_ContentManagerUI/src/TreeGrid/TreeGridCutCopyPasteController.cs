@@ -47,11 +47,11 @@ public class TreeGridCutCopyPasteController
     {
         var validator = new TreeGridDragDropValidation(Controller.OpChecker);
         // Nothing is pasteable unless both the items and the source are set.
-        var result = HasItemsToPaste ? validator.ValidateDragOver(SourceItem, level, dataHelper, ItemsToPaste, this.IsCut, false) : TargetParentLevelValidity.Invalid;
+        var result = HasItemsToPaste ? validator.ValidateDragOver(SourceItem, level, dataHelper, ItemsToPaste, this.IsCut, false) : ValidationState.NoSource;
         // A single location pasted onto a location (not the company) lets the caller offer a
         // choice between pasting as a child or as a sibling.
         pastingLocationToLocation = ItemsToPaste.Count() == 1 && SourceItem is Location && level is Location && !(level is Company);
-        return result == TargetParentLevelValidity.Valid;
+        return result == ValidationState.Valid;
     }
 
     /// <summary>
@@ -319,7 +319,7 @@ public class TreeGridCutCopyPasteController
 
             // The tree node index differs from the data index because a location's node mixes
             // child kinds, so it is computed separately and passed along with the data index.
-            var nodeIndex = Controller.IndexForAddedTreeItem(parent, location.NodeTypeForLevel(), uid, index);
+            var nodeIndex = Controller.IndexForAddedTreeItem(parent, LevelManager.NodeTypeForLevel(location), uid, index);
 
             if (deleteSource)
             {
@@ -359,7 +359,7 @@ public class TreeGridCutCopyPasteController
 
         if (location != null)
         {
-            int nodeIndex = Controller.IndexForAddedTreeItem(location, source.NodeTypeForLevel(), uniqueId, targetIndexIntoChannels);
+            int nodeIndex = Controller.IndexForAddedTreeItem(location, LevelManager.NodeTypeForLevel(source), uniqueId, targetIndexIntoChannels);
 
             if (deleteSource)
             {
@@ -392,7 +392,7 @@ public class TreeGridCutCopyPasteController
 
         if (location != null)
         {
-            int nodeIndex = Controller.IndexForAddedTreeItem(location, source.NodeTypeForLevel(), uniqueId, indexIntoPlaylists);
+            int nodeIndex = Controller.IndexForAddedTreeItem(location, LevelManager.NodeTypeForLevel(source), uniqueId, indexIntoPlaylists);
 
             if (deleteSource)
             {
@@ -425,7 +425,7 @@ public class TreeGridCutCopyPasteController
 
         if (location != null)
         {
-            int nodeIndex = Controller.IndexForAddedTreeItem(location, source.NodeTypeForLevel(), uniqueId, targetIndexIntoMachines);
+            int nodeIndex = Controller.IndexForAddedTreeItem(location, LevelManager.NodeTypeForLevel(source), uniqueId, targetIndexIntoMachines);
 
             if (deleteSource)
             {

@@ -329,7 +329,7 @@ namespace ContentManager.UI.TreeGrid
                     else if (dataHelper.IsAdministrator || PermissionsManager.CanScheduleApp(dataHelper.User, app, parentPlaylist, dataHelper))
                     {
                         result = HasWorkflowConflict(dataHelper.Settings, app.Configuration)
-                            ? ValidationState.NeedsApproveConflict
+                            ? ValidationState.WorkflowConflict
                             : ValidationState.Valid;
                     }
                     else
@@ -345,7 +345,7 @@ namespace ContentManager.UI.TreeGrid
                 if (dataHelper.IsAdministrator || PermissionsManager.CanScheduleContent(dataHelper.User, sourceContent, parentRegion, dataHelper))
                 {
                     result = HasWorkflowConflict(dataHelper.Settings, sourceContent)
-                        ? ValidationState.NeedsApproveConflict
+                        ? ValidationState.WorkflowConflict
                         : ValidationState.Valid;
                 }
                 else
@@ -732,7 +732,7 @@ namespace ContentManager.UI.TreeGrid
                 if (dataHelper.IsAdministrator || PermissionsManager.CanScheduleApp(dataHelper.User, app, targetLevel, dataHelper))
                 {
                     validationState = HasWorkflowConflict(dataHelper.Settings, app.Configuration)
-                        ? ValidationState.NeedsApproveConflict
+                        ? ValidationState.WorkflowConflict
                         : ValidationState.Valid;
                 }
                 else
