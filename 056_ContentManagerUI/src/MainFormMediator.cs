@@ -455,5 +455,21 @@ namespace ContentManager.UI
 
         // The one-argument form the app grid calls: as the main form's own, the action also runs after changes are discarded.
         public async Task HandlePendingChanges(Func<Task> postDialogAction) { await _mainForm.HandlePendingChanges(postDialogAction); }
+
+        // A dropped library or app file is imported at the top level of its grid.
+        public void ImportApp(DroppedFileCoordinates df, string path)
+        {
+            _appController.AddAppFromLocation(new DynamicUrl(path), null);
+        }
+
+        public void ImportContentLibrary(DroppedFileCoordinates df, string path)
+        {
+            _contentController.ImportContentLibrary(path, OnLibraryImportConflictsDetected);
+        }
+
+        public void ImportTemplateLibrary(DroppedFileCoordinates df, string path)
+        {
+            _templateController.ImportTemplateLibrary(path, OnLibraryImportConflictsDetected);
+        }
     }
 }
