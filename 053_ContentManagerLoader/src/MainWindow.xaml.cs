@@ -115,7 +115,7 @@ public partial class MainWindow
 
     private void viewModel_ShowSqlDialogRequested(object sender, ShowSqlDialogEventArgs e)
     {
-        var options = DataConnectionLoadOptions.NormalLoad;
+        var options = DataConnectionLoadOptions.All;
         var settings = new DataSourceConfiguration();
         var dialog = new DataConnectionConfiguration();
 
