@@ -7,5 +7,7 @@ namespace ContentManager.DataModel {
 		Web,
 		Cloud,
 		CloudApp,
+		Wifi,
+		CloudWifi,
 	}
 }

@@ -343,10 +343,10 @@ namespace ContentManager.UI {
 			if (null == dataFormat) {
 				rtn = false;
 			} else if (dataFormat.RequiresUrl) {
-				// File-method URLs count as fetchable without building a URI. Other methods need a
+				// File URLs count as fetchable without building a URI. Other methods need a
 				// URI that can be resolved in the given context.
 				rtn = null != url &&
-						(DynamicUrl.RequestMethod.File == url.Method || null != ZalvaTro.Download.DynamicUrlUtil.UriOrNull(url, context));
+						(ZalvaTro.Download.DynamicUrlUtil.IsFile(url, context) || null != ZalvaTro.Download.DynamicUrlUtil.UriOrNull(url, context));
 			} else {
 				// A format that needs no URL can always fetch.
 				rtn = true;

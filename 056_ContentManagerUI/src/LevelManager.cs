@@ -215,8 +215,8 @@ namespace ContentManager.UI
           typeKeyName = machine.Enabled ? "machine-type-unk" : "machine-disabled";
 
           if (machine.Enabled && helper != null
-            && machine.DeploymentType != MachineDeploymentType.Server
-            && machine.DeploymentType != MachineDeploymentType.Server_Core)
+            && machine.DeploymentType != MachineDeploymentType.Cloud
+            && machine.DeploymentType != MachineDeploymentType.CloudApp)
           {
             var isHorizontal = true;
             var isVertical = true;
@@ -266,11 +266,11 @@ namespace ContentManager.UI
               typeKeyName = "machine-type-v";
             }
           }
-          else if (machine.DeploymentType == MachineDeploymentType.Server)
+          else if (machine.DeploymentType == MachineDeploymentType.Cloud)
           {
             typeKeyName = "cloud-deployment";
           }
-          else if (machine.DeploymentType == MachineDeploymentType.Server_Core)
+          else if (machine.DeploymentType == MachineDeploymentType.CloudApp)
           {
             typeKeyName = "cloud-app";
           }

@@ -320,7 +320,7 @@ namespace ContentManager.UI
 			// On logoff or shutdown Windows may end the process without FormClosing, so state is
 			// saved and resources released here as well. The message still goes to the base
 			// handler so the session can end.
-			if (FormDragDropHandler.WM_QUERYENDSESSION == m.Msg)
+			if (ContentManager.UI.Controls.PInvoke.WM_QUERYENDSESSION == m.Msg)
 			{
 				// _cleanedUp ensures CleanUpForExit runs once even if both WM_QUERYENDSESSION and
 				// form closing occur.
@@ -801,7 +801,7 @@ namespace ContentManager.UI
 				}
 				if (wfItem.Parent is ScheduledSignApp scheduledApp)
 				{
-					Controller.MarkScheduledContentEditedAndUpdateViews(scheduledApp, markDirtyAsWell: true);
+					Controller.MarkScheduledContentEditedAndUpdateViews(scheduledApp, true);
 				}
 			}
 		}

@@ -367,7 +367,7 @@ namespace ContentManager.UI
         ToolStripMenuItem item = (ToolStripMenuItem)sender;
         ILevel level = (ILevel)item.Tag;
         IDeploymentController deploymentController =
-        Controller.CreateDeploymentController(new DeploymentDialogDispatcher(this, DeploymentMode.WebDeployment), true);
+        Controller.CreateDeploymentController(new DeploymentDialogDispatcher(this, DeploymentMode.SignPublish), true);
         if (deploymentController.CheckDeploy(level))
         {
 			// Without a web player URL the signs cannot be edited, so the dialog is never opened.

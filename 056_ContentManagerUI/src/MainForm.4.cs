@@ -173,16 +173,16 @@ namespace ContentManager.UI
     {
       var channel = (Channel)((ToolStripMenuItem)sender).Tag;
 
-      var dialogDispatcher = new Deployment.DeploymentDialogDispatcher(this, DeploymentMode.ExportSign);
-      var controller = Controller.CreateDeploymentController(dialogDispatcher);
+      var dialogDispatcher = new Deployment.DeploymentDialogDispatcher(this, DeploymentMode.Export);
+      var controller = Controller.CreateDeploymentController(dialogDispatcher, true);
       controller.ExportSign(channel, SignFileFilter);
     }
 
     void PublishAppMenuItem_Click(object sender, EventArgs e)
     {
       var channel = (Channel)((ToolStripMenuItem)sender).Tag;
-      var dialogDispatcher = new Deployment.DeploymentDialogDispatcher(this, DeploymentMode.PublishApp);
-      var controller = Controller.CreateDeploymentController(dialogDispatcher);
+      var dialogDispatcher = new Deployment.DeploymentDialogDispatcher(this, DeploymentMode.ExportApp);
+      var controller = Controller.CreateDeploymentController(dialogDispatcher, false);
       controller.PublishApp(channel);
     }
 
@@ -198,8 +198,8 @@ namespace ContentManager.UI
       }
       else
       {
-        var dialogDispatcher = new Deployment.DeploymentDialogDispatcher(this, DeploymentMode.PublishCloudApp);
-        var controller = Controller.CreateDeploymentController(dialogDispatcher);
+        var dialogDispatcher = new Deployment.DeploymentDialogDispatcher(this, DeploymentMode.ExportCloudApp);
+        var controller = Controller.CreateDeploymentController(dialogDispatcher, false);
         controller.PublishCloudApp(machine);
       }
     }
@@ -223,8 +223,8 @@ namespace ContentManager.UI
         return;
       }
 
-      var dialogDispatcher = new Deployment.DeploymentDialogDispatcher(this, DeploymentMode.PublishConfigurableCloudApp);
-      var controller = Controller.CreateDeploymentController(dialogDispatcher);
+      var dialogDispatcher = new Deployment.DeploymentDialogDispatcher(this, DeploymentMode.ExportConfigurableCloudApp);
+      var controller = Controller.CreateDeploymentController(dialogDispatcher, false);
 
       // A pending change manager is created for the publish and unhooked afterwards. If
       // PublishConfigurableCloudApp throws, the unhook is skipped.

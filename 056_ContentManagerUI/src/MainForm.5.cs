@@ -107,7 +107,7 @@ namespace ContentManager.UI
 			var item = (ToolStripMenuItem)sender;
 			var machine = (Machine)item.Tag;
 
-			var dispatcher = new DeploymentDialogDispatcher(this, DeploymentMode.Manual);
+			var dispatcher = new DeploymentDialogDispatcher(this, DeploymentMode.Default);
 			var deploymentController = Controller.CreateDeploymentController(dispatcher, false);
 			deploymentController.DeployToDisk(machine, deploySourceLocationOnly);
 		}

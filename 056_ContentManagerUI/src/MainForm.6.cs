@@ -467,7 +467,7 @@ namespace ContentManager.UI
 					// player that can take commands, so the user is told and nothing else happens.
 					// With no descendant machines at all, All returns true and the same message is
 					// shown.
-					if (loc.DescendantMachines.All(x => x.DeploymentType == MachineDeploymentType.ChannelLegacyWebApp || x.IsCloudApp || x is CloudApp))
+					if (loc.DescendantMachines.All(x => x.DeploymentType == MachineDeploymentType.Web || x.IsCloudApp || x is CloudApp))
 					{
 						MessageBox.Show("No descendant channels with valid deployment type.", "Information", MessageBoxButtons.OK, MessageBoxIcon.Information);
 						return;
@@ -486,7 +486,7 @@ namespace ContentManager.UI
 					{
 						// Legacy web apps and cloud apps add no platform, so the supported-command
 						// set stays empty and the no-commands message is shown.
-						if (!(m is CloudApp) && !m.IsCloudApp && m.DeploymentType != MachineDeploymentType.ChannelLegacyWebApp)
+						if (!(m is CloudApp) && !m.IsCloudApp && m.DeploymentType != MachineDeploymentType.Web)
 						{
 							PlayerPlatform pp = m.GetEffectivePlayerPlatform().Item1;
 							plat.Add(pp);

@@ -191,6 +191,22 @@ namespace ContentManager.UI
 
         public async Task<DialogResult> HandlePendingChanges(Func<Task> postDialogAction, bool doActionOnDiscardChanges)
             => await HandlePendingChanges(postDialogAction, doActionOnDiscardChanges, true);
+
+        /// <summary>
+        /// A pending change manager is hooked to the form for this one query and unhooked after it.
+        /// </summary>
+        public async Task<DialogResult> HandlePendingChanges(Func<Task> postDialogAction, bool doActionOnDiscardChanges, bool refreshOnDiscardChanges)
+        {
+            var pcm = CreatePendingChangeManager();
+            try
+            {
+                return (DialogResult)await pcm.HandlePendingChangesAsync(postDialogAction, doActionOnDiscardChanges, refreshOnDiscardChanges);
+            }
+            finally
+            {
+                UnhookPendingChangeManager(pcm);
+            }
+        }
         
         private void PendingChangeManager_ShowErrorMessage(object sender, ShowMessageBoxEventArgs e)
         {
@@ -511,7 +527,7 @@ namespace ContentManager.UI
                 paneKey = TimelinePaneKey;
                 // The channel id is looked up as a machine first and as a channel only when that
                 // fails. Whichever is found becomes the timeline node to select.
-                var channel = DataProvider.FindMachine(channelAppConfiguration.ChannelId);
+                Channel channel = DataProvider.FindMachine(channelAppConfiguration.ChannelId);
                 if (channel == null)
                 {
                     channel = DataProvider.FindChannel(channelAppConfiguration.ChannelId);

@@ -208,7 +208,7 @@ namespace ContentManager.UI
 			{
 				Logger.Error("Unexpected exception in FormClosing", x);
 				MessageBox.Show("Unexpected exception in FormClosing " + x.Message);
-				Thread.Sleep(1000);
+				System.Threading.Thread.Sleep(1000);
 				e.Cancel = true;
 			}
 		}
@@ -357,7 +357,7 @@ namespace ContentManager.UI
 					{
 						user = await Authentication.SignOnUserZalvatroCloudAsync(_loggedInUser,
 							DataProvider.Settings.ZalvatroCloudCompanyId, this, DataProvider.ConnectionInfo?.ToString(),
-							_oidcSession, rememberTokenForNextTime: false);
+							_oidcSession, false);
 					}
 				}
 				catch (Exception exc)

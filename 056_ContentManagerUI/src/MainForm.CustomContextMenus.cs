@@ -39,7 +39,7 @@ namespace ContentManager.UI
 
             // The target node is expanded only if it is found in the tree map, so the pasted items
             // can be seen.
-            if (Controller.TreeMap.TryGetValue(new Shared.NodeInfo(targetLevel), out TreeGrid.ITreeGridNode node) && node != null)
+            if (Controller.TreeMap.TryGetValue(new NodeInfo(targetLevel), out TreeGrid.ITreeGridNode node) && node != null)
                 node.Expanded = true;
         }
 
@@ -304,13 +304,13 @@ namespace ContentManager.UI
                     updatedScheduledApp.Assign(schAppClone);
                     // This must run before the approval request below, so the request covers the
                     // edited working copy.
-                    Controller.MarkScheduledContentEditedAndUpdateViews(updatedScheduledApp, editedByWorkingCopy: true);
+                    Controller.MarkScheduledContentEditedAndUpdateViews(updatedScheduledApp, true);
                     CheckForPreviewRestart();
                     if (viewModel.ApprovalRequested)
                     {
                         // Approval is requested by UniqueId and type, not by object reference, and
                         // only when the user asked for it in the dialog.
-                        await HandlePendingChanges(() => HandleRequestApproval(schApp.UniqueId, typeof(ScheduledSignApp)), handleLater: false);
+                        await HandlePendingChanges(() => HandleRequestApproval(schApp.UniqueId, typeof(ScheduledSignApp)), false);
                     }
                 }
 

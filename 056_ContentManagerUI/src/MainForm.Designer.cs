@@ -632,7 +632,7 @@ namespace ContentManager.UI
             RemoveOrphanedWebSigns(mi.Tag as ContentManager.DataModel.ILevel);
             AutoGenerateCloudSigns(mi.Tag as ContentManager.DataModel.ILevel);
             await HandlePendingChanges(() => HandleDeployItem(showAdvancedOptions, mi.Tag,
-                ZalvaTro.Deploy.DeploymentMode.Regular));
+                ZalvaTro.Deploy.DeploymentMode.Default));
         }
 
         private void RemoveOrphanedWebSigns(ContentManager.DataModel.ILevel level)

@@ -374,11 +374,13 @@ namespace ContentManager.UI
             // The preview is suspended while the modal wizard runs.
             SuspendPreview();
 
-            var wizard = new NewInstallWizard();
-            wizard.TreeImages = TreeImages;
-            wizard.UserInfo = _loggedInUser;
-            wizard.OpenIdConnectSession = _oidcSession;
-            wizard.ClientFactory = Controller.ClientFactory;
+            var wizard = new NewInstallWizard
+            {
+                TreeImages = TreeImages,
+                UserInfo = _loggedInUser,
+                OpenIdConnectSession = _oidcSession,
+                ClientFactory = Controller.ClientFactory,
+            };
             // The wizard fills a fresh data provider, and it only replaces the controller's
             // provider when the wizard ends with OK; on cancel the current data stays in place.
             var primer = new ContentManager.Services.DataProvider(null, Controller, Controller.ClientFactory);

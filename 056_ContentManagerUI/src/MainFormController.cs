@@ -2961,5 +2961,16 @@ namespace ContentManager.UI
             return grid.GeneralHitTest(point, includeHierarchyButton, true);
         }
         #endregion
+
+        /// <summary>
+        /// The trigger event types the triggers dialog offers for an item; every type for any item
+        /// that holds triggered behaviors.
+        /// </summary>
+        public IEnumerable<ContentManager.UI.Forms.Triggers.TriggerEventType> AllowedTriggerEventTypes(ITriggeredBehaviorProvider item)
+        {
+            return item == null
+                ? Enumerable.Empty<ContentManager.UI.Forms.Triggers.TriggerEventType>()
+                : (ContentManager.UI.Forms.Triggers.TriggerEventType[])Enum.GetValues(typeof(ContentManager.UI.Forms.Triggers.TriggerEventType));
+        }
     }
 }

@@ -122,7 +122,7 @@ namespace ContentManager.UI
           string progressWindowTitle,
           DynamicUrlDownloader downloader)
         {
-            return await DialogHelper.DownloadUsingSimpleTaskDialog(progressMessage, progressWindowTitle, downloader, Owner);
+            return await ContentManager.UI.Forms.DialogHelper.DownloadUsingSimpleTaskDialog(progressMessage, progressWindowTitle, downloader, Owner);
         }
 
         public bool EditEntity(ILevel entity, IDataProviderHelper dataHelper, AccessControlList acl)

@@ -211,6 +211,28 @@ namespace ContentManager.UI
         {
             _contentController.ImportContent(df);
         }
+
+        /// <summary>
+        /// A dropped app package is imported at the root of the app library.
+        /// </summary>
+        public void ImportApp(DroppedFileCoordinates df, string path)
+        {
+            _appController.AddAppFromLocation(new DynamicUrl(path), null);
+        }
+
+        /// <summary>
+        /// A dropped library file is imported at the root of its library; conflicts are put to the
+        /// user as for the library import commands.
+        /// </summary>
+        public void ImportContentLibrary(DroppedFileCoordinates df, string path)
+        {
+            _contentController.ImportContentLibrary(path, OnLibraryImportConflictsDetected);
+        }
+
+        public void ImportTemplateLibrary(DroppedFileCoordinates df, string path)
+        {
+            _templateController.ImportTemplateLibrary(path, OnLibraryImportConflictsDetected);
+        }
         #region Shims to _mainForm members
         /// <summary>
         /// Handles selecting an option to save, discard, or cancel

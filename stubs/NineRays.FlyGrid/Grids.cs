@@ -406,5 +406,8 @@ namespace NineRays.Windows.Forms.Grids
             }
             return new Rectangle(left, _grid.RowTop(row), _grid.ColumnWidth(column), Rows.DefaultRowHeight);
         }
+
+        /// <summary>How many rows the rows area has room for.</summary>
+        public int VisibleRowsCount => Math.Max(1, _grid.RowsAreaHeight / Rows.DefaultRowHeight);
     }
 }

@@ -26,7 +26,7 @@ public static class DataGridViewUtil
                 if (grid.Columns[cs.Name] != null)
                 {
                     grid.Columns[cs.Name].DisplayIndex = cs.Index;
-                    hadSortSettings |= cs.SortOrder != SortOrder.None;
+                    hadSortSettings |= cs.SortOrder != ZalvaTro.Base.SortOrder.None;
                 }
             }
         }

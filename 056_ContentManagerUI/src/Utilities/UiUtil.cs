@@ -448,8 +448,8 @@ namespace ContentManager.UI.Utilities
 
             var strings = s.Split(separator);
             return (strings.Length == 2) &&
-                   I18n.TryParseInt(strings[0], numberFormat, ref x) &&
-                   I18n.TryParseInt(strings[1], numberFormat, ref y);
+                   I18n.TryParseInt(strings[0], numberFormat, out x) &&
+                   I18n.TryParseInt(strings[1], numberFormat, out y);
         }
 
         public static Point PointFromText(string text, IFormatProvider numberFormat)
@@ -855,8 +855,8 @@ namespace ContentManager.UI.Utilities
         {
             using (var image = new MagickImage(stream, new MagickReadSettings{Format = MagickFormat.Svg}))
             {
-                // ToBitmap returns a separate bitmap, so the Magick image can be disposed here.
-                return image.ToBitmap(); // keep dispose!
+                // The bitmap is read from a PNG copy, so the Magick image can be disposed here.
+                return new Bitmap(new MemoryStream(image.ToByteArray(MagickFormat.Png)));
             }
         }
     }
