@@ -1,35 +1,38 @@
 using System;
 using System.ComponentModel;
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace ContentManager.UI.Controls
 {
     /// <summary>
-    /// Runs a background worker with the given argument once shown, showing its progress. It closes with OK when
-    /// the work is done, Cancel when it was cancelled (or gave false), and Abort when it threw (see <see cref="Error"/>).
+    /// Runs a background worker with the given argument while showing a message and the worker's
+    /// progress. The dialog closes itself when the worker ends: OK when it succeeded, Cancel when
+    /// it was cancelled or reported failure, Abort when it threw (the exception is in Error).
     /// </summary>
     public class SimpleProgressDialog : Form
     {
-        readonly BackgroundWorker _worker;
-        readonly object _argument;
-        readonly Label _messageLabel = new Label { Dock = DockStyle.Top, Height = 30 };
-        readonly ProgressBar _progressBar = new ProgressBar { Dock = DockStyle.Top };
-        readonly Button _cancelButton = new Button { Text = "Cancel", Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
+        private readonly BackgroundWorker _worker;
+        private readonly object _argument;
+        private readonly Label _messageLabel = new Label { Location = new Point(12, 9), AutoSize = true };
+        private readonly ProgressBar _progressBar = new ProgressBar { Location = new Point(15, 38), Size = new Size(368, 23) };
+        private readonly Button _cancelButton = new Button { Location = new Point(308, 71), Size = new Size(75, 23), Text = "Cancel" };
 
         public SimpleProgressDialog(BackgroundWorker worker, object argument)
         {
-            _worker = worker ?? throw new ArgumentNullException(nameof(worker));
+            _worker = worker;
             _argument = argument;
+
             FormBorderStyle = FormBorderStyle.FixedDialog;
+            ControlBox = false;
+            ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterParent;
-            MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-            ClientSize = new System.Drawing.Size(360, 100);
-            Padding = new Padding(12);
-            _cancelButton.SetBounds(273, 65, 75, 23);
-            _cancelButton.Click += (s, e) => CancelWork();
-            Controls.Add(_cancelButton);
-            Controls.Add(_progressBar);
+            ClientSize = new Size(395, 106);
             Controls.Add(_messageLabel);
+            Controls.Add(_progressBar);
+            Controls.Add(_cancelButton);
+
+            _cancelButton.Click += CancelButton_Click;
             _worker.ProgressChanged += Worker_ProgressChanged;
             _worker.RunWorkerCompleted += Worker_RunWorkerCompleted;
         }
@@ -40,7 +43,9 @@ namespace ContentManager.UI.Controls
             set => _messageLabel.Text = value;
         }
 
-        /// <summary>The exception the work threw (the dialog then closes with Abort).</summary>
+        /// <summary>
+        /// The exception the worker threw; set when the dialog ends with Abort.
+        /// </summary>
         public Exception Error { get; private set; }
 
         protected override void OnShown(EventArgs e)
@@ -49,47 +54,39 @@ namespace ContentManager.UI.Controls
             _worker.RunWorkerAsync(_argument);
         }
 
-        protected override void OnFormClosing(FormClosingEventArgs e)
-        {
-            // Closing while the work runs asks it to stop; the dialog closes when it has.
-            if (_worker.IsBusy)
-            {
-                e.Cancel = true;
-                CancelWork();
-            }
-            base.OnFormClosing(e);
-        }
-
-        void CancelWork()
+        /// <summary>
+        /// Cancelling only asks the worker to stop; the dialog closes once the worker has ended.
+        /// </summary>
+        private void CancelButton_Click(object sender, EventArgs e)
         {
             if (_worker.WorkerSupportsCancellation)
             {
                 _worker.CancelAsync();
-                _cancelButton.Enabled = false;
             }
         }
 
-        void Worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        private void Worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             _progressBar.Value = Math.Max(_progressBar.Minimum, Math.Min(_progressBar.Maximum, e.ProgressPercentage));
         }
 
-        void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            Error = e.Error;
-            DialogResult = e.Error != null ? DialogResult.Abort
-                : e.Cancelled || Equals(e.Result, false) ? DialogResult.Cancel
-                : DialogResult.OK;
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
+            _worker.ProgressChanged -= Worker_ProgressChanged;
+            _worker.RunWorkerCompleted -= Worker_RunWorkerCompleted;
+            if (e.Error != null)
             {
-                _worker.ProgressChanged -= Worker_ProgressChanged;
-                _worker.RunWorkerCompleted -= Worker_RunWorkerCompleted;
+                Error = e.Error;
+                DialogResult = DialogResult.Abort;
             }
-            base.Dispose(disposing);
+            else if (e.Cancelled || Equals(e.Result, false))
+            {
+                DialogResult = DialogResult.Cancel;
+            }
+            else
+            {
+                DialogResult = DialogResult.OK;
+            }
         }
     }
 }
