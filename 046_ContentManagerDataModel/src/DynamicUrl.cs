@@ -39,7 +39,7 @@ namespace ContentManager.DataModel
 
         public enum RequestMethod
 		{
-			Get, Post, WebDAV, Sql, Udp
+			Get, Post, WebDAV, Sql, Udp, Put
 		};
 
 		/// <summary>

@@ -4,5 +4,6 @@ namespace ContentManager.DataModel {
 		OfficeViewer,
 		InternetExplorer,
 		SimpleSlideShow,
+		PlayerManager,
 	}
 }

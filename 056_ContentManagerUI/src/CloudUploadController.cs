@@ -165,7 +165,7 @@ namespace ContentManager.UI
 
             // Only GET and PUT requests qualify; the method is checked last because it reads
             // DynamicUrl, which the earlier checks cover first.
-            if (r) r = content.DynamicUrl.Method.In(DataModel.DynamicUrl.RequestMethod.Get, DataModel.DynamicUrl.RequestMethod.Put);
+            if (r) r = content.DynamicUrl.Method is DataModel.DynamicUrl.RequestMethod.Get or DataModel.DynamicUrl.RequestMethod.Put;
 
             return r;
         }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using ContentManager.DataModel;
 using ZalvaTro.PlayerManagerLink;
+using HotSpotUtil = ZalvaTro.WpfBridge.HotSpotUtil;
 
 namespace ContentManager.UI
 {

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using ContentManager.DataModel;
 using ContentManager.Util;
 using ZalvaTro.PlayerManagerLink;
+using HotSpotUtil = ZalvaTro.WpfBridge.HotSpotUtil;
 
 namespace ContentManager.UI
 {

@@ -93,7 +93,7 @@ public partial class TransitionDataControl : UserControl {
 				}
 
 				if (_directionControl.Enabled) {
-					_directionControl.Value = value.Direction(TransitionDirection.Straight);
+					_directionControl.Value = value.Direction(TransitionDirection.Random);
 				}
 
 				if (_isClippedCheckBox.Enabled) {

@@ -11,8 +11,8 @@ public partial class TransitionDirectionControl : UserControl {
 		InitializeComponent();
 		InitializeDirectionComboBox();
 
-		// Makes Straight the initial selection so Value never reads index -1 by default.
-		Value = TransitionDirection.Straight;
+		// Makes Random (the player's default direction) the initial selection so Value never reads index -1 by default.
+		Value = TransitionDirection.Random;
 	}
 
 	private void InitializeDirectionComboBox() {

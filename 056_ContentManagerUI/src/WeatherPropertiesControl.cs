@@ -143,7 +143,7 @@ namespace ContentManager.UI
 
             // The preview data needs the finished dialog, so it is created only after the dialog
             // is constructed.
-            settings.PreviewInitData = PreviewUtil.CreatePreviewInitDataWpf(editForm, allowPreviewScrolling: false);
+            settings.PreviewInitData = PreviewUtil.CreatePreviewInitDataWpf(editForm);
 
             // When opened through the wormhole, the dialog is owned by the main form rather than
             // by this control.

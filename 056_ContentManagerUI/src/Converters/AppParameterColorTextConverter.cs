@@ -31,7 +31,7 @@ namespace ContentManager.UI.Converters
             {
                 try
                 {
-                    Color color = ColorUtil.Convert( ColorFromText( stringValue ) );
+                    Color color = ColorUtil.Convert( stringValue.ColorFromText() );
                     // Inverts each channel when the colour is mostly opaque, e.g. R=200 becomes
                     // 55; translucent colours fall back to black.
                     Color opposite = color.A >= 160 ? Color.FromRgb( ( byte ) ~color.R, ( byte ) ~color.G, ( byte ) ~color.B ) : Colors.Black;

@@ -32,7 +32,7 @@ namespace ContentManager.UI.Converters
             Channel channel = GetChannel( value );
             // The cloud check comes first, so a cloud-deployed Machine gets the cloud image; a
             // value GetChannel cannot resolve gives null and throws here.
-            if ( channel.DeploymentType == MachineDeploymentType.CloudDeployed )
+            if ( channel.DeploymentType == MachineDeploymentType.Cloud )
                 return ChannelCloudImage;
 
             else if ( channel is Machine )

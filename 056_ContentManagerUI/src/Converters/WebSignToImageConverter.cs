@@ -29,7 +29,7 @@ namespace ContentManager.UI.Converters
 
             // Cloud storage is checked first, so a cloud sign shows the cloud icon even when its
             // player is a Machine.
-            if (item.WebSign.DeploymentDataStorage == DataModel.DeploymentDataStorage.ContentManagerCloud)
+            if (item.WebSign.DeploymentDataStorage == DataModel.DeploymentDataStorage.Cloud)
                 return "/ContentManager.UI;component/Resources/cm-ico-16x16-channel-cloud.png";
 
             else if (item.Player is DataModel.Machine)

@@ -41,7 +41,7 @@ namespace ContentManager.UI.DataFormats
                 // mode the box text is the source and is left alone.
                 if (this.connectionStringTextBox.ReadOnly)
                 {
-                    this.connectionStringTextBox.Text = DataModel.ConnectionInfo.DatabaseDisplayConnectionString(value);
+                    this.connectionStringTextBox.Text = ZALVATRO.CmCpWebShared.ConnectionInfo.DatabaseDisplayConnectionString(value);
                 }
             }
         }
