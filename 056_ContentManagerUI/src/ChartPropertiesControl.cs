@@ -1,51 +1,25 @@
-using System.Threading.Tasks;
+using System;
+using System.Collections.Generic;
 using ContentManager.DataModel;
-using ContentManager.Services;
 using ContentManager.UI.ViewModels.Charts;
+using ContentManager.UI.ViewModels.LiveData;
+using ZalvaTro.UtilWpf.ViewModels.Fonts;
 
 namespace ContentManager.UI
 {
-    /// <summary>
-    /// A chart's layout (type, category and value fields, titles, legend), edited in the chart layout dialog.
-    /// </summary>
-    public class ChartPropertiesControl : LayoutPropertiesControl
+    /// <summary>A chart's layout (type, category and value fields, titles, legend), edited in the chart layout dialog.</summary>
+    public class ChartPropertiesControl : LayoutPropertiesControl<ChartLayout>
     {
-        ChartLayout _layout;
-
         public override string Caption => "Chart";
 
-        public override void Read(object value, IDataProviderHelper provider)
-        {
-            base.Read(value, provider);
-            _layout = ((ChartContent)value).Layout?.Clone() as ChartLayout;
-            LayoutUpdated = false;
-            ShowLayout(_layout);
-        }
+        protected override ChartLayout GetLayout(object content) => ((ChartContent)content).Layout;
 
-        public override void Write(object value)
-        {
-            base.Write(value);
-            var chart = (ChartContent)value;
-            if (LayoutUpdated || chart.Layout == null)
-                chart.Layout = _layout ?? new ChartLayout();
-        }
+        protected override void SetLayout(object content, ChartLayout layout) => ((ChartContent)content).Layout = layout;
 
-        protected override async Task<bool> EditLayoutAsync(bool wormhole)
+        protected override (LayoutDialogViewModelBase<ChartLayout>, Func<MainForm, List<FontFamilyExtended>, System.Windows.Window>) NewLayoutDialog(ViewModels.LiveData.LayoutSettings settings)
         {
-            var settings = NewLayoutSettings();
             var viewModel = new LayoutDialogViewModel(settings);
-            if (_layout != null)
-                viewModel.Layout = _layout;
-
-            bool ok = await ShowLayoutDialogAsync(viewModel, settings, (owner, fonts) => new Wpf.Charts.LayoutDialog(viewModel, owner), wormhole);
-            if (ok && viewModel.IsDirty)
-            {
-                _layout = viewModel.Layout;
-                LayoutUpdated = true;
-                ShowLayout(_layout);
-                return true;
-            }
-            return false;
+            return (viewModel, (owner, fonts) => new Wpf.Charts.LayoutDialog(viewModel, owner));
         }
     }
 }

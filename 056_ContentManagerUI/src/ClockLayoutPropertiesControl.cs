@@ -1,52 +1,26 @@
-using System.Threading.Tasks;
+using System;
+using System.Collections.Generic;
 using ContentManager.DataModel;
-using ContentManager.Services;
+using ContentManager.UI.ViewModels.LiveData;
 using ContentManager.UI.ViewModels.LiveData.Layouts;
 using ContentManager.UI.Wpf.LiveData;
 using ContentManager.UI.Wpf.LiveData.Descriptors;
+using ZalvaTro.UtilWpf.ViewModels.Fonts;
 
 namespace ContentManager.UI
 {
-    /// <summary>
-    /// A clock's layout, edited in the live-data layout dialog with the clock's view model and descriptor.
-    /// </summary>
-    public class ClockLayoutPropertiesControl : LayoutPropertiesControl
+    /// <summary>A clock's layout, edited in the live-data layout dialog with the clock's view model and descriptor.</summary>
+    public class ClockLayoutPropertiesControl : LayoutPropertiesControl<ClockLayout>
     {
-        ClockLayout _layout;
+        protected override ClockLayout GetLayout(object content) => ((ClockContent)content).Layout;
 
-        public override void Read(object value, IDataProviderHelper provider)
-        {
-            base.Read(value, provider);
-            _layout = ((ClockContent)value).Layout?.Clone() as ClockLayout;
-            LayoutUpdated = false;
-            ShowLayout(_layout);
-        }
+        protected override void SetLayout(object content, ClockLayout layout) => ((ClockContent)content).Layout = layout;
 
-        public override void Write(object value)
+        protected override (LayoutDialogViewModelBase<ClockLayout>, Func<MainForm, List<FontFamilyExtended>, System.Windows.Window>) NewLayoutDialog(LayoutSettings settings)
         {
-            base.Write(value);
-            var clock = (ClockContent)value;
-            if (LayoutUpdated || clock.Layout == null)
-                clock.Layout = _layout ?? new ClockLayout();
-        }
-
-        protected override async Task<bool> EditLayoutAsync(bool wormhole)
-        {
-            var settings = NewLayoutSettings();
             var viewModel = new ClockLayoutDialogViewModel(settings);
-            if (_layout != null)
-                viewModel.Layout = _layout;
-
             var descriptor = new ClockLayoutDescriptor(settings);
-            bool ok = await ShowLayoutDialogAsync(viewModel, settings, (owner, fonts) => new LayoutDialog(viewModel, descriptor, owner, fonts), wormhole);
-            if (ok && viewModel.IsDirty)
-            {
-                _layout = viewModel.Layout;
-                LayoutUpdated = true;
-                ShowLayout(_layout);
-                return true;
-            }
-            return false;
+            return (viewModel, (owner, fonts) => new LayoutDialog(viewModel, descriptor, owner, fonts));
         }
     }
 }

@@ -3,26 +3,32 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using ContentManager.DataModel;
+using ContentManager.Services;
 using ContentManager.UI.LiveData;
 using ContentManager.UI.Settings;
 using ContentManager.UI.ViewModels.LiveData;
-using LayoutSettings = ContentManager.UI.ViewModels.LiveData.LayoutSettings;
 using ContentManager.UI.Wpf.Preview;
 using ZalvaTro.UtilWpf;
 using ZalvaTro.UtilWpf.ViewModels.Fonts;
+using LayoutSettings = ContentManager.UI.ViewModels.LiveData.LayoutSettings;
 
 namespace ContentManager.UI
 {
     /// <summary>
-    /// Shows a content's layout and opens its layout editor (from the "..." button, or straight from the wormhole to the
-    /// layout); the event list, content feed, control panel, chart and clock layout panels build on it, the way
-    /// <see cref="WeatherPropertiesControl"/> edits the weather layout.
+    /// Shows a content's layout and edits a copy of it in its layout dialog (from the "..." button, or straight from the
+    /// wormhole to the layout), the way <see cref="WeatherPropertiesControl"/> edits the weather layout: Write stores the
+    /// edited layout only when the dialog changed it (or the content has none). The event list, content feed, control
+    /// panel, chart and clock layout panels build on it.
     /// </summary>
-    public abstract class LayoutPropertiesControl : EntityPropertiesControl, IWormholableAsync
+    public abstract class LayoutPropertiesControl<TLayout> : EntityPropertiesControl, IWormholableAsync
+        where TLayout : BaseLevel, new()
     {
         readonly Label _label = new Label { Text = "La&yout:", AutoSize = true, Location = new Point(0, 5) };
         readonly TextBox _layoutTextBox = new TextBox { ReadOnly = true, Location = new Point(110, 2), Width = 236 };
         readonly Button _layoutButton = new Button { Text = "&...", Location = new Point(348, 1), Size = new Size(30, 23) };
+        TLayout _layout;
+        bool _layoutUpdated;
 
         protected LayoutPropertiesControl()
         {
@@ -40,8 +46,17 @@ namespace ContentManager.UI
 
         protected virtual void OnLayoutDialogShow(EntityPropertiesDialogEventArgs e) => LayoutDialogShow?.Invoke(this, e);
 
-        /// <summary>Set once the layout was changed in the editor; Write stores the layout only then.</summary>
-        protected bool LayoutUpdated { get; set; }
+        protected abstract TLayout GetLayout(object content);
+
+        protected abstract void SetLayout(object content, TLayout layout);
+
+        /// <summary>The dialog's view model, and how to build the dialog over it (owner, custom fonts).</summary>
+        protected abstract (LayoutDialogViewModelBase<TLayout> viewModel, Func<MainForm, List<FontFamilyExtended>, System.Windows.Window> newDialog) NewLayoutDialog(LayoutSettings settings);
+
+        /// <summary>Called once the dialog changed the layout, with its view model (for what it edits beside the layout).</summary>
+        protected virtual void OnLayoutEdited(LayoutDialogViewModelBase<TLayout> viewModel)
+        {
+        }
 
         public override bool IsReadOnly
         {
@@ -53,28 +68,37 @@ namespace ContentManager.UI
             }
         }
 
-        protected void ShowLayout(object layout) => _layoutTextBox.Text = layout?.ToString() ?? string.Empty;
+        public override void Read(object value, IDataProviderHelper provider)
+        {
+            base.Read(value, provider);
+            _layout = GetLayout(value)?.Clone() as TLayout;
+            _layoutUpdated = false;
+            _layoutTextBox.Text = _layout?.ToString() ?? string.Empty;
+        }
+
+        public override void Write(object value)
+        {
+            base.Write(value);
+            if (_layoutUpdated || GetLayout(value) == null)
+                SetLayout(value, _layout ?? new TLayout());
+        }
 
         public async Task<bool> EditPropertiesAsync(WormholePropertyType type)
         {
             return type == WormholePropertyType.Layout && await EditLayoutAsync(true);
         }
 
-        /// <summary>Opens the layout editor; true when the layout was changed.</summary>
-        protected abstract Task<bool> EditLayoutAsync(bool wormhole);
-
-        protected LayoutSettings NewLayoutSettings()
-        {
-            return new LayoutSettings(Context, new UserSettings(), MainFormControllerHost.HostedController, new ListBehaviorControlFactory());
-        }
-
         /// <summary>
-        /// Downloads the missing fonts, builds the dialog, lets the mediator fill in the settings, then shows the
-        /// dialog (owned by the main form when wormholed). False when the fonts could not be had or the dialog was
-        /// cancelled.
+        /// Downloads the missing fonts, builds the dialog, lets the mediator fill in the settings, then shows the dialog
+        /// (owned by the main form when wormholed); true when it was closed with OK after a change.
         /// </summary>
-        protected async Task<bool> ShowLayoutDialogAsync(ILayoutDialogViewModel viewModel, LayoutSettings settings, Func<MainForm, List<FontFamilyExtended>, System.Windows.Window> newDialog, bool wormhole)
+        async Task<bool> EditLayoutAsync(bool wormhole)
         {
+            var settings = new LayoutSettings(Context, new UserSettings(), MainFormControllerHost.HostedController, new ListBehaviorControlFactory());
+            var (viewModel, newDialog) = NewLayoutDialog(settings);
+            if (_layout != null)
+                viewModel.Layout = _layout;
+
             MainForm mainForm = MainForm.Instance;
             var (success, fonts) = await DownloadCustomFonts(mainForm);
             if (!success)
@@ -84,7 +108,14 @@ namespace ContentManager.UI
             OnLayoutDialogShow(new EntityPropertiesDialogEventArgs(viewModel));
             settings.PreviewInitData = PreviewUtil.CreatePreviewInitDataWpf(dialog);
             Control owner = wormhole ? mainForm : this;
-            return dialog.ShowDialogFromWinForms(owner) == true;
+            if (dialog.ShowDialogFromWinForms(owner) != true || !viewModel.IsDirty)
+                return false;
+
+            _layout = viewModel.Layout;
+            _layoutUpdated = true;
+            _layoutTextBox.Text = _layout?.ToString() ?? string.Empty;
+            OnLayoutEdited(viewModel);
+            return true;
         }
 
         async void LayoutButton_Click(object sender, EventArgs e)
