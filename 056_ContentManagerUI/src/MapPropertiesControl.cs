@@ -35,7 +35,7 @@ namespace ContentManager.UI
             Controls.AddRange(new Control[] { _label, _floorsTextBox, _editButton });
             _editButton.Click += (s, e) =>
             {
-                if (EditProperties(WormholePropertyType.Wayfinding))
+                if (EditWayfinding(false))
                     RaiseStateChanged();
             };
         }
@@ -73,14 +73,20 @@ namespace ContentManager.UI
 
         public bool EditProperties(WormholePropertyType type)
         {
-            if (type != WormholePropertyType.Wayfinding || _map == null)
+            return type == WormholePropertyType.Wayfinding && EditWayfinding(true);
+        }
+
+        /// <summary>Shows the wayfinding dialog (owned by the main form when wormholed); true when it was closed with OK.</summary>
+        bool EditWayfinding(bool wormhole)
+        {
+            if (_map == null)
                 return false;
 
             // The dialog edits the floor data in place: it gets a copy, so Cancel leaves the map as it was.
             var viewModel = new WayfindingDialogViewModel((FloorData)_map.FloorData?.Clone() ?? new FloorData(), Context);
             CopyWayfindingProperties(_map, viewModel);
             using var dialog = new WayfindingDialog(viewModel);
-            if (dialog.ShowDialog(FindForm() ?? (IWin32Window)MainForm.Instance) != DialogResult.OK)
+            if (dialog.ShowDialog(wormhole ? MainForm.Instance : this) != DialogResult.OK)
                 return false;
 
             CopyWayfindingProperties(viewModel, _map);
