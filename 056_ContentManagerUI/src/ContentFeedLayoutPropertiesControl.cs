@@ -20,6 +20,8 @@ namespace ContentManager.UI
 
         protected override void SetLayout(object content, FreeFormEventListLayout layout) => ((ContentFeedContent)content).Layout = layout;
 
+        protected override bool HasLayout(object content) => ((ContentFeedContent)content).Layout != null;
+
         protected override (LayoutDialogViewModelBase<FreeFormEventListLayout>, Func<MainForm, List<FontFamilyExtended>, System.Windows.Window>) NewLayoutDialog(LayoutSettings settings)
         {
             var viewModel = new ContentFeedDialogViewModel(settings);

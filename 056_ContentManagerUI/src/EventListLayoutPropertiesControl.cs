@@ -23,6 +23,8 @@ namespace ContentManager.UI
 
         protected override void SetLayout(object content, FreeFormEventListLayout layout) => ((EventListContent)content).Layout = layout;
 
+        protected override bool HasLayout(object content) => ((EventListContent)content).Layout != null;
+
         protected virtual LiveDataLayoutDialogViewModel NewViewModel(LayoutSettings settings) => new LiveDataLayoutDialogViewModel(settings);
 
         protected virtual LayoutDescriptor NewDescriptor(LayoutSettings settings) => new LiveDataLayoutDescriptor(settings);

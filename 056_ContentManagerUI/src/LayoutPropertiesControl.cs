@@ -50,6 +50,9 @@ namespace ContentManager.UI
 
         protected abstract void SetLayout(object content, TLayout layout);
 
+        /// <summary>Whether the content has a layout (of any kind: one this panel does not edit is kept as it is).</summary>
+        protected virtual bool HasLayout(object content) => GetLayout(content) != null;
+
         /// <summary>The dialog's view model, and how to build the dialog over it (owner, custom fonts).</summary>
         protected abstract (LayoutDialogViewModelBase<TLayout> viewModel, Func<MainForm, List<FontFamilyExtended>, System.Windows.Window> newDialog) NewLayoutDialog(LayoutSettings settings);
 
@@ -79,7 +82,7 @@ namespace ContentManager.UI
         public override void Write(object value)
         {
             base.Write(value);
-            if (_layoutUpdated || GetLayout(value) == null)
+            if (_layoutUpdated || !HasLayout(value))
                 SetLayout(value, _layout ?? new TLayout());
         }
 
