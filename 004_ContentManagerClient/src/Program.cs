@@ -6,12 +6,9 @@ using ZalvaTro.PlayerViewChrome;
 using ZalvaTro.PlayerViewEdge;
 using ZalvaTro.PlayerViewWpf.Browser;
 using Signage.Contents;
-using Signage.Players;
-using Util;
 using ContentManager.DataModel;
 using ContentManager.UI;
 using ContentManager.UI.ViewModels.Charts;
-using ContentManager.UI.Wpf.Charts.Preview;
 using ZalvaTro.PlayerViewCommon;
 using System;
 using System.Configuration;
@@ -52,7 +49,7 @@ internal static class Program
     AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
     Application.EnableVisualStyles();
     Application.SetCompatibleTextRenderingDefault(false);
-    Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
+    // Per-monitor DPI awareness (PerMonitorV2): on .NET Framework set by App.config's DpiAwareness.
         
     Logging.LogAdmin(string.Concat("Starting application \"", "Content Experience Builder", "\", version ",
       ContentManager.UI.Shared.Util.ContentExperienceBuilderVersion, " at " , DateTime.Now.ToString(), " using ",	CultureInfo.CurrentCulture.EnglishName , "."));
@@ -211,7 +208,7 @@ public class ChartPreviewFactory : IPreviewFactory
 
 public class ChartPreviewPlayerView : BrowserBasedPlayerView<ContentManager.UI.ViewModels.Charts.PreviewPlayer>
 {
-  public ChartPreviewPlayerView(ContentManager.UI.ViewModels.Charts.PreviewPlayer player) : base(player)
+  public ChartPreviewPlayerView(ContentManager.UI.ViewModels.Charts.PreviewPlayer player) : base(player, null)
   {
   }
 

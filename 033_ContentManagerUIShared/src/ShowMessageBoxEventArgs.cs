@@ -13,6 +13,16 @@ public class ShowMessageBoxEventArgs : EventArgs
         Caption = caption;
     }
 
+    /// <summary>
+    /// A question: the box offers OK and Cancel, and only OK counts as confirmed.
+    /// </summary>
+    public ShowMessageBoxEventArgs(string message, string caption, bool okCancel) : this(message, caption)
+    {
+        MessageBoxButtons = okCancel ? System.Windows.Forms.MessageBoxButtons.OKCancel : System.Windows.Forms.MessageBoxButtons.OK;
+    }
+
+    public System.Windows.Forms.MessageBoxButtons MessageBoxButtons { get; private set; } = System.Windows.Forms.MessageBoxButtons.OK;
+
     public string Message { get; private set; }
 
     public string Caption { get; private set; }

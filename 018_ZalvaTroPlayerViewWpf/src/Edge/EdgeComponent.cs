@@ -22,6 +22,9 @@ namespace ZalvaTro.PlayerViewEdge
     /// </summary>
     public class EdgeComponent : BrowserComponent
     {
+        /// <summary>Set by the authoring program's debug setting: the browsers made afterwards open their developer tools.</summary>
+        public static bool IsDebugEnabled { get; set; }
+
         private readonly Panel _playerView;
         private WebView2? _browser;
         private bool _isCoreReady;
@@ -61,6 +64,7 @@ namespace ZalvaTro.PlayerViewEdge
 
             _isCoreReady = true;
             browser.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
+            browser.CoreWebView2.Settings.AreDevToolsEnabled = IsDebugEnabled;
             browser.CoreWebView2.AddHostObjectToScript("ZALVATRO", CreateObjectForScripting());
             browser.NavigationStarting += Browser_NavigationStarting;
             browser.NavigationCompleted += Browser_NavigationCompleted;

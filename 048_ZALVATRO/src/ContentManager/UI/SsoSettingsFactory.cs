@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ContentManager.UI.Shared;
 using ZALVATRO.CloudDatabaseMigrationUtility.Properties;
 
 namespace ContentManager.UI
@@ -15,7 +16,7 @@ namespace ContentManager.UI
         /// </summary>
         public ISsoSettings Create()
         {
-            Settings ssoSettings = Settings.Default;
+            var ssoSettings = ZALVATRO.CloudDatabaseMigrationUtility.Properties.Settings.Default;
             // The last argument is always a new empty list.
             SsoUserSettings userSettings = new SsoUserSettings(ssoSettings.AuthAudience, ssoSettings.AuthClientId, ssoSettings.ZalvatroCloudUrl, ssoSettings.AuthServer, new List<string>());
             return new SsoSettings(userSettings);

@@ -43,11 +43,10 @@ namespace ZALVATRO.CloudDatabaseMigrationUtility
             // Enum.TryParse<>() requires fully qualified ContentManager.UI LoginRegion
             ContentManager.UI.LoginRegion zalvatroCloudRegion;
 
-            // A missing, empty or unrecognised saved region falls back to ManagedServices, so this
-            // never fails.
+            // A missing, empty or unrecognised saved region falls back to Usa, so this never fails.
             if (!ContentManager.UI.LoginRegion.TryParse(Settings.Default.ZalvatroCloudRegion, out zalvatroCloudRegion))
             {
-                zalvatroCloudRegion = ContentManager.UI.LoginRegion.ManagedServices;
+                zalvatroCloudRegion = ContentManager.UI.LoginRegion.Usa;
             }
 
             return zalvatroCloudRegion;

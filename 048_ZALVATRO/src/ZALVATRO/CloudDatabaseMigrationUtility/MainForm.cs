@@ -1,4 +1,5 @@
 using ContentManager.UI;
+using ContentManager.UI.Shared;
 using ZALVATRO.CloudDatabaseMigrationUtility.Properties;
 using static Logging;
 using System.ComponentModel;

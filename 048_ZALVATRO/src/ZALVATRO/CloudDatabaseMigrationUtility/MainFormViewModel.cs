@@ -421,7 +421,7 @@ namespace ZALVATRO.CloudDatabaseMigrationUtility
             {
                 // Any pending workflow item blocks migration for the whole database until analysis
                 // runs again.
-                if (_dataProvider.FindWorkflowItemsForCriteria(WorkflowTaskSearchCriteria.Pending).Any())
+                if (_dataProvider.FindWorkflowItemsForCriteria(WorkflowTaskSearchCriteria.Admin).Any())
                 {
                     _hasValidWorkflow = false;
                     RaisePropertyChanged("CanMigrate"); // changes based on results of analysis
