@@ -30,6 +30,7 @@ public class StartTests
         Assert.Equal(StorageType.Filesystem, connection.StorageType);
         Assert.Equal(new Guid("5d0c5a6e-8f7b-4c1e-9a3d-2b6f4e1c7a90"), Assert.Single(connection.RecentCompanyIds));
         Assert.False(UserSettings.Default.ApplyDefaultConnection);
+        Assert.False(UserSettings.Default.CallUpgrade);
     }
 
     [Fact]

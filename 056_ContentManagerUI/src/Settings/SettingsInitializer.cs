@@ -66,11 +66,12 @@ namespace ContentManager.UI.Settings
         public static void UpgradeSettings()
         {
             var settings = CurrentSettings;
-            // Upgrade runs only while CallUpgrade is set; clearing that flag is left to the
-            // caller.
+            // Upgrade runs only while CallUpgrade is set, and clears it so the earlier version's
+            // values are copied once.
             if (settings.CallUpgrade)
             {
                 settings.Upgrade();
+                settings.CallUpgrade = false;
             }
         }
 
