@@ -31,6 +31,11 @@ public class StartTests
         Assert.Equal(new Guid("5d0c5a6e-8f7b-4c1e-9a3d-2b6f4e1c7a90"), Assert.Single(connection.RecentCompanyIds));
         Assert.False(UserSettings.Default.ApplyDefaultConnection);
         Assert.False(UserSettings.Default.CallUpgrade);
+
+        // Closing the main form hands the list to the user settings; the next start reads it back from there.
+        ConnectionManager.UpdateConnectionsInSettings();
+        ConnectionManager.Reset();
+        Assert.Equal("/tmp/cm-default-store", ConnectionManager.RecentConnections![0].FullPath);
     }
 
     [Fact]
@@ -43,10 +48,11 @@ public class StartTests
             ApplicationSettings.AddSetting("ConnectionStorageType", "Share");
             UserSettings.Default.ApplyDefaultConnection = true;
             ConnectionManager.Reset();
+            var connections = ConnectionManager.RecentConnections?.Count ?? 0;
 
             SettingsInitializer.SetDefaultConnectionFromAppSettings();
 
-            Assert.False(ConnectionManager.HasRecentConnections);
+            Assert.Equal(connections, ConnectionManager.RecentConnections?.Count ?? 0);
             Assert.False(UserSettings.Default.ApplyDefaultConnection);
         }
         finally
