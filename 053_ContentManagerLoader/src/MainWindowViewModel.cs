@@ -384,6 +384,7 @@ namespace ContentManager.Loader
 								if(crEventArgs.Username is null && crEventArgs.Password is null)
 								{
 									StatusText = "You must login as an administrator to add to an existing database.";
+									return;
 								}
 
 								string message;
