@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using ContentManager.DataModel;
+using ContentManager.Services;
+using ContentManager.UI.Saving;
+using ContentManager.UI.TreeGrid;
+using NineRays.Windows.Forms;
+using Xunit;
+using ZALVATRO.CmCpWebShared;
+
+// The controller registers process-wide services and the data layer keeps open stores: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ContentManager.UI.Tests
+{
+    /// <summary>
+    /// The main window's controller over a new repository on the XML folder back end, wired as MainForm wires it
+    /// (a dialog dispatcher owned by the window, the structure tree grid), with the company the new-install wizard makes.
+    /// </summary>
+    public sealed class MainWindow : IDisposable
+    {
+        public string Folder { get; } = Path.Combine(Path.GetTempPath(), "cm-" + Guid.NewGuid().ToString("N"));
+        public ConnectionInfo Ci { get; }
+        public Form Owner { get; } = new Form();
+        public FlyGrid Grid { get; } = new FlyGrid();
+        public MainFormController Controller { get; }
+        public Dispatcher Dialogs { get; }
+
+        static readonly MainFormController Shared = new MainFormController();
+
+        public MainWindow()
+        {
+            Directory.CreateDirectory(Path.Combine(Folder, "store"));
+            Ci = new ConnectionInfo(Path.Combine(Folder, "store"));
+            // One controller a process, as the program's start makes it (the host hands it to the property dialogs).
+            Controller = Shared;
+            MainFormControllerHost.Create(Controller);
+            // The structure tree as the window's designer lays it out: one tree column, the level images.
+            var images = new ImageList { ColorDepth = ColorDepth.Depth32Bit, ImageSize = new System.Drawing.Size(16, 16) };
+            ImageListFromResources.LoadImageListFromResources(images);
+            Grid.Images = images;
+            Grid.Columns.Items.Add(new NineRays.Windows.Forms.Grids.TreeViewColumn { Caption = "  Projects", FieldName = "Projects", ImageList = images, ShowImages = true, ShowOutline = true });
+            Owner.Controls.Add(Grid);
+            Controller.SetViewIntegration(Dialogs = new Dispatcher(Owner), new FlyGridWrapper(Grid));
+
+            // The new-install wizard: the storage the "Storage Missing" question creates, then the company with one
+            // location, on a fresh provider that replaces the controller's on Finish.
+            var primer = new DataProvider(null, Controller, Controller.ClientFactory);
+            Assert.True(primer.CreateRepository(Ci));
+            Assert.True(primer.NewCompany(null, Ci));
+            primer.Company.Name = "Acme";
+            primer.Company.AddChildLevel(new Location());
+            // MainForm sets it (the setter is the assembly's own).
+            typeof(MainFormController).GetProperty(nameof(MainFormController.DataProviderService)).SetValue(Controller, primer);
+            Controller.LoadTreeGrid();
+        }
+
+        public IDataProviderService Data => Controller.DataProviderService;
+
+        /// <summary>Opens the saved store in a fresh provider, as the open dialog does, and shows it in the tree.</summary>
+        public void Reopen()
+        {
+            var old = Data;
+            var provider = new DataProvider(null, Controller, Controller.ClientFactory);
+            provider.Open(null, Ci, null);
+            typeof(MainFormController).GetProperty(nameof(MainFormController.DataProviderService)).SetValue(Controller, provider);
+            old.Dispose();
+            Controller.LoadTreeGrid();
+        }
+
+        /// <summary>The tree's captions, depth first.</summary>
+        public string[] TreeCaptions()
+        {
+            System.Collections.Generic.IEnumerable<string> Walk(NineRays.Windows.Forms.Data.NodeCollection nodes) =>
+                nodes.Cast<NineRays.Windows.Forms.Data.NodeBase>().SelectMany(n => new[] { n.Value?.ToString() }.Concat(Walk(n.Items)));
+            return Walk(Grid.Rows.Items).ToArray();
+        }
+
+        /// <summary>Saves as the main window does, through a pending change manager, pumping messages until it ends.</summary>
+        public void Save()
+        {
+            var pcm = new PendingChangeManager(Data, null, Owner, () => Task.CompletedTask, _ => { });
+            Pump(pcm.SerializeDataAsync(null));
+        }
+
+        public static void Pump(Task task)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!task.IsCompleted && clock.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+            task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>Answers the first modal dialog of type T that opens with the given action.</summary>
+        public static Timer Answer<T>(Action<T> answer) where T : Form
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (dialog != null && dialog.Visible)
+                {
+                    timer.Stop();
+                    answer(dialog);
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        public void Dispose()
+        {
+            Data.Dispose();
+            Owner.Dispose();
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>
+    /// The main window's dialog dispatcher, but for the entity properties dialog, which Mono cannot lay out (it sizes
+    /// itself with Control.LogicalToDeviceUnits, which Mono lacks): here the dialog's own property page reads the
+    /// entity, the name is typed in, and OK (enabled only while the page is valid) writes it back.
+    /// </summary>
+    public class Dispatcher : MainFormDialogDispatcher, IMainFormDialogDispatcher
+    {
+        public Dispatcher(Form owner) : base(owner) { }
+
+        /// <summary>What is typed into the next properties dialogs, in turn: the name, and a player's deployment ID.</summary>
+        public System.Collections.Generic.Queue<(string Name, string DeploymentId)> Typed { get; } = new System.Collections.Generic.Queue<(string, string)>();
+
+        public new bool EditEntity(ILevel entity, IDataProviderHelper dataHelper, ContentManager.DataModel.Security.AccessControlList acl)
+        {
+            var context = ZalvaTro.Download.Context.PlayerContext.FromEntity(entity, dataHelper);
+            using var page = EntityPropertiesControlFactory.New(entity, context, MainFormControllerHost.HostedController?.ClientFactory);
+            page.Read(entity, dataHelper);
+            var typed = Typed.Dequeue();
+            page.Controls.Find("nameTextBox", true).Concat(page.Controls.Find("_nameTextBox", true)).First().Text = typed.Name;
+            foreach (var box in page.Controls.Find("_deploymentIdTextBox", true))
+                box.Text = typed.DeploymentId;
+            if (!page.IsValid)
+                return false;
+            page.Write(entity);
+            return true;
+        }
+    }
+
+    public class MainWindowJobsTests
+    {
+        [Fact]
+        public void NewRepository_LocationMachineAndChannelAddedInTheTree_AreThereWhenOpenedAgain()
+        {
+            using var window = new MainWindow();
+            var company = window.Data.Company;
+            var controller = window.Controller;
+
+            var lobby = new Location { Parent = company };
+            window.Dialogs.Typed.Enqueue(("Lobby", null));
+            Assert.True(controller.AddTreeItem(new TreeItemCreationData(company, lobby)));
+            window.Dialogs.Typed.Enqueue(("Player1", "LOBBY1"));
+            Assert.True(controller.AddTreeItem(new TreeItemCreationData(lobby, new Machine { Parent = lobby })));
+            window.Dialogs.Typed.Enqueue(("Takeover", "TAKEOVER1"));
+            Assert.True(controller.AddTreeItem(new TreeItemCreationData(lobby, new Channel { Parent = lobby })));
+            window.Save();
+
+            // Opened again, as the open dialog does, into the window's tree.
+            window.Reopen();
+            // (The wizard's unnamed first location shows as "Folder".)
+            Assert.Equal(new[] { "Acme", "Lobby", "Player1", "Takeover", "Folder" }, window.TreeCaptions());
+            var location = window.Data.Company.Locations.Single(l => l.Name == "Lobby");
+            Assert.Equal("LOBBY1", location.Machines.Single().DeploymentId);
+        }
+    }
+}
