@@ -60,6 +60,28 @@ namespace ContentManager.UI.Tests
 
         public IDataProviderService Data => Controller.DataProviderService;
 
+        /// <summary>
+        /// A player in a lobby, a full-screen template and an image content in the library (the image a file in the
+        /// folder), saved and shown in the tree.
+        /// </summary>
+        public (Machine Player, FormatTemplate Template, Content Image) AddPlayerAndLibrary()
+        {
+            File.WriteAllText(Path.Combine(Folder, "logo.png"), "png bytes");
+            var lobby = new Location { Name = "Lobby", Parent = Data.Company };
+            Data.AddLevel(lobby);
+            var player = new Machine { Name = "Player1", DeploymentId = "LOBBY1", Parent = lobby };
+            Data.AddLevel(player);
+            var image = Data.AddContent(new ImageContent { Name = "logo", DynamicUrl = new DynamicUrl(Path.Combine(Folder, "logo.png")) });
+            var template = new FormatTemplate { Name = "Full screen", Size = new System.Drawing.Size(1920, 1080) };
+            var region = new FormatTemplateRegion { Name = "Main", Size = template.Size };
+            template.AddRegion(region);
+            template.SequenceRegionId = region.UniqueId;
+            Data.AddTemplate(template);
+            Assert.Equal(Result.Succeeded, Data.Save());
+            Controller.LoadTreeGrid();
+            return (player, template, image);
+        }
+
         /// <summary>Opens the saved store in a fresh provider, as the open dialog does, and shows it in the tree.</summary>
         public void Reopen()
         {
@@ -174,6 +196,26 @@ namespace ContentManager.UI.Tests
             Assert.Equal(new[] { "Acme", "Lobby", "Player1", "Takeover", "Folder" }, window.TreeCaptions());
             var location = window.Data.Company.Locations.Single(l => l.Name == "Lobby");
             Assert.Equal("LOBBY1", location.Machines.Single().DeploymentId);
+        }
+
+        [Fact]
+        public void ContentDroppedOnTheRegionOfATemplateScheduledOnAChannel_IsScheduledThere()
+        {
+            using var window = new MainWindow();
+            var (player, template, image) = window.AddPlayerAndLibrary();
+            var controller = window.Controller;
+
+            // As the window's drops do: the template onto the player, then the content onto the template's region.
+            controller.CreateScheduledTemplate(template, player, 0);
+            var region = player.Playlist.ScheduledFormatTemplates.Single().ScheduledContents.Single();
+            Assert.True(controller.CreateScheduledContent(image, region, 0));
+            window.Save();
+
+            window.Reopen();
+            Assert.Equal(new[] { "Acme", "Folder", "Lobby", "Player1", "Full screen", "Main", "logo" }, window.TreeCaptions());
+            var scheduled = window.Data.Company.Locations.Single(l => l.Name == "Lobby").Machines.Single()
+                .Playlist.ScheduledFormatTemplates.Single().ScheduledContents.Single().ScheduledContents.Single();
+            Assert.Equal(image.UniqueId, scheduled.Content.UniqueId);
         }
     }
 }
