@@ -172,6 +172,35 @@ namespace ContentManager.UI.Tests
         }
     }
 
+    /// <summary>
+    /// The deployment dialog dispatcher of the main window, which takes the window itself as owner (a window Mono
+    /// cannot build: it hosts WPF views): it opens the same deployment dialog, modeless, and tells the controller
+    /// when it closes; error messages are kept to be read.
+    /// </summary>
+    public class DeploymentDialogs : ContentManager.UI.Deployment.IDeploymentDialogDispatcher
+    {
+        public System.Collections.Generic.List<string> Errors { get; } = new System.Collections.Generic.List<string>();
+        public ContentManager.UI.Forms.Deployment.DeploymentDialog Dialog { get; private set; }
+
+        public void ShowErrorMessage(string message, string caption) => Errors.Add(message);
+
+        public void ShowDeploymentDialog(IDataProviderHelper dataHelper, ILevel levelToDeploy, ZalvaTro.Deploy.DeploymentOptions options, string deploymentId, MachineDeploymentType[] originalDeploymentTypes, ContentManager.UI.Deployment.DeploymentController controller)
+        {
+            Dialog = new ContentManager.UI.Forms.Deployment.DeploymentDialog(dataHelper, deploymentId, levelToDeploy, options, originalDeploymentTypes, ZalvaTro.Deploy.DeploymentMode.Default, new Settings.UserSettings());
+            Dialog.FormClosed += (s, e) => controller.NotifyDeploymentCompleted();
+            Dialog.Show();
+        }
+
+        public bool SaveFile(string filter, string defaultExt, string title, string fileName, out string saveFilepath) => throw new NotSupportedException();
+        public ZalvaTro.Deploy.DeploymentOptions ShowDeploymentAdvancedDialog() => throw new NotSupportedException();
+        public void ShowSingleDeploymentDialog(IDataProviderHelper dataHelper, Channel channel, ZalvaTro.Deploy.DeploymentOptions options, string deploymentId, MachineDeploymentType originalDeploymentType, ContentManager.UI.Deployment.DeploymentController controller) => throw new NotSupportedException();
+        public bool ShowFolderBrowserDialog(string description, bool showNewFolderButton, string selectedPath, out string path) => throw new NotSupportedException();
+        public bool ShowPublishAppDialog(ZalvaTro.Download.Context.IPlayerContext context, out ContentManager.UI.ViewModels.Apps.PublishAppViewModel viewModel) => throw new NotSupportedException();
+        public bool ShowPublishCloudAppDialog(ZalvaTro.Download.Context.IPlayerContext context, IDataProviderHelper dataHelper, ZalvaTro.Base.IAccessTokenContainer tokenContainer, Machine defaultMachine, out ContentManager.UI.ViewModels.Cloud.Apps.PublishCloudAppViewModel viewModel) => throw new NotSupportedException();
+        public bool ShowPublishConfigurableCloudAppDialog(ZalvaTro.Download.Context.IPlayerContext context, IDataProviderHelper dataHelper, ZalvaTro.Base.IAccessTokenContainer tokenContainer, CloudApp cloudApp, out ContentManager.UI.ViewModels.Cloud.Apps.ConfigurableCloudAppViewModel viewModel) => throw new NotSupportedException();
+        public void Invoke(Func<Task> action) => throw new NotSupportedException();
+    }
+
     public class MainWindowJobsTests
     {
         [Fact]
@@ -216,6 +245,37 @@ namespace ContentManager.UI.Tests
             var scheduled = window.Data.Company.Locations.Single(l => l.Name == "Lobby").Machines.Single()
                 .Playlist.ScheduledFormatTemplates.Single().ScheduledContents.Single().ScheduledContents.Single();
             Assert.Equal(image.UniqueId, scheduled.Content.UniqueId);
+        }
+
+        [Fact]
+        public void ChannelDeployedToAShareFolder_LeavesTheSignAndItsContentThere()
+        {
+            using var window = new MainWindow();
+            var (player, template, image) = window.AddPlayerAndLibrary();
+            window.Controller.CreateScheduledTemplate(template, player, 0);
+            window.Controller.CreateScheduledContent(image, player.Playlist.ScheduledFormatTemplates.Single().ScheduledContents.Single(), 0);
+            // The player's connection properties: a LAN share (a folder path under Mono).
+            var share = Directory.CreateDirectory(Path.Combine(window.Folder, "share")).FullName;
+            player.DeploymentType = MachineDeploymentType.Sftp;
+            player.SftpConnectionProperties = new SftpConnectionProperties { Protocol = Protocol.Lan, Path = share };
+            window.Save();
+
+            var dialogs = new DeploymentDialogs();
+            window.Controller.CreateDeploymentController(dialogs, true).Deploy(player, false);
+
+            Assert.Empty(dialogs.Errors);
+            using var dialog = dialogs.Dialog;
+            var status = dialog.Controls.Find("_statusLabel", true).Single();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (dialog.Controls.Find("_cancelButton", true).Single().Text != "Close" && clock.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.Equal("All deployments were successful.", status.Text);
+            dialog.Close();
+            Assert.True(File.Exists(Path.Combine(share, "deployment", "DeploymentLOBBY1.xml")), string.Join(", ", Directory.GetFiles(share, "*", SearchOption.AllDirectories)));
+            Assert.Contains(Directory.GetFiles(Path.Combine(share, "content")), f => File.ReadAllText(f) == "png bytes");
         }
     }
 }
