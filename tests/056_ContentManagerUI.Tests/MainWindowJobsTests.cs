@@ -82,6 +82,27 @@ namespace ContentManager.UI.Tests
             return (player, template, image);
         }
 
+        /// <summary>Sets the player's connection properties to a LAN share (a folder path under Mono), and saves.</summary>
+        public string ToShare(Machine player)
+        {
+            var share = Directory.CreateDirectory(Path.Combine(Folder, "share")).FullName;
+            player.DeploymentType = MachineDeploymentType.Sftp;
+            player.SftpConnectionProperties = new SftpConnectionProperties { Protocol = Protocol.Lan, Path = share };
+            Save();
+            return share;
+        }
+
+        /// <summary>Pumps messages until the dialog's cancel button turns into Close (its work ended).</summary>
+        public static void WaitForClose(Form dialog)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (dialog.Controls.Find("_cancelButton", true).Single().Text != "Close" && clock.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
         /// <summary>Opens the saved store in a fresh provider, as the open dialog does, and shows it in the tree.</summary>
         public void Reopen()
         {
@@ -254,28 +275,45 @@ namespace ContentManager.UI.Tests
             var (player, template, image) = window.AddPlayerAndLibrary();
             window.Controller.CreateScheduledTemplate(template, player, 0);
             window.Controller.CreateScheduledContent(image, player.Playlist.ScheduledFormatTemplates.Single().ScheduledContents.Single(), 0);
-            // The player's connection properties: a LAN share (a folder path under Mono).
-            var share = Directory.CreateDirectory(Path.Combine(window.Folder, "share")).FullName;
-            player.DeploymentType = MachineDeploymentType.Sftp;
-            player.SftpConnectionProperties = new SftpConnectionProperties { Protocol = Protocol.Lan, Path = share };
-            window.Save();
+            var share = window.ToShare(player);
 
             var dialogs = new DeploymentDialogs();
             window.Controller.CreateDeploymentController(dialogs, true).Deploy(player, false);
 
             Assert.Empty(dialogs.Errors);
             using var dialog = dialogs.Dialog;
-            var status = dialog.Controls.Find("_statusLabel", true).Single();
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (dialog.Controls.Find("_cancelButton", true).Single().Text != "Close" && clock.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
-            Assert.Equal("All deployments were successful.", status.Text);
+            MainWindow.WaitForClose(dialog);
+            Assert.Equal("All deployments were successful.", dialog.Controls.Find("_statusLabel", true).Single().Text);
             dialog.Close();
             Assert.True(File.Exists(Path.Combine(share, "deployment", "DeploymentLOBBY1.xml")), string.Join(", ", Directory.GetFiles(share, "*", SearchOption.AllDirectories)));
             Assert.Contains(Directory.GetFiles(Path.Combine(share, "content")), f => File.ReadAllText(f) == "png bytes");
+        }
+
+        [Fact]
+        public void CommandChosenInTheCommandDialog_IsSentToThePlayersShare()
+        {
+            using var window = new MainWindow();
+            var (player, _, _) = window.AddPlayerAndLibrary();
+            var share = window.ToShare(player);
+
+            // As the window's Send Command: the dialog offers what the player's platform supports; one is added, OK.
+            var supported = new System.Collections.Generic.HashSet<string>(PlayerCommand.GetSupportedCommands(player.GetEffectivePlayerPlatform().Item1));
+            using var select = new ContentManager.UI.Commands.SelectCommandDialog(supported);
+            using (MainWindow.Answer<ContentManager.UI.Commands.SelectCommandDialog>(d =>
+            {
+                ((Button)d.Controls.Find("_addButton", true).Single()).PerformClick();
+                var names = (ComboBox)d.Controls.Find("_commandNameComboBox", true).Single();
+                names.SelectedItem = names.Items.Cast<object>().Single(i => i.ToString() == "Upload status");
+                ((Button)d.Controls.Find("_okButton", true).Single()).PerformClick();
+            }))
+                Assert.Equal(DialogResult.OK, select.ShowDialog());
+            using var sending = ContentManager.UI.Commands.DeployCommandDialog.SendAsync(select.Commands, player, window.Owner, window.Controller.LayerFactory);
+
+            MainWindow.WaitForClose(sending);
+            var row = ((DataGridView)sending.Controls.Find("_statusGrid", true).Single()).Rows[0];
+            Assert.Equal("Player1", row.Cells[0].Value);
+            Assert.StartsWith("Command sent successfully.", (string)row.Cells[1].Value);
+            Assert.Contains(Directory.GetFiles(share, "*", SearchOption.AllDirectories), f => File.ReadAllText(f).Contains(PlayerCommand.CommandNameUploadStatus));
         }
     }
 }

@@ -89,6 +89,8 @@ namespace ContentManager.UI.Forms.Controls
         private void Populate()
         {
             var selectedName = SelectedCommandName;
+            // Only a selection there was is restored: the owner's selection handler may not be wired up yet.
+            var hadSelection = _comboBox.SelectedIndex >= 0;
             var commands = PlayerCommand.AllCommands()
                 .Where(c => _supportedCommands == null || _supportedCommands.Contains(c.CommandName))
                 .OrderBy(c => c.Description, StringComparer.CurrentCultureIgnoreCase);
@@ -101,7 +103,8 @@ namespace ContentManager.UI.Forms.Controls
                 _comboBox.Items.Add(new CommandItem(command));
             _comboBox.EndUpdate();
 
-            SelectedCommandName = selectedName;
+            if (hadSelection)
+                SelectedCommandName = selectedName;
         }
 
         private sealed class CommandItem
