@@ -103,7 +103,15 @@ namespace NineRays.Windows.Forms.Grids
 
         public string Caption { get; set; } = string.Empty;
 
-        public string FieldName { get; set; } = string.Empty;
+        string _fieldName = string.Empty;
+
+        /// <summary>The field the column shows; a column given none shows the field its caption names (the grids'
+        /// designers set only a caption where the two are the same, and the controllers look columns up by field).</summary>
+        public string FieldName
+        {
+            get => string.IsNullOrEmpty(_fieldName) ? Caption : _fieldName;
+            set => _fieldName = value;
+        }
 
         public int Width { get; set; } = 100;
 

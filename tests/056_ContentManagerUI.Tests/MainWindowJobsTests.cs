@@ -82,6 +82,28 @@ namespace ContentManager.UI.Tests
             return (player, template, image);
         }
 
+        /// <summary>
+        /// The window's content, template and app grids, joined to the controller through the mediator as the window
+        /// joins them (the mediator's window is not built here: the shims to it are not used), and loaded.
+        /// </summary>
+        public void AddGrids()
+        {
+            var contents = new ContentManager.UI.Contents.ContentGridControl();
+            var templates = new ContentManager.UI.Templates.TemplateGridControl();
+            var apps = new ContentManager.UI.Apps.AppGridControl();
+            var mediator = new MainFormMediator(null, Controller, new ContentManager.UI.Controls.ControlDragDropHandler(Owner),
+                new ContentManager.UI.Controls.FormDragDropHandler(Owner), Dialogs, templates.Controller, apps.Controller, contents.Controller);
+            Controller.SetMediator(mediator);
+            var stylist = new FlyGridStylist();
+            contents.Initialize(mediator, stylist, Grid.Images, null);
+            templates.Initialize(mediator, stylist, Grid.Images);
+            apps.Initialize(mediator, stylist, Grid.Images);
+            Owner.Controls.AddRange(new Control[] { contents, templates, apps });
+            // As the window does once a store is open: the saved column order (the controller's own), then the grids.
+            typeof(MainFormController).GetMethod("RestoreColumnOrder", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Controller, null);
+            mediator.RefreshGrids();
+        }
+
         /// <summary>Sets the player's connection properties to a LAN share (a folder path under Mono), and saves.</summary>
         public string ToShare(Machine player)
         {
@@ -314,6 +336,27 @@ namespace ContentManager.UI.Tests
             Assert.Equal("Player1", row.Cells[0].Value);
             Assert.StartsWith("Command sent successfully.", (string)row.Cells[1].Value);
             Assert.Contains(Directory.GetFiles(share, "*", SearchOption.AllDirectories), f => File.ReadAllText(f).Contains(PlayerCommand.CommandNameUploadStatus));
+        }
+
+        [Fact]
+        public void FindDialog_ListsTheContentAndWhereItIsScheduled()
+        {
+            using var window = new MainWindow();
+            var (player, template, image) = window.AddPlayerAndLibrary();
+            window.Controller.CreateScheduledTemplate(template, player, 0);
+            window.Controller.CreateScheduledContent(image, player.Playlist.ScheduledFormatTemplates.Single().ScheduledContents.Single(), 0);
+            window.AddGrids();
+
+            // As the window's Find: the dialog, shown modeless.
+            using var find = new ContentManager.UI.Search.FindDialog(window.Controller);
+            find.Show();
+            find.SearchText = "LOG";
+            ((Button)find.Controls.Find("_findButton", true).Single()).PerformClick();
+
+            var rows = ((DataGridView)find.Controls.Find("_resultsGridView", true).Single()).Rows.Cast<DataGridViewRow>()
+                .Select(r => string.Join(" | ", r.Cells.Cast<DataGridViewCell>().Skip(1).Select(c => c.Value))).ToArray();
+            // Found whatever the case: where it is scheduled, then the library item.
+            Assert.Equal(new[] { "logo | Scheduled Content | Player1 LOBBY1", "logo | Content | Repository" }, rows);
         }
     }
 }
