@@ -62,9 +62,9 @@ namespace ContentManager.UI.Tests
 
         /// <summary>
         /// A player in a lobby, a full-screen template and an image content in the library (the image a file in the
-        /// folder), saved and shown in the tree.
+        /// folder), saved and shown in the tree; when scheduled, the player plays the image in the template.
         /// </summary>
-        public (Machine Player, FormatTemplate Template, Content Image) AddPlayerAndLibrary()
+        public (Machine Player, FormatTemplate Template, Content Image) AddPlayerAndLibrary(bool scheduled = false)
         {
             File.WriteAllText(Path.Combine(Folder, "logo.png"), "png bytes");
             var lobby = new Location { Name = "Lobby", Parent = Data.Company };
@@ -77,6 +77,15 @@ namespace ContentManager.UI.Tests
             template.AddRegion(region);
             template.SequenceRegionId = region.UniqueId;
             Data.AddTemplate(template);
+            if (scheduled)
+            {
+                var scheduledTemplate = new ScheduledFormatTemplate { Content = template };
+                scheduledTemplate.AddRecurrence(Recurrence.CreatePlayAlways());
+                var scheduledImage = new ScheduledContent { Content = image };
+                scheduledImage.AddRecurrence(Recurrence.CreatePlayAlways());
+                ((ScheduledFormatTemplateRegion)scheduledTemplate.ScheduledContents.Single()).AddContent(scheduledImage);
+                player.Playlist.AddScheduledTemplate(scheduledTemplate);
+            }
             Assert.Equal(Result.Succeeded, Data.Save());
             Controller.LoadTreeGrid();
             return (player, template, image);
@@ -294,9 +303,7 @@ namespace ContentManager.UI.Tests
         public void ChannelDeployedToAShareFolder_LeavesTheSignAndItsContentThere()
         {
             using var window = new MainWindow();
-            var (player, template, image) = window.AddPlayerAndLibrary();
-            window.Controller.CreateScheduledTemplate(template, player, 0);
-            window.Controller.CreateScheduledContent(image, player.Playlist.ScheduledFormatTemplates.Single().ScheduledContents.Single(), 0);
+            var (player, _, _) = window.AddPlayerAndLibrary(scheduled: true);
             var share = window.ToShare(player);
 
             var dialogs = new DeploymentDialogs();
@@ -342,9 +349,7 @@ namespace ContentManager.UI.Tests
         public void FindDialog_ListsTheContentAndWhereItIsScheduled()
         {
             using var window = new MainWindow();
-            var (player, template, image) = window.AddPlayerAndLibrary();
-            window.Controller.CreateScheduledTemplate(template, player, 0);
-            window.Controller.CreateScheduledContent(image, player.Playlist.ScheduledFormatTemplates.Single().ScheduledContents.Single(), 0);
+            var (player, _, _) = window.AddPlayerAndLibrary(scheduled: true);
             window.AddGrids();
 
             // As the window's Find: the dialog, shown modeless.
