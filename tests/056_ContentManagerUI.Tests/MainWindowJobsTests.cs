@@ -319,6 +319,21 @@ namespace ContentManager.UI.Tests
         }
 
         [Fact]
+        public void DeployingAPlayerWithNothingScheduled_IsRefusedWithAMessage()
+        {
+            using var window = new MainWindow();
+            var (player, _, _) = window.AddPlayerAndLibrary();
+            var share = window.ToShare(player);
+
+            var dialogs = new DeploymentDialogs();
+            window.Controller.CreateDeploymentController(dialogs, true).Deploy(player, false);
+
+            Assert.Equal(new[] { "This Channel has no scheduled content to deploy." }, dialogs.Errors);
+            Assert.Null(dialogs.Dialog);
+            Assert.Empty(Directory.GetFileSystemEntries(share));
+        }
+
+        [Fact]
         public void CommandChosenInTheCommandDialog_IsSentToThePlayersShare()
         {
             using var window = new MainWindow();
