@@ -311,6 +311,10 @@ namespace ContentManager.UI.Tests
 
             Assert.Empty(dialogs.Errors);
             using var dialog = dialogs.Dialog;
+            // One deployment at a time, whichever controller starts the next.
+            var second = new DeploymentDialogs();
+            window.Controller.CreateDeploymentController(second, true).Deploy(player, false);
+            Assert.Equal(new[] { "You can only run one deployment at a time." }, second.Errors);
             MainWindow.WaitForClose(dialog);
             Assert.Equal("All deployments were successful.", dialog.Controls.Find("_statusLabel", true).Single().Text);
             dialog.Close();
