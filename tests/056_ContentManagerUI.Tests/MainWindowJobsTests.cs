@@ -160,7 +160,7 @@ namespace ContentManager.UI.Tests
             Pump(pcm.SerializeDataAsync(null));
         }
 
-        public static void Pump(Task task)
+        static void Pump(Task task)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             while (!task.IsCompleted && clock.Elapsed < TimeSpan.FromSeconds(30))
@@ -368,7 +368,7 @@ namespace ContentManager.UI.Tests
         public void FindDialog_ListsTheContentAndWhereItIsScheduled()
         {
             using var window = new MainWindow();
-            var (player, _, _) = window.AddPlayerAndLibrary(scheduled: true);
+            window.AddPlayerAndLibrary(scheduled: true);
             window.AddGrids();
 
             // As the window's Find: the dialog, shown modeless.
