@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using CloudApi;
 using ContentManager.DataModel;
+using ContentManager.DataModel.Apps;
 using ContentManager.DataModel.Security;
 using ContentManager.Services;
 using ContentManager.Services.DataAccess;
@@ -17,6 +18,7 @@ using ContentManager.UI.Shared;
 using Xunit;
 using ZalvaTro.Base;
 using ZALVATRO.CloudClient;
+using ZALVATRO.CloudClient.Admin;
 using ZALVATRO.CmCpWebShared;
 using ZALVATRO.UtilWebApiClient;
 
@@ -61,7 +63,7 @@ namespace ZALVATRO.CloudDatabaseMigrationUtility.Tests
         }
 
         /// <summary>A repository with its administrator, two users, a group and the company's permissions for them.</summary>
-        private (User Ann, User Bob, Group Editors) MakeRepository()
+        private (User Ann, User Bob, Group Editors) MakeRepository(Action<DataProvider, User> more = null)
         {
             var ci = new ConnectionInfo(_path);
             new XmlDataAccess().CreateRepository(ci);
@@ -87,6 +89,7 @@ namespace ZALVATRO.CloudDatabaseMigrationUtility.Tests
                     }
                 };
                 dp.AddAcl(acl);
+                more?.Invoke(dp, ann);
                 Assert.Equal(Result.Succeeded, dp.Save());
             }
             return (ann, bob, editors);
@@ -114,6 +117,17 @@ namespace ZALVATRO.CloudDatabaseMigrationUtility.Tests
             vm.SetConnection(_path);
             return vm;
         }
+
+        /// <summary>Workflow on, with the given approver.</summary>
+        private static void Approver(DataProvider dp, User user)
+        {
+            dp.Settings.WorkflowEnabled = true;
+            var settings = (WorkflowSettings)dp.Settings.WorkflowSettingsConfig.Clone();
+            settings.Configurations = new[] { new WorkflowConfiguration { Name = "Default", WorkflowApprovers = new[] { new WorkflowUser { UniqueId = user.UniqueId, Name = user.Name } } } };
+            dp.Settings.WorkflowSettingsConfig = settings;
+        }
+
+        private static WorkingDataSet Reopen(string path) => new XmlDataAccess().Open(new ConnectionInfo(path), Guid.Empty);
 
         private IAdminCenterClient Cloud(string accessToken) =>
             CloudClientFactory.CreateAdminCenterClient(_server.BaseUrl, new TokenContainer { AccessToken = accessToken }, _companyId);
@@ -149,7 +163,7 @@ namespace ZALVATRO.CloudDatabaseMigrationUtility.Tests
             Assert.Equal("Editors", cloudEditors.Name);
             Assert.Equal(new[] { cloudAnn.Id }, cloudEditors.UserIds);
 
-            var repository = new XmlDataAccess().Open(new ConnectionInfo(_path), Guid.Empty);
+            var repository = Reopen(_path);
             Assert.Equal(_companyId, repository.Settings.ZalvatroCloudCompanyId);
             Assert.Empty(repository.Users);
             Assert.Empty(repository.Groups);
@@ -170,6 +184,78 @@ namespace ZALVATRO.CloudDatabaseMigrationUtility.Tests
             Assert.Equal("Error retrieving user license count.", _status.Last());
             Assert.Empty(vm.Users);
             Assert.False(vm.CanMigrate && vm.MigrationCount > 0);
+        }
+    
+        [Fact]
+        public async Task AnAppAwaitingApprovalBlocksTheMigration()
+        {
+            MakeRepository((dp, ann) =>
+            {
+                Approver(dp, ann);
+                dp.RequestApproval(dp.AddApp(new SignApp { Name = "Menu" }).Configuration, "please");
+            });
+            var vm = await SignedInViewModelAsync(_companyId);
+
+            await vm.AnalyzeAsync();
+
+            Assert.Equal("Unable to migrate. Database has workflow items in progress.", _status.Last());
+            Assert.False(vm.CanMigrate);
+        }
+
+        [Fact]
+        public async Task TooFewAuthorLicencesRefuseTheMigration()
+        {
+            MakeRepository();
+            _server.SetQuota(_companyId, "AUTHOR", 2); // the signed-in administrator holds one
+            var vm = await SignedInViewModelAsync(_companyId);
+            await vm.AnalyzeAsync();
+            foreach (var row in vm.Users.Where(u => u.CanMigrate)) row.Migrate = true;
+
+            Assert.Equal(0, await vm.MigrateAsync(CancellationToken.None));
+
+            Assert.Equal("There are not enough author licenses available to migrate the selected users.", Assert.Single(_messages).Message);
+            var cloud = Cloud(await CloudAccessTokenAsync(_companyId));
+            Assert.Equal("it@example.com", (await cloud.GetUsers(CancellationToken.None)).Items.Single().Item.Email);
+        }
+
+        [Fact]
+        public async Task FinalizingWithAnApproverLeftBehindAsksFirst_AndCancelLeavesTheRepository()
+        {
+            var (ann, bob, _) = MakeRepository((dp, ann) => Approver(dp, dp.Users.Single(u => u.Name == "bob")));
+            var vm = await SignedInViewModelAsync(_companyId);
+            await vm.AnalyzeAsync();
+            vm.Users.Single(u => u.Username == "ann").Migrate = true;
+            Assert.Equal(1, await vm.MigrateAsync(CancellationToken.None));
+
+            await vm.FinalizeDatabase(); // the question is answered Cancel (MessageBoxResult stays false)
+
+            var question = Assert.Single(_messages);
+            Assert.Equal("Workflow Error", question.Caption);
+            Assert.Equal(MessageBoxButtons.OKCancel, question.MessageBoxButtons);
+            var repository = Reopen(_path);
+            Assert.Equal(Guid.Empty, repository.Settings.ZalvatroCloudCompanyId);
+            Assert.Equal(3, repository.Users.Count());
+            Assert.Contains(ann.UniqueId, repository.AccessControlLists.Single().Entries.Select(e => e.SubjectId));
+        }
+
+        [Fact]
+        public async Task AUserTheCloudHoldsIsNotPostedAgain_ButItsPermissionsAndApprovalMoveToItsCloudId()
+        {
+            MakeRepository(Approver);
+            var cloud = Cloud(await CloudAccessTokenAsync(_companyId));
+            var cloudAnn = await cloud.PostUser(new AdminCenterEditUser { Email = "ann@example.com", FirstName = "Ann", LastName = "S", LicenseType = "VIEWER" }, CancellationToken.None);
+            var vm = await SignedInViewModelAsync(_companyId);
+
+            await vm.AnalyzeAsync();
+            Assert.True(vm.Users.Single(u => u.Username == "ann").AlreadyExists);
+            await vm.FinalizeDatabase();
+
+            Assert.Equal("Changes have been finalized.", Assert.Single(_messages).Message);
+            Assert.Equal(2, (await cloud.GetUsers(CancellationToken.None)).Items.Count());
+            var repository = Reopen(_path);
+            // the group never reached the cloud: its entry goes
+            Assert.Equal(new Guid(cloudAnn.Id), repository.AccessControlLists.Single().Entries.Single().SubjectId);
+            Assert.Equal(new Guid(cloudAnn.Id), repository.Settings.WorkflowSettingsConfig.Configurations.Single().WorkflowApprovers.Single().UniqueId);
         }
     }
 }
