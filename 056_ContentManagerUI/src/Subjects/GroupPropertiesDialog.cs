@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using ContentManager.UI.Controls;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Security;
 using ContentManager.Services;
@@ -24,28 +25,13 @@ namespace ContentManager.UI.Subjects
         public GroupPropertiesDialog(IDataProviderService dataProviderService)
         {
             _dataProviderService = dataProviderService;
-            Text = "Group Properties";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-
             var table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, Padding = new Padding(8) };
             AddRow(table, "Name:", _nameTextBox);
             AddRow(table, "Description:", _descriptionTextBox);
             AddRow(table, "Members:", _usersListBox);
 
-            var ok = new Button { Text = "OK" };
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            ok.Click += OkButton_Click;
-            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
-            buttons.Controls.Add(cancel);
-            buttons.Controls.Add(ok);
-            AcceptButton = ok;
-            CancelButton = cancel;
-
             Controls.Add(table);
-            Controls.Add(buttons);
-            ClientSize = new Size(360, 300);
+            DialogLayout.Initialize(this, "Group Properties", new Size(360, 300), okClosesDialog: false).Click += OkButton_Click;
         }
 
         static void AddRow(TableLayoutPanel table, string caption, Control control)

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using ContentManager.UI.Controls;
 
 namespace ContentManager.UI.Subjects
 {
@@ -10,16 +11,14 @@ namespace ContentManager.UI.Subjects
     /// </summary>
     public class SelectSubjectDialog : Form
     {
-        readonly Button _okButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Enabled = false };
+        readonly Button _okButton;
 
         public SelectSubjectDialog()
         {
-            Text = "Select User or Group";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-
             SubjectListControl = new SubjectListControl { Dock = DockStyle.Fill };
+            Controls.Add(SubjectListControl);
+            _okButton = DialogLayout.Initialize(this, "Select User or Group", new Size(300, 320));
+            _okButton.Enabled = false;
             SubjectListControl.SelectedSubjectChanged += (s, e) => _okButton.Enabled = SubjectListControl.SelectedSubject != null;
             SubjectListControl.ListBox.DoubleClick += (s, e) =>
             {
@@ -28,17 +27,6 @@ namespace ContentManager.UI.Subjects
                     DialogResult = DialogResult.OK;
                 }
             };
-
-            var cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
-            buttons.Controls.Add(cancelButton);
-            buttons.Controls.Add(_okButton);
-            AcceptButton = _okButton;
-            CancelButton = cancelButton;
-
-            Controls.Add(SubjectListControl);
-            Controls.Add(buttons);
-            ClientSize = new Size(300, 320);
         }
 
         public SubjectListControl SubjectListControl { get; }

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using ContentManager.UI.Controls;
 using ContentManager.DataModel;
 using ContentManager.UI.PropertyControls;
 using ContentManager.UI.Settings;
@@ -27,19 +28,10 @@ namespace ContentManager.UI.Templates
             DynamicUrlDialogCaption = "Select Background Media",
             Width = 360,
         };
-        private readonly Button _okButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Width = 80 };
         private Color _backColor;
 
         public FormatTemplatePropertiesDialog(Services.IDataProviderHelper dataHelper, IPlayerContext context)
         {
-            Text = "Template Properties";
-            ClientSize = new Size(400, 240);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-
             _backgroundUrlControl.Context = context;
             _backgroundUrlControl.FileDialogFilter = ContentDescriptor.FileDialogFilter(typeof(ImageContent));
             _backgroundUrlControl.BrowseContentTypes = new[] { typeof(ImageContent), typeof(VideoContent) };
@@ -62,15 +54,8 @@ namespace ContentManager.UI.Templates
             table.Controls.Add(new Label { Text = "Background:", AutoSize = true }, 0, 3);
             table.Controls.Add(_backgroundUrlControl, 1, 3);
 
-            var cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Width = 80 };
-            AcceptButton = _okButton;
-            CancelButton = cancelButton;
-            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, Height = 36 };
-            buttons.Controls.AddRange(new Control[] { cancelButton, _okButton });
-
             Controls.Add(table);
-            Controls.Add(buttons);
-            _okButton.Click += OkButton_Click;
+            DialogLayout.Initialize(this, "Template Properties", new Size(400, 240)).Click += OkButton_Click;
         }
 
         private Color BackColorValue
