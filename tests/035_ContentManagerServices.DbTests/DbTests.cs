@@ -276,6 +276,37 @@ namespace ContentManager.Services.DbTests
         }
 
         [Theory, OnBothServers]
+        public void ValuesKeptAsXmlColumnsAreReadBack(string vendor)
+        {
+            var ci = RepositoryWithNewCompany(vendor, out var acme);
+            var video = new VideoContent { Name = "Clip" };
+            video.SubtitleFiles = new System.Collections.Generic.Dictionary<string, DynamicUrl> { ["en"] = new DynamicUrl("subs/en.srt") };
+            var floor = new FloorData { Name = "Ground", SerializableTopologies = new[] { new DataModel.Wayfinding.TopologyRef { AreaAttributeNames = new[] { "Zone" } } } };
+            var map = new MapContent { Name = "Map", FloorData = floor };
+            var app = new CloudApp { Name = "Menu app", Groups = new[] { new CloudAppGroupInfo { Name = "Colors", Description = "Palette" } } };
+            var rule = new EventListFilterRule { FieldName = "Price", Value = new FilterRuleLiteralValue { LiteralValue = "15" } };
+            var filtered = new TextContent { Name = "Filtered", Text = "x", Condition = rule };
+            using (var dp = OpenCompany(ci, acme))
+            {
+                dp.AddContent(video);
+                dp.AddContent(map);
+                dp.AddContent(filtered);
+                dp.Company.AddChildLevel(app, 0);
+                dp.Settings.DisplayInfoItems = new[] { new DisplayConfigurationInfo { DisplayConfigurationName = "Wall", DisplayConfigurationUrl = new DynamicUrl("wall.xml") } };
+                Assert.Equal(Result.Succeeded, dp.Save());
+            }
+            using (var dp = OpenCompany(ci, acme))
+            {
+                Assert.Equal("subs/en.srt", ((VideoContent)dp.FindContent(video.UniqueId)).SubtitleFiles["en"].Path);
+                Assert.Equal("Zone", Assert.Single(Assert.Single(((MapContent)dp.FindContent(map.UniqueId)).FloorData.Topologies).AreaAttributeNames));
+                Assert.Equal("Palette", Assert.Single(((CloudApp)dp.FindMachine(app.UniqueId)).Groups).Description);
+                var literal = (FilterRuleLiteralValue)((EventListFilterRule)dp.FindContent(filtered.UniqueId).Condition).Value;
+                Assert.Equal("15", literal.LiteralValue);
+                Assert.Equal("wall.xml", Assert.Single(dp.Settings.DisplayInfoItems).DisplayConfigurationUrl.Path);
+            }
+        }
+
+        [Theory, OnBothServers]
         public void UsersAndTheirGroupAreKept(string vendor)
         {
             var ci = RepositoryWithNewCompany(vendor, out var acme);

@@ -1,3 +1,4 @@
+// Stand-in for the outside update engine (not on this machine): a reachable update location is reported as checked with nothing to apply.
 using System;
 using System.ComponentModel;
 using System.IO;
