@@ -155,7 +155,18 @@ namespace ContentManager.UI.Plugins
                 Logger.Warn("Error getting executing assembly directory.", ex);
             }
 
-            catalog.Catalogs.Add(new AssemblyCatalog(executingAssembly));
+            // Its parts are read now: a host type that can't load (WPF's where there is no WPF runtime) would otherwise
+            // fail the whole composition later, and no plug-in would load.
+            try
+            {
+                var hostCatalog = new AssemblyCatalog(executingAssembly);
+                _ = hostCatalog.Parts.Count();
+                catalog.Catalogs.Add(hostCatalog);
+            }
+            catch (Exception ex)
+            {
+                Logger.Warn("NetworkTreePluginManager: Error reading the executing assembly's parts. Ignoring.", ex);
+            }
         }
 
         private void AddCatalogDirectoriesCatalogs(AggregateCatalog catalog)
