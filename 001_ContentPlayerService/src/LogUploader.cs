@@ -25,6 +25,7 @@ namespace ContentPlayerService
         private PlayerWebApiClient _playerClient;
         private bool _fromCommand;
         private LogFileType _logTypes;
+        private bool _reRegistrationTried;
 
         private readonly LogFileProcessor _logFileProcessor;
 
@@ -50,6 +51,7 @@ namespace ContentPlayerService
 
             // Stored in a field, so the selection also governs the later roll in LogClient_Ready.
             _logTypes = sendAllLogs ? LogFileType.ALL : LogFileType.Player;
+            _reRegistrationTried = false;
 
             System.Threading.Tasks.Task.Factory.StartNew(() => ExecuteLogUpload(fromCommand, rollLogFiles: true));
         }
@@ -142,13 +144,14 @@ namespace ContentPlayerService
             // assume the player isn't on the server anymore and re-try the upload with a fresh profile.
 
             var responseException = e.Error as BasicHttpResponseException;
-            if (responseException != null && responseException.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (responseException != null && responseException.StatusCode == System.Net.HttpStatusCode.BadRequest && !_reRegistrationTried)
             {
+                _reRegistrationTried = true;
                 Logging.Logger.Info("Log upload: Player not registered on server. Attempting to re-register.");
                 ZalvatroServicesManager.ClearPlayerRegistrationInfo();
                 DisposeLogClient();
-                // Retries at once without rolling logs again. A BadRequest on every try repeats
-                // this without limit, since no count is kept on this path.
+                // Retries at once without rolling logs again. Only one re-registration is tried per
+                // upload request; a further BadRequest is handled as an ordinary error.
                 ExecuteLogUpload(fromCommand, rollLogFiles: false);
             }
             else

@@ -32,6 +32,7 @@ namespace ZALVATRO.ContentPlayerTasks
         readonly LogFileProcessor _logFileProcessor;
         bool _fromCommand;
         private ZalvaTro.Base.LogFileType _logTypes;
+        private bool _reRegistrationTried;
 
         public LogUploader(ZalvatroServicesUploadManager zalvatroSvcsUploader, LogFileProcessor logFileProcessor)
             : base(zalvatroSvcsUploader)
@@ -51,6 +52,7 @@ namespace ZALVATRO.ContentPlayerTasks
 
             // Without sendAllLogs only interaction logs are rolled and uploaded.
             _logTypes = sendAllLogs ? ZalvaTro.Base.LogFileType.All : ZalvaTro.Base.LogFileType.Reporting;
+            _reRegistrationTried = false;
 
             await ExecuteLogUploadAsync(fromCommand, true);
         }
@@ -140,10 +142,12 @@ namespace ZALVATRO.ContentPlayerTasks
             var invokedFromCommand = _fromCommand;
 
             // A Bad Request reply is taken to mean the player is unregistered: registration is
-            // cleared and the upload started again without rolling.
+            // cleared and the upload started again without rolling, once per upload request; a
+            // further Bad Request is handled as an ordinary error.
             if (e.Error is BasicHttpResponseException zalvatroServicesErrorResponse &&
-                zalvatroServicesErrorResponse.StatusCode == System.Net.HttpStatusCode.BadRequest)
+                zalvatroServicesErrorResponse.StatusCode == System.Net.HttpStatusCode.BadRequest && !_reRegistrationTried)
             {
+                _reRegistrationTried = true;
                 Logging.Logger.Info("Log upload: Player not registered on server. Attempting to re-register.");
                 ZalvatroServicesManager.ClearPlayerRegistrationInfo();
                 DisposeLogClient();
