@@ -332,9 +332,8 @@ namespace ContentPlayerService
             lock (_lock)
             {
                 System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(expr, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                // Evaluated lazily, so the Where returned runs again later against the live
-                // dictionary, outside the lock.
-                var matches = _profiles.Where(kv => regex.IsMatch(kv.Key));
+                // A snapshot copy taken under the lock, so callers can enumerate it safely.
+                var matches = _profiles.Where(kv => regex.IsMatch(kv.Key)).ToList();
                 if (!matches.Any())
                     matches = null;
                 return matches;

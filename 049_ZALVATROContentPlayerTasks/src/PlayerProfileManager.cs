@@ -515,9 +515,8 @@ namespace ZALVATRO.ContentPlayerTasks
                 lock (_lock)
                 {
                     var regex = new Regex(expr, RegexOptions.IgnoreCase);
-                    // Where is deferred, but Any below enumerates it while still under the lock.
-                    // Callers enumerate the returned sequence later, outside the lock.
-                    ret = _profiles.Where(kv => regex.IsMatch(kv.Key));
+                    // A snapshot copy taken under the lock, so callers can enumerate it safely.
+                    ret = _profiles.Where(kv => regex.IsMatch(kv.Key)).ToList();
                     if (!ret.Any())
                         ret = null;
                 }
