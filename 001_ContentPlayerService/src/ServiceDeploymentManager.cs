@@ -1362,9 +1362,11 @@ namespace ContentPlayerService {
 			}
 			bool allowTimeout = true;
 
-			// SetDeploymentCheckError throws ArgumentNullException when status is null. The log
-			// line above only runs just before that throw.
-			SetDeploymentCheckError(status, utcNow, e.Message);
+			// SetDeploymentCheckError throws ArgumentNullException when status is null, so it is
+			// only called when status was found.
+			if (status != null) {
+				SetDeploymentCheckError(status, utcNow, e.Message);
+			}
 
 			DeploymentSettings settings = SettingsFor(e.ChannelId);
 			// The retry counter grows on every failed check while retries are configured.
@@ -2614,6 +2616,10 @@ namespace ContentPlayerService {
 					EnqueueCommand(new UploadStatusCommand(lastStatusUploadTimeUtc, itemsToUpload, statusContainer, deploymentConf));
 					return;
 				}
+				if (deploymentConf.Settings.ConnectionProperties == null) {
+					Logging.Logger.Error("StartStatusUploadCheck: can't start status upload, because connection properties are null.");
+					return;
+				}
 				var client = new RemoteDeployClient(_layerFactory) {
 					ConnectionProperties = deploymentConf.Settings.ConnectionProperties.Clone() as SftpConnectionProperties
 				};
@@ -2721,6 +2727,10 @@ namespace ContentPlayerService {
 				// Only one play-log upload runs at a time. Later requests are queued.
 				if (_playLogUploader != null) {
 					EnqueueCommand(new UploadPlayLogsCommand(lastUploadTimeUtc, deploymentConf));
+					return;
+				}
+				if (deploymentConf.Settings.ConnectionProperties == null) {
+					Logging.Logger.Error("StartPlayLogUploadCheck: can't start play log upload, because connection properties are null.");
 					return;
 				}
 				RemoteDeployClient client = new RemoteDeployClient(_layerFactory) {

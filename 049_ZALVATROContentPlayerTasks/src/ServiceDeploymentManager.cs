@@ -3233,6 +3233,11 @@ namespace ZALVATRO.ContentPlayerTasks
 					EnqueueCommand(new UploadStatusCommand(lastStatusUploadTimeUtc, itemsToUpload, statusContainer, deploymentConf));
 					return;
 				}
+				if (deploymentConf.Settings.ConnectionProperties == null)
+				{
+					Logging.Logger.Error("StartStatusUploadCheck: can't start status upload, because connection properties are null.");
+					return;
+				}
 
 				var client = new RemoteDeployClient(_layerFactory)
 				{
@@ -3388,6 +3393,11 @@ namespace ZALVATRO.ContentPlayerTasks
 				if (_playLogUploader != null)
 				{
 					EnqueueCommand(new UploadPlayLogsCommand(lastUploadTimeUtc, deploymentConf));
+					return;
+				}
+				if (deploymentConf.Settings.ConnectionProperties == null)
+				{
+					Logging.Logger.Error("StartPlayLogUploadCheck: can't start play log upload, because connection properties are null.");
 					return;
 				}
 				
