@@ -123,10 +123,14 @@ namespace ContentPlayerService
                             // caller clears the registration and runs this whole method again.
                             return;
                         }
+                        Logger.Error("Error uploading status.", httpRespEx);
+                        haveError = true;
+                        uploadResult += "Status upload error: " + httpRespEx.Message;
                     }
                 }
 
-                uploadResult += "Status sent.";
+                if (!haveError)
+                    uploadResult += "Status sent.";
             }
             catch (Exception ex)
             {

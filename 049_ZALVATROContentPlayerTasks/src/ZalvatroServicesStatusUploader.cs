@@ -101,17 +101,21 @@ internal class ZalvatroServicesStatusUploader : ZalvatroServicesUploaderBase
 				}
 				catch (ContentManager.Util.BasicHttpResponseException ex)
 				{
-					// Other HTTP errors are swallowed per profile and the loop moves on to the
-					// next one.
+					// Other HTTP errors are logged and flagged per profile and the loop moves on to
+					// the next one.
 					if (ex.StatusCode == System.Net.HttpStatusCode.NotFound)
 					{
 						Logger.Info("Status upload: Player not registered on server. Attempting to re-register.");
 						clearRegistrationAndTryAgain = true;
 						return clearRegistrationAndTryAgain;
 					}
+					Logger.Error("Error uploading status.", ex);
+					isError = true;
+					message += "Status upload error: " + ex.Message;
 				}
 			}
-			message += "Status sent.";
+			if (!isError)
+				message += "Status sent.";
 		}
 		catch (Exception ex)
 		{
