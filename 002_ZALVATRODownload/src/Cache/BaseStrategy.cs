@@ -82,9 +82,10 @@ public abstract class BaseStrategy : IDisposable
 
     protected virtual void Dispose(bool disposing)
     {
-        // Clearing Content disposes the current content through the setter, also on the finalizer
-        // path.
-        Content = null;
+        // Clearing Content disposes the current content through the setter, only on the explicit
+        // Dispose path.
+        if (disposing)
+            Content = null;
 
         lock (_lock)
             _isDisposed = true;
