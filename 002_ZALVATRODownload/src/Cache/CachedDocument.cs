@@ -95,7 +95,7 @@ namespace ZalvaTro.Download.Cache
             string tempPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             using (FileStream tempStream = new FileStream(tempPath, FileMode.Create))
             {
-                if (stream.Position > 0 && stream.CanSeek)
+                if (stream.CanSeek && stream.Position > 0)
                     stream.Position = 0;
                 stream.CopyTo(tempStream);
                 tempStream.Flush();
@@ -635,6 +635,7 @@ namespace ZalvaTro.Download.Cache
             catch (Exception ex)
             {
                 Logger.Error($"{nameof(CachedDocument)}: Retrieval of {DynamicUrl} yielded an unexpected exception. Ignoring.", ex);
+                CompleteUpdate(false);
             }
             finally
             {
@@ -932,7 +933,8 @@ namespace ZalvaTro.Download.Cache
             }
             finally
             {
-                stream?.Dispose();
+                if (!ReferenceEquals(stream, content))
+                    stream?.Dispose();
             }
 
             if (success)
