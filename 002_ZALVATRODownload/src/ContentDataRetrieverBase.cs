@@ -65,7 +65,7 @@ namespace ZalvaTro.Download
             if (url.Query.TryGetValue("_zalvatro_disablefiltering", out var val) &&
                 bool.TryParse(DynamicUrlValueUtil.Value(val, context), out bool _val))
             {
-                _isFilteringEnabled = _val;
+                _isFilteringEnabled = !_val;
             }
         }
 
