@@ -133,8 +133,15 @@ namespace ZalvaTro.Download
 
         private void Retriever_DataUpdated(object sender, ZalvaTro.Download.LiveData.LiveDataEventArgs e)
         {
-            var stream = GenerateDataStream(e.Data);
-            _tcs.SetResult(stream);
+            try
+            {
+                var stream = GenerateDataStream(e.Data);
+                _tcs.SetResult(stream);
+            }
+            catch (Exception x)
+            {
+                _tcs.TrySetException(x);
+            }
             DisposeRetriever();
         }
 
