@@ -112,8 +112,9 @@ namespace ZalvaTro.Download.Context
 			if (scheduledSignApp != null)
 			{
 				var domain = scheduledSignApp.App.Manifest.Id;
-				// InnerPlayerContext is assumed to be non-null here, and it is not checked.
-				found = InnerPlayerContext.TryGetDomainRuntimeVariable(domain, name, out value);
+				// InnerPlayerContext may be null when the chain holds no PlayerContext.
+				var playerContext = InnerPlayerContext;
+				found = playerContext != null && playerContext.TryGetDomainRuntimeVariable(domain, name, out value);
 			}
 
 			if (!found)
