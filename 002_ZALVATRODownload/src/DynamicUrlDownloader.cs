@@ -318,6 +318,12 @@ public class DynamicUrlDownloader : IDisposable
                     content = new StringContent(realizedData, Encoding.UTF8, "text/plain");
                 }
             }
+            else
+            {
+                content = new StringContent(realizedData, Encoding.UTF8);
+                content.Headers.Remove("Content-Type");
+                content.Headers.TryAddWithoutValidation("Content-Type", _dynamicUrl.Headers["Content-Type"]);
+            }
         }
         else
         {
@@ -787,6 +793,7 @@ public class DynamicUrlDownloader : IDisposable
                 // caller receives.
                 Stream memoryStream = new MemoryStream((int)cacheData.Data.Length);
                 cacheData.Data.CopyTo(memoryStream);
+                memoryStream.Seek(0, SeekOrigin.Begin);
                 return new DynamicUrlDownloadResult(this, memoryStream, null);
             }
             string errorMessgae = "Last cached version of document " + path + " is stale.";
@@ -1341,7 +1348,7 @@ public class DynamicUrlDownloader : IDisposable
                 }
                 else if (name.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
                 {
-                    httpRequest.Headers.Add("Content-Type", value);
+                    httpRequest.Headers.TryAddWithoutValidation("Content-Type", value);
                 }
                 else if (name.Equals("Expect", StringComparison.OrdinalIgnoreCase))
                 {
