@@ -34,7 +34,7 @@ namespace ZalvaTro.Download.LiveData
             if (newDataFormat is ContentManager.DataModel.XmlDataFormat xmlFormat)
             {
                 var variableName = GetComputedVariableName(label, XmlDataFormatXPath);
-                if (!string.IsNullOrWhiteSpace(variableName) &&
+                if (context != null && !string.IsNullOrWhiteSpace(variableName) &&
                     context.TryGetVariableValue(variableName, out var variableValue))
                 {
                     xmlFormat.XPath = variableValue;
@@ -44,7 +44,7 @@ namespace ZalvaTro.Download.LiveData
             if (newDataFormat is ContentManager.DataModel.JsonDataFormat jsonFormat)
             {
                 var variableName = GetComputedVariableName(label, JsonDataFormatQuery);
-                if (!string.IsNullOrWhiteSpace(variableName) &&
+                if (context != null && !string.IsNullOrWhiteSpace(variableName) &&
                     context.TryGetVariableValue(variableName, out var variableValue))
                 {
                     jsonFormat.Query = variableValue;
@@ -53,7 +53,7 @@ namespace ZalvaTro.Download.LiveData
                 // An unknown query type text leaves the existing QueryType as it is, instead of
                 // setting the default.
                 variableName = GetComputedVariableName(label, JsonDataFormatQueryType);
-                if (!string.IsNullOrWhiteSpace(variableName) &&
+                if (context != null && !string.IsNullOrWhiteSpace(variableName) &&
                     context.TryGetVariableValue(variableName, out variableValue) &&
                     TryParseJsonDataFormatQueryType(variableValue, out var queryType))
                 {
