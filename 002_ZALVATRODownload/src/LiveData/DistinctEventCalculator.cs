@@ -30,7 +30,7 @@ namespace ZalvaTro.Download.LiveData
 
         public List<Event> Calculated(IEnumerable<Event> events)
         {
-            // The same key array is reused for every event, but it is stored as a dictionary key
+            // The same key array is reused for every event, but a copy of it is stored as a dictionary key
             // only when a new entry is added.
             var distinctEvents = new Dictionary<string[], Event>(DistinctEventComparer.Instance);
             var key = new string[_distinctFields.Count];
@@ -43,9 +43,9 @@ namespace ZalvaTro.Download.LiveData
                 }
                 else
                 {
-                    // Storing the reused key array here means the next PopulateKey call overwrites
-                    // it while the dictionary still holds it.
-                    distinctEvents[key] = ev;
+                    // A copy of the reused key array is stored so that the next PopulateKey call
+                    // does not change the key the dictionary holds.
+                    distinctEvents[(string[])key.Clone()] = ev;
                 }
             }
             
