@@ -20,7 +20,7 @@ public class JobTests
 {
     private readonly TestDownloadService _service = new TestDownloadService();
 
-    private static string TempFile(string name, string text)
+    internal static string TempFile(string name, string text)
     {
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);

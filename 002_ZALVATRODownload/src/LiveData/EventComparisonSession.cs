@@ -104,8 +104,9 @@ namespace ZalvaTro.Download.LiveData
         private int CompareGroupByFields(Event ev1, Event ev2)
         {
             int result = 0;
-            // Assumes group-by criteria are set whenever this runs, because _groupByCriteria is
-            // read without a null check.
+            // Without group-by criteria, all events compare as equal here.
+            if (_groupByCriteria == null)
+                return result;
             foreach (var field in _groupByCriteria.Items)
             {
                 string value1 = EventValue(ev1).ForGroupByCriterion(field);
@@ -202,8 +203,8 @@ namespace ZalvaTro.Download.LiveData
             {
                 var ends2 = EndsInNumberRegex.Match(value2);
                 if (ends2.Success &&
-                    double.TryParse(ends1.Groups[1].Value, out var num1) &&
-                    double.TryParse(ends2.Groups[1].Value, out var num2))
+                    double.TryParse(ends1.Groups[2].Value, out var num1) &&
+                    double.TryParse(ends2.Groups[2].Value, out var num2))
                 {
                     return CompareDoubles(num1, num2);
                 }
@@ -238,7 +239,7 @@ namespace ZalvaTro.Download.LiveData
 
         /// <summary>
         /// A number at the end, with optional sign, thousands commas, decimals and exponent. Group
-        /// 1 is the lazy prefix, so a suffix parse is tried on that group.
+        /// 1 is the lazy prefix and group 2 is the number, so a suffix parse is tried on group 2.
         /// </summary>
         private static readonly Regex EndsInNumberRegex =
             new Regex("(.*?)([-+]?(\\d{1,3}(\\,\\d{3})*|(\\d+))(\\.?\\d+)?([eE][-+]?\\d+)?)\\s*$",
