@@ -409,8 +409,23 @@ public class LiveDataRetriever : IDisposable
 
     public void ExecuteAsync(DynamicUrl url)
     {
+        var itemsToDispose = new List<LiveDataRetrieverItem>();
         lock (_lock)
         {
+            if (_isDisposed)
+            {
+                return;
+            }
+
+            if (_primaryItem != null)
+            {
+                itemsToDispose.Add(_primaryItem);
+            }
+            if (_joinItems != null)
+            {
+                itemsToDispose.AddRange(_joinItems);
+            }
+
             Join primaryJoin;
             // Only detail list content brings a join for the primary feed; it is cloned so that
             // items never share the configured instance.
@@ -428,10 +443,15 @@ public class LiveDataRetriever : IDisposable
                     this, _properties.DynamicUrl, _properties.DataFormat, _properties.UpdateInterval, primaryJoin);
                 
             // A new primary item and new join items are created on every call; the earlier ones
-            // are replaced without being disposed.
+            // are disposed once the lock is released.
             _joinItems = _properties.Joins.Select(
                 join => LiveDataService.CreateLiveDataRetrieverJoinItem(
                     this, (JoinedDataSet)join.Clone(), _properties.UpdateInterval)).ToArray();
+        }
+
+        foreach (var oldItem in itemsToDispose)
+        {
+            oldItem?.Dispose();
         }
 
         // Retrieval runs on a worker thread and rechecks disposal, since Dispose may run between
@@ -598,7 +618,7 @@ public class LiveDataRetriever : IDisposable
                 if (_groupByBands.Any() || (_shuffleProperties == null && SortRules != null && SortRules.Any()))
                 {
                     UpdateGroupByCriteria();
-                    var eventComparisonSession = new EventComparisonSession(eventDataContainer, SortRules, _groupByCriteria);
+                    var eventComparisonSession = new EventComparisonSession(eventDataContainer, SortRules ?? Enumerable.Empty<EventListSortRule>(), _groupByCriteria);
                         
                     eventDataContainer.EventList.Sort(eventComparisonSession.EventComparison);
                     SortGroupsIfNecessary(eventDataContainer, eventComparisonSession);
@@ -667,7 +687,7 @@ public class LiveDataRetriever : IDisposable
 
     private bool IsGroupByFieldInSortRules =>
         _groupByCriteria.FieldNames.Any(groupByFieldName =>
-            SortRules.Any(sortRule =>
+            (SortRules ?? Enumerable.Empty<EventListSortRule>()).Any(sortRule =>
                 groupByFieldName.Equals(sortRule.FieldName, StringComparison.InvariantCultureIgnoreCase)));
 
     private void SortGroups(LiveDataContainer container, EventComparisonSession eventComparisonSession)
@@ -858,11 +878,11 @@ public class LiveDataRetriever : IDisposable
             {
                 if (useAttributes)
                 {
-                    rowElement.SetAttribute(fieldName, item.Value(fieldName));
+                    rowElement.SetAttribute(XmlConvert.EncodeName(fieldName), item.Value(fieldName));
                 }
                 else
                 {
-                    var fieldNode = document.CreateElement(fieldName);
+                    var fieldNode = document.CreateElement(XmlConvert.EncodeName(fieldName));
                     fieldNode.InnerText = item.Value(fieldName);
                     rowElement.AppendChild(fieldNode);
                 }
