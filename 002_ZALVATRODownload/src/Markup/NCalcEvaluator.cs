@@ -923,11 +923,11 @@ namespace ZalvaTro.Download.Markup
             // strings we will otherwise have a problem what will lead to us returning
             // incorrect values.
             // Use double.TryParse with NumberStyles.Float instead. Get the value as
-            // a double and then convert to an int for this function.
+            // a double and then convert to a long for this function.
             if (text.Contains("E+") || text.Contains("E-"))
             {
                 if (double.TryParse(text, out double doubleValue))
-                    return ((int)doubleValue).ToString();
+                    return ((long)doubleValue).ToString();
             }
 
             // Find the first character in the string that contains a digit.
