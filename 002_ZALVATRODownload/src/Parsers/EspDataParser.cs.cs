@@ -95,8 +95,8 @@ namespace ZalvaTro.Download.Parsers {
         }
 
         private static string FriendlyDateTimeOfDay(System.DateTime time) {
-            // Uses the current culture for the AM/PM designator, since no culture is passed.
-            return time.ToString("M/d/yyyy h:mm tt");
+            // Uses the invariant culture so the text parses back with the invariant culture.
+            return time.ToString("M/d/yyyy h:mm tt", I18n.InvariantCulture);
         }
 
         private static string FUNCTSTARTDATE = "FunctStartDate";
