@@ -120,7 +120,8 @@ namespace ZalvaTro.Download.Parsers
          //  in case stylesheet name changes, such as in 
          //  the example of "Manage Views" where updating
          //  the view creates a new XSLT file on disk.
-         if (DynamicUrlUtil.IsFile(stylesheet, context))
+         bool isFile = DynamicUrlUtil.IsFile(stylesheet, context);
+         if (isFile)
          {
             // path should've been found for us
             path = DynamicUrlUtil.FindFile(stylesheet, context);
@@ -164,7 +165,8 @@ namespace ZalvaTro.Download.Parsers
             if (xslt == null)
             {
                xslt = new XslCompiledTransform();
-               xslt.Load(path, CreateXsltSettings(), CreateStylesheetResolver());
+               // A stylesheet from a non-file location runs no scripts and no document function.
+               xslt.Load(path, isFile ? CreateXsltSettings() : XsltSettings.Default, CreateStylesheetResolver());
                contents.Add(cacheKey, xslt);
             }
          }

@@ -154,7 +154,8 @@ namespace Signage.Rss
                     else
                     {
                         XslCompiledTransform transform = new XslCompiledTransform();
-                        transform.Load(transformFilePath, XmlDataParser.CreateXsltSettings(), XmlDataParser.CreateStylesheetResolver());
+                        // A transform from a non-file location runs no scripts and no document function.
+                        transform.Load(transformFilePath, DynamicUrlUtil.IsFile(transformUrl, Context) ? XmlDataParser.CreateXsltSettings() : XsltSettings.Default, XmlDataParser.CreateStylesheetResolver());
                         // The transform output must be well-formed XML, because it is parsed again
                         // below as the RSS document.
                         transform.Transform(new XmlNodeReader(xml), writer);
