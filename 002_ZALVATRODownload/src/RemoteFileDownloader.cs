@@ -125,7 +125,7 @@ public class RemoteFileDownloader: IDisposable
         _state = DownloadState.Idle;
 
         FatalErrorMessage = e.Message;
-        _tcs.SetException(e.Exception ?? new Exception(e.Message));
+        _tcs.TrySetException(e.Exception ?? new Exception(e.Message));
     }
 
     private void Layer_ConnectionOpened(object? sender, EventArgs e)
@@ -152,6 +152,12 @@ public class RemoteFileDownloader: IDisposable
 
     private void Layer_FileDownloadProgress(object? sender, LayerFileTransferEventArgs e)
     {
+        if (_cancelToken.IsCancellationRequested)
+        {
+            _state = DownloadState.Idle;
+            Cancel();
+            return;
+        }
         _progressAction?.Report(new DynamicUrlDownloaderProgressEventArgs(e.Stream.Position, e.TotalSize, null));
     }
 
@@ -212,7 +218,7 @@ public class RemoteFileDownloader: IDisposable
     public void Cancel()
     {
         _layer?.CloseConnection();
-        _tcs.SetCanceled();
+        _tcs.TrySetCanceled();
     }
 
     private void DownloadFile()
