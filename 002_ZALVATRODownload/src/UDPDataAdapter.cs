@@ -154,6 +154,10 @@ namespace ZalvaTro.Download
                         {
                             _currentState = (int)ProcessStateIDs.SetUpUDPDataRetrieval;
                         }
+                        else if (_exitRequest)
+                        {
+                            _currentState = (int)ProcessStateIDs.EndState;
+                        }
                         break;
                     case (int)ProcessStateIDs.SetUpUDPDataRetrieval:
                         {
@@ -249,6 +253,7 @@ namespace ZalvaTro.Download
                             byte[] ipNum = _srcIpAddress.GetAddressBytes();
                             // First octet 224-239 (0xE0-0xEF) is the IPv4 multicast range; an IPv6
                             // address is never flagged here.
+                            _isMulticastAddress = false;
                             if (ipNum[0] > 0xdf && ipNum[0] < 0xf0)
                             {
                                 _isMulticastAddress = true;
@@ -312,6 +317,7 @@ namespace ZalvaTro.Download
             int idx = 0;
             IPInterfaceProperties ipAdapterProps;
             string subscribeString = null;
+            UnicastIPAddressInformation subscribeInfo = null;
             int highestMatchingByteAt = -1;
             // Stops at the first exact match; otherwise remembers a partial match to fall back on
             // after scanning every up Ethernet or Wi-Fi interface.
@@ -373,6 +379,7 @@ namespace ZalvaTro.Download
                                         continue;
                                     }
                                     subscribeString = _iPInfo.Address.ToString();
+                                    subscribeInfo = _iPInfo;
                                     highestMatchingByteAt = currentByte;
                                     break;
                                 }
@@ -384,19 +391,21 @@ namespace ZalvaTro.Download
 
                                 // no matches, default to first sample
                                 subscribeString = bindAddress.ToString();
+                                subscribeInfo = _iPInfo;
                             }
                         }
                     }
 
                 }
             }
-            // Note that _iPInfo still holds the last address examined, not necessarily the one
-            // chosen here, and SetUpUDPRetrieval binds to _iPInfo.
+            // When the fallback is used, _iPInfo is set to the address it chose, and
+            // SetUpUDPRetrieval binds to _iPInfo.
             if (!addressFound)
             {
                 if (subscribeString != null)
                 {
                     _networkBindAddress = subscribeString;
+                    _iPInfo = subscribeInfo;
                     addressFound = true;
                 }
             }

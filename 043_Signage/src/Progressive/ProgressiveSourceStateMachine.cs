@@ -808,6 +808,7 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
         {
             var found = false;
             string bestMatchAddr = null;
+            UnicastIPAddressInformation bestMatchInfo = null;
             int bestMatchVal = -1;
             var interfaces = NetworkInterface.GetAllNetworkInterfaces();
             if (interfaces.Length > 0)
@@ -867,6 +868,7 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
                                                                 if (i > bestMatchVal)
                                                                 {
                                                                     bestMatchAddr = _iPInfo.Address.ToString();
+                                                                    bestMatchInfo = _iPInfo;
                                                                     bestMatchVal = i;
                                                                     break;
                                                                 }
@@ -874,6 +876,7 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
                                                             else if (bestMatchVal == 0 && i == 0 && bestMatchAddr == null)
                                                             {
                                                                 bestMatchAddr = bindAddr.ToString();
+                                                                bestMatchInfo = _iPInfo;
                                                             }
                                                             else
                                                                 break;
@@ -898,11 +901,12 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
                 }
             }
             // When there is no exact match, the best partial match replaces the configured bind
-            // address. The method returns true, but _iPInfo is left pointing at the last address
-            // examined, and the socket binds to that.
+            // address. The method returns true, and _iPInfo is set to the chosen address, which
+            // the socket binds to.
             if (found == false && bestMatchAddr != null)
             {
                 _networkBindAddress = bestMatchAddr;
+                _iPInfo = bestMatchInfo;
                 found = true;
             }
             return found;
