@@ -72,9 +72,9 @@ namespace ZalvaTro.Download.Wayfinding
 			{
 				var markers = new List<GeneratedMapMarkerData>();		
 				GetMarkersFromXyArguments(arguments, markers);
-				// This call is async void and is not awaited, so markers it adds after its first
-				// real await can land after the result is returned, or not be seen at all.
-				GetMarkersFromAssetQuery(arguments, markers);
+				// This call runs to completion before the result is computed, so all asset markers
+				// are present in the list.
+				System.Threading.Tasks.Task.Run(() => GetMarkersFromAssetQuery(arguments, markers)).GetAwaiter().GetResult();
 				result = (markers.Count > 0) ? markers : null;
 			}
 		
@@ -149,7 +149,7 @@ namespace ZalvaTro.Download.Wayfinding
 			return result;
 		}
 
-		private async void GetMarkersFromAssetQuery(QueryContainer arguments, List<GeneratedMapMarkerData> markers)
+		private async System.Threading.Tasks.Task GetMarkersFromAssetQuery(QueryContainer arguments, List<GeneratedMapMarkerData> markers)
 		{
 			// Gather query
 
