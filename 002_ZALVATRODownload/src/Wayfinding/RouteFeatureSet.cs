@@ -278,8 +278,8 @@ namespace ZalvaTro.Download.Wayfinding
 		/// </summary>
 		private bool HasEgressValue(RoutePoint point)
 		{
-			// This throws if Breadcrumbs is null, unlike WriteBreadcrumbs, which checks for null.
-			return point.Breadcrumbs.Any(bc => !string.IsNullOrEmpty(bc.EgressValue));
+			// A null Breadcrumbs list means no egress message, as in WriteBreadcrumbs.
+			return point.Breadcrumbs != null && point.Breadcrumbs.Any(bc => !string.IsNullOrEmpty(bc.EgressValue));
 		}
 
 		private void WriteStockFieldValues(RoutePointFeatureSet featureSet, RoutePoint routePoint)
