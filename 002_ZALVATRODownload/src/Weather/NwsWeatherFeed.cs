@@ -101,8 +101,8 @@ namespace ZalvaTro.Download.Weather
             XmlNode node = (XmlElement)doc.DocumentElement.SelectSingleNode("data/location/point", nsmgr);
             // Throws if the point element is missing, so a response without a location fails
             // construction.
-            _latitude = double.Parse(node.Attributes["latitude"].Value);
-            _longitude = double.Parse(node.Attributes["longitude"].Value);
+            _latitude = double.Parse(node.Attributes["latitude"].Value, I18n.UsCulture);
+            _longitude = double.Parse(node.Attributes["longitude"].Value, I18n.UsCulture);
         }
 
         private void ParseForecasts(XmlDocument doc, XmlNamespaceManager nsmgr)
