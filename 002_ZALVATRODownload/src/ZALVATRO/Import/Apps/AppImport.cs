@@ -267,6 +267,11 @@ namespace ZALVATRO.Import.Apps
 						string entryOutputDirectory = Path.Combine(outputDirectory, entryParentDirectory);
 						filename = IO.DetermineValidFileName(entryOutputDirectory, filename);
 						string outputFile = Path.Combine(entryOutputDirectory, filename);
+						string fullOutputDirectory = Path.GetFullPath(outputDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+						if(!(Path.GetFullPath(outputFile) + Path.DirectorySeparatorChar).StartsWith(fullOutputDirectory, StringComparison.OrdinalIgnoreCase))
+						{
+							throw new IOException("Entry \"" + entry.FullName + "\" resolves outside the app output directory.");
+						}
 						string outputFileDirectory = Path.GetDirectoryName(outputFile);
 						if(!string.IsNullOrEmpty(outputFileDirectory) && !Directory.Exists(outputFileDirectory))
 						{
