@@ -370,7 +370,10 @@ namespace ZALVATRO.Import.Apps
             {
                 foreach (var element in kindNode.EnumerateArray())
                 {
-                    kindStrings.Add(element.GetString().Trim().ToLowerInvariant());
+                    if (element.ValueKind == JsonValueKind.String)
+                    {
+                        kindStrings.Add(element.GetString().Trim().ToLowerInvariant());
+                    }
                 }
             }
             else if (kindNode.ValueKind == JsonValueKind.String)
@@ -626,7 +629,7 @@ namespace ZALVATRO.Import.Apps
         public bool IsValueValidAndInPossibleValues(string value)
         {
             bool valid = TryParse(value, DataType, out object ignored);
-            if (valid && PossibleValues.Any())
+            if (valid && PossibleValues != null && PossibleValues.Any())
             {
                 valid = PossibleValues.Any(x => x == value);
             }
