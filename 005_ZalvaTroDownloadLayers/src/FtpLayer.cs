@@ -17,6 +17,8 @@ namespace ZalvaTro.Download.Layers
     {
         private readonly object _lock = new object();
 
+        private readonly object _connectionLock = new object();
+
         #region Fields
         private bool _isDisposed;
         private string _hostName;
@@ -223,6 +225,7 @@ namespace ZalvaTro.Download.Layers
 
             string path = (string) arg;
 
+            lock (_connectionLock)
             try
             {
                 _connection.DeleteFile(path);
@@ -251,6 +254,7 @@ namespace ZalvaTro.Download.Layers
 
             string dir = (string) arg;
 
+            lock (_connectionLock)
             try
             {
                 _connection.SetCurrentDirectory(dir);
@@ -338,6 +342,7 @@ namespace ZalvaTro.Download.Layers
                 return;
             }
 
+            lock (_connectionLock)
             try
             {
                 {
@@ -454,6 +459,7 @@ namespace ZalvaTro.Download.Layers
             string oldName = string.Empty;
             string newName = string.Empty;
 
+            lock (_connectionLock)
             try
             {
                 string[] tuple = (string[])arg;
@@ -486,6 +492,7 @@ namespace ZalvaTro.Download.Layers
 
             string dir = (string)arg;
 
+            lock (_connectionLock)
             try
             {
                 _connection.MakeDir(dir);
@@ -539,6 +546,7 @@ namespace ZalvaTro.Download.Layers
                 return;
             }
 
+            lock (_connectionLock)
             try
             {
                 string dir = (string) arg;
@@ -712,6 +720,7 @@ namespace ZalvaTro.Download.Layers
                 return;
             }
 
+            lock (_connectionLock)
             try
             {
                 {
