@@ -304,6 +304,10 @@ namespace ZalvaTro.Download.Layers
 				row = r;
 			}
 
+			// SetTcpEntry accepts only IPv4 rows; IPv6 connections cannot be deleted this way.
+			if (row is MibTcp6RowOwnerPid)
+				return ERROR_NOT_SUPPORTED;
+
 			// The row is marshalled to unmanaged memory for SetTcpEntry and freed right after the
 			// call.
 			IntPtr pTcpRow = Marshal.AllocCoTaskMem(Marshal.SizeOf(row));
