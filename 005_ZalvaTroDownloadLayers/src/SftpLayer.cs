@@ -511,6 +511,8 @@ namespace ZalvaTro.Download.Layers
                             if (_scktClient != null && _isConnectionOpen)
                                 _scktClient.BeginReceive(_receiveBuf, 0, _receiveBuf.Length, SocketFlags.None,
                                     SocketReceiveCallback, _scktClient);
+                        } else {
+                            CloseConnection();
                         }
                     }
                 } catch (Exception ex) {
