@@ -232,6 +232,16 @@ namespace ZalvaTro.Download.Layers {
             }
         }
 
+        private void StopTimer()
+        {
+            lock( _lock )
+            {
+                _timerCookie = null;
+                _timer?.Dispose();
+                _timer = null;
+            }
+        }
+
         private void Timer_Callback( object cookie )
         {
             Timer timer;
@@ -381,6 +391,7 @@ namespace ZalvaTro.Download.Layers {
                 }
                 catch( Exception ex )
                 {
+                    StopTimer();
                     OnFatalError( ex );
                 }
             }
@@ -482,6 +493,7 @@ namespace ZalvaTro.Download.Layers {
                 }
                 catch( Exception ex )
                 {
+                    StopTimer();
                     OnFatalError( ex );
                 }
             }
@@ -672,6 +684,7 @@ namespace ZalvaTro.Download.Layers {
                 }
                 catch( Exception ex )
                 {
+                    StopTimer();
                     OnFatalError( ex );
                 }
             }
@@ -739,6 +752,7 @@ namespace ZalvaTro.Download.Layers {
                 }
                 catch( Exception ex )
                 {
+                    StopTimer();
                     OnFatalError( ex );
                 }
             }
@@ -816,6 +830,7 @@ namespace ZalvaTro.Download.Layers {
                 }
                 catch( Exception ex )
                 {
+                    StopTimer();
                     OnFatalError( ex );
                 }
             }
