@@ -117,17 +117,21 @@ namespace ContentManager.Util
             {
                 return;
             }
-            // Create the CoarseTimerElapsedEventArgs using parameterful ctor, if we can:
-            CoarseTimerElapsedEventArgs coarseArgs = _hasPreviousSignalTime
-                ? new CoarseTimerElapsedEventArgs(e.SignalTime, _previousSignalTime)
-                : new CoarseTimerElapsedEventArgs(e.SignalTime);
+            CoarseTimerElapsedEventArgs coarseArgs;
+            lock (_lock)
+            {
+                // Create the CoarseTimerElapsedEventArgs using parameterful ctor, if we can:
+                coarseArgs = _hasPreviousSignalTime
+                    ? new CoarseTimerElapsedEventArgs(e.SignalTime, _previousSignalTime)
+                    : new CoarseTimerElapsedEventArgs(e.SignalTime);
+
+                // Recorded under the lock before the handlers run, so args built for each tick
+                // carry the tick before it. The first tick gets args with no previous time.
+                _previousSignalTime = e.SignalTime;
+                _hasPreviousSignalTime = true;
+            }
 
             OnElapsed(coarseArgs);
-
-            // Recorded only after the handlers return, so args built for this tick carry the tick
-            // before it. The first tick gets args with no previous time.
-            _previousSignalTime = e.SignalTime;
-            _hasPreviousSignalTime = true;
         }
 
         #endregion
