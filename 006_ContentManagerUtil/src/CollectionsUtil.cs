@@ -68,7 +68,7 @@ namespace ContentManager.Util
 
             for (var i = result.Length - 1; i >= 0; i--)
             {
-                var j = ThreadSafeRandom.Next(result.Length);
+                var j = ThreadSafeRandom.Next(i + 1);
                 var temp = result[i];
                 result[i] = result[j];
                 result[j] = temp;
