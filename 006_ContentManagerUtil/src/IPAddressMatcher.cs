@@ -99,13 +99,16 @@ namespace ContentManager.Util
 				return;
 			var chosenIpBytes = ipInfo.Address.GetAddressBytes();
 			var addressBytes = AddressToMatch.GetAddressBytes();
+			var sharedPrefix = 0;
+			while (sharedPrefix < 4 && chosenIpBytes[sharedPrefix] == addressBytes[sharedPrefix])
+				sharedPrefix++;
 			// Look for a matching address by most sig. byte, or less sig. byte as fall back.
 			for (var matchMerit = 0; matchMerit < 4; matchMerit++)
 			{
-				if (chosenIpBytes[matchMerit] == addressBytes[matchMerit] && matchMerit > _ipMerit)
+				if (chosenIpBytes[matchMerit] == addressBytes[matchMerit] && sharedPrefix > _ipMerit)
 				{
 					_closestMatch = ipInfo;
-					_ipMerit = matchMerit;
+					_ipMerit = sharedPrefix;
 					return;
 				}
 			}
