@@ -510,11 +510,11 @@ public static class JsonUtil
             {
                 case JsonTokenType.Number:
                     // Integers that fit a long keep their exact digits. Anything else goes through
-                    // double, whose ToString uses the current culture, so 1.5 may become "1,5".
+                    // double, formatted with the invariant culture so 1.5 stays "1.5".
                     if (reader.TryGetInt64(out long l))
-                        return l.ToString();
+                        return l.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     else
-                        return reader.GetDouble().ToString();
+                        return reader.GetDouble().ToString(System.Globalization.CultureInfo.InvariantCulture);
                 case JsonTokenType.True:
                 case JsonTokenType.False:
                     // bool.ToString gives "True"/"False", so it is lowered to match JSON.

@@ -61,6 +61,26 @@ namespace ContentManager.Util.Tests
         }
     }
 
+    public class JsonUtilTests
+    {
+        [Fact]
+        public void MessageFractionsKeepTheirDotUnderACommaCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var values = JsonUtil.DeserializeMessage(System.Text.Encoding.UTF8.GetBytes("{\"volume\":0.75}"));
+
+                Assert.Equal("0.75", values["volume"]);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+    }
+
     public class XmlSerializerTests
     {
         [Fact]
