@@ -20,7 +20,9 @@ namespace ContentManager.Util
             return Type.GetType(
                 typeName,
                 assemblyName => Assembly.Load(assemblyName.Name),
-                (assembly, d, ignoreCase) => assembly.GetType(d, true, ignoreCase)
+                (assembly, d, ignoreCase) => assembly == null
+                    ? Type.GetType(d, true, ignoreCase)
+                    : assembly.GetType(d, true, ignoreCase)
             );
         }
     }
