@@ -48,7 +48,7 @@ namespace ZalvaTro.UtilWpf.ViewModels.Fonts
             if (Source == null)
                 return base.GetHashCode();
 
-            return Source.GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(Source);
         }
     }
 }
