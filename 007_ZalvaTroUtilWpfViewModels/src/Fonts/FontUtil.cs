@@ -241,7 +241,7 @@ namespace ZalvaTro.UtilWpf.ViewModels.Fonts
                     // see a null path.
                     downloadResult = await downloader.ExecuteAsync(cancelToken);
 
-                    if (downloadResult?.Stream != null)
+                    if (downloadResult != null && (downloadResult.Stream != null || downloadResult.TempPath != null))
                     {
                         // Generate random file name to prevent overwriting existing file.
                         string tempFile = Guid.NewGuid().ToString();
