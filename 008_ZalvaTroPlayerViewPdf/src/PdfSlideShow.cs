@@ -27,6 +27,7 @@ namespace ZalvaTro.PlayerViewPdf
 		/// page 0.
 		/// </summary>
 		int _pageIndex = -1;
+		readonly object _readLock = new object();
 		bool _isReading;
 		bool _isDisposed;
 
@@ -111,9 +112,18 @@ namespace ZalvaTro.PlayerViewPdf
 
 				// Each seek starts its own task, and a task reads _pageIndex only when it runs, so
 				// fast seeks can render the latest page more than once.
-				Task.Factory.StartNew(ReadCurrentPage);
+				Task.Factory.StartNew(ReadCurrentPageSerialized);
 
 				return true;
+			}
+		}
+
+		private void ReadCurrentPageSerialized()
+		{
+			// Renders run one at a time so they never share the document or the reading flag.
+			lock (_readLock)
+			{
+				ReadCurrentPage();
 			}
 		}
 
@@ -225,6 +235,7 @@ namespace ZalvaTro.PlayerViewPdf
 				print96Device.Process(page, imageStream);
 			}
 
+			imageStream.Position = 0;
 			return imageStream;
 		}
 
@@ -310,9 +321,8 @@ namespace ZalvaTro.PlayerViewPdf
 
 		private void DisposeStreamAndDocument(IDisposable stream, IDisposable document)
 		{
-			// The file stream is disposed only when isStreamManaged was passed as true; the
-			// document is always disposed.
-			if (stream != null && _isStreamManaged)
+			// The file stream opened by the constructor and the document are always disposed.
+			if (stream != null)
 			{
 				try
 				{
