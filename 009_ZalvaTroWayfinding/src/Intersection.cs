@@ -53,7 +53,7 @@ public class Intersection
 
 	private bool EqualsExactly(Intersection that)
 		{
-		// Vertex is not compared here but is part of GetHashCode.
+		// Vertex is not compared here and is not part of GetHashCode.
 		return 	Path1.Equals(that.Path1) && 
 				Segment1.Equals(that.Segment1) &&
 				Path2.Equals(that.Path2) && 
@@ -78,7 +78,7 @@ public class Intersection
 
 	public override int GetHashCode()
 		{
-		return Base.HashHelper.GetHashCode(Vertex, Path1, Segment1, Path2, Segment2);
+		return Base.HashHelper.GetHashCode(Path1, Segment1, Path2, Segment2);
 		}
 
 	public override string ToString()
