@@ -47,7 +47,7 @@ namespace ZalvaTro.Wayfinding
 		/// <returns>Index of added point.</returns>
 		public int AddPoint( ZalvaTro.Base.PointD p )
 		{
-			_locations.Add( new MapLocation( p.X, p.Y ) );
+			_locations.Add( new MapLocation( p.X, p.Y ) { FloorIndex = FloorIndex, Zone = Zone } );
 			// Any change to the point list must drop the cached Segments array, otherwise Segments
 			// would still describe the old shape.
 			InvalidateSegments();
@@ -56,7 +56,7 @@ namespace ZalvaTro.Wayfinding
 
 		public int InsertPoint( int index, ZalvaTro.Base.PointD p )
 		{
-			_locations.Insert( index, new MapLocation( p.X, p.Y ) );
+			_locations.Insert( index, new MapLocation( p.X, p.Y ) { FloorIndex = FloorIndex, Zone = Zone } );
 			InvalidateSegments();
 			return index;
 		}

@@ -128,6 +128,16 @@ namespace ZalvaTro.Wayfinding.Tests
 		}
 
 		[Fact]
+		public void Path_PointsAddedAfterFloorAndZoneTakeThem()
+		{
+			var path = new Path { FloorIndex = 2, Zone = "East" };
+			path.AddPoint(new Base.PointD(0, 0));
+			path.InsertPoint(0, new Base.PointD(1, 1));
+
+			Assert.All(path.Locations, l => Assert.Equal((2, "East"), (l.FloorIndex, l.Zone)));
+		}
+
+		[Fact]
 		public void Graph_RejectsMissingPathsOrCalculator()
 		{
 			Assert.Throws<ArgumentNullException>(() => new Graph(null, DefaultCostCalculator.Instance, null, null));

@@ -161,8 +161,8 @@ namespace ContentManager.DataModel.Wayfinding
         public virtual int AddPoint(PointD p)
         {
             // A new MapLocation is built from the coordinates so the caller's point is not shared;
-            // it is not given the path's floor or zone until the next update.
-            _locations.Add(new MapLocation(p.X, p.Y)); // clone the p object
+            // it takes the path's floor and zone.
+            _locations.Add(new MapLocation(p.X, p.Y) { Floor = FloorIndex, Zone = Zone }); // clone the p object
             return _locations.Count - 1;
         }
 
@@ -175,7 +175,7 @@ namespace ContentManager.DataModel.Wayfinding
         public virtual int InsertPoint(int index, PointD p)
         {
             // Index may be equal to Count to append; any larger value makes the list throw.
-            _locations.Insert(index, new MapLocation(p.X, p.Y));
+            _locations.Insert(index, new MapLocation(p.X, p.Y) { Floor = FloorIndex, Zone = Zone });
             return index;
         }
 
