@@ -54,10 +54,10 @@ namespace ZalvaTro.Wayfinding
 			{
 				if( joined.Count > 0 )
 				{
-					// Only the first elements are compared, not x's last against y's first. When
-					// they are equal, y's first element is left out. Example: [A,B] + [A,C] gives
+					// x's last element is compared against y's first. When
+					// they are equal, y's first element is left out. Example: [A,B] + [B,C] gives
 					// [A,B,C].
-					T lowerX = joined[0];
+					T lowerX = joined[joined.Count - 1];
 	                T lowerY = y[0];
 				
 					if( lowerX.Equals( lowerY ) )
