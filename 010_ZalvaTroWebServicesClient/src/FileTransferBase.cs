@@ -435,7 +435,7 @@ namespace ZalvaTro.WebServicesClient
                     // Scales the chunk so one transfer takes about PreferredTransferDuration. For
                     // example, 131,072 bytes in 500 ms with 1,500 ms preferred gives 393,216,
                     // which is then clamped to 4,096..4,192,256.
-                    var naiveChunkSize = (int)((double)chunkSize / timeSpan.TotalMilliseconds * PreferredTransferDuration.TotalMilliseconds);
+                    var naiveChunkSize = (int)Math.Min(MaxChunkSize, (double)chunkSize / timeSpan.TotalMilliseconds * PreferredTransferDuration.TotalMilliseconds);
 
                     var optimumChunkSize = Math.Min(MaxChunkSize, Math.Max(MinChunkSize, naiveChunkSize));
                     if (optimumChunkSize != chunkSize)
