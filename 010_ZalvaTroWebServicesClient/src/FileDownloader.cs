@@ -70,6 +70,7 @@ namespace ZalvaTro.WebServicesClient
 
         private void DownloadFileInternal(string localPath, Stream localStream, DirectoryChoice serverDirectoryChoice, string serverFileName, long position, bool canResume)
         {
+            FileState newState = null;
             try
             {
                 lock (_lock)
@@ -81,7 +82,7 @@ namespace ZalvaTro.WebServicesClient
                     // Position is ignored for path downloads and is set later when the file is
                     // opened. The first request asks for Buffer.Length bytes; with the defaults
                     // that is min(4,192,256, 131,072) = 131,072.
-                    _state = new FileState
+                    _state = newState = new FileState
                     {
                         LocalPath = localPath,
                         LocalStream = localStream,
@@ -114,8 +115,9 @@ namespace ZalvaTro.WebServicesClient
 
                 lock (_lock)
                 {
-                    state = _state;
-                    _state = null;
+                    state = newState;
+                    if (_state == newState)
+                        _state = null;
                 }
 
                 if (state != null) state.Dispose();

@@ -357,6 +357,7 @@ namespace ZalvaTro.WebServicesClient
         /// </summary>
         private void UploadFileInternal(string localPath, Stream localStream, DirectoryChoice serverDirectoryChoice, string serverFileName)
         {
+            FileState newState = null;
             try
             {
                 Tuple<FileState, object> tuple = null;
@@ -364,7 +365,7 @@ namespace ZalvaTro.WebServicesClient
                 {
                     AssertNotBusy();
 
-                    _state = new FileState
+                    _state = newState = new FileState
                     {
                         LocalPath = localPath,
                         LocalStream = localStream,
@@ -389,8 +390,9 @@ namespace ZalvaTro.WebServicesClient
                 lock (_lock)
                 {
                     // dispose the _state
-                    state = _state;
-                    _state = null;
+                    state = newState;
+                    if (_state == newState)
+                        _state = null;
                 }
                 state?.Dispose();
                 OnError(new ErrorEventArgs(ex));
@@ -744,12 +746,13 @@ namespace ZalvaTro.WebServicesClient
                 _state = null;
             }
             // The stream is taken off the state before Dispose, so disposing the state leaves it
-            // open for the FileUploaded handler. It is rewound so the handler reads it from the
-            // start.
+            // open for the FileUploaded handler. When seekable, it is rewound so the handler reads
+            // it from the start.
             Stream stream = state.LocalStream;
             state.LocalStream = null;
             state.Dispose();
-            stream.Seek(0, SeekOrigin.Begin);
+            if (stream.CanSeek)
+                stream.Seek(0, SeekOrigin.Begin);
             OnFileUploaded(new StreamEventArgs(stream));
         }
         #endregion
