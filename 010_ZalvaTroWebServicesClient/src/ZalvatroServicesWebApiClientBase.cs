@@ -25,11 +25,11 @@ namespace ZalvaTro.WebServicesClient
             Json
         }
         /// <summary>
-        /// Request settings are kept in fields that SetRequestHeaders reads, so concurrent requests
-        /// on one instance can overwrite each other's headers.
+        /// Request settings are kept per asynchronous flow in fields that SetRequestHeaders reads,
+        /// so concurrent requests on one instance keep their own headers.
         /// </summary>
-        private AcceptHeaders _acceptHeaders;
-        private readonly Dictionary<string, string> _headers = new();
+        private readonly AsyncLocal<AcceptHeaders> _acceptHeaders = new();
+        private readonly AsyncLocal<Dictionary<string, string>> _headers = new();
 
         public ZalvatroServicesWebApiClientBase(string zalvatroServicesUrl, int? port, IAccessTokenContainer accessTokenContainer, IHttpClientFactory clientFactory)
             : base(zalvatroServicesUrl, accessTokenContainer, port, clientFactory)
@@ -42,8 +42,8 @@ namespace ZalvaTro.WebServicesClient
         protected Stream GetAsStreamWithLastModified(string endpoint, string queryString, CancellationToken cancelToken, out DateTime? lastModified)
         {
             // None means no Accept header is added for this request.
-            _acceptHeaders = AcceptHeaders.None;
-            _headers.Clear();
+            _acceptHeaders.Value = AcceptHeaders.None;
+            _headers.Value = new Dictionary<string, string>();
             // Blocks the calling thread until the whole response arrives.
             HttpResponseMessage response = base.GetAsync(endpoint, queryString, cancelToken).GetAwaiter().GetResult();
             // Null when the server sends no Last-Modified header.
@@ -53,10 +53,10 @@ namespace ZalvaTro.WebServicesClient
 
         protected async Task PostContentAsync(string endpoint, HttpContent content, IDictionary<string, string> headers, CancellationToken cancelToken = default)
         {
-            _acceptHeaders = AcceptHeaders.None;
-            _headers.Clear();
-            // These headers stay in place for every later request until the next call clears them.
-            CollectionsUtil.SetRange(_headers, headers);
+            _acceptHeaders.Value = AcceptHeaders.None;
+            _headers.Value = new Dictionary<string, string>();
+            // These headers apply to this request only.
+            CollectionsUtil.SetRange(_headers.Value, headers);
             await base.PostObjectAsync(endpoint, string.Empty, content, cancelToken).ConfigureAwait(false);
         }
 
@@ -123,13 +123,12 @@ namespace ZalvaTro.WebServicesClient
         }
 
         /// <summary>
-        /// Clears any custom headers left by an earlier PostContentAsync, so they are not resent
-        /// with this request.
+        /// Clears any custom headers, so none are sent with this request.
         /// </summary>
         private void InitializeHeaderProperties(bool useJson)
         {
-            _acceptHeaders = useJson ? AcceptHeaders.Json : AcceptHeaders.Xml;
-            _headers.Clear();
+            _acceptHeaders.Value = useJson ? AcceptHeaders.Json : AcceptHeaders.Xml;
+            _headers.Value = new Dictionary<string, string>();
         }
 
         protected override void SetRequestHeaders(HttpRequestMessage request)
@@ -139,7 +138,7 @@ namespace ZalvaTro.WebServicesClient
             // Every request advertises gzip, whatever its Accept type.
             request.Headers.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
 
-            switch (_acceptHeaders)
+            switch (_acceptHeaders.Value)
             {
                 case AcceptHeaders.Xml:
                     request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/xml"));
@@ -151,8 +150,8 @@ namespace ZalvaTro.WebServicesClient
 
             // Headers.Add validates the names and values, so a malformed custom header throws
             // here.
-            if (_headers.Count > 0)
-                foreach (KeyValuePair<string, string> kvp in _headers)
+            if (_headers.Value?.Count > 0)
+                foreach (KeyValuePair<string, string> kvp in _headers.Value)
                     request.Headers.Add(kvp.Key, kvp.Value);
         }
 
