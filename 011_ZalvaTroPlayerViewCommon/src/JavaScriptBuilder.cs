@@ -42,7 +42,8 @@ if (document) {
 
             var body = @"
 ids.forEach(function(id) {
-    document.getElementById(id).style.visibility = 'hidden';
+    var el = document.getElementById(id);
+    if (el) { el.style.visibility = 'hidden'; }
 });";
 
             _script.AppendLine(body);

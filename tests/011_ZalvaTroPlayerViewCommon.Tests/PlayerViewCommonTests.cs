@@ -23,7 +23,7 @@ public class JavaScriptBuilderTests
         int start = script.IndexOf(prefix, StringComparison.Ordinal) + prefix.Length;
         int end = script.IndexOf(";", start, StringComparison.Ordinal);
         Assert.Equal(ids, JsonSerializer.Deserialize<string[]>(script.Substring(start, end - start)));
-        Assert.Contains("document.getElementById(id).style.visibility = 'hidden';", script);
+        Assert.Contains("if (el) { el.style.visibility = 'hidden'; }", script);
     }
 
     [Fact]
