@@ -63,6 +63,7 @@ namespace ZalvaTro.Reporting.HybridReport
                 if (_loaded) throw new ApplicationException("Report xml is already loaded.");
 
                 _xmlSource = value;
+                _xDoc = null;
 
                 LoadXDocument();
 

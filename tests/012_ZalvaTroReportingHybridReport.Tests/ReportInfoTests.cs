@@ -132,6 +132,21 @@ namespace ZalvaTro.Reporting.HybridReport.Tests
         }
 
         [Fact]
+        public void DefinitionAssignedAgainAfterAFailedLoadIsReadAfresh()
+        {
+            var report = new ReportInfo("Retry");
+            Assert.Throws<NullReferenceException>(() => report.XmlSource =
+                Rdl(Version + "<DataSets><DataSet Name=\"A\"><Query><CommandText>x</CommandText></Query></DataSet></DataSets>"));
+
+            report.XmlSource = Rdl(Sources + DataSets + Parameters);
+
+            Assert.True(report.Loaded);
+            Assert.Null(report.Version);
+            Assert.Equal(2, report.ReportDataSourceInfoCollection.Count);
+            Assert.Equal(3, report.HybridReportParameterInfoCollection.Count);
+        }
+
+        [Fact]
         public void ViewerParametersAttachToHybridParametersByName()
         {
             var report = new ReportInfo("PlayLog", Rdl(Sources + DataSets + Parameters));
