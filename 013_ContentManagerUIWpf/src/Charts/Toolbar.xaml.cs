@@ -20,6 +20,20 @@ namespace ContentManager.UI.Wpf.Charts
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             if (e.Property == FrameworkElement.DataContextProperty
+                && e.OldValue is ToolbarViewModel oldViewModel)
+            {
+                for (int i = this.InputBindings.Count - 1; i >= 0; i--)
+                {
+                    ICommand command = this.InputBindings[i].Command;
+                    if (command == oldViewModel.PreviewCommand || command == oldViewModel.PreviewClearCacheCommand)
+                    {
+                        Window.GetWindow(this)?.InputBindings.Remove(this.InputBindings[i]);
+                        this.InputBindings.RemoveAt(i);
+                    }
+                }
+            }
+
+            if (e.Property == FrameworkElement.DataContextProperty
                 && e.NewValue is ToolbarViewModel toolbarViewModel)
             {
                 // https://learn.microsoft.com/en-us/dotnet/desktop/wpf/app-development/input-bindings-overview

@@ -20,10 +20,24 @@ namespace ContentManager.UI.Wpf.LiveData
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             if (e.Property == FrameworkElement.DataContextProperty &&
+                (e.OldValue is ToolbarViewModel oldViewModel))
+            {
+                for (int i = this.InputBindings.Count - 1; i >= 0; i--)
+                {
+                    ICommand command = this.InputBindings[i].Command;
+                    if (command == oldViewModel.PreviewCommand || command == oldViewModel.PreviewClearCacheCommand)
+                    {
+                        Window.GetWindow(this)?.InputBindings.Remove(this.InputBindings[i]);
+                        this.InputBindings.RemoveAt(i);
+                    }
+                }
+            }
+
+            if (e.Property == FrameworkElement.DataContextProperty &&
                 (e.NewValue is ToolbarViewModel viewModel))
             {
-                // Ctrl+Space previews; adding Shift clears the cache first. Each DataContext
-                // change adds the bindings again rather than replacing them.
+                // Ctrl+Space previews; adding Shift clears the cache first. The previous model's
+                // bindings were removed above.
                 this.InputBindings.Add(new KeyBinding(viewModel.PreviewCommand, Key.Space, ModifierKeys.Control));
                 this.InputBindings.Add(new KeyBinding(viewModel.PreviewClearCacheCommand, Key.Space, ModifierKeys.Control | ModifierKeys.Shift));
 

@@ -20,6 +20,20 @@ namespace ContentManager.UI.Wpf.LiveData
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             if (e.Property == FrameworkElement.DataContextProperty &&
+                (e.OldValue is ViewMenuButtonViewModel oldViewModel))
+            {
+                for (int i = this.InputBindings.Count - 1; i >= 0; i--)
+                {
+                    ICommand command = this.InputBindings[i].Command;
+                    if (command == oldViewModel.ShowRulersCommand || command == oldViewModel.ShowGuideLinesCommand)
+                    {
+                        Window.GetWindow(this)?.InputBindings.Remove(this.InputBindings[i]);
+                        this.InputBindings.RemoveAt(i);
+                    }
+                }
+            }
+
+            if (e.Property == FrameworkElement.DataContextProperty &&
                 (e.NewValue is ViewMenuButtonViewModel viewModel))
             {
                 // Ctrl+R toggles rulers and Ctrl+; toggles guide lines; the window-wide
