@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ContentManager.DataModel;
 using ContentManager.UI.Wpf.Contents;
 using Xunit;
@@ -23,13 +24,16 @@ namespace ContentManager.UI.Wpf.Tests
         }
 
         /// <summary>A feed "content" in region "Main" of layout "Layout" on player "player", already retrieved.</summary>
-        private static FeedContext Feed(string player, string content, params Event[] rows)
+        private static FeedContext Feed(string player, string content, params Event[] rows) =>
+            Feed(player, new EventListContent { Name = content }, rows);
+
+        private static FeedContext Feed(string player, EventListContent content, params Event[] rows)
         {
             var channel = new Channel { Name = player };
             var layout = new ScheduledFormatTemplate { Content = new FormatTemplate { Name = "Layout" } };
             var region = new ScheduledFormatTemplateRegion { Content = new FormatTemplateRegion { Name = "Main" } };
             layout.AddChildLevel(region, 0);
-            var feed = new ScheduledContent { Content = new EventListContent { Name = content } };
+            var feed = new ScheduledContent { Content = content };
             region.AddChildLevel(feed, 0);
             return new FeedContext(channel, feed, null) { Items = rows };
         }
@@ -95,6 +99,25 @@ namespace ContentManager.UI.Wpf.Tests
             Assert.Equal(new[] { "Content", "Player", "Region", "Template", "_Player", "_Region" }, header.OrderBy(n => n, StringComparer.Ordinal));
             Assert.Equal(Expected("_Player", "Lobby", "Template", "Layout", "_Region", "Main", "Content", "Menu", "Player", "Ann", "Region", "North"),
                          Assert.Single(rows));
+        }
+
+        [Fact]
+        public void Export_RunsOnceWhenAFeedItWaitsForReportsItsDataTwice()
+        {
+            // Not yet retrieved, so the exporter retrieves it; the view retrieves it too.
+            var feed = Feed("Lobby", new ControlPanelContent { Name = "Panel" });
+            feed.Items = null;
+            var exporter = new ContentFeedExporter(new[] { feed }, _file);
+            int complete = 0;
+            exporter.Complete += (s, e) => Interlocked.Increment(ref complete);
+            using var answered = new CountdownEvent(2);
+            feed.Assets.DataUpdated += (s, e) => answered.Signal();
+
+            exporter.Start();
+            feed.Assets.RetrieveAsync(null, null);
+
+            Assert.True(answered.Wait(10000));
+            Assert.Equal(1, complete);
         }
 
         [Fact]

@@ -95,9 +95,11 @@ namespace ContentManager.UI.Wpf.Contents
             bool done = false;
             lock (_lock)
             {
-                _currentStep++;
-                _incompleteFeedContexts.Remove(feedContext);
-                done = (_incompleteFeedContexts.Count == 0);
+                if (_incompleteFeedContexts.Remove(feedContext))
+                {
+                    _currentStep++;
+                    done = (_incompleteFeedContexts.Count == 0);
+                }
             }
 
             OnReportProgress();
