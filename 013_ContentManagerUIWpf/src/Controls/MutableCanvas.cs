@@ -34,6 +34,7 @@ namespace ContentManager.UI.Wpf.Controls
             if (_selection != null)
             {
                 this.RemoveAdorner(_selection);
+                _selection = null;
             }
         }
 
