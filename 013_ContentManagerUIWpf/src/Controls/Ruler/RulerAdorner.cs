@@ -131,7 +131,7 @@ namespace ContentManager.UI.Wpf.Controls.Ruler
 			innerGrid.ColumnDefinitions.Add(
 				new ColumnDefinition
 				{
-					Width = new GridLength(0, GridUnitType.Star)
+					Width = new GridLength(1, GridUnitType.Star)
 				});
 			innerGrid.RowDefinitions.Add(
 				new RowDefinition
@@ -141,7 +141,7 @@ namespace ContentManager.UI.Wpf.Controls.Ruler
 			innerGrid.RowDefinitions.Add(
 				new RowDefinition
 				{
-					Height = new GridLength(0, GridUnitType.Star)
+					Height = new GridLength(1, GridUnitType.Star)
 				});
 
 			_guideLineCanvas = new Canvas
