@@ -83,7 +83,7 @@ public class RulerTicksDisplay : Canvas
         // Every increment is a multiple of 10, so the step is never zero: it is 5, 10, 20 or 40.
         int minorTickFrequency = increment / 10;
 
-        for (int i = 0; i < pixelCount + minorTickFrequency; i += minorTickFrequency)
+        for (int i = 0; i < (scale > 0.0 ? pixelCount / scale : pixelCount) + minorTickFrequency; i += minorTickFrequency)
         {
             int tickLength = GetLength(i, increment);
 
