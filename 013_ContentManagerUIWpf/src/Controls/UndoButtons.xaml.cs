@@ -17,13 +17,28 @@ public partial class UndoButtons : UserControl
     }
 
     /// <summary>
-    /// The key bindings are added every time the DataContext becomes an UndoButtonsViewModel, so
-    /// setting it twice adds a second set of bindings.
+    /// The key bindings are added every time the DataContext becomes an UndoButtonsViewModel, and
+    /// the bindings for the previous view model are removed.
     /// </summary>
     protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
     {
         if (e.Property == FrameworkElement.DataContextProperty)
         {
+            if (e.OldValue is UndoButtonsViewModel oldViewModel)
+            {
+                for (int i = InputBindings.Count - 1; i >= 0; i--)
+                {
+                    if (InputBindings[i] is KeyBinding binding
+                        && (binding.Command == oldViewModel.UndoCommand
+                            || binding.Command == oldViewModel.UndoDumpCommand
+                            || binding.Command == oldViewModel.RedoCommand))
+                    {
+                        Window.GetWindow(this)?.InputBindings.Remove(binding);
+                        InputBindings.RemoveAt(i);
+                    }
+                }
+            }
+
             if (e.NewValue is UndoButtonsViewModel viewModel)
             {
                 InputBindings.Add(new KeyBinding(viewModel.UndoCommand,     new KeyGesture(Key.Z, ModifierKeys.Control)));
