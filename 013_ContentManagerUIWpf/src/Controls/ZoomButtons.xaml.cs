@@ -20,8 +20,13 @@ public partial class ZoomButtons : UserControl
     {
         if (e.Property == FrameworkElement.DataContextProperty)
         {
-            // As in UndoButtons, every new view model adds more bindings on top of the earlier
-            // ones.
+            // Bindings from an earlier view model are cleared, here and in the window, before the
+            // new ones are added.
+            foreach (InputBinding binding in InputBindings)
+            {
+                Window.GetWindow(this)?.InputBindings.Remove(binding);
+            }
+            InputBindings.Clear();
             if (e.NewValue is ZoomButtonsViewModel viewModel)
             {
                 // Both the main-keyboard and numeric-keypad keys are bound, so each zoom shortcut
