@@ -32,7 +32,7 @@ namespace ContentManager.UI.Wpf.Converters
         {
             // Writes the parameter back as lower-case "true" or "false"; a null parameter gives
             // UnsetValue so the source is left unchanged.
-            return ((bool?) parameter == null
+            return (!true.Equals(value) || (bool?) parameter == null
                 ? null
                 : ((bool?) parameter).GetValueOrDefault().ToString().ToLowerInvariant())
                   ?? WpfBinding.UnsetValue;
