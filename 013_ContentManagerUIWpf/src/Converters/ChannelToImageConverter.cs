@@ -19,9 +19,13 @@ namespace ContentManager.UI.Wpf.Converters
         public object Convert(object value, Type targetType,
             object parameter, CultureInfo culture)
         {
-            // Null when the value is none of the accepted types, in which case the next line
-            // throws.
+            // Null when the value is none of the accepted types, in which case no image is
+            // returned.
             var channel = GetChannel(value);
+            if (channel == null)
+            {
+              return null;
+            }
 
             // The cloud check comes before the Machine check, so a cloud machine shows the cloud
             // icon.

@@ -30,8 +30,12 @@ namespace ContentManager.UI.Converters
         public object Convert( object value, Type targetType, object parameter, CultureInfo culture )
         {
             Channel channel = GetChannel( value );
-            // The cloud check comes first, so a cloud-deployed Machine gets the cloud image; a
-            // value GetChannel cannot resolve gives null and throws here.
+            // A value GetChannel cannot resolve, such as the create dialog before a player is
+            // selected, gives no image.
+            if ( channel == null )
+                return null;
+
+            // The cloud check comes first, so a cloud-deployed Machine gets the cloud image.
             if ( channel.DeploymentType == MachineDeploymentType.Cloud )
                 return ChannelCloudImage;
 
