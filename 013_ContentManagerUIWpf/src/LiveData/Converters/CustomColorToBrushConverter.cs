@@ -64,7 +64,7 @@ public class CustomColorToBrushConverter : IValueConverter
                   // Update the default viewbox to include the width and height.
                   brush.Viewbox = new Rect(
                      target.Viewbox.Location,
-                     new System.Windows.Size(1, 1));
+                     target.Viewbox.Size);
                }
                else
                {
