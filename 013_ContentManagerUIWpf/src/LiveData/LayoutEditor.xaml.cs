@@ -101,6 +101,21 @@ public partial class LayoutEditor
         // to that model's messenger id, and Cleanup undoes them.
         if (ReferenceEquals(e.Property, DataContextProperty) && e.NewValue is ILayoutEditorViewModel viewModel)
         {
+            if (e.OldValue is ILayoutEditorViewModel oldViewModel)
+            {
+                oldViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+                Messenger.UnregisterAll(this);
+                for (var i = InputBindings.Count - 1; i >= 0; i--)
+                {
+                    if (InputBindings[i] is KeyBinding keyBinding &&
+                        (ReferenceEquals(keyBinding.Command, oldViewModel.CopyFieldCommand) || ReferenceEquals(keyBinding.Command, oldViewModel.PasteFieldCommand)))
+                    {
+                        Window.GetWindow(this)?.InputBindings.Remove(keyBinding);
+                        InputBindings.RemoveAt(i);
+                    }
+                }
+            }
+
             ViewModel = viewModel;
             viewModel.PropertyChanged += ViewModel_PropertyChanged;
 
