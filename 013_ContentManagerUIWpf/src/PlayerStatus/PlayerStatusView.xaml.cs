@@ -28,6 +28,8 @@ namespace ContentManager.UI.Wpf.PlayerStatus
 
 		public ElementHost HostControl { get; set; }
 
+		private bool _gridCreated;
+
 		private void PlayerStatusView_Unloaded(object sender, RoutedEventArgs e)
 		{
 			var viewModel = (PlayerStatusViewModel)this.DataContext;
@@ -47,10 +49,13 @@ namespace ContentManager.UI.Wpf.PlayerStatus
 
 			viewModel.ShowFileSaveDialogRequested += ViewModel_ShowFileSaveDialogRequested;
 
-			// Unsubscribing keeps a later reload from rebuilding the columns again, but Unloaded
-			// still removes the save-dialog handler, so after a reload the handler is missing.
-			Loaded -= PlayerStatusView_Loaded;
-			CreateDynamicGridView();
+			// The flag keeps a later reload from rebuilding the columns again, while the save-dialog
+			// handler removed on Unloaded is added back on every load.
+			if (!_gridCreated)
+			{
+				_gridCreated = true;
+				CreateDynamicGridView();
+			}
 
 		}
 
