@@ -170,6 +170,7 @@ public partial class ReportViewerDialog : Window
             ClearAllMessages();
             var cancelSource = new CancellationTokenSource();
             var cancelToken = cancelSource.Token;
+            _currentCancellationSource?.Cancel();
             _currentCancellationSource = cancelSource;
             // Runs on Cancel(), synchronously on the thread that cancels, and hides the report
             // instead of resetting it, so the loaded configuration survives.
@@ -201,7 +202,7 @@ public partial class ReportViewerDialog : Window
                 RefreshReport();
             }
             catch (OperationCanceledException) { }
-            finally { ClearCancellationSource(); }
+            finally { if (_currentCancellationSource == cancelSource) { _currentCancellationSource = null; } cancelSource.Dispose(); }
         }
         catch (Exception ex) { Logger.Error("Generate Report Button", ex); ShowErrorMessage(ex); }
     }
@@ -239,7 +240,7 @@ public partial class ReportViewerDialog : Window
                 ClearProgressMessage();
             }
             catch (OperationCanceledException) { }
-            finally { ClearCancellationSource(); }
+            finally { if (_currentCancellationSource == cancelSource) { _currentCancellationSource = null; } cancelSource.Dispose(); }
         }
         catch (Exception ex) { Logger.Error("Initialize report", ex); ShowErrorMessage(ex); }
     }
@@ -267,6 +268,7 @@ public partial class ReportViewerDialog : Window
             ResetReport(true);
             var cancelSource = new CancellationTokenSource();
             var cancelToken = cancelSource.Token;
+            _currentCancellationSource?.Cancel();
             _currentCancellationSource = cancelSource;
             cancelToken.Register(() => { ClearCancellationSource(); ResetReport(true); ClearAllMessages(); });
             try
@@ -277,10 +279,10 @@ public partial class ReportViewerDialog : Window
                 // InitializeReportAsync replaces _currentCancellationSource, so Cancel from this
                 // point on targets the inner operation.
                 await InitializeReportAsync(reportName);
-                if (_viewModel.ReportHasGenerateOnInitializeParameter) { await GenerateReportAsync(reportName); }
+                if (_viewModel.ReportHasGenerateOnInitializeParameter && _currentCancellationSource is null) { await GenerateReportAsync(reportName); }
             }
             catch (OperationCanceledException) { }
-            finally { ClearCancellationSource(); }
+            finally { if (_currentCancellationSource == cancelSource) { _currentCancellationSource = null; } cancelSource.Dispose(); }
         }
         catch (Exception ex) { Logger.Error("Load Report Configuration", ex); ShowErrorMessage(ex); }
     }
