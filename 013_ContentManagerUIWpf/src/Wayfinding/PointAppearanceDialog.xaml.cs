@@ -88,9 +88,9 @@ public partial class PointAppearanceDialog : Window
 		Messenger.Register<PointAppearanceDialog, PointAppearanceViewModel.SubmitMessage, Guid>( this, ViewModel.MessengerId, ( r, m ) => r.HandleSubmitMessage( m ) );
 		Messenger.Register<PointAppearanceDialog, PointAppearanceViewModel.GetColorMessage, Guid>( this, ViewModel.MessengerId, ( r, m ) => r.HandleGetColorMessage( m ) );
 
-		// The preview is first drawn only after one of the listed properties changes; until then
-		// the element has no renderer.
+		// The preview is drawn once here and again whenever one of the listed properties changes.
 		ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+		UpdatePointRenderer();
 	}
 
 	protected override void OnClosed( EventArgs e )
