@@ -149,7 +149,13 @@ namespace ZALVATRO.WpfPlayerPreview
                 return;
             }
 
-            await _playerViewContainer!.SendAccessToken(context.AccessToken);
+            CpWebPlayerViewContainer? container = _playerViewContainer;
+            if (container == null)
+            {
+                return;
+            }
+
+            await container.SendAccessToken(context.AccessToken);
         }
 
         protected override void OnInitialize(object previewContainer, int previewControlPanelHeight, IPreviewStateController stateController,
