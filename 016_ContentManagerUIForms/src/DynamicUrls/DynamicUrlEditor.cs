@@ -263,7 +263,7 @@ namespace ContentManager.UI.Forms.DynamicUrls
                         urlMethodItem = EnsureMethodItemInList(value);
                     }
                     methodComboBox.SelectedItem = urlMethodItem;
-                    _method = value;
+                    _method = urlMethodItem.Method;
                 }
                 CheckMethodPropertiesButton();
             }
@@ -285,7 +285,7 @@ namespace ContentManager.UI.Forms.DynamicUrls
                     _methodItems.Add(methodItem);
                 }
 
-                if (methodItem.Method == selectedMethod)
+                if (methodItem.Method == selectedMethod && _methodItems.Contains(methodItem))
                 {
                     methodItemToSelect = methodItem;
                 }
@@ -484,7 +484,10 @@ namespace ContentManager.UI.Forms.DynamicUrls
                     _isProgrammaticallySettingMethodComboBox = true;
                     SelectedRequestMethod = value.Method;
                     _isProgrammaticallySettingMethodComboBox = false;
-                    // Headers are added to the items already in the combo box.
+                    // Headers replace the items already in the combo box.
+                    headersComboBox.Items.Clear();
+                    removeHeaderButton.Enabled = false;
+                    editHeaderButton.Enabled = false;
                     foreach (var header in value.Headers)
                     {
                         headersComboBox.Items.Add(header);
@@ -507,6 +510,9 @@ namespace ContentManager.UI.Forms.DynamicUrls
                     passwordTextBox.Text = string.Empty;
                     SelectFirstDeploymentBehavior();
                     queryControl.QueryPairs = null;
+                    headersComboBox.Items.Clear();
+                    removeHeaderButton.Enabled = false;
+                    editHeaderButton.Enabled = false;
                 }
             }
         }
