@@ -104,7 +104,11 @@ namespace ContentManager.UI.Forms.DynamicUrls
     {
       get
       {
-        // This throws if nothing is selected, because a null key is not allowed in Dictionary.
+        // This is null if nothing is selected, because a null key is not allowed in Dictionary.
+        if (typeComboBox.SelectedItem == null)
+        {
+          return null;
+        }
         return UrlValueTypes[(string)typeComboBox.SelectedItem];
       }
       set
@@ -123,7 +127,12 @@ namespace ContentManager.UI.Forms.DynamicUrls
         string s = valueTextBox.Text;
         // A new value is built on every read; only the date/time offset is carried over through
         // the Tag.
-        var v = (DynamicUrlValue)Activator.CreateInstance(SelectedValueType);
+        Type type = SelectedValueType;
+        if (type == null)
+        {
+          return null;
+        }
+        var v = (DynamicUrlValue)Activator.CreateInstance(type);
         if (v is DynamicUrlDateTime dt)
         {
           dt.Format = s;
