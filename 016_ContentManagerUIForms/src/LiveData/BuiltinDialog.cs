@@ -23,14 +23,15 @@ namespace ContentManager.UI.Forms.LiveData {
 
 #pragma warning disable CA1033 // Interface methods should be callable by child types
 		/// <summary>
-		/// Filter mode is read back from the page-number button's visibility and has no separate
-		/// field, so that button's Visible must change only through this setter.
+		/// Filter mode is kept in its own field, since a control's Visible reads false while the
+		/// form is not shown.
 		/// </summary>
 		public bool UsedInFilter {
 			get {
-				return !pageNumberRadioButton.Visible;
+				return _usedInFilter;
 			}
 			set {
+				_usedInFilter = value;
 				// Total rows is hidden along with the page-related choices, so in filter mode only
 				// date, machine variable and row number remain.
 				pageNumberRadioButton.Visible = 
@@ -189,6 +190,8 @@ namespace ContentManager.UI.Forms.LiveData {
 		}
 
 		#endregion
+
+		private bool _usedInFilter;
 
 		#region Component Designer generated code
 		/// <summary>
