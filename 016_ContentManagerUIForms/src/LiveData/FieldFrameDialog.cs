@@ -275,8 +275,8 @@ namespace ContentManager.UI.Forms.LiveData
                         // writes Opacity 255, so any transparency travels in the colours.
                         if (value.Opacity < 255 && value.Opacity < 255)
                         {
-                            backColor = Color.FromArgb(value.Opacity, backColor);
-                            borderColor = Color.FromArgb(value.Opacity, borderColor);
+                            backColor = Color.FromArgb(backColor.A * value.Opacity / 255, backColor);
+                            borderColor = Color.FromArgb(borderColor.A * value.Opacity / 255, borderColor);
                         }
                         this.borderColorButton.Enabled = true;
                         this._frameBorderColor = borderColor;
