@@ -259,17 +259,24 @@ class BehaviorControlList
         // Items are kept sorted by this rank: the new item goes before the first item with a
         // higher rank, so insertion order does not matter. Every added control type must have an
         // entry here or the lookup throws.
-        int idx = _comboBoxOrder[type];
+        int idx = OrderOf(type);
         for (; i < _comboBox.Items.Count; i++)
         {
             var item = (BehaviorControlComboBoxItem)_comboBox.Items[i];
-            if (idx < _comboBoxOrder[item.Control.GetType()])
+            if (idx < OrderOf(item.Control.GetType()))
                 break;
         }
 
         control.Changed += BehaviorControl_Changed;
         _comboBox.Items.Insert(i, new BehaviorControlComboBoxItem(caption, control));
         OnListItemAdded(FieldEventArgs.Create(control));
+    }
+
+    private static int OrderOf(Type type)
+    {
+        return typeof(IListBehaviorControl).IsAssignableFrom(type)
+            ? _comboBoxOrder[typeof(IListBehaviorControl)]
+            : _comboBoxOrder[type];
     }
 
     private void BehaviorControl_Changed(object sender, EventArgs e)
@@ -328,7 +335,8 @@ class BehaviorControlList
         foreach (var item in Items)
         {
             // Compares exact runtime types, so a subclass does not match its base type's entry.
-            if (type.Equals(item.GetType()))
+            // An interface type matches any item implementing it.
+            if (type.IsInterface ? type.IsInstanceOfType(item) : type.Equals(item.GetType()))
             {
                 return i;
             }
