@@ -202,8 +202,8 @@ public class UIFormsTests
         control.WriteTrigger(written);
         Assert.Equal(swipe.Event, written.Event);
 
-        // A command behavior keeps its arguments; a second write keeps only the command's explicit
-        // attributes, under their own names.
+        // A command behavior keeps only the command's explicit attributes, under their own names,
+        // on every write.
         control.ReadTrigger(new TriggeredBehavior(new PlayTriggerEvent(), new PlayerCommandBehavior
         {
             CommandClassName = nameof(PlayerCommandSetVolume),
@@ -212,7 +212,7 @@ public class UIFormsTests
         control.WriteTrigger(written);
         var command = Assert.IsType<PlayerCommandBehavior>(written.Behavior);
         Assert.Equal(nameof(PlayerCommandSetVolume), command.CommandClassName);
-        Assert.Equal("1", command.Arguments.Pairs["Extra"]);
+        Assert.Equal(new[] { "VolumeLevel" }, command.Arguments.Pairs.Keys.ToArray());
         control.WriteTrigger(written);
         Assert.Equal(new[] { "VolumeLevel" }, ((PlayerCommandBehavior)written.Behavior).Arguments.Pairs.Keys.ToArray());
         Assert.Equal("40", ((PlayerCommandBehavior)written.Behavior).Arguments.Pairs["VolumeLevel"]);

@@ -71,7 +71,7 @@ namespace ContentManager.UI.Forms.Triggers
 		{
 			get
 			{
-				// The result is built from the values read here, before the parameter grid is
+				// The values are read here, and read again after the parameter grid is
 				// rewritten below.
 				var nameValues = _parametersControl.NameValues;
 				var commandType = _commandNameComboBoxData.SelectedCommandType;
@@ -100,6 +100,7 @@ namespace ContentManager.UI.Forms.Triggers
 						}
 					}
 					_parametersControl.NameValues = processedAttrs;
+					nameValues = _parametersControl.NameValues;
 				}
 
 				var result = new PlayerCommandBehavior
