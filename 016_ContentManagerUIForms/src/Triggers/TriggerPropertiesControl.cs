@@ -107,6 +107,8 @@ namespace ContentManager.UI.Forms.Triggers
             _behaviorControls = new BehaviorControlList(_behaviorTypeComboBox);
             _behaviorControls.SelectedItemChanged += BehaviorControls_SelectedItemChanged;
             _behaviorControls.ControlChanged += BehaviorControls_ControlChanged;
+
+            _conditionControl.Changed += ConditionControl_Changed;
         }
 
 
