@@ -102,11 +102,10 @@ namespace ContentManager.UI.Forms
         {
             base.OnLoad(e);
             DatabaseSettings currentSettings = Context.DataHelper.Settings;
-            // Settings may be null when the cloud flag is read. The next line, however,
-            // dereferences it without a check.
+            // Settings may be null when the cloud flag and the connection properties are read.
             var isZalvatroCloudDatabase = currentSettings?.IsZalvatroCloudDatabase ?? false;
             this._statusLabel.Text = string.Empty;
-            _connectionPropsFromSettings = currentSettings.UploadConnectionProperties;
+            _connectionPropsFromSettings = currentSettings?.UploadConnectionProperties;
             object[] protocols;
             //NOTE: FB 165491: filter to more natural zalvatro cloud types: ftp, lan, or cloud.
             if (isZalvatroCloudDatabase)
@@ -440,8 +439,8 @@ namespace ContentManager.UI.Forms
 
         /// <summary>
         /// A zip archive is accepted only if every entry's extension is in the list. An empty
-        /// archive passes. An unreadable archive counts as invalid. The extension comparison here
-        /// is case-sensitive, while the outer file's extension is lowercased first.
+        /// archive passes. An unreadable archive counts as invalid. Entry extensions are
+        /// lowercased first, like the outer file's extension.
         /// </summary>
         private static bool CheckZipExtensions(string zipPath, string[] validExtensions)
         {
@@ -453,7 +452,7 @@ namespace ContentManager.UI.Forms
                     foreach (var entry in zip.Entries)
                     {
                         var extension = Path.GetExtension(entry.FullName);
-                        extension = extension.TrimStart('.');
+                        extension = extension.TrimStart('.').ToLower();
                         if (!validExtensions.Contains(extension))
                         {
                             validZip = false;
@@ -509,12 +508,21 @@ namespace ContentManager.UI.Forms
                 }
 
                 var currentSettings = Context.DataHelper.Settings;
-                // The selected protocol is read on the UI thread, because this method may run on a
-                // worker thread. If nothing matches, it falls back to FTP.
+                // The selected protocol and the text boxes are read on the UI thread, because this
+                // method may run on a worker thread. If nothing matches, it falls back to FTP.
                 string protocolText = Protocol.FTP.ToString();
+                string nameText = null, userText = null, passwordText = null, remotePathText = null, portText = null, descriptionText = null;
+                object cloudPathTag = null;
                 _protocolComboBox.Invoke(new Action(() =>
                 {
                     protocolText = _protocolComboBox.SelectedItem as string;
+                    nameText = _nameTextBox.Text;
+                    userText = _userTextBox.Text;
+                    passwordText = _passwordTextBox.Text;
+                    remotePathText = _remotePathTextBox.Text;
+                    portText = _portTextBox.Text;
+                    descriptionText = _descriptionTextBox.Text;
+                    cloudPathTag = _cloudPathTextBox.Tag;
                 }));
                 Protocol protocol = Protocol.FTP;
                 switch (protocolText)
@@ -536,16 +544,20 @@ namespace ContentManager.UI.Forms
                 // name, because the uploader takes the file name from the local file. This is
                 // skipped when a temp folder already exists: the download path has already renamed
                 // the file there.
-                if (protocol == Protocol.ZalvatroCloud && !string.IsNullOrWhiteSpace(_nameTextBox.Text))
+                if (protocol == Protocol.ZalvatroCloud && !string.IsNullOrWhiteSpace(nameText))
                 {
                     if (string.IsNullOrEmpty(_tempFolderPath))
                     {
-                        var progressStyle = _progressBar.Style;
-                        _progressBar.Invoke(new Action(() => _progressBar.Style = ProgressBarStyle.Marquee));
+                        var progressStyle = ProgressBarStyle.Blocks;
+                        _progressBar.Invoke(new Action(() =>
+                        {
+                            progressStyle = _progressBar.Style;
+                            _progressBar.Style = ProgressBarStyle.Marquee;
+                        }));
                         try
                         {
                             EnsureTempFolderExists();
-                            var destFile = Path.ChangeExtension(Path.Combine(_tempFolderPath, IO.CleanFileName(_nameTextBox.Text)), "." + extension);
+                            var destFile = Path.ChangeExtension(Path.Combine(_tempFolderPath, IO.CleanFileName(nameText)), "." + extension);
                             File.Copy(localFile, destFile);
                             // The dialog may have been closed while the copy ran. In that case the
                             // copy is removed, and nothing touches the disposed controls.
@@ -578,14 +590,14 @@ namespace ContentManager.UI.Forms
                     new SftpConnectionProperties
                     {
                         Protocol = protocol,
-                        Username = _userTextBox.Text,
-                        Password = _passwordTextBox.Text,
-                        Hostname = GetHostnameForProtocol(protocol, _uploadSettings.UserSettings.ZalvatroCloudServerUrl),
-                        Path = _remotePathTextBox.Text
+                        Username = userText,
+                        Password = passwordText,
+                        Hostname = (string)_hostTextBox.Invoke(new Func<string>(() => GetHostnameForProtocol(protocol, _uploadSettings.UserSettings.ZalvatroCloudServerUrl))),
+                        Path = remotePathText
                     };
                 // A blank or partial port leaves the default port of the connection properties in
                 // place.
-                if (int.TryParse(_portTextBox.Text, out int port))
+                if (int.TryParse(portText, out int port))
                 {
                     connectionProperties.Port = port;
                 }
@@ -595,13 +607,13 @@ namespace ContentManager.UI.Forms
                 // box. It is null when no folder has been picked.
                 if (protocol == Protocol.ZalvatroCloud)
                 {
-                    connectionProperties.Path = (_cloudPathTextBox.Tag as ItemViewModelBase)?.ItemId;
+                    connectionProperties.Path = (cloudPathTag as ItemViewModelBase)?.ItemId;
                 }
                 // GetHashCode distinguishes this dialog's upload from others.
                 _fileUploader = UploaderFactory.CreateUploader(
                     connectionProperties, GetHashCode().ToString(),
                     uploadFile, Path.GetFileName(uploadFile.FileName),
-                    _descriptionTextBox.Text, companyId,
+                    descriptionText, companyId,
                     Signage.Settings.DownloadService.DownloadContext);
                 _fileUploader.Progress += FileUploader_Progress;
                 _fileUploader.Error += FileUploader_Error;
