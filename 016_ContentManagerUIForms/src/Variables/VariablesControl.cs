@@ -308,14 +308,13 @@ namespace ContentManager.UI.Forms.Variables
                 var variableName = (string)row.Cells[NameIndex].Value;
                 // Deleting an override falls back to the inherited value, turning the row back
                 // into an inherited one instead of removing it.
-                if (ImplicitVariables != null && !string.IsNullOrWhiteSpace(variableName) && ImplicitVariables.ContainsKey(variableName))
+                if (HasSourceColumn && ImplicitVariables != null && !string.IsNullOrWhiteSpace(variableName) && ImplicitVariables.ContainsKey(variableName))
                 {
                     //If the Variable exists already at some higher implicit level, use that one instead of deleting
                     var implicitVariable = ImplicitVariables[variableName];
 
                     row.Cells[ValueIndex].Value = implicitVariable.Item2;
-                    // A name found in ImplicitVariables implies the Source column was added, so
-                    // the Source cell exists here.
+                    // The Source column was checked above, so the Source cell exists here.
                     row.Cells[SourceIndex].Value = implicitVariable.Item1.Name;
                     row.Tag = implicitVariable.Item1;
 
