@@ -58,7 +58,8 @@ namespace ZalvaTro.PlayerViewWpf.Controls
 
                 // The delay is DelayNum/DelayDen seconds, expressed in 100 ns ticks. Example: 1/10
                 // gives 10,000,000 × 1 / 10 = 1,000,000 ticks, which is 100 ms.
-                DelayTime = new TimeSpan((long)(10000000UL * frame.fcTLChunk.DelayNum) / frame.fcTLChunk.DelayDen);
+                // A denominator of 0 means 100 (hundredths of a second).
+                DelayTime = new TimeSpan((long)(10000000UL * frame.fcTLChunk.DelayNum) / (frame.fcTLChunk.DelayDen == 0 ? 100L : (long)frame.fcTLChunk.DelayDen));
             }
             else
             {
