@@ -94,7 +94,7 @@ public class APNGHelper : IDisposable
 
             // Estimates decoded size as 4 bytes per pixel for every frame, e.g. 500x400x4x50 =
             // 40,000,000, under the default 100,000,000, so frames are kept in RAM.
-            if (_BaseFrame.Width * _BaseFrame.Height * 4 * apngFile.Frames.Length <
+            if ((long)_BaseFrame.Width * _BaseFrame.Height * 4 * apngFile.Frames.Length <
                 _MaxCacheableImageSize)
             {
                 _IsCachedInRam = true;
@@ -211,11 +211,12 @@ public class APNGHelper : IDisposable
 
         // Leftover time carries into the next frame, so a long tick is not lost. For example, with
         // 30 ms waited, a 40 ms tick and a 50 ms delay, 20 ms carries over.
-        if (_alreadyWaitTime + elapsed >= _FrameList[_ApngFrameIndex].DelayTime)
+        var currentDelay = _FrameList[_ApngFrameIndex].DelayTime;
+        if (_alreadyWaitTime + elapsed >= currentDelay)
         {
             RenderFrame();
             _alreadyWaitTime = _alreadyWaitTime + elapsed -
-                               _FrameList[_ApngFrameIndex].DelayTime;
+                               currentDelay;
             // The index now points at the frame just drawn; reaching the last one counts as one
             // completed play.
             if (_ApngFrameIndex == _FrameList.Count - 1)
@@ -253,9 +254,10 @@ public class APNGHelper : IDisposable
 
             if (_ErasingTexture == null)
             {
-                _ErasingTexture = new WriteableBitmap(1, 1, 96, 96,
+                _ErasingTexture = new WriteableBitmap(Width, Height, 96, 96,
                     PixelFormats.Pbgra32, null);
-                // An all-zero pixel is used to clear a frame's area for the background dispose op.
+                // An all-zero canvas-sized texture is copied, unscaled, over a frame's area to clear
+                // it for the background dispose op.
                 byte[] clearColour = new byte[4];
 
                 _ErasingTexture.Lock();
@@ -279,7 +281,7 @@ public class APNGHelper : IDisposable
                             currentRenderTexture.Blit(
                                 new Rect(0, 0, Width, Height), _RenderedTexture,
                                 new Rect(0, 0, Width, Height),
-                                WriteableBitmapExtensions.BlendMode.Alpha);
+                                WriteableBitmapExtensions.BlendMode.None);
                         }
 
                         break;
@@ -290,13 +292,13 @@ public class APNGHelper : IDisposable
                             currentRenderTexture.Blit(
                                 new Rect(0, 0, Width, Height), _RenderedTexture,
                                 new Rect(0, 0, Width, Height),
-                                WriteableBitmapExtensions.BlendMode.Alpha);
+                                WriteableBitmapExtensions.BlendMode.None);
 
                             currentRenderTexture.Blit(
                                 new Rect(currentFrame.X, currentFrame.Y,
                                     currentFrame.Width, currentFrame.Height),
-                                _ErasingTexture, new Rect(0, 0, 1, 1),
-                                WriteableBitmapExtensions.BlendMode.Alpha);
+                                _ErasingTexture, new Rect(0, 0, currentFrame.Width, currentFrame.Height),
+                                WriteableBitmapExtensions.BlendMode.None);
                         }
 
                         break;
@@ -312,7 +314,7 @@ public class APNGHelper : IDisposable
                                 currentRenderTexture.Height);
 
                             currentRenderTexture.Blit(tmpRect, previousRenderTexture,
-                                tmpRect, WriteableBitmapExtensions.BlendMode.Alpha);
+                                tmpRect, WriteableBitmapExtensions.BlendMode.None);
                         }
 
                         // Only switch between the buffer when disposing needed
@@ -325,7 +327,7 @@ public class APNGHelper : IDisposable
                             currentRenderTexture.Blit(
                                 new Rect(0, 0, Width, Height), tmpBuffer,
                                 new Rect(0, 0, Width, Height),
-                                WriteableBitmapExtensions.BlendMode.Alpha);
+                                WriteableBitmapExtensions.BlendMode.None);
                         }
 
                         break;
@@ -353,7 +355,7 @@ public class APNGHelper : IDisposable
                             new Rect(currentFrame.X, currentFrame.Y,
                                 currentFrame.Width, currentFrame.Height),
                             frameTexture, new Rect(0, 0, currentFrame.Width,
-                                currentFrame.Height), WriteableBitmapExtensions.BlendMode.Alpha);
+                                currentFrame.Height), WriteableBitmapExtensions.BlendMode.None);
                     }
 
                     break;
