@@ -119,11 +119,23 @@ internal class ApngSequenceComponent : ImageSequenceComponent
         else if (this.State == ImageSequenceComponentState.Play
                  && this.FrameHandler.IsComplete)
         {
-            // Switching to Pause stops further ticks from raising Ended again, while the last
-            // frame stays drawn.
-            this.State = ImageSequenceComponentState.Pause;
+            // Pausing also unsubscribes from the ticks, so Ended is not raised again and a later
+            // Play subscribes once; the last frame stays drawn.
+            this.Pause();
             this.RaiseEnded();
         }
+    }
+
+    public override void Play()
+    {
+        // Ticks stop while paused or stopped, so the clock restarts from zero on resume and the
+        // time spent not playing is not passed to the animation.
+        if (this.State != ImageSequenceComponentState.Play)
+        {
+            this._renderElapsedTime.Reset();
+        }
+
+        base.Play();
     }
 
     protected override bool HandleRender(DrawingContext dc)
