@@ -45,8 +45,14 @@ namespace ZalvaTro.PlayerViewWpf.Controls
 
         private readonly DropShadowComponent _shadow = new DropShadowComponent();
 
+        /// <summary>
+        /// The shadow color as given, before any scaling by the background's alpha.
+        /// </summary>
+        private Color _shadowColor;
+
         public BorderComponent()
         {
+            _shadowColor = _shadow.Color;
         }
 
         protected override void HandleOwnerChanged()
@@ -65,7 +71,7 @@ namespace ZalvaTro.PlayerViewWpf.Controls
                     UpdateBackgroundOpacity();
                     // The shadow's alpha is scaled by a solid background's alpha, so the shadow
                     // color goes through SetShadowColor again when the background changes.
-                    SetShadowColor(_shadow.Color);
+                    SetShadowColor(_shadowColor);
                     InvalidateVisual();
                 }
             }
@@ -191,7 +197,7 @@ namespace ZalvaTro.PlayerViewWpf.Controls
 
         public Color ShadowColor
         {
-            get => _shadow.Color;
+            get => _shadowColor;
             set => SetShadowColor(value);
         }
 
@@ -200,6 +206,7 @@ namespace ZalvaTro.PlayerViewWpf.Controls
             // Only a solid background scales the shadow's alpha; any other brush leaves the color
             // as given. Example: shadow alpha 200 with background alpha 128 gives 200 * 128 / 255
             // = 100.39, and the cast truncates it to 100.
+            _shadowColor = color;
             if (Background is SolidColorBrush brush)
             {
                 color.A = (byte) (color.A * brush.Color.A / 255.0);
@@ -277,6 +284,11 @@ namespace ZalvaTro.PlayerViewWpf.Controls
 
             if (_useComplexRenderCodePath)
             {
+                if (HasShadow)
+                {
+                    _shadow.Arrange(finalSize);
+                }
+
                 var borderRadii = new BorderRadii(cornerRadius, borderThickness, false);
                 StreamGeometry streamGeometry = null;
                 // An inner rect with zero width or height yields no background geometry, and
