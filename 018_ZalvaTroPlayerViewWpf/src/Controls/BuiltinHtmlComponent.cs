@@ -38,6 +38,11 @@ namespace ZalvaTro.PlayerViewWpf.Controls
                 return;
             }
 
+            if ((int) finalSize.Width < 1 || (int) finalSize.Height < 1)
+            {
+                return;
+            }
+
             var initialContainer = CreateInitialContainer();
             if (initialContainer == null)
             {
