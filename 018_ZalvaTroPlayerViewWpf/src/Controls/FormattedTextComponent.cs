@@ -245,9 +245,9 @@ internal class FormattedTextComponent : TextComponent
                         SetFontSize(ft, fontSizeWorth);
                     }
 
-                    // Only the last one-point step is compared, so the text is rebuilt only when
-                    // that final step crosses 15.
-                    if (DoesFontSizeCauseFormattingModeChange(previousFontSizeWorth, fontSizeWorth))
+                    // The starting size is compared with the final size, so the text is rebuilt
+                    // whenever the whole shrink crosses 15.
+                    if (DoesFontSizeCauseFormattingModeChange(FontSize, fontSizeWorth))
                     {
                         // We can only re-create due to a limitation in the text measuring system; making minor modifications to the formatted text
                         // that change fractional measurements does not update global text bounding box:
