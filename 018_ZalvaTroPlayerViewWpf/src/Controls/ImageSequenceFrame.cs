@@ -184,7 +184,7 @@ namespace ZalvaTro.PlayerViewWpf.Controls
             }
 
             // The timeout of about one 30 fps frame period keeps the UI thread from stalling. If
-            // the lock fails, the bitmap taken above is neither restored nor disposed.
+            // the lock fails, the bitmap taken above is put back for a later copy, or disposed.
             if (writeableBitmap.TryLock(_lockDuration))
             {
                 Presentation.WriteGdiBitmapToWpfBackBuffer(gdiBitmap, 
@@ -199,6 +199,18 @@ namespace ZalvaTro.PlayerViewWpf.Controls
 
             Logging.Logger.Warn(
                 "ImageSequencerFrame.Write: TryLock failed. This is probably because there is not enough processor power to maintain the requested fps.");
+            lock (_lock)
+            {
+                if (!_isDisposed && _state == ImageSequenceFrameState.Loaded && _gdiBitmap == null)
+                {
+                    _gdiBitmap = gdiBitmap;
+                    gdiBitmap = null;
+                }
+            }
+            if (gdiBitmap != null)
+            {
+                gdiBitmap.Dispose();
+            }
             return false;
         }
 
