@@ -43,8 +43,11 @@ namespace ZalvaTro.PlayerViewWpf.Controls
                 if (!IsDisposed)
                 {
                     // Cancellation is only checked before Dispose sets IsDisposed, and it ends the
-                    // thread by throwing OperationCanceledException.
-                    _cancellationTokenSource.Token.ThrowIfCancellationRequested();
+                    // thread by leaving the loop.
+                    if (_cancellationTokenSource.IsCancellationRequested)
+                    {
+                        break;
+                    }
                 }
 
                 ImageSequenceFrame frame;
