@@ -33,11 +33,15 @@ public class TransitionPanel : PilePanel
     public Boolean TryPerformTransition(TransitionData transitionData, FrameworkElement newElement, Func<Brush?> oldBrushNeeded, Func<FrameworkElement?> oldElementNeeded, Boolean isInTransition)
     {
         // On failure no state changes and the caller keeps the current child.
+        if (IsTransitioning)
+        {
+            return false;
+        }
         Boolean didPerform = PanelTransitioner.TryCreate(this, transitionData, newElement, oldBrushNeeded, oldElementNeeded, out PanelTransitioner? transitioner);
         if (didPerform)
         {
-            // A new transitioner replaces the tracked one even if one is still running. The older
-            // one still raises completion, but it no longer clears the field.
+            // The new transitioner is tracked until it completes; no other transition starts
+            // while it is running.
             _currentTransitioner = transitioner;
             _currentTransitioner!.IsInTransition = isInTransition;
             _currentTransitioner.TransitionCompleted += Transitioner_TransitionCompleted;
