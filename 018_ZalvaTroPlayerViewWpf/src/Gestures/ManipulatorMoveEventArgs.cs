@@ -129,11 +129,11 @@ namespace ZalvaTro.PlayerViewWpf.Gestures
 
             if (!DoubleUtil.IsZero(linearRestitution))
             {
-                // Remaining time divided by restitution. The velocity below is multiplied by the
-                // same restitution, so the linear delta after the bounce equals the reflected,
-                // unscaled velocity times the remaining time. Example: fraction 0.25, 0.02 s and
-                // restitution 0.5 give 0.03 s.
-                double postCollisionTime = (1 - fraction) * TotalTimeDelta / linearRestitution;
+                // Remaining time after the collision. The velocity below is multiplied by the
+                // restitution, so the linear delta after the bounce equals the reflected,
+                // scaled velocity times the remaining time. Example: fraction 0.25 and 0.02 s
+                // give 0.015 s.
+                double postCollisionTime = (1 - fraction) * TotalTimeDelta;
 
                 // The incoming velocity dotted with the half plane defined
                 // by the normalized boundary vector is identical to the the velocity
