@@ -193,6 +193,8 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 
 			UpdatePrevPage();
 			UpdateNextPage();
+			UpdatePageBoundaries();
+			ScrollToCurrentPage();
 		}
 
 		protected override void HandlePageGestureCaptured()
