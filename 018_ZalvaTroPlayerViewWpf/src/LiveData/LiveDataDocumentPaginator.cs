@@ -101,8 +101,12 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
             }
             if (printer.Arguments.ContainsKey(FontSizeKey))
             {
-                // If parsing fails, TryParse leaves _fontSize at 0.
-                float.TryParse(printer.Arguments[FontSizeKey], out _fontSize);
+                // If parsing fails, _fontSize keeps its default value.
+                float parsedFontSize;
+                if (float.TryParse(printer.Arguments[FontSizeKey], out parsedFontSize))
+                {
+                    _fontSize = parsedFontSize;
+                }
             }
 
             var canvas = new DockPanel
@@ -418,6 +422,10 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
                         }
                         break;
                     }
+                }
+                else if (allGood)
+                {
+                    ++_currentRowIndex;
                 }
             }
 
@@ -905,11 +913,11 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
                                 writer.InnerWriter.Write(viewModel.Text);
                                 break;
                             case LiveDataLabelFormat.Media:
-                                writer.RenderBeginTag(HtmlTextWriterTag.Img);
                                 // The value is written as an encoded image source. HTML-format
                                 // text is written raw, while other text is encoded.
-                                writer.WriteAttribute(HtmlTextWriterAttribute.Src.ToString(), viewModel.Text, true);
-                                writer.WriteAttribute(HtmlTextWriterAttribute.Alt.ToString(), String.Empty);
+                                writer.AddAttribute(HtmlTextWriterAttribute.Src, viewModel.Text, true);
+                                writer.AddAttribute(HtmlTextWriterAttribute.Alt, String.Empty);
+                                writer.RenderBeginTag(HtmlTextWriterTag.Img);
                                 writer.RenderEndTag();
                                 break;
                             default:
