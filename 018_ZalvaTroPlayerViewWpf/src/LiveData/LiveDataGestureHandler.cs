@@ -236,9 +236,9 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
                 if (matches.Any())
                 {
                     _playerView.TakeOwnershipOfInteractivityEvent(e);
-                    // Unlike the tap path, this passes the page-relative index without adding
-                    // DataIndex.
-                    ViewModel.PerformInteractivityBehaviors(matches, itemIndex);
+                    // As in the tap path, DataIndex is added to turn the page-relative index into
+                    // a dataset index.
+                    ViewModel.PerformInteractivityBehaviors(matches, ViewModel.DataIndex + itemIndex);
                 }
             }
         }
