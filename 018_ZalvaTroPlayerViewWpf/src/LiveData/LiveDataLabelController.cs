@@ -270,8 +270,8 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
                 component.Ended += MediaContent_Ended;
                 component.Failed += MediaContent_Failed;
                 // A freshly created media component resets the resume flag. Its first activation
-                // can then start playback, whatever state the previous component was left in.
-                _playWhenActive = true;
+                // then follows PlayWhenLoaded, whatever state the previous component was left in.
+                _playWhenActive = PlayWhenLoaded;
 
                 _contentController = new MediaContentController(component);
                 _contentController.BindToLabelViewModel(LabelViewModel);
