@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.WindowsAPICodePack.Shell (ShellObject, its property store, SystemProperties), which no
 // registry serves. Called members only, written from LiveDataPlayerView. No Windows shell exists here: a path that
-// exists opens, a missing one throws as the shell does, and every property reads back without a value.
+// exists opens, a missing one throws ShellException as the shell does, and every property reads back without a value.
 using System;
 using System.IO;
 using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
@@ -22,11 +22,19 @@ namespace Microsoft.WindowsAPICodePack.Shell
         public static ShellObject FromParsingName(string parsingName)
         {
             if (!File.Exists(parsingName) && !Directory.Exists(parsingName))
-                throw new FileNotFoundException("The shell could not parse the name.", parsingName);
+                throw new ShellException("The shell could not parse the name: " + parsingName);
             return new ShellObject(parsingName);
         }
 
         public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>What the shell throws when it can't open a name.</summary>
+    public class ShellException : Exception
+    {
+        public ShellException(string message) : base(message)
         {
         }
     }

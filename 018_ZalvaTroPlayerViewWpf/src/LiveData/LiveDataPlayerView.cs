@@ -471,7 +471,18 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 
         private static void Player_MediaDurationRequested(object sender, MediaDurationEventArgs e)
         {
-            using (ShellObject shellFile = ShellObject.FromParsingName(e.MediaPath))
+            ShellObject shellFile;
+            try
+            {
+                shellFile = ShellObject.FromParsingName(e.MediaPath);
+            }
+            catch (ShellException)
+            {
+                Logger.WarnFormat("Cannot read media at path: {0}", e.MediaPath);
+                return;
+            }
+
+            using (shellFile)
             {
                 // When the path cannot be read, Duration is left unchanged.
                 if (shellFile == null)
