@@ -132,7 +132,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
             );
 
             // Horizontal lists move the letter along X with the ratio and keep it beside the label
-            // in Y; vertical ones only get the X side placement here.
+            // in Y; vertical ones move it along Y with the ratio and keep it beside the label in X.
             if (Data.Orientation == ScrollOrientation.HorizontalScroll)
             {
                 CreateHorizontalScrollBindings();
@@ -222,6 +222,27 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
                 Path = new PropertyPath(FrameworkElement.ActualWidthProperty)
             });
             _letterBorder.SetBinding(Canvas.LeftProperty, leftMulti);
+
+            var topMulti = new MultiBinding
+            {
+                Converter = new QuickIndexRatioConverter(templateView, _label, Orientation.Vertical)
+            };
+            topMulti.Bindings.Add(new Binding
+            {
+                Source = _letterBorder,
+                Path = new PropertyPath(FrameworkElement.ActualHeightProperty)
+            });
+            topMulti.Bindings.Add(new Binding
+            {
+                Source = _label,
+                Path = new PropertyPath(FrameworkElement.ActualHeightProperty)
+            });
+            topMulti.Bindings.Add(new Binding
+            {
+                Source = ViewModel,
+                Path = new PropertyPath("QuickIndex.Ratio")
+            });
+            _letterBorder.SetBinding(Canvas.TopProperty, topMulti);
         }
 
         /// <summary>
@@ -309,6 +330,13 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 		    {
                 throw new ArgumentException("Expected three arguments: letter.[Height/Width], label.Actual[Height/Width], templateView.Actual[Height/Weight]");
             }
+
+		    // A label outside the template view has no transform to it, so the letter is pinned to
+		    // 0.
+		    if(!_label.IsDescendantOf(_templateView))
+		    {
+		        return 0.0;
+		    }
 
 		    // Label origin in template coordinates; start is the cross axis edge of the label.
 		    var origin = _label.TransformToAncestor(_templateView).Transform(new Point(0, 0));
