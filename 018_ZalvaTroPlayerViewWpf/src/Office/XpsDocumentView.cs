@@ -47,8 +47,11 @@ namespace ZalvaTro.PlayerViewWpf.Office
       // The document is kept in a field so that Dispose can close it, which releases the file
       // opened for reading.
       var xpsDoc = new XpsDocument(TypedPlayer.DocumentPath, FileAccess.Read);
+      var previousDoc = _xpsDocument;
       _xpsDocument = xpsDoc;
       _docViewer.Document = xpsDoc.GetFixedDocumentSequence();
+      if(previousDoc != null)
+      { previousDoc.Close(); }
 
       // The first page is fitted to the viewer's height each time playback starts.
       _docViewer.FitToHeight();
