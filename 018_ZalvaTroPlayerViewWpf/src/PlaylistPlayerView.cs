@@ -419,6 +419,11 @@ namespace ZalvaTro.PlayerViewWpf
         /// </summary>
         private static void RefreshTickersInTemplatePlayerView(Panel templatePlayerView)
         {
+            if (templatePlayerView is null)
+            {
+                return;
+            }
+
             foreach (UIElement ce in templatePlayerView.Children)
             {
                 if (ce is not Canvas c)
