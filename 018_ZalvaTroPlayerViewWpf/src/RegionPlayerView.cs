@@ -286,7 +286,9 @@ namespace ZalvaTro.PlayerViewWpf
 			{
 				// Only one old view is kept: a transition still pending from an earlier change is
 				// dropped before the current view becomes the new old view.
-				DisposeView(_oldView);
+				var pendingOldView = _oldView;
+				_oldView = null;
+				DisposeView(pendingOldView);
 			}
 			var view = _creator.CreatePlayerView(this);
 			if (view != null)
@@ -300,7 +302,13 @@ namespace ZalvaTro.PlayerViewWpf
 				}
 				SetContentView(view);
 			}
-			else DisposeView(_contentView);
+			else if (_contentView != null)
+			{
+				var currentView = _contentView;
+				_contentView = null;
+				DisposeView(currentView);
+				OnContentPlayerViewChanged(EventArgs.Empty);
+			}
 		}
 
 		/// <summary>Removes the currently displayed content player view from the
