@@ -145,6 +145,7 @@ namespace ZalvaTro.PlayerViewWpf.TV
 			_comServerRenderer.ScaleMode = ConvertVideoSizeModeToScaleMode(TypedPlayer.TypedContent.VideoWindowSizeMode);
 			_comServerRenderer.Initialize();
 			_comServerRenderer.FirstFrameLoaded += ComServerRenderer_FirstFrameLoaded;
+			_comServerRenderer.Error += ComServerRenderer_Error;
 		}
 
 		private void CreateSharedTextureComServerRenderer()
@@ -155,6 +156,7 @@ namespace ZalvaTro.PlayerViewWpf.TV
 				_comServerRenderer.ScaleMode = ConvertVideoSizeModeToScaleMode(TypedPlayer.TypedContent.VideoWindowSizeMode);
 				_comServerRenderer.Initialize();
 				_comServerRenderer.FirstFrameLoaded += ComServerRenderer_FirstFrameLoaded;
+				_comServerRenderer.Error += ComServerRenderer_Error;
 			}
 		}
 
@@ -217,7 +219,9 @@ namespace ZalvaTro.PlayerViewWpf.TV
 
 		private void regionView_ContentPlayerViewTransferred(object sender, ContentPlayerViewTransferEventArgs e)
 		{
+			RegionView.ContentPlayerViewTransferred -= RegionView_ContentPlayerViewTransferred;
 			RegionView.ContentPlayerViewTransferred += RegionView_ContentPlayerViewTransferred;
+			RegionView.SizeChanged -= RegionView_SizeChanged;
 			RegionView.SizeChanged += RegionView_SizeChanged;
 		}
 		
@@ -275,7 +279,9 @@ namespace ZalvaTro.PlayerViewWpf.TV
 
 		private void RegionView_ContentPlayerViewTransferred(object sender, ContentPlayerViewTransferEventArgs e)
 		{
+			RegionView.ContentPlayerViewTransferred -= RegionView_ContentPlayerViewTransferred;
 			RegionView.ContentPlayerViewTransferred += RegionView_ContentPlayerViewTransferred;
+			RegionView.SizeChanged -= RegionView_SizeChanged;
 			RegionView.SizeChanged += RegionView_SizeChanged;
 		}
 
@@ -307,6 +313,8 @@ namespace ZalvaTro.PlayerViewWpf.TV
 			if (disposing)
 			{
 				RegionView.ContentPlayerViewTransferred -= regionView_ContentPlayerViewTransferred;
+				RegionView.ContentPlayerViewTransferred -= RegionView_ContentPlayerViewTransferred;
+				RegionView.SizeChanged -= RegionView_SizeChanged;
 				Effect = null;
 
 				if (_captureAdapter != null)
