@@ -19,14 +19,14 @@ public class SmoothTransitionHelper : Stopwatch
     }
 
     /// <summary>
-    /// This constructor does not compute the step, so CurrentValue stays at StartValue until a
-    /// property setter runs.
+    /// This constructor computes the step from the given values, so CurrentValue moves at once.
     /// </summary>
     public SmoothTransitionHelper(double startValue, double endValue, TimeSpan duration)
     {
         _startValue = startValue;
         _endValue = endValue;
         _duration = duration;
+        RecalculateStepValue();
     }
 
     public double StartValue
