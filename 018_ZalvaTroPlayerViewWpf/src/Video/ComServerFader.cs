@@ -38,7 +38,7 @@ namespace ZalvaTro.PlayerViewWpf.Video
         private Color _fadeColor = Colors.White;
         /// <summary>
         /// A negative value means the duration has not been fetched yet. MediaDuration keeps
-        /// querying the renderer until it gets a non-negative value and caches it from then on.
+        /// querying the renderer until it gets a positive value and caches it from then on.
         /// </summary>
         private TimeSpan _mediaDuration = TimeSpan.FromSeconds(-1);
 
@@ -225,7 +225,8 @@ namespace ZalvaTro.PlayerViewWpf.Video
                     uint durationMillis;
                     if (_renderer.TryGetMediaDuration(out durationMillis))
                     {
-                        _mediaDuration = TimeSpan.FromMilliseconds(durationMillis);
+                        if (durationMillis > 0)
+                            _mediaDuration = TimeSpan.FromMilliseconds(durationMillis);
                     }
                     else
                     {
