@@ -725,7 +725,7 @@ namespace ZalvaTro.PlayerViewWpf.Video
                     VerticalAlignment = VerticalAlignment.Center;
                     break;
                 case ImageScaleMode.FillHeightCropWidthCenter:
-                    HorizontalAlignment = HorizontalAlignment.Right;
+                    HorizontalAlignment = HorizontalAlignment.Center;
                     VerticalAlignment = VerticalAlignment.Center;
                     break;
                 case ImageScaleMode.FillWidthCropHeight:
@@ -734,7 +734,7 @@ namespace ZalvaTro.PlayerViewWpf.Video
                     break;
                 case ImageScaleMode.FillWidthCropHeightCenter:
                     HorizontalAlignment = HorizontalAlignment.Center;
-                    VerticalAlignment = VerticalAlignment.Bottom;
+                    VerticalAlignment = VerticalAlignment.Center;
                     break;
                 default:
                 {
