@@ -486,7 +486,9 @@ namespace ZalvaTro.PlayerViewWpf.Video
 
         private void RegionView_ContentPlayerViewTransferred(object sender, ContentPlayerViewTransferEventArgs e)
         {
+            RegionView.ContentPlayerViewTransferred -= RegionView_ContentPlayerViewTransferred;
             RegionView.ContentPlayerViewTransferred += RegionView_ContentPlayerViewTransferred;
+            RegionView.SizeChanged -= RegionView_SizeChanged;
             RegionView.SizeChanged += RegionView_SizeChanged;
         }
 
