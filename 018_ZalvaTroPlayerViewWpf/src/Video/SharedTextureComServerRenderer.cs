@@ -551,14 +551,15 @@ namespace ZalvaTro.PlayerViewWpf.Video
             if (bufferIndex >= _sharedTextureInfoArray.Length)
             {
                 Logging.Logger.Error($"Attempting to engage d3dImage Three Strikes Rule on an invalid buffer index. Index:{bufferIndex}\tCount:{_sharedTextureInfoArray.Length}");
-                var info = _sharedTextureInfoArray[bufferIndex];
-                info.Full = false;
-                var width = info.d3DImage.PixelWidth;
-                var height = info.d3DImage.PixelHeight;
-                info.d3DImage = new D3DImage(width, height);
-                info.StrikeCount = 0;
                 return;
             }
+            var info = _sharedTextureInfoArray[bufferIndex];
+            info.Full = false;
+            var width = info.d3DImage.PixelWidth;
+            var height = info.d3DImage.PixelHeight;
+            info.d3DImage = new D3DImage(width, height);
+            info.StrikeCount = 0;
+            _sharedTextureInfoArray[bufferIndex] = info;
         }
 
         #region IDisposable Methods
