@@ -837,6 +837,10 @@ namespace ZalvaTro.PlayerViewWpf.Video
         {
             if (_frameCompleteThread == null)
             {
+                // may be null, if we previous closed it in StopFrameCopyThread()
+                if (_frameTransferThreadExitRequest == null)
+                    _frameTransferThreadExitRequest = new AutoResetEvent(false);
+
                 _frameTransferThreadExitRequest.Reset();
 
                 // Highest priority so frame events are handled quickly.
