@@ -116,9 +116,10 @@ namespace ZalvaTro.PlayerViewWpf.Video
 				IsShowing = true;
 				if (_currentItem != null)
 				{
+                    var subtitleText = _currentItem.SubtitleText;
                     _subtitleElement.Dispatcher?.BeginInvoke(new Action(() =>
                     {
-                        _subtitleElement.TextComponent.Text = _currentItem.SubtitleText;
+                        _subtitleElement.TextComponent.Text = subtitleText;
                     }));
                 }
                 SetEndTimer(_currentItem);
@@ -154,10 +155,12 @@ namespace ZalvaTro.PlayerViewWpf.Video
 		public override void Stop()
 		{
 			_elapsedPlayTimer.Stop();
-            // Stop sets the clock back to zero but not the cue index, so play afterwards continues
-            // with later cues timed from zero.
+            // Stop sets the clock and the cue index back to the start, so play afterwards begins
+            // again with the first cue.
             _elapsedPlayTimer.Reset();
             _subtitleTimer.Stop();
+            _subtitleItemIdx = 0;
+            GetNextSubtitle();
 		}
 
 		public override void Pause()
@@ -170,12 +173,11 @@ namespace ZalvaTro.PlayerViewWpf.Video
 		{
 			if (_elapsedPlayTimer.IsRunning)
 			{
-				_elapsedPlayTimer.Stop();
-				_elapsedPlayTimer.Reset();
+				Pause();
 			}
 			else
 			{
-				_elapsedPlayTimer.Restart();
+				Play();
 			}
 		}
 
