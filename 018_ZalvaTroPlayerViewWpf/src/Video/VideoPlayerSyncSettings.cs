@@ -191,8 +191,9 @@ namespace ZalvaTro.PlayerViewWpf.Video
                     }
                     else
                     {
-                        // On a parse failure the delta stays 2, so an absolute but invalid value
-                        // turns into port 2.
+                        // On a parse failure the delta stays 2 and the port is treated as relative,
+                        // the same as when no variable is present.
+                        isRelative = true;
                         Logging.Logger.WarnFormat("VideoPlayerSyncSettings: could not parse port value \"{0}\". Using default.", value);
                     }
                 }
