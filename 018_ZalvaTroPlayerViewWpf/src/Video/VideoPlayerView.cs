@@ -77,7 +77,7 @@ namespace ZalvaTro.PlayerViewWpf.Video
             }
             
             // Audio has no frame to wait for, so it plays immediately. Video stays stopped until
-            // Renderer_Started calls Play.
+            // the renderer has loaded.
             if (_isAudio)
                 _renderer.Play();
             else
@@ -96,6 +96,11 @@ namespace ZalvaTro.PlayerViewWpf.Video
             if (_renderer.IsLoading)
             {
                 _waitToken = e.Operation.WaitForListener(TimeSpan.FromSeconds(30));
+            }
+            else if (!_isAudio)
+            {
+                _renderer.Play();
+                _subtitleRenderer?.Play();
             }
         }
 
@@ -158,7 +163,7 @@ namespace ZalvaTro.PlayerViewWpf.Video
                                 // later. Because "." does not match a newline, a match never spans
                                 // lines. Timing lines such as "00:00:01,000 --> 00:00:02,000"
                                 // contain no "<" and are kept.
-                                Regex removeTagsAndPropertiesRegex = new Regex("</?.{1,20}>", RegexOptions.IgnoreCase);
+                                Regex removeTagsAndPropertiesRegex = new Regex("</?.{1,20}?>", RegexOptions.IgnoreCase);
                                 subtitleContents = removeTagsAndPropertiesRegex.Replace(subtitleContents, "");
 
                                 // The cleaned text is re-encoded as UTF-8 in memory and rewound,
