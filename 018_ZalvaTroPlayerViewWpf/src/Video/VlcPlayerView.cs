@@ -107,7 +107,8 @@ namespace ZalvaTro.PlayerViewWpf.Video
 
 		protected override Task HandlePlayerStopping(StopEventArgs e)
 		{
-			_pluginHost.Stop();
+			if (_pluginHost != null)
+				_pluginHost.Stop();
 			
 			return base.HandlePlayerStopping(e);
 		}
