@@ -18,7 +18,7 @@ internal class RouteAnimationManager
     private int _currentCycleCount;
 
     // Track internal start/stop state.
-    public RouteAnimationState State { get; private set; }
+    public RouteAnimationState State { get; private set; } = RouteAnimationState.Stopped;
 
     /// <summary>
     /// Zero or less means repeat cycles until stopped.
