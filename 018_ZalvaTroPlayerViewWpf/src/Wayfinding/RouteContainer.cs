@@ -205,6 +205,8 @@ internal class RouteContainer : UIElement
             return;
         }
 
+        EndBreadcrumb = null;
+
         // If there are no legs, signal completion immediately.
         if(!_legs.Any())
         {
