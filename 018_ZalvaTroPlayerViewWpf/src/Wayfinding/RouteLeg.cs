@@ -168,8 +168,8 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 
         private void HandleToSectionIndexChanged()
         {
-            int toSectionIndex = _toSectionIndex;
-            // Out-of-range indexes, including int.MaxValue, leave the arrowhead without a section.
+            int toSectionIndex = Math.Min(_toSectionIndex, _sections.Count() - 1);
+            // Indexes past the end, including int.MaxValue, give the last section; negative ones leave the arrowhead without a section.
             RouteLegSection newArrowheadSection = (0 <= toSectionIndex && toSectionIndex < _sections.Count())
                                                   ? _sections.ElementAt(toSectionIndex)
                                                   : null;
