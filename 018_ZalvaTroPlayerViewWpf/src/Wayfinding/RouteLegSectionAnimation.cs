@@ -435,6 +435,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 
 		private void RemoveClocks()
 		{
+			ClockGroupController?.Stop();
 			_clockGroup = null;
 			_pointEventAnimation = null;
 
