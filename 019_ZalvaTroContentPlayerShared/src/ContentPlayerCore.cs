@@ -1341,12 +1341,12 @@ namespace ZalvaTro.ContentPlayerShared
                     foreach (ZipArchiveEntry entry in archive.Entries)
                     {
                         // Entries are written under the push deployment content folder by their
-                        // file name alone (entry.Name), so folder structure inside the archive is
-                        // flattened.
-                        if (entry.FullName != "Deployment.xml")
+                        // path inside the archive (entry.FullName), so folder structure inside the
+                        // archive is kept.
+                        if (entry.FullName != "Deployment.xml" && entry.Name.Length > 0)
                         {
                             //remove "Content/" folder since this was the structure under "Sign Name/" folder
-                            var runningPath = entry.Name;
+                            var runningPath = entry.FullName;
                             if (runningPath.StartsWith("Content\\") || runningPath.StartsWith("Content/"))
                             {
                                 //remove Content + '/' or Content + '\'
