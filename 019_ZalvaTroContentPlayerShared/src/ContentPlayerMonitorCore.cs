@@ -449,7 +449,7 @@ namespace ZalvaTro.ContentPlayerShared
                     (
                         from a in Environment.GetCommandLineArgs().Skip(1) // Skip first item since it is the path.
                         where a != null &&
-                            (
+                            !(
                                 a.StartsWith(ContentPlayerConstants.MonitorArgPrefix, StringComparison.OrdinalIgnoreCase) ||
                                 a.StartsWith(ContentPlayerConstants.PlayerArgProfile, StringComparison.OrdinalIgnoreCase)
                             )
