@@ -151,10 +151,9 @@ namespace ZalvaTro.ContentPlayerShared.DeploymentManagement
                             // Neither are high priority, so fall back to ordering from server
                             if (orderedDeploymentIds != null)
                             {
-                                // IndexOf returns -1 for an id missing from the list, so
-                                // unsubscribed ids sort before every subscribed one. For example,
-                                // missing at -1 against index 2 gives -3.
-                                result = orderedDeploymentIds.IndexOf(dc1.ChannelId) - orderedDeploymentIds.IndexOf(dc2.ChannelId);
+                                // Ids are matched by normalized id. An id missing from the list maps
+                                // to the list's count, so unsubscribed ids sort after every subscribed one.
+                                result = SubscriptionIndex(orderedDeploymentIds, dc1.ChannelId) - SubscriptionIndex(orderedDeploymentIds, dc2.ChannelId);
                             }
                             else
                             {
@@ -171,6 +170,21 @@ namespace ZalvaTro.ContentPlayerShared.DeploymentManagement
 
                 return result;
             });
+        }
+
+        /// <summary>
+        /// Position of the channel in the ordered ids by normalized id, or the count if missing.
+        /// </summary>
+        private static int SubscriptionIndex(IList<string> orderedDeploymentIds, string channelId)
+        {
+            for (int i = 0; i < orderedDeploymentIds.Count; i++)
+            {
+                if (Paths.AreChannelIdsEqual(orderedDeploymentIds[i], channelId))
+                {
+                    return i;
+                }
+            }
+            return orderedDeploymentIds.Count;
         }
 
         /// <summary>
