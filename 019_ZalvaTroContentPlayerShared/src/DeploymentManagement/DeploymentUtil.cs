@@ -150,15 +150,20 @@ namespace ZalvaTro.ContentPlayerShared.DeploymentManagement
 
                 DeploymentData dd;
                 // The stream must be closed before the decrypted file is deleted below.
-                using (Stream stream = fiDepLite.OpenRead())
+                try
                 {
-                    dd = ser.FromStream(stream);
+                    using (Stream stream = fiDepLite.OpenRead())
+                    {
+                        dd = ser.FromStream(stream);
+                    }
                 }
-
-                if (decryptBin)
+                finally
                 {
-                    // delete decrypted .xml file
-                    fiDepLite.Delete();
+                    if (decryptBin)
+                    {
+                        // delete decrypted .xml file
+                        fiDepLite.Delete();
+                    }
                 }
                 return dd;
             }
@@ -246,7 +251,7 @@ namespace ZalvaTro.ContentPlayerShared.DeploymentManagement
 
         /// <summary>
         /// Reads from .xml, or, when only the .bin exists, decrypts it to the .xml path first. That
-        /// temporary plaintext is deleted after reading. It is not deleted if reading throws.
+        /// temporary plaintext is deleted after reading, also if reading throws.
         /// </summary>
         public static DeploymentData DeploymentDataFromFile(string path, XmlSerializer<DeploymentData> ser)
         {
@@ -261,15 +266,20 @@ namespace ZalvaTro.ContentPlayerShared.DeploymentManagement
 
             DeploymentData dd;
 
-            using (Stream stream = File.OpenRead(deployPath))
+            try
             {
-                dd = DeploymentDataFromStream(stream, ser);
+                using (Stream stream = File.OpenRead(deployPath))
+                {
+                    dd = DeploymentDataFromStream(stream, ser);
+                }
             }
-
-            if (origFileIsBin)
+            finally
             {
-                // if original file was encrypted and we decrypted for a read, delete it..
-                File.Delete(deployPath);
+                if (origFileIsBin)
+                {
+                    // if original file was encrypted and we decrypted for a read, delete it..
+                    File.Delete(deployPath);
+                }
             }
             return dd;
         }
