@@ -44,10 +44,10 @@ namespace ZalvaTro.ContentPlayerShared.IPC
 			try
 			{
 				// ServiceController is created lazily, so a missing service usually surfaces on
-				// the Status read below. That case then gives exists true and canControl false,
-				// not exists false.
+				// the Status read below. Installation is therefore checked against the list of
+				// installed services instead.
+				exists = ServiceController.GetServices().Any( s => string.Equals( s.ServiceName, ServiceName, StringComparison.OrdinalIgnoreCase ) );
 				ServiceController sc = new ServiceController( ServiceName );
-				exists = true;
 				try
 				{
 					// this line throws if the service can't be queried.
