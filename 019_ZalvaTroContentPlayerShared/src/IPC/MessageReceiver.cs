@@ -180,9 +180,10 @@ namespace ZalvaTro.ContentPlayerShared.IPC
 			// does not flood the info log.
 			if ( request is PlayerRequestDeploymentProgress r )
 			{
-				// A progress request whose Message is null would throw here.
-				debug = r.Message.StartsWith( "Checking for new data", StringComparison.CurrentCultureIgnoreCase ) ||
-						r.Message.StartsWith( "No new data", StringComparison.CurrentCultureIgnoreCase );
+				// A progress request whose Message is null is logged at info level.
+				debug = r.Message != null &&
+						( r.Message.StartsWith( "Checking for new data", StringComparison.CurrentCultureIgnoreCase ) ||
+						r.Message.StartsWith( "No new data", StringComparison.CurrentCultureIgnoreCase ) );
 			}
 			else
 			{

@@ -383,8 +383,9 @@ namespace ZalvaTro.ContentPlayerShared.IPC
 
 			if ( request is PlayerRequestDeploymentProgress r )
 			{
-				debug = r.Message.StartsWith( "Checking for new data", StringComparison.CurrentCultureIgnoreCase ) ||
-						r.Message.StartsWith( "No new data", StringComparison.CurrentCultureIgnoreCase );
+				debug = r.Message != null &&
+						( r.Message.StartsWith( "Checking for new data", StringComparison.CurrentCultureIgnoreCase ) ||
+						r.Message.StartsWith( "No new data", StringComparison.CurrentCultureIgnoreCase ) );
 			}
 			else
 			{
