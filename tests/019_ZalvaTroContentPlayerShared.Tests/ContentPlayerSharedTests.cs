@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ContentManager.Util;
 using Xunit;
 using ZalvaTro.ContentPlayerShared;
+using ZalvaTro.ContentPlayerShared.DeploymentManagement;
 using ZalvaTro.ContentPlayerShared.IPC;
 
 public class ServiceMessageTests
@@ -33,6 +35,37 @@ public class ServiceMessageTests
             PipeUtil.ResponseFromBytes(PipeUtil.ResponseToBytes(sent, ser), ser));
         Assert.True(got.Success);
         Assert.Equal("north", got.CloudLabels["site"]);
+    }
+
+    [Fact]
+    public void RemovedVariables_ReachThePlayerThroughPipeBytes()
+    {
+        var ser = new XmlSerializer<PlayerRequest>();
+        var removed = new KeyValuePair<Guid, string>(Guid.NewGuid(), "score");
+        PlayerRequest sent = new PlayerRequestPersistentVariablesRemoved { RemovedVariables = new HashSet<KeyValuePair<Guid, string>> { removed } };
+        var got = Assert.IsType<PlayerRequestPersistentVariablesRemoved>(
+            PipeUtil.RequestFromBytes(PipeUtil.RequestToBytes(sent, ser), ser));
+        Assert.Equal(removed, Assert.Single(got.RemovedVariables));
+    }
+}
+
+public class DeploymentFileTests
+{
+    [Fact]
+    public void EncryptedDeploymentThatFailsToLoad_LeavesNoPlaintextBehind()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(dir);
+        try
+        {
+            string src = Path.Combine(dir, "src.txt"), xml = Path.Combine(dir, "Deployment.xml");
+            File.WriteAllText(src, "not a deployment");
+            DeploymentUtil.WriteDeploymentDataEncrypted(src, Path.Combine(dir, "Deployment.bin"));
+
+            Assert.ThrowsAny<Exception>(() => DeploymentUtil.DeploymentDataFromFile(xml, null));
+            Assert.False(File.Exists(xml));
+        }
+        finally { Directory.Delete(dir, true); }
     }
 }
 

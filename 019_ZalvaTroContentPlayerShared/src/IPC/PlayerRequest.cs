@@ -131,7 +131,46 @@ namespace ZalvaTro.ContentPlayerShared.IPC
     [Serializable]
     public class PlayerRequestPersistentVariablesRemoved : PlayerRequest
     {
+        [XmlIgnore]
         public HashSet<KeyValuePair<Guid, string>> RemovedVariables { get; set; }
+
+        /// <summary>
+        /// XmlSerializer cannot write KeyValuePair, so each entry becomes a two-element
+        /// {guid, name} array.
+        /// </summary>
+        [XmlArray("RemovedVariables")]
+        public String[][] SerializedRemovedVariables
+        {
+            get
+            {
+                if (RemovedVariables == null)
+                {
+                    return null;
+                }
+                var serializableVariables = new String[RemovedVariables.Count][];
+                int i = 0;
+                foreach (var keyValuePair in RemovedVariables)
+                {
+                    serializableVariables[i] = new String[2] { keyValuePair.Key.ToString(), keyValuePair.Value };
+                    i++;
+                }
+                return serializableVariables;
+            }
+            set
+            {
+                if (value == null)
+                {
+                    RemovedVariables = null;
+                    return;
+                }
+                var removedVariables = new HashSet<KeyValuePair<Guid, string>>();
+                foreach (var serializableVariable in value)
+                {
+                    removedVariables.Add(new KeyValuePair<Guid, string>(new Guid(serializableVariable[0]), serializableVariable[1]));
+                }
+                RemovedVariables = removedVariables;
+            }
+        }
     }
 
     [Serializable]
