@@ -28,7 +28,7 @@ namespace ZalvaTro.ContentPlayerShared
         }
 
         /// <summary>
-        /// WriteRights is the same as ModifyRights. The read-only case relies on denying that set
+        /// WriteRights is the same as ModifyRights. The read-only case denies Write and Delete
         /// while separately allowing ReadAndExecute.
         /// </summary>
         protected static readonly FileSystemRights ReadRights = FileSystemRights.ReadAndExecute;
@@ -72,8 +72,8 @@ namespace ZalvaTro.ContentPlayerShared
             PropagationFlags pFlags = PropagationFlags.None;
 
             // add the deny write DACL to the directory     
-            FileSystemAccessRule dRule = new FileSystemAccessRule(id, WriteRights, iFlags, pFlags, AccessControlType.Deny);
-            // Deny rules win over allow rules. That removes Modify for Everyone even though Read
+            FileSystemAccessRule dRule = new FileSystemAccessRule(id, FileSystemRights.Write | FileSystemRights.Delete, iFlags, pFlags, AccessControlType.Deny);
+            // Deny rules win over allow rules. That removes write and delete for Everyone while Read
             // is allowed below.
             bool result;
             // This Reset replaces only Everyone's deny rules.
@@ -180,7 +180,7 @@ namespace ZalvaTro.ContentPlayerShared
 
         /// <summary>
         /// Parent folders are read-only to Everyone. Through inheritance, subfolders not named in
-        /// ReadWriteDirectories also get the deny-Modify rule.
+        /// ReadWriteDirectories also get the deny-write rule.
         /// </summary>
         private static string[] ReadOnlyDirectories()
         {
@@ -194,7 +194,7 @@ namespace ZalvaTro.ContentPlayerShared
         }
 
         /// <summary>
-        /// Every folder here gets the deny-Modify rule inherited from a read-only parent if it sits
+        /// Every folder here gets the deny-write rule inherited from a read-only parent if it sits
         /// under one. Deny still takes precedence over the allow set here.
         /// </summary>
         private static string[] ReadWriteDirectories()
