@@ -607,6 +607,12 @@ namespace ZalvaTro.ContentPlayerShared
             // The configuration menu item is handled before the system commands; handled set to
             // true keeps the default procedure from acting on it.
             int sc = wParam.ToInt32();
+            if (sc >= SC_SIZE)
+            {
+                // The low four bits of a system command are used internally by Windows.
+                sc &= 0xFFF0;
+            }
+
             switch (sc)
             {
                 case IDM_CONFIGURATION:
@@ -1259,7 +1265,21 @@ namespace ZalvaTro.ContentPlayerShared
 
                 BeginInvoke(new Action(() =>
                 {
-                    RefreshPlayerContext();
+                    if (_isWindowClosed)
+                    {
+                        return;
+                    }
+
+                    try
+                    {
+                        RefreshPlayerContext();
+                    }
+                    catch (Exception ex)
+                    {
+                        Logging.Logger.Error("Failed to initialize playlist player. Content Player has stalled.", ex);
+                        return;
+                    }
+
                     InitializeAndStartPlaylistPlayer();
                 })
                 );
@@ -1277,7 +1297,7 @@ namespace ZalvaTro.ContentPlayerShared
         {
             DeploymentConfiguration deploymentConfiguration = _core.ActiveDeploymentConfiguration;
 
-            // Throws when there is no active configuration; InitializeAndStartPlaylistPlayer
+            // Throws when there is no active configuration; RestartWithNewDeploymentData
             // catches it and logs a stall.
             if (deploymentConfiguration == null)
             {
@@ -1695,7 +1715,7 @@ namespace ZalvaTro.ContentPlayerShared
                 case ContentAlignment.TopLeft:
                 case ContentAlignment.MiddleLeft:
                 case ContentAlignment.BottomLeft:
-                    x = 0;
+                    x = outerBounds.Left;
                     break;
 
                 case ContentAlignment.TopCenter:

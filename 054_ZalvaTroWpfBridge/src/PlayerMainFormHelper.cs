@@ -627,6 +627,11 @@ namespace ZalvaTro.WpfBridge
         private void HandleWndProcSysCommand(IntPtr wParam, ref bool handled)
         {
             uint sc = (uint)wParam.ToInt32();
+            if (sc >= SC_SIZE)
+            {
+                // The low four bits of a system command are used internally by Windows.
+                sc &= 0xFFF0;
+            }
 
             switch (sc)
             {
@@ -1319,7 +1324,21 @@ namespace ZalvaTro.WpfBridge
                 // OK, we're back; push it back to the UI thread and resume...
                 BeginInvoke(new Action(() =>
                 {
-                    RefreshPlayerContext();
+                    if (_isWindowClosed)
+                    {
+                        return;
+                    }
+
+                    try
+                    {
+                        RefreshPlayerContext();
+                    }
+                    catch (Exception ex)
+                    {
+                        Logging.Logger.Error("Failed to initialize playlist player. Content Player has stalled.", ex);
+                        return;
+                    }
+
                     InitializeAndStartPlaylistPlayer();
                 }));
             })){IsBackground = true}.Start();
@@ -1797,9 +1816,7 @@ namespace ZalvaTro.WpfBridge
                 case ContentAlignment.TopLeft:
                 case ContentAlignment.MiddleLeft:
                 case ContentAlignment.BottomLeft:
-                    // Left alignment uses 0 rather than outerBounds.Left; the guards below move x
-                    // up to Left when Left is positive.
-                    x = 0.0d;
+                    x = outerBounds.Left;
                     break;
                 case ContentAlignment.TopCenter:
                 case ContentAlignment.MiddleCenter:
