@@ -100,6 +100,14 @@ public class OfficeViewerHost : PluginHost
                 e.Operation.Cancel("Unable to initialize Office Viewer.", ex);
                 return;
             }
+        else
+        {
+            // Handlers detached by Stop are attached again, without doubling them.
+            this._plugin.DocumentOpened -= OfficeViewer_OnDocumentOpened;
+            this._plugin.WindowActivate -= OfficeViewer_OnWindowActivate;
+            this._plugin.DocumentOpened += OfficeViewer_OnDocumentOpened;
+            this._plugin.WindowActivate += OfficeViewer_OnWindowActivate;
+        }
 
         // Opening is queued onto the player's thread through BeginInvoke, so Start returns before
         // the document is opened and the control is touched only on the player's thread.
