@@ -178,7 +178,7 @@ namespace ZalvaTro.GenericMonitorControl
                     // message are kept for the verdict.
                     foreach (var dataSlotValueToSend in dataSlotValuesToSendToMeetTarget)
                     {
-                        setAttemptsList = SendSetMessage(dataSlotValueToSend, setCommand, displayId, false);
+                        setAttemptsList = new List<SetOrQueryAttempt> { SendMessage(dataSlotValueToSend, displayId, setCommand, false) };
                     }
 
                     // (2) Query command to try to verify the latest set command:
@@ -191,7 +191,7 @@ namespace ZalvaTro.GenericMonitorControl
                         SetAndGetExchangePair singleSetAndGetExchange = new SetAndGetExchangePair(lastSetExchange.SetExchange, getExchangeFinal);
 
                         // The indexer throws if the final query did not return this setting.
-                        var querryResponseMatchesTarget = getExchangeFinal.SettingValuePairsReceived[settingName] == dataSlotValuesToSendToMeetTarget.Last().TargetValueApproximated;
+                        var querryResponseMatchesTarget = getExchangeFinal.SettingValuePairsReceived != null && getExchangeFinal.SettingValuePairsReceived.ContainsKey(settingName) && getExchangeFinal.SettingValuePairsReceived[settingName] == dataSlotValuesToSendToMeetTarget.Last().TargetValueApproximated;
                         return new List<SetOrQueryAttempt> { new SetOrQueryAttempt(settingValueTargetString, singleSetAndGetExchange, false, failureMessages, otherErrorMessages, querryResponseMatchesTarget) };
                         
                     }
@@ -731,13 +731,13 @@ namespace ZalvaTro.GenericMonitorControl
                     // checked, so the set is accepted rather than retried.
                     var setCannotBeVerified = string.IsNullOrEmpty(monitorCommand.MessageSkeletonsDict["SetRespSkeleton"].Value) && string.IsNullOrEmpty(monitorCommand.MessageSkeletonsDict["QuerySkeleton"].Value);
                     var setStringIsInvalidParsable = !string.IsNullOrEmpty(setAttempt.SetAndGetExchangePair.SetExchange.ReceivedByteString);
-                    // A stop-trying attempt is also marked Succeeded here, which ends the loop
-                    // after a message generation failure.
+                    // A stop-trying attempt also ends the loop here after a message generation
+                    // failure, but is not marked Succeeded.
                     if (setAttempt.FailedAndStopTrying || successfullySetValueThatCanBeVerified || setCannotBeVerified) // This is NOT failure to SET at the display if the thing cannot be verified.
                     {
-                        setAttempt.Succeeded = true;
+                        setAttempt.Succeeded = !setAttempt.FailedAndStopTrying;
                         success = true;
-                        if (successfullySetValueThatCanBeVerified || setCannotBeVerified && setStringIsInvalidParsable)
+                        if (!setAttempt.FailedAndStopTrying && (successfullySetValueThatCanBeVerified || setCannotBeVerified && setStringIsInvalidParsable))
                         {
                             setAttempt.Succeeded = true;
                         }

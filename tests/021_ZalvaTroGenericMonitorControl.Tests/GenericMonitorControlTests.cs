@@ -42,6 +42,12 @@ public class FakeDisplay : ISerialPortAdapter
         {
             Volume = frame[4];
         }
+        if (frame[3] == 2)
+        {
+            // A step (01 up, FF down) has no reply.
+            Volume = (byte)(Volume + (sbyte)frame[4]);
+            return true;
+        }
         var body = new byte[] { 0xFF, frame[2], (byte)(Nak ? 0x4E : 0x41), 0x12, Volume };
         _reply.Enqueue(0xAA);
         foreach (var b in body) _reply.Enqueue(b);
@@ -88,6 +94,17 @@ public class GenericMonitorControlTests : IDisposable
         <Setting name=""volume"" placeHolder=""V0""><ValuesEncoding type=""continuous"" {volumeEncoding} /></Setting>
       </Settings>
     </Command>
+    <Command name=""Level"" reachTargetValueBy=""seriesOfUpOrDownMessages"" maxAttempts=""2"">
+      <QuerySkeleton checksumEndpoints=""1,-2"">[ST] 12 [ID] 00 [CK]</QuerySkeleton>
+      <QueryRespSkeleton checksumEndpoints=""1,-2"">[ST] FF [ID] [OK] 12 [V0] [CK]</QueryRespSkeleton>
+      <SetSkeleton checksumEndpoints=""1,-2"">[ST] 12 [ID] 02 [V1] [CK]</SetSkeleton>
+      <Settings>
+        <Setting name=""level"" placeHolder=""V0""><ValuesEncoding type=""continuous"" characterMapping=""10is0A"" min=""0"" max=""100"" /></Setting>
+        <Setting name=""step"" placeHolder=""V1"">
+          <ValuesEncoding type=""discrete""><Mapping name=""UP"" hexString=""01"" /><Mapping name=""DOWN"" hexString=""FF"" /></ValuesEncoding>
+        </Setting>
+      </Settings>
+    </Command>
     <Command name=""Power"">
       <SetSkeleton checksumEndpoints=""1,-2"">[ST] 11 [ID] 01 [V0] [CK]</SetSkeleton>
       <Settings>
@@ -100,6 +117,7 @@ public class GenericMonitorControlTests : IDisposable
   <SettingToCommandMappings>
     <Mapping settingName=""volume"" commandName=""Volume"" />
     <Mapping settingName=""power"" commandName=""Power"" />
+    <Mapping settingName=""level"" commandName=""Level"" />
   </SettingToCommandMappings>
   <Events><Event name=""OnStart""><SettingsToSet><Setting setting=""volume"" value=""20"" /></SettingsToSet></Event></Events>
 </Monitor>";
@@ -204,6 +222,15 @@ public class GenericMonitorControlTests : IDisposable
         Assert.Contains("BLUE", GenericMonitorControl.GenerateDataSlotValueForDiscreteData("power", "BLUE", slot, encoding).GenerationError);
         Assert.Equal(new byte[] { 0x41, 0x42 }, GenericMonitorControl.GenerateDataSlotValueForTextData("AB", slot).ValueBytes);
         Assert.Throws<Exception>(() => Config("CRC", "characterMapping=\"10is0A\" min=\"0\" max=\"100\""));
+    }
+
+    [Fact]
+    public void SeriesSetSendsEachStepOnce()
+    {
+        var (control, display) = Open();
+        display.Volume = 5;
+        Assert.True(control.SetSettingValueForDisplays("level", "8"));
+        Assert.Equal(8, display.Volume);
     }
 
     [Fact]
