@@ -38,9 +38,9 @@ namespace ZalvaTro.GenericMonitorControl
             {
                 try
                 {
-                    // The count requested is always 255 minus what has been read, not expectedLen,
-                    // so data must have room for offset + 255 bytes.
-                    int len = base.Read(data, offset + readLen, maxResponseLen - readLen);
+                    // The count requested is expectedLen minus what has been read,
+                    // so data must have room for offset + expectedLen bytes.
+                    int len = base.Read(data, offset + readLen, expectedLen - readLen);
                     readLen += len;
                 }
                 catch (TimeoutException)
