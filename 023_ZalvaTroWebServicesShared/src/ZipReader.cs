@@ -48,6 +48,11 @@ namespace ZalvaTro.WebServicesShared
 					{
 						throw new IOException("Extracting zip entry would have resulted in a file outside the specified destination directory: " + entry.FullName);
 					}
+					Directory.CreateDirectory(Path.GetDirectoryName(fullDestinationName));
+					if (string.IsNullOrEmpty(entry.Name))
+					{
+						continue;
+					}
 					// The path is recorded before extraction, so it is listed even if
 					// ExtractToFile then fails. Existing files make ExtractToFile throw.
 					_destPaths.Add(destinationName);

@@ -91,6 +91,9 @@ namespace ZALVATRO.PlayerCache
                             bool first = true;
                             foreach (var entry in archive.Entries)
                             {
+                                // A folder entry has no name and nothing to write.
+                                if (string.IsNullOrEmpty(entry.Name))
+                                    continue;
                                 // Only the file name of each entry is kept, so folders inside the
                                 // zip are flattened and entries with the same name collide.
                                 string destinationPath = Path.Combine(directory, Path.GetFileName(entry.FullName));

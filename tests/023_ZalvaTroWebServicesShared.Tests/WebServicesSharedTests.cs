@@ -69,6 +69,24 @@ public class WebServicesSharedTests : IDisposable
         Assert.Equal(2, reader.DestPaths.Count());
     }
 
+    [Fact]
+    public void ZipReader_creates_subfolders_and_skips_folder_entries()
+    {
+        var zip = Path.Combine(_dir, "tree.zip");
+        using (var z = ZipFile.Open(zip, ZipArchiveMode.Create))
+        {
+            z.CreateEntry("sub/");
+            using (var w = new StreamWriter(z.CreateEntry("sub/deeper/b.txt").Open())) w.Write("bravo");
+        }
+        var dest = Path.Combine(_dir, "dest");
+        Directory.CreateDirectory(dest);
+        var reader = new ZipReader(zip, dest);
+        reader.Execute();
+
+        Assert.Equal("bravo", File.ReadAllText(Path.Combine(dest, "sub", "deeper", "b.txt")));
+        Assert.Single(reader.DestPaths);
+    }
+
     [Theory]
     [InlineData("../evil.txt")]
     [InlineData("../dest2/evil.txt")]
