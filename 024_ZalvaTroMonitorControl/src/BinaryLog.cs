@@ -39,8 +39,8 @@ namespace ZalvaTro.MonitorControl
         }
 
         /// <summary>
-        /// Only sets the flag; the thread can take up to 200 ms to notice it, and entries still
-        /// queued at that point are not written.
+        /// Only sets the flag; the thread can take up to 200 ms to notice it, and writes the
+        /// entries still queued before it ends.
         /// </summary>
         public void closeLog()
         {
@@ -55,17 +55,24 @@ namespace ZalvaTro.MonitorControl
             {
                 m_dataToWrite.Add(formatedData);
             }
-            // Wakes the writer; the semaphore's maximum is 100, and releasing past that count
-            // throws.
-            m_processSemaphore.Release();
+            // Wakes the writer; the semaphore's maximum is 100, and a release past that count
+            // is ignored since the writer is already signalled.
+            try
+            {
+                m_processSemaphore.Release();
+            }
+            catch (SemaphoreFullException)
+            {
+            }
         }
 
         protected void process()
         {
             DateTime logDate = System.DateTime.Now;
 
-            while (!_done)
+            while (true)
             {
+                bool stopping = _done;
                 if (!Directory.Exists(m_logDir))
                 {
                     Directory.CreateDirectory(m_logDir);
@@ -106,6 +113,10 @@ namespace ZalvaTro.MonitorControl
                         }
                     }
                 }
+                if (stopping)
+                {
+                    break;
+                }
                 m_processSemaphore.WaitOne(200);
             }
         }
@@ -123,9 +134,8 @@ namespace ZalvaTro.MonitorControl
 
             fmtString += a_out ? " -> " : " <- ";
 
-            // The loop stops at index a_len, not at a_offset + a_len, so a_len acts as the end
-            // index.
-            for ( int index = a_offset; index < a_len; index++ )
+            // The loop stops at index a_offset + a_len, so a_len is counted from the offset.
+            for ( int index = a_offset; index < a_offset + a_len; index++ )
             {
                 byte curByte = a_data[index];
                 fmtString += curByte.ToString("X2") + " ";
