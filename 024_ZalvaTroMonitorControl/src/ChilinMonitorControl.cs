@@ -16,7 +16,7 @@ namespace ZalvaTro.MonitorControl
         static string CMDVOLUME = "VOL";
         static string CMDINPUT = "MIN";
         static string CMDREADPOWER = "POW";
-        static byte m_setId = 1;
+        byte m_setId = 1;
 
         private int m_readState;
         private Mutex m_xmitMutex;
@@ -29,7 +29,7 @@ namespace ZalvaTro.MonitorControl
             m_xmitMutex = new Mutex();
             m_readState = 0;
 
-            // m_setId is static, so every instance sends with the set id of the last one built.
+            // Each instance sends with the set id it was built with.
             m_setId = (byte)a_setID;
             m_inputs = loadInputs();
 
