@@ -23,9 +23,9 @@ namespace ZalvaTro.MonitorControl
 
         /// <summary>
         /// Setting Done also releases the semaphore so the writer thread wakes at once instead of
-        /// waiting out its 100 ms timeout.
+        /// waiting out its 100 ms timeout; a full semaphore means it wakes anyway.
         /// </summary>
-        public bool Done { get { return _done; } set { _done = value; m_waitSemaphore.Release(); } }
+        public bool Done { get { return _done; } set { _done = value; try { m_waitSemaphore.Release(); } catch (SemaphoreFullException) { } } }
 
         public EventLog(string a_logName, string a_logExtension, int a_daysToKeep, string a_dir)
         {
@@ -63,9 +63,15 @@ namespace ZalvaTro.MonitorControl
             {
                 logList.Add(timeStampStr + a_str);
             }
-            // Each release wakes the writer; the semaphore's maximum is 100, and releasing past
-            // that count throws.
-            m_waitSemaphore.Release();
+            // Each release wakes the writer; the semaphore's maximum is 100, and a release past
+            // that count is skipped, since the writer is already due to wake.
+            try
+            {
+                m_waitSemaphore.Release();
+            }
+            catch (SemaphoreFullException)
+            {
+            }
         }
 
         protected void processLog()
@@ -73,8 +79,9 @@ namespace ZalvaTro.MonitorControl
             DateTime logDate = System.DateTime.Now;
             List<string> dataToWrite = new List<string>();
 
-            while (!_done)
+            while (true)
             {
+                bool stopping = _done;
                 DateTime curTime = System.DateTime.Now;
 
                 // On the first pass after midnight, old files are pruned once, and logDate moves
@@ -110,6 +117,10 @@ namespace ZalvaTro.MonitorControl
 
                 // The 100 ms timeout keeps the loop checking _done and the date even when nothing
                 // is logged.
+                if (stopping)
+                {
+                    break;
+                }
                 m_waitSemaphore.WaitOne(100);
             }
         }
