@@ -388,7 +388,14 @@ namespace ZalvaTro.MonitorControl
             }
             // Released after the lock is let go, so the worker, once woken, can take the queue
             // lock at once.
-            m_processSemaphore.Release();
+            try
+            {
+                m_processSemaphore.Release();
+            }
+            catch (System.Threading.SemaphoreFullException)
+            {
+                // The worker is already signalled and drains the whole queue on its next pass.
+            }
         }
 
         /// <summary>
@@ -461,10 +468,16 @@ namespace ZalvaTro.MonitorControl
                 // lock the status info
                 using (new MutexLock(m_dataLock))
                 {
-                    // OR-ed in so that a change seen in any pass stays recorded until the loop
-                    // ends.
+                    // OR-ed in so that a change seen in any pass stays recorded until the callback
+                    // runs.
                     doStatus |= m_statusChanged;
                     m_statusChanged = false;
+                }
+                // notify the application of a status change
+                if (doStatus && m_callback != null)
+                {
+                    doStatus = false;
+                    m_callback();
                 }
                 // lock the queue to see if there is any operations
                 using (new MutexLock(m_queueLock))

@@ -199,7 +199,7 @@ public sealed class MonitorControlTests : IDisposable
     [InlineData(MachineDisplayType.Lg, "power", 0, "ka 01 00\r")]
     [InlineData(MachineDisplayType.Nec, "volume", 40, "01 30 41 30 45 30 41 02 30 30 36 32 30 30 32 38 03 7A 0D")]
     [InlineData(MachineDisplayType.Olevia, "volume", 48, "BE 05 25 02 EA")]
-    [InlineData(MachineDisplayType.PanelWorx, "volume", 140, "F5 88 01 FC 1B 28")]
+    [InlineData(MachineDisplayType.PanelWorx, "volume", 140, "F5 88 01 FC 1B 64")]
     [InlineData(MachineDisplayType.Samsung, "power", 0, "AA 11 01 01 00 13")]
     [InlineData(MachineDisplayType.SharpAquos, "volume", 25, "VOLM15  \r")]
     [InlineData(MachineDisplayType.SharpPNE, "input", (int)MonitorVideoInput.VGA01, "INPS   4\r")]
@@ -213,8 +213,8 @@ public sealed class MonitorControlTests : IDisposable
         else if (op == "volume") MonitorInterface.setVolume(_control, value);
         else MonitorInterface.setMonitorInput(_control, (MonitorVideoInput)value);
 
-        // Volume wraps at 100 before it is queued, so 140 is sent as 40.
-        int expected = op == "volume" ? value % 100 : value;
+        // Volume is capped at 100 before it is queued, so 140 is sent as 100.
+        int expected = op == "volume" ? Math.Min(value, 100) : value;
         Until(() => display.Sent(frame) && expected ==
             (op == "power" ? (_control.power ? 1 : 0) : op == "volume" ? _control.volumePercent : (int)_control.monitorInput));
     }
@@ -250,5 +250,21 @@ public sealed class MonitorControlTests : IDisposable
             try { return File.ReadAllText(f).Contains(" -> 07 01 01 50 4F 57 08 ") && File.ReadAllText(f).Contains(" <- 01 00 50 4F 57 01 08 "); }
             catch (IOException) { return false; }
         }));
+    }
+
+    [Fact]
+    public void SettersCalledInABurstAreQueuedWithoutThrowing()
+    {
+        Open(MachineDisplayType.Chilin);
+        for (int i = 0; i < 150; i++) MonitorInterface.setVolume(_control, i % 100);
+    }
+
+    [Fact]
+    public void StatusChangeReachesTheCallbackWhileTheMonitorRuns()
+    {
+        var changed = new ManualResetEventSlim();
+        MonitorSerialPort.AdapterFactory = port => new FakeDisplay(Model(MachineDisplayType.Chilin));
+        _control = MonitorInterface.OpenMonitor("COM7", MachineDisplayType.Chilin, 1, Path.Combine(_dir, "logs"), changed.Set);
+        Assert.True(changed.Wait(TimeSpan.FromSeconds(5)));
     }
 }
