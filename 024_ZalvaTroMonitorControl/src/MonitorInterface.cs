@@ -68,9 +68,9 @@ namespace ZalvaTro.MonitorControl
         /// <returns>0</returns>
         public static int setVolume(MonitorControl a_monitorInterface, int a_volumePercent)
         {
-            // Wraps into -99..99: 150 becomes 50, 100 becomes 0, and a negative input stays
+            // Caps at 100: 150 becomes 100, 100 stays 100, and a negative input stays
             // negative.
-            a_volumePercent = a_volumePercent % 100;
+            a_volumePercent = Math.Min(a_volumePercent, 100);
             a_monitorInterface.volumePercent = a_volumePercent;
             return 0;
         }
