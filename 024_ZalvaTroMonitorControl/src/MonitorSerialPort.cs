@@ -104,7 +104,7 @@ namespace ZalvaTro.MonitorControl
             }
             // Nothing is logged when no bytes arrived, including after a timeout with no data.
             if (bytesRead > 0)
-                m_dataLog.logDat(false, a_data, a_offset, bytesRead + a_offset);
+                m_dataLog.logDat(false, a_data, a_offset, bytesRead);
 
             return bytesRead;
         }
