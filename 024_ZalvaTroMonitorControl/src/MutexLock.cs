@@ -40,7 +40,7 @@ namespace ZalvaTro.MonitorControl
         public void Dispose()
         {
             Dispose(true);
-            // Without this, the finalizer would call ReleaseMutex a second time after Dispose.
+            // The finalizer has nothing left to do after Dispose.
             GC.SuppressFinalize(this);
         }
 
@@ -51,8 +51,11 @@ namespace ZalvaTro.MonitorControl
         /// </summary>
         protected void Dispose(bool a_disposing)
         {
-            // Release the mutex
-            c_mutex.ReleaseMutex();
+            // Release the mutex, only from the owning thread via Dispose
+            if (a_disposing)
+            {
+                c_mutex.ReleaseMutex();
+            }
 
             if (a_disposing)
             {
