@@ -164,7 +164,7 @@ namespace ZalvaTro.MonitorControl
 					m_statusChanged = true;
 				}
 
-				if ( connected )
+				if ( connected && retData != "ERR\r" )
 				{
 					char pwrChar = (retData[0]);
 					char pwrOnChar = PXON[0];
@@ -286,6 +286,8 @@ namespace ZalvaTro.MonitorControl
 			sendCommand( PXCMDSOURCE, PXQUERY, out retData, out connected );
 			if ( !connected )
 				return false;
+			if ( retData == "ERR\r" )
+				return true;
 
 			tInput[0] = Convert.ToByte( retData[0] );
 			// Converts the ASCII digit reply to its numeric value, e.g. '2' becomes 2.

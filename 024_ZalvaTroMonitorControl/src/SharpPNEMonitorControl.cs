@@ -184,11 +184,11 @@ namespace ZalvaTro.MonitorControl
                     m_connected = isConnected;
                     m_statusChanged = true;
                 }
-                if (isConnected)
+                if (isConnected && retdata != "ERR")
                 {
                     // When connected, readLine returned a non-empty trimmed string, so index 0
-                    // exists. "ON" means the first character matches PXON; any other reply,
-                    // including ERR, counts as off.
+                    // exists. "ON" means the first character matches PXON; any other reply but
+                    // ERR, which leaves the state as it was, counts as off.
                     char RetChar = retdata[0];
                     char OnChar = PXON[0];
                     bool onState = (RetChar == OnChar);
@@ -308,6 +308,8 @@ namespace ZalvaTro.MonitorControl
             sendCommand(PXCMDSOURCE, PXQUERY, out retdata, out isConnected);
             if (!isConnected)
                 return false;
+            if (retdata == "ERR")
+                return true;
             byte src = 0;
             // If parsing fails, src stays 0, which no table entry uses, so the input falls back to
             // the default enum value.
