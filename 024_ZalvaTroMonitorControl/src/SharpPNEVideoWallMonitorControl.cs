@@ -254,11 +254,13 @@ namespace ZalvaTro.MonitorControl
                     m_localMonitorInputs = localMonitorInputs;
                     m_localVolume = localVolume;
                     m_localPower = localPower;
-                    // Reached only when the panel count changed; otherwise the sync flag stays as
-                    // it was, and readStatus retries the assignment on its next call.
+                    // Reached only when the panel count changed.
                     m_connected = true;
-                    m_connectionsInSync = true;
                 }
+                // Any panel reply restores the sync flag; with no reply the flag stays as it was,
+                // and readStatus retries the assignment on its next call.
+                if (numMonitors > 0)
+                    m_connectionsInSync = true;
             }
             m_EventLog.LogLine("Found " + numMonitors.ToString() + "Monitors daisy Chained");
         }
