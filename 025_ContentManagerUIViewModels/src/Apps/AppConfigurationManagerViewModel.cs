@@ -198,7 +198,7 @@ namespace ContentManager.UI.ViewModels.Apps
 
     public String AppDisplayName
     {
-      get { return this._appConfigViewModel.AppDisplayName; }
+      get { return this._appConfigViewModel?.AppDisplayName; }
       set
       {
         // The change notification fires only when the value actually differs.
@@ -248,7 +248,7 @@ namespace ContentManager.UI.ViewModels.Apps
 
     public ObservableCollection<AppParameterGroupViewModel> ParameterGroups
     {
-      get { return this._appConfigViewModel.ParameterGroups; }
+      get { return this._appConfigViewModel?.ParameterGroups; }
     }
 
     public AppParameterGroupViewModel SelectedGroup
@@ -286,7 +286,7 @@ namespace ContentManager.UI.ViewModels.Apps
       // Preview is stopped before the configuration is cleaned up, so a running preview does not
       // outlive its data.
       this.AppPreviewViewModel.StopPreview();
-      this._appConfigViewModel.Cleanup();
+      this._appConfigViewModel?.Cleanup();
       base.Cleanup();
     }
 
@@ -372,7 +372,7 @@ namespace ContentManager.UI.ViewModels.Apps
 
     private bool CanRequestApproval( )
     {
-      var config = this._appConfigViewModel.Configuration;
+      var config = this._appConfigViewModel?.Configuration;
       return !this._isReadOnly && config != null && WorkflowPermissionsManager.CanRequestApproval(config, this._dataHelper);
     }
 
