@@ -278,8 +278,10 @@ namespace ContentManager.UI.ViewModels.Apps
 
                 Playlist resolvedPlaylist = Playlist.Assemble(_cloneChannel);
 
-                // Adds to the set and permission map without clearing them, so apps from earlier
-                // searches stay listed.
+                // Clears the set and permission map first, so only apps from this search are
+                // listed.
+                _scheduledSignApps.Clear();
+                _scheduledSignAppPermissions.Clear();
                 resolvedPlaylist.IterateScheduledContent(CollectScheduledApp);
 
                 // Build a lookup of unique name->(count,1)
@@ -327,7 +329,10 @@ namespace ContentManager.UI.ViewModels.Apps
 
                 if (currentSelection != null)
                 {
-                    SelectedItem = _results.FirstOrDefault(x=>x.ScheduledAppUniqueId == currentSelection.ScheduledAppUniqueId);
+                    DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                    {
+                        SelectedItem = _results.FirstOrDefault(x=>x.ScheduledAppUniqueId == currentSelection.ScheduledAppUniqueId);
+                    });
                 }
 
                 StatusText = string.Empty;
