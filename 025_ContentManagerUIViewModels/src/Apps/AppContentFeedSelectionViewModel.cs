@@ -119,7 +119,7 @@ public class AppContentFeedSelectionViewModel : MvvmViewModelBase
             // Move removes the item before inserting it. Moving down lands on the target's index,
             // and moving up lands after the target. For example, an item at 0 dropped on the item
             // at 2 goes to 2, and an item at 3 dropped on the item at 1 goes to 2.
-            destIdx = (removedIdx < destIdx) ? destIdx : destIdx + 1;
+            destIdx = (removedIdx <= destIdx) ? destIdx : destIdx + 1;
             contentFeedCollection.Move(removedIdx, destIdx);
         }
     }
