@@ -39,7 +39,7 @@ namespace ContentManager.UI.ViewModels.Apps
             }
             else if (!String.IsNullOrEmpty(MarkupValue(valueInfo.FallbackValue)))
             {
-                _tableData.AddRange(ParameterControlInfo.JsonAssociativeArraysToTable(valueInfo.FallbackValue));
+                _tableData.AddRange(ParameterControlInfo.JsonAssociativeArraysToTable(MarkupValue(valueInfo.FallbackValue)));
             }
         }
         #endregion
