@@ -263,7 +263,7 @@ namespace ContentManager.UI.ViewModels.Apps
             }
 
             IsTextEditable = string.IsNullOrWhiteSpace(displayString);
-            DisplayStringValue = displayString;
+            DisplayStringValue = IsTextEditable ? stringValue : displayString;
         }
 
         protected override string GetFallbackDisplayText(string fallbackValue)
