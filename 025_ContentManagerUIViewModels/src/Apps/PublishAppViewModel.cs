@@ -334,13 +334,13 @@ namespace ContentManager.UI.ViewModels.Apps
             // can neither refer to an activation parameter nor be one.
             var metaParamVMs = _metaParameters.Where(param => param.Name != null);
             string? message    = null;
-            // Keys are parameter names, so two parameters with the same non-null name make
-            // ToDictionary throw an ArgumentException here; names must be unique for validation to
-            // run.
-            var controlInfoMap = metaParamVMs.ToDictionary(m => m.Name!, x => x.ParamControlInfo);
+            // Keys are parameter names; when two parameters share a name, the first one's control
+            // info is the one looked up as an activation target.
+            var controlInfoMap = metaParamVMs.GroupBy(m => m.Name!)
+                                             .ToDictionary(g => g.Key, g => g.First().ParamControlInfo);
             foreach (var param in metaParamVMs)
             {
-                var paramControlInfo = controlInfoMap[param.Name!];
+                var paramControlInfo = param.ParamControlInfo;
                 if (string.IsNullOrWhiteSpace(paramControlInfo.ActivationParameterName))
                     continue;
 
@@ -867,11 +867,12 @@ namespace ContentManager.UI.ViewModels.Apps
         }
 
         /// <summary>
-        /// Tag changes refresh the text form but do not mark the model dirty.
+        /// Tag changes refresh the text form and mark the model dirty.
         /// </summary>
         private void Tags_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
             OnPropertyChanged(TagsAsStringPropertyName);
+            MarkDirty();
         }
 
         public string? TagsAsString
