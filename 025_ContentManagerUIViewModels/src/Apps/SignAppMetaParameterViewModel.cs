@@ -263,6 +263,7 @@ public class SignAppMetaParameterViewModel : MvvmViewModelBase
    public void MarkDirtyAndClearCachedParameterInfo() {
       _paramControlInfo = null;
       MarkDirty();
+      RaiseIsValidChanged();
    }
 
    #endregion
@@ -290,10 +291,11 @@ public class SignAppMetaParameterViewModel : MvvmViewModelBase
    }
 
    /// <summary>
-   /// The getter always creates an instance when none is cached, so the null-forgiving operator
-   /// holds here.
+   /// Uses the static check, so a definition whose ParameterControlInfo constructor throws counts
+   /// as not valid.
    /// </summary>
-   public bool IsControlDefinitionValid() => ParamControlInfo!.IsValid;
+   public bool IsControlDefinitionValid() =>
+      IsControlDefinitionValid(Control, Domain, DefaultValue, VisibilityExpression, out _);
 
    /// <summary>
    /// Checks a definition without building a view model; exceptions thrown by the
