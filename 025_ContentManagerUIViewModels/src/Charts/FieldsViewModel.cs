@@ -179,6 +179,8 @@ public partial class FieldsViewModel
         // is recorded.
         if (targetField is null && sourceIndex == FieldViewModels.Count - 1)
             return;
+        if (ReferenceEquals(sourceField, targetField))
+            return;
         
         ExecuteUndoTransaction(() =>
         {
