@@ -153,7 +153,7 @@ namespace ContentManager.UI.ViewModels.Cloud.Admin
         /// </summary>
         private async Task Delete(object? obj)
         {
-            if (obj is SubjectViewModel vm)
+            if (obj is SubjectViewModel vm && !IsBusy)
             {
                 var args = new DeletingEventArgs(vm);
                 OnDeleting(args);
