@@ -193,7 +193,12 @@ public class TableParameterEditorViewModel : ItemsParameterEditorViewModelBase<C
             foreach (ColumnItemViewModel item in Items)
             {
                 // Every column item is read by name. An item with a blank or duplicate name has no
-                // column of its own, so this lookup assumes each name maps to one column.
+                // column of its own, so items without a matching column are skipped.
+                if (string.IsNullOrWhiteSpace(item.Value) || !SampleData.Columns.Contains(item.Value))
+                {
+                    continue;
+                }
+
                 object value = rowView[item.Value!];
                 // Empty cells are left out of the row object rather than written as null.
                 if (value != DBNull.Value)
