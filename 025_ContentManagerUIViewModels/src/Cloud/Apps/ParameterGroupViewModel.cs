@@ -357,7 +357,6 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps
         /// </summary>
         private void CheckTargetsForCycles(ParameterValueViewModel topVisibilityValue, ParameterViewModel pvm, ICollection<string> visitSet)
         {
-            ISet<string> visitSetCopy = new HashSet<string>(visitSet);
             foreach (var targetName in pvm.VisibilityExpr.Targets)
             {
                 if (visitSet.Contains(targetName))
@@ -365,7 +364,6 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps
                     topVisibilityValue.AddMessage(ValidationMessages.Get(ValidationMessage.CycleFound, targetName));
                     break;
                 }
-                visitSetCopy.Add(targetName);
             }
             if (topVisibilityValue.IsValid)
             {
@@ -374,7 +372,7 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps
                     var targetParamater = Parameters.FirstOrDefault(p => string.Equals(p.Name.Value, targetName, StringComparison.CurrentCultureIgnoreCase));
                     if (targetParamater != null)
                     {
-                        CheckTargetsForCycles(topVisibilityValue, targetParamater, visitSetCopy);
+                        CheckTargetsForCycles(topVisibilityValue, targetParamater, new HashSet<string>(visitSet) { targetName });
                         if (!topVisibilityValue.IsValid)
                             return;
                     }
