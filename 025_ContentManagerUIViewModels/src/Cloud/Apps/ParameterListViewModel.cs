@@ -194,6 +194,7 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps {
                     // error.
                     if (group.IsSelected) {
                         Groups.Remove(group);
+                        ValidateParameterNames();
                     } else {
                         group.DeleteSelected();
                         ValidateParameterNames();
