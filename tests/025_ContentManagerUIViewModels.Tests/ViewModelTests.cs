@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using ContentManager.DataModel;
+using ContentManager.DataModel.Apps;
 using ContentManager.UI.Shared.Settings;
 using ContentManager.UI.ViewModels;
 using ContentManager.UI.ViewModels.Cloud.Apps;
@@ -115,6 +116,51 @@ public class ViewModelTests
         parameter.ValidateValue(candidate);
 
         Assert.Equal(valid, candidate.IsValid);
+    }
+
+    [Fact]
+    public void ZeroStepLeavesAValueValid()
+    {
+        var settings = NewSettings();
+        var parameter = new NumberParameter(new UndoManager());
+        parameter.ValidateDefinition(new ParameterValueViewModel(settings, "{\"multipleOf\":0}", null, null));
+
+        var candidate = new ParameterValueViewModel(settings, "7", null, null);
+        parameter.ValidateValue(candidate);
+
+        Assert.True(candidate.IsValid);
+    }
+
+    [Fact]
+    public void TargetSharedWithATargetedSiblingIsNoCycle()
+    {
+        var settings = NewSettings();
+        var group = new ParameterGroupViewModel(settings);
+        ParameterViewModel Add(string name, string targets)
+        {
+            var p = new ParameterViewModel(settings) { SelectedType = PublishParameterType.Bool };
+            p.Name.Value = name;
+            if (targets != null) p.VisibilityExpression.Value = "[{\"enum\":[true],\"targets\":[" + targets + "]}]";
+            group.Parameters.Add(p);
+            return p;
+        }
+        Add("c", null);
+        Add("b", "\"c\"");
+        var a = Add("a", "\"b\",\"c\"");
+        Assert.True(a.VisibilityExpression.IsValid);
+
+        Add("d", "\"a\"");
+        a.VisibilityExpression.Value = "[{\"enum\":[true],\"targets\":[\"b\",\"c\",\"d\"]}]";
+        Assert.False(a.VisibilityExpression.IsValid);
+    }
+
+    [Fact]
+    public void ManifestWithTwoParametersOfOneNameIsRead()
+    {
+        var vm = new Apps.PublishAppViewModel(null);
+        vm.Read(new SignAppManifest { MetaParameters = new[] { new SignAppMetaParameter { Name = "size" }, new SignAppMetaParameter { Name = "size" } } });
+
+        Assert.Equal(2, vm.MetaParameters.Count);
     }
 
     private static CloudAppJson App(string description, PublishParameterType type, bool required) => new()

@@ -163,11 +163,11 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps.Parameters
             }
 
             // ensure value is a multipleOf
-            if (MultipleOf.HasValue && TryParseDecimal(value.Value, out var number))
+            if (MultipleOf.HasValue && MultipleOf.Value != decimal.Zero && TryParseDecimal(value.Value, out var number))
             {
                 // Keeps the fractional part of value/step, e.g. 7.5/2.5 = 3 remainder 0 passes,
                 // 7/2.5 = 2.8 fails. It is measured from zero, not from the minimum; a step of 0
-                // throws here.
+                // is not checked.
                 var multipleOfsFromMinimum = decimal.Divide(number, MultipleOf.Value) % decimal.One;
                 if (multipleOfsFromMinimum != decimal.Zero)
                 {
