@@ -55,15 +55,8 @@ namespace ZalvaTro.MonitorControl
             {
                 m_dataToWrite.Add(formatedData);
             }
-            // Wakes the writer; the semaphore's maximum is 100, and a release past that count
-            // is ignored since the writer is already signalled.
-            try
-            {
-                m_processSemaphore.Release();
-            }
-            catch (SemaphoreFullException)
-            {
-            }
+            // Wakes the writer; the semaphore's maximum is 100.
+            m_processSemaphore.ReleaseIfNotFull();
         }
 
         protected void process()

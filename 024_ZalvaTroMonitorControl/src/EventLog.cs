@@ -25,7 +25,7 @@ namespace ZalvaTro.MonitorControl
         /// Setting Done also releases the semaphore so the writer thread wakes at once instead of
         /// waiting out its 100 ms timeout; a full semaphore means it wakes anyway.
         /// </summary>
-        public bool Done { get { return _done; } set { _done = value; try { m_waitSemaphore.Release(); } catch (SemaphoreFullException) { } } }
+        public bool Done { get { return _done; } set { _done = value; m_waitSemaphore.ReleaseIfNotFull(); } }
 
         public EventLog(string a_logName, string a_logExtension, int a_daysToKeep, string a_dir)
         {
@@ -63,15 +63,8 @@ namespace ZalvaTro.MonitorControl
             {
                 logList.Add(timeStampStr + a_str);
             }
-            // Each release wakes the writer; the semaphore's maximum is 100, and a release past
-            // that count is skipped, since the writer is already due to wake.
-            try
-            {
-                m_waitSemaphore.Release();
-            }
-            catch (SemaphoreFullException)
-            {
-            }
+            // Each release wakes the writer; the semaphore's maximum is 100.
+            m_waitSemaphore.ReleaseIfNotFull();
         }
 
         protected void processLog()

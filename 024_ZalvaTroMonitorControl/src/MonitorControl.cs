@@ -388,14 +388,7 @@ namespace ZalvaTro.MonitorControl
             }
             // Released after the lock is let go, so the worker, once woken, can take the queue
             // lock at once.
-            try
-            {
-                m_processSemaphore.Release();
-            }
-            catch (System.Threading.SemaphoreFullException)
-            {
-                // The worker is already signalled and drains the whole queue on its next pass.
-            }
+            m_processSemaphore.ReleaseIfNotFull();
         }
 
         /// <summary>

@@ -55,10 +55,7 @@ namespace ZalvaTro.MonitorControl
             if (a_disposing)
             {
                 c_mutex.ReleaseMutex();
-            }
 
-            if (a_disposing)
-            {
                 // Set the reference to null, this does not always happen when 
                 // the destructor is called.
                 c_mutex = null;

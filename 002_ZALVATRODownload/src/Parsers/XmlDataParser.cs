@@ -72,6 +72,14 @@ namespace ZalvaTro.Download.Parsers
          return settings;
       }
 
+      /// <summary>
+      /// A stylesheet from a non-file location runs no scripts and no document function.
+      /// </summary>
+      public static XsltSettings CreateXsltSettings(bool isFile)
+      {
+         return isFile ? CreateXsltSettings() : XsltSettings.Default;
+      }
+
       public static XmlResolver CreateStylesheetResolver()
       {
          return new XmlUrlResolver();
@@ -165,8 +173,7 @@ namespace ZalvaTro.Download.Parsers
             if (xslt == null)
             {
                xslt = new XslCompiledTransform();
-               // A stylesheet from a non-file location runs no scripts and no document function.
-               xslt.Load(path, isFile ? CreateXsltSettings() : XsltSettings.Default, CreateStylesheetResolver());
+               xslt.Load(path, CreateXsltSettings(isFile), CreateStylesheetResolver());
                contents.Add(cacheKey, xslt);
             }
          }

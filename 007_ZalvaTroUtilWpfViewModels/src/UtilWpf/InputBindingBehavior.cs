@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Input;
 
@@ -19,6 +20,23 @@ public static class InputBindingBehavior
     public static bool GetPropagateToWindow(DependencyObject element) => (bool)element.GetValue(PropagateToWindowProperty);
 
     public static void SetPropagateToWindow(DependencyObject element, bool value) => element.SetValue(PropagateToWindowProperty, value);
+
+    /// <summary>
+    /// Takes the element's bindings that match off the element, and off the window they were handed on to.
+    /// </summary>
+    public static void RemoveBindings(FrameworkElement element, Func<InputBinding, bool> match)
+    {
+        var window = Window.GetWindow(element);
+        for (int i = element.InputBindings.Count - 1; i >= 0; i--)
+        {
+            InputBinding binding = element.InputBindings[i];
+            if (match(binding))
+            {
+                window?.InputBindings.Remove(binding);
+                element.InputBindings.RemoveAt(i);
+            }
+        }
+    }
 
     private static void OnPropagateToWindowChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {

@@ -22,15 +22,8 @@ namespace ContentManager.UI.Wpf.Charts
             if (e.Property == FrameworkElement.DataContextProperty
                 && e.OldValue is ToolbarViewModel oldViewModel)
             {
-                for (int i = this.InputBindings.Count - 1; i >= 0; i--)
-                {
-                    ICommand command = this.InputBindings[i].Command;
-                    if (command == oldViewModel.PreviewCommand || command == oldViewModel.PreviewClearCacheCommand)
-                    {
-                        Window.GetWindow(this)?.InputBindings.Remove(this.InputBindings[i]);
-                        this.InputBindings.RemoveAt(i);
-                    }
-                }
+                InputBindingBehavior.RemoveBindings(this, binding =>
+                    binding.Command == oldViewModel.PreviewCommand || binding.Command == oldViewModel.PreviewClearCacheCommand);
             }
 
             if (e.Property == FrameworkElement.DataContextProperty

@@ -26,17 +26,11 @@ public partial class UndoButtons : UserControl
         {
             if (e.OldValue is UndoButtonsViewModel oldViewModel)
             {
-                for (int i = InputBindings.Count - 1; i >= 0; i--)
-                {
-                    if (InputBindings[i] is KeyBinding binding
-                        && (binding.Command == oldViewModel.UndoCommand
-                            || binding.Command == oldViewModel.UndoDumpCommand
-                            || binding.Command == oldViewModel.RedoCommand))
-                    {
-                        Window.GetWindow(this)?.InputBindings.Remove(binding);
-                        InputBindings.RemoveAt(i);
-                    }
-                }
+                InputBindingBehavior.RemoveBindings(this, binding =>
+                    binding is KeyBinding
+                    && (binding.Command == oldViewModel.UndoCommand
+                        || binding.Command == oldViewModel.UndoDumpCommand
+                        || binding.Command == oldViewModel.RedoCommand));
             }
 
             if (e.NewValue is UndoButtonsViewModel viewModel)

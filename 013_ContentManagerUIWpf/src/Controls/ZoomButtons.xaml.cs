@@ -22,11 +22,7 @@ public partial class ZoomButtons : UserControl
         {
             // Bindings from an earlier view model are cleared, here and in the window, before the
             // new ones are added.
-            foreach (InputBinding binding in InputBindings)
-            {
-                Window.GetWindow(this)?.InputBindings.Remove(binding);
-            }
-            InputBindings.Clear();
+            InputBindingBehavior.RemoveBindings(this, _ => true);
             if (e.NewValue is ZoomButtonsViewModel viewModel)
             {
                 // Both the main-keyboard and numeric-keypad keys are bound, so each zoom shortcut

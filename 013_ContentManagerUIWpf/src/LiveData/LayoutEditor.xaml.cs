@@ -105,15 +105,9 @@ public partial class LayoutEditor
             {
                 oldViewModel.PropertyChanged -= ViewModel_PropertyChanged;
                 Messenger.UnregisterAll(this);
-                for (var i = InputBindings.Count - 1; i >= 0; i--)
-                {
-                    if (InputBindings[i] is KeyBinding keyBinding &&
-                        (ReferenceEquals(keyBinding.Command, oldViewModel.CopyFieldCommand) || ReferenceEquals(keyBinding.Command, oldViewModel.PasteFieldCommand)))
-                    {
-                        Window.GetWindow(this)?.InputBindings.Remove(keyBinding);
-                        InputBindings.RemoveAt(i);
-                    }
-                }
+                InputBindingBehavior.RemoveBindings(this, binding =>
+                    binding is KeyBinding &&
+                    (ReferenceEquals(binding.Command, oldViewModel.CopyFieldCommand) || ReferenceEquals(binding.Command, oldViewModel.PasteFieldCommand)));
             }
 
             ViewModel = viewModel;

@@ -22,15 +22,8 @@ namespace ContentManager.UI.Wpf.LiveData
             if (e.Property == FrameworkElement.DataContextProperty &&
                 (e.OldValue is ViewMenuButtonViewModel oldViewModel))
             {
-                for (int i = this.InputBindings.Count - 1; i >= 0; i--)
-                {
-                    ICommand command = this.InputBindings[i].Command;
-                    if (command == oldViewModel.ShowRulersCommand || command == oldViewModel.ShowGuideLinesCommand)
-                    {
-                        Window.GetWindow(this)?.InputBindings.Remove(this.InputBindings[i]);
-                        this.InputBindings.RemoveAt(i);
-                    }
-                }
+                InputBindingBehavior.RemoveBindings(this, binding =>
+                    binding.Command == oldViewModel.ShowRulersCommand || binding.Command == oldViewModel.ShowGuideLinesCommand);
             }
 
             if (e.Property == FrameworkElement.DataContextProperty &&

@@ -202,7 +202,7 @@ public partial class ReportViewerDialog : Window
                 RefreshReport();
             }
             catch (OperationCanceledException) { }
-            finally { if (_currentCancellationSource == cancelSource) { _currentCancellationSource = null; } cancelSource.Dispose(); }
+            finally { ReleaseCancellationSource(cancelSource); }
         }
         catch (Exception ex) { Logger.Error("Generate Report Button", ex); ShowErrorMessage(ex); }
     }
@@ -240,7 +240,7 @@ public partial class ReportViewerDialog : Window
                 ClearProgressMessage();
             }
             catch (OperationCanceledException) { }
-            finally { if (_currentCancellationSource == cancelSource) { _currentCancellationSource = null; } cancelSource.Dispose(); }
+            finally { ReleaseCancellationSource(cancelSource); }
         }
         catch (Exception ex) { Logger.Error("Initialize report", ex); ShowErrorMessage(ex); }
     }
@@ -255,6 +255,18 @@ public partial class ReportViewerDialog : Window
             _currentCancellationSource.Dispose();
             _currentCancellationSource = null;
         }
+    }
+    /// <summary>
+    /// Ends an operation's own source: it stops being the current one only if no newer operation
+    /// has replaced it.
+    /// </summary>
+    private void ReleaseCancellationSource(CancellationTokenSource source)
+    {
+        if (_currentCancellationSource == source)
+        {
+            _currentCancellationSource = null;
+        }
+        source.Dispose();
     }
     /// <summary>
     /// Loads the configuration, then InitializeReportAsync loads it again with its own token
@@ -282,7 +294,7 @@ public partial class ReportViewerDialog : Window
                 if (_viewModel.ReportHasGenerateOnInitializeParameter && _currentCancellationSource is null) { await GenerateReportAsync(reportName); }
             }
             catch (OperationCanceledException) { }
-            finally { if (_currentCancellationSource == cancelSource) { _currentCancellationSource = null; } cancelSource.Dispose(); }
+            finally { ReleaseCancellationSource(cancelSource); }
         }
         catch (Exception ex) { Logger.Error("Load Report Configuration", ex); ShowErrorMessage(ex); }
     }

@@ -87,6 +87,7 @@ namespace Signage.Rss
                 if (!DynamicUrl.IsNullOrEmpty(transformUrl))
                 {
                     string transformFilePath = null;
+                    bool isFile = DynamicUrlUtil.IsFile(transformUrl, Context);
                     Exception exception = null;
                     // The wait below blocks until this event is set, so every path of the callback
                     // must set it, including the failure path.
@@ -122,7 +123,7 @@ namespace Signage.Rss
 
                     // Local files are resolved synchronously; the callback runs on this thread and
                     // sets the event before the wait.
-                    if (DynamicUrlUtil.IsFile(transformUrl, Context))
+                    if (isFile)
                     {
                         transformFileRetrievedAction(null, null);
                     }
@@ -154,8 +155,7 @@ namespace Signage.Rss
                     else
                     {
                         XslCompiledTransform transform = new XslCompiledTransform();
-                        // A transform from a non-file location runs no scripts and no document function.
-                        transform.Load(transformFilePath, DynamicUrlUtil.IsFile(transformUrl, Context) ? XmlDataParser.CreateXsltSettings() : XsltSettings.Default, XmlDataParser.CreateStylesheetResolver());
+                        transform.Load(transformFilePath, XmlDataParser.CreateXsltSettings(isFile), XmlDataParser.CreateStylesheetResolver());
                         // The transform output must be well-formed XML, because it is parsed again
                         // below as the RSS document.
                         transform.Transform(new XmlNodeReader(xml), writer);
