@@ -41,7 +41,7 @@ public class BooleanVisibilityExpression : VisibilityExpression
             if (item is not BooleanVisibilityItem visibilityItem)
                 continue;
 
-            foreach (bool value in visibilityItem.EnumValues)
+            foreach (bool value in visibilityItem.EnumValues ?? Array.Empty<bool>())
             {
                 enumValues.Remove(value);
             }
