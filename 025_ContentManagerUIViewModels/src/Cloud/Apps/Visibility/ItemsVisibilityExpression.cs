@@ -37,12 +37,12 @@ public class ItemsVisibilityExpression : VisibilityExpression
     private IVisibilityItem GenerateComplementaryVisibilityItem()
     {
         IVisibilityItem item = null;
-        // Values the items do not mention get a leading catch-all item with no targets; a null
-        // EnumValues makes this throw.
+        // Values the items do not mention get a leading catch-all item with no targets; an item
+        // with a null EnumValues mentions no values.
         var values = new HashSet<string>(DefinitionValuesProvider.DefinitionValues);
         foreach (IVisibilityItem visibilityItem in VisibilityItems)
         {
-            if (visibilityItem is not ItemsVisibilityItem groupItem)
+            if (visibilityItem is not ItemsVisibilityItem groupItem || groupItem.EnumValues == null)
                 continue;
 
             foreach (string value in groupItem.EnumValues)
