@@ -150,7 +150,7 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps
                     else
                         paramVisibilityPropertiesDic.Add(paramName, propsAndTargetPropsDic);
 
-                    foreach (var targetProperty in visible.Targets)
+                    foreach (var targetProperty in visible.Targets ?? Array.Empty<string>())
                     {
                         // The lookup is exact and case-sensitive and stays within the same group;
                         // targets not found are skipped with no error.

@@ -32,8 +32,8 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps.Visibility
                 // A set, so a target named by several items appears once.
                 var allTargets = new HashSet<string>();
 
-                // Assumes every item has a non-null Targets array; a null array throws here.
-                foreach (var item in VisibilityItems)
+                // Items whose Targets array is null contribute no targets.
+                foreach (var item in VisibilityItems.Where(i => i.Targets != null))
                     foreach (var target in item.Targets)
                         allTargets.Add(target);
 
