@@ -60,6 +60,11 @@ namespace ContentManager.UI.ViewModels.Controls
 		{
 			lock (_layoutSettings)
 			{
+				if (_timer == null || _statuses.Count == 0)
+				{
+					return;
+				}
+
 				++_currentIndex;
 				if (_currentIndex >= _statuses.Count)
 				{
