@@ -59,8 +59,9 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
 
 		private void EndBufferingSelectedIndex()
 		{
-			_isBufferingSelectedIndex = false;
 			_items.RaiseListChangedEvents = true;
+			_items.ResetBindings( );
+			_isBufferingSelectedIndex = false;
 		}
 
 		public IPlayerContext Context { get; }
@@ -265,7 +266,7 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
 
 		/// <summary>
 		/// After removing the last row the selection moves to the new last row; when the list
-		/// becomes empty the old index stays as it was.
+		/// becomes empty the selection is cleared to -1.
 		/// </summary>
 		private void DeleteSelectedItem( )
 		{
@@ -288,8 +289,7 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
 			{
 				int newIndex = _items.Count - 1;
 
-				if( newIndex >= 0 )
-					SelectedIndex   = newIndex;
+				SelectedIndex   = newIndex;
 			}
 
 			OnItemDeleted( FieldEventArgs.Create( indexToRemove ) );
