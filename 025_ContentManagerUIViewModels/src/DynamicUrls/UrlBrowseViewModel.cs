@@ -266,11 +266,7 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
                     // The cloud library is loaded once, on the first switch to the cloud tab, not
                     // in the constructor. _cloudLoaded is set before the async load is queued, so
                     // quick tab changes cannot start a second load.
-                    if (IsCloudBrowseVisible && !_cloudLoaded && _selectedTabIndex == (int)SelectedTab.CloudBrowse)
-                    {
-                        _cloudLoaded = true;
-                        DispatcherHelper.CheckBeginInvokeOnUI(async () => await BrowseCloudItemsViewModel.LoadAsync());
-                    }
+                    EnsureCloudLoaded();
 
                     // Whether content can be inserted depends on the active tab, so the command
                     // has to be re-queried after every tab change.
@@ -326,6 +322,7 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
 
             // Runs before the content search so that a hidden tab cannot stay selected.
             EnsureValidVisibleTab();
+            EnsureCloudLoaded();
 
             if (IsContentBrowseVisible)
             {
@@ -362,6 +359,15 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
             if (IsUrlBrowseVisible)
             {
                 SelectedTabIndex = (int)SelectedTab.UrlBrowse;
+            }
+        }
+
+        private void EnsureCloudLoaded()
+        {
+            if (IsCloudBrowseVisible && !_cloudLoaded && _selectedTabIndex == (int)SelectedTab.CloudBrowse)
+            {
+                _cloudLoaded = true;
+                DispatcherHelper.CheckBeginInvokeOnUI(async () => await BrowseCloudItemsViewModel.LoadAsync());
             }
         }
         #endregion
@@ -404,6 +410,7 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
             else if (IsCloudBrowseVisible && BrowseCloudItemsViewModel.CanParseDownloadUrl(dynamicUrl.ToUrlString(Context)))
             {
                 SelectedTabIndex = (int)SelectedTab.CloudBrowse;
+                EnsureCloudLoaded();
                 // The cloud item is selected after the current UI work completes; the tab index is
                 // set first so the cloud load that starts on tab change is already running.
                 DispatcherHelper.CheckBeginInvokeOnUI(async () => await BrowseCloudItemsViewModel.SelectItemFromUrlAsync(dynamicUrl.ToUrlString(Context)));
@@ -634,8 +641,8 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
             if (SelectedTabIndex == (int)SelectedTab.CloudBrowse && BrowseCloudItemsViewModel.IsValid)
             {
                 // Cloning keeps the editor's method and other settings and replaces only the path.
-                // It needs at least one of the two URLs to be non-null, or the Clone call throws.
-                var dynamicUrl = (SelectedDynamicUrl ?? DynamicUrl).Clone() as DynamicUrl;
+                // When both URLs are null, a new URL is created instead.
+                var dynamicUrl = (SelectedDynamicUrl ?? DynamicUrl)?.Clone() as DynamicUrl ?? new DynamicUrl(BrowseCloudItemsViewModel.SelectedItem.DownloadPath);
                 dynamicUrl.Path = BrowseCloudItemsViewModel.SelectedItem.DownloadPath;
                 result = dynamicUrl;
             }
@@ -728,7 +735,7 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
             SelectedFileSystemPath = PathFromDynamicUrl(_dynamicUrlEditor.DynamicUrl);
             RaiseCanExecuteChangedOnUrlCommands();
 
-            if (IsCloudBrowseVisible)
+            if (IsCloudBrowseVisible && _dynamicUrlEditor.DynamicUrl != null)
             {
                 // Detached during the lookup so that selecting the matching item does not write
                 // the URL back into the editor and loop.
@@ -749,8 +756,8 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
         {
             string result = null;
 
-            // Expects a non-null URL: IsFile is called on it directly.
-            if (IsFileBrowseVisible && dynamicUrl.IsFile(Context))
+            // A null URL gives a null path.
+            if (IsFileBrowseVisible && dynamicUrl != null && dynamicUrl.IsFile(Context))
             {
                 var path = dynamicUrl.Path;
                 if (!string.IsNullOrEmpty(path))
