@@ -165,7 +165,7 @@ public class EffectAttribute : MvvmViewModelBase, IDataErrorInfo
         string result = null;
 
         double doubleValue = 0;
-        if (((string) value).Length > 0)
+        if (!string.IsNullOrEmpty((string) value))
         {
             if (!double.TryParse((string) value, out doubleValue))
             {
@@ -188,7 +188,7 @@ public class EffectAttribute : MvvmViewModelBase, IDataErrorInfo
     {
         string result = null;
         KernelType kernelType;
-        if (((string) value).Length > 0)
+        if (!string.IsNullOrEmpty((string) value))
         {
             if (!Enum.TryParse((string) value, out kernelType))
             {
@@ -203,7 +203,7 @@ public class EffectAttribute : MvvmViewModelBase, IDataErrorInfo
     {
         string result = null;
 
-        if (((string) value).Length > 0)
+        if (!string.IsNullOrEmpty((string) value))
         {
             try
             {
