@@ -84,7 +84,7 @@ namespace ContentManager.UI.ViewModels.LiveData
 
 		public void ReorderField(T sourceField, T targetField)
 		{
-			if (!this.Fields.Contains(sourceField))
+			if (!this.Fields.Contains(sourceField) || ReferenceEquals(sourceField, targetField))
 				return;
 
 			this.ExecuteUndoTransaction(() =>
