@@ -57,14 +57,18 @@ internal static class FieldEditorConstraints
     public static void Write(AnchorStyles anchor, FreeFormItemData data)
     {
         AnchorStyles tmp = AnchorsOrDefault(anchor);
-        // The default Top | Left anchoring writes nothing and leaves the existing Constraints as
-        // they are. Any other anchoring replaces them all, including constraints that are not
+        // The default Top | Left anchoring writes no anchor constraints and clears the existing
+        // Constraints. Any other anchoring replaces them all, including constraints that are not
         // anchors.
         if (tmp != (AnchorStyles.Top | AnchorStyles.Left))
         {
             // The sequence is lazy, so it is evaluated each time Constraints is enumerated.
             data.Constraints = ConstraintsFromRowAnchors(tmp).Select(
                 c => ConstraintParser.ConstraintAsExpr(c));
+        }
+        else
+        {
+            data.Constraints = Enumerable.Empty<string>();
         }
     }
 
