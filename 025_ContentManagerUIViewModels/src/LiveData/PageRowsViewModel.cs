@@ -28,8 +28,10 @@ public class PageRowsViewModel : MvvmViewModelBase
         Parent.PropertyChanged += Parent_PropertyChanged;
         this.PropertyChanged += This_PropertyChanged;
 
-        // Runs once at construction. RowHeight and StaticHeight only update when the parent raises
-        // a change, so both stay 0 until it does.
+        // Runs once at construction. RowHeight and StaticHeight are taken from the parent here and
+        // then update whenever the parent raises a change.
+        RowHeight = Parent.ItemHeight + Parent.ItemGapHeight;
+        StaticHeight = Parent.HeaderHeight + Parent.HeaderGapHeight + Parent.FooterHeight;
         Calculate();
     }
 
