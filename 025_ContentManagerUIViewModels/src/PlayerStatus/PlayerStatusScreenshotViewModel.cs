@@ -270,7 +270,7 @@ namespace ContentManager.UI.ViewModels.PlayerStatus
         private void retriever_StatusReceived(object? sender, PlayerStatusEventArgs e)
         {
             // Only update this vm once!
-            if (Screenshot is null)
+            if (Screenshot is null && IsScreenshotPanelVisible)
             {
                 // Screenshot
                 if (e.StatusData is { } statusData &&

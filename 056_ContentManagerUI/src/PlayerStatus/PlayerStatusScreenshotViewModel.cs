@@ -239,7 +239,7 @@ namespace ContentManager.UI.PlayerStatus
 		{
 			// Only the first screenshot received is kept; later results are ignored until the
 			// panel is closed.
-			if (Screenshot == null && e.StatusData != null)
+			if (Screenshot == null && IsScreenshotPanelVisible && e.StatusData != null)
 			{
 				MachineStatusData statusData = e.StatusData;
 
