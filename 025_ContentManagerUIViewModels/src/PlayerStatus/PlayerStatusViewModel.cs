@@ -747,6 +747,9 @@ namespace ContentManager.UI.ViewModels.PlayerStatus
         /// </summary>
         private void Unload()
         {
+            // The refresh timer is stopped so no tick reaches the disposed retriever.
+            _timer.Stop();
+
             if (_statusRetriever != null)
             {
                 // Handlers are removed before Dispose so no late reply reaches this view model.

@@ -541,6 +541,9 @@ namespace ContentManager.UI.PlayerStatus
 
 		private void Unload()
 		{
+			// The refresh timer is stopped so no tick reaches the disposed retriever.
+			_timer.Stop();
+
 			if (_settings != null)
 			{
 				// 0 is stored when timed refresh is off, which the constructor reads as "timer
