@@ -45,7 +45,12 @@ namespace ContentManager.UI.ViewModels.Preview
             if (!PreviewControllerServiceHost.Current.SupportsContentPreview)
             {
                 // Host does not support content preview so use any available service.
-                _controllerService = PreviewControllerServiceHost.AvailableServices.Where(serviceHost=> serviceHost.SupportsContentPreview).FirstOrDefault();
+                var contentPreviewService = PreviewControllerServiceHost.AvailableServices.Where(serviceHost=> serviceHost.SupportsContentPreview).FirstOrDefault();
+                if (contentPreviewService == null)
+                {
+                    return;
+                }
+                _controllerService = contentPreviewService;
             }
             _previewController = _controllerService.Create(_playlistPlayerService);
             OnShowPreviewRequested(new ShowPreviewEventArgs(_previewController, previewData.Context, previewData.PreviewPlaylist));
