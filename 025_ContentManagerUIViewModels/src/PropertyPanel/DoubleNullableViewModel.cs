@@ -36,7 +36,7 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
                     {
                         return string.Empty;
                     }
-                    text = dacc.ViewValue.ToString();
+                    text = dacc.ViewValue.Value.ToString(I18n.InvariantCulture);
                 }
                 return text;
             }
