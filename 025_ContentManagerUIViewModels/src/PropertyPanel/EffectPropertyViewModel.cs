@@ -149,6 +149,11 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
             get { return _selectedOption; }
             set
             {
+                if (value == null)
+                {
+                    return;
+                }
+
                 // Choosing the effect that is already shown is ignored, so the current attribute
                 // values are not reset to their defaults.
                 if (!String.IsNullOrEmpty(_selectedOption?.DisplayName) &&
