@@ -144,7 +144,11 @@ public class PointViewModel : BasePropertyViewModel
     public bool ShowLabel
     {
         get => _showLabel;
-        set => SetProperty(ref _showLabel, value);
+        set
+        {
+            SetProperty(ref _showLabel, value);
+            OnPropertyChanged(nameof(Label));
+        }
     }
 
     private string _label;

@@ -119,7 +119,11 @@ public class SizeViewModel : BasePropertyViewModel
     public bool ShowLabel
     {
         get { return _showLabel; }
-        set { SetProperty(ref _showLabel, value); }
+        set
+        {
+            SetProperty(ref _showLabel, value);
+            OnPropertyChanged(nameof(Label));
+        }
     }
 
 
