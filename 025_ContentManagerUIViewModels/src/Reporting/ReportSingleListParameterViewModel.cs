@@ -47,6 +47,7 @@ namespace ContentManager.UI.ViewModels.Reporting
             if (values != null && values.Any())
             {
                 _selectedMultiItem = MultiItems.FirstOrDefault(x => x.Value == values.First());
+                OnPropertyChanged(nameof(SelectedMultiItem));
             }
         }
     }

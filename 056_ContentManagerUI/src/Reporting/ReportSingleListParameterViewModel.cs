@@ -45,6 +45,7 @@ namespace ContentManager.UI.Reporting
             {
                 // Matching is by exact value; if no choice matches, the selection becomes null.
                 _selectedMultiItem = MultiItems.FirstOrDefault(x => x.Value == values.First());
+                RaisePropertyChanged(nameof(SelectedMultiItem));
             }
         }
     }
