@@ -36,6 +36,7 @@ namespace ContentManager.UI.ViewModels.Reporting
         protected override void UpdateValueFromParameterValues(ReadOnlyCollection<string> values)
         {
             _boolValue = values != null && values.Count != 0 && values[0] != null && bool.Parse(values[0]);
+            OnPropertyChanged(nameof(BoolValue));
         }
     }
 }

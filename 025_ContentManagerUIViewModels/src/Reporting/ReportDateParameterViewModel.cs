@@ -53,6 +53,7 @@ namespace ContentManager.UI.ViewModels.Reporting
             {
                 _dateTimeValue = null;
             }
+            OnPropertyChanged(nameof(DateTimeValue));
         }
     }
 }

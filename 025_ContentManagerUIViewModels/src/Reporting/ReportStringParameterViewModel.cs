@@ -40,6 +40,7 @@ namespace ContentManager.UI.ViewModels.Reporting
         {
             // A missing or null value is shown as an empty string rather than null.
             _stringValue = values == null || values.Count == 0 || values[0] == null ? string.Empty : values[0];
+            OnPropertyChanged(nameof(StringValue));
         }
     }
 }

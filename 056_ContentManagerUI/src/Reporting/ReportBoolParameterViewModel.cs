@@ -36,6 +36,7 @@ namespace ContentManager.UI.Reporting
             // "False" makes bool.Parse throw.
             _boolValue = values != null && values.Count > 0 && values[0] != null == true
                   && bool.Parse(values[0]);
+            RaisePropertyChanged(nameof(BoolValue));
         }
     }
 }

@@ -44,12 +44,14 @@ namespace ContentManager.UI.Reporting
             if (values == null || values.Count == 0 || values[0] == null)
             {
                 _dateTimeValue = null;
+                RaisePropertyChanged(nameof(DateTimeValue));
                 return;
             }
 
             // DateTime.Parse uses the current culture and throws on text it cannot read, so a
             // malformed stored value fails here.
             _dateTimeValue = DateTime.Parse(values[0]);
+            RaisePropertyChanged(nameof(DateTimeValue));
         }
 
     }

@@ -46,6 +46,7 @@ namespace ContentManager.UI.Reporting
                       values[0] != null
                   ? values[0]
                   : string.Empty;
+            RaisePropertyChanged(nameof(StringValue));
         }
     }
 }
