@@ -301,7 +301,8 @@ namespace ContentManager.UI.ViewModels.Search
                     {
                         // Entries are trimmed, so "5, 50" behaves like "5,50".
                         string trimmedStr = str.Trim();
-                        _values.Add(trimmedStr);
+                        if (trimmedStr.Length > 0)
+                            _values.Add(trimmedStr);
                     }
                 }
             }

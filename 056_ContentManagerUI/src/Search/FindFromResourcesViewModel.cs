@@ -118,7 +118,9 @@ namespace ContentManager.UI.Search
 					foreach (string item in values) {
 						// Entries are trimmed, so "a, b" tests the prefixes "a" and "b".
 						string trimmed = item.Trim();
-						_values.Add(trimmed);
+						if (trimmed.Length > 0) {
+							_values.Add(trimmed);
+						}
 					}
 				}
 			}
