@@ -33,6 +33,7 @@ namespace ContentManager.UI.ViewModels.WebSigns
         private readonly ISsoSettings _ssoSettings;
         private readonly IImageDimensionsProvider _imageDimensionsProvider;
         private List<Channel> _players;
+        private Channel _playerToPublish;
         private int _maxSigns;
         private readonly List<WebSign> _unlistedWebSigns = new List<WebSign>();
         private ObservableCollection<WebSignListItem> _webSigns = new ObservableCollection<WebSignListItem>();
@@ -175,6 +176,7 @@ namespace ContentManager.UI.ViewModels.WebSigns
                 {
                     WebSignListItem newWebSign = new WebSignListItem(e.Player, e.WebSign, IsZalvatroCloudDatabase);
                     _webSigns.Add(newWebSign);
+                    _playerToPublish = e.Player;
                     // Publishing starts right after the row is added. It is not awaited, so it
                     // runs on its own.
                     PublishSign();
@@ -303,9 +305,8 @@ namespace ContentManager.UI.ViewModels.WebSigns
         private Task PublishSign_AfterSave()
         {
             var options = Deployment.DeploymentOptionsFactory.Create(_dataProvider, _dataProvider.ConnectionInfo, TokenContainer, _ssoSettings, _imageDimensionsProvider, true);
-            // The publish dialog always gets the first player after sorting, and this throws if
-            // the list is empty.
-            this.OnShowPublishDialogRequested(new ShowPublishDialogEventArgs(_players.First(), _dataProvider, options));
+            // The publish dialog gets the player of the most recently added sign.
+            this.OnShowPublishDialogRequested(new ShowPublishDialogEventArgs(_playerToPublish, _dataProvider, options));
             return Task.CompletedTask;
         }
 

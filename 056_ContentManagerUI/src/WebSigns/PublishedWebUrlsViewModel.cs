@@ -46,6 +46,7 @@ namespace ContentManager.UI.WebSigns
         private readonly List<WebSign> _unlistedWebSigns = new List<WebSign>();
         private bool _isBusy;
         private List<Channel> _players;
+        private Channel _playerToPublish;
         private int _maxSigns;
         private ObservableCollection<WebSignListItem> _webSigns = new ObservableCollection<WebSignListItem>();
         private string _status = "";
@@ -186,6 +187,7 @@ namespace ContentManager.UI.WebSigns
             {
                 var wsli = new WebSignListItem(args.Player, args.WebSign, IsZalvatroCloudDatabase);
                 _webSigns.Add(wsli);
+                _playerToPublish = args.Player;
 
                 // Publishing is started without awaiting it, so the label updates below may run
                 // before the publish finishes.
@@ -294,9 +296,8 @@ namespace ContentManager.UI.WebSigns
         {
             var publishOptions = DeploymentOptionsFactory.Create(_dataProvider, _dataProvider.ConnectionInfo, TokenContainer, true);
 
-            // Only the first player of the list is published. An empty list throws
-            // InvalidOperationException here.
-            var args = new ShowPublishDialogEventArgs(_players.First(), _dataProvider, publishOptions);
+            // The publish dialog gets the player of the most recently added sign.
+            var args = new ShowPublishDialogEventArgs(_playerToPublish, _dataProvider, publishOptions);
             OnShowPublishDialogRequested(args);
 
             return Task.CompletedTask;
