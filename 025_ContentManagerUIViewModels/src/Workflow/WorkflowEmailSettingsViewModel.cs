@@ -238,10 +238,9 @@ namespace ContentManager.UI.ViewModels.Workflow
                     _selectedTemplate = value;
                     OnPropertyChanged("SelectedTemplate");
 
-                    // Setting the selection to null throws here, since the message type is read
-                    // without a null check.
-                    this.SubjectTemplate = _settings.SubjectForMessageType(_selectedTemplate.MessageType);
-                    this.BodyTemplate = _settings.BodyForMessageType(_selectedTemplate.MessageType);
+                    // Clearing the selection clears the subject and body as well.
+                    this.SubjectTemplate = (_selectedTemplate != null) ? _settings.SubjectForMessageType(_selectedTemplate.MessageType) : null;
+                    this.BodyTemplate = (_selectedTemplate != null) ? _settings.BodyForMessageType(_selectedTemplate.MessageType) : null;
                 }
             }
         }
@@ -393,16 +392,16 @@ namespace ContentManager.UI.ViewModels.Workflow
                     // missed.
                     _notificationSvc.SendCompleted += NotificationSvc_SendCompleted;
 
+                    // The status and busy flag are set before SendMessage so a completion raised
+                    // during the call is not overwritten; both commands stay disabled until completion.
+                    SendTestEmailStatus = SendEmailStatusInProgress;
+                    _isSendingTestEmail = true;
+
                     NotificationMessage msg = new NotificationMessage(connProps,
                         SmtpSourceAddress, TestToAddress,
                         _testMessageSubject, _testMessageBody);
 
                     _notificationSvc.SendMessage(msg);
-
-                    // The status and busy flag are set only after SendMessage returns without
-                    // throwing; both commands stay disabled until completion.
-                    SendTestEmailStatus = SendEmailStatusInProgress;
-                    _isSendingTestEmail = true;
 
                     ApplyChangesCommand.NotifyCanExecuteChanged();
                     SendTestEmailCommand.NotifyCanExecuteChanged();
@@ -415,6 +414,10 @@ namespace ContentManager.UI.ViewModels.Workflow
                     // The handler is removed on failure so a later attempt does not subscribe it
                     // twice.
                     _notificationSvc.SendCompleted -= NotificationSvc_SendCompleted;
+
+                    _isSendingTestEmail = false;
+                    ApplyChangesCommand.NotifyCanExecuteChanged();
+                    SendTestEmailCommand.NotifyCanExecuteChanged();
                 }
             }
         }

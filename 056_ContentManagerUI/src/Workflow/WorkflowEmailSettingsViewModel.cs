@@ -104,9 +104,9 @@ namespace ContentManager.UI.Workflow {
           this.ApplyViewModelTemplateToSettings();
           this._selectedTemplate = value;
           this.RaisePropertyChanged(SelectedTemplatePropertyName);
-          // Dereferences the new selection, so assigning null after a change throws here.
-          this.SubjectTemplate = this._settings.SubjectForMessageType(this._selectedTemplate.MessageType);
-          this.BodyTemplate = this._settings.BodyForMessageType(this._selectedTemplate.MessageType);
+          // Clearing the selection clears the subject and body as well.
+          this.SubjectTemplate = (this._selectedTemplate != null) ? this._settings.SubjectForMessageType(this._selectedTemplate.MessageType) : null;
+          this.BodyTemplate = (this._selectedTemplate != null) ? this._settings.BodyForMessageType(this._selectedTemplate.MessageType) : null;
         }
       }
     }
@@ -200,18 +200,18 @@ namespace ContentManager.UI.Workflow {
         try {
           // Subscribes before sending, so a completion raised during SendMessage is not missed.
           this._notificationSvc.SendCompleted += this.NotificationSvc_SendCompleted;
-          NotificationMessage msg = new NotificationMessage(props, this.SmtpSourceAddress, this.TestToAddress, this._testMessageSubject, this._testMessageBody);
-          this._notificationSvc.SendMessage(msg);
-          // These run after SendMessage returns; if completion was raised during SendMessage, they
-          // leave the status at in progress and _isSendingTestEmail stuck true.
+          // Set before SendMessage, so a completion raised during the call is not overwritten.
           this.SendTestEmailStatus = SendEmailStatusInProgress;
           this._isSendingTestEmail = true;
+          NotificationMessage msg = new NotificationMessage(props, this.SmtpSourceAddress, this.TestToAddress, this._testMessageSubject, this._testMessageBody);
+          this._notificationSvc.SendMessage(msg);
         }
         catch (Exception ex) {
           Logging.Logger.Error("SendTestMail: Error sending test email.", ex);
           this.SendTestEmailStatus = SendEmailStatusFailure;
           // On a send failure no completion arrives, so the handler is removed here.
           this._notificationSvc.SendCompleted -= this.NotificationSvc_SendCompleted;
+          this._isSendingTestEmail = false;
         }
       }
     }
