@@ -36,6 +36,10 @@ namespace ContentManager.UI.ViewModels.Workflow
         /// Starts true so both commands are enabled before the first fetch.
         /// </summary>
         private bool _moreDataExists = true;
+        /// <summary>
+        /// 1 while a fetch is running or its results are still waiting to be loaded.
+        /// </summary>
+        private int _fetchInProgress;
 
         public WorkflowHistoryViewModel(IDataProviderHelper dataHelper, Guid itemId)
         {
@@ -107,6 +111,9 @@ namespace ContentManager.UI.ViewModels.Workflow
         /// </summary>
         private void FetchHistoryInternal(bool fetchNextPage = true)
         {
+            if (System.Threading.Interlocked.CompareExchange(ref _fetchInProgress, 1, 0) != 0)
+                return;
+
             try
             {
                 this.StatusText = "Fetching history.";
@@ -117,7 +124,17 @@ namespace ContentManager.UI.ViewModels.Workflow
 
                 // The collection is bound to the UI, so it is changed only on the dispatcher
                 // thread.
-                DispatcherHelper.CheckBeginInvokeOnUI(() => LoadHistoryData(results, fetchedNextPage: fetchNextPage));
+                DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                {
+                    try
+                    {
+                        LoadHistoryData(results, fetchedNextPage: fetchNextPage);
+                    }
+                    finally
+                    {
+                        System.Threading.Interlocked.Exchange(ref _fetchInProgress, 0);
+                    }
+                });
                 // This is cleared right after queuing the load, not after it completes. On failure
                 // the "Fetching history." text stays.
                 this.StatusText = String.Empty;
@@ -126,6 +143,7 @@ namespace ContentManager.UI.ViewModels.Workflow
             {
                 // Errors are logged only. The list and paging state stay as they were.
                 Logging.Logger.Error("Unexpected error fetching workflow history data.", ex);
+                System.Threading.Interlocked.Exchange(ref _fetchInProgress, 0);
             }
         }
 

@@ -28,6 +28,10 @@ namespace ContentManager.UI.Workflow {
     /// Starts true, so the first page can be fetched before anything is known about the count.
     /// </summary>
     private bool _moreDataExists = true;
+    /// <summary>
+    /// 1 while a fetch is running or its results are still waiting to be loaded.
+    /// </summary>
+    private int _fetchInProgress;
 
     public WorkflowHistoryViewModel(IDataProviderHelper dataHelper, Guid itemId) {
       if (dataHelper == null) {
@@ -85,6 +89,9 @@ namespace ContentManager.UI.Workflow {
 
     private void FetchHistoryInternal(bool fetchNextPage = true) {
       IList<WorkflowAuditEvent> results;
+      if (System.Threading.Interlocked.CompareExchange(ref this._fetchInProgress, 1, 0) != 0) {
+        return;
+      }
       try {
         // Set from the worker thread; the status is cleared once the UI load is queued, not when
         // it has run.
@@ -93,13 +100,19 @@ namespace ContentManager.UI.Workflow {
           this._dataHelper.FindWorkflowHistory(this._itemId, this._startIndex, PageSize) :
           this._dataHelper.FindAllWorkflowHistory(this._itemId);
         GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => {
-          this.LoadHistoryData(results, fetchNextPage);
+          try {
+            this.LoadHistoryData(results, fetchNextPage);
+          }
+          finally {
+            System.Threading.Interlocked.Exchange(ref this._fetchInProgress, 0);
+          }
         });
         this.StatusText = string.Empty;
       }
       catch (Exception ex) {
         // Errors are only logged; the status text keeps showing the fetch as in progress.
         Logging.Logger.Error("Unexpected error fetching workflow history data.", ex);
+        System.Threading.Interlocked.Exchange(ref this._fetchInProgress, 0);
       }
     }
 
