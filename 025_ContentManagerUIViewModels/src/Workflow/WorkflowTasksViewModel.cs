@@ -31,6 +31,9 @@ public class WorkflowTasksViewModel : MvvmViewModelBase
     private readonly ObservableCollection<WorkflowTaskItemViewModel> _results = [];
 	private ContentManager.DataModel.WorkflowTaskSearchCriteria _searchCriteria;
 	private string _statusText = string.Empty;
+	private int _searchVersion;
+	[ThreadStatic]
+	private static int _threadSearchVersion;
 
 	public WorkflowTasksViewModel(IDataProviderHelper dataHelper, System.Drawing.Size previewSize)
 	{
@@ -185,7 +188,12 @@ public class WorkflowTasksViewModel : MvvmViewModelBase
 
 		// The search runs off the UI thread. Rows are added back on the UI thread in
 		// AddWorkflowTaskItem, since ObservableCollection must change on its owner's thread.
-		Task.Factory.StartNew(() => FindAsync());
+		int version = ++_searchVersion;
+		Task.Factory.StartNew(() =>
+		{
+			_threadSearchVersion = version;
+			FindAsync();
+		});
 	}
 
 	/// <summary>
@@ -291,13 +299,17 @@ public class WorkflowTasksViewModel : MvvmViewModelBase
 		WorkflowEvent wfe = wfItem.WorkflowInfo.WorkflowEvents.LastOrDefault();
 		WorkflowTaskItemViewModel wfeViewModel = new(wfItem,
 			wfe.EventCode, wfe.UserName, wfe.UserDescription, wfe.WhenUtc, wfe.Comments);
+		int version = _threadSearchVersion;
 		if (wfeViewModel != null)
 		{
             // This runs the add directly when already on the UI thread and otherwise queues it
             // there.
             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-				_results.Add(wfeViewModel);
+				if (version == _searchVersion)
+				{
+					_results.Add(wfeViewModel);
+				}
 			});
 		}
 	}

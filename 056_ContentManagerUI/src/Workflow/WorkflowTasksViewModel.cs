@@ -33,6 +33,9 @@ namespace ContentManager.UI.Workflow
         private WorkflowTaskSearchCriteria _searchCriteria;
 
         private string _statusText = string.Empty;
+        private int _searchVersion;
+        [ThreadStatic]
+        private static int _threadSearchVersion;
 
         private readonly ObservableCollection<WorkflowTaskItemViewModel> _results =
             new ObservableCollection<WorkflowTaskItemViewModel>();
@@ -187,7 +190,12 @@ namespace ContentManager.UI.Workflow
         public void Find()
         {
             _results.Clear();
-            Task.Factory.StartNew(() => this.FindAsync());
+            int version = ++_searchVersion;
+            Task.Factory.StartNew(() =>
+            {
+                _threadSearchVersion = version;
+                this.FindAsync();
+            });
         }
 
         public event EventHandler Closing;
@@ -306,11 +314,18 @@ namespace ContentManager.UI.Workflow
             var evt = wfItem.WorkflowInfo.WorkflowEvents.LastOrDefault();
             var workflowEventViewModel = new WorkflowTaskItemViewModel(
                 wfItem, evt.EventCode, evt.UserName, evt.UserDescription, evt.WhenUtc, evt.Comments);
+            int version = _threadSearchVersion;
             if (workflowEventViewModel != null)
             {
                 // Results is bound to the view, so each item is added on the UI thread, one at a
-                // time as items are found.
-                DispatcherHelper.CheckBeginInvokeOnUI(() => _results.Add(workflowEventViewModel));
+                // time as items are found; rows of a superseded search are dropped.
+                DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                {
+                    if (version == _searchVersion)
+                    {
+                        _results.Add(workflowEventViewModel);
+                    }
+                });
             }
         }
     }
