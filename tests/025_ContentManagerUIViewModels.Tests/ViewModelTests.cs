@@ -155,6 +155,16 @@ public class ViewModelTests
     }
 
     [Fact]
+    public void VisibilityItemsWithoutTargetsOrValuesAreStillRead()
+    {
+        var expression = new Cloud.Apps.Visibility.BooleanVisibilityExpression(new UndoManager());
+        expression.Validate(new ParameterValueViewModel(NewSettings(), "[{\"enum\":[true]},{\"targets\":[\"c\"]}]", null, null));
+
+        Assert.Equal(new[] { "c" }, expression.Targets);
+        Assert.Equal(3, System.Linq.Enumerable.Count(expression.OutputVisibilityItems));
+    }
+
+    [Fact]
     public void ManifestWithTwoParametersOfOneNameIsRead()
     {
         var vm = new Apps.PublishAppViewModel(null);
@@ -199,5 +209,49 @@ public class ViewModelTests
         var comparer = new CloudAppComparer { PreviousState = App("same", PublishParameterType.String, true) };
 
         Assert.True(comparer.Compare(App("same", PublishParameterType.String, false)));
+    }
+
+    private sealed class NoContentCreator : ContentManager.UI.Shared.IContentCreator
+    {
+        public Content CreateNewContent(Type contentType, ContentCategory parentCategory) => null;
+        public ContentCategory CreateAndAddCategory(ContentCategory parentCategory = null) => null;
+    }
+
+    [Fact]
+    public void DeletingTheOnlyUrlClearsTheSelection()
+    {
+        var list = new DynamicUrls.DynamicUrlListViewModel(new ZalvaTro.Download.Context.BasicContext(), null, new NoContentCreator())
+        {
+            Urls = new[] { new DynamicUrl("a.png") }
+        };
+
+        list.DeleteSelectedItemCommand.Execute(null);
+
+        Assert.Equal(-1, list.SelectedIndex);
+        Assert.False(list.DeleteSelectedItemCommand.CanExecute(null));
+    }
+
+    private sealed class ImmediateNotificationService : ContentManager.Services.INotificationService
+    {
+        public event EventHandler<System.ComponentModel.AsyncCompletedEventArgs> SendCompleted;
+
+        public void SendMessage(ContentManager.Services.NotificationMessage message)
+            => SendCompleted?.Invoke(this, new System.ComponentModel.AsyncCompletedEventArgs(null, false, null));
+    }
+
+    [Fact]
+    public void TestEmailCompletedDuringSendLeavesSendingEnabled()
+    {
+        var vm = new Workflow.WorkflowEmailSettingsViewModel(new WorkflowSettings(), new ImmediateNotificationService())
+        {
+            SmtpServer = "smtp.example.com",
+            SmtpSourceAddress = "from@example.com",
+            TestToAddress = "to@example.com"
+        };
+
+        vm.SendTestEmailCommand.Execute(null);
+
+        Assert.Equal("workflowemailtest-Success", vm.SendTestEmailStatus);
+        Assert.True(vm.SendTestEmailCommand.CanExecute(null));
     }
 }

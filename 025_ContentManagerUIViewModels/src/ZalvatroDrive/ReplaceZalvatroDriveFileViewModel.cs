@@ -110,7 +110,13 @@ namespace ContentManager.UI.ViewModels.ZalvatroDrive
         public string SelectedFileSystemPath
         {
             get => _selectedFileSystemPath;
-            set => Set(() => SelectedFileSystemPath, ref _selectedFileSystemPath, value);
+            set
+            {
+                if (Set(() => SelectedFileSystemPath, ref _selectedFileSystemPath, value))
+                {
+                    _uploadCommand?.RaiseCanExecuteChanged();
+                }
+            }
         }
 
         /// <summary>
@@ -261,6 +267,8 @@ namespace ContentManager.UI.ViewModels.ZalvatroDrive
 
             try
             {
+                // Set before the quota is fetched, so the commands are disabled for the whole run.
+                IsBusy = true;
                 IZalvatroDriveClient driveClient = new ZalvatroDriveClient(_host, _userName, _password);
 
                 string instanceType = _zalvatroDriveInstanceName;
@@ -290,9 +298,6 @@ namespace ContentManager.UI.ViewModels.ZalvatroDrive
                 // Progress<T> captures the UI synchronization context here, so progress updates
                 // are raised on the UI thread.
                 var progressToRaisePropertyChangedEvents = new Progress<int>(x => Progress = x);
-                // Set only after the quota check succeeds, so the commands stay enabled while the
-                // quota is being fetched.
-                IsBusy = true;
                 await driveClient.UploadFileAsync(uploadRequest, progressToRaisePropertyChangedEvents, _cancelTokenSource.Token);
 
                 StatusText = "Upload completed successfully";
