@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Drawing;
+using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
@@ -163,7 +164,7 @@ namespace ZalvaTro.PlayerViewChrome
         {
             if (Browser is null) throw new InvalidOperationException($"{nameof(ChromeComponent)}.{nameof(BrowserSnapshot)}: {nameof(Browser)} is null.");
 
-            Bitmap snapshot = new Bitmap((int)Browser.Width, (int)Browser.Height);
+            Bitmap snapshot = new Bitmap((int)Browser.ActualWidth, (int)Browser.ActualHeight);
             using (Graphics g = Graphics.FromImage(snapshot))
             {
                 PaintControlSnapshot(Browser, g);
@@ -175,6 +176,17 @@ namespace ZalvaTro.PlayerViewChrome
         {
             var bitmap = new RenderTargetBitmap((int)control.ActualWidth, (int)control.ActualHeight, 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
             bitmap.Render(control);
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(bitmap));
+            using (var stream = new MemoryStream())
+            {
+                encoder.Save(stream);
+                stream.Position = 0;
+                using (var image = new Bitmap(stream))
+                {
+                    g.DrawImage(image, 0, 0);
+                }
+            }
         }
 
         private void Browser_IsBrowserInitializedChanged(object sender, DependencyPropertyChangedEventArgs e)
