@@ -494,6 +494,11 @@ namespace ZalvaTro.PlayerViewChrome
             var e = new AuthCredentialsEventArgs();
             OnQueryAuthCredentials(e);
             
+            if (string.IsNullOrEmpty(e.Username))
+            {
+                return false;
+            }
+
             callback.Continue(e.Username, e.Password);
 
             return true;
