@@ -21,7 +21,7 @@ public class ChromeResourceRequestHandler(bool usesCookies, string additionalHea
             var headers = request.Headers;
             foreach (var header in _additionalHeaders.Split([Environment.NewLine], StringSplitOptions.None))
             {
-                var kv = header.Split(':');
+                var kv = header.Split([':'], 2);
                 if (kv.Length == 2)
                 {
                     var key = kv[0].Trim();
