@@ -87,7 +87,8 @@ public static class ImageCapturer
         }
 
         using var stream = new MemoryStream(screenShotByteArray);
-        return new Bitmap(stream);
+        using var streamBitmap = new Bitmap(stream);
+        return new Bitmap(streamBitmap);
     }
 
     private static Task LoadStringAsync(ChromiumWebBrowser browser, string documentText)

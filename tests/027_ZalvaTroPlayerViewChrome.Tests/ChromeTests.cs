@@ -37,6 +37,14 @@ public class ChromeResourceRequestHandlerTests
     }
 
     [Fact]
+    public void KeepsColonsInTheValue()
+    {
+        var headers = Run("X-Origin: http://host:8080/", isRedirect: false, new NameValueCollection());
+
+        Assert.Equal("http://host:8080/", headers["X-Origin"]);
+    }
+
+    [Fact]
     public void OnRedirect_RemovesTheAdditionalHeaders()
     {
         var headers = Run("X-Player: 7", isRedirect: true, new NameValueCollection { ["X-Player"] = "7", ["Accept"] = "*/*" });
