@@ -65,6 +65,10 @@ namespace ZALVATRO.ContentManagerShared.Audit
             InitializeReportData(state);
             OnProgress(10);
 
+            if (String.IsNullOrEmpty(documentFolder)) {
+                documentFolder = Paths.UserAppDataPath;
+            }
+
             // The summary still runs when the logs held invalid data, so a handler that declines
             // to cancel gets a report built from whatever parsed.
             bool isValid = PostPlayLogData(state, documentFolder);
