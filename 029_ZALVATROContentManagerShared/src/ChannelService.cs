@@ -244,6 +244,7 @@ namespace ZALVATRO.ContentManagerShared
             {
                 // Every operation gets a new server with its own event subscriptions. The steps
                 // start when Ready is raised after Connect.
+                _currentDeploymentIndex = 0;
                 _server = new RemoteDeployServer(LayerFactory);
                 _server.ConnectionProperties = _connectionProperties;
 
