@@ -109,8 +109,13 @@ namespace ZALVATRO.ContentManagerShared.Conditions
             // Update the channel of the context with the variables currently in session
             foreach (var kvp in variables)
             {
-                // Collected hierarchy values are written after the entity variables, so for a
-                // shared key the collected value is the one left in the channel.
+                // Collected hierarchy values are written after the entity variables, but a shared
+                // key keeps the entity value in the channel.
+                if (entityVariables != null && entityVariables.Keys.Contains(kvp.Key, Event.Comparer))
+                {
+                    continue;
+                }
+
                 context.Channel.Variables[kvp.Key] = kvp.Value.Item2;
             }
 
