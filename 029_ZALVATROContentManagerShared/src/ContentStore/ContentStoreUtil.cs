@@ -57,13 +57,15 @@ namespace ZALVATRO.ContentManagerShared.ContentStore
                 WebRequestWrapper wc = WebClient;
                 wc.Encoding = Encoding.UTF8;
                 wc.Headers.Add("User-Agent", Paths.WebUserAgent);
-                Stream stream = wc.OpenRead(url);
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.DtdProcessing = DtdProcessing.Prohibit;
                 settings.XmlResolver = null;
 
-                XmlReader reader = XmlReader.Create(stream, settings);
-                doc.Load(reader);
+                using (Stream stream = wc.OpenRead(url))
+                using (XmlReader reader = XmlReader.Create(stream, settings))
+                {
+                    doc.Load(reader);
+                }
 
                 ret.RssXmlDocument = doc;
 
