@@ -203,7 +203,7 @@ namespace ZALVATRO.ContentManagerShared
             // if the app config is new/approved, but a scheduled app is pending, still I don't see the need to let user move forward
             if(status == DeleteStatus.Success) {
                 // because we may end up deleting multiple scheduled app configurations at once, make sure the user can unschedule all apps
-                if(!dataHelper.IsAdministrator && referringSchApps.Any(x => !PermissionsManager.CanScheduleApp(dataHelper.User, x.sch.App, x.sch.Parent, dataHelper))) {
+                if(!dataHelper.IsAdministrator && referringSchApps.Any(x => !PermissionsManager.CanUnscheduleApp(dataHelper.User, x.sch.App, x.sch.FindParentPlaylist(), dataHelper))) {
                     status = DeleteStatus.ErrorPermissions;
                 } else if(referringSchApps.Any(x => !WorkflowItemIsEditable(x.conf, dataHelper))) {
                     status = DeleteStatus.ErrorWorkflow;
@@ -297,8 +297,8 @@ namespace ZALVATRO.ContentManagerShared
             bool appsAvailable = dataHelper.FindApps().Any();
 
             if(appsAvailable) {
-                var playlists = new List<Playlist>();
                 foreach(ILevel referringItem in referringItems) {
+                    var playlists = new List<Playlist>();
                     if(referringItem is Location loc) {
                         if(loc.Playlists != null)
                             playlists.AddRange(loc.Playlists);
@@ -336,8 +336,7 @@ namespace ZALVATRO.ContentManagerShared
                     if(result != DeleteStatus.Success)
                         break;
 
-                    // Playlists build up across referring items and are rescanned for each later
-                    // item, so the same scheduled app can be added more than once.
+                    // Only the playlists of the current referring item are scanned here.
                     foreach(Playlist pl in playlists) {
                         pl.IterateScheduledContent((ScheduledContent scheduledContent, out bool keepGoing) => {
                             keepGoing = true;
