@@ -28,6 +28,7 @@ namespace ZALVATRO.ContentManagerShared.Export
 
 		private bool _isDisposed;
 		private readonly object _lock = new object();
+		private readonly HashSet<Guid> _extracting = new HashSet<Guid>();
 
 		/// <summary>
 		/// Create a content library from a zip stream
@@ -278,14 +279,24 @@ namespace ZALVATRO.ContentManagerShared.Export
 			}
 			if (subContent.Count > 0)
 			{
-				foreach (var c in subContent)
+				var added = _extracting.Add(content.UniqueId);
+				try
 				{
-					// Recursion with no visited set: content that references itself, directly or
-					// through a cycle, never terminates. The returned copy is discarded, so the
-					// key is set to the library object's id, which may differ from the copy
-					// actually added.
-					ExtractContent(c.Value, outputDirectory, dataHelper);
-					content.Contents[c.Key] = c.Value.UniqueId;
+					foreach (var c in subContent)
+					{
+						// Content already being extracted further up the chain is skipped, so
+						// self references and cycles terminate. The key is set to the id of the
+						// copy actually added.
+						if (_extracting.Contains(c.Value.UniqueId))
+							continue;
+						var extracted = ExtractContent(c.Value, outputDirectory, dataHelper);
+						content.Contents[c.Key] = extracted.Item1.UniqueId;
+					}
+				}
+				finally
+				{
+					if (added)
+						_extracting.Remove(content.UniqueId);
 				}
 			}
 
