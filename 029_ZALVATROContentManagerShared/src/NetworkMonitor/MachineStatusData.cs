@@ -57,6 +57,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 						//have to copy here because of locking
 						_screenshot = new MemoryStream();
 						value.CopyTo(_screenshot);
+						_screenshot.Position = 0;
 					}
 				}
 			}
@@ -138,7 +139,13 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 			{
 				// Goes through the setter, so the clone gets its own stream. StatusElement is
 				// deep-copied, while StatusRequest stays shared.
-				this.Screenshot = mws.Screenshot;
+				Stream source = mws.Screenshot;
+				long position = (source == null ? 0 : source.Position);
+				if (source != null)
+					source.Position = 0;
+				this.Screenshot = source;
+				if (source != null)
+					source.Position = position;
 				this.ScreenshotTimeStamp = mws.ScreenshotTimeStamp;
 				this.WhenUpdated = mws.WhenUpdated;
 				this.StatusElement = (mws.StatusElement == null ? null : new XElement(mws.StatusElement));
