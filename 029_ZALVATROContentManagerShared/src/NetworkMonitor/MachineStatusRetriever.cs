@@ -67,6 +67,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
             public SftpConnectionProperties ConnectionProperties { get; set; }
             public IStatusDataRetriever DataRetriever { get;set; }
             public TimeSpan Delay { get; set; }
+            public Guid TaskGuid { get; set; }
         }
         private class WorkerThreadResult
         {
@@ -323,7 +324,8 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
                 DataRetriever = dataRetriever,
                 ConnectionProperties = connProps,
                 StatusDataToFetch = dataItemsToRetrieve,
-                StatusDataRequestItems = requests
+                StatusDataRequestItems = requests,
+                TaskGuid = taskGuid
             };
             if (delay > TimeSpan.Zero)
             {
@@ -418,7 +420,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
                 {
                     // The map entries are removed here, and again in StatusWorkerCompleted, so a
                     // cancelled batch stops blocking new requests as soon as possible.
-                    ClearTaskDataFromMaps(requests.Select(x => x.DeploymentIdentifier));
+                    ClearTaskDataForBatch(workerData.TaskGuid, requests.Select(x => x.DeploymentIdentifier));
                     canceled = true;
                 }
                 else
@@ -463,7 +465,15 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
         {
             // A task cancelled before DoWork started carries no result, so no events are raised
             // for it.
-            if (task.IsCanceled) return;
+            if (task.IsCanceled)
+            {
+                var cancelledWorkerData = task.AsyncState as WorkerThreadData;
+                if (cancelledWorkerData?.StatusDataRequestItems != null)
+                {
+                    ClearTaskDataForBatch(cancelledWorkerData.TaskGuid, cancelledWorkerData.StatusDataRequestItems.Select(x => x.DeploymentIdentifier));
+                }
+                return;
+            }
 
             try
             {
@@ -495,7 +505,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 
                 if (requests != null)
                 {
-                    ClearTaskDataFromMaps(requests.Select(x => x.DeploymentIdentifier));
+                    ClearTaskDataForBatch(((WorkerThreadData)task.AsyncState).TaskGuid, requests.Select(x => x.DeploymentIdentifier));
                 }
 
                 // Cancellation raises one StatusCanceled per request, and any partial data is
@@ -554,35 +564,24 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
                         {
                             var uniqueId = data.StatusRequest.DeploymentIdentifier.UniqueId;
                             ICollection<MachineStatusData> existingData = null;
-                            var found = false;
+                            List<MachineStatusData> oldEntries = null;
                             lock (_lock)
                             {
-                                found = _receivedStatusData.TryGetValue(uniqueId, out existingData);
-                            }
-
-                            if (!found)
-                            {
-                                existingData = new List<MachineStatusData>();
-                                lock (_lock)
+                                var updatedData = new List<MachineStatusData>();
+                                if (_receivedStatusData.TryGetValue(uniqueId, out existingData))
                                 {
-                                    _receivedStatusData[uniqueId] = existingData;
+                                    if (refreshedIds.Contains(uniqueId)) updatedData.AddRange(existingData);
+                                    else oldEntries = existingData.ToList();
                                 }
                                 refreshedIds.Add(uniqueId);
-                            }
-                            else if (!refreshedIds.Contains(uniqueId))
-                            {
-                                // Old entries are disposed outside the lock. The list object stays
-                                // the same, so callers holding the result of FindMachineStatus see
-                                // it change.
-                                foreach (var oldData in existingData)
-                                {
-                                    oldData.Dispose();
-                                }
-                                existingData.Clear();
-                                refreshedIds.Add(uniqueId);
+                                updatedData.Add(data);
+                                _receivedStatusData[uniqueId] = updatedData;
                             }
 
-                            existingData.Add(data);
+                            // Old entries are disposed outside the lock. A new list replaces the
+                            // cached one, so lists already returned by FindMachineStatus are not
+                            // modified.
+                            DisposeStatusData(oldEntries);
                             OnStatusReceived(new MachineStatusDataEventArgs(data));
                         }
                         else
@@ -668,26 +667,20 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
             return taskData;
         }
 
-        /// <summary>
-        /// The worker entry is found through the first identifier only, which works because all
-        /// identifiers of a batch share one guid.
-        /// </summary>
-        private void ClearTaskDataFromMaps(IEnumerable<DeploymentIdentifier> deploymentIdentifiers)
+        private void ClearTaskDataForBatch(Guid taskGuid, IEnumerable<DeploymentIdentifier> deploymentIdentifiers)
         {
-            if (deploymentIdentifiers == null) return;
-
             lock (_lock)
             {
-                var firstIdentifier = deploymentIdentifiers.FirstOrDefault();
-                Guid taskGuid;
-                if (firstIdentifier != null && _deploymentIdentifierToTaskGuidMap.TryGetValue(firstIdentifier, out taskGuid))
-                {
-                    _currentMachineWorkers.Remove(taskGuid);
-                }
+                _currentMachineWorkers.Remove(taskGuid);
+                if (deploymentIdentifiers == null) return;
 
                 foreach (var deploymentIdentifier in deploymentIdentifiers)
                 {
-                    _deploymentIdentifierToTaskGuidMap.Remove(deploymentIdentifier);
+                    Guid mappedGuid;
+                    if (_deploymentIdentifierToTaskGuidMap.TryGetValue(deploymentIdentifier, out mappedGuid) && mappedGuid == taskGuid)
+                    {
+                        _deploymentIdentifierToTaskGuidMap.Remove(deploymentIdentifier);
+                    }
                 }
             }
         }
