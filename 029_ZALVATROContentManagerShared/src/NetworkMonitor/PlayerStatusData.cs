@@ -218,6 +218,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 		private readonly bool? _deviceStatus;
 		private PlayerHotSpotSequence[] _hotSpots;
 		private SignageStatusUnsupportedContent[] _unsupportedContent;
+		private static readonly Dictionary<Tuple<Type, string>, XmlSerializer> _serializers = new Dictionary<Tuple<Type, string>, XmlSerializer>();
 
 		#region Public constructors
 
@@ -679,15 +680,30 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 				// as GetDescendantElement.
 				var xml = UnescapeValueData(element.ToString());
 
-				using (var stream = new MemoryStream(Encoding.ASCII.GetBytes(xml)))
+				using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
 				{
-					var xRoot = new XmlRootAttribute { ElementName = elementName, IsNullable = true };
-					var serializer = new XmlSerializer(typeof(T), xRoot);
+					var serializer = GetSerializer(typeof(T), elementName);
 					result = (T)serializer.Deserialize(stream);
 				}
 			}
 			
 			return result;
+		}
+
+		private static XmlSerializer GetSerializer(Type type, string elementName)
+		{
+			var key = Tuple.Create(type, elementName);
+			lock (_serializers)
+			{
+				XmlSerializer serializer;
+				if (!_serializers.TryGetValue(key, out serializer))
+				{
+					var xRoot = new XmlRootAttribute { ElementName = elementName, IsNullable = true };
+					serializer = new XmlSerializer(type, xRoot);
+					_serializers[key] = serializer;
+				}
+				return serializer;
+			}
 		}
 
 		/// <summary>
