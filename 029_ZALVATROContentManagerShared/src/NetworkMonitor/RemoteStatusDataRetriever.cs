@@ -41,6 +41,9 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
             // The Status folder listing and each download arrive as callbacks on the layer; this
             // call only starts them and then waits.
             _itemsToDownload = dataItemsToRetrieve;
+            _completedEvent.Reset();
+            _statusData.Clear();
+            _fatalError = null;
 
             /* convert the data requests to machine status data for easier population later */
             foreach (MachineStatusDataRequest request in statusDataRequests)
@@ -62,7 +65,7 @@ namespace ZALVATRO.ContentManagerShared.NetworkMonitor
 
             // Machines whose files were absent are still returned, with no status or screenshot
             // filled in.
-            return _statusData.Values;
+            return new List<MachineStatusData>(_statusData.Values);
         }
 
         /// <see cref="RemoteDeployServerBase.OnRootDirectoryRead"/>
