@@ -179,7 +179,7 @@ namespace ZALVATRO.ContentManagerShared.Upload
 
 								if (Location.Path.StartsWith("~"))
 								{
-									Location.Path = "http://" + _contentStoreServer + Location.Path.Substring(1);
+									Location.Path = "http://" + _contentStoreServer + (_contentStorePort == 80 ? "" : ":" + _contentStorePort) + Location.Path.Substring(1);
 								}
 								// The Falcon Server needs to know if the file is supposed to be a video. The only
 								// hook we have is the mime type, which the Content Store will send upon request.
