@@ -187,7 +187,7 @@ namespace ZALVATRO.ContentManagerShared.Upload
 
 			if (connectionProperties.Protocol == Protocol.Ftp)
 			{
-				String path = Uri.EscapeDataString(connectionProperties.Path);
+				String path = string.Join("/", Array.ConvertAll(connectionProperties.Path.TrimStart('/').Split('/'), s => Uri.EscapeDataString(s)));
 
 				string sURLStart = connectionProperties.Protocol.ToString().ToLowerInvariant() + "://" +
 					Uri.EscapeDataString(connectionProperties.Hostname);
