@@ -104,6 +104,28 @@ namespace ZALVATRO.ContentManagerShared.Tests
         }
 
         [Fact]
+        public void PlayerStatus_KeepsAccentedNamesInUnsupportedContent()
+        {
+            var status = XElement.Parse("<PlayerStatus><UnsupportedContent><SignageStatusUnsupportedContent><ContentType>Vid\u00e9o</ContentType>" +
+                                        "</SignageStatusUnsupportedContent></UnsupportedContent></PlayerStatus>");
+            Assert.Equal("Vid\u00e9o", new PlayerStatusData(status).UnsupportedContent.Single().ContentType);
+        }
+
+        [Fact]
+        public void MachineStatus_ScreenshotReadsFromTheStart_AlsoInAClone()
+        {
+            var data = new MachineStatusData(null) { Screenshot = new MemoryStream(new byte[] { 1, 2, 3 }) };
+            var clone = (MachineStatusData)data.Clone();
+
+            foreach (var screenshot in new[] { clone.Screenshot, data.Screenshot })
+            {
+                var read = new MemoryStream();
+                screenshot.CopyTo(read);
+                Assert.Equal(new byte[] { 1, 2, 3 }, read.ToArray());
+            }
+        }
+
+        [Fact]
         public void StatusRetriever_ReadsALocalPlayersProfileAndDeviceFilesFromItsFolder()
         {
             Machine machine = Player(MachineDeploymentType.Custom);
@@ -139,6 +161,39 @@ namespace ZALVATRO.ContentManagerShared.Tests
             }
             Assert.Contains("connection properties are invalid", errors.Task.Result.Message);
             Assert.Null(received.Single().StatusElement);
+        }
+
+        private class WaitingRetriever : IStatusDataRetrieverFactory, IStatusDataRetriever
+        {
+            public readonly ManualResetEventSlim Go = new ManualResetEventSlim();
+            public IStatusDataRetriever GetStatusAndScreenshotRetriever(bool isZalvatroServices, MachineDeploymentType deploymentType) => this;
+            public IEnumerable<MachineStatusData> FetchStatusData(StatusDataItems items, SftpConnectionProperties connProps, IEnumerable<MachineStatusDataRequest> requests)
+            {
+                Go.Wait();
+                return requests.Select(r => new MachineStatusData(r) { StatusElement = new XElement("PlayerStatus") }).ToList();
+            }
+        }
+
+        [Fact]
+        public void StatusRetriever_ServesAPlayerAgainAfterItsQueuedRequestWasCancelled()
+        {
+            var fetcher = new WaitingRetriever();
+            var received = new TaskCompletionSource<bool>();
+            Machine lobby = Player(MachineDeploymentType.Custom);
+            using (var retriever = new MachineStatusRetriever(fetcher, null))
+            {
+                // five running requests take every worker, so the lobby's request waits in the queue
+                retriever.BeginGetMachineStatus(StatusDataItems.Status, Enumerable.Range(0, 5).Select(i => Player(MachineDeploymentType.Custom, "Busy" + i)).ToList());
+                retriever.BeginGetMachineStatus(StatusDataItems.Status, new[] { lobby });
+                Assert.True(retriever.HasQueuedStatusRequest(lobby));
+                retriever.KillMachineStatusRequest(new DeploymentIdentifier(lobby));
+                fetcher.Go.Set();
+
+                Assert.True(SpinWait.SpinUntil(() => !retriever.HasQueuedStatusRequest(lobby), TimeSpan.FromSeconds(10)));
+                retriever.StatusReceived += (s, e) => { if (e.MachineWithStatus.StatusRequest.DeploymentIdentifier.UniqueId == lobby.UniqueId) received.TrySetResult(true); };
+                retriever.BeginGetMachineStatus(StatusDataItems.Status, new[] { lobby });
+                Assert.True(received.Task.Wait(TimeSpan.FromSeconds(20)));
+            }
         }
 
 

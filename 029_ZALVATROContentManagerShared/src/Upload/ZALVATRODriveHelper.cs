@@ -135,7 +135,7 @@ namespace ZALVATRO.ContentManagerShared.Upload
 				allSucceeded = false;
 				// We want to log the error but not show the user anything. Error handling at InnerException level is unavailable, so 
 				// we can't use the information there. In this case we will log all of them by walking the list.
-				foreach (Exception e in allTask.Exception.InnerExceptions)
+				foreach (Exception e in allTask.Exception != null ? allTask.Exception.InnerExceptions : Enumerable.Empty<Exception>())
 				{
 					string logMessage = (operation == DeleteOrDuplicateOperation.Delete)
 						? "Error while deleting file from ZALVATRO Drive."
