@@ -175,6 +175,12 @@ namespace ZALVATRO.DeviceManagement
                 {
                     throw new InvalidDataException("Package zip entry \"" + entry.FullName + "\" is outside the package directory.");
                 }
+                if (string.IsNullOrEmpty(entry.Name))
+                {
+                    Directory.CreateDirectory(entryPath);
+                    continue;
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(entryPath)!);
                 using var entryStream = entry.Open();
                 using var entryFile = File.Create(entryPath);
                 await entryStream.CopyToAsync(entryFile, 81920, cancelToken).ConfigureAwait(false);

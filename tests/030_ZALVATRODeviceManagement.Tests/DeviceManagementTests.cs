@@ -210,6 +210,7 @@ namespace ZALVATRO.DeviceManagement.Tests
 
         [Theory]
         [InlineData("setup.exe", true)]
+        [InlineData("bin/setup.exe", true)]   // in a sub-folder
         [InlineData("../outside.exe", false)]
         public async Task SoftwareUpdate_FromTheShadow_IsDownloadedWithTheTokenAndUnzipped(string entryName, bool installs)
         {
@@ -217,7 +218,7 @@ namespace ZALVATRO.DeviceManagement.Tests
             await client.ConnectMqtt();
             _server.SetSoftwareUpdate(CompanyId, client.DeviceId, Zip(entryName));
             string[]? files = null;
-            client.SoftwareUpdateReceived += (s, e) => { files = e.Directory.GetFiles().Select(f => f.Name).ToArray(); e.Cancel = true; };
+            client.SoftwareUpdateReceived += (s, e) => { files = e.Directory.GetFiles("*", SearchOption.AllDirectories).Select(f => f.Name).ToArray(); e.Cancel = true; };
             client.ShadowUpdateDelta += (s, e) => e.NewState = new Dictionary<string, object>();
 
             _mqtt.Receive($"$aws/things/{client.DeviceId}/shadow/update/delta", "{\"version\":3,\"state\":{\"softwareUpdate\":{\"eventId\":\"ev-1\"}}}");
