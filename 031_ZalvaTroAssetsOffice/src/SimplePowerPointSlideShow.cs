@@ -24,6 +24,7 @@ namespace ZalvaTro.Assets.Office {
 
 		private readonly string _path;
 		private readonly PowerPointPresentationWrapper _pres;
+		private readonly object _renderLock = new object();
 
 		private double _slideHeight;
 		private int _slideIndex = -1;
@@ -114,9 +115,14 @@ namespace ZalvaTro.Assets.Office {
 				double desiredWidth = tuple.Item2;
 				double desiredHeight = tuple.Item3;
 
-				var slide = GetSlide(slideIndex);
-				var image = CreateSlideImage(slide, desiredWidth, desiredHeight);
-				var duration = GetSlideDuration(slide);
+				Bitmap image;
+				TimeSpan duration;
+
+				lock (_renderLock) {
+					var slide = GetSlide(slideIndex);
+					image = CreateSlideImage(slide, desiredWidth, desiredHeight);
+					duration = GetSlideDuration(slide);
+				}
 
 				var e = new SimplePowerPointSlideEventArgs(image, duration, slideIndex);
 
