@@ -439,7 +439,10 @@ namespace ZalvaTro.Reporting
                 // Local tables replace remote tables of the same name. Each table is copied
                 // because a DataTable can belong to only one DataSet, and adding the original
                 // would fail while it still sits in the local set.
-                remoteContextData.Tables.Remove(localDataTable.TableName);
+                if (remoteContextData.Tables.Contains(localDataTable.TableName))
+                {
+                    remoteContextData.Tables.Remove(localDataTable.TableName);
+                }
                 remoteContextData.Tables.Add(localDataTable.Copy());              
             }
             // The local set is disposed only after its tables are copied, so the merged result
@@ -451,7 +454,10 @@ namespace ZalvaTro.Reporting
             // manager tables.
             foreach (DataTable localDataTable in bookedLocalContextData.Tables)
             {
-                remoteContextData.Tables.Remove(localDataTable.TableName);
+                if (remoteContextData.Tables.Contains(localDataTable.TableName))
+                {
+                    remoteContextData.Tables.Remove(localDataTable.TableName);
+                }
                 remoteContextData.Tables.Add(localDataTable.Copy());
             }
             bookedLocalContextData.Dispose();

@@ -114,6 +114,20 @@ public class ReportManagerTests
     }
 
     [Fact]
+    public async Task GetReportData_AddsALocalTableThatTheServiceDidNotSend()
+    {
+        var service = new FakeService();
+        service.Data.Tables.Add("PlayLog").Columns.Add("name");
+        var manager = await LoadedAsync(service);
+        manager.UpdateReportParameter("Daily", "StartDate", "2024-03-01");
+        manager.UpdateReportParameter("Daily", "Top", "1");
+        manager.UpdateReportParameter("Daily", "Note", (string)null);
+        manager.SetActiveReportParameters();
+        await manager.GetReportDataAsync("Daily", CancellationToken.None);
+        Assert.Equal("Lobby Screen", manager.ReportInfoCollection["Daily"].ReportDataSet.Tables["Players"].Rows[0]["PlayerName"]);
+    }
+
+    [Fact]
     public async Task UpdateReportParameter_DropsBlanksOnlyWhereTheReportForbidsThem()
     {
         var manager = await LoadedAsync(new FakeService());
