@@ -223,10 +223,9 @@ namespace ZALVATRO.CloudClient.ContentLibrary
 
                 Task<T> completedTask = await Task.WhenAny(pendingTasks).ConfigureAwait(false);
 
-                // Awaiting a faulted task rethrows its exception and ends the wait at the first
-                // failure. Cancelled tasks are dropped without a response, so the list can be
-                // shorter than the number of tasks.
-                if (completedTask.Status == TaskStatus.RanToCompletion || completedTask.Status == TaskStatus.Faulted)
+                // Awaiting a faulted or cancelled task rethrows its exception and ends the wait at
+                // the first failure, so every part either yields a response or stops the upload.
+                if (completedTask.Status == TaskStatus.RanToCompletion || completedTask.Status == TaskStatus.Faulted || completedTask.Status == TaskStatus.Canceled)
                 {
                     T result = await completedTask.ConfigureAwait(false);
                     responses.Add(result);
