@@ -33,14 +33,20 @@ namespace ContentManager.Services.DataAccess
             var connectionHelper = new ManagedProviderConnectionHelper(dbsettings);
             // This opens a real database connection, so unreachable servers fail here.
             connectionHelper.Prepare();
+            try
+            {
+                DatabaseMetadata dbmeta = new DatabaseMetadata(connectionHelper.Connection, dialect, false);
+                string defaultCatalog = PropertiesHelper.GetString("default_catalog", dbsettings, null);
+                string defaultSchema = PropertiesHelper.GetString("default_schema", dbsettings, null);
 
-            DatabaseMetadata dbmeta = new DatabaseMetadata(connectionHelper.Connection, dialect, false);
-            string defaultCatalog = PropertiesHelper.GetString("default_catalog", dbsettings, null);
-            string defaultSchema = PropertiesHelper.GetString("default_schema", dbsettings, null);
+                var md = dbmeta.GetTableMetadata("schemametadata", defaultSchema, defaultCatalog, false);
 
-            var md = dbmeta.GetTableMetadata("schemametadata", defaultSchema, defaultCatalog, false);
-
-            return md != null;
+                return md != null;
+            }
+            finally
+            {
+                connectionHelper.Release();
+            }
         }
     }
 
