@@ -1386,7 +1386,10 @@ namespace ContentManager.Services
 				}
 
 				// The setter disposes the previous helper and re-adds listeners to the new one;
-				// listeners were already added above, so this one may now hold them twice.
+				// the listeners added above are detached first so each is held only once.
+				helper.ConnectionFailed -= Helper_ConnectionFailed;
+				helper.ProgressMade -= Helper_ProgressMade;
+				helper.SendCompleted -= Helper_SendCompleted;
 				Helper = helper;
 			}
 			else
