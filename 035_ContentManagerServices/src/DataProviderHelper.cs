@@ -1052,7 +1052,7 @@ namespace ContentManager.Services
         private bool Update<T>(T item, Func<T, bool> updateFunction) where T : ExternallyReferencedLevel
         {
             bool result = updateFunction.Invoke(item);
-            if (!result)
+            if (result)
             {
                 // Most attributes that get modified are references to other content(s) and may not
                 // be reflected in the entity identity map.  We must update the map in order for
@@ -1601,10 +1601,14 @@ namespace ContentManager.Services
                     }
                 }
 
-                // When the schema check fails, or no ConnectionInfo is set yet, an empty
-                // DatabaseInfo is cached. Its flags then decide MultiCompanyProvider and
-                // SingleUserDatabase until this helper is replaced, because later calls do not
-                // retry the check.
+                // When the schema check fails, an empty DatabaseInfo is cached. Its flags then
+                // decide MultiCompanyProvider and SingleUserDatabase until this helper is
+                // replaced, because later calls do not retry the check. With no ConnectionInfo
+                // set yet, an empty DatabaseInfo is returned without being cached.
+                if (_databaseInfo == null && ConnectionInfo == null)
+                {
+                    return new DatabaseInfo();
+                }
                 return _databaseInfo ?? (_databaseInfo = new DatabaseInfo());
             }
         }
