@@ -86,8 +86,8 @@ namespace ContentManager.Services.SaveConflicts
 
             if (conflict.Level != null)
             {
-                // LevelType stays null when the audit entry carries no level. ToString and
-                // SerializableLevelType dereference it, so they would then throw.
+                // LevelType stays null when the audit entry carries no level.
+                // SerializableLevelType dereferences it, so it would then throw.
                 LevelType = conflict.Level.GetType();
             }
 
@@ -426,11 +426,11 @@ namespace ContentManager.Services.SaveConflicts
 
         public override string ToString()
         {
-            // LevelType.Name throws when LevelType is null.
+            // An empty type name is shown when LevelType is null.
             return "SaveConflict. Name: " + FriendlyAffectedObject +
                 ", Resolution: " + Resolution.ToString() +
                 ", LevelId: " + LevelId.ToString() +
-                ", Type: " + LevelType.Name +
+                ", Type: " + (LevelType != null ? LevelType.Name : string.Empty) +
                 ", Date: " + ModifiedDate.ToString() +
                 ", User: " + UserName +
                 ", FullUserName: " + FullUserName +
