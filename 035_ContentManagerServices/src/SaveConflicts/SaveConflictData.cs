@@ -191,6 +191,14 @@ namespace ContentManager.Services.SaveConflicts
                     // The database level is remembered so later conflicts can be matched to it by
                     // parent relationships.
                     _dbDataMap[auditData.LevelId] = (ExternallyReferencedLevel)auditData.Level;
+                    if (_conflicts.ContainsKey(auditData.LevelId))
+                    {
+                        foreach (var dependent in _conflicts[auditData.LevelId].DependentConflicts.ToList())
+                        {
+                            conflict.AddDependentConflict(dependent);
+                        }
+                    }
+
                     AddIndependentOrDependentConflict(conflict, auditData.Level);
                     retVal = conflict;
                 }
@@ -368,9 +376,8 @@ namespace ContentManager.Services.SaveConflicts
             foreach (var oc in oldConflictLevelIds)
             {
                 // Only deletion conflicts of descendants are removed; other descendant conflicts
-                // stay. The lookup assumes every mapped id also has a top-level conflict and
-                // throws KeyNotFoundException otherwise.
-                if (_conflicts[oc].LevelIsDeleted)
+                // stay. Mapped ids without a top-level conflict are skipped.
+                if (_conflicts.ContainsKey(oc) && _conflicts[oc].LevelIsDeleted)
                 {
                     _conflicts.Remove(oc);
                     _dbDataMap.Remove(oc);
