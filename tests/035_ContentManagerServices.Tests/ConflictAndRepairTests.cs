@@ -64,6 +64,27 @@ namespace ContentManager.Services.Tests
             Assert.Equal(expectedName, lobby.Name);
             Assert.Equal(2, ((Location)lobby).RowVersion);
         }
+
+        [Fact]
+        public void ScheduledConflictStaysUnderItsTemplate_WhenTheTemplateConflictsAgain_AndItsLocationIsDeleted()
+        {
+            var lobby = new Location { Name = "Lobby" };
+            var playlist = new Playlist { Name = "Main" };
+            lobby.AddChildLevel(playlist, 0);
+            var layout = new FormatTemplate { Name = "Layout" };
+            var scheduled = new ScheduledFormatTemplate { Content = layout };
+            playlist.AddScheduledItem(scheduled);
+
+            var conflicts = new SaveConflictData();
+            conflicts.AddConflict("Layout", new AuditEntry(null, layout, "edited"));
+            conflicts.AddConflict("Layout", new AuditEntry(null, scheduled, "edited"));
+            // An ignore-only conflict for the template replaces the first one.
+            conflicts.AddConflict("Layout", new AuditEntry(null, layout, "edited"), false, true);
+            Assert.Equal(scheduled.UniqueId, Assert.Single(conflicts.Conflicts.Single().DependentConflicts).LevelId);
+
+            conflicts.AddConflict("Lobby", new AuditEntry(null, lobby, "deleted"), true, false);
+            Assert.Contains(conflicts.Conflicts, c => c.LevelId == lobby.UniqueId && c.LevelIsDeleted);
+        }
     }
 
     public class DataRepairTests

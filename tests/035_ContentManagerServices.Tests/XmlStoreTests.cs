@@ -139,6 +139,25 @@ namespace ContentManager.Services.Tests
         }
 
         [Fact]
+        public void AfterSaveToWithoutClosing_EachSavePhaseIsReportedOnce()
+        {
+            using (var source = new TempStore())
+            using (var target = new TempStore())
+            using (var dp = source.Open(Admin))
+            {
+                dp.Company.Name = "Acme";
+                Assert.Equal(Result.Succeeded, dp.Save());
+                Assert.Equal(Result.Succeeded, dp.SaveTo(Admin, target.Ci, false, false));
+
+                var phases = new System.Collections.Generic.List<string>();
+                dp.ProgressMade += (s, e) => phases.Add(e.PhaseName);
+                dp.Company.Name = "Acme 2";
+                Assert.Equal(Result.Succeeded, dp.Save());
+                Assert.Single(phases, p => p.StartsWith("Saving company to "));
+            }
+        }
+
+        [Fact]
         public void ContentGoesThroughApproval()
         {
             using (var store = new TempStore())

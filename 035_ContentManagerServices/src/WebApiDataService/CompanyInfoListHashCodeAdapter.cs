@@ -15,9 +15,9 @@ namespace ContentManager.Services.WebApiDataService
 		
 		public override int GetValuesHashCode()
 		{
-			// A null list is passed through despite the nullable type, and enumerating it throws.
+			// A null list is hashed as an empty list.
 			// The order of companies affects the result.
-			return GetIEnumerableHashCode(_compInfoList!, GetValuesHashCodeForCompanyInfo);
+			return GetIEnumerableHashCode(_compInfoList ?? new List<CompanyInfo>(), GetValuesHashCodeForCompanyInfo);
 		}
 	}
 }
