@@ -182,9 +182,8 @@ public class ConnectionInfo : ICloneable, IComparable
         get
         {
             // Appends "?client=<name>" once to hosted URLs without a query; this getter therefore
-            // changes state, and RemoteConnectionName must be non-null here or EscapeDataString
-            // throws.
-            if (StorageType == StorageType.Hosted && _fullPath != null && !_fullPath.Contains(QuerySeparator))
+            // changes state. Nothing is appended while RemoteConnectionName is null.
+            if (StorageType == StorageType.Hosted && _fullPath != null && RemoteConnectionName != null && !_fullPath.Contains(QuerySeparator))
                 _fullPath = $"{_fullPath}{(_fullPath.EndsWith('/') ? string.Empty : "/")}{QuerySeparator}{HostedConnectionNameParameter}{QueryPairNameValueSeparator}{Uri.EscapeDataString(RemoteConnectionName)}";
             return _fullPath ??= _path;
         }

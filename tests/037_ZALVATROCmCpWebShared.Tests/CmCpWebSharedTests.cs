@@ -59,6 +59,14 @@ namespace ZALVATRO.CmCpWebShared.Tests
         }
 
         [Fact]
+        public void HostedUrl_WithoutAClientName_IsKeptAsGiven()
+        {
+            var ci = new ConnectionInfo("https://127.0.0.1/cm");
+            Assert.Equal(StorageType.Hosted, ci.StorageType);
+            Assert.Equal("https://127.0.0.1/cm", ci.FullPath);
+        }
+
+        [Fact]
         public void XmlRoundTrip_KeepsThePathEncrypted_AndRestoresIt()
         {
             var ci = new ConnectionInfo("Provider=PostgreSQL;Server=h;Database=d;Password=secret");
