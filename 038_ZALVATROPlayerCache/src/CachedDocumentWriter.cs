@@ -58,6 +58,7 @@ public class CachedDocumentWriter
 			{
 				Logging.Logger.Debug($"{"CachedDocumentWriter"}: Committing pending local copy: Copy {permanentLocalCopy.SourcePath} => {text3}");
 			}
+			Directory.CreateDirectory(text);
 			File.Copy(permanentLocalCopy.SourcePath, text3, true);
 		}
 		// The server's modification time is stamped onto the file, because the lookup later
