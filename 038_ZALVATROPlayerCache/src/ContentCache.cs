@@ -177,6 +177,7 @@ internal partial class ContentCache : IDisposable
 			ActiveCachedDocument? activeCachedDocument = FindActiveDocumentAndPromote(key);
 			if (activeCachedDocument != null)
 			{
+				_activeDocuments.Remove(activeCachedDocument);
 				DeactivateDocument(activeCachedDocument);
 			}
 			// Stored content replaces any active entry for the same key, and the old entry is
