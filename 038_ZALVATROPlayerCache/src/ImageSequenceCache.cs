@@ -83,6 +83,8 @@ namespace ZALVATRO.PlayerCache
                     }
                     else
                     {
+                        try
+                        {
                         using (var archive = System.IO.Compression.ZipFile.OpenRead(path))
                         {
                             // The archive is checked before any entry is written to disk.
@@ -107,13 +109,20 @@ namespace ZALVATRO.PlayerCache
                                 }
                             }
                         }
+                        }
+                        catch
+                        {
+                            // A half-filled folder would be reused as complete on the next call.
+                            Directory.Delete(directory, true);
+                            throw;
+                        }
                         // The list is read again so Files uses the same filtering and order as the
                         // reuse path, not the zip entry order.
                         files = FilesFromDirectory(directory);
                     }
                     info.Files = files;
                     // Set last, so a failure part way leaves IsReady false and the next call tries
-                    // again; already extracted files then count as a reusable folder.
+                    // again; a failed extraction removes its folder, so nothing partial is reused.
                     info.IsReady = true;
                 }
             }

@@ -99,6 +99,16 @@ public class PlayerCacheTests : IDisposable
         Assert.Equal(6, service.CacheDocumentCount);
     }
 
+    [Fact]
+    public void StoringAgainForTheSameUrl_ReplacesTheCachedDocument()
+    {
+        var url = Url("stored.txt");
+        var service = NewService(10);
+        service.StoreDocument(url, _context, StrategyInfo.Text, new MemoryStream(System.Text.Encoding.UTF8.GetBytes("first")));
+        service.StoreDocument(url, _context, StrategyInfo.Text, new MemoryStream(System.Text.Encoding.UTF8.GetBytes("second")));
+        Assert.Equal(1, service.CacheDocumentCount);
+    }
+
     private sealed class Images : ICachedImageConverterFactory, ICachedImageConverter, ICachedImage
     {
         public SizeI Size { get; private set; }
@@ -178,6 +188,11 @@ public class PlayerCacheTests : IDisposable
         public SizeI GetImageDimensions(string imagePath) => new SizeI(new FileInfo(imagePath).Name.Length, 7);
     }
 
+    private sealed class UnreadableSizes : IImageSizeRetriever
+    {
+        public SizeI GetImageDimensions(string imagePath) => throw new IOException("The file is in use.");
+    }
+
     private string Zip(string zipName, params string[] entries)
     {
         string zip = Path.Combine(_dir, zipName);
@@ -210,6 +225,16 @@ public class PlayerCacheTests : IDisposable
         Assert.False(Directory.Exists(Path.Combine(_dir, "intro Images")));
         Assert.False(File.Exists(Path.Combine(_dir, "old.imgseq")));
         Assert.True(File.Exists(Path.Combine(_dir, "keep.txt")));
+    }
+
+    [Fact]
+    public void ImageSequence_AfterAFailedUnpack_IsUnpackedWholeNextTime()
+    {
+        string zip = Zip("loop.zip", "1.png", "2.png");
+        var service = NewService(10);
+        Assert.Null(service.PrepareImageSequence(zip, TimeSpan.FromSeconds(5), new UnreadableSizes()));
+        var info = service.PrepareImageSequence(zip, TimeSpan.FromSeconds(5), new Sizes());
+        Assert.Equal(new[] { "1.png", "2.png" }, info.Files.Select(Path.GetFileName));
     }
 
     [Fact]
