@@ -88,14 +88,16 @@ namespace ZalvaTro.Base {
     }
 
     /// <summary>
-    /// Hashes only the values and in enumeration order, so equal dictionaries that enumerate
-    /// differently can get different hashes.
+    /// Hashes only the values, independent of enumeration order, so equal dictionaries get
+    /// equal hashes.
     /// </summary>
     public static int DictionaryGetHashCode<K, V>(IDictionary<K, V> map) where V : class {
       int hashCode = 0;
 
       if (map != null) {
-        hashCode = HashHelper.GetHashCode(map.Values);
+        foreach (V value in map.Values) {
+          hashCode = unchecked(hashCode + ObjectGetHashCode(value));
+        }
       }
 
       return hashCode;

@@ -144,6 +144,14 @@ public class HashHelperTests {
 		Assert.Equal(0, HashHelper.GetFuzzyCaseInsensitiveHashCode(""));
 		Assert.Equal(0, HashHelper.GetFuzzyHashCode(null));
 	}
+
+	[Fact]
+	public void EqualDictionariesFilledInAnotherOrderHashTheSame() {
+		var first = new Dictionary<string, string> { ["a"] = "x", ["b"] = "y" };
+		var second = new Dictionary<string, string> { ["b"] = "y", ["a"] = "x" };
+		Assert.True(EqualsHelpers.DictionaryEquals(first, second));
+		Assert.Equal(EqualsHelpers.DictionaryGetHashCode(first), EqualsHelpers.DictionaryGetHashCode(second));
+	}
 }
 
 public class TextTests {
