@@ -144,4 +144,15 @@ public class MarkupParserTests
             new MarkupProcessor("{Name:_upper}{&row+2}", recover: false).Diagnostics());
         Assert.Equal(new[] { "<parse error>" }, new MarkupProcessor("{Name:_bogus}", recover: false).Diagnostics());
     }
+
+    [Fact]
+    public void Processor_ParsesTheWholeInputOnEveryCall()
+    {
+        var processor = new MarkupProcessor("{Name:_upper}", recover: false);
+        string tree = processor.ToString();
+        Assert.Contains("Name", tree);
+
+        Assert.Equal(new[] { "EnterField: Name [FIELD_TEXT]", "EnterFormat_literal: FormatLiteral=Upper" }, processor.Diagnostics());
+        Assert.Equal(tree, processor.ToString());
+    }
 }

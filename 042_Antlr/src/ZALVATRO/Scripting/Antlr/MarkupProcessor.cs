@@ -43,7 +43,11 @@ namespace ZALVATRO.Scripting.Antlr
 
         private IVocabulary Vocab => _parser.Vocabulary;
 
-        private IParseTree CreateTree() => _parser.document();
+        private IParseTree CreateTree()
+        {
+            _parser.Reset();
+            return _parser.document();
+        }
 
         public IEnumerable<string> Diagnostics()
         {
