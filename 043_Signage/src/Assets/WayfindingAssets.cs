@@ -223,7 +223,9 @@ namespace Signage.Assets
 				{
 					
 					Content subContent = ((ContentStrategy)cachedDoc.Strategy).RefedContent;
-					RetrieveFloorImageAsync(subContent.DynamicUrl, index);
+					lock (_lock) {
+						RetrieveFloorImageAsync(subContent.DynamicUrl, index);
+					}
 					return;
 				}
 				else
