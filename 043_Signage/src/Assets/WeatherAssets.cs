@@ -221,8 +221,8 @@ namespace Signage.Assets
 			if (IsDisposed) return;
 
 			// Fewer forecasts than requested only produces a warning; the feed is still used. A
-			// null feed would throw here.
-			if (feed.ForecastCount < TypedContent.Items)
+			// null feed skips this check.
+			if (feed != null && feed.ForecastCount < TypedContent.Items)
 			{
 				Logger.Warn("The server did not provide as many weather items as were requested.");
 			}
