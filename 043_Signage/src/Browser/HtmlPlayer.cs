@@ -254,9 +254,9 @@ namespace Signage.Browser
 
         public void GetAuthCredentials(out string? username, out string? password)
         {
-            username = this.TypedContent.DynamicUrl!.Username;
+            username = this.TypedContent.DynamicUrl?.Username;
             // The password is decrypted only when a user name exists, and is null otherwise.
-            password = string.IsNullOrEmpty(username) ? null : this.TypedContent.DynamicUrl.GetPasswordAsClearText();
+            password = string.IsNullOrEmpty(username) ? null : this.TypedContent.DynamicUrl!.GetPasswordAsClearText();
         }
 
         public override void SendMessage(QueryContainer? arguments)
