@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using ContentManager.DataModel;
@@ -100,9 +101,9 @@ namespace Signage.Charts
                 }
             }
 
-            // The size is formatted with the current culture, so a comma decimal separator would
-            // produce an invalid CSS size.
-            styleComponents.Add($@"{format.SizeInPoints}pt");
+            // The size is formatted with the invariant culture, so the decimal separator is always a
+            // dot as CSS requires.
+            styleComponents.Add(string.Format(CultureInfo.InvariantCulture, "{0}pt", format.SizeInPoints));
             styleComponents.Add($@"{format.DisplayFamilyName}");
 
             return string.Join(" ", styleComponents);
@@ -120,7 +121,7 @@ namespace Signage.Charts
         internal static string ColorToCss(Color color)
         {
             // Alpha is scaled to 0–1. For example, A=128 gives about 0.502.
-            return $"rgba({color.R}, {color.G}, {color.B}, {color.A / 255.0})";
+            return $"rgba({color.R}, {color.G}, {color.B}, {(color.A / 255.0).ToString(CultureInfo.InvariantCulture)})";
         }
     }
 }
