@@ -85,9 +85,9 @@ namespace Signage
                     break;
 
                 case TextContent tc: 
-                    // This dereferences region without a check, so text content needs a
-                    // RegionPlayer host or it throws NullReferenceException.
-                    player = region.ScrollsText ? (ContentPlayer)new ScrollingTextPlayer(tc, initialState) : new TextPlayer(tc, initialState);
+                    // Text content scrolls only when a RegionPlayer host's region asks for it;
+                    // without a region it uses the plain text player.
+                    player = region != null && region.ScrollsText ? (ContentPlayer)new ScrollingTextPlayer(tc, initialState) : new TextPlayer(tc, initialState);
                     break;
 
                 case ImageContent ic: 
@@ -116,7 +116,7 @@ namespace Signage
 
                 case SyndicatedContent sc: 
                     // Syndicated content depends on region in the same way as text content.
-                    player = region.ScrollsText ? (ContentPlayer)new ScrollingSyndicatedPlayer(sc, initialState) : new SyndicatedPlayer(sc, initialState);
+                    player = region != null && region.ScrollsText ? (ContentPlayer)new ScrollingSyndicatedPlayer(sc, initialState) : new SyndicatedPlayer(sc, initialState);
                     break;
 
                 case ChartContent cc: 
