@@ -392,7 +392,7 @@ namespace Signage.ContentSets
 				// iterating after we have made our first callback invocation.
 				//   So, if we call Forth(), the last index will be the last candidate index.
 				//   If we call Back, the last index will be zero.
-				var stopIndex = CandidateIndex >= 0 ? CandidateIndex : _candidates.Count - 1;
+				var stopIndex = CandidateIndex >= 0 ? CandidateIndex : (goForward ? _candidates.Count - 1 : 0);
 				#endregion
 
 				do
