@@ -66,7 +66,7 @@ namespace Signage.Contents {
 			get;
 		} = new ContentErrorRepository();
 
-		private const String TEMPLATEINDEXSPECIFICATION = @"(.+)\s*(\((\d+)\))?\s*";
+		private const String TEMPLATEINDEXSPECIFICATION = @"^(.+?)\s*(\((\d+)\))?\s*$";
 		
 		private static readonly Regex _templateIndexMatcher = new Regex(TEMPLATEINDEXSPECIFICATION, RegexOptions.Compiled);
 		
