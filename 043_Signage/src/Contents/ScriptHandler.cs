@@ -45,14 +45,13 @@ internal class ScriptHandler
             return new Signage.Playlists.PlaylistPlayerScriptHandler(_player.HostRegionPlayer.TemplatePlayer.PlaylistPlayer, _reason).ExecuteCommand(statement.Args);
         }
 
-        // With an active content feed player, the seek goes to it and execution falls through to
-        // the Url checks and finally to the unrecognized-call warning, returning false.
+        // With an active content feed player, the seek goes to it.
         if (statement.MethodEquals("Seek"))
         {
             var contentFeedPlayer = _player.HostRegionPlayer?.ActiveContentFeedPlayer;
             if (contentFeedPlayer != null)
             {
-                new ContentFeedPlayerScriptHandler(contentFeedPlayer).ExecuteContentFeedSeek(statement);
+                return new ContentFeedPlayerScriptHandler(contentFeedPlayer).ExecuteContentFeedSeek(statement);
             }
             else
             {
