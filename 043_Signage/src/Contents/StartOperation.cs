@@ -326,7 +326,7 @@ namespace Signage.Contents
 			StartWaiter waiter = (StartWaiter) sender;
 			// An expiry from a waiter that was already released or disposed, or one arriving after
 			// the state has moved on, is ignored; one expired waiter expires the whole operation.
-			if (_waiters.Contains(waiter) && State == StartOperationState.WaitingForListeners)
+			if (_waiters != null && _waiters.Contains(waiter) && State == StartOperationState.WaitingForListeners)
 			{
 				DisposeWaiters();
 				State = StartOperationState.Expired;
