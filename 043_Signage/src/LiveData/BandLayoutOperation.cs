@@ -249,7 +249,7 @@ namespace Signage.LiveData
                 return false;
 
             // A heading directly after another heading from the previous run is not repeated.
-            if (_prevBounds.IsEmpty == false && _prevBandType == BandType.GroupBy)
+            if (index == _startIndex && _prevBounds.IsEmpty == false && _prevBandType == BandType.GroupBy)
                 return false;
 
             if (_direction == BandLayoutDirection.Forward)
