@@ -302,7 +302,7 @@ namespace Signage.LiveData
         {
             foreach (var labelViewModel in AllLabelViewModels)
             {
-                if (labelViewModel.FieldData.Pagination is FreeFormItemPaginationAutomatic && (labelViewModel.FieldData.Pagination as FreeFormItemPaginationAutomatic).PageDuration == duration)
+                if (labelViewModel.FieldData != null && labelViewModel.FieldData.Pagination is FreeFormItemPaginationAutomatic && (labelViewModel.FieldData.Pagination as FreeFormItemPaginationAutomatic).PageDuration == duration)
                 {
                     if (labelViewModel.CurrentPageIndex != null)
                     {
