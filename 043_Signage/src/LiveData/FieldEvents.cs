@@ -118,9 +118,8 @@ namespace Signage.LiveData
 
 		private void GetBandIndexesFromArgValue(string argValue)
 		{
-			// Splits on the current culture's list separator, so the delimiter depends on the
-			// machine's locale.
-			string[]      indexArgs = argValue.Split(new[] { System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator }, StringSplitOptions.RemoveEmptyEntries);
+			// Splits on commas and also on the current culture's list separator.
+			string[]      indexArgs = argValue.Split(new[] { ",", System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator }, StringSplitOptions.RemoveEmptyEntries);
 
 			if (indexArgs.Length == 0)
 			{
