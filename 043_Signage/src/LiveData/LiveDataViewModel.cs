@@ -411,7 +411,7 @@ namespace Signage.LiveData
                     currentIndex = viewModelCurrentIndex;
                     // A restored index outside the current list, which can happen if the data
                     // shrank during the pause, is logged and replaced with 0.
-                    if (currentIndex < 0 || currentIndex >= container.EventList.Count())
+                    if (currentIndex < 0 || currentIndex >= DataCount)
                     {
                         Logger.Error("LiveDataViewModel: restored CurrentIndex value of " + currentIndex
                             + " was outside collection range. Ignoring.");
@@ -1082,10 +1082,10 @@ namespace Signage.LiveData
                 // An empty text only clears the Filter argument if this class set it before. The
                 // clear is sent as an empty string rather than null.
                 filterValue = textNotEmpty ? "{&exp:" + filterText + "}" : null;
+                // An empty string is sent, never null, when no filter is applied.
+                Player.SetArgument("Filter", filterValue ?? String.Empty);
             }
             _isFilteringFromHighlightedLabel = textNotEmpty;
-            // An empty string is sent, never null, when no filter is applied.
-            Player.SetArgument("Filter", filterValue ?? String.Empty);
         }
 
         /// <summary>
