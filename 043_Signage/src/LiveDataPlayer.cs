@@ -855,6 +855,10 @@ namespace
                 _busyBackgroundTimer.Elapsed += BusyBackgroundTimer_Elapsed;
                 _busyBackgroundTimer.Enabled = true;
             }
+            else
+            {
+                Start();
+            }
         }
 
         private void BusyBackgroundTimer_Elapsed(object sender, ElapsedEventArgs e)
