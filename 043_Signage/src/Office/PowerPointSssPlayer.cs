@@ -190,7 +190,7 @@ namespace Signage.Office
             {
                 // This is the next slide, wrapping to the start. With 5 slides and current index
                 // 4, (4 + 1) % 5 = 0 reads slide 0.
-                return _slideShow.GetSlideDuration((_currentSlideIndex + 1) % _slideShow.SlideCount);
+                return GetDuration(_slideShow.GetSlideDuration((_currentSlideIndex + 1) % _slideShow.SlideCount));
             }
         }
 
