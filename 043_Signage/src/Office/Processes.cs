@@ -85,6 +85,12 @@ namespace Signage.Office
         static extern bool ConvertStringSidToSid(
             [In, MarshalAs(UnmanagedType.LPTStr)] string pStringSid,
             ref IntPtr pSID);
+
+        [DllImport("advapi32")]
+        static extern int GetLengthSid(IntPtr pSid);
+
+        [DllImport("advapi32")]
+        static extern bool CopySid(int nDestinationSidLength, IntPtr pDestinationSid, IntPtr pSourceSid);
         #endregion
 
         #region ListProcessModules
@@ -149,19 +155,19 @@ namespace Signage.Office
         struct PROCESS_BASIC_INFORMATION
         {
             public Int32 ExitStatus;
-            public Int32 PebBaseAddress;
-            public Int32 AffinityMask;
+            public IntPtr PebBaseAddress;
+            public IntPtr AffinityMask;
             public Int32 BasePriority;
-            public Int32 UniqueProcessId;
-            public Int32 InheritedFromUniqueProcessId;
+            public IntPtr UniqueProcessId;
+            public IntPtr InheritedFromUniqueProcessId;
 
             /// <summary>
-            /// Six 4-byte fields, 6 * 4 = 24 bytes. This is the buffer length given to
-            /// NtQueryInformationProcess, so it must track the field count.
+            /// Marshalled size of the structure for the current process bitness. This is the buffer
+            /// length given to NtQueryInformationProcess, so it must track the fields.
             /// </summary>
             public int Size
             {
-                get { return (6 * 4); }
+                get { return Marshal.SizeOf(typeof(PROCESS_BASIC_INFORMATION)); }
             }
         };
 
@@ -195,13 +201,20 @@ namespace Signage.Office
             try
             {
                 // Descendants are found while the parent still runs, then killed depth-first
-                // before the parent. The first exception stops all remaining kills and is only
-                // logged, never rethrown.
+                // before the parent. A child that has already exited is skipped; any other
+                // exception stops all remaining kills and is only logged, never rethrown.
                 foreach (var childProcessId in GetChildProcessIds(parentProcessId))
                 {
-                    using (var childProcess = Process.GetProcessById(childProcessId))
+                    try
                     {
-                        childProcess.Kill();
+                        using (var childProcess = Process.GetProcessById(childProcessId))
+                        {
+                            childProcess.Kill();
+                        }
+                    }
+                    catch (ArgumentException)
+                    {
+                        // The child is no longer running; continue with the rest.
                     }
                 }
 
@@ -215,7 +228,7 @@ namespace Signage.Office
                 // I.e. it really is not a problem, but we still log it
                 // for debugging and possible other unknown purposes.
                 Logging.Logger.Info(
-                    $"Exception while stopping process: {aProcess.ProcessName}. " +
+                    $"Exception while stopping process with id: {parentProcessId}. " +
                     "Certain parent processes are stopped by stopping their children (OpenOffice for one). " +
                     "Ignoring this exception.", e);
             }
@@ -260,9 +273,9 @@ namespace Signage.Office
                 {
                     PROCESS_BASIC_INFORMATION pbi = new PROCESS_BASIC_INFORMATION();
                     int dwReturned = 0;
-                    // pid stays 0 when the query returns -1.
-                    if (-1 != NtQueryInformationProcess(hProcess, PROCESSINFOCLASS.ProcessBasicInformation, ref pbi, pbi.Size, ref dwReturned))
-                        pid = pbi.InheritedFromUniqueProcessId;
+                    // pid stays 0 when the query fails.
+                    if (NtQueryInformationProcess(hProcess, PROCESSINFOCLASS.ProcessBasicInformation, ref pbi, pbi.Size, ref dwReturned) >= 0)
+                        pid = pbi.InheritedFromUniqueProcessId.ToInt32();
                 }
                 finally
                 {
@@ -294,7 +307,9 @@ namespace Signage.Office
                 if (success)
                 {
                     tokUser = (TOKEN_USER)Marshal.PtrToStructure(InfoBuffer, typeof(TOKEN_USER));
-                    SID = tokUser.User.Sid;
+                    int sidLength = GetLengthSid(tokUser.User.Sid);
+                    SID = Marshal.AllocHGlobal(sidLength);
+                    CopySid(sidLength, SID, tokUser.User.Sid);
                 }
 
                 return success;
@@ -336,7 +351,10 @@ namespace Signage.Office
                 // SID is converted only after the token query succeeds. Otherwise it remains
                 // string.Empty.
                 if (queryResult)
+                {
                     ConvertSidToStringSid(SIDPtr, ref SID);
+                    Marshal.FreeHGlobal(SIDPtr);
+                }
 
                 return process.ProcessName;
             }
