@@ -25,7 +25,7 @@ namespace Signage.Pdf
 
         private int _countFullPageTimers;
         /// <summary>
-        /// Length in ticks of the shorter timer that ends the last page before the out transition;
+        /// Length in milliseconds of the shorter timer that ends the last page before the out transition;
         /// zero once used.
         /// </summary>
         private int _durationForFinalPageTimer;
@@ -259,18 +259,19 @@ namespace Signage.Pdf
                     // Page timers fit before the transition. Example: 100 s content, 10 s
                     // transition, 20 s pages gives 4 full timers and a 10 s final one.
                     TimeSpan remaining = ActualContentDuration - OutTransitionDuration;
-                    // Ticks are cast to int, so durations above about 214 seconds overflow.
-                    _countFullPageTimers = Math.DivRem((int)remaining.Ticks, (int)ActualPageDuration.Ticks,
-                                                       out _durationForFinalPageTimer);
+                    // Ticks are divided as long values; the final timer is kept in milliseconds.
+                    _countFullPageTimers = (int)Math.DivRem(remaining.Ticks, ActualPageDuration.Ticks,
+                                                       out long finalTicks);
+                    _durationForFinalPageTimer = (int)TimeSpan.FromTicks(finalTicks).TotalMilliseconds;
                 }
                 else
                 {
-                    int numberOfTimers = Math.DivRem((int)ActualContentDuration.Ticks, (int)ActualPageDuration.Ticks, out int remainder);
+                    int numberOfTimers = (int)Math.DivRem(ActualContentDuration.Ticks, ActualPageDuration.Ticks, out long remainder);
                     // Example: 60 s content, 20 s pages gives 3 timers with no remainder, so 2
                     // full timers, the last page then shortened by the transition.
                     _countFullPageTimers = (remainder > 0) ? numberOfTimers : Math.Max(0, numberOfTimers - 1);
                     // Last page is shortened by the transition length, never below zero.
-                    _durationForFinalPageTimer = Math.Max(0, (int)(ActualPageDuration - OutTransitionDuration).Ticks);
+                    _durationForFinalPageTimer = Math.Max(0, (int)(ActualPageDuration - OutTransitionDuration).TotalMilliseconds);
                 }
 
                 if (_countFullPageTimers > 0)
@@ -279,7 +280,7 @@ namespace Signage.Pdf
                 }
                 else if (_durationForFinalPageTimer > 0)
                 {
-                    var finalDuration = TimeSpan.FromTicks(_durationForFinalPageTimer);
+                    var finalDuration = TimeSpan.FromMilliseconds(_durationForFinalPageTimer);
                     _durationForFinalPageTimer = 0;
                     _lastPageTimerWasPartial = true;
                     StartPageTimer(finalDuration);
@@ -423,7 +424,7 @@ namespace Signage.Pdf
                 // All pages but the last get a full timer; the last gets the content duration
                 // minus the transition.
                 _countFullPageTimers = pageCountE.Value - 1;
-                _durationForFinalPageTimer = (int)(ActualContentDuration - OutTransitionDuration).Ticks;
+                _durationForFinalPageTimer = (int)(ActualContentDuration - OutTransitionDuration).TotalMilliseconds;
                 _isCountedPagesComputedForNoPageDuration = true;
             }
 
@@ -440,7 +441,7 @@ namespace Signage.Pdf
                     //  We haven't set advancing nextPage event on final page timer because edge
                     // cases. Everything is simpler if we do it now.
                     OnSeekRequested(e);
-                    StartPageTimer(TimeSpan.FromTicks(_durationForFinalPageTimer));
+                    StartPageTimer(TimeSpan.FromMilliseconds(_durationForFinalPageTimer));
                     _durationForFinalPageTimer = 0;
                     _lastPageTimerWasPartial = true;
                 }
