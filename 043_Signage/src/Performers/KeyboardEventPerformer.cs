@@ -41,7 +41,7 @@ namespace Signage.Performers
         protected override void PerformLocal()
         {
             var beh = (KeyboardEventBehavior)Behavior;
-            // Stays empty, so the event always reports an empty key string.
+            // Keys passed to the keyboard handler, reported with the event; empty when none are sent.
             string sentKeys = string.Empty;
 
             if (beh.TypeOfKey == KeyboardEventBehavior.KeyType.CUSTOM)
@@ -49,7 +49,9 @@ namespace Signage.Performers
                 if (_keyboardHandler != null)
                 {
                     // Modifier state comes from all regions of the template, not only this one.
-                    _keyboardHandler.SendKeys(ControlKeyState, beh.EventKey);
+                    var keyState = ControlKeyState;
+                    sentKeys = keyState.SendKeysPrefix + beh.EventKey;
+                    _keyboardHandler.SendKeys(keyState, beh.EventKey);
                 }
             }
             else
