@@ -483,7 +483,7 @@ namespace Signage.Playlists
                     {
                         // Resources load synchronously here, so the nested playlist restarts at
                         // once and does not leave a gap before the parent's time runs out.
-                        StartInternal(true);
+                        StartInternal(false);
                     }
                     else
                     {
@@ -2077,8 +2077,9 @@ namespace Signage.Playlists
             int ttl2 = 3;
             bool ttlIsFromVariable = false;
             TryGetVariableValue("NetSync_TTL", out string ttlString);
-            if (!string.IsNullOrEmpty(ttlString) && int.TryParse(ttlString, out ttl2))
+            if (!string.IsNullOrEmpty(ttlString) && int.TryParse(ttlString, out int parsedTtl))
             {
+                ttl2 = parsedTtl;
                 ttlIsFromVariable = true;
             }
             else if (ttl != 0)
