@@ -193,7 +193,16 @@ namespace Signage.Playlists
                 {
                     // Searches the directory itself plus its immediate subdirectories only, not
                     // deeper levels.
-                    var searchDirectories = Enumerable.Repeat(dir, 1).Concat(Directory.GetDirectories(dir));
+                    IEnumerable<string> searchDirectories;
+                    try
+                    {
+                        searchDirectories = Enumerable.Repeat(dir, 1).Concat(Directory.GetDirectories(dir));
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Warn($"{nameof(PlaylistPlayerPluginManager)}: Error listing catalog directory \"{dir}\". Ignoring.", ex);
+                        continue;
+                    }
                     foreach (var searchDirectory in searchDirectories)
                     {
                         // Cleared before DirectoryCatalog scans the folder, since the catalog

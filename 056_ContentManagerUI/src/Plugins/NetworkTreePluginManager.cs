@@ -175,10 +175,18 @@ namespace ContentManager.UI.Plugins
             {
                 foreach (string baseCatalogDirectory in CatalogDirectories)
                 {
-                    // Puts the base directory first, then its direct subdirectories.
-                    // GetDirectories runs outside the try, so a missing base directory throws out
-                    // to CreateContainer and no plugins load at all.
-                    IEnumerable<string> directories = Enumerable.Repeat(baseCatalogDirectory, 1).Concat((Directory.GetDirectories(baseCatalogDirectory)));
+                    // Puts the base directory first, then its direct subdirectories. A base
+                    // directory that can't be listed is skipped.
+                    IEnumerable<string> directories;
+                    try
+                    {
+                        directories = Enumerable.Repeat(baseCatalogDirectory, 1).Concat((Directory.GetDirectories(baseCatalogDirectory)));
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Warn("NetworkTreePluginManager: Error listing catalog directory. Ignoring.", ex);
+                        continue;
+                    }
                     foreach (string directory in directories)
                     {
                         // Zones must be cleared before the DirectoryCatalog loads the assemblies
