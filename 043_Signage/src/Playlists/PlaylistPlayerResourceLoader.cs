@@ -323,17 +323,26 @@ namespace Signage.Playlists
         {
             _loadingInitialResources = true;
 
+            var retrievers = new List<LiveDataRetriever>();
             foreach (var (resource, newContext, schedContId) in resourcesToLoad)
             {
                 var playerContext = newContext ?? _context;
 
                 var ldr = Settings.DownloadService.CreateLiveDataRetriever(resource, playerContext, null);
-                _liveDataRetrievers[ldr] = schedContId;
+                lock (_lock)
+                {
+                    _liveDataRetrievers[ldr] = schedContId;
+                }
                 ldr.DataUpdated += Retriever_DataUpdated;
                 ldr.FatalError += Retriever_FatalError;
                 ldr.NoData += Retriever_NoData;
                 ldr.ProcessFiltersPeriodically(resource.UpdateInterval);
 
+                retrievers.Add(ldr);
+            }
+
+            foreach (var ldr in retrievers)
+            {
                 ldr.ExecuteAsync();
             }
 
@@ -391,8 +400,14 @@ namespace Signage.Playlists
             var value = eventDataCount.ToString(ContentManager.Util.I18n.InvariantCulture);
             var name = retriever.Label + ".Count";
 
-            if (_liveDataRetrievers.TryGetValue(retriever, out var schedContentId)
-                && schedContentId != Guid.Empty)
+            Guid schedContentId;
+            bool found;
+            lock (_lock)
+            {
+                found = _liveDataRetrievers.TryGetValue(retriever, out schedContentId);
+            }
+
+            if (found && schedContentId != Guid.Empty)
             {
                 AddSchedContentVariable(schedContentId, name, value);
             }
