@@ -212,6 +212,7 @@ namespace Signage.Progressive
                             {
                                 // Stops after the first level info arrives. JackpotValue then
                                 // keeps reading the same info object, not a fresh lookup.
+                                _isFirstRetrievalComplete = true;
                                 _currentState = (int)ProcessStateIDs.EndState;
                             }
                         }
