@@ -1517,9 +1517,9 @@ namespace Signage.Regions
 		{
 			ScheduledContent candidate = null;
 
-			// The search runs from the root outward and returns the first set that reports a next
+			// The search runs from the innermost set outward and returns the first set that reports a next
 			// candidate. It returns null when none does.
-			foreach (ContentSetPlayer setPlayer in _contentSetPlayers.Reverse())
+			foreach (ContentSetPlayer setPlayer in _contentSetPlayers)
 			{
 				candidate = setPlayer.PeekCandidate();
 				if (candidate != null)
