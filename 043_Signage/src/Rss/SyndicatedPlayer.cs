@@ -135,7 +135,7 @@ namespace Signage.Rss
         protected virtual string TextFromFeed(XmlDocument xmlDoc)
         {
             StringBuilder sb = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(sb))
+            using (StringWriter writer = new StringWriter(sb))
             {
                 // Transform the XML to plain text.
                 XslCompiledTransform transform;
@@ -160,9 +160,9 @@ namespace Signage.Rss
                         transform.Load(transformPath, XmlDataParser.CreateXsltSettings(), XmlDataParser.CreateStylesheetResolver());
                     }
                 }
-                // The output goes through an XmlWriter, so the stylesheet's text is returned as
-                // the writer emits it.
-                transform.Transform(xmlDoc, writer);
+                // The output goes through a TextWriter, so the stylesheet's own output settings
+                // decide how its text is written.
+                transform.Transform(xmlDoc, null, writer);
             }
 
             return sb.ToString();
