@@ -19,6 +19,7 @@ namespace Signage.Scripts
         private int _parenLevel;
         private bool _escaping;
         private bool _argumentIsQuoted;
+        private int _unicodeDigitsConsumed;
         private readonly StringBuilder _currentArgBuffer = new StringBuilder();
 
         private const char Comma = ',';
@@ -110,7 +111,9 @@ namespace Signage.Scripts
                         HandlePossiblyEscapedCharacter(curChar);
                         break;
                     case 'u':
+                        _unicodeDigitsConsumed = 0;
                         HandlePossibleUnicode(i);
+                        i += _unicodeDigitsConsumed;
                         break;
                     default:
                         if(_escaping)
@@ -288,6 +291,7 @@ namespace Signage.Scripts
                     {
                         char newChar = (char) Convert.ToInt32(_argsText.Substring(index + 1, 4), 16);
                         appended = true;
+                        _unicodeDigitsConsumed = 4;
                         _currentArgBuffer.Append(newChar);
                     }
                     catch(Exception ex)
