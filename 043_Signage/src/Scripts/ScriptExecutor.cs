@@ -157,6 +157,7 @@ namespace Signage.Scripts
 
         private bool ExecuteOnRegionPlayer(ScriptStatement statement)
         {
+            var regionPlayer = _regionPlayer;
             if (!string.IsNullOrEmpty(statement.Index))
             {
                 if (_templatePlayer == null)
@@ -170,16 +171,16 @@ namespace Signage.Scripts
                     Logging.Logger.Warn("Couldn't find region player for region named \"" + statement.Index + "\"");
                     return false;
                 }
-                _regionPlayer = rp;
+                regionPlayer = rp;
             }
 
-            if (_regionPlayer == null)
+            if (regionPlayer == null)
             {
                 Logging.Logger.Error("ScriptExecutor: Script referred to region, but region couldn't be derived from contextual player. Ignoring.");
                 return false;
             }
 
-            return _regionPlayer.ExecuteScript(statement);
+            return regionPlayer.ExecuteScript(statement);
         }
 
         private bool ExecuteOnTemplatePlayer(ScriptStatement statement)
