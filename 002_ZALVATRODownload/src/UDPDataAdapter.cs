@@ -492,6 +492,14 @@ namespace ZalvaTro.Download
             catch (Exception ex)
             {
                 Logger.Error("Unexpected exception while trying to retrieve the UDP multicast data", ex);
+                // A failed receive is re-armed, so later datagrams are still read.
+                try
+                {
+                    _udpClient.BeginReceive(new AsyncCallback(ReceiveCallback), this);
+                }
+                catch (Exception)
+                {
+                }
             }
         }
         #endregion

@@ -120,8 +120,15 @@ namespace Signage.Sync
                     return;
                 }
                 IPEndPoint ip = new IPEndPoint(IPAddress.Any, 0);
-                byte[] bytes = client.EndReceive(ar, ref ip);
-                client.BeginReceive(ReceiveCallback, null);
+                byte[] bytes;
+                try
+                {
+                    bytes = client.EndReceive(ar, ref ip);
+                }
+                finally
+                {
+                    client.BeginReceive(ReceiveCallback, null);
+                }
 
                 Action<IPEndPoint, byte[]> callback = this._packetReceivedCallback;
                 callback?.Invoke(ip, bytes);
