@@ -82,8 +82,11 @@ namespace Signage.TV
                             if (m.Success)
                             {
                                 // A value such as "5.5e1" parses as a float, but the captured
-                                // group may be empty here, and int.Parse throws on that.
-                                subChannel = int.Parse(m.Groups[1].Value);
+                                // group may be empty here, and then the default is kept.
+                                if (int.TryParse(m.Groups[1].Value, out var fraction))
+                                {
+                                    subChannel = fraction;
+                                }
                             }
                         }
                         // An explicit SubChannel argument is read only when Channel also parsed,
