@@ -707,7 +707,7 @@ namespace Signage.Templates
             BackgroundColorArgb = ComputeBackgroundColor(_scheduledTemplate.Template).ToArgb();
 
             // Context handlers are attached on every Play, but they are detached only in Dispose.
-            // Playing the same instance twice therefore attaches the handler twice.
+            // Playing the same instance twice still leaves a single attached handler.
             HookContextEvents();
             // Players must exist before ComputePlayersToStart runs, because that method works only
             // from _regionPlayers.
@@ -778,8 +778,8 @@ namespace Signage.Templates
             foreach (ScheduledFormatTemplateRegion scheduledRegion in _scheduledTemplate.ScheduledContents)
             {
                 // A region that inherits recurrences is created whenever the template's own
-                // schedule does not occur now, as well as whenever its own schedule occurs now.
-                if ((scheduledRegion.InheritRecurrences && !scheduleOccursOn) || Recurrence.ScheduleOccursOn(scheduledRegion, now))
+                // schedule occurs now, as well as whenever its own schedule occurs now.
+                if ((scheduledRegion.InheritRecurrences && scheduleOccursOn) || Recurrence.ScheduleOccursOn(scheduledRegion, now))
                     EnsureRegionPlayerExists(scheduledRegion);
             }
         }
@@ -1082,6 +1082,7 @@ namespace Signage.Templates
         {
             if (Context != null)
             {
+                Context.RuntimeVariableSet -= Context_RuntimeVariableSet;
                 Context.RuntimeVariableSet += Context_RuntimeVariableSet;
             }
         }
