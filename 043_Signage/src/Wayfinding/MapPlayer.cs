@@ -1413,8 +1413,12 @@ namespace Signage.Wayfinding
         /// </returns>
         public Topology TopologyForFloor(int floorIndex)
         {
-            // TypedContent.FloorData is not null-checked, although the constructor allows it to be
-            // null.
+            // TypedContent.FloorData may be null, as the constructor allows; there is no topology
+            // then.
+            if (TypedContent.FloorData == null)
+            {
+                return null;
+            }
             return TypedContent.FloorData.GetTopology(floorIndex);
         }
 
