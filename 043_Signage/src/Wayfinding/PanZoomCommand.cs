@@ -85,7 +85,7 @@ namespace Signage.Wayfinding
         /// </returns>
         public object Clone()
         {
-            // BreadcrumbIndex is not part of the copy, so a clone has a null BreadcrumbIndex.
+            // BreadcrumbIndex is part of the copy, so a clone keeps the same BreadcrumbIndex.
             return new PanZoomCommand(this.Action)
             {
                 FloorIndex = FloorIndex,
@@ -96,7 +96,8 @@ namespace Signage.Wayfinding
                 Y2 = Y2,
                 ContentScaleOrFactor = ContentScaleOrFactor,
                 AnimationDuration = AnimationDuration,
-                EasingMode = EasingMode
+                EasingMode = EasingMode,
+                BreadcrumbIndex = BreadcrumbIndex
             };
         }
 
