@@ -109,6 +109,22 @@ namespace Signage.Tests
         }
 
         [Fact]
+        public void IterateCandidates_BackwardWithNoCurrent_VisitsEveryCandidate()
+        {
+            var sequencer = Sequencer(Item("A", true), Item("B", true), Item("C", true));
+
+            var visited = new List<string>();
+            var result = sequencer.IterateCandidates(false, false, candidate =>
+            {
+                visited.Add(candidate.Name);
+                return true;
+            });
+
+            Assert.Equal(ContentSequencerIteratorReason.Completed, result.Reason);
+            Assert.Equal(new[] { "C", "B", "A" }, visited);
+        }
+
+        [Fact]
         public void IterateCandidates_NothingScheduled_OrNoCallback()
         {
             var sequencer = Sequencer(Item("A", false));
@@ -295,6 +311,79 @@ namespace Signage.Tests
 
             Assert.Contains("<igc-pie-chart", html);
             Assert.DoesNotContain("value-member-path", html);
+        }
+
+        [Fact]
+        public void Css_UsesADecimalPoint_UnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var format = new TextFormat { FamilyName = "Arial", SizeInPoints = 10.5f };
+                Assert.StartsWith("10.5pt ", Signage.Charts.ChartGeneratorBase.FormatToCss(format));
+                Assert.Equal("rgba(1, 2, 3, 0.2)", Signage.Charts.ChartGeneratorBase.ColorToCss(System.Drawing.Color.FromArgb(51, 1, 2, 3)));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+    }
+
+    public class ScriptParsingTests
+    {
+        [Fact]
+        public void Arguments_DecodeAUnicodeEscapeOnce()
+        {
+            var args = new Signage.Scripts.ArgumentCollector("\\u0041b, c").Arguments;
+            Assert.Equal(new[] { "Ab", "c" }, args);
+        }
+
+        [Fact]
+        public void ShowPopup_ReadsDotDecimalCoordinates_UnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var statement = new Signage.Scripts.ScriptStatement("Map", null, "ShowPopup", new[] { "Info", "X=1.5", "Y=2.25" });
+                Assert.True(new Signage.Wayfinding.PopupCommandParser().TryCreate(statement, out var command));
+                Assert.Equal(new ZalvaTro.Base.PointD(1.5, 2.25), command.Location);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void FieldCommand_ReadsACommaSeparatedBandList_UnderASemicolonCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var host = new TestHost();
+                var player = new Signage.LiveData.LiveDataPlayer(new EventListContent { Name = "List" }, new InitialState(host, null, false, host.Context));
+                var statement = new Signage.Scripts.ScriptStatement(null, null, "FieldPlay", new[] { "label=Video", "bands=1,3" });
+                Assert.Equal(new[] { 0, 2 }, new Signage.LiveData.FieldScriptHandler(player, statement).BandIndexes);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+    }
+
+    public class MapPlayerTests
+    {
+        [Fact]
+        public void TopologyForFloor_WithoutFloorData_IsNull()
+        {
+            var host = new TestHost();
+            var player = new Signage.Wayfinding.MapPlayer(new MapContent { Name = "Map", FloorData = null }, new InitialState(host, null, false, host.Context));
+            Assert.Null(player.TopologyForFloor(0));
         }
     }
 }

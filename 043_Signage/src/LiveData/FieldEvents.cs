@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using ZalvaTro.Download.Context;
 using static Logging;
@@ -310,7 +311,7 @@ namespace Signage.LiveData
 			string balance = _args[0];
 			double balanceValue;
 
-			if (double.TryParse(balance, out balanceValue))
+			if (double.TryParse(balance, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out balanceValue))
 				result = new FieldPropertyEventArgs(Label, BandIndexes, FieldProperty.Balance, balanceValue / 100.0);
 			else
 				Logger.Warn("LiveDataPlayer: Did not understand SetBalance value \"" + balance + "\". Ignoring.");
@@ -331,7 +332,7 @@ namespace Signage.LiveData
 			string volume = _args[0];
 			double volumeValue;
 
-			if (double.TryParse(volume, out volumeValue))
+			if (double.TryParse(volume, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out volumeValue))
 				result = new FieldPropertyEventArgs(Label, BandIndexes, FieldProperty.Volume, volumeValue / 100.0);
 			else
 				Logger.Warn("LiveDataPlayer: Did not understand SetVolume value \"" + volume + "\". Ignoring.");

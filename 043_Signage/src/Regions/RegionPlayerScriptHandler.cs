@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ContentManager.DataModel;
 using ZalvaTro.Base;
 using static Logging;
@@ -390,9 +391,7 @@ namespace Signage.Regions
     internal bool SetLeft(string argValue)
     {
       double val;
-      // Double.TryParse without an explicit culture uses the current culture, so the decimal
-      // separator a script must use depends on the machine's settings.
-      if (!Double.TryParse(argValue, out val)) {
+      if (!Double.TryParse(argValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)) {
         Logger.Warn("Script error. Unable to set Left. Argument value \"" + argValue + "\" not understood.");
         return false;
       }
@@ -403,7 +402,7 @@ namespace Signage.Regions
     internal bool SetRight(string argValue)
     {
       double val;
-      if (!Double.TryParse(argValue, out val)) {
+      if (!Double.TryParse(argValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)) {
         Logger.Warn("Script error. Unable to set Right. Argument value \"" + argValue + "\" not understood.");
         return false;
       }
@@ -416,7 +415,7 @@ namespace Signage.Regions
     internal bool SetTop(string argValue)
     {
       double val;
-      if (!Double.TryParse(argValue, out val)) {
+      if (!Double.TryParse(argValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)) {
         Logger.Warn("Script error. Unable to set Top. Argument value \"" + argValue + "\" not understood.");
         return false;
       }
@@ -427,7 +426,7 @@ namespace Signage.Regions
     internal bool SetBottom(string argValue)
     {
       double val;
-      if (!Double.TryParse(argValue, out val)) {
+      if (!Double.TryParse(argValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)) {
         Logger.Warn("Script error. Unable to set Bottom. Argument value \"" + argValue + "\" not understood.");
         return false;
       }
@@ -438,7 +437,7 @@ namespace Signage.Regions
     internal bool SetWidth(string argValue)
     {
       double val;
-      if (!Double.TryParse(argValue, out val)) {
+      if (!Double.TryParse(argValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)) {
         Logger.Warn("Script error. Unable to set Width. Argument value \"" + argValue + "\" not understood.");
         return false;
       }
@@ -449,7 +448,7 @@ namespace Signage.Regions
     internal bool SetHeight(string argValue)
     {
       double val;
-      if (!Double.TryParse(argValue, out val)) {
+      if (!Double.TryParse(argValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)) {
         Logger.Warn("Script error. Unable to set Height. Argument value \"" + argValue + "\" not understood.");
         return false;
       }
@@ -460,7 +459,7 @@ namespace Signage.Regions
     internal bool SetAngle(string argValue)
     {
       double val;
-      if (!Double.TryParse(argValue, out val)) {
+      if (!Double.TryParse(argValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)) {
         Logger.Warn("Script error. Unable to set Angle. Argument value \"" + argValue + "\" not understood.");
         return false;
       }
@@ -481,7 +480,7 @@ namespace Signage.Regions
         // Retain previous
         valX = RuntimeProperties.LinearVelocity.Item1;
       } 
-      else if (!Double.TryParse(argX, out valX))
+      else if (!Double.TryParse(argX, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out valX))
       {
         Logger.Warn("Script error. Unable to set LinearVelocity. X argument value \"" + argX + "\" not understood.");
         return false;
@@ -493,7 +492,7 @@ namespace Signage.Regions
         // Retain previous
         valY = RuntimeProperties.LinearVelocity.Item2;
       }
-      else if (!Double.TryParse(argY, out valY))
+      else if (!Double.TryParse(argY, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out valY))
       {
         Logger.Warn("Script error. Unable to set LinearVelocity. Y argument value \"" + argY +
                     "\" not understood.");
@@ -509,7 +508,7 @@ namespace Signage.Regions
     internal bool SetAngularVelocity(string argValue)
     {
       double val;
-      if (!Double.TryParse(argValue, out val)) {
+      if (!Double.TryParse(argValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)) {
         Logger.Warn("Script error. Unable to set AngularVelocity. Argument value \"" + argValue + "\" not understood.");
         return false;
       }

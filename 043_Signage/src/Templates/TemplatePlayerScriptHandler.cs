@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using ContentManager.DataModel;
@@ -319,9 +320,7 @@ namespace Signage.Templates
                 string widthString = statement.Args[0];
 
                 double width;
-                // Parsed with the current culture, so whether "1,5" or "1.5" is read as one and a
-                // half depends on the machine's settings.
-                if (!double.TryParse(widthString, out width))
+                if (!double.TryParse(widthString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out width))
                 {
                     Logger.Warn("Script error. Unable to set width. Argument value \"" + widthString + "\" not understood.");
                     return false;
@@ -357,7 +356,7 @@ namespace Signage.Templates
                 string heightString = statement.Args[0];
 
                 double height;
-                if (!double.TryParse(heightString, out height))
+                if (!double.TryParse(heightString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out height))
                 {
                     Logger.Warn("Script error. Unable to set Height. Argument value \"" + heightString + "\" not understood.");
                     return false;

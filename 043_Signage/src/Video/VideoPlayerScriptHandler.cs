@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ZalvaTro.Download.Context;
 using Signage.Scripts;
 
@@ -202,7 +203,7 @@ namespace Signage.Video
                 string arg = statement.Args[ 0 ];
                 // Holds the parsed percentage, not a string; it is divided by 100 before clamping.
                 double percentAsStr;
-                if( double.TryParse( arg, out percentAsStr ) )
+                if( double.TryParse( arg, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out percentAsStr ) )
                 {
                     _player.Balance = percentAsStr / 100.0;
                     return true;
@@ -222,7 +223,7 @@ namespace Signage.Video
             {
                 string arg = statement.Args[ 0 ];
                 double percentAsStr;
-                if( double.TryParse( arg, out percentAsStr ) )
+                if( double.TryParse( arg, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out percentAsStr ) )
                 {
                     _player.Volume = percentAsStr / 100.0;
                     return true;

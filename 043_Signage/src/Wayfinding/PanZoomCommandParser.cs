@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ZalvaTro.Base;
 using static Logging;
 using Signage.Scripts;
@@ -456,9 +457,8 @@ namespace Signage.Wayfinding
             x = y = 0;
             // Parse the X value
             string xText = BareArgAt(startIndex);
-            // Double.TryParse here uses the current culture, so the decimal separator accepted
-            // depends on the machine's culture settings.
-            if (!Double.TryParse(xText, out x))
+            // Script coordinates use a dot decimal point whatever the machine's culture.
+            if (!Double.TryParse(xText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out x))
             {
                 Logger.WarnFormat(
                     "MapPlayer: did not understand X value \"{0}\" passed to {1}. Ignoring script.",
@@ -468,7 +468,7 @@ namespace Signage.Wayfinding
             }
             // Parse the Y value
             string yText = BareArgAt(startIndex + 1);
-            if (!Double.TryParse(yText, out y))
+            if (!Double.TryParse(yText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out y))
             {
                 Logger.WarnFormat(
                     "MapPlayer: did not understand Y value \"{0}\" passed to {1}. Ignoring script.",
@@ -497,7 +497,7 @@ namespace Signage.Wayfinding
         private bool TryParseContentScale(int argIndex, out double contentScale)
         {
             string contentScaleText = BareArgAt(argIndex);
-            if (!Double.TryParse(contentScaleText, out contentScale))
+            if (!Double.TryParse(contentScaleText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out contentScale))
             {
                 Logger.WarnFormat(
                     "MapPlayer: did not understand Content Scale value \"{0}\" passed to {1}. Ignoring script.",

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using ZalvaTro.Base;
 using static Logging;
 using Signage.Scripts;
@@ -147,7 +148,7 @@ namespace Signage.Wayfinding
                 return false;
             }
             // Parse the value
-            if (!Double.TryParse(valueText, out value))
+            if (!Double.TryParse(valueText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 Logger.WarnFormat(
                     @"PopupCommandParser: did not understand {0} value ""{1}"" passed to {2}.",
