@@ -67,9 +67,9 @@ namespace ContentManager.Inspector
         private List<ComponentReference> AggregateReferences()
         {
             var references = new List<ComponentReference>();
-            // Throws KeyNotFoundException unless Data(ReportType.ContentInspector) was called
-            // first, including after Clear.
-            foreach (Component componentA in (_categoriesByType[ReportType.ContentInspector]).Components)
+            // Builds the content-inspector category through Data if it is not cached yet,
+            // including after Clear.
+            foreach (Component componentA in (Data(ReportType.ContentInspector)).Components)
             {
                 references.AddRange(componentA.AggregateReferences());
             }
@@ -94,8 +94,8 @@ namespace ContentManager.Inspector
                     if (!string.IsNullOrEmpty(groupContext))
                     {
                         htmlBuilderA.AppendFormat("<h4>{0}</h4><table><tr><th>Context</th><th>Location</th></tr>{1}</table>", groupContext, htmlBuilderB);
+                        htmlBuilderB = new StringBuilder();
                     }
-                    htmlBuilderB = new StringBuilder();
                     groupContext = componentReference.ReferenceContext;
                 }
                 StringBuilder refHtmlBuilder = new StringBuilder();
