@@ -104,13 +104,14 @@ public class UrlReportCategory : ReportCategory
 			foreach (Component c in resultComponents)
 			{
 				// The first existing folder whose name is a case-insensitive prefix wins; the
-				// remaining folder text is cut down but not used further. Example: "/a/" then
-				// "/a/b/x.png" files x.png under "/a/".
+				// remaining folder text is kept in front of the resource. Example: "/a/" then
+				// "/a/b/x.png" files b/x.png under "/a/".
 				if (folderPart.StartsWith(c.Name, StringComparison.OrdinalIgnoreCase))
 				{
 					folder = c;
 					int len = c.Name.Length;
 					folderPart = folderPart.Substring(len, folderPart.Length - len);
+					resourcePart = folderPart + (resourcePart.Length > 0 ? resourcePart.Substring(1) : resourcePart);
 					break;
 				}
 			}
