@@ -354,8 +354,8 @@ namespace ContentManager.Inspector
         }
 
         /// <summary>
-        /// Adds a reference for every item whether or not its variable is selected or empty, unlike
-        /// the other content handlers, which filter against SelectedVariables.
+        /// Adds a reference for each item whose variable is set and selected, like the other
+        /// content handlers, which filter against SelectedVariables.
         /// </summary>
         private List<ComponentReference> GetClockContentReferences(ClockContent content)
         {
@@ -363,7 +363,11 @@ namespace ContentManager.Inspector
 
             foreach (var itemData in content.Layout.ItemData)
             {
-                references.Add(CreateContentPropertyReference(content.UniqueId, "Text Format", itemData.TextFormat.VariableName));
+                string variableName = itemData.TextFormat.VariableName;
+                if (!String.IsNullOrEmpty(variableName) && SelectedVariables.Contains(variableName))
+                {
+                    references.Add(CreateContentPropertyReference(content.UniqueId, "Text Format", variableName));
+                }
             }
 
             return references;
@@ -375,7 +379,11 @@ namespace ContentManager.Inspector
 
             foreach (var itemData in content.Layout.HeaderItemData)
             {
-                references.Add(CreateContentPropertyReference(content.UniqueId, "Text Format", itemData.TextFormat.VariableName));
+                string variableName = itemData.TextFormat.VariableName;
+                if (!String.IsNullOrEmpty(variableName) && SelectedVariables.Contains(variableName))
+                {
+                    references.Add(CreateContentPropertyReference(content.UniqueId, "Text Format", variableName));
+                }
             }
 
             return references;

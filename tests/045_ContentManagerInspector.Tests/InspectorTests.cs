@@ -117,6 +117,32 @@ namespace ContentManager.Inspector.Tests
         }
 
         [Fact]
+        public void ResourceListing_KeepsTheSubfolderOfAnAddressUnderAnEarlierFolder()
+        {
+            var report = new Report(MakePlayer("Lobby", "x = 1", logoUrl: "http://127.0.0.1/media/sub/logo.png"), null);
+
+            var folder = Assert.Single(report.Data(ReportType.ResourceListing).Components);
+
+            Assert.Equal(new[] { "banner.png", "sub/logo.png" }, folder.Components.Select(c => c.Name).OrderBy(n => n, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void VariableInspector_ClockReportsOnlyItemsOfTheSelectedVariable()
+        {
+            var clock = new ClockContent { Name = "Clock" };
+            clock.Layout.ItemData = new List<FreeFormItemData>
+            {
+                new ClockFieldData { TextFormat = new TextFormat { VariableName = "Zone" } },
+                new ClockFieldData { TextFormat = new TextFormat { VariableName = "Other" } },
+                new ClockFieldData()
+            };
+
+            var refs = new VariableInspector(new List<string> { "Zone" }).Inspect(new ScheduledContent { Content = clock });
+
+            Assert.Equal("Zone", Assert.Single(refs).ReferenceContext);
+        }
+
+        [Fact]
         public void VariableListing_ShowsDeclarationDatabaseValueAndUses()
         {
             using (var temp = new TempProvider())
@@ -173,11 +199,11 @@ namespace ContentManager.Inspector.Tests
         }
 
         [Fact]
-        public void ErrorPaths_UnknownTypesAndHtmlBeforeInspection()
+        public void ErrorPaths_UnknownTypes_AndHtmlBeforeInspectionStillRenders()
         {
             var report = new Report(MakePlayer("Lobby", "x = 1"), null);
 
-            Assert.Throws<KeyNotFoundException>(() => report.ToHtml());
+            Assert.Contains("<h4>Condition</h4>", report.ToHtml());
             Assert.Throws<KeyNotFoundException>(() => report.Data(ReportType.Unknown));
             Assert.Throws<ArgumentException>(() => new ComparisonReport(report, report, true).Data(ReportType.VariableListing));
         }
