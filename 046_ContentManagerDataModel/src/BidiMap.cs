@@ -51,8 +51,9 @@ namespace ContentManager.DataModel
 
         public bool Remove(TKey key)
         {
-            // A missing key throws KeyNotFoundException instead of returning false.
-            TValue val = map[key];
+            // A missing key returns false.
+            TValue val;
+            if (!map.TryGetValue(key, out val)) return false;
             return map.Remove(key) && inverse.Remove(val);
         }
 
@@ -79,8 +80,12 @@ namespace ContentManager.DataModel
             get { return map[key]; }
             set
             {
-                // Re-pointing a key leaves its old value still mapped in the inverse map. For
-                // example, after a→1 and then a→2, 1 still maps back to a.
+                // Re-pointing a key drops its old value from the inverse map, and a value taken
+                // from another key drops that key from the forward map.
+                TValue oldVal;
+                if (map.TryGetValue(key, out oldVal)) inverse.Remove(oldVal);
+                TKey otherKey;
+                if (inverse.TryGetValue(value, out otherKey)) map.Remove(otherKey);
                 map[key] = value;
                 inverse[value] = key;
             }
@@ -94,6 +99,10 @@ namespace ContentManager.DataModel
             get { return inverse[val]; }
             set
             {
+                TKey oldKey;
+                if (inverse.TryGetValue(val, out oldKey)) map.Remove(oldKey);
+                TValue otherVal;
+                if (map.TryGetValue(value, out otherVal)) inverse.Remove(otherVal);
                 inverse[val] = value;
                 map[value] = val;
             }
@@ -113,8 +122,8 @@ namespace ContentManager.DataModel
 
         public bool Contains(KeyValuePair<TKey, TValue> item)
         {
-            // Checks the key and the value separately, not that they are paired with each other.
-            return map.ContainsKey(item.Key) && inverse.ContainsKey(item.Value);
+            // Checks that the key and the value are paired with each other.
+            return ((ICollection<KeyValuePair<TKey, TValue>>)map).Contains(item);
         }
 
         public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex)
@@ -128,7 +137,7 @@ namespace ContentManager.DataModel
 
         public bool Remove(KeyValuePair<TKey, TValue> item)
         {
-            return map.Remove(item.Key) && inverse.Remove(item.Value);
+            return Contains(item) && map.Remove(item.Key) && inverse.Remove(item.Value);
         }
 
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
