@@ -473,14 +473,14 @@ namespace ContentManager.DataModel
                 changed = true;
             }
 
-            // The ids are written to the passed appConfig, not to the stored item. On an update
-            // the stored item is oldItem, and it keeps the ChannelId and ScheduledSignAppId it
-            // already had.
+            // The ids are written to the stored item. On an update the stored item is oldItem,
+            // so it takes this channel's id rather than the one copied from appConfig.
             if (changed)
             {
                 // configure
-                appConfig.ChannelId = UniqueId;
-                appConfig.ScheduledSignAppId = schAppId;
+                var storedConfig = _scheduledAppConfigurations[schAppId];
+                storedConfig.ChannelId = UniqueId;
+                storedConfig.ScheduledSignAppId = schAppId;
 
                 // Loaders pass markChanged false so that filling the dictionary from XML or the
                 // database does not count as a user edit.
