@@ -57,8 +57,8 @@ namespace ContentManager.DataModel {
 			// Equals.
 			var channelId = string.IsNullOrEmpty(ChannelId) ? null : ChannelId;
 			return _endDateTime.HasValue ?
-				HashHelper.GetHashCode(channelId, _endDateTime.Value, Variables) :
-				HashHelper.GetHashCode(channelId, Variables);
+				HashHelper.GetHashCode(channelId, _endDateTime.Value) :
+				(channelId?.GetHashCode() ?? 0);
 		}
 
 		public override bool Equals(object obj)
