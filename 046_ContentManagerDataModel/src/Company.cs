@@ -115,8 +115,8 @@ namespace ContentManager.DataModel {
 				RemoveWebSign(webSign);
 			}
 			foreach (var webSign in modifiedWebSigns) {
-				RemoveWebSign(webSign);
-				AddWebSign(webSign);
+				RemoveWebSign(_webSigns[webSign.Alias]);
+				AddWebSign((WebSign)webSign.Clone());
 			}
 		}
 
