@@ -195,10 +195,10 @@ namespace ContentManager.DataModel
             get
             {
                 // For hosted storage the connection name is appended as a "client" query parameter
-                // once, the first time the path is read without a "?".
+                // once, the first time the path is read without a "?" while a name is set.
                 if (StorageType == StorageType.Hosted && this._fullPath != null)
                 {
-                    if (!this._fullPath.Contains(QuerySeparator.ToString()))
+                    if (!this._fullPath.Contains(QuerySeparator.ToString()) && RemoteConnectionName != null)
                     {
                         this._fullPath += (this._fullPath.EndsWith("/") ? String.Empty : @"/") 
                                         + QuerySeparator
@@ -246,6 +246,7 @@ namespace ContentManager.DataModel
                     Schema = Schema.Latest;
                     DatabaseDataSourceName = "MicrosoftSqlServer";
                     DatabaseDataProviderName = "System.Data.SqlClient";
+                    _path = value;
                     DetectDbVendorFromPath();
                 }
                 else
@@ -343,8 +344,17 @@ namespace ContentManager.DataModel
         public object Clone()
         {
             // Passes Path rather than FullPath, so the clone starts from the path after vendor
-            // detection.
-            return new ConnectionInfo(StorageType, this.Path, RemoteConnectionName);
+            // detection; the detected vendor and other settings are then copied over.
+            var clone = new ConnectionInfo(StorageType, this.Path, RemoteConnectionName)
+            {
+                Vendor = this.Vendor,
+                Schema = this.Schema,
+                DatabaseDataSourceName = this.DatabaseDataSourceName,
+                DatabaseDataProviderName = this.DatabaseDataProviderName,
+                RecentCompanyIds = new List<Guid>(this.RecentCompanyIds)
+            };
+            clone._fullPath = this._fullPath;
+            return clone;
         }
 
         public override int GetHashCode()
