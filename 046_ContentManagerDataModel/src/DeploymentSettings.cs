@@ -911,8 +911,8 @@ public class DeploymentSettings : IPropertySet
 
         if (source.IsDirty())
         {
-            // This only adds the source's dirty names. Flags Assign set for other properties stay
-            // set.
+            // Flags Assign set are cleared first, so only the source's dirty names remain set.
+            Clean();
             foreach (var name in source.DirtyPropertyNames())
             {
                 SetDirty(name);
@@ -920,8 +920,7 @@ public class DeploymentSettings : IPropertySet
         }
         else
         {
-            // Clean is reached only when the source is clean, and it clears the flags Assign just
-            // raised.
+            // When the source is clean, this clears the flags Assign just raised.
             Clean();
         }
     }
