@@ -550,7 +550,7 @@ public class DeploymentStatus
         // The setter copies the source list, so the two instances do not share a list.
         RemoteDeploymentDownloadedContentFiles = source.RemoteDeploymentDownloadedContentFiles;
         RemoteDeploymentCheckResult = source.RemoteDeploymentCheckResult;
-        BadHashes = source.BadHashes;
+        BadHashes = source.BadHashes?.ToList();
         DeploymentCheckRetryCount = source.DeploymentCheckRetryCount;
     }
 
