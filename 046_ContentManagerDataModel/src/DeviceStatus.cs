@@ -673,6 +673,10 @@ namespace ContentManager.DataModel
 			WhenLogsLastSentToZalvatroCloud = source.WhenLogsLastSentToZalvatroCloud;
 
 			//	Deep copy (not copying by reference).
+			if (ProcessedCommands.Count != source.ProcessedCommands.Count || source.ProcessedCommands.Any(kvp => !ProcessedCommands.TryGetValue(kvp.Key, out var command) || command?.ExpirationDate != kvp.Value?.ExpirationDate))
+			{
+				MarkDirty();
+			}
 			ProcessedCommands.Clear();
 			foreach (var kvp in source.ProcessedCommands)
 			{
@@ -680,6 +684,10 @@ namespace ContentManager.DataModel
 			}
 
 			//	Deep copy (not copying by reference).
+			if (CloudLabels.Count != source.CloudLabels.Count || source.CloudLabels.Any(kvp => !CloudLabels.TryGetValue(kvp.Key, out var label) || label != kvp.Value))
+			{
+				MarkDirty();
+			}
 			CloudLabels.Clear();
 			foreach (var kvp in source.CloudLabels)
 			{
