@@ -472,11 +472,15 @@ namespace ContentManager.DataModel
 
         /// <summary>
         /// Headers and query parameters are sorted before hashing so that insertion order does not
-        /// change the hash. The hash uses the stored encrypted strings and the case-sensitive path.
+        /// change the hash. Sql requests hash only the connection string and command text, as
+        /// Equals compares only those; others use the stored encrypted strings and the
+        /// case-sensitive path.
         /// </summary>
         public override int GetHashCode()
 		{
 			var hashNonCollections = HashHelper.GetHashCode(Method, _cacheData);
+			if (RequestMethod.Sql == this.Method)
+				return HashHelper.GetHashCode(hashNonCollections, HashHelper.GetDeterministicHashCode(new[] { ConnectionString, CommandText }));
 			var hashStrings = HashHelper.GetDeterministicHashCode(new[] { _path, _username, _password, _connectionString, _commandText });
 
             var orderedHeaders = new SortedDictionary<string,string>(this.Headers);
