@@ -158,8 +158,8 @@ namespace ContentManager.DataModel
 
 		private int GetHashCodeInternal(bool includeRow)
 		{
-			// Each term multiplies by a growing prime, so the hash depends on enumeration order
-			// while Equals does not. Keys are lowered so names differing only in case hash alike.
+			// Field terms are summed, so the hash does not depend on enumeration order, matching
+			// Equals. Keys are lowered so names differing only in case hash alike.
 			int hashCode = 0;
 			int prime = 63689;
 
@@ -176,12 +176,11 @@ namespace ContentManager.DataModel
 			{
 				var key = kvp.Key;
 				// Overflow wraps silently here unless checked arithmetic is enabled for the build.
-				hashCode = hashCode * prime + (key?.ToLower().GetHashCode() ?? 0);
-				prime *= 378551;
+				int entryHash = (key?.ToLower().GetHashCode() ?? 0) * 378551;
 
 				var value = kvp.Value;
-				hashCode = hashCode * prime + (value?.GetHashCode() ?? 0);
-				prime *= 378551;
+				entryHash += value?.GetHashCode() ?? 0;
+				hashCode += entryHash;
 			}
 
 			return hashCode;
