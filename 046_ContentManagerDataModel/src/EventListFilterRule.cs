@@ -197,15 +197,18 @@ namespace ContentManager.DataModel
 		}
 
         /// <summary>
-        /// The hash includes Value by object hash even though ExactlyMatches rules equal while
-        /// ignoring case, so two equal rules such as "A" and "a" can hash differently.
+        /// The hash includes Value by object hash, except for ExactlyMatches rules, which hash the
+        /// value text ignoring case to agree with Equals.
         /// </summary>
         public override int GetHashCode()
         {
+            int valueHash = (this.Operator == EventListFilterOperator.ExactlyMatches)
+                ? StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.Value.ToString() ?? string.Empty)
+                : EqualsHelpers.ObjectGetHashCode( this.Value );
             int hash = this.Operator.GetHashCode() ^ 
                 EqualsHelpers.ObjectGetHashCode( this.BuiltinData ) ^ 
                 EqualsHelpers.ObjectGetHashCode( this.MarkupData ) ^ 
-                EqualsHelpers.ObjectGetHashCode( this.Value ) ^
+                valueHash ^
                 EqualsHelpers.ObjectGetHashCode(this.FieldName);
 
             return hash;
