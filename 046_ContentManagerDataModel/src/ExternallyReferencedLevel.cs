@@ -179,10 +179,11 @@ namespace ContentManager.DataModel
 			{
 				if (child != null)
 				{
-					// With throwOnError false, a cycle is not detected and the recursion would not
-					// end.
-					if (throwOnError && ancestors.Contains(child.UniqueId))
+					// With throwOnError false, a child that is already an ancestor is skipped.
+					if (ancestors.Contains(child.UniqueId))
 					{
+						if (!throwOnError)
+							continue;
 						Logging.Logger.Error($"FixParentRefsOfKids: child node (id={level.UniqueId}, name={level.Name}, type={level.GetType().Name}) is an ancestor to itself.");
 						throw new Exception("Cannot continue because a child node has been found that is an ancestor to itself.");
 					}
