@@ -137,6 +137,11 @@ namespace ContentManager.DataModel
       {
         _topologies.RemoveRange(floorIndex, 1);
       }
+      // remove floor from coordinate system expressions
+      if (_coordinateSystemExprs != null && floorIndex < _coordinateSystemExprs.Count)
+      {
+        _coordinateSystemExprs.RemoveAt(floorIndex);
+      }
     }
 
     /// <summary>
@@ -806,9 +811,18 @@ namespace ContentManager.DataModel
     /// <param name="attributeName">The name of the attribute.</param>
     public virtual void InsertAssetAttribute(int index, string attributeName)
     {
-      // Only the names list changes; asset attribute values are not shifted to match the new
-      // position.
+      // Each asset gets an empty value at the same position so values stay aligned with the names.
       _assetAttributeNames.Insert(index, attributeName);
+      foreach (Asset asset in Assets)
+      {
+        if (asset.Attributes == null) continue;
+        var values = asset.Attributes.ToList();
+        if (index <= values.Count)
+        {
+          values.Insert(index, string.Empty);
+          asset.Attributes = values;
+        }
+      }
     }
 
     /// <summary>
