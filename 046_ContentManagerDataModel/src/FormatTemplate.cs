@@ -661,10 +661,13 @@ namespace ContentManager.DataModel
                     MakeMineLikeTheirs( _formatTemplateRegions, template.FormatTemplateRegions, "Regions" );
                 }
 
-                // The sequence region is carried over by position, not by id, because cloned
-                // regions may carry new ids. For example, if theirs is region 2, ours becomes
-                // whatever region now sits at index 2.
-                int indexOfTheirs = template.IndexOfRegion( template.SequenceRegionId );
+                // When cloning, the sequence region is carried over by position, not by id, because
+                // cloned regions may carry new ids. For example, if theirs is region 2, ours becomes
+                // whatever region now sits at index 2. Otherwise it is the region in our merged list
+                // that equals theirs.
+                int indexOfTheirs = Cloning
+                    ? template.IndexOfRegion( template.SequenceRegionId )
+                    : _formatTemplateRegions.IndexOf( template.RegionById( template.SequenceRegionId ) );
                 SequenceRegionId = (indexOfTheirs < 0) ? Guid.Empty : _formatTemplateRegions[ indexOfTheirs ].UniqueId;
 
                 // The base assignment runs last, after regions and the sequence region are in
