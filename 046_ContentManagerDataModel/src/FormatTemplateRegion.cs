@@ -55,7 +55,7 @@ namespace ContentManager.DataModel
 			AssignIds(region);
 			// Set after Assign, because Assign copies ScrollsText from the source and would
 			// otherwise overwrite it.
-			ScrollsText = true;
+			ScrollsText = false;
 		}
 
 		/// <summary>Call this before persisting data. Initializes position,
