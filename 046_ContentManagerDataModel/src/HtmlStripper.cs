@@ -369,11 +369,13 @@ namespace ContentManager.DataModel
                 Group group = match.Groups["code"];
                 if (group.Success)
                 {
-                    // A code too long for int makes int.Parse throw, and a value above 0x10FFFF or
-                    // in the surrogate range makes ConvertFromUtf32 throw, so one bad entity fails
-                    // the whole call.
-                    int value = int.Parse(group.Value);
-                    letters.Append(char.ConvertFromUtf32(value));
+                    // A code too long for int or above 0x10FFFF is dropped; values up to 0xFFFF,
+                    // surrogates included, are appended as single chars so surrogate pairs combine.
+                    int value;
+                    if (int.TryParse(group.Value, out value) && value <= 0x10FFFF)
+                    {
+                        letters.Append(value <= 0xFFFF ? ((char)value).ToString() : char.ConvertFromUtf32(value));
+                    }
                 }
 
                 // Resumes after the previous match so decoded text is never scanned again.
@@ -468,10 +470,10 @@ namespace ContentManager.DataModel
                      "</script>",
                      RegexOptions.IgnoreCase);
 
-                // The same greedy, single-line rule applies to scripts: two script blocks on one
-                // line also remove the text between them.
+                // The same single-line rule applies to scripts; the lazy ".*?" removes each
+                // script block separately.
                 result =
-                      Regex.Replace(result, "(<script>).*(</script>)", string.Empty,
+                      Regex.Replace(result, "(<script>).*?(</script>)", string.Empty,
                      RegexOptions.IgnoreCase);
             }
 
@@ -502,7 +504,7 @@ namespace ContentManager.DataModel
             if (ProcessBr)
             {
                 result =
-                    Regex.Replace(result, "<( )*br( )*>", "\r", RegexOptions.IgnoreCase);
+                    Regex.Replace(result, "<( )*br( )*(/)?( )*>", "\r", RegexOptions.IgnoreCase);
             }
 
             if (ProcessLi)
