@@ -154,12 +154,13 @@ namespace ContentManager.DataModel
 		/// <param name="source"></param>
 		public override void Assign(object source)
 		{
-			// Copies only the scale mode beyond the base; ForwardPlayBehaviors is left unchanged.
+			// Copies the scale mode and ForwardPlayBehaviors beyond the base.
 			if (this != source)
 			{
 				base.Assign(source);
 				MixerContent contentToCopyFrom = (MixerContent)source;
 				this.ScaleMode = contentToCopyFrom.ScaleMode;
+				this.ForwardPlayBehaviors = contentToCopyFrom.ForwardPlayBehaviors;
 			}
 		}
 	}
