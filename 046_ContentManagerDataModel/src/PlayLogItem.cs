@@ -19,7 +19,7 @@ namespace ContentManager.DataModel
          {
             // Adds a counter to the current ticks so that two calls in the same tick still get
             // different ids. The lock keeps the increment atomic.
-            return DateTime.Now.Ticks + _transactionCounter++;
+            return DateTime.UtcNow.Ticks + _transactionCounter++;
          }
       }
 
