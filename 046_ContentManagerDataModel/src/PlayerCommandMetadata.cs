@@ -174,12 +174,14 @@ namespace ContentManager.DataModel
         public PlayerCommandMetadata Clone()
         {
             // The copy shares the CommandType instance; only the attribute dictionary is
-            // duplicated. Null Attributes throws here.
+            // duplicated. Null Attributes stay null.
             return
                 new PlayerCommandMetadata(CommandType)
                 {
                     TimeToLive = TimeToLive,
-                    Attributes = new Dictionary<string, string>(Attributes)
+                    Attributes = Attributes == null
+                        ? null
+                        : new Dictionary<string, string>(Attributes, Event.Comparer)
                 };
         }
     }
