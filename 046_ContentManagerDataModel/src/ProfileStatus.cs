@@ -297,9 +297,11 @@ namespace ContentManager.DataModel
             string key,
             string value )
         {
+            lock ( _lock )
+            {
             var result = false;
 
-            // These methods do not take _lock, unlike the property accessors.
+            // These methods take _lock, like the property accessors.
             if ( !_persistedVariables.ContainsKey( deploymentId ) )
             {
                 var subDict = new SerializableDictionary<Guid, SerializableDictionary<string, string>>();
@@ -323,6 +325,7 @@ namespace ContentManager.DataModel
                 MarkDirty( );
 
             return result;
+            }
         }
 
         public bool ClearPersistedVariable(
@@ -330,6 +333,8 @@ namespace ContentManager.DataModel
             Guid domain,
             string key )
         {
+            lock ( _lock )
+            {
             var result = false;
 
             if ( _persistedVariables.ContainsKey( deploymentId ) &&
@@ -346,6 +351,7 @@ namespace ContentManager.DataModel
                 MarkDirty( );
 
             return result;
+            }
         }
 
         #endregion PersistedVariables
@@ -368,7 +374,10 @@ namespace ContentManager.DataModel
             this.WhenUpdated = source.WhenUpdated;
             // A deep copy, so the two statuses never share nested dictionaries. The setter sees a
             // new instance on every call, so Assign always marks this status dirty.
-            this.PersistedVariables = ClonePersistedVariables( source.PersistedVariables );
+            SerializableDictionary<string, SerializableDictionary<Guid, SerializableDictionary<string, string>>> clonedVars;
+            lock ( source._lock )
+                clonedVars = ClonePersistedVariables( source._persistedVariables );
+            this.PersistedVariables = clonedVars;
         }
 
         /// <summary>
