@@ -37,7 +37,7 @@ namespace ContentManager.DataModel.Progressive
          set
          {
             _amount = value;
-            _value = (value / 100).ToString("C");
+            _value = (value / 100m).ToString("C");
          }
       }
       public string Machine
