@@ -66,8 +66,8 @@ namespace ContentManager.DataModel
                         // that we can pass it along.
                         String name = Uri.UnescapeDataString(bits[0]);
                         String value = Uri.UnescapeDataString(bits[1]);
-                        // Add throws on a repeated name, so "a=1&a=2" raises an ArgumentException.
-                        result.Pairs.Add(name, value);
+                        // A repeated name keeps its last value, so "a=1&a=2" yields a=2.
+                        result.Pairs[name] = value;
                     }
                 }
             }
