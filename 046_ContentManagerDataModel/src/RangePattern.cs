@@ -403,7 +403,7 @@ namespace ContentManager.DataModel
 			{
 				// Only true when dt falls between the occurrence's start and its start plus the
 				// duration.
-				if ((startDate.Add(recurrence.StartTime) <= dt) && dt < startDate.Add(recurrence.Duration))
+				if ((startDate.Add(recurrence.StartTime) <= dt) && dt < startDate.Add(recurrence.StartTime).Add(recurrence.Duration))
 				{
 					result = true;
 				}
@@ -423,7 +423,9 @@ namespace ContentManager.DataModel
 
 		public override bool Contains(DateTime date, RecurrencePattern pattern)
 		{
+			// Days after EndDate are out; EndDate itself stays in, so Check can apply EndTime.
 			return (StartDate <= date)
+			       && (date.Date <= EndDate)
 			       && pattern.OccursOn(date, StartDate);
 		}
 
@@ -896,7 +898,7 @@ namespace ContentManager.DataModel
 
 		public override bool Contains(DateTime date, RecurrencePattern pattern)
 		{
-			return (StartDate <= date.Date);
+			return (StartDate == date.Date);
 		}
 
 		public override void IterateDates(DateTime start, RecurrencePattern pattern, DateIteration callback)
@@ -932,11 +934,10 @@ namespace ContentManager.DataModel
 			}
 			set
 			{
-				// This checks the current count, not the new value, so a value below 1 is accepted
-				// and the next assignment then throws.
-				if (_count < 1)
+				// A new value below 1 is rejected and the current count is kept.
+				if (value < 1)
 				{
-					throw new ArgumentException("Invalid count: " + _count);
+					throw new ArgumentException("Invalid count: " + value);
 				}
 				_count = value;
 			}
