@@ -410,7 +410,9 @@ namespace ContentManager.DataModel
             if (!IsAllDay && !recurrence.IsAllDay)
             {
                 if (this.Range.StartDate > recurrence.Range.StartDate ||
-                    this.Duration < recurrence.Duration)
+                    this.Duration < recurrence.Duration ||
+                    this.StartTime > recurrence.StartTime ||
+                    this.EndTime < recurrence.EndTime)
                 {
                     return false;
                 }
