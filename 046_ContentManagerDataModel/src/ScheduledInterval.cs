@@ -153,8 +153,8 @@ namespace ContentManager.DataModel
                 if (Start > End)
                 {
                     // Time left until End. For Start 00:50, End 00:10 at 00:55: 60 - 55 + 10 = 15
-                    // min. At exactly Start, End - time goes negative.
-                    result = time > Start ? TimeSpan.FromHours(1) - time + End : End - time;
+                    // min. At exactly Start, the full wrapped span remains.
+                    result = time >= Start ? TimeSpan.FromHours(1) - time + End : End - time;
                 }
                 else
                 {
@@ -177,12 +177,11 @@ namespace ContentManager.DataModel
                 base.Assign(source);
 
                 ScheduledInterval that = (ScheduledInterval)source;
-                // Start and End are set before IsHourly, so they are trimmed by this object's old
-                // mode and only re-trimmed if the copy is hourly.
+                // IsHourly is set before Start and End, so they are trimmed by the source's mode.
+                IsHourly = that.IsHourly;
                 Start = that.Start;
                 End = that.End;
                 Priority = that.Priority;
-                IsHourly = that.IsHourly;
             }
         }
 
