@@ -51,7 +51,7 @@ namespace ContentManager.DataModel.Security
         {
             get
             {
-                return _user.AccessToken;
+                return _user.RefreshToken;
             }
         }
         
