@@ -294,13 +294,16 @@ namespace ContentManager.DataModel
             else if (result.Protocol == Protocol.Ftp)
             {
                 result.Protocol = Protocol.Ftp;
-                // FTP and SFTP take the URL port or 21 and 22, but host and path are not set in
-                // these branches.
+                // FTP and SFTP take the URL host and unescaped path, and the URL port or 21 and 22.
+                result.Hostname = uri.Host;
+                result.Path = Uri.UnescapeDataString(uri.AbsolutePath);
                 result.Port = (uri.Port >= 0) ? uri.Port : 21;
             }
             else if (result.Protocol == Protocol.Sftp)
             {
                 result.Protocol = Protocol.Sftp;
+                result.Hostname = uri.Host;
+                result.Path = Uri.UnescapeDataString(uri.AbsolutePath);
                 result.Port = (uri.Port >= 0) ? uri.Port : 22;
             }
             else
