@@ -297,12 +297,13 @@ namespace ContentManager.DataModel
             set
             {
                 // The incoming entries are copied into the existing list, which is never replaced.
-                // Assigning the property's own list clears it before the copy, leaving the list
-                // empty.
+                // The entries are taken before the list is cleared, so assigning the property's own
+                // list keeps its contents.
+                var incoming = value == null ? null : new List<SubscriptionState>( value );
                 _subscriptionStates.Clear( );
-                if (value != null)
+                if (incoming != null)
                 {
-                    _subscriptionStates.AddRange(value);
+                    _subscriptionStates.AddRange(incoming);
                     ScrubSubscriptionStates();
                 }
             }
