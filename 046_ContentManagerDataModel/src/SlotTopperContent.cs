@@ -595,6 +595,7 @@ namespace ContentManager.DataModel
 				OptimumDigits = slotTopperContentSource.OptimumDigits;
 				SnapThreshold = slotTopperContentSource.SnapThreshold;
 				TrailingCurrencySymbol = slotTopperContentSource.TrailingCurrencySymbol;
+				ExtrapolationAlgorithm = slotTopperContentSource.ExtrapolationAlgorithm;
 			}
 		}
 		#endregion
