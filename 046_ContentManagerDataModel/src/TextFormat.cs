@@ -318,6 +318,10 @@ namespace ContentManager.DataModel
                 , FamilyName
                 , SizeInPoints, styleText
                 , ForeColorHtml, Alignment, SizeBehavior, frameType, frameBackColor, frameBorderColor, frameOpacity);
+            if (HasLeading)
+            {
+                text += string.Format(I18n.InvariantCulture, ", Leading={0:R}", Leading);
+            }
             if (Effect != null)
             {
                 StringBuilder effectStringBuilder = new StringBuilder();
@@ -485,9 +489,9 @@ namespace ContentManager.DataModel
                             case "leading":
                                 {
                                     double doubleVal;
-                                    // This uses the current culture, unlike Size, so a decimal
-                                    // separator may be read differently depending on the locale.
-                                    if (double.TryParse(value, out doubleVal))
+                                    // Like Size, this is parsed with invariant culture so it reads
+                                    // the same under every locale.
+                                    if (double.TryParse(value, NumberStyles.Float, I18n.InvariantCulture, out doubleVal))
                                     {
                                         textFormat.HasLeading = true;
                                         textFormat.Leading = doubleVal;
