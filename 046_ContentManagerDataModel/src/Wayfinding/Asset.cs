@@ -116,7 +116,7 @@ namespace ContentManager.DataModel.Wayfinding
             }
             set
             {
-                _egressId = value;
+                ProcessChange(ref _egressId, value);
             }
         }
 
