@@ -220,14 +220,15 @@ namespace ContentManager.DataModel.Wayfinding
 
         public static IntersectionRef FromImpl(ZalvaTro.Wayfinding.IntersectionRef impl)
         {
-            // A null engine vertex reaches the constructor as null and makes it throw
-            // ArgumentNullException.
-            return new IntersectionRef(
-                impl.Vertex == null ? null : MapLocation.FromImpl(impl.Vertex),
-                impl.Path1Index,
-                impl.Segment1Index,
-                impl.Path2Index,
-                impl.Segment2Index);
+            // A null engine vertex is carried over as a null vertex through the property setter.
+            return new IntersectionRef
+            {
+                Vertex = impl.Vertex == null ? null : MapLocation.FromImpl(impl.Vertex),
+                Path1Index = impl.Path1Index,
+                Segment1Index = impl.Segment1Index,
+                Path2Index = impl.Path2Index,
+                Segment2Index = impl.Segment2Index
+            };
         }
     }
 }
