@@ -32,8 +32,7 @@ namespace ContentManager.DataModel.Wayfinding
             }
             set
             {
-                // Only the image URL goes through change tracking; the size and offset setters
-                // store values directly.
+                // The image URL, like the size and offset setters, goes through change tracking.
                 ProcessChange(ref _imageUrl, value, "Image URL");
             }
         }
@@ -49,7 +48,7 @@ namespace ContentManager.DataModel.Wayfinding
             }
             set
             {
-                _maxWidth = value;
+                ProcessChange(ref _maxWidth, value, "Max Width");
             }
         }
 
@@ -64,7 +63,7 @@ namespace ContentManager.DataModel.Wayfinding
             }
             set
             {
-                _maxHeight = value;
+                ProcessChange(ref _maxHeight, value, "Max Height");
             }
         }
 
@@ -79,7 +78,7 @@ namespace ContentManager.DataModel.Wayfinding
             }
             set
             {
-                _offsetX = value;
+                ProcessChange(ref _offsetX, value, "Offset X");
             }
         }
 
@@ -94,7 +93,7 @@ namespace ContentManager.DataModel.Wayfinding
             }
             set
             {
-                _offsetY = value;
+                ProcessChange(ref _offsetY, value, "Offset Y");
             }
         }
 
