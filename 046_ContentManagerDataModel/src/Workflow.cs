@@ -353,6 +353,7 @@ namespace ContentManager.DataModel
             RequestorName = requestor.ToString();
             RequestorEmail = requestor.EmailAddress;
             IsApprovalRequested = true;
+            _approvedByIds?.Clear();
 
             AddWorkflowEvent(WorkflowEventType.ApprovalRequested, requestor, comments);
         }
@@ -496,13 +497,13 @@ namespace ContentManager.DataModel
         }
 
         /// <summary>
-        /// AnyOne path: any caller may approve and the method always returns true, even when no
-        /// request was open.
+        /// AnyOne path: only a listed approver or an administrator may approve; anyone else gets
+        /// false. The method returns true when no request was open.
         /// </summary>
         private bool ApproveSimple(User approver, string comments)
         {
-            var result = true;
-            if (IsApprovalRequested)
+            var result = !IsApprovalRequested || approver.IsAdministrator || IsCurrentApprover(approver);
+            if (IsApprovalRequested && result)
             {
                 IsApprovalRequested = false;
                 _approvedByIds.Add(approver.UniqueId);
