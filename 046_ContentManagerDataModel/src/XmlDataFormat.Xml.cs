@@ -56,7 +56,7 @@ namespace ContentManager.DataModel
             }
             set
             {
-                if (Stylesheet.Equals(DefaultStylesheet))
+                if (Stylesheet == null || Stylesheet.Equals(DefaultStylesheet))
                 {
                     Stylesheet = string.IsNullOrEmpty(value) ? null : new DynamicUrl(value);
                 }
