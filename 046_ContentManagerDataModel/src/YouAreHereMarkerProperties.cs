@@ -149,11 +149,10 @@ namespace ContentManager.DataModel {
 
 				return (sb.ToString());
 			}
-			// Unlike Alphas, this setter accepts null and stores an empty array. An empty string
-			// splits into one empty token, so Int32.Parse throws on it. Any malformed token also
-			// throws, and the array built so far is left partly filled.
+			// Unlike Alphas, this setter accepts null or an empty string and stores an empty
+			// array. Any malformed token throws, and the array built so far is left partly filled.
 			set {
-				if(value == null) {
+				if(string.IsNullOrEmpty(value)) {
 					_alphas = new Int32[0];
 				} else {
 					string[] list = value.Split(',');
