@@ -178,6 +178,24 @@ namespace ContentManager.DataModel.Tests
 
             Assert.True(PermissionsManager.CanCreatePlayer(admin, lobby, data));
         }
+
+        [Fact]
+        public void AnyOneWorkflow_IsApprovedOnlyByAListedApprover()
+        {
+            var approver = new User { Name = "alice" };
+            var outsider = new User { Name = "bob" };
+            var workflow = new Workflow(new WorkflowConfiguration
+            {
+                ApprovalType = WorkflowApprovalType.Any,
+                WorkflowApprovers = new[] { new WorkflowUser { UniqueId = approver.UniqueId } },
+            });
+            workflow.RequestApproval(outsider, "please");
+
+            Assert.False(workflow.Approve(outsider, "ok"));
+            Assert.True(workflow.IsApprovalRequested);
+            Assert.True(workflow.Approve(approver, "ok"));
+            Assert.False(workflow.IsApprovalRequested);
+        }
     }
 
     public class JsonTests
@@ -211,6 +229,132 @@ namespace ContentManager.DataModel.Tests
         {
             Assert.False(JsonSerializer.TryParseJsonString(json, out DynamicUrl read));
             Assert.Null(read);
+        }
+
+        [Fact]
+        public void TextFormatLeading_SurvivesThePropertyString()
+        {
+            var format = new TextFormat { FamilyName = "Arial", SizeInPoints = 36, HasLeading = true, Leading = 1.5 };
+
+            Assert.True(JsonSerializer.TryParseJsonString(format.ToPropertyString(), out TextFormat read));
+
+            Assert.True(read.HasLeading);
+            Assert.Equal(1.5, read.Leading);
+        }
+    }
+
+    public class HtmlStripperTests
+    {
+        [Fact]
+        public void FeedDescription_KeepsXhtmlBreaksAndEmojiEntities()
+        {
+            // The default stripper, as the RSS parser uses it; "&#55357;&#56832;" is an emoji
+            // written as two surrogate entities.
+            var text = new HtmlStripper().Process("Line one<br />Line two &#55357;&#56832;");
+
+            Assert.Equal("Line one\rLine two \uD83D\uDE00", text);
+        }
+
+        [Fact]
+        public void RemoveScripts_KeepsTheTextBetweenTwoScripts()
+        {
+            var stripper = new HtmlStripper { RemoveScripts = true };
+
+            var text = stripper.Process("<script>var a;</script>Welcome<script>var b;</script>");
+
+            Assert.Equal("Welcome", text);
+        }
+    }
+
+    public class BidiMapTests
+    {
+        [Fact]
+        public void RepointingAKey_KeepsBothDirectionsInStep()
+        {
+            var map = new BidiMap<string, int> { { "a", 1 }, { "b", 2 } };
+
+            map["a"] = 3;
+            map["b"] = 3;
+
+            Assert.Equal(3, map["b"]);
+            Assert.False(map.ContainsKey("a"));
+            Assert.False(map.TryGetKey(1, out _));
+            Assert.True(map.TryGetKey(3, out var key));
+            Assert.Equal("b", key);
+            Assert.False(map.Remove("a"));
+        }
+    }
+
+    public class ChannelTests
+    {
+        [Fact]
+        public void AppConfigurationTakenFromAnotherChannel_IsStoredForThisChannel()
+        {
+            var scheduledAppId = Guid.NewGuid();
+            var lobby = new Channel { Name = "Lobby" };
+            var bar = new Channel { Name = "Bar" };
+            lobby.SetScheduledAppConfiguration(scheduledAppId, new Apps.ChannelSignAppConfiguration { Name = "Clock" });
+            var barConfig = new Apps.ChannelSignAppConfiguration { Name = "Clock (Bar)" };
+            bar.SetScheduledAppConfiguration(scheduledAppId, barConfig);
+
+            lobby.SetScheduledAppConfiguration(scheduledAppId, barConfig);
+
+            var stored = lobby.ScheduledAppConfigurations[scheduledAppId];
+            Assert.Equal("Clock (Bar)", stored.Name);
+            Assert.Equal(lobby.UniqueId, stored.ChannelId);
+            Assert.Equal(bar.UniqueId, barConfig.ChannelId);
+        }
+    }
+
+    public class ScheduleTests
+    {
+        [Fact]
+        public void EndDateRange_EndsTheRecurrence_AndKeepsTheEndDayUpToItsEndTime()
+        {
+            var monthly = new Recurrence
+            {
+                Pattern = new MonthlyRecurrencePattern { SpecificDay = 15 },
+                Range = new EndDateRange { StartDate = new DateTime(2024, 1, 1), EndDate = new DateTime(2024, 3, 1) },
+            };
+            var daily = new Recurrence
+            {
+                Range = new EndDateRange { StartDate = new DateTime(2024, 3, 1), EndDate = new DateTime(2024, 3, 15), EndTime = TimeSpan.FromHours(12) },
+            };
+            daily.SetStartTimeAndDuration(TimeSpan.FromHours(9), TimeSpan.FromHours(8));
+
+            Assert.False(monthly.OccursOn(new DateTime(2024, 5, 15, 12, 0, 0)));
+            Assert.True(daily.OccursOn(new DateTime(2024, 3, 15, 10, 0, 0)));
+        }
+
+        [Fact]
+        public void HourlyWrappingInterval_AtItsStart_RunsTheWholeWindow()
+        {
+            var interval = new ScheduledInterval { IsHourly = true, Start = TimeSpan.FromMinutes(50), End = TimeSpan.FromMinutes(10) };
+
+            Assert.Equal(TimeSpan.FromMinutes(20), interval.ComputeDuration(new TimeSpan(14, 50, 0)));
+        }
+    }
+
+    public class AddressTests
+    {
+        [Fact]
+        public void SftpUrl_GivesItsHostAndPath()
+        {
+            Assert.True(SftpConnectionProperties.TryParse("sftp://files.example.com/incoming/new%20menus", out var props));
+
+            Assert.Equal(Protocol.Sftp, props.Protocol);
+            Assert.Equal("files.example.com", props.Hostname);
+            Assert.Equal("/incoming/new menus", props.Path);
+            Assert.Equal(22, props.Port);
+        }
+
+        [Fact]
+        public void QueryWithARepeatedName_KeepsTheLastValue()
+        {
+            var query = QueryContainer.FromString("?floor=1&zone=A&floor=2");
+
+            Assert.Equal("2", query.Pairs["floor"]);
+            Assert.Equal("A", query.Pairs["zone"]);
         }
     }
 }

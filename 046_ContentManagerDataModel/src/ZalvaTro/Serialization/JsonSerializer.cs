@@ -318,7 +318,10 @@ namespace ZalvaTro.Serialization
 
                     IDictionary<string, string> rowValues = new Dictionary<string, string>();
                     foreach (var attribute in row.EnumerateObject())
-                    { rowValues.Add(attribute.Name, attribute.Value.GetString()); }
+                    {
+                        if ((attribute.Value.ValueKind != JsonValueKind.String) && (attribute.Value.ValueKind != JsonValueKind.Null)) { return "JSON row value was not a string."; }
+                        rowValues.Add(attribute.Name, attribute.Value.GetString());
+                    }
 
                     table.Add(rowValues);
                 }
