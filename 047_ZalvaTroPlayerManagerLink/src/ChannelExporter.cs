@@ -215,7 +215,7 @@ namespace ZalvaTro.PlayerManagerLink
         /// <summary>Finalizes an instance of the <see cref="ChannelExporter"/> class.</summary>
         ~ChannelExporter()
         {
-            // The finalizer path also disposes the archive, which touches managed objects.
+            // The finalizer path leaves the archive alone, since it is a managed object.
             Dispose(false);
         }
 
@@ -229,7 +229,8 @@ namespace ZalvaTro.PlayerManagerLink
         {
             if (!_isDisposed)
             {
-                DisposeStream();
+                if (disposing)
+                    DisposeStream();
                 _isDisposed = true;
             }
         }
