@@ -285,6 +285,11 @@ namespace ZALVATRO.CloudDatabaseMigrationUtility
                 {
                     SetStatusMessage("Error migrating: " + ex.Message);
                 }
+                finally
+                {
+                    _progressForm?.Close();
+                    _progressForm = null;
+                }
             }
         }
 
