@@ -59,13 +59,18 @@ namespace ContentPlayerService
                                                          newData, newAttributes, newActivation);
                 _downloaders.Add(downloader);
             }
-            // If Execute throws, the downloader is not removed, and the channel stays busy.
-            var result = await downloader.Execute(_downloadService);
-            lock (_lock)
+            // Removed even if Execute throws, so the channel does not stay busy.
+            try
             {
-                _downloaders.Remove(downloader);
+                return await downloader.Execute(_downloadService);
             }
-            return result;
+            finally
+            {
+                lock (_lock)
+                {
+                    _downloaders.Remove(downloader);
+                }
+            }
         }
     }
 

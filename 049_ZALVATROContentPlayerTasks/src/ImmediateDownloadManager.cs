@@ -57,11 +57,18 @@ internal class ImmediateDownloadManager
 		}
 
 		// Runs outside the lock so other channels can start meanwhile.
-		DeploymentReceivedEventArgs result = await downloader.Execute(_downloadService);
-		lock( _lock )
+		DeploymentReceivedEventArgs result;
+		try
 		{
-			// Not removed if Execute throws, so the channel would then stay busy.
-			_downloaders.Remove(downloader);
+			result = await downloader.Execute(_downloadService);
+		}
+		finally
+		{
+			lock( _lock )
+			{
+				// Removed even if Execute throws, so the channel does not stay busy.
+				_downloaders.Remove(downloader);
+			}
 		}
 
 		return result;
