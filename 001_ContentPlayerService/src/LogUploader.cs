@@ -26,6 +26,7 @@ namespace ContentPlayerService
         private bool _fromCommand;
         private LogFileType _logTypes;
         private bool _reRegistrationTried;
+        private string[] _uploadFiles;
 
         private readonly LogFileProcessor _logFileProcessor;
 
@@ -215,7 +216,8 @@ namespace ContentPlayerService
             // not updated.
             if (filePaths.Any())
             {
-                logClient.UploadFilesAsync(filePaths.ToArray());
+                _uploadFiles = filePaths.ToArray();
+                logClient.UploadFilesAsync(_uploadFiles);
                 return;
             }
 
@@ -231,15 +233,12 @@ namespace ContentPlayerService
 
             BroadcastMessage("LogUpload", message, null, isError: false);
 
-            // Released before the deletes, so a new upload can start while old files are removed.
-            DisposeLogClient();
-
             // Only update this datum if files have been uploaded AND there were no errors.
             ZalvatroServicesManager.UpdateWhenLogsLastSent(DateTime.Now);
 
-            // Deletes whatever is in the upload folder now, including files that arrived after the
-            // upload began. Failures are logged per file so the rest still go.
-            foreach (var path in _logFileProcessor.AllLogUploadFiles)
+            // Deletes only the files in the upload list taken for this client. Failures are logged
+            // per file so the rest still go.
+            foreach (var path in _uploadFiles ?? new string[0])
             {
                 try
                 {
@@ -250,6 +249,9 @@ namespace ContentPlayerService
                     Logging.Logger.Error("Failed to delete uploaded log.", ex);
                 }
             }
+
+            // Released after the deletes, so a new upload cannot pick up the files being removed.
+            DisposeLogClient();
 
             // Delete olds logs after uploading to help manage disk space
             CleanDevice(true);

@@ -32,6 +32,7 @@ namespace ZALVATRO.ContentPlayerTasks
         readonly LogFileProcessor _logFileProcessor;
         bool _fromCommand;
         private ZalvaTro.Base.LogFileType _logTypes;
+        private string[] _uploadFiles;
         private bool _reRegistrationTried;
 
         public LogUploader(ZalvatroServicesUploadManager zalvatroSvcsUploader, LogFileProcessor logFileProcessor)
@@ -213,7 +214,8 @@ namespace ZALVATRO.ContentPlayerTasks
             // With no files to send the client is disposed so the next upload can start.
             if (filesToUpload.Any())
             {
-                logClient.UploadFilesAsync(filesToUpload.ToArray());
+                _uploadFiles = filesToUpload.ToArray();
+                logClient.UploadFilesAsync(_uploadFiles);
             }
             else
             {
@@ -232,15 +234,10 @@ namespace ZALVATRO.ContentPlayerTasks
 
             BroadcastMessage("LogUpload", message, null, false);
 
-            // The client is cleared before deleting files, so a new upload can begin while this
-            // one cleans up.
-            DisposeLogClient();
-
             ZalvatroServicesManager.UpdateWhenLogsLastSent(DateTime.Now);
 
-            // Every file in the upload folders is deleted, including any moved there after the
-            // upload list was taken.
-            var allLogUploadFiles = _logFileProcessor.AllLogUploadFiles;
+            // Only the files in the upload list taken for this client are deleted.
+            var allLogUploadFiles = _uploadFiles ?? new string[0];
             foreach (var fileName in allLogUploadFiles)
             {
                 try
@@ -252,6 +249,9 @@ namespace ZALVATRO.ContentPlayerTasks
                     Logging.Logger.Error("Failed to delete uploaded log.", ex);
                 }
             }
+
+            // The client is cleared after deleting files, so a new upload cannot pick them up.
+            DisposeLogClient();
 
             CleanDevice(true);
         }
