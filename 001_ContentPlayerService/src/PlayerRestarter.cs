@@ -45,7 +45,7 @@ namespace ContentPlayerService
 
             set
             {
-                if (value < TimeSpan.Zero || value >= TimeSpan.FromHours(24))
+                if (value <= TimeSpan.Zero || value >= TimeSpan.FromHours(24))
                     throw new ArgumentException("Invalid RestartInterval value: " + value);
 
                 lock (_lock)

@@ -70,9 +70,9 @@ namespace ZALVATRO.ContentPlayerTasks
             }
             set
             {
-                // A zero interval passes this check, and the player would then restart on every
+                // A zero interval is rejected, since the player would then restart on every
                 // tick. Intervals of 24 hours or more are rejected.
-                if (value < TimeSpan.Zero || value >= TimeSpan.FromHours(24.0))
+                if (value <= TimeSpan.Zero || value >= TimeSpan.FromHours(24.0))
                 {
                     throw new ArgumentException("Invalid RestartInterval value: " + value);
                 }
