@@ -75,8 +75,9 @@ namespace ContentPlayerService
         /// </summary>
         public SettingsCleanResult Execute()
         {
-            // Execute is guarded as single use, but DidExecute is never set here.
+            // Execute is guarded as single use.
             AssertNotExecuted();
+            DidExecute = true;
             DeviceCleanResult deviceResult = ExecuteDevice();
             bool timestampApplied = ExecuteTimestamp(deviceResult);
             IEnumerable<PlayerProfileCleanResult> profileResult = ExecuteProfile(timestampApplied);

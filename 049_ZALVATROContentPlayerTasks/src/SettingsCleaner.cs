@@ -86,6 +86,7 @@ internal class SettingsCleaner
         // A second Execute throws, because the first run has already cleaned the objects and their
         // dirty state is gone.
         AssertNotExecuted();
+        this.DidExecute = true;
 
         // The device runs first because its dirty result decides whether every profile's timestamp
         // is bumped, and the profile clean must know that before it runs.
