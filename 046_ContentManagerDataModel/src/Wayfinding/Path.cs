@@ -303,10 +303,11 @@ namespace ContentManager.DataModel.Wayfinding
 
         public static Path FromImpl(ZalvaTro.Wayfinding.Path impl)
         {
-            // Name is not carried over from the engine path, so a round trip loses it.
+            // Name is carried over from the engine path, so a round trip keeps it.
             var path = new Path
             {
                 EgressId = impl.EgressId,
+                Name = impl.Name,
                 FloorIndex = impl.FloorIndex,
                 Zone = impl.Zone,
                 Locations = impl.Locations.Select<ZalvaTro.Wayfinding.MapLocation, MapLocation>(
