@@ -358,6 +358,23 @@ namespace Signage.Tests
         }
 
         [Fact]
+        public void ZoomTo_ReadsADotDecimalScale_UnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var statement = new Signage.Scripts.ScriptStatement("Map", null, "ZoomTo", new[] { "1.5" });
+                Assert.True(new Signage.Wayfinding.PanZoomCommandParser().TryCreate(statement, out var command));
+                Assert.Equal(1.5, command.ContentScaleOrFactor);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void FieldCommand_ReadsACommaSeparatedBandList_UnderASemicolonCulture()
         {
             var culture = Thread.CurrentThread.CurrentCulture;

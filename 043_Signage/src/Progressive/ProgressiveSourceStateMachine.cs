@@ -337,12 +337,10 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
                             ipAddress = typeString.Substring(firstSlashes + 2, colon - (firstSlashes + 2));
                         else
                         {
-                            // Without a port the last character is dropped, on the assumption that
-                            // it is the trailing "/". If that slash is absent, the last character
-                            // of the address is cut off and Parse throws, so the getter returns
-                            // false.
+                            // Without a port a trailing "/" is dropped. An address without the
+                            // trailing slash is used as it is.
                             ipAddress = typeString.Substring(firstSlashes + 2);
-                            if (ipAddress.Length > 1)
+                            if (ipAddress.Length > 1 && ipAddress.EndsWith("/"))
                                 ipAddress = ipAddress.Substring(0, ipAddress.Length - 1);
                         }
 
@@ -665,13 +663,23 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
             // Setting the event wakes the main loop from its 50 ms wait early, so the timeout
             // sweep runs right after each packet.
             us._exitRequestEvent.Set();
-            // Receiving is re-armed only on the success path. If deserialising throws, the
-            // exception is logged and no further BeginReceive is issued.
+            // Receiving is re-armed here on success. After a failure the catch block re-arms it,
+            // unless the client has been closed.
             us._udpClient.BeginReceive(ReceiveCallback, us);
         }
         catch (Exception exc)
         {
             Logging.Logger.Error("Unexpected exception while trying to retrieve the UDP progressive data", exc);
+            if (!(exc is ObjectDisposedException) && _udpClient != null)
+            {
+                try
+                {
+                    _udpClient.BeginReceive(ReceiveCallback, this);
+                }
+                catch (Exception)
+                {
+                }
+            }
         }
     }
 
