@@ -341,32 +341,18 @@ namespace Signage.Tests
         }
 
         [Fact]
-        public void ShowPopup_ReadsDotDecimalCoordinates_UnderACommaCulture()
+        public void MapScripts_ReadDotDecimalNumbers_UnderACommaCulture()
         {
             var culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             try
             {
-                var statement = new Signage.Scripts.ScriptStatement("Map", null, "ShowPopup", new[] { "Info", "X=1.5", "Y=2.25" });
-                Assert.True(new Signage.Wayfinding.PopupCommandParser().TryCreate(statement, out var command));
-                Assert.Equal(new ZalvaTro.Base.PointD(1.5, 2.25), command.Location);
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
-        }
-
-        [Fact]
-        public void ZoomTo_ReadsADotDecimalScale_UnderACommaCulture()
-        {
-            var culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try
-            {
-                var statement = new Signage.Scripts.ScriptStatement("Map", null, "ZoomTo", new[] { "1.5" });
-                Assert.True(new Signage.Wayfinding.PanZoomCommandParser().TryCreate(statement, out var command));
-                Assert.Equal(1.5, command.ContentScaleOrFactor);
+                var popup = new Signage.Scripts.ScriptStatement("Map", null, "ShowPopup", new[] { "Info", "X=1.5", "Y=2.25" });
+                Assert.True(new Signage.Wayfinding.PopupCommandParser().TryCreate(popup, out var popupCommand));
+                Assert.Equal(new ZalvaTro.Base.PointD(1.5, 2.25), popupCommand.Location);
+                var zoom = new Signage.Scripts.ScriptStatement("Map", null, "ZoomTo", new[] { "1.5" });
+                Assert.True(new Signage.Wayfinding.PanZoomCommandParser().TryCreate(zoom, out var zoomCommand));
+                Assert.Equal(1.5, zoomCommand.ContentScaleOrFactor);
             }
             finally
             {
