@@ -177,26 +177,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
             });
             _letterBorder.SetBinding(Canvas.TopProperty, topMulti);
 
-            var leftMulti = new MultiBinding
-            {
-                Converter = new QuickIndexRatioConverter(templateView, _label, Orientation.Horizontal)
-            };
-            leftMulti.Bindings.Add(new Binding
-            {
-                Source = _letterBorder,
-                Path = new PropertyPath(FrameworkElement.ActualWidthProperty)
-            });
-            leftMulti.Bindings.Add(new Binding
-            {
-                Source = _label,
-                Path = new PropertyPath(FrameworkElement.ActualWidthProperty)
-            });
-            leftMulti.Bindings.Add(new Binding
-            {
-                Source = ViewModel,
-                Path = new PropertyPath("QuickIndex.Ratio")
-            });
-            _letterBorder.SetBinding(Canvas.LeftProperty, leftMulti);
+            BindToRatio(Canvas.LeftProperty, Orientation.Horizontal, FrameworkElement.ActualWidthProperty);
         }
 
         private void BindForVerticalScroll()
@@ -223,26 +204,35 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
             });
             _letterBorder.SetBinding(Canvas.LeftProperty, leftMulti);
 
-            var topMulti = new MultiBinding
+            BindToRatio(Canvas.TopProperty, Orientation.Vertical, FrameworkElement.ActualHeightProperty);
+        }
+
+        /// <summary>
+        /// Binds the letter's position along the scroll axis to the swipe ratio, given the letter's
+        /// and the label's size on that axis.
+        /// </summary>
+        private void BindToRatio(DependencyProperty position, Orientation orientation, DependencyProperty size)
+        {
+            var multi = new MultiBinding
             {
-                Converter = new QuickIndexRatioConverter(templateView, _label, Orientation.Vertical)
+                Converter = new QuickIndexRatioConverter(TemplateView, _label, orientation)
             };
-            topMulti.Bindings.Add(new Binding
+            multi.Bindings.Add(new Binding
             {
                 Source = _letterBorder,
-                Path = new PropertyPath(FrameworkElement.ActualHeightProperty)
+                Path = new PropertyPath(size)
             });
-            topMulti.Bindings.Add(new Binding
+            multi.Bindings.Add(new Binding
             {
                 Source = _label,
-                Path = new PropertyPath(FrameworkElement.ActualHeightProperty)
+                Path = new PropertyPath(size)
             });
-            topMulti.Bindings.Add(new Binding
+            multi.Bindings.Add(new Binding
             {
                 Source = ViewModel,
                 Path = new PropertyPath("QuickIndex.Ratio")
             });
-            _letterBorder.SetBinding(Canvas.TopProperty, topMulti);
+            _letterBorder.SetBinding(position, multi);
         }
 
         /// <summary>
