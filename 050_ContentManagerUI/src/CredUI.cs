@@ -54,13 +54,13 @@ namespace ContentManager.UI
             CREDUI_FLAGS flags
             )
         {
-            // Caption and message must be non-null here, because they are measured before
+            // Caption and message may be null; when set, they are measured before
             // truncation.
-            if(creditUI.pszCaptionText.Length > CREDUI_MAX_CAPTION_LENGTH)
+            if(creditUI.pszCaptionText != null && creditUI.pszCaptionText.Length > CREDUI_MAX_CAPTION_LENGTH)
             {
                 creditUI.pszCaptionText = creditUI.pszCaptionText.Substring(0, CREDUI_MAX_CAPTION_LENGTH);
             }
-            if(creditUI.pszMessageText.Length > CREDUI_MAX_MESSAGE_LENGTH)
+            if(creditUI.pszMessageText != null && creditUI.pszMessageText.Length > CREDUI_MAX_MESSAGE_LENGTH)
             {
                 creditUI.pszMessageText = creditUI.pszMessageText.Substring(0, CREDUI_MAX_MESSAGE_LENGTH);
             }
