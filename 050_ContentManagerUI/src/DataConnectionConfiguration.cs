@@ -111,6 +111,11 @@ namespace ContentManager.UI
                 dataSource.Providers.Add(DataProvider.SqlDataProvider);
                 dialog.DataSources.Add(dataSource);
             }
+            else if (loadOptions == DataConnectionLoadOptions.OleDbOnly)
+            {
+                dialog.UnspecifiedDataSource.Providers.Add(new DataProvider("System.Data.OleDb", ".NET Framework Data Provider for OLE DB"));
+                dialog.DataSources.Add(dialog.UnspecifiedDataSource);
+            }
             else
             {
                 LoadAllConfigurations(dialog, dataSourceName, dataProviderName);
