@@ -151,7 +151,7 @@ namespace ContentManager.UI
                     exceptionCaught = true;
                     // Completes the wait at once, because the login window may never have opened
                     // or been disposed.
-                    _loginTcs.SetResult(false);
+                    _loginTcs.TrySetResult(false);
                 }
 
                 // Wait until the login window is closed before continuing. Make login synchronous.
@@ -358,7 +358,11 @@ namespace ContentManager.UI
                         else if (expiration <= DateTime.Now + TokenUpdateTolerance)
                         {
                             // Access token expires soon. Get a new one.
-                            UpdateAccessToken();
+                            _ = UpdateAccessToken().ContinueWith(t =>
+                            {
+                                Logger.Error("Unexpected error in UpdateAccessToken.", t.Exception);
+                                TokenExpirationTimer?.Start();
+                            }, TaskContinuationOptions.OnlyOnFaulted);
                         }
                     }
                 }
