@@ -28,7 +28,7 @@ namespace ZALVATRO.OpenIdConnectControls.WinForms
             _browser.NavigationCompleted += Browser_NavigationCompleted;
             _browser.CoreWebView2InitializationCompleted += Browser_CoreWebView2InitializationCompleted;
             _itemsToRemove = new List<Tuple<string, IEnumerable<string>>>();
-            // The user data folder passed to the WebView2 environment on every navigation.
+            // The user data folder passed to the WebView2 environment on the first navigation.
             _edgeDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZALVATRO", "EdgeCMD");
         }
 
@@ -106,8 +106,11 @@ namespace ZALVATRO.OpenIdConnectControls.WinForms
             {
                 // The environment must be ready before Source is set, so that the navigation uses
                 // this data folder.
-                var environment = await CoreWebView2Environment.CreateAsync(null, _edgeDataPath);
-                await this.Browser.EnsureCoreWebView2Async(environment);
+                if (_browser.CoreWebView2 == null)
+                {
+                    var environment = await CoreWebView2Environment.CreateAsync(null, _edgeDataPath);
+                    await this.Browser.EnsureCoreWebView2Async(environment);
+                }
                 _browser.Source = new Uri(uri);
             }
         }
