@@ -177,7 +177,16 @@ namespace ZalvaTro.Deploy.Apps
 				// delete; if Delete throws, the directory is not retried.
 				this.TempDirectory = null;
 				if (!string.IsNullOrEmpty(tempDirectory))
-					Directory.Delete(tempDirectory, true);
+				{
+					try
+					{
+						Directory.Delete(tempDirectory, true);
+					}
+					catch (Exception) when (!disposing)
+					{
+						// Finalizer path: nothing may be thrown here; the directory is left behind.
+					}
+				}
 			}
 		}
 
