@@ -176,6 +176,7 @@ namespace ZalvaTro.Deploy
             // A new token source on each call, so a Cancel from an earlier run does not carry over
             // into this one.
             CancelTokenSource = new CancellationTokenSource();
+            _machinesToDeploy.Clear();
 
             var problems = new List<DeploymentProblem>();
             var userInterventionRequired = false;
@@ -298,8 +299,8 @@ namespace ZalvaTro.Deploy
                 try
                 {
                     // Awaiting WhenAll rethrows only the first inner exception, not an
-                    // AggregateException, so this catch only sees a fault that is itself an
-                    // AggregateException.
+                    // AggregateException, so the first catch only sees a fault that is itself an
+                    // AggregateException; the second catch logs any other fault.
                     await Task.WhenAll(tasks.ToArray());
                 }
                 catch (AggregateException ex)
@@ -308,6 +309,10 @@ namespace ZalvaTro.Deploy
                     {
                         Logging.Logger.Error("Error in continuation task after uploading deployment to ZALVATRO Cloud.", innerEx);
                     }
+                }
+                catch (Exception ex)
+                {
+                    Logging.Logger.Error("Error in continuation task after uploading deployment to ZALVATRO Cloud.", ex);
                 }
             }
             
@@ -335,6 +340,11 @@ namespace ZalvaTro.Deploy
                 var deployError = new DeploymentError(errorMessage, errorMessage);
                 OnDeploymentComplete(new DeploymentCompleteEventArgs(m, deployError));
             }
+            else if (task.IsCanceled)
+            {
+                var cancelMessage = "Deployment was cancelled.";
+                OnDeploymentComplete(new DeploymentCompleteEventArgs(m, new DeploymentError(cancelMessage, cancelMessage)));
+            }
             else
             {
                 OnDeploymentComplete(new DeploymentCompleteEventArgs(m, null));
@@ -348,7 +358,7 @@ namespace ZalvaTro.Deploy
             if (cancelToken.IsCancellationRequested)
             {
                 // don't queue near term work if task already cancelled
-                return;
+                throw new OperationCanceledException(cancelToken);
             }
 
             // No token is passed to WaitAsync, so waiting for a slot goes on after cancellation.

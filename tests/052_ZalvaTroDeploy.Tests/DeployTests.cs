@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using ContentManager.DataModel;
 using ContentManager.Services;
 using Moq;
@@ -15,6 +16,8 @@ using ZalvaTro.Download.Cache;
 using ZalvaTro.Download.Context;
 using ZalvaTro.Download.Layers;
 using ContentManager.Util;
+using ZALVATRO.CloudClient;
+using ZALVATRO.CloudClient.Deployment;
 
 namespace ZalvaTro.Deploy.Tests
 {
@@ -74,6 +77,27 @@ namespace ZalvaTro.Deploy.Tests
             Assert.Equal(10, problem.Severity);
             var copy = Assert.IsType<DeploymentResolutionCopySource>(Assert.Single(factory.QueuedResolutions));
             Assert.Equal(present, copy.SourceInfo.FullName);
+        }
+
+        [Theory]
+        [InlineData(DeploymentBehavior.DeployThenUse, true)]
+        [InlineData(DeploymentBehavior.UseOnly, false)]
+        public void Check_AFileThePlayerUsesIsChecked_AUrlItUsesIsLeftAsItIs(DeploymentBehavior behavior, bool isFile)
+        {
+            using var temp = new TempFolder();
+            var path = isFile ? System.IO.Path.Combine(temp.Path, "gone.png") : "http://127.0.0.1:9/gone.png";
+            var data = MakeDeployment(System.IO.Path.Combine(temp.Path, "player"), path);
+            var url = data.FindMachine().Resources.Single().DynamicUrl;
+            url.DeploymentBehavior = behavior;
+            using var container = new DeploymentContainer(new[] { data }, null, Service(null), null, DeploymentMode.Default, null);
+
+            var problems = container.Factories[data].Check(new PlayerContext((Channel)data.FindMachine(), data, null, null), data.Company, container);
+
+            if (isFile)
+                Assert.IsType<DeploymentProblemSourceNotFound>(Assert.Single(problems));
+            else
+                Assert.Empty(problems);
+            Assert.Equal(path, url.Path);
         }
 
         [Fact]
@@ -138,6 +162,29 @@ namespace ZalvaTro.Deploy.Tests
             Assert.Equal("soup;3", File.ReadAllText(System.IO.Path.Combine(share, "content", entry.HashValue)));
         }
 
+        [Fact]
+        public void Publish_OneFileToTwoShareFolders_ListsItInBothManifests()
+        {
+            using var temp = new TempFolder();
+            var media = System.IO.Path.Combine(temp.Path, "menu.csv");
+            File.WriteAllText(media, "soup;3");
+            var shares = new[] { "share1", "share2" }.Select(n => Directory.CreateDirectory(System.IO.Path.Combine(temp.Path, n)).FullName).ToArray();
+            var first = ServerDeployment(temp.Path, new SftpConnectionProperties { Protocol = Protocol.Lan, Path = shares[0] }, media);
+            var second = ServerDeployment(temp.Path, new SftpConnectionProperties { Protocol = Protocol.Lan, Path = shares[1] }, media);
+            second.FindMachine().DeploymentId = "lobby2";
+
+            var (problems, completed) = PublishToServer(first, new LanLayerFactory(), second);
+
+            Assert.Empty(problems);
+            Assert.Equal(2, completed.Count);
+            foreach (var (share, id) in new[] { (shares[0], "lobby1"), (shares[1], "lobby2") })
+            {
+                using var stream = File.OpenRead(System.IO.Path.Combine(share, "deployment", "Deployment" + id + ".xml"));
+                var entry = Assert.Single(DeploymentValidator.ValidateDeploymentFromStream<SftpDeploymentData>(stream).ContentManifest.Entries);
+                Assert.Equal("soup;3", File.ReadAllText(System.IO.Path.Combine(share, "content", entry.HashValue)));
+            }
+        }
+
         [Theory]
         [InlineData(null, typeof(DeploymentProblemInvalidRemoteConnection))]
         [InlineData(Protocol.Sftp, typeof(DeploymentProblemSftpNotSupported))]
@@ -195,6 +242,63 @@ namespace ZalvaTro.Deploy.Tests
             Assert.Throws<InvalidOperationException>(() => exporter.Start());
         }
 
+        static DeploymentData CloudDeployment(string deploymentId)
+        {
+            var data = MakeDeployment("cloud");
+            data.FindMachine().DeploymentType = MachineDeploymentType.Cloud;
+            data.FindMachine().DeploymentId = deploymentId;
+            return data;
+        }
+
+        static CloudDeploymentPublisher CloudPublisher(List<string> uploaded)
+        {
+            var client = new Mock<IDeploymentClient>();
+            client.Setup(c => c.UploadDeployment(It.IsAny<UploadDeploymentRequest>(), It.IsAny<string>(), It.IsAny<CancellationToken>()))
+                .Callback<UploadDeploymentRequest, string, CancellationToken>((r, u, t) => { lock (uploaded) uploaded.Add(r.DeploymentName); })
+                .Returns(Task.CompletedTask);
+            return new CloudDeploymentPublisher(Mock.Of<IDataLookupHelper>(h => h.IsAdministrator), new DeploymentOptions(), null, client.Object);
+        }
+
+        [Fact]
+        public void CloudDeploy_ADeclinedRunThenACancelledOne_ReportsOnlyTheNewPlayerAsNotDeployed()
+        {
+            var uploaded = new List<string>();
+            var publisher = CloudPublisher(uploaded);
+            var done = new ManualResetEventSlim();
+            var completed = new List<DeploymentCompleteEventArgs>();
+            publisher.Completed += (s, e) => done.Set();
+            publisher.DeploymentComplete += (s, e) => { lock (completed) completed.Add(e); };
+            Dictionary<Guid, DeploymentProblem> Problem(DeploymentData d) => new Dictionary<Guid, DeploymentProblem> { [d.FindMachine().UniqueId] = new DeploymentProblemMissingWebPlayerUrl(d) };
+            var declined = CloudDeployment("lobby1");
+            var cancelled = CloudDeployment("lobby2");
+
+            publisher.Deploy(new[] { declined }, Problem(declined));
+            publisher.Deploy(new[] { cancelled }, Problem(cancelled));
+            publisher.Cancel();
+            publisher.ContinueDeploy();
+
+            Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Empty(uploaded);
+            var report = Assert.Single(completed);
+            Assert.Equal(cancelled.FindMachine(), report.Machine);
+            Assert.NotNull(report.Error);
+        }
+
+        [Fact]
+        public void CloudDeploy_EndsEvenWhenAPlayerListenerThrows()
+        {
+            var uploaded = new List<string>();
+            var publisher = CloudPublisher(uploaded);
+            var done = new ManualResetEventSlim();
+            publisher.Completed += (s, e) => done.Set();
+            publisher.DeploymentComplete += (s, e) => throw new InvalidOperationException("listener");
+
+            publisher.Deploy(new[] { CloudDeployment("lobby1") }, new Dictionary<Guid, DeploymentProblem>());
+
+            Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(new[] { "lobby1" }, uploaded);
+        }
+
         static DeploymentData ServerDeployment(string folder, SftpConnectionProperties connection, params string[] resourcePaths)
         {
             var data = MakeDeployment(System.IO.Path.Combine(folder, "player"), resourcePaths);
@@ -206,13 +310,14 @@ namespace ZalvaTro.Deploy.Tests
         }
 
         /// <summary>Runs the server route to its end; returns the problems reported and the players completed.</summary>
-        static (List<Type> problems, List<string> completed) PublishToServer(DeploymentData data, ILayerFactory layers)
+        static (List<Type> problems, List<string> completed) PublishToServer(DeploymentData data, ILayerFactory layers, params DeploymentData[] more)
         {
-            var machine = data.FindMachine();
+            var all = new[] { data }.Concat(more).ToArray();
             var helper = new Mock<IDataLookupHelper>();
             helper.Setup(h => h.IsAdministrator).Returns(true);
-            helper.Setup(h => h.FindMachine(machine.UniqueId)).Returns(machine);
-            using var container = new DeploymentContainer(new[] { data }, null, Service(layers), null, DeploymentMode.Default, null);
+            foreach (var machine in all.Select(d => d.FindMachine()))
+                helper.Setup(h => h.FindMachine(machine.UniqueId)).Returns(machine);
+            using var container = new DeploymentContainer(all, null, Service(layers), null, DeploymentMode.Default, null);
             using var publisher = new ServerDeploymentPublisher(helper.Object, container, new DeploymentOptions());
             var done = new ManualResetEventSlim();
             var problems = new List<Type>();
@@ -223,9 +328,9 @@ namespace ZalvaTro.Deploy.Tests
                 problems.AddRange(e.DeploymentProblems.Select(p => p.ProblemType));
                 if (e.FatalError) done.Set();
             };
-            publisher.DeploymentComplete += (s, e) => completed.Add(e.Machine.Name + " " + e.Error?.Message);
+            publisher.DeploymentComplete += (s, e) => { lock (completed) completed.Add(e.Machine.Name + " " + e.Error?.Message); };
 
-            publisher.DeployToRemoteMachines(new[] { data }, new Dictionary<Guid, DeploymentProblem>());
+            publisher.DeployToRemoteMachines(all, new Dictionary<Guid, DeploymentProblem>());
 
             Assert.True(done.Wait(TimeSpan.FromSeconds(30)), "The publisher neither completed nor reported a fatal problem.");
             return (problems, completed);
