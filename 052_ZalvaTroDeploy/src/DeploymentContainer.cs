@@ -227,11 +227,16 @@ namespace ZalvaTro.Deploy
                         {
                             long streamLength = downloadResult.ContentLength();
 
-                            Copy(inputStream, filepath, streamLength);
-                            // Signals even if the copy stopped early because of disposal. If Copy
-                            // throws, the handle is never set and later callers for the same URL
-                            // wait forever.
-                            lock (_lock) _downloadedFiles[downloader.DynamicUrl].Item1.Set();
+                            try
+                            {
+                                Copy(inputStream, filepath, streamLength);
+                            }
+                            finally
+                            {
+                                // Signals even if the copy stopped early because of disposal or
+                                // threw, so later callers for the same URL are released.
+                                lock (_lock) _downloadedFiles[downloader.DynamicUrl].Item1.Set();
+                            }
                         }
                     }
 
