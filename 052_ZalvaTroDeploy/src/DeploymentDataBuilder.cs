@@ -406,14 +406,14 @@ namespace ZalvaTro.Deploy
                     default:
                         // A scheduled template is looked up in the library only when it is not
                         // inside a template produced by app expansion; expanded templates were
-                        // already added to the repository above, so reaching the throw here means
-                        // any other unknown kind, or a template nested in an expanded app, aborts
-                        // the whole build.
+                        // already added to the repository above, so a template nested in an
+                        // expanded app is skipped, and any other unknown kind reaches the throw
+                        // and aborts the whole build.
                         if (scheduledContent is ScheduledFormatTemplate && ScheduledContentPartofExpandedApp(scheduledContent, templatesAddedByAppExpanion) == false)
                         {
                             isCorrupt = !EnsureReferencedItemIncluded(result, scheduledContent, _dataHelper, guid => _dataHelper.FindTemplate(guid));
                         }
-                        else
+                        else if (!(scheduledContent is ScheduledFormatTemplate))
                         {
                             // This exception escapes IterateScheduledContent and CreateCore, so
                             // one unrecognised kind fails the deployment instead of being reported
