@@ -73,16 +73,19 @@ namespace ZalvaTro.Deploy.DeploymentProblems
             PathIterator.IteratePathsLevel(context, source,
                 delegate(DynamicUrl location, IPlayerContext iterContext, ref string specifiedPath, string actualPath, object container, ILevel level, bool processDirectories)
                 {
-                    // Only Download locations are checked here; every other behaviour is skipped
-                    // at this level.
-                    if (location.DeploymentBehavior != DeploymentBehavior.Download)
+                    // Download locations, and DeployThenUse and UseOnly files, are checked here;
+                    // any other behaviour, and a URL the player only uses, is skipped at this level.
+                    if (location.DeploymentBehavior != DeploymentBehavior.Download
+                        && ((location.DeploymentBehavior != DeploymentBehavior.DeployThenUse
+                            && location.DeploymentBehavior != DeploymentBehavior.UseOnly)
+                            || !DynamicUrlUtil.IsFile(location, iterContext)))
                         return;
 
                     // Resolve File
                     //
                     if (!DynamicUrlUtil.IsFile(location, iterContext) && !location.IsCustomUrl)
                     {
-                        location = DynamicUrlUtil.GetResolved(location, context);
+                        location = DynamicUrlUtil.GetResolved(location, iterContext);
                         DeploymentProblem problemFound;
                         // Both paths are set to the downloaded local file so the checks below look
                         // at that copy and not at the URL.
