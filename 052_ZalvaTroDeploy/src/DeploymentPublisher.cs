@@ -595,7 +595,7 @@ namespace ZalvaTro.Deploy
             if (((Mode == DeploymentMode.SignPublish || Mode == DeploymentMode.Default) && (channel.DeploymentType == MachineDeploymentType.Cloud)) && webPlatform &&
                 string.IsNullOrWhiteSpace(_dataHelper.Settings.WebPlayerUrl))
             {
-                _predeploymentProblems.Add(channel.UniqueId, new DeploymentProblemMissingWebPlayerUrl(deploymentData));
+                _predeploymentProblems[channel.UniqueId] = new DeploymentProblemMissingWebPlayerUrl(deploymentData);
             }
 
             // Any problem of Severe or higher stops the whole deployment. All collected problems
