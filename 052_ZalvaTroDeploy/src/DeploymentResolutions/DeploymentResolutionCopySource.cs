@@ -47,8 +47,8 @@ namespace ZalvaTro.Deploy.DeploymentResolutions
                 IO.EnsureDirectoryExists(destPath);
             }
 
-            // The copy takes DestInfo's name, while the rewritten paths below take the source file
-            // name; a rename would leave them different.
+            // The copy takes DestInfo's name, and the rewritten paths below take the same name,
+            // so a rename leaves them matching.
             FileInfo destInfo = new FileInfo(System.IO.Path.Combine(destPath, DestInfo.Name));
 
             this.Copy(SourceInfo, destInfo);
@@ -59,12 +59,12 @@ namespace ZalvaTro.Deploy.DeploymentResolutions
         }
 
         /// <summary>
-        /// Example: fullPath C:\x\a.png with DestRelativeDir "img" gives img\a.png; without a
-        /// relative dir it gives a.png.
+        /// Example: paths equal to fullPath C:\x\a.png, with DestInfo name "b.png" and DestRelativeDir
+        /// "img", become img\b.png; without a relative dir they become b.png.
         /// </summary>
         protected virtual void TruncateDeploymentPaths(string fullPath)
         {
-            var truncatedPath = System.IO.Path.GetFileName(fullPath);
+            var truncatedPath = DestInfo.Name;
             if (!string.IsNullOrEmpty(DestRelativeDir))
                 truncatedPath = System.IO.Path.Combine(DestRelativeDir, truncatedPath);
 
