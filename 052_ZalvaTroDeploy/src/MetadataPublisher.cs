@@ -94,7 +94,10 @@ namespace ZalvaTro.Deploy
             {
                 // Cancellation is only seen between machines. The current machine always finishes.
                 if (worker.CancellationPending)
+                {
+                    e.Cancel = true;
                     break;
+                }
 
                 _percentProgress = 100 * i / _deploymentContainer.DeploymentDataList.Count;
                 worker.ReportProgress(_percentProgress);
