@@ -107,7 +107,10 @@ namespace ZalvaTro.Deploy
                     var deploymentData = _deploymentContainer.DeploymentDataList[i];
 
                     if (worker.CancellationPending)
+                    {
+                        e.Cancel = true;
                         return;
+                    }
 
                     var percentProgress = 100 * i / _deploymentContainer.DeploymentDataList.Count;
 
