@@ -84,6 +84,7 @@ namespace ZalvaTro.Deploy
               ) =>
               {
                 if (location != null
+                    && problem.SelectedResolution != null
                     && location.Equals(problem.SourceDynamicUrl))
                 {
                   DeploymentBehavior behavior = problem.SelectedResolution.AssociatedBehavior;
@@ -177,6 +178,7 @@ namespace ZalvaTro.Deploy
           {
             if (worker.CancellationPending)
             {
+              e.Cancel = true;
               break;
             }
 
@@ -208,6 +210,7 @@ namespace ZalvaTro.Deploy
             // HasExecuted true for that problem.
             if (worker.CancellationPending)
             {
+              e.Cancel = true;
               break;
             }
 
