@@ -554,9 +554,9 @@ namespace ZalvaTro.Deploy
             lock (_lock)
             {
                 isDisposed = _problemResolver?.IsDisposed == false;
-                // HadErrors is read without a null check, so a resolver already released when this
-                // event arrives will throw here.
-                hadErrors = _problemResolver.HadErrors;
+                // HadErrors is read only while the resolver is alive, so an event from a resolver
+                // already released is dropped.
+                hadErrors = isDisposed && _problemResolver.HadErrors;
             }
 
             if (isDisposed)
