@@ -290,8 +290,8 @@ namespace ZalvaTro.Deploy
                     if (isFile)
                     {
                         // Cached local file: the earlier hash is used to look up an existing
-                        // entry, so the file is not read again. If no entry matches, nothing is
-                        // added for this deployment.
+                        // entry, so the file is not read again. If no entry matches, the file is
+                        // read and added for this deployment.
                         if (cacheValueFound && !string.IsNullOrEmpty(localPath))
                         {
                             specifiedPath = localPath;
@@ -300,6 +300,10 @@ namespace ZalvaTro.Deploy
                             if (entry != null)
                             {
                                 AddEntryToManifest(entry, remoteDeployData.ContentManifest, manifestServerAllContent);
+                            }
+                            else
+                            {
+                                entry = AddFileToManifest(localPath, null, resolvedLocation, remoteDeployData.ContentManifest, manifestServerAllContent);
                             }
                         }
                         else if (!string.IsNullOrEmpty(specifiedPath))
