@@ -177,7 +177,7 @@ namespace ZalvaTro.Deploy
             List<DeploymentProblem> problems = new List<DeploymentProblem>();
 
             // Confirm that the user has permission to deploy to the target web sign.
-            if (!DataHelper.IsAdministrator && !ContentManager.DataModel.Security.PermissionsManager.CanDeploy(DataHelper.User, DataHelper.FindMachine(machine.UniqueId), DataHelper))
+            if (machine != null && !DataHelper.IsAdministrator && !ContentManager.DataModel.Security.PermissionsManager.CanDeploy(DataHelper.User, DataHelper.FindMachine(machine.UniqueId), DataHelper))
             {
                 DeploymentProblem problem = new DeploymentProblemInsufficientPermissions(machine);
                 userInterventionRequired |= problem.IsUserInterventionRequired;
