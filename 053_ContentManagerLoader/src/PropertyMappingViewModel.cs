@@ -178,8 +178,8 @@ public class PropertyMappingViewModel : MvvmViewModelBase, IXmlSerializable
     {
         reader.MoveToContent();
 
-        // Setting the property first rebuilds the rows from the enum names; the saved rows read
-        // below are then appended after them.
+        // Setting the property first rebuilds the rows from the enum names; any saved rows read
+        // below then replace them.
         SelectedProperty = (PlayerMappedProperty)Enum.Parse(typeof(PlayerMappedProperty), reader.ReadElementString("SelectedProperty"));
         CsvColumnName = reader.ReadElementString("CsvColumnName");
 
@@ -187,6 +187,7 @@ public class PropertyMappingViewModel : MvvmViewModelBase, IXmlSerializable
         reader.ReadStartElement("EnumPropertyMappings");
         if (reader.Name.Equals("EnumMapping"))
         {
+            _valueMappingCollection.Clear();
             // Reads mapping elements until the closing tag of the mappings container.
             while (!(reader.NodeType == XmlNodeType.EndElement))
             {

@@ -168,6 +168,7 @@ namespace ContentManager.Loader.Tests
             Assert.Equal("Name=Name Where=None Screen=DisplayType",
                 string.Join(" ", restored.PropertyMappings.Select(m => m.CsvColumnName + "=" + m.SelectedProperty)));
             var screen = restored.PropertyMappings.Single(m => m.CsvColumnName == "Screen");
+            Assert.Equal(Enum.GetNames(typeof(MachineDisplayType)).Length, screen.ValueMappingCollection.Count);
             Assert.True(screen.TryGetEnumValueFromValueMapping("big", out var value));
             Assert.Equal(nameof(MachineDisplayType.Samsung), value);
         }
