@@ -95,6 +95,7 @@ namespace ZalvaTro.WpfBridge
                 // With a debugger attached the app stays up after the error instead of restarting.
                 if (!Debugger.IsAttached)
                 {
+                    e.Handled = true;
                     ApplicationRestart();
                 }
             }
