@@ -116,6 +116,8 @@ public class ChannelSelectionViewModel : ConfigurationViewModel
     public override void Cleanup()
     {
         _channels.CollectionChanged -= Channels_CollectionChanged;
+        foreach (var channel in _channels)
+            channel.PropertyChanged -= Channel_PropertyChanged;
         base.Cleanup();
     }
 
@@ -169,8 +171,10 @@ public class ChannelSelectionViewModel : ConfigurationViewModel
 
         var selectedChannelId = SelectedChannel is null ? "(default)" : SelectedChannel.Id;
 
-        // Clearing raises a Reset, not Remove, so handlers on the old channels stay attached; only
-        // the Add events below hook the new ones.
+        // Clearing raises a Reset, not Remove, so handlers on the old channels are detached here
+        // first; only the Add events below hook the new ones.
+        foreach (var channel in _channels)
+            channel.PropertyChanged -= Channel_PropertyChanged;
         _channels.Clear();
 
         // Channels are listed by id ignoring case, e.g. "b", "A" and "c" appear as "A", "b", "c".
