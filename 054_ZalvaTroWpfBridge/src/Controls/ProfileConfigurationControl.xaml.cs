@@ -48,7 +48,9 @@ namespace ZalvaTro.WpfBridge.Controls
                     }
 
                     // Clearing raises Reset, which HotSpotControls_CollectionChanged does not
-                    // handle, so the panel children are not removed here.
+                    // handle, so the panel children are removed here first.
+                    foreach (HotSpotSequenceControlWpf control in _hotSpotControls)
+                        _hotSpotControlPanel.Children.Remove(control);
                     _hotSpotControls.Clear();
                     _viewModel = value;
 
@@ -100,10 +102,18 @@ namespace ZalvaTro.WpfBridge.Controls
 
         private void HotSpots_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Only Add and Remove are mirrored; Replace, Move and Reset leave the controls as they
-            // are.
+            // Add, Remove and Reset are mirrored; Replace and Move leave the controls as they are.
             switch (e.Action)
             {
+                case NotifyCollectionChangedAction.Reset:
+                {
+                    // Clear on the view model's hot spots (a reload) removes every control.
+                    foreach (HotSpotSequenceControlWpf control in _hotSpotControls)
+                        _hotSpotControlPanel.Children.Remove(control);
+                    _hotSpotControls.Clear();
+
+                    break;
+                }
                 case NotifyCollectionChangedAction.Add:
                 {
                     foreach (HotSpotViewModel viewModel in e.NewItems)
