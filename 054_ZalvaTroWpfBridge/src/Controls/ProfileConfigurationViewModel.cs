@@ -181,8 +181,8 @@ namespace ZalvaTro.WpfBridge.Controls
             // Assigned to the field directly, so loading does not mark the profile dirty.
             _configurationAccessCode = settings.AccessCode; // No IsDirty or validation at the moment
 
-            // Clear raises Reset, which is not handled, so validation runs only through the Add
-            // events that follow; with no hot spots in settings it is not rerun here.
+            // Clear raises Reset, which is not handled, so validation is rerun once the hot spots
+            // from settings have been added.
             _hotSpots.Clear();
             if (settings.HotSpots != null)
             {
@@ -193,6 +193,7 @@ namespace ZalvaTro.WpfBridge.Controls
                     _hotSpots.Add(vm);
                 }
             }
+            UpdateIsValid();
             SelectedHotSpot = _hotSpots.FirstOrDefault();
         }
 
