@@ -17,6 +17,7 @@ namespace ZalvaTro.WpfBridge {
 		#region Constants
 
 		private const int ERROR_CANCELLED = 1223;
+		private const int ERROR_SERVICE_DOES_NOT_EXIST = 1060;
 
 		#endregion
 
@@ -37,9 +38,9 @@ namespace ZalvaTro.WpfBridge {
 			bool canControlService;
 			ServiceControllerStatus status;
 
-			// If the controller cannot be constructed, the service counts as not existing. If
-			// Status throws, the service counts as existing but not controllable. In both cases it
-			// is reported as stopped.
+			// If the controller cannot be constructed, or Status reports that the service does not
+			// exist, the service counts as not existing. If Status throws for any other reason, the
+			// service counts as existing but not controllable. In all cases it is reported as stopped.
 			try {
 				using (var controller = new ServiceController(this._serviceName)) {
 					serviceExists = true;
@@ -47,6 +48,11 @@ namespace ZalvaTro.WpfBridge {
 					try {
 						status = controller.Status;
 						canControlService = true;
+					}
+					catch (InvalidOperationException ex) when (ex.InnerException is Win32Exception { NativeErrorCode: ERROR_SERVICE_DOES_NOT_EXIST }) {
+						status = ServiceControllerStatus.Stopped;
+						serviceExists = false;
+						canControlService = false;
 					}
 					catch {
 						status = ServiceControllerStatus.Stopped;
