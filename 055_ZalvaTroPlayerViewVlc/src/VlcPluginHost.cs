@@ -73,6 +73,7 @@ namespace ZalvaTro.PlayerViewVlc
                 Player.Media = media;
 
                 // play the file
+                CanStop = true;
                 Player.Play();
             }
 
