@@ -299,8 +299,9 @@ namespace ContentManager.UI.Apps
                 DispatcherHelper.CheckBeginInvokeOnUI(() => _results.Clear());
 
                 Playlist pl = Playlist.Assemble(_cloneChannel);
-                // _scheduledSignApps is a set that is never cleared, so a repeated search keeps
-                // apps from earlier runs.
+                // _scheduledSignApps is cleared first, so a repeated search lists only the apps
+                // found in this run.
+                _scheduledSignApps.Clear();
                 pl.IterateScheduledContent(OnFindScheduledApp);
 
                 // Each name maps to (total count, numbered so far); for example two apps named
@@ -336,7 +337,7 @@ namespace ContentManager.UI.Apps
 
                 if (currentSelection != null)
                 {
-                    SelectedItem = _results.FirstOrDefault(x => x.ScheduledAppUniqueId == currentSelection.ScheduledAppUniqueId);
+                    DispatcherHelper.CheckBeginInvokeOnUI(() => SelectedItem = _results.FirstOrDefault(x => x.ScheduledAppUniqueId == currentSelection.ScheduledAppUniqueId));
                 }
 
                 StatusText = string.Empty;
