@@ -554,6 +554,12 @@ public partial class AppGridControl : UserControl
                 approvalMenuItemsVisible |=
                     appGridContextMenuRevertToApproved.Visible = Controller.CanRevertToApproved(app.Configuration);
             }
+            else
+            {
+                appGridContextMenuRequestApproval.Visible = appGridContextMenuSelfApprove.Visible =
+                    appGridContextMenuApproveReject.Visible = appGridContextMenuCancelApprovalRequest.Visible =
+                    appGridContextMenuRevertToApproved.Visible = false;
+            }
 
             // Workflow History does not depend on IsConfigurable, so the submenu can still appear
             // for a non-configurable app when only the history entry is allowed.
