@@ -411,37 +411,45 @@ namespace ContentManager.UI.Apps
 
             // File uploaded to ZalvatroCloud app storage gets the same built-in ZALVATRO _uploadConnectionProperties
             // as content managed by  ContentManagerCloudDataProvider, but the endpoint URI differs.
+            string originalHostname = connectionProperties.Hostname;
             if (connectionProperties.Protocol == Protocol.ZalvatroCloud)
             {
                 // Cloud uploads reuse the shared connection object but must target the cloud app
-                // endpoint, so the hostname is overwritten in place.
+                // endpoint, so the hostname is set for this upload and restored afterwards.
                 connectionProperties.Hostname = UiUtil.GetZalvatroCloudUrl();
             }
-            
-            _statusLabel.Text = string.Format("Uploading app file to {0}.", connectionProperties.ToString());
-            IUploadFile uploadfile = new LocalFile(_appSourcePath);
-            string remoteFileName = Path.GetFileName(uploadfile.FileName);
-            // The job name only needs to be distinct per dialog instance, so the object's hash
-            // code is used.
-            string jobName = this.GetHashCode().ToString();
-            Guid companyId = _dataHelper.Settings?.ZalvatroCloudCompanyId ?? Guid.Empty;
 
-            using (FileUploader fileUploader = UploaderFactory.CreateUploader(connectionProperties, jobName, uploadfile, remoteFileName, 
-                       string.Empty, companyId, Signage.Settings.DownloadService.DownloadContext))
-            using (var tokenRegistration = _cancelTokenSource.Token.Register(() => fileUploader.CancelUpload()))
+            try
             {
-                FileUploaderTask uploadTask = new FileUploaderTask(fileUploader, progressAction);
-                try
+                _statusLabel.Text = string.Format("Uploading app file to {0}.", connectionProperties.ToString());
+                IUploadFile uploadfile = new LocalFile(_appSourcePath);
+                string remoteFileName = Path.GetFileName(uploadfile.FileName);
+                // The job name only needs to be distinct per dialog instance, so the object's hash
+                // code is used.
+                string jobName = this.GetHashCode().ToString();
+                Guid companyId = _dataHelper.Settings?.ZalvatroCloudCompanyId ?? Guid.Empty;
+
+                using (FileUploader fileUploader = UploaderFactory.CreateUploader(connectionProperties, jobName, uploadfile, remoteFileName, 
+                           string.Empty, companyId, Signage.Settings.DownloadService.DownloadContext))
+                using (var tokenRegistration = _cancelTokenSource.Token.Register(() => fileUploader.CancelUpload()))
                 {
-                    await uploadTask.ExecuteAsync();
-                    AppDestinationLocation = fileUploader.Location;
+                    FileUploaderTask uploadTask = new FileUploaderTask(fileUploader, progressAction);
+                    try
+                    {
+                        await uploadTask.ExecuteAsync();
+                        AppDestinationLocation = fileUploader.Location;
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("Unexpected error when uploading app.", ex);
+                        ShowError(ex.Message);
+                        success = false;
+                    }
                 }
-                catch (Exception ex)
-                {
-                    Logger.Error("Unexpected error when uploading app.", ex);
-                    ShowError(ex.Message);
-                    success = false;
-                }
+            }
+            finally
+            {
+                connectionProperties.Hostname = originalHostname;
             }
 
             return success;
