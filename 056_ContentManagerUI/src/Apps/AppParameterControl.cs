@@ -360,7 +360,7 @@ public class AppParameterControl : UserControl
 
     private void _parametersDataGrid_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
     {
-        if (e.ColumnIndex == _visibleConditionColumn.Index)
+        if (e.ColumnIndex == _visibleConditionColumn.Index && e.RowIndex >= 0)
         {
             // The column text "Set Expression" is replaced only when an expression exists, so the
             // button shows whether one is set.
