@@ -171,6 +171,11 @@ namespace ContentManager.UI.Apps
             // otherwise _aclEditor stays null and Write leaves the app's permissions untouched.
             if (dataHelper.IsSecured && dataHelper.IsAdministrator)
             {
+                if (_aclEditor != null)
+                {
+                    _securityTabPage.Controls.Remove(_aclEditor);
+                    _aclEditor.Dispose();
+                }
                 _aclEditor = new AccessControlListEditor(_context) { Name = "_aclEditor" };
 				_aclEditor.AvailableOperations = OperationDescriptor.OperationsForEntity(app);
                 // A null effective list is replaced by a fresh list for the app, so the editor
