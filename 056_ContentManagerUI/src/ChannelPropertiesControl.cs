@@ -296,9 +296,9 @@ namespace ContentManager.UI
             channel.IsTopMost = _alwaysOnTopCheckBox.Checked;
             channel.IdleTimerDuration = _checkBoxIdleTimer.Checked ? _idleTimerDuration.Value : TimeSpan.Zero;
             channel.DeploymentId = _deploymentIdTextBox.Text;
-            // The dictionary object itself is assigned to the channel, so later SetVariables calls
-            // on this control clear and refill the same instance the channel holds.
-            channel.Variables = _variables;
+            // A copy of the dictionary is assigned to the channel, so later SetVariables calls
+            // on this control do not clear or refill the instance the channel holds.
+            channel.Variables = new Dictionary<String, String>(_variables, Event.Comparer);
             // Fractional seconds are truncated by the int cast; 90.9 seconds is stored as 90.
             channel.SuggestedPollingInterval = (int)_pollingIntervalControl.Value.TotalSeconds;
             channel.DeleteUnusedContent = deleteUnusedContentCheckBox.Checked;
