@@ -15,7 +15,7 @@ namespace ContentManager.UI.Channels
         /// <summary>
         /// Each key is a domain name. The value is the BackgroundWorker while a search for that
         /// domain runs, or its List&lt;string&gt; of computer names once the search finishes. A
-        /// missing key means the domain has not been searched yet.
+        /// missing key means the domain has not been searched yet for the current computer types.
         /// </summary>
         protected readonly Hashtable _listsByDomain = new Hashtable();
 
@@ -146,6 +146,13 @@ namespace ContentManager.UI.Channels
             }
 
             CompEnum enumerator = (CompEnum)(e.Result);
+
+            // A search started for earlier computer types is no longer the stored entry.
+            if (_listsByDomain[enumerator.DomainName] != sender)
+            {
+                enumerator.Dispose();
+                return;
+            }
 
             List<string> computerNames = new List<string>();
 
@@ -355,6 +362,7 @@ namespace ContentManager.UI.Channels
 
         private void ComputerTypeCheckBox_CheckedChanged(object sender, EventArgs e)
         {
+            _listsByDomain.Clear();
             CheckSelectedDomain();
         }
 
@@ -464,6 +472,12 @@ namespace ContentManager.UI.Channels
             // turned off beforehand.
             CheckShowDomainList();
             CheckShowComputerTypes();
+
+            if (!ShowDomainList)
+            {
+                CheckSelectedDomain();
+            }
+
             CheckOkButton();
         }
 
