@@ -97,7 +97,8 @@ namespace ContentManager.UI.Contents
             // Create list of Feed Contexts that are not complete
             // (in case all of them are complete and no need to do any data retreval)
             var feedContextsToProcess = _feedContexts
-               .Where(feedContext => !feedContext.RetrievalCompleted());
+               .Where(feedContext => !feedContext.RetrievalCompleted())
+               .ToArray();
 
             lock (_lock)
             {
@@ -133,14 +134,15 @@ namespace ContentManager.UI.Contents
         private void FeedContext_DataChanged(object sender, DataChangedArgs e)
         {
             var feedContext = (FeedContext)sender;
+            feedContext.DataChanged -= FeedContext_DataChanged;
             feedContext.Items = e.Items;
 
             bool isNull = false;
             lock (_lock)
             {
                 _currentStep += 1;
-                _incompleteFeedContexts.Remove(feedContext);
-                isNull = _incompleteFeedContexts.Count == 0;
+                isNull = _incompleteFeedContexts.Remove(feedContext)
+                    && _incompleteFeedContexts.Count == 0;
             }
 
             OnReportProgress();
