@@ -621,7 +621,6 @@ namespace ContentManager.UI.Contents
                 }
 
                 updatedCategories.AddRange(schCategories.Cast<ScheduledCategory>().Select(schCategory => schCategory.UniqueId));
-                break;
             }
 
             // Update timeline and preview
