@@ -7,6 +7,7 @@ namespace ContentManager.UI.Contents
    public partial class ExportContentFeedDialog : Window
    {
       readonly ContentFeedExporter _exporter;
+      bool _completed;
       /// <summary>
       /// Export starts as soon as the dialog is built, so every handler must be attached before
       /// Start.
@@ -95,6 +96,12 @@ namespace ContentManager.UI.Contents
 
       void CancelButton_Click(object sender, RoutedEventArgs e)
       {
+         if (_completed)
+         {
+            DialogResult = true;
+            Close();
+            return;
+         }
          Cancel();
       }
 
@@ -128,6 +135,7 @@ namespace ContentManager.UI.Contents
          {
             ShowMessage("Export completed successfully.");
             CancelButton.Content = "OK";
+            _completed = true;
          };
          if (Dispatcher.CheckAccess())
          {
