@@ -130,6 +130,7 @@ namespace ContentManager.UI.Contents
         private void OnDataChanged(IEnumerable<Event> items, Exception exception)
         {
             Exception = exception;
+            Items = items;
 
             var handler = DataChanged;
             if (handler != null)
