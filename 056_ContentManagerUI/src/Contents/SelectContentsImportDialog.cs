@@ -145,7 +145,12 @@ namespace ContentManager.UI.Contents
 
         private void contentsListBox_ItemCheck(object sender, ItemCheckEventArgs e)
         {
-            CheckValidity();
+            // ItemCheck fires before the state changes, so count the pending new value.
+            var checkedCount = contentsListBox.CheckedIndices.Count
+                               + (e.NewValue != CheckState.Unchecked ? 1 : 0)
+                               - (e.CurrentValue != CheckState.Unchecked ? 1 : 0);
+            okButton.Enabled = checkedCount > 0
+                               && categorySelector.CategorySelectControl.SelectedNode != null;
         }
 
         #endregion
