@@ -57,7 +57,7 @@ public class ControlDragDropHandler
 
 		this.CurrentParent.MouseMove += this.CurrentParent_MouseMove;
 		this.CurrentParent.MouseUp += this.CurrentParent_MouseUp;
-		this.CurrentParent.QueryContinueDrag += this.CurrentParent_QueryContinueDrag;
+		this.Owner.QueryContinueDrag += this.CurrentParent_QueryContinueDrag;
 
 		_effectsIfStartDragDrop = effectsIfStartDragDrop;
 	}
@@ -113,7 +113,7 @@ public class ControlDragDropHandler
 		{
 			this.CurrentParent.MouseMove -= this.CurrentParent_MouseMove;
 			this.CurrentParent.MouseUp -= this.CurrentParent_MouseUp;
-			this.CurrentParent.QueryContinueDrag -= this.CurrentParent_QueryContinueDrag;
+			this.Owner.QueryContinueDrag -= this.CurrentParent_QueryContinueDrag;
 		}
 		this.CurrentParent = null;
 		_dragBoxFromMouseDown = Rectangle.Empty;
