@@ -127,10 +127,10 @@ public class FormDragDropHandler
 		if ( !string.IsNullOrEmpty( path ) )
 		{
 			// Folders are walked recursively through ProcessDroppedFiles, but only their top-level
-			// files are listed at each step; paths that don't exist are skipped.
+			// entries are listed at each step; paths that don't exist are skipped.
 			if ( Directory.Exists( path ) )
 			{
-				this.ProcessDroppedFiles( sender, Directory.GetFiles( path ), x, y );
+				this.ProcessDroppedFiles( sender, Directory.GetFileSystemEntries( path ), x, y );
 			}
 			else if ( File.Exists( path ) )
 			{
