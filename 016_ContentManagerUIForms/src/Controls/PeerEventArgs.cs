@@ -363,6 +363,10 @@ namespace ContentManager.UI.Forms.Controls
 						p.ResetOriginalValues(fc);
 				}
 				Remove(tvi);
+
+				//A single field left selected gets its own context menu, etc., back.
+				if (Count == 1 && this[0].Tracked is LiveData.FieldControl rest && this[0].Properties is RtiPropertiesFieldControl restProps)
+					restProps.ResetOriginalValues(rest);
 			}
 		}
 

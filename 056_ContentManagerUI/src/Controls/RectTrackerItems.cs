@@ -284,6 +284,14 @@ namespace ContentManager.UI.Controls
                 }
 
                 this.Remove(ctrlItem);
+
+                if (Count == 1)
+                {
+                    FieldControl rest = this[0].Tracked as FieldControl;
+                    var restRti = this[0].Properties as RtiPropertiesFieldControl;
+                    if (rest != null && restRti != null)
+                        restRti.ResetOriginalValues(rest);
+                }
             }
         }
 
