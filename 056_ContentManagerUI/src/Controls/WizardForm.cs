@@ -46,7 +46,7 @@ namespace ContentManager.UI.Controls
             get
             {
                 // Combine the calculation from the content control and any optional subscribers.
-                var e = new FieldEventArgs<bool>(ContentControl.NextButtonState);
+                var e = new FieldEventArgs<bool>(ContentControl?.NextButtonState ?? true);
                 OnCalculateNextButtonState(e);
                 return e.Value;
             }
@@ -68,7 +68,7 @@ namespace ContentManager.UI.Controls
             get
             {
                 // Combine the calculation from the content control and any optional subscribers.
-                var e = new FieldEventArgs<bool>(ContentControl.FinishButtonState);
+                var e = new FieldEventArgs<bool>(ContentControl?.FinishButtonState ?? true);
                 OnCalculateFinishButtonState(e);
                 return e.Value;
             }
@@ -207,9 +207,12 @@ namespace ContentManager.UI.Controls
             BottomDescription = _currentPage.BottomDescription;
             TopDescription = _currentPage.TopDescription;
             ContentPanelHeight = _currentPage.Height;
-            _currentPage.ContentControl.Dock = DockStyle.Top;
-            _contentPanel.Controls.Add(_currentPage.ContentControl);
-            _currentPage.ContentControl.Focus();
+            if (_currentPage.ContentControl != null)
+            {
+                _currentPage.ContentControl.Dock = DockStyle.Top;
+                _contentPanel.Controls.Add(_currentPage.ContentControl);
+                _currentPage.ContentControl.Focus();
+            }
 
             // Runs before the event so handlers see the updated buttons.
             CheckButtons();
