@@ -142,20 +142,20 @@ namespace ContentManager.UI.DataFormats
 
 			// The index equal to Count is "{none}", for example 2 for qualifiers and 3 for
 			// escapes.
-			if (this.qualifierComboBox.SelectedIndex < CommonQualifiers.Count)
+			if (this.qualifierComboBox.SelectedIndex >= 0 && this.qualifierComboBox.SelectedIndex < CommonQualifiers.Count)
 			{
 				csvDF.Qualifier = CommonQualifiers[this.qualifierComboBox.SelectedIndex];
 				csvDF.UseQualifier = true;
 			}
-			else
+			else if (this.qualifierComboBox.SelectedIndex >= 0)
 				csvDF.UseQualifier = false;
 
-			if (this.escapeComboBox.SelectedIndex < CommonEscapes.Count)
+			if (this.escapeComboBox.SelectedIndex >= 0 && this.escapeComboBox.SelectedIndex < CommonEscapes.Count)
 			{
 				csvDF.Escape = CommonEscapes[this.escapeComboBox.SelectedIndex];
 				csvDF.UseEscape = true;
 			}
-			else
+			else if (this.escapeComboBox.SelectedIndex >= 0)
 				csvDF.UseEscape = false;
 
 			csvDF.HasHeaderRow = this.separatedHeaderRowCheckBox.Checked;
