@@ -412,10 +412,12 @@ namespace ContentManager.UI.Deployment
                     _options.AppManifest.PublishDate = DateTime.UtcNow;
                     _options.CloudFolderId = vm.SelectedFolder.ItemId;
 
-                    // A replace id is set only when replacing; otherwise any value from an earlier
-                    // publish stays in the shared options.
+                    // A replace id is set only when replacing; otherwise it is cleared in the
+                    // shared options.
                     if (vm.Replace)
                         _options.CloudLibraryReplaceId = vm.ReplaceId;
+                    else
+                        _options.CloudLibraryReplaceId = default;
                 }
                 else
                 {
@@ -650,7 +652,7 @@ namespace ContentManager.UI.Deployment
 
         /// <summary>
         /// Recurses through nested locations collecting only enabled machines and channels. For a
-        /// Machine its id is returned whether or not it is enabled. Any other level returns an
+        /// Machine or Channel its id is returned whether or not it is enabled. Any other level returns an
         /// empty list, and the same id can appear twice if it is reachable twice.
         /// </summary>
         private static List<Guid> GetPlayerUniqueIds(ILevel level)
@@ -683,6 +685,10 @@ namespace ContentManager.UI.Deployment
             else if (level is Machine machine)
             {
                 uniqueIds.Add(machine.UniqueId);
+            }
+            else if (level is Channel channel)
+            {
+                uniqueIds.Add(channel.UniqueId);
             }
 
             return uniqueIds;
