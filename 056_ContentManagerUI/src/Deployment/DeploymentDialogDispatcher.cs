@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Forms;
 using ContentManager.DataModel;
@@ -53,10 +54,11 @@ namespace ContentManager.UI.Deployment
 		/// </summary>
 		public void ShowDeploymentDialog(IDataProviderHelper dataHelper, ILevel levelToDeploy, DeploymentOptions options, string deploymentId, MachineDeploymentType[] originalDeploymentTypes, DeploymentController controller)
 		{
-			// Only one controller is held, so a second modeless deployment started before the
-			// first closes replaces it, and the first close then clears it.
+			// Each modeless dialog keeps its own controller, so a second deployment started before
+			// the first closes does not disturb the first.
 			Controller = controller;
 			var dlg = new DeploymentDialog(dataHelper, deploymentId, levelToDeploy, options, originalDeploymentTypes, DeploymentMode, new UserSettings());
+			deploymentControllers[dlg] = controller;
 			dlg.FormClosed += DeploymentDialog_FormClosed;
 			dlg.Show(Owner);
 			// Centering is done after Show, once the dialog has its real size; Width and Height
@@ -142,9 +144,12 @@ namespace ContentManager.UI.Deployment
 		private void DeploymentDialog_FormClosed(object sender, FormClosedEventArgs e)
 		{
 			(sender as DeploymentDialog).FormClosed -= DeploymentDialog_FormClosed;
-			// Controller is set when the dialog opens and is expected to be non-null here.
-			Controller.NotifyDeploymentCompleted();
-			Controller = null;
+			// The dialog's controller is recorded when the dialog opens and is expected here.
+			var controller = deploymentControllers[(DeploymentDialog)sender];
+			deploymentControllers.Remove((DeploymentDialog)sender);
+			controller.NotifyDeploymentCompleted();
+			if (Controller == controller)
+				Controller = null;
 		}
 
 		private void SingleDeploymentDialog_Closed(object sender, EventArgs e)
@@ -183,6 +188,7 @@ namespace ContentManager.UI.Deployment
 
 		private MainForm Owner { get; }
 		private DeploymentController Controller { get; set; }
+		private readonly Dictionary<DeploymentDialog, DeploymentController> deploymentControllers = new Dictionary<DeploymentDialog, DeploymentController>();
 
 		/// <summary>
 		/// Marshals the delegate onto the main form's UI thread.
