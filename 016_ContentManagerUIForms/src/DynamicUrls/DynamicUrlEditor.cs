@@ -652,6 +652,8 @@ namespace ContentManager.UI.Forms.DynamicUrls
                 dialogOk = (dr == DialogResult.OK);
 
             }
+            // A handled selection becomes the method a later cancel rolls back to.
+            _method = newMethod;
 
             if (!dialogOk)
             {

@@ -430,8 +430,11 @@ namespace ContentManager.UI.DynamicUrls
                     SelectedRequestMethod = value.Method;
                     _isProgrammaticallySettingMethodComboBox = false;
 
-                    // Headers are appended to the existing items and the list is not cleared
-                    // first, so setting DynamicUrl twice shows both sets of headers.
+                    // The list is cleared first, so setting DynamicUrl again shows only the new
+                    // headers.
+                    headersComboBox.Items.Clear();
+                    removeHeaderButton.Enabled = false;
+                    editHeaderButton.Enabled = false;
                     foreach (var header in value.Headers)
                     {
                         headersComboBox.Items.Add(header);
@@ -584,9 +587,9 @@ namespace ContentManager.UI.DynamicUrls
                 return;
             }
 
-            // _method still holds the previous choice because the SelectedRequestMethod setter is
-            // the only place besides SelectFirstMethod that updates it. This is what allows a
-            // cancelled change to be rolled back.
+            // _method still holds the previous choice here because it is only updated once a
+            // selection has been handled. This is what allows a cancelled change to be rolled
+            // back.
             DynamicUrl.RequestMethod oldMethod = _method;
             DynamicUrl.RequestMethod newMethod = SelectedRequestMethod;
             bool changeAccepted;
@@ -601,6 +604,8 @@ namespace ContentManager.UI.DynamicUrls
             {
                 changeAccepted = true;
             }
+
+            _method = newMethod;
 
             // Rollback if changed is cancelled
             if (!changeAccepted)
