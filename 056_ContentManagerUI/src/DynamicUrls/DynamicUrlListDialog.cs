@@ -93,9 +93,11 @@ internal class DynamicUrlListDialog : Form
 
             _minItems = value;
             // Re-evaluated at once so changing the minimum after load updates OK immediately;
-            // setting it before a ViewModel is assigned would fail here because CheckIsValid reads
-            // ViewModel.Items.
-            CheckIsValid();
+            // when no ViewModel is assigned yet, the check made in OnLoad sets OK instead.
+            if (ViewModel != null)
+            {
+                CheckIsValid();
+            }
         }
     }
 
