@@ -42,10 +42,10 @@ internal class DynamicUrlTypeEditor : UITypeEditor
                         urlViewModel.DialogCaption = EditorCaption(propsAttr);
                     }
 
-                    if (propsAttr != null)
+                    if (propsAttr?.ContentTypes?.Any() == true)
                     {
-                        // Only the first content type supplies extensions; an attribute with an
-                        // empty ContentTypes list makes this throw NullReferenceException.
+                        // Only the first content type supplies extensions; an attribute with no
+                        // ContentTypes leaves ValidExtensions unset.
                         urlViewModel.ValidExtensions = ContentDescriptor.ValidFileExtensions(propsAttr.ContentTypes.FirstOrDefault()!);
                     }
                     // A value that is not a DynamicUrl is passed on as null.
