@@ -50,11 +50,12 @@ namespace ContentManager.UI
         {
             if (DialogHelper.ShowEffectDialog(_effectData?.Name, _effectData?.Attributes, this, out var newName, out var newFormat))
             {
-                // An empty name from the dialog clears the effect. Changed is not raised here, so
-                // listeners must read EffectData themselves.
+                // An empty name from the dialog clears the effect. Changed is raised so
+                // listeners learn of the edit.
                 EffectData = string.IsNullOrEmpty(newName) ?
                     null :
                     new EffectData { Name = newName, Attributes = newFormat };
+                OnChanged(EventArgs.Empty);
             }
         }
 
