@@ -67,8 +67,7 @@ namespace ContentManager.UI
 
         public static bool CanCreate(object entity)
         {
-            // Gives false for Machine and CloudApp although New accepts them, so callers that
-            // check first never create those controls.
+            // Gives true for the same types that New accepts (Machine and CloudApp are Channels).
             return entity is ZALVATRO.CmCpWebShared.ConnectionInfo or Company or Location
                 or Channel or Playlist or CategoryBase;
         }
