@@ -32,6 +32,13 @@ namespace ContentManager.UI
             {
                 // We have an explicit category. The mouse (e.X, e.Y) may be anywhere in the grid
                 controller.TryGetValue(category.UniqueId, out tgTarget);
+
+                if ((category is ContentManager.DataModel.Apps.SignAppCategory && !PermissionsManager.CanCreateApp(dh.User, category as ContentManager.DataModel.Apps.SignAppCategory, dh))
+                    || (category is FormatTemplateCategory && !PermissionsManager.CanCreateFormatTemplate(dh.User, category as FormatTemplateCategory, dh)))
+                {
+                    e.Effect = DragDropEffects.None;
+                    return;
+                }
             }
             else
             {
