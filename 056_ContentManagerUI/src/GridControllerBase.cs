@@ -451,10 +451,10 @@ namespace ContentManager.UI
 
         protected void SetWorkflowStatus(IWorkflowConfigurationSource parentCategory, IWorkflowItem content)
         {
-            // New items are auto-approved only when workflow is on and the parent config allows
-            // auto-approve. Otherwise they are Pending, including when workflow is off.
+            // New items are approved when workflow is off, or when the parent config allows
+            // auto-approve. Otherwise they are Pending.
             content.WorkflowStatus =
-                (DataProviderService.Settings.WorkflowEnabled &&
+                (!DataProviderService.Settings.WorkflowEnabled ||
                  WorkflowUtils.AutoApproveIsEnabledForConfigSource(parentCategory, DataProviderService))
                     ? ApprovalStatus.Approved
                     : ApprovalStatus.ApprovalPending;
