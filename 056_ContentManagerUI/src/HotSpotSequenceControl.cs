@@ -36,9 +36,9 @@ namespace ContentManager.UI
                         cp.Style = cp.Style | 0x800000;
                         break;
                     case BorderStyle.Fixed3D:
-                        // 0x1000 is the Win32 WS_EX_CLIENTEDGE bit, used here for the sunken 3D
-                        // look; any other value leaves the style untouched.
-                        cp.Style = cp.Style | 0x1000;
+                        // 0x200 is the Win32 WS_EX_CLIENTEDGE extended style bit, used here for the
+                        // sunken 3D look; any other value leaves the style untouched.
+                        cp.ExStyle = cp.ExStyle | 0x200;
                         break;
                 }
 
@@ -73,11 +73,12 @@ namespace ContentManager.UI
             {
                 // Assigning null clears the sequence rather than failing, and the event and
                 // repaint still run.
+                List<PlayerHotSpotShape> items = value?.ToList();
                 _spots.Clear();
 
                 if (value != null)
                 {
-                    _spots.AddRange(value);
+                    _spots.AddRange(items);
                 }
 
                 OnSpotsChanged(EventArgs.Empty);
