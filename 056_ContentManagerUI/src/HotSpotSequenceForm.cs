@@ -63,8 +63,9 @@ namespace ContentManager.UI
                 // Assigning Text resets the caret to 0, so the caret is restored from the captured
                 // insert position plus the inserted length; any failure leaves the script
                 // unchanged.
-                this._scriptTextBox.Text = this._scriptTextBox.Text.Insert(this._scriptTextBox.SelectionStart, macroText);
-                this._scriptTextBox.SelectionStart += macroText.Length;
+                int insertPosition = this._scriptTextBox.SelectionStart;
+                this._scriptTextBox.Text = this._scriptTextBox.Text.Insert(insertPosition, macroText);
+                this._scriptTextBox.SelectionStart = insertPosition + macroText.Length;
             }
             catch
             {
