@@ -60,9 +60,11 @@ namespace ContentManager.UI
 
 		private void captureAreaCheckBox_CheckedChanged (object sender, EventArgs e)
 		{
-			// This handler only toggles whether the text box is enabled; the text colour is set in
-			// the TextChanged handler.
+			// This handler toggles whether the text box is enabled, then refreshes the text colour
+			// before StateChanged is raised.
 			CheckCaptureAreaTextBox ();
+			CheckCaptureAreaText ();
+			RaiseStateChanged ();
 		}
 
 		private void CheckCaptureAreaTextBox ()
