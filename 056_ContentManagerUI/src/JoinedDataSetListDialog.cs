@@ -98,6 +98,7 @@ namespace ContentManager.UI
 
 				// Both the backing list and the list box are rebuilt so that index N in the list
 				// box always names entry N in _joinedDataSets; the two must stay the same length.
+				this._previousSelectedIndex = -1;
 				this._joinedDataSets.Clear();
 				this.dataSetListBox.Items.Clear();
 
