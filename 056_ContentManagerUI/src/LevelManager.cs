@@ -790,8 +790,7 @@ namespace ContentManager.UI
     }
 
     /// <summary>
-    /// Channel, Playlist and Subscription levels map to node types that ColorByNodeType has no case
-    /// for, so this throws for them. Null and unmapped levels come out white.
+    /// Channel, Playlist and Subscription levels come out white, as do null and unmapped levels.
     /// </summary>
     public static Color ColorByLevel(ILevel level)
     {
@@ -828,6 +827,9 @@ namespace ContentManager.UI
         case NodeType.LevelApp:
           color = LevelAppColor;
           break;
+        case NodeType.LevelChannel:
+        case NodeType.LevelPlaylist:
+        case NodeType.LevelSubscription:
         case NodeType.None:
           color = Color.White;
           break;
