@@ -67,11 +67,13 @@ namespace ContentManager.UI
 				}
 
 				// The list is a readonly field, so it is refilled in place rather than replaced.
+				var locationFonts = new List<CustomFont> (location.Fonts);
 				this._fonts.Clear ();
-				this._fonts.AddRange (location.Fonts);
+				this._fonts.AddRange (locationFonts);
 
 				// Only a parent that is a Location supplies inherited fonts; a location without
 				// such a parent collects none.
+				this._ancestorFonts.Clear ();
 				if (location.Parent is Location parentLocation)
 				{
 					parentLocation.CollectAllFonts (this._ancestorFonts);

@@ -218,6 +218,7 @@ namespace ContentManager.UI
             Location parentAsLocation = machine.Parent as Location;
             // Inherited fonts are gathered only when the parent is a Location. Otherwise the
             // ancestor list stays empty.
+            _ancestorFonts.Clear();
             parentAsLocation?.CollectAllFonts(_ancestorFonts);
 
             RaiseStateChanged();
