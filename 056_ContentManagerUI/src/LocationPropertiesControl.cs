@@ -46,8 +46,9 @@ namespace ContentManager.UI
                 SetVariables(location.Variables);
                 // Cleared before refilling so reading a second location does not keep the first
                 // one's resources.
+                List<ResourceDataSource> resources = new List<ResourceDataSource>(location.Resources);
                 _resources.Clear();
-                _resources.AddRange(location.Resources);
+                _resources.AddRange(resources);
             }
 
             RaiseStateChanged();
@@ -98,6 +99,10 @@ namespace ContentManager.UI
 
         private void SetVariables(IDictionary<string, string> dict)
         {
+            if (ReferenceEquals(dict, _variables))
+            {
+                return;
+            }
             _variables.Clear();
             if (dict != null)
             {
