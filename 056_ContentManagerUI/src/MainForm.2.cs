@@ -477,9 +477,8 @@ namespace ContentManager.UI
 
 		private async Task OnFormClosingCore(FormClosingEventArgs e)
 		{
-			// Plugins are asked first; if any refuses, the pending-changes prompt is never shown.
-			QueryPluginsCanShutDown(e);
-
+			// Plugins are asked once the pending-changes prompt has been answered, so a cancelled
+			// prompt leaves them running.
 			if (!e.Cancel)
 			{
 				await QueryPendingChangesOnShutdown(e);
@@ -514,6 +513,12 @@ namespace ContentManager.UI
 				case DialogResult.None:
 				case DialogResult.No:
 				case DialogResult.Yes:
+					var pluginArgs = new FormClosingEventArgs(e.CloseReason, false);
+					QueryPluginsCanShutDown(pluginArgs);
+					if (pluginArgs.Cancel)
+					{
+						break;
+					}
 					// Set the flag before Close() so the FormClosing raised by Close() skips the
 					// prompt and does not cancel again.
 					_didQueryPendingChangesOnShutdown = true;
