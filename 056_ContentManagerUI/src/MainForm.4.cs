@@ -194,7 +194,20 @@ namespace ContentManager.UI
       {
         // InvokeAsync queues the async publish without awaiting it, so the click handler returns
         // at once.
-        System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync(() => PublishConfigurableCloudApp(cloudApp));
+        System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync(async () =>
+        {
+          try
+          {
+            await PublishConfigurableCloudApp(cloudApp);
+          }
+          catch (Exception ex)
+          {
+            Logger.Error("Error while publishing Cloud Appmaker.", ex);
+            DialogDispatcher.ShowErrorMessage(
+              $"The Cloud Appmaker \"{cloudApp.Name}\" could not be published.",
+              "Error Publishing Cloud Appmaker");
+          }
+        });
       }
       else
       {
