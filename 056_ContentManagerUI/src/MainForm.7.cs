@@ -540,7 +540,7 @@ namespace ContentManager.UI
             else if (goToItem is SignAppConfiguration && goToItem.Parent is SignApp)
             {
                 paneKey = AppsPaneKey;
-                found = _repositoryMediator.TryGetAppValue(goToItem.UniqueId, out node);
+                found = _repositoryMediator.TryGetAppValue(goToItem.Parent.UniqueId, out node);
             }
             else if (goToItem is SignAppConfiguration && goToItem.Parent is ScheduledSignApp)
             {
