@@ -33,7 +33,7 @@ namespace ContentManager.UI
         private class HspPreviewControllerServiceProvider : IHspPreviewControllerProvider
         {
             /// <inheritdoc />
-            public string CxbCacheDir => IOPath.Combine(Wpf.UiUtil.CachePath);
+            public string CxbCacheDir => IOPath.Combine(Wpf.UiUtil.CachePath, "CXB");
 
             /// <inheritdoc />
             public string HspDataDir => MainForm.HspPreviewPlayerDataDir;
