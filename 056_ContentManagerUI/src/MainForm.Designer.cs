@@ -501,7 +501,9 @@ namespace ContentManager.UI
             {
                 var region = (ContentManager.DataModel.ScheduledContent)targetTemplate.Parent.Parent;
                 ContentManager.DataModel.Playlist playlist = region.FindParentPlaylist();
-                index = playlist.IndexOfScheduledItem(region) + 1;
+                index = playlist != null
+                    ? playlist.IndexOfScheduledItem(region) + 1
+                    : targetParent.Nodes.IndexOf(region) + 1;
             }
             else
             {
