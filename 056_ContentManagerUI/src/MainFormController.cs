@@ -2178,8 +2178,7 @@ namespace ContentManager.UI
 
         /// <summary>
         /// Returns true when any recurrence of any descendant is not contained in the proposed
-        /// recurrence. The result of a child's recursive check is overwritten by the next sibling's
-        /// check, so only a direct recurrence mismatch short-circuits across siblings.
+        /// recurrence. Any mismatch, direct or in a descendant, short-circuits the check.
         /// </summary>
         private bool ChildRecurrencesNotValid(IScheduled scheduledLevel, Recurrence recurrence)
         {
@@ -2200,6 +2199,10 @@ namespace ContentManager.UI
                     }
                     // Test the child's kids
                     result = ChildRecurrencesNotValid(scheduledChild, recurrence);
+                    if (result)
+                    {
+                        return result;
+                    }
                 }
             }
             return result;
@@ -2321,7 +2324,7 @@ namespace ContentManager.UI
         {
             // Set WorkflowStatus to Pending or Approved depending on workflow and autoApprove settings
             content.WorkflowStatus =
-                DataProviderService.Settings.WorkflowEnabled &&
+                !DataProviderService.Settings.WorkflowEnabled ||
                     DataModelUtils.AutoApproveIsEnabledForConfigSource(parentCategory, DataProviderService)
                 ? ApprovalStatus.Approved
                 : ApprovalStatus.ApprovalPending;
