@@ -48,6 +48,9 @@ namespace ContentManager.UI {
             }
 
             if(_item is DataModel.CategoryBase) {
+                if(cvalue is DataModel.ContentCategory) {
+                    return 1;
+                }
                 return (cvalue is DataModel.CategoryBase) ? _item.Name.CompareTo(cvalue.Name) : -1;
             }
 
