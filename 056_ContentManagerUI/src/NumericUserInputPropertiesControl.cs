@@ -76,10 +76,10 @@ namespace ContentManager.UI
 		private void CheckTextFormat()
 		{
 			textFormatTextBox.Text = _numberTextFormat == null ? "<none>" : _numberTextFormat.ToString();
-			// A blank variable name leaves the text box as it was rather than clearing it.
-			if (_numberTextFormat != null && !string.IsNullOrWhiteSpace(_numberTextFormat.VariableName))
+			// A blank variable name clears the text box.
+			if (_numberTextFormat != null)
 			{
-				textVariableTextBox.Text = _numberTextFormat.VariableName;
+				textVariableTextBox.Text = _numberTextFormat.VariableName ?? string.Empty;
 			}
 		}
 
@@ -184,9 +184,13 @@ namespace ContentManager.UI
 				{
 					nui.NumberBackColor = NumberBackColor;
 				}
-				// Int32.Parse throws on empty or non-numeric spacing text, so Write fails at this
-				// point and the fields after it are not written.
-				nui.NumberSpacing = Int32.Parse(textNumberSpacingTextBox.Text);
+				// Empty or non-numeric spacing text leaves the element's existing NumberSpacing
+				// untouched.
+				int spacing;
+				if (Int32.TryParse(textNumberSpacingTextBox.Text, out spacing))
+				{
+					nui.NumberSpacing = spacing;
+				}
 				if(maxLengthCheckBox.Checked)
 				{
 					nui.MaxLength = (int) maxLengthUpDown.Value;
