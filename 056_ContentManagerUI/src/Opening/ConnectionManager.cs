@@ -98,6 +98,17 @@ public static class ConnectionManager
             // than adding a second copy.
             connections.Remove(ci);
         }
+        else if (companyId != Guid.Empty)
+        {
+            var temp = ci.RecentCompanyIds;
+            temp.Remove(companyId);
+            temp.Insert(0, companyId);
+            if (temp.Count > 10)
+            {
+                temp = temp.GetRange(0, 10);
+            }
+            ci.RecentCompanyIds = temp;
+        }
 
         connections.Insert(0, ci);
     }
