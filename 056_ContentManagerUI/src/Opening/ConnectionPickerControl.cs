@@ -935,9 +935,10 @@ namespace ContentManager.UI.Opening
                 catch (OperationCanceledException)
                 {
                     // After cancellation, asyncData is still default, so its Connection and
-                    // Companies are null. The steps below then take the "Unavailable" branch.
+                    // Companies are null. The grid steps below are skipped.
                     var ci = ConnectionInfoFromNode(connectionNode);
                     Logger.DebugFormat("FetchLastModification for {0} was canceled.", ci);
+                    return;
                 }
                 
 
@@ -1227,30 +1228,40 @@ namespace ContentManager.UI.Opening
                 IDataProviderService dataHelper = Provider;
                 // Deleting a project needs an administrator. Removing a connection row only
                 // affects the saved list, so it has no permission check.
-                var rur = await Authentication.ResolveAdministratorUserAsync(
-                    ParentForm,
-                    dataHelper, 
-                    ci,
-                    UserInfo,
-                    OpenIdConnectSession,
-                    Properties.Settings.Default.DisableADAutoLogon).ConfigureAwait(true);
-
-                CompanyInfo companyInfo = SelectedCompanyInfo;
-                if (!rur.IsSecured || rur.ResolvedUser != null)
+                try
                 {
-                    if (DialogResult.OK.Equals(MessageBox.Show($"This will permanently delete the project '{companyInfo}'.",
-                        "Confirm Delete Project", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning)))
+                    var rur = await Authentication.ResolveAdministratorUserAsync(
+                        ParentForm,
+                        dataHelper, 
+                        ci,
+                        UserInfo,
+                        OpenIdConnectSession,
+                        Properties.Settings.Default.DisableADAutoLogon).ConfigureAwait(true);
+
+                    CompanyInfo companyInfo = SelectedCompanyInfo;
+                    if (!rur.IsSecured || rur.ResolvedUser != null)
                     {
-                        Cursor.Current = Cursors.WaitCursor;
-                        // The project is deleted before the node is removed. An exception here
-                        // leaves the row in place and the cursor unchanged.
-                        dataHelper.DeleteCompany(ci, companyInfo.Id);
-                        deletePerformed = true;
+                        if (DialogResult.OK.Equals(MessageBox.Show($"This will permanently delete the project '{companyInfo}'.",
+                            "Confirm Delete Project", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning)))
+                        {
+                            Cursor.Current = Cursors.WaitCursor;
+                            // The project is deleted before the node is removed. An exception here
+                            // leaves the row in place.
+                            dataHelper.DeleteCompany(ci, companyInfo.Id);
+                            deletePerformed = true;
+                        }
+                    }
+                    else
+                    {
+                        MessageBox.Show("Insufficient permission to delete configurations from " + ci, "Access Denied", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
                 }
-                else
+                catch (Exception ex)
                 {
-                    MessageBox.Show("Insufficient permission to delete configurations from " + ci, "Access Denied", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    Logger.Warn("An exception occurred while trying to delete the project.", ex);
+                    MessageBox.Show("A problem occurred while trying to delete the project" + Environment.NewLine +
+                        "at \"" + ci + "\"." + Environment.NewLine +
+                        "Perhaps the connection is unavailable at the moment.", "Delete Failed", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
             else
