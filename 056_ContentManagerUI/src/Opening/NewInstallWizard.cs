@@ -195,8 +195,8 @@ namespace ContentManager.UI.Opening
         }
 
         /// <summary>
-        /// The page and its control are built once and reused, so going back keeps what the user
-        /// typed.
+        /// The page and its control are built once per company and reused, so going back keeps
+        /// what the user typed.
         /// </summary>
         private void ShowConnectionPage(CmCpWebShared.ConnectionInfo conn, WizardForm form)
         {
@@ -243,9 +243,10 @@ namespace ContentManager.UI.Opening
 
         private void ShowCompanyPage(ILevel company, WizardForm form )
         {
-            if (_companyPage == null)
+            // A different company (Back, then Next again) gets a new page that reuses the control.
+            if (_companyPage == null || _companyPage.Data != company)
             {
-                var control = new SimpleCompanyPropertiesControl();
+                var control = _companyPage?.ContentControl as SimpleCompanyPropertiesControl ?? new SimpleCompanyPropertiesControl();
                 control.Context = ZalvaTro.Download.Context.PlayerContext.FromEntity(company, Provider);
                 control.Read(company, Provider);
 
