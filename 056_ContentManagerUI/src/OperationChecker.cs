@@ -651,7 +651,8 @@ namespace ContentManager.UI
         }
 
         /// <summary>
-        /// Delete rights are checked per parent container, and Guid.Empty stands for the root. A
+        /// App delete rights are checked per parent container, and every category is checked on its
+        /// own. Guid.Empty stands for the root. A
         /// parent is recorded only after it passes, so the first failure stops the loop. Example:
         /// ten apps in one category cost a single permission check.
         /// </summary>
@@ -664,7 +665,7 @@ namespace ContentManager.UI
             {
                 SignAppCategory parent = level.Parent as SignAppCategory;
                 Guid uniqueID = (parent == null ? Guid.Empty : parent.UniqueId);
-                if (!containers.Contains(uniqueID))
+                if (level is SignAppCategory || !containers.Contains(uniqueID))
                 {
                     if (level is SignApp)
                     {
@@ -688,7 +689,10 @@ namespace ContentManager.UI
                     {
                         break;
                     }
-                    containers.Add(uniqueID);
+                    if (level is SignApp)
+                    {
+                        containers.Add(uniqueID);
+                    }
                 }
             }
 
