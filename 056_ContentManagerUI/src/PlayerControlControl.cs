@@ -245,11 +245,19 @@ namespace ContentManager.UI
       {
         if (chkAutoPlayerReboot.Checked)
         {
-          commands.Add(new PlayerCommandEnableAutoReboot());
-          // DateTime.Parse throws on text that is not a time; only the date's time of day is meant
-          // here.
-          DateTime rebootTime = DateTime.Parse(txtAutoPlayerReboot.Text);
-          commands.Add(new PlayerCommandSetAutoRebootTime(rebootTime));
+          // Only the date's time of day is meant here; text that is not a time is reported and
+          // neither command is queued.
+          DateTime rebootTime;
+          if (DateTime.TryParse(txtAutoPlayerReboot.Text, out rebootTime))
+          {
+            commands.Add(new PlayerCommandEnableAutoReboot());
+            commands.Add(new PlayerCommandSetAutoRebootTime(rebootTime));
+          }
+          else
+          {
+            MessageBox.Show("The reboot time \"" + txtAutoPlayerReboot.Text + "\" is invalid and was not sent to the player.",
+                            "Player Command Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          }
         }
         else
         {
@@ -265,9 +273,17 @@ namespace ContentManager.UI
       {
         if (checkForUpdatesCheckBox.Checked)
         {
-          commands.Add(new PlayerCommandEnableCheckForUpdate());
-          DateTime checkForUpdatesTime = DateTime.Parse(checkForUpdatesTextBox.Text);
-          commands.Add(new PlayerCommandSetCheckForUpdateTime(checkForUpdatesTime));
+          DateTime checkForUpdatesTime;
+          if (DateTime.TryParse(checkForUpdatesTextBox.Text, out checkForUpdatesTime))
+          {
+            commands.Add(new PlayerCommandEnableCheckForUpdate());
+            commands.Add(new PlayerCommandSetCheckForUpdateTime(checkForUpdatesTime));
+          }
+          else
+          {
+            MessageBox.Show("The update check time \"" + checkForUpdatesTextBox.Text + "\" is invalid and was not sent to the player.",
+                            "Player Command Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          }
         }
         else
         {
