@@ -36,14 +36,18 @@ namespace ContentManager.UI.PlayerStatus
 			viewModel.ShowFileSaveDialogRequested -= ViewModel_ShowFileSaveDialogRequested;
 		}
 
+		private bool _gridCreated;
+
 		private void PlayerStatusView_Loaded(object sender, RoutedEventArgs e)
 		{
 			var viewModel = (PlayerStatusViewModel)DataContext;
 			viewModel.ShowFileSaveDialogRequested += ViewModel_ShowFileSaveDialogRequested;
 
-			// Unsubscribing keeps a reload of the control from rebuilding the grid or adding a
-			// second save-dialog handler.
-			Loaded -= PlayerStatusView_Loaded;
+			// The save-dialog handler is added on every load, since unload removes it; the grid
+			// is built only on the first load so a reload does not rebuild it.
+			if (_gridCreated)
+				return;
+			_gridCreated = true;
 
 			CreateDynamicGridView();
 		}
