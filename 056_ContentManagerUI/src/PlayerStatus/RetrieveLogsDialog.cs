@@ -525,7 +525,7 @@ namespace ContentManager.UI.PlayerStatus
       DataModel.PlayLogItem playlog = obj as DataModel.PlayLogItem;
       if (playlog != null)
       {
-        writer.WriteLine(@"""{0}"",""{1}"",""{2}"",""{3}"",""{4}"",""{5}"",""{6}"",""{7}""", playlog.TransactionId, playlog.ContentId, playlog.ContentName, playlog.When, playlog.TemplateId, playlog.RegionId, playlog.Action, playlog.SignStatus);
+        writer.WriteLine(@"""{0}"","""",""{1}"",""{2}"",""{3}"",""{4}"",""{5}"",""{6}"",""{7}""", playlog.TransactionId, playlog.ContentId, playlog.ContentName, playlog.When, playlog.TemplateId, playlog.RegionId, playlog.Action, playlog.SignStatus);
       }
     }
 
