@@ -23,9 +23,8 @@ namespace ContentManager.UI.Plugins
             _location = location;
             _childLocations = new Lazy<IEnumerable<PluginLocation>>(() => _location.Locations.Select(loc => new PluginLocation(loc)).ToList());
             _parentCompany = new Lazy<PluginCompany>(() => new PluginCompany(_location.FindCompany()));
-            // For a location with no parent location, the PluginNetworkTreeItem base constructor
-            // throws on the first access.
-            _parentLocation = new Lazy<PluginLocation>(() => new PluginLocation(_location.ParentLocation));
+            // For a location with no parent location, the value is null.
+            _parentLocation = new Lazy<PluginLocation>(() => _location.ParentLocation == null ? null : new PluginLocation(_location.ParentLocation));
             _players = new Lazy<IEnumerable<PluginScheduledPlayer>>(() => _location.Channels.Select(channel => new PluginScheduledPlayer(channel)).ToList());
         }
 
