@@ -29,7 +29,8 @@ namespace ContentManager.UI.Preview
 
             Logger.Debug("GetLabelsForDevice starting");
             IDictionary<string, string> deviceLabels = new Dictionary<string, string>();
-            TokenSource = new CancellationTokenSource();
+            CancellationTokenSource tokenSource = new CancellationTokenSource();
+            TokenSource = tokenSource;
             try
             {
                 deviceLabels = await CloudClientFactory.CreateLabelsClient(
@@ -50,8 +51,10 @@ namespace ContentManager.UI.Preview
                 Logger.Debug("GetLabelsForDevice completed");
                 // Cleared before disposing so Cancel and OperationInProgress no longer see a
                 // disposed source.
-                CancellationTokenSource tokenSource = TokenSource;
-                TokenSource = null;
+                if (TokenSource == tokenSource)
+                {
+                    TokenSource = null;
+                }
                 tokenSource.Dispose();
             }
             return deviceLabels;
