@@ -131,8 +131,8 @@ namespace ContentManager.UI.Preview
 
         /// <summary>
         /// Returns false without doing anything while a previous clear-and-restart is still in
-        /// progress. IsBusy is cleared only in RaiseOnPreviewStarted, so a preview that fails to
-        /// start leaves IsBusy set and blocks later calls.
+        /// progress. IsBusy is cleared in RaiseOnPreviewStarted, or when the preview fails to
+        /// start.
         /// </summary>
         public bool ClearCacheAndRestartPreview(ILevel level, IDataProviderHelper dataHelper)
         {
@@ -143,18 +143,34 @@ namespace ContentManager.UI.Preview
             try
             {
                 this.IsBusy = true;
+                bool restartDeferred = false;
                 // The running preview is stopped before the caches are cleared, so the old
                 // controller is not using cached data while it is wiped.
                 if (this.IsPreviewing)
                 {
-                    this.StopPreview(onlyIfDocked: false);
+                    if (this.LabelsFetcher.OperationInProgress)
+                    {
+                        // The old controller is still waiting for labels and has not started
+                        // playing. The restart is deferred as in RestartPreview.
+                        restartDeferred = true;
+                        this.ExecuteCompleteRestartPreview = true;
+                        this.CompleteRestartPreviewArgs = (dataHelper, level);
+                        this.LabelsFetcher.Cancel();
+                    }
+                    else
+                    {
+                        this.StopPreview(onlyIfDocked: false);
+                    }
                 }
 
                 IPreviewControllerService controllerService = PreviewControllerServiceHost.Current;
                 controllerService?.ClearMemoryCache();
                 controllerService?.ClearDiskCache();
                 this.ClearLabels();
-                this.StartPreviewInternal(level, dataHelper);
+                if (!restartDeferred)
+                {
+                    this.StartPreviewInternal(level, dataHelper);
+                }
             }
             catch (Exception ex)
             {
@@ -282,6 +298,7 @@ namespace ContentManager.UI.Preview
         private void HandlePreviewException(Exception ex)
         {
             Logger.Error("Unexpected exception while previewing.", ex);
+            this.IsBusy = false;
             MessageBox.Show("There was an error previewing the content:\n\n" + ex.Message,
                 "Content Experience Builder",
                 buttons: MessageBoxButtons.OK,
@@ -324,6 +341,10 @@ namespace ContentManager.UI.Preview
                     this.ExecuteCompleteRestartPreview = false;
                     this.CompleteRestartPreview(this.CompleteRestartPreviewArgs.Item2, this.CompleteRestartPreviewArgs.Item1);
                 }
+            }
+            else if (task.IsFaulted)
+            {
+                this.BeginInvoke(this.HandlePreviewException, new object[] { task.Exception!.GetBaseException() });
             }
             else if (task.IsCompleted)
             {
@@ -1038,7 +1059,7 @@ namespace ContentManager.UI.Preview
 
             // Initialize can leave the controller uninitialized, and the control may already be
             // disposed. In either case the preview is stopped instead of started, so
-            // PreviewStarted is never raised and IsBusy is not cleared here.
+            // PreviewStarted is never raised and IsBusy is cleared here.
             if (this.IsDisposed == false && this.PreviewController != null && this.PreviewController.IsInitialized)
             {
                 this.PreviewController.IsActualSize = _previewActualSizeCheckBox.Checked;
@@ -1050,6 +1071,7 @@ namespace ContentManager.UI.Preview
             }
             else
             {
+                this.IsBusy = false;
                 this.StopPreview();
             }
         }
