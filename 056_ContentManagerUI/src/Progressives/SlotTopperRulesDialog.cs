@@ -206,6 +206,7 @@ namespace ContentManager.UI.Progressives
                 // Called directly as well because setting SelectedIndex to its current value
                 // raises no event.
                 CheckSelectedRule();
+                _lastSelectedIndex = ruleListBox.SelectedIndex;
             }
         }
 
@@ -225,6 +226,7 @@ namespace ContentManager.UI.Progressives
                 // once the new index is selected and redrawn.
                 ruleListBox.SelectedIndex = index - 1;
                 CheckSelectedRule();
+                _lastSelectedIndex = ruleListBox.SelectedIndex;
             }
         }
 
@@ -240,6 +242,7 @@ namespace ContentManager.UI.Progressives
                 _slotTopperRules[index] = rule1;
                 ruleListBox.SelectedIndex = index + 1;
                 CheckSelectedRule();
+                _lastSelectedIndex = ruleListBox.SelectedIndex;
             }
         }
 
