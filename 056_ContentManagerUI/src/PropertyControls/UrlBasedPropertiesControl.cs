@@ -18,6 +18,7 @@ namespace ContentManager.UI.PropertyControls
         private Label _urlLabel;
         private DynamicUrlPropertiesControl _dynamicUrlPropertiesControl;
         private string _propertyName = "DynamicUrl";
+        private bool _canBeEmpty;
         private readonly ToolTip _urlErrorToolTip;
         private ToolTip _urlToolTip = new ToolTip();
         public UrlBasedPropertiesControl()
@@ -55,7 +56,7 @@ namespace ContentManager.UI.PropertyControls
             // Default content turns off the inner control's validation and allows an empty
             // address; the title is refreshed after CanBeEmpty changes so the marker matches.
             _dynamicUrlPropertiesControl.UseValidation = !isDefaultContent;
-            CanBeEmpty = isDefaultContent;
+            _dynamicUrlPropertiesControl.CanBeEmpty = isDefaultContent || _canBeEmpty;
             UpdateTitleLabel();
         }
 
@@ -226,6 +227,7 @@ namespace ContentManager.UI.PropertyControls
             get { return _dynamicUrlPropertiesControl.CanBeEmpty; }
             set
             {
+                _canBeEmpty = value;
                 _dynamicUrlPropertiesControl.CanBeEmpty = value;
                 UpdateTitleLabel();
             }
