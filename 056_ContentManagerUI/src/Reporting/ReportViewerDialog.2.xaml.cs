@@ -139,10 +139,12 @@ namespace ContentManager.UI.Reporting {
         }
 
         /// <summary>
-        /// Assumes a report is selected. With no selection, SelectedItem is null and this line
-        /// throws.
+        /// Does nothing when no report is selected.
         /// </summary>
         private async void GenerateReportButton_Click(Object sender, RoutedEventArgs e) {
+            if (this.ReportList.SelectedItem == null) {
+                return;
+            }
             var selectedReport = ((ListBoxItem)this.ReportList.SelectedItem).Tag.ToString();
             await this.GenerateReportAsync(selectedReport);
         }
@@ -177,7 +179,9 @@ namespace ContentManager.UI.Reporting {
                 this._currentCancellationSource.Dispose();
             }
 
-            this._reportManager.Dispose();
+            if (this._reportManager != null) {
+                this._reportManager.Dispose();
+            }
             this.ReportViewerControl.Dispose();
             if (this.ReportViewerFormsHost.Child!=null)
                 this.ReportViewerFormsHost.Child.Dispose();
@@ -314,11 +318,14 @@ namespace ContentManager.UI.Reporting {
 
                 }
                 catch (OperationCanceledException) {
-                    return;
+                    throw;
                 }
                 finally {
                     this.ClearCancellationSource();
                 }
+            }
+            catch (OperationCanceledException) {
+                throw;
             }
             catch (Exception ex) {
                 Logger.Error("Initialize report", ex);
