@@ -124,7 +124,7 @@ public partial class ReportViewerDialog : Window
         _currentCancellationSource?.Dispose();
 
         // Dispose unmanaged resources.
-        _reportManager.Dispose();
+        _reportManager?.Dispose();
         ReportViewerControl.Dispose();
         if (ReportViewerFormsHost?.Child is not null) { ReportViewerFormsHost.Child.Dispose(); }
         ReportViewerFormsHost?.Dispose();
@@ -239,9 +239,9 @@ public partial class ReportViewerDialog : Window
 
                 ClearProgressMessage();
             }
-            catch (OperationCanceledException) { }
             finally { ReleaseCancellationSource(cancelSource); }
         }
+        catch (OperationCanceledException) { throw; }
         catch (Exception ex) { Logger.Error("Initialize report", ex); ShowErrorMessage(ex); }
     }
     /// <summary>

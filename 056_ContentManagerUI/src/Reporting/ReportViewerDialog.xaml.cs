@@ -148,8 +148,10 @@ namespace ContentManager.UI.Reporting {
         }
 
         private async void GenerateReportButton_Click(Object sender, RoutedEventArgs e) {
-            // Assumes a report is selected. With no selection, SelectedItem is null and this line
-            // throws.
+            // With no selection, SelectedItem is null and there is nothing to generate.
+            if (this.ReportList.SelectedItem == null) {
+                return;
+            }
             var selectedReport = ((ListBoxItem)this.ReportList.SelectedItem).Tag.ToString();
             await this.GenerateReportAsync(selectedReport);
         }
@@ -184,7 +186,9 @@ namespace ContentManager.UI.Reporting {
                 this._currentCancellationSource.Dispose();
             }
 
-            this._reportManager.Dispose();
+            if (this._reportManager != null) {
+                this._reportManager.Dispose();
+            }
             this.ReportViewerControl.Dispose();
             if (this.ReportViewerFormsHost.Child != null) {
                 this.ReportViewerFormsHost.Child.Dispose();
@@ -333,11 +337,14 @@ namespace ContentManager.UI.Reporting {
 
                 }
                 catch (OperationCanceledException) {
-                    return;
+                    throw;
                 }
                 finally {
                     this.ClearCancellationSource();
                 }
+            }
+            catch (OperationCanceledException) {
+                throw;
             }
             catch (Exception ex) {
                 Logger.Error("Initialize report", ex);
