@@ -192,12 +192,12 @@ public class ReportViewerViewModel : MvvmViewModelBase
             .FirstOrDefault(x => x.Name == VariableNamesParameter) as ReportStringParameterViewModel;
         ReportStringParameterViewModel VariableValues = _parameters
             .FirstOrDefault(x => x.Name == VariableValuesParameter) as ReportStringParameterViewModel;
-        // Only the names string is checked; a null values string would throw in Split.
+        // Only the names string is checked; a null values string reads as empty.
         if (VariableNames != null && VariableValues != null && !string.IsNullOrWhiteSpace(VariableNames.StringValue))
         {
             char[] splitter = { ',' };
             string[] names = VariableNames.StringValue.Split(splitter);
-            string[] values = VariableValues.StringValue.Split(splitter);
+            string[] values = (VariableValues.StringValue ?? string.Empty).Split(splitter);
 
             // Pairs beyond the shorter list are dropped, e.g. names "A,B,C" with values "1,2"
             // gives A=1 and B=2.

@@ -198,7 +198,7 @@ namespace ContentManager.UI.Reporting
             {
                 char[] delimiterCharacters = { ',' };
                 var namesArray = variablesNamesParam.StringValue.Split(delimiterCharacters);
-                var valuesArray = variablesValueParam.StringValue.Split(delimiterCharacters);
+                var valuesArray = (variablesValueParam.StringValue ?? string.Empty).Split(delimiterCharacters);
 
                 // Unequal lists are trimmed to the shorter; for example three names with two
                 // values give two filters.
