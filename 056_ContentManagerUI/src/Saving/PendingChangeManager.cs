@@ -197,6 +197,10 @@ namespace ContentManager.UI.Saving
                         }
                     }
                 }
+                else
+                {
+                    Autosave.Resume();
+                }
             }
         }
 
