@@ -25,7 +25,7 @@ public partial class FindDialog : Form
     /// </summary>
     private readonly BindingList<string> _recentSearches = new BindingList<string>();
     /// <summary>
-    /// Text of the last Find. It is reused when items are deleted, so edits typed into the box
+    /// Text of the last query. It is reused when items are deleted, so edits typed into the box
     /// since then do not change the refreshed query.
     /// </summary>
     private string _searchText;
@@ -80,6 +80,7 @@ public partial class FindDialog : Form
         // would match every item.
         if (!string.IsNullOrEmpty(SearchText))
         {
+            _searchText = SearchText;
             PerformQuery(SearchText);
         }
         else
