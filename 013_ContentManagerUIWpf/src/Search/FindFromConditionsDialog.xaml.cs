@@ -55,13 +55,14 @@ namespace ContentManager.UI.Wpf.Search
             try
             {
                 // The success message appears only if the export returns without throwing. On
-                // failure, the exception is logged and the dialog stays open.
+                // failure, the exception is logged and reported, and the dialog stays open.
                 ContentManager.UI.ViewModels.ExportToCsv.ExportSearchResults(this.ViewModel.ExportFilePath, this.ViewModel.Results);
                 MessageBox.Show(this, "Export completed successfully.", "Export to CSV", MessageBoxButton.OK);
             }
             catch (Exception ex)
             {
                 Logger.Error("Unexpected error while saving exported search results.", ex);
+                MessageBox.Show(this, "Export failed: " + ex.Message, "Export to CSV", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -61,8 +61,9 @@ namespace ContentManager.UI.Search
             }
             catch (Exception ex)
             {
-                // Export failures are only logged; the user gets no message in that case.
+                // Export failures are logged and reported to the user.
                 Logging.Logger.Error("Unexpected error while saving exported search results.", ex);
+                MessageBox.Show(this, "Export failed: " + ex.Message, "Export to CSV", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
