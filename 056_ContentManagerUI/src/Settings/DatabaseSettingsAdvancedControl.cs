@@ -39,7 +39,7 @@ namespace ContentManager.UI.Settings
             _computeSparseHashValuesCheckBox.Checked = settings.ComputeSparseHashValues;
             // The box shows thousands of bytes, labelled KB. Integer division truncates, so 20500
             // bytes shows as 20 and Write stores 20000.
-            _maxBytesToHashUpDown.Value = settings.MaxBytesToHash/1000;
+            _maxBytesToHashUpDown.Value = Math.Max(_maxBytesToHashUpDown.Minimum, settings.MaxBytesToHash/1000);
             _fullHashComputationExtensionsTextBox.Text = settings.FullHashComputationExtensions;
             // An empty Guid shows as a blank box. The box is read-only and Write does not copy it
             // back.
