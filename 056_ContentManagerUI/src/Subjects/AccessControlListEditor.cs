@@ -128,9 +128,9 @@ public partial class AccessControlListEditor : UserControl
     public void AssignToAccessControlList(AccessControlList acl)
     {
         StoreLastSelectedSubject();
-        // Unlike the getter, this passes the live _entries list, including inherited entries, so
-        // later edits in the editor also change acl.
-        acl.Entries = _entries;
+        // Unlike the getter, this passes a copy of all entries, including inherited entries, so
+        // later edits in the editor do not change acl.
+        acl.Entries = _entries.ToList();
         acl.LevelId = _levelId;
     }
 
@@ -453,7 +453,7 @@ public partial class AccessControlListEditor : UserControl
     {
         if (columnIndex == allowColumn.Index || columnIndex == denyColumn.Index)
         {
-            // Checking a box overrides the inherited value; unchecking toggles the inherited flag
+            // Checking a box overrides the inherited value; unchecking sets the inherited flag
             // and restores the parent's access to the row.
             if (IsCheckBoxCellChecked(cell))
             {
@@ -462,7 +462,7 @@ public partial class AccessControlListEditor : UserControl
             }
             else
             {
-                SetInheritedChecked(row, !IsInheritedChecked(row));
+                SetInheritedChecked(row, true);
                 // The pending edit is committed before the row values are rewritten, so the click
                 // does not overwrite them.
                 dataGridView1.EndEdit();
