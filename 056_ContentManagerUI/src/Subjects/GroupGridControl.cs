@@ -96,10 +96,9 @@ namespace ContentManager.UI.Subjects
             _adminCenterGroupGridHost.Visible = isZalvatroCloudDatabase;
             _groupGrid.Visible = !isZalvatroCloudDatabase;
 
-            // The WPF list control is only created for administrators in cloud mode. LoadData in
+            // The WPF list control is created for every user in cloud mode. LoadData in
             // cloud mode relies on it existing, so this must have run first.
-            if (isZalvatroCloudDatabase
-                && isAdmin)
+            if (isZalvatroCloudDatabase)
             {
                 EnsureGroupListControlInitialized();
             }
@@ -643,8 +642,8 @@ namespace ContentManager.UI.Subjects
 
             _viewModel.Error += ViewModel_Error;
 
-            // This requires EnsureGroupListControlInitialized to have run, which SetMode does only
-            // for administrators in cloud mode.
+            // This requires EnsureGroupListControlInitialized to have run, which SetMode does in
+            // cloud mode.
             _groupListControl!.DataContext = _viewModel;
             _groupListControl.KeyUp += GroupListControl_KeyUp;
         }
