@@ -732,6 +732,7 @@ namespace ContentManager.UI.Subjects
 
         private void CreateViewModel(SubjectContainer sc)
         {
+            EnsureUserListControlInitialized();
             _viewModel = new UserListViewModel(sc, this);
             _viewModel.ShowUserDialog += ViewModel_ShowUserDialog;
             _viewModel.ShowDialog += ViewModel_ShowDialog;
@@ -780,7 +781,7 @@ namespace ContentManager.UI.Subjects
         /// <summary>
         /// The comparison is ordinal, so ids must match exactly, including case.
         /// </summary>
-        private Boolean IsLoggedInUser(String ssoId) => ssoId.Equals(DataProviderService.User.SsoId, StringComparison.Ordinal);
+        private Boolean IsLoggedInUser(String ssoId) => ssoId.Equals(DataProviderService.User?.SsoId, StringComparison.Ordinal);
         #endregion
 
         #region View Model Event Handlers
