@@ -191,10 +191,12 @@ namespace ContentManager.UI.Subjects
                 modified = true;
 
                 // Remove users that are no longer a member of the group
-                IEnumerable<string> usersToRemove = existingUserSsoIds.Where(s => !newUserSsoIds.Contains(s));
-                // Removals run before additions. GetUsersForSsoIds builds a full list first, so
-                // the lazy Where is not evaluated while the group is being changed.
-                foreach (User remUser in GetUsersForSsoIds(usersToRemove, dataHelper))
+                // Members are matched directly, so a member whose SsoId is null is removed too.
+                // Removals run before additions. ToList builds a full list first, so the lazy
+                // Where is not evaluated while the group is being changed.
+                IEnumerable<User> usersToRemove = cmGroup.UserIds.Select(id => dataHelper.FindUser(id))
+                    .Where(u => u != null && !newUserSsoIds.Contains(u.SsoId)).ToList();
+                foreach (User remUser in usersToRemove)
                 {
                     cmGroup.DeleteUser(remUser);
                 }
@@ -248,8 +250,9 @@ namespace ContentManager.UI.Subjects
                 modified = true;
 
                 // Remove groups that are no longer assigned to the user
-                IEnumerable<string> groupsToRemove = existingGroupSsoIds.Where(s => !newGroupSsoIds.Contains(s));
-                foreach (Group remGroup in GetGroupsForSsoIds(groupsToRemove, dataHelper))
+                IEnumerable<Group> groupsToRemove = dataHelper.FindGroupsForUser(cmUser)
+                    .Where(g => !newGroupSsoIds.Contains(g.SsoId)).ToList();
+                foreach (Group remGroup in groupsToRemove)
                 {
                     remGroup.DeleteUser(cmUser);
                 }
