@@ -706,8 +706,8 @@ namespace ContentManager.UI.Templates
 			FormatTemplate template = FormatTemplate;
 			if (parent != null && template != null)
 			{
-				// This sets the unscaled template size. UpdateScale later applies TemplateScale.
-				Size = new Size(template.Width, template.Height);
+				// This sets the template size scaled by TemplateScale, matching UpdateScale.
+				Size = new Size((int)(template.Width * _templateScale), (int)(template.Height * _templateScale));
 				UpdateRegionEditors();
 			}
 		}
