@@ -141,11 +141,18 @@ namespace ContentManager.UI.Templates {
 
     private void EditorEventRowImageDownloader_FatalError(object sender, Util.FieldEventArgs<DynamicUrlDownloadException> e)
     {
+      if (_templateEditor.InvokeRequired)
+      {
+        _templateEditor.BeginInvoke((Action<object, Util.FieldEventArgs<DynamicUrlDownloadException>>)
+          EditorEventRowImageDownloader_FatalError, sender, e);
+        return;
+      }
       var imageDownloader = (DynamicUrlDownloader)sender;
       // Just log it. Image might have been corrupted or might come from an unsupported source.
       Logging.Logger.Warn("Error while setting background image. Image may be corrupted or unsupported.", e.Value);
       // A failed download leaves the area without a picture instead of keeping an earlier one.
       BackgroundImage = null;
+      Invalidate();
       imageDownloader.Dispose();
     }
 
