@@ -333,10 +333,14 @@ namespace ContentManager.UI.Templates
 
         /// <summary>
         /// Recomputes the scaled bounds from the template-space region bounds and the viewer's
-        /// current size; setting Bounds also invalidates.
+        /// current size; setting Bounds also invalidates. A viewer without a region keeps empty
+        /// bounds, so it is never painted or hit.
         /// </summary>
         internal void CheckBounds()
         {
+            if (_scheduledRegion is null)
+                return;
+
             Bounds = FormatTemplateUtils.ScaledRectangle(_scheduledRegion.Region.Bounds,
                 _templateViewer.IsActualSize, _templateViewer.Size, _templateViewer.ScheduledTemplate.Template.Size);
         }

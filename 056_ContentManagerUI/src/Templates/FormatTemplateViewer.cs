@@ -87,7 +87,7 @@ namespace ContentManager.UI.Templates
         {
             var regionViewers = new List<FormatTemplateRegionViewer>(_regionViewers.Values);
             // higher z index goes to front
-            regionViewers.Sort((r1, r2) => r2.ScheduledRegion.Region.ZIndex - r1.ScheduledRegion.Region.ZIndex);
+            regionViewers.Sort((r1, r2) => (r2.ScheduledRegion?.Region.ZIndex ?? 0) - (r1.ScheduledRegion?.Region.ZIndex ?? 0));
             return regionViewers;
         }
 
@@ -148,7 +148,7 @@ namespace ContentManager.UI.Templates
 
             // Ascending ZIndex, so higher regions paint over lower ones, the reverse of
             // RegionViewersFrontToBack.
-            foreach (FormatTemplateRegionViewer regionViewer in _regionViewers.Values.OrderBy(v => v.ScheduledRegion.Region.ZIndex))
+            foreach (FormatTemplateRegionViewer regionViewer in _regionViewers.Values.OrderBy(v => v.ScheduledRegion?.Region.ZIndex ?? 0))
             {
                 PaintRegionViewer(e, regionViewer);
             }
