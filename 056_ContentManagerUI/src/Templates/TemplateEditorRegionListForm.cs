@@ -65,6 +65,12 @@ namespace ContentManager.UI.Templates
 				components.Dispose();
 			}
 
+			if (disposing && _editor != null)
+			{
+				_editor.RegionListChanged -= Editor_RegionListChanged;
+				_editor.SelectedRegionChanged -= Editor_SelectedRegionChanged;
+			}
+
 			base.Dispose(disposing);
 		}
 
