@@ -86,6 +86,7 @@ namespace ContentManager.UI.Templates
 				if(parentCategory != null)
 				{
 					parentCategory.AddCategory(category);
+					DataProviderService.UpdateTemplateCategory(parentCategory);
 				}
 				else
 				{
@@ -741,15 +742,15 @@ namespace ContentManager.UI.Templates
 		private bool CheckDeleteTemplatesAndCategories(IEnumerable<ILevel> items, bool showErrorMessage)
 		{
 			bool allChecked = true;
-			// Permissions are checked once per parent category, with Guid.Empty for the top level.
-			// Later items under a parent already checked are skipped.
+			// Template permissions are checked once per parent category, with Guid.Empty for the top level.
+			// Later templates under a parent already checked are skipped; categories are always checked.
 			var parentsChecked = new HashSet<Guid>();
 			foreach (ILevel i in items)
 			{
 				var parentCategory = i.Parent as FormatTemplateCategory;
 				Guid parentCategoryId = parentCategory != null ? parentCategory.UniqueId : Guid.Empty;
 
-				if (!parentsChecked.Contains(parentCategoryId))
+				if (i is FormatTemplateCategory || !parentsChecked.Contains(parentCategoryId))
 				{
 					switch (i)
 					{
@@ -769,7 +770,8 @@ namespace ContentManager.UI.Templates
 					if (!allChecked)
 						break;
 
-					parentsChecked.Add(parentCategoryId);
+					if (i is FormatTemplate)
+						parentsChecked.Add(parentCategoryId);
 				}
 			}
 
