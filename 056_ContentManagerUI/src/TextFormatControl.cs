@@ -62,8 +62,7 @@ namespace ContentManager.UI
 		#region Events
 
 		/// <summary>
-		/// Declared but never raised here, so choosing a format in the dialog does not notify
-		/// subscribers.
+		/// Raised when a format is chosen in the dialog and confirmed with OK.
 		/// </summary>
 		public event EventHandler Changed;
 		protected virtual void OnChanged(EventArgs e)
@@ -105,7 +104,10 @@ namespace ContentManager.UI
 			{
 				var result = dlg.ShowDialog();
 				if (result == DialogResult.OK)
+				{
 					this.TextFormat = dlg.TextFormat;
+					OnChanged(EventArgs.Empty);
+				}
 			}
 		}
 
