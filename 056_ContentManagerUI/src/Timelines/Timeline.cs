@@ -54,10 +54,49 @@ public class Timeline : Control
         }
     }
 
-    public Color BackColorEvenEven { get; set; } = Color.FromArgb(245, 246, 246);
-    public Color BackColorEvenOdd { get; set; } = Color.FromArgb(245, 246, 246);
-    public Color BackColorOddEven { get; set; } = Color.FromArgb(234, 236, 237);
-    public Color BackColorOddOdd { get; set; } = Color.FromArgb(234, 236, 237);
+    private Color _backColorEvenEven = Color.FromArgb(245, 246, 246);
+    public Color BackColorEvenEven
+    {
+        get => _backColorEvenEven;
+        set
+        {
+            _backColorEvenEven = value;
+            RecreateItemBrushes();
+        }
+    }
+
+    private Color _backColorEvenOdd = Color.FromArgb(245, 246, 246);
+    public Color BackColorEvenOdd
+    {
+        get => _backColorEvenOdd;
+        set
+        {
+            _backColorEvenOdd = value;
+            RecreateItemBrushes();
+        }
+    }
+
+    private Color _backColorOddEven = Color.FromArgb(234, 236, 237);
+    public Color BackColorOddEven
+    {
+        get => _backColorOddEven;
+        set
+        {
+            _backColorOddEven = value;
+            RecreateItemBrushes();
+        }
+    }
+
+    private Color _backColorOddOdd = Color.FromArgb(234, 236, 237);
+    public Color BackColorOddOdd
+    {
+        get => _backColorOddOdd;
+        set
+        {
+            _backColorOddOdd = value;
+            RecreateItemBrushes();
+        }
+    }
     #endregion Rows visual attributes
 
     #region Highlighting the time now
@@ -313,6 +352,12 @@ public class Timeline : Control
         _evenOddBrush ??= new SolidBrush(BackColorEvenOdd);
         _oddEvenBrush ??= new SolidBrush(BackColorOddEven);
         _oddOddBrush ??= new SolidBrush(BackColorOddOdd);
+    }
+
+    private void RecreateItemBrushes() {
+        DisposeItemBrushes();
+        CreateItemBrushes();
+        Invalidate();
     }
 
     private void DisposeItemBrushes() {
