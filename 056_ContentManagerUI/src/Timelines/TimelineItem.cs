@@ -53,12 +53,12 @@ namespace ContentManager.UI.Timelines
         {
             get
             {
-                // A start outside the display is clamped to 0, so a bar that begins before the
+                // A start outside the display is clamped to the nearest edge, so a bar that begins before the
                 // visible range is drawn from the left edge.
                 int result = _timeline.TimelineScaleControl.CurrentScale.LeftAt(StartDate, _timeline.DisplayRectangle.Width);
                 if (result < 0 || result > _timeline.DisplayRectangle.Width)
                 {
-                    result = 0;
+                    result = result < 0 ? 0 : _timeline.DisplayRectangle.Width;
                 }
                 return result;
             }
@@ -69,12 +69,12 @@ namespace ContentManager.UI.Timelines
             get
             {
                 int result = _timeline.TimelineScaleControl.CurrentScale.LeftAt(EndDate, _timeline.DisplayRectangle.Width);
-                // An end outside the display is clamped to the full width. For example, with width
+                // An end outside the display is clamped to the nearest edge. For example, with width
                 // 500, a start mapping to 120 and an end mapping to 700, Left is 120 and Width is
                 // 380.
                 if (result < 0 || result > _timeline.DisplayRectangle.Width)
                 {
-                    result = _timeline.DisplayRectangle.Width;
+                    result = result < 0 ? 0 : _timeline.DisplayRectangle.Width;
                 }
                 return result - Left;
             }
