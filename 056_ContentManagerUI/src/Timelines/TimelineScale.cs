@@ -122,7 +122,7 @@ public abstract class TimelineScale
     public void IterateUnits(int left, int right, UnitIteration onUnit)
     {
         var width = right - left;
-        var end = DateTimeAt(right, width);
+        var end = DateTimeAt(width, width);
         // Each step advances by the length of that unit, which allows units of unequal length.
         for (var dt = Truncate(StartDate); dt <= end; dt = dt.AddTicks(TicksPerUnit(dt)))
         {
@@ -134,11 +134,12 @@ public abstract class TimelineScale
     public void DrawUnits(Graphics g, Font font, Pen pen, Brush foreBrush, Rectangle rect, Brush highlightNowBrush, Brush highlightNowForeBrush)
     {
         var now = TimeSource.Current.Now;
-        IterateUnits(rect.Left, rect.Right, (dt, x) =>
+        IterateUnits(rect.Left, rect.Right, (dt, offset) =>
         {
+            var x = rect.Left + offset;
             // The caption cell is clipped to the drawing rectangle, so a partly visible first or
             // last unit stays inside it.
-            var captionRect = RectangleF.FromLTRB(Math.Max(x, 0), rect.Top, Math.Min(x + PixelsPerUnit(rect.Width), rect.Right), rect.Bottom);
+            var captionRect = RectangleF.FromLTRB(Math.Max(x, rect.Left), rect.Top, Math.Min(x + PixelsPerUnit(rect.Width), rect.Right), rect.Bottom);
             // Highlights the unit containing the current time. Both ends are inclusive, so a time
             // exactly on a boundary highlights two units.
             var highlight = dt <= now && now <= dt.AddTicks(TicksPerUnit(dt));
