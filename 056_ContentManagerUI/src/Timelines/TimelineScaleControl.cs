@@ -53,6 +53,10 @@ public class TimelineScaleControl : Control
             if (0 < value && value <= Scales.Count)
             {
                 _visibleScaleCount = value;
+                if (ScaleIndex > Scales.Count - value)
+                {
+                    DoZoom(Scales.Count - value);
+                }
                 Invalidate();
             }
         }
