@@ -28,8 +28,8 @@ namespace ContentManager.UI.TreeGrid
             }
             set
             {
-                // The setter does not unwrap a FlyGridNode, unlike Add and Insert.
-                Nodes[index] = value;
+                // The setter unwraps a FlyGridNode, like Add and Insert.
+                Nodes[index] = EnsureType(value);
             }
         }
 
