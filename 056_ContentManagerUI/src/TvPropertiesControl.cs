@@ -97,6 +97,7 @@ namespace ContentManager.UI
             // nothing, so repeated Reads are harmless.
             RemoveUnsupportedTuners(tunerType);
             var selectedTunerTypeItem = _tunerMap[tunerType];
+            if (!_tunerItems.Contains(selectedTunerTypeItem)) _tunerItems.Add(selectedTunerTypeItem);
             TunerTypeCombo.SelectedItem = selectedTunerTypeItem;
 
             // There is no radio button for composite video or S-video. A content item that uses
