@@ -17,8 +17,7 @@ namespace ContentManager.UI.Forms.Variables
 		private readonly IList<string> _columnNames = new List<string>();
 
 		/// <summary>
-		/// Defaults leave columns fixed and row deletion off; the later CanDeleteRows assignment
-		/// overrides the earlier one.
+		/// Defaults leave columns fixed and row deletion on.
 		/// </summary>
 		public TableControl()
 		{
@@ -27,7 +26,7 @@ namespace ContentManager.UI.Forms.Variables
 			CanDeleteRows = true;
 			CanAddColumns = false;
 			CanRenameColumns = false;
-			CanDeleteRows = false;
+			CanDeleteColumns = false;
 		}
 
 		[Browsable(false)]

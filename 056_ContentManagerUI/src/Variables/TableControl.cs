@@ -26,7 +26,7 @@ namespace ContentManager.UI.Variables
 			// CanAddColumnsChanged event.
 			CanAddColumns = false;
 			CanRenameColumns = false;
-			CanDeleteRows = false;
+			CanDeleteColumns = false;
 		}
 
 		#region Public Properties
