@@ -122,10 +122,12 @@ namespace ContentManager.UI.Wayfinding
         private void HandleMouseDownMaybeCreateOperation(PointD actualPoint)
         {
             // Maybe delete or edit an arc point
+            int hitPointIndex;
+            var pointHit = AreaManager.HitTestArcPoint(actualPoint, out hitPointIndex) != null;
             HandleMouseDownMaybeEditOrRemovePoint(actualPoint);
 
             // Maybe insert new point into existing arc
-            if (_operation == null)
+            if (_operation == null && !pointHit)
                 HandleMouseDownMaybeInsertPoint(actualPoint);
         }
 
