@@ -716,10 +716,15 @@ namespace ContentManager.UI.Wayfinding
 
         private void PreservePathPixelCoordinates(CoordinateSystem oldCoordSystem, CoordinateSystem newCoordSystem)
         {
-            // A location shared by several paths would be converted once per path that holds it.
-            foreach (var location in (PathManager.CurrentPaths.SelectMany(path => path.Locations)))
+            // Every new position is computed from the old positions before any is set, so a location
+            // shared by several paths is converted only once. Distinct would not do: MapLocation
+            // equality is by place, and merging equal but separate locations would skip one of them.
+            var newPositions = PathManager.CurrentPaths.SelectMany(path => path.Locations)
+                .Select(location => new { Location = location, Position = oldCoordSystem.PreservePointPixelCoordinates(location.Position, newCoordSystem) })
+                .ToList();
+            foreach (var newPosition in newPositions)
             {
-                location.Position = oldCoordSystem.PreservePointPixelCoordinates(location.Position, newCoordSystem);
+                newPosition.Location.Position = newPosition.Position;
             }
         }
     }
