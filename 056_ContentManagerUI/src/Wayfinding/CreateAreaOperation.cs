@@ -65,7 +65,10 @@ namespace ContentManager.UI.Wayfinding
             {
                 // If ctrl is down - this will remove a point
                 if (pointHit >= 0)
+                {
                     _points.RemoveAt(pointHit);
+                    ComputeCanComplete();
+                }
             }
             else
             {
