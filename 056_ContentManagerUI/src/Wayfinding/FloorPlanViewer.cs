@@ -20,7 +20,7 @@ namespace ContentManager.UI.Wayfinding
     /// </summary>
     public class FloorPlanViewer : PlanViewer
     {
-        private Point _mouseDownLocation;
+        private PointD _mouseDownLocation;
         private bool _isPanning;
         private Image _mapImage;
         private Rectangle _windowBegin;
@@ -291,7 +291,7 @@ namespace ContentManager.UI.Wayfinding
             {
                 handled = true;
                 _isPanning = true;
-                _mouseDownLocation = e.Location;
+                _mouseDownLocation = new PointD(e.X, e.Y);
             }
         }
 
@@ -346,9 +346,9 @@ namespace ContentManager.UI.Wayfinding
             
             InvalidateEx();
 
-            // The anchor is reset after each move, so the next move applies only the change since
-            // this one.
-            _mouseDownLocation = e.Location;
+            // The anchor advances by the movement applied, so the next move applies only the change
+            // since this one and any remainder below one image pixel carries over.
+            _mouseDownLocation = new PointD(_mouseDownLocation.X + offsetDeviceX * zoomFactor.X, _mouseDownLocation.Y + offsetDeviceY * zoomFactor.Y);
         }
 
         public override void HandleMouseMove(MouseEventArgs e, out bool handled)
