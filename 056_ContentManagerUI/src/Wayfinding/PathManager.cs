@@ -124,6 +124,7 @@ namespace ContentManager.UI.Wayfinding
             // Intersections are cleared with the rows so nothing from the previous floor is kept.
             _pathGrid.Rows.Clear();
             _currentIntersections.Clear();
+            _lastAnnotatedIntersections.Clear();
 
             if (this.SelectedFloorIndex >= 0)
             {
