@@ -202,9 +202,10 @@ namespace ContentManager.UI.Wayfinding
 				StopAnimation();
 				if (_afterAnimationAction != null)
 				{
-					_afterAnimationAction();
-					// Cleared after running so the action fires only once.
+					// Cleared before running so the action fires only once.
+					Action afterAnimationAction = _afterAnimationAction;
 					_afterAnimationAction = null;
+					afterAnimationAction();
 				}
 			}
 		}
