@@ -578,7 +578,7 @@ class YouAreHereMarker : IDisposable
         // The family name is parsed only to obtain a FontFamily. Size and style come from the
         // TextFormat.
         var fc = new FontConverter();
-        Font fTypeFace = fc.ConvertFromString(tf.FamilyName) as Font;
+        using Font fTypeFace = fc.ConvertFromString(tf.FamilyName) as Font;
         FontFamily ff = fTypeFace!.FontFamily;
         var style = ZalvaTro.UtilWpf.ViewModels.Fonts.TextFormatUtil.ConvertFromBaseStyleToSystemStyle(tf.Style);
 
