@@ -35,7 +35,7 @@ public class ZoomControl
         }
     }
 
-    Rectangle OwnerBounds => _viewer.Owner.Bounds;
+    Rectangle OwnerBounds => _viewer.Owner.ClientRectangle;
 
     public Point CloseButtonLocation
     {
