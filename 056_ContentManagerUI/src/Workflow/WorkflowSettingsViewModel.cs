@@ -104,8 +104,8 @@ namespace ContentManager.UI.Workflow
             else
             {
                 this.StatusText = FindingInUseCfgsResourceKey;
-                // The lookup runs off the UI thread. FindAsync returns null when the lookup
-                // throws, and the foreach would then throw here.
+                // The lookup runs off the UI thread. FindAsync logs and rethrows when the lookup
+                // throws, so the error reaches the caller of Initialize.
                 var workflows = await Task.Factory.StartNew(() => this.FindAsync());
                 foreach (var workflow in workflows)
                 {
@@ -371,7 +371,7 @@ namespace ContentManager.UI.Workflow
             int indexOfItem = _configurations.IndexOf(this._selectedConfiguration);
             if (indexOfItem >= 0)
             {
-                int indexOfNextSelectedItem = indexOfItem > 0 ? indexOfItem - 1 : indexOfItem;
+                int indexOfNextSelectedItem = indexOfItem > 0 ? indexOfItem - 1 : indexOfItem + 1;
                 this.SelectedConfiguration = _configurations[indexOfNextSelectedItem];
                 _configurations.RemoveAt(indexOfItem);
             }
@@ -437,7 +437,7 @@ namespace ContentManager.UI.Workflow
         }
 
         /// <summary>
-        /// Errors are logged and swallowed, so the caller receives null instead of an exception.
+        /// Errors are logged and then rethrown to the caller.
         /// </summary>
         private IEnumerable<IWorkflowItem> FindAsync()
         {
@@ -449,6 +449,7 @@ namespace ContentManager.UI.Workflow
             catch (Exception e)
             {
                 Logger.Error("Unexpected exception in FindAsync.", e);
+                throw;
             }
             return workflowLevels;
         }
