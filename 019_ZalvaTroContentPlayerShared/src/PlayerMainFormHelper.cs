@@ -1661,7 +1661,7 @@ namespace ZalvaTro.ContentPlayerShared
         /// The size is capped at the smaller of the screen and the template, so the window never
         /// grows beyond either. The dimension that overshoots less relative to that cap drives the
         /// result. Example: current 1600x1200, template 1920x1080, screen 2560x1440 gives a cap of
-        /// 1920x1080, xScale 0.83 and yScale 1.11, so height drives: height 1080 and width 1920,
+        /// 1920x1080, xScale 0.83 and yScale 1.11, so width drives: width 1600 and height 900,
         /// which fits.
         /// </summary>
         private Size ProportionateResize(Size currentSize, Size templateSize, Size maxSize)
@@ -1675,9 +1675,9 @@ namespace ZalvaTro.ContentPlayerShared
             double xScale = (double) currentSize.Width / maxSize.Width; // Compare diff. in proposed width...
             double yScale = (double) currentSize.Height / maxSize.Height; // .. in both dimensions.
 
-            // If width overshoots more, width drives and height follows the aspect; if height then
+            // If width overshoots less, width drives and height follows the aspect; if height then
             // exceeds the cap, height is clamped and width is recomputed.
-            if (xScale > yScale)
+            if (xScale < yScale)
             {
                 trialWidth = Math.Min(currentSize.Width, maxSize.Width); // Sign restricted to scrn width
                 trialHeight = (trialWidth * templateSize.Height) / templateSize.Width; // Preserves aspect

@@ -1769,10 +1769,10 @@ namespace ZalvaTro.WpfBridge
 
             double adjustedWidth, adjustedHeight;
 
-            // The side that overflows more sets the size and the other follows the template
+            // The side with the smaller ratio sets the size and the other follows the template
             // aspect. Example: current 1600x600, max 1920x1080, template 16:9: the ratios are 0.83
             // and 0.56, so height 600 is kept and width becomes 1066.7.
-            if (currentAspectWidth > currentAspectHeight)
+            if (currentAspectWidth < currentAspectHeight)
             {
                 adjustedWidth = Math.Min(currentSize.Width, maxSize.Width);
                 adjustedHeight = adjustedWidth * templateSize.Height / templateSize.Width;
