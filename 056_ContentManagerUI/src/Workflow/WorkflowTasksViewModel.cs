@@ -185,7 +185,7 @@ namespace ContentManager.UI.Workflow
 
         /// <summary>
         /// Clears the results and searches in the background without awaiting. When two calls
-        /// overlap, both searches can append into the same list.
+        /// overlap, the rows of the earlier search are dropped.
         /// </summary>
         public void Find()
         {
