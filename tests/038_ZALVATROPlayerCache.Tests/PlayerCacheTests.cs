@@ -103,6 +103,8 @@ public class PlayerCacheTests : IDisposable
     public void StoringAgainForTheSameUrl_ReplacesTheCachedDocument()
     {
         var url = Url("stored.txt");
+        // The channel's cache folder, which the player's deployment makes.
+        Directory.CreateDirectory(ContentManager.Util.Paths.LocalContentCachePath());
         var service = NewService(10);
         service.StoreDocument(url, _context, StrategyInfo.Text, new MemoryStream(System.Text.Encoding.UTF8.GetBytes("first")));
         service.StoreDocument(url, _context, StrategyInfo.Text, new MemoryStream(System.Text.Encoding.UTF8.GetBytes("second")));
