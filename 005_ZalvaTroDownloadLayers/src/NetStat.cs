@@ -299,14 +299,9 @@ namespace ZalvaTro.Download.Layers
 			}
 			else
 			{
-				MibTcp6RowOwnerPid r = (MibTcp6RowOwnerPid)_sourceRow;
-				r.state = TcpState.DeleteTcb;
-				row = r;
-			}
-
-			// SetTcpEntry accepts only IPv4 rows; IPv6 connections cannot be deleted this way.
-			if (row is MibTcp6RowOwnerPid)
+				// SetTcpEntry accepts only IPv4 rows; IPv6 connections cannot be deleted this way.
 				return ERROR_NOT_SUPPORTED;
+			}
 
 			// The row is marshalled to unmanaged memory for SetTcpEntry and freed right after the
 			// call.

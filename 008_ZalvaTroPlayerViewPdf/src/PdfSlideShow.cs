@@ -20,7 +20,6 @@ namespace ZalvaTro.PlayerViewPdf
 		readonly SynchronizationHelper _syncHelper;
 		PdfPlayer _player;
 		Stream _stream;
-		readonly bool _isStreamManaged;
 		Document _document;
 		/// <summary>
 		/// Minus one means no page is selected yet, so the first SeekNextPageAsync call goes to
@@ -35,7 +34,6 @@ namespace ZalvaTro.PlayerViewPdf
 		{
 			_player = pdfPlayer ?? throw new ArgumentNullException("pdfPlayer");
 			_stream = File.OpenRead(pdfPlayer.DocumentInfo.FullName);
-			_isStreamManaged = isStreamManaged;
 			_syncHelper = new SynchronizationHelper();
 
 			SetLicense();

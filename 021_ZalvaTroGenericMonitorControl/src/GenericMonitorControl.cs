@@ -730,17 +730,12 @@ namespace ZalvaTro.GenericMonitorControl
                     // With neither a set-reply skeleton nor a query skeleton, nothing can be
                     // checked, so the set is accepted rather than retried.
                     var setCannotBeVerified = string.IsNullOrEmpty(monitorCommand.MessageSkeletonsDict["SetRespSkeleton"].Value) && string.IsNullOrEmpty(monitorCommand.MessageSkeletonsDict["QuerySkeleton"].Value);
-                    var setStringIsInvalidParsable = !string.IsNullOrEmpty(setAttempt.SetAndGetExchangePair.SetExchange.ReceivedByteString);
                     // A stop-trying attempt also ends the loop here after a message generation
                     // failure, but is not marked Succeeded.
                     if (setAttempt.FailedAndStopTrying || successfullySetValueThatCanBeVerified || setCannotBeVerified) // This is NOT failure to SET at the display if the thing cannot be verified.
                     {
                         setAttempt.Succeeded = !setAttempt.FailedAndStopTrying;
                         success = true;
-                        if (!setAttempt.FailedAndStopTrying && (successfullySetValueThatCanBeVerified || setCannotBeVerified && setStringIsInvalidParsable))
-                        {
-                            setAttempt.Succeeded = true;
-                        }
                     }
                     setResults.Add(setAttempt);
                 }

@@ -466,7 +466,8 @@ namespace ZalvaTro.MonitorControl
                     doStatus |= m_statusChanged;
                     m_statusChanged = false;
                 }
-                // notify the application of a status change
+                // notify the application of a status change (on the worker thread, not the
+                // caller's thread)
                 if (doStatus && m_callback != null)
                 {
                     doStatus = false;
@@ -530,12 +531,6 @@ namespace ZalvaTro.MonitorControl
                 opList.Clear();
 
 
-            }
-            // do callback if necessary
-            if (doStatus && m_callback != null)
-            {
-                // Runs on the worker thread, not the caller's thread.
-                m_callback();
             }
         }
         /// <summary>

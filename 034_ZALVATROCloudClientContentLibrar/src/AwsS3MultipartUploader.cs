@@ -225,11 +225,8 @@ namespace ZALVATRO.CloudClient.ContentLibrary
 
                 // Awaiting a faulted or cancelled task rethrows its exception and ends the wait at
                 // the first failure, so every part either yields a response or stops the upload.
-                if (completedTask.Status == TaskStatus.RanToCompletion || completedTask.Status == TaskStatus.Faulted || completedTask.Status == TaskStatus.Canceled)
-                {
-                    T result = await completedTask.ConfigureAwait(false);
-                    responses.Add(result);
-                }
+                T result = await completedTask.ConfigureAwait(false);
+                responses.Add(result);
 
                 pendingTasks.Remove(completedTask);
                 processed++;

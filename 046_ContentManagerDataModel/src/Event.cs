@@ -168,7 +168,6 @@ namespace ContentManager.DataModel
 				if ( OriginalRow != null )
 				{
 					hashCode = hashCode * prime + OriginalRow.Value.GetHashCode();
-					prime *= 378551;
 				}
 			}
 			

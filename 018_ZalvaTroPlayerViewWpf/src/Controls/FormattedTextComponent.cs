@@ -234,13 +234,11 @@ internal class FormattedTextComponent : TextComponent
                 if (!double.IsNaN(maxSize.Height))
                 {
                     double fontSizeWorth = FontSize;
-                    double previousFontSizeWorth = fontSizeWorth;
                     // Shrinks one point at a time until the text fits or MinFontSize is reached.
                     // Only height is checked here; width is handled by MaxTextWidth wrapping.
                     while (ft.Height > maxSize.Height &&
                             fontSizeWorth > MinFontSize)
                     {
-                        previousFontSizeWorth = fontSizeWorth;
                         fontSizeWorth--;
                         SetFontSize(ft, fontSizeWorth);
                     }

@@ -122,10 +122,6 @@ namespace ZALVATRO.ContentManagerShared.Audit
                 }
             }
 
-            if (String.IsNullOrEmpty(documentFolder)) {
-                documentFolder = Paths.UserAppDataPath;
-            }
-
             // Second-level timestamp; two reports saved to the same folder within one second share
             // a name and the later one overwrites the earlier.
             string baseName = DateTime.Now.ToString("'AuditSummaryReport-'yyyyMMdd-HHmmss");

@@ -652,7 +652,7 @@ namespace ContentManager.UI.Deployment
 
         /// <summary>
         /// Recurses through nested locations collecting only enabled machines and channels. For a
-        /// Machine or Channel its id is returned whether or not it is enabled. Any other level returns an
+        /// Channel (a Machine is one) its id is returned whether or not it is enabled. Any other level returns an
         /// empty list, and the same id can appear twice if it is reachable twice.
         /// </summary>
         private static List<Guid> GetPlayerUniqueIds(ILevel level)
@@ -681,10 +681,6 @@ namespace ContentManager.UI.Deployment
                 {
                     uniqueIds.AddRange(GetPlayerUniqueIds(loc));
                 }
-            }
-            else if (level is Machine machine)
-            {
-                uniqueIds.Add(machine.UniqueId);
             }
             else if (level is Channel channel)
             {

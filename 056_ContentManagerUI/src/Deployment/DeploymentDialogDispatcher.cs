@@ -56,7 +56,6 @@ namespace ContentManager.UI.Deployment
 		{
 			// Each modeless dialog keeps its own controller, so a second deployment started before
 			// the first closes does not disturb the first.
-			Controller = controller;
 			var dlg = new DeploymentDialog(dataHelper, deploymentId, levelToDeploy, options, originalDeploymentTypes, DeploymentMode, new UserSettings());
 			deploymentControllers[dlg] = controller;
 			dlg.FormClosed += DeploymentDialog_FormClosed;
@@ -148,8 +147,6 @@ namespace ContentManager.UI.Deployment
 			var controller = deploymentControllers[(DeploymentDialog)sender];
 			deploymentControllers.Remove((DeploymentDialog)sender);
 			controller.NotifyDeploymentCompleted();
-			if (Controller == controller)
-				Controller = null;
 		}
 
 		private void SingleDeploymentDialog_Closed(object sender, EventArgs e)

@@ -317,9 +317,6 @@ namespace ContentManager.UI.Reporting {
                     this.ClearProgressMessage();
 
                 }
-                catch (OperationCanceledException) {
-                    throw;
-                }
                 finally {
                     this.ClearCancellationSource();
                 }

@@ -336,9 +336,6 @@ namespace ContentManager.UI.Reporting {
                     this.ClearProgressMessage();
 
                 }
-                catch (OperationCanceledException) {
-                    throw;
-                }
                 finally {
                     this.ClearCancellationSource();
                 }
