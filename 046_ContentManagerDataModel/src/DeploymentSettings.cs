@@ -909,19 +909,12 @@ public class DeploymentSettings : IPropertySet
         // the source afterwards.
         Assign(source);
 
-        if (source.IsDirty())
+        // Flags Assign set are cleared first, so only the source's dirty names remain set (none
+        // when the source is clean).
+        Clean();
+        foreach (var name in source.DirtyPropertyNames())
         {
-            // Flags Assign set are cleared first, so only the source's dirty names remain set.
-            Clean();
-            foreach (var name in source.DirtyPropertyNames())
-            {
-                SetDirty(name);
-            }
-        }
-        else
-        {
-            // When the source is clean, this clears the flags Assign just raised.
-            Clean();
+            SetDirty(name);
         }
     }
 }

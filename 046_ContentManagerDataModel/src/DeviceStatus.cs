@@ -684,7 +684,7 @@ namespace ContentManager.DataModel
 			}
 
 			//	Deep copy (not copying by reference).
-			if (CloudLabels.Count != source.CloudLabels.Count || source.CloudLabels.Any(kvp => !CloudLabels.TryGetValue(kvp.Key, out var label) || label != kvp.Value))
+			if (!ZalvaTro.Base.EqualsHelpers.DictionaryEquals(CloudLabels, source.CloudLabels))
 			{
 				MarkDirty();
 			}

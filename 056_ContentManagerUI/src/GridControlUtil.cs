@@ -32,13 +32,6 @@ namespace ContentManager.UI
             {
                 // We have an explicit category. The mouse (e.X, e.Y) may be anywhere in the grid
                 controller.TryGetValue(category.UniqueId, out tgTarget);
-
-                if ((category is ContentManager.DataModel.Apps.SignAppCategory && !PermissionsManager.CanCreateApp(dh.User, category as ContentManager.DataModel.Apps.SignAppCategory, dh))
-                    || (category is FormatTemplateCategory && !PermissionsManager.CanCreateFormatTemplate(dh.User, category as FormatTemplateCategory, dh)))
-                {
-                    e.Effect = DragDropEffects.None;
-                    return;
-                }
             }
             else
             {
@@ -56,20 +49,21 @@ namespace ContentManager.UI
                         // For a template or app under the mouse, the drop goes to its parent
                         // category.
                         category = level as CategoryBase ?? (CategoryBase)level.Parent;
-
-                        if (category is ContentManager.DataModel.Apps.SignAppCategory && !PermissionsManager.CanCreateApp(dh.User, category as ContentManager.DataModel.Apps.SignAppCategory, dh))
-                        {
-                            e.Effect = DragDropEffects.None;
-                            return;
-                        }
-
-                        if (category is FormatTemplateCategory && !PermissionsManager.CanCreateFormatTemplate(dh.User, category as FormatTemplateCategory, dh))
-                        {
-                            e.Effect = DragDropEffects.None;
-                            return;
-                        }
                     }
                 }
+            }
+
+            // The same permission check for an explicit category and for one found under the mouse.
+            if (category is ContentManager.DataModel.Apps.SignAppCategory && !PermissionsManager.CanCreateApp(dh.User, category as ContentManager.DataModel.Apps.SignAppCategory, dh))
+            {
+                e.Effect = DragDropEffects.None;
+                return;
+            }
+
+            if (category is FormatTemplateCategory && !PermissionsManager.CanCreateFormatTemplate(dh.User, category as FormatTemplateCategory, dh))
+            {
+                e.Effect = DragDropEffects.None;
+                return;
             }
 
             var tgSelectedNode = controller.TreeGridNodeFactory.CreateFromDataObject(e.Data);

@@ -26,7 +26,7 @@ public static class InputBindingBehavior
     /// </summary>
     public static void RemoveBindings(FrameworkElement element, Func<InputBinding, bool> match)
     {
-        var window = Window.GetWindow(element);
+        var window = element.GetValue(TargetWindowProperty) as Window;
         for (int i = element.InputBindings.Count - 1; i >= 0; i--)
         {
             InputBinding binding = element.InputBindings[i];

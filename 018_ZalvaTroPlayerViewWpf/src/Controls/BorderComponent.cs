@@ -282,13 +282,13 @@ namespace ZalvaTro.PlayerViewWpf.Controls
                 _useComplexRenderCodePath = useComplexRenderCodePath;
             }
 
+            if (HasShadow)
+            {
+                _shadow.Arrange(finalSize);
+            }
+
             if (_useComplexRenderCodePath)
             {
-                if (HasShadow)
-                {
-                    _shadow.Arrange(finalSize);
-                }
-
                 var borderRadii = new BorderRadii(cornerRadius, borderThickness, false);
                 StreamGeometry streamGeometry = null;
                 // An inner rect with zero width or height yields no background geometry, and
@@ -338,11 +338,6 @@ namespace ZalvaTro.PlayerViewWpf.Controls
             // here.
             BackgroundGeometryCache = null;
             BorderGeometryCache = null;
-            if (HasShadow)
-            {
-                _shadow.Arrange(finalSize);
-            }
-
             return finalSize;
         }
 

@@ -375,8 +375,7 @@ namespace ZalvaTro.PlayerViewWpf.Controls
             // becomes Pause so the last frame stays on screen.
             if (State == ImageSequenceComponentState.Play && FrameHandler.IsComplete)
             {
-                StopRendering();
-                State = ImageSequenceComponentState.Pause;
+                Pause();
                 RaiseEnded();
             }
 

@@ -138,8 +138,13 @@ namespace ContentManager.UI.Contents
 
         private void CheckValidity()
         {
+            CheckValidity(contentsListBox.CheckedIndices.Count);
+        }
+
+        private void CheckValidity(int checkedCount)
+        {
             // OK needs at least one checked item and a selected category node.
-            okButton.Enabled = contentsListBox.CheckedIndices.Count > 0
+            okButton.Enabled = checkedCount > 0
                                && categorySelector.CategorySelectControl.SelectedNode != null;
         }
 
@@ -149,8 +154,7 @@ namespace ContentManager.UI.Contents
             var checkedCount = contentsListBox.CheckedIndices.Count
                                + (e.NewValue != CheckState.Unchecked ? 1 : 0)
                                - (e.CurrentValue != CheckState.Unchecked ? 1 : 0);
-            okButton.Enabled = checkedCount > 0
-                               && categorySelector.CategorySelectControl.SelectedNode != null;
+            CheckValidity(checkedCount);
         }
 
         #endregion

@@ -75,41 +75,27 @@ public static class ConnectionManager
             _connections = new List<ConnectionInfo>();
             connections = _connections!;
         }
-        if (connections.Contains(ci))
+        // A stored equal entry's company list is kept, not the one on ci. This keeps the history
+        // of an equal connection that has just been passed in again.
+        int index = connections.IndexOf(ci);
+        var temp = index >= 0 ? connections[index].RecentCompanyIds : ci.RecentCompanyIds;
+        if (companyId != Guid.Empty)
         {
-            // The stored entry's company list is kept, not the one on ci. This keeps the history
-            // of an equal connection that has just been passed in again.
-            var temp = connections[connections.IndexOf(ci)].RecentCompanyIds;
-            if (companyId != Guid.Empty)
-            {
-                // Removing first keeps each id once. If the id was already third, it moves to the
-                // top and the count stays the same.
-                temp.Remove(companyId);
-                temp.Insert(0, companyId);
-                // Only this path trims the list, so a list over 10 from settings stays as it is
-                // until a company id is chosen. With 11 ids, the 11th is dropped.
-                if (temp.Count > 10)
-                {
-                    temp = temp.GetRange(0, 10);
-                }
-            }
-            ci.RecentCompanyIds = temp;
-            // Removing and then inserting below moves an existing connection to the top rather
-            // than adding a second copy.
-            connections.Remove(ci);
-        }
-        else if (companyId != Guid.Empty)
-        {
-            var temp = ci.RecentCompanyIds;
+            // Removing first keeps each id once. If the id was already third, it moves to the
+            // top and the count stays the same.
             temp.Remove(companyId);
             temp.Insert(0, companyId);
+            // Only this path trims the list, so a list over 10 from settings stays as it is
+            // until a company id is chosen. With 11 ids, the 11th is dropped.
             if (temp.Count > 10)
             {
                 temp = temp.GetRange(0, 10);
             }
-            ci.RecentCompanyIds = temp;
         }
-
+        ci.RecentCompanyIds = temp;
+        // Removing and then inserting below moves an existing connection to the top rather
+        // than adding a second copy.
+        connections.Remove(ci);
         connections.Insert(0, ci);
     }
 

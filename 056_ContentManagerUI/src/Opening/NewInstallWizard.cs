@@ -195,8 +195,8 @@ namespace ContentManager.UI.Opening
         }
 
         /// <summary>
-        /// The page and its control are built once per company and reused, so going back keeps
-        /// what the user typed.
+        /// The page and its control are built once and reused, so going back keeps what the user
+        /// typed.
         /// </summary>
         private void ShowConnectionPage(CmCpWebShared.ConnectionInfo conn, WizardForm form)
         {
