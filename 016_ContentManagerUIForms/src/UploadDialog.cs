@@ -511,12 +511,13 @@ namespace ContentManager.UI.Forms
                 // The selected protocol and the text boxes are read on the UI thread, because this
                 // method may run on a worker thread. If nothing matches, it falls back to FTP.
                 string protocolText = Protocol.FTP.ToString();
-                string nameText = null, userText = null, passwordText = null, remotePathText = null, portText = null, descriptionText = null;
+                string nameText = null, hostText = null, userText = null, passwordText = null, remotePathText = null, portText = null, descriptionText = null;
                 object cloudPathTag = null;
                 _protocolComboBox.Invoke(new Action(() =>
                 {
                     protocolText = _protocolComboBox.SelectedItem as string;
                     nameText = _nameTextBox.Text;
+                    hostText = _hostTextBox.Text;
                     userText = _userTextBox.Text;
                     passwordText = _passwordTextBox.Text;
                     remotePathText = _remotePathTextBox.Text;
@@ -592,7 +593,7 @@ namespace ContentManager.UI.Forms
                         Protocol = protocol,
                         Username = userText,
                         Password = passwordText,
-                        Hostname = (string)_hostTextBox.Invoke(new Func<string>(() => GetHostnameForProtocol(protocol, _uploadSettings.UserSettings.ZalvatroCloudServerUrl))),
+                        Hostname = GetHostnameForProtocol(protocol, _uploadSettings.UserSettings.ZalvatroCloudServerUrl, hostText),
                         Path = remotePathText
                     };
                 // A blank or partial port leaves the default port of the connection properties in
@@ -636,7 +637,7 @@ namespace ContentManager.UI.Forms
             }
         }
 
-        private string GetHostnameForProtocol(Protocol protocol, string zalvatroCloudServerUrl)
+        private static string GetHostnameForProtocol(Protocol protocol, string zalvatroCloudServerUrl, string hostText)
         {
             string host;
             if (protocol == Protocol.ZalvatroCloud)
@@ -645,7 +646,7 @@ namespace ContentManager.UI.Forms
             }
             else
             {
-                host = _hostTextBox.Text;
+                host = hostText;
             }
             return host;
         }

@@ -174,7 +174,7 @@ internal partial class ContentCache : IDisposable
 		IEnumerable<ActiveCachedDocument> removedDocuments;
 		lock (_lock)
 		{
-			ActiveCachedDocument? activeCachedDocument = FindActiveDocumentAndPromote(key);
+			ActiveCachedDocument? activeCachedDocument = FindActiveDocument(key);
 			if (activeCachedDocument != null)
 			{
 				_activeDocuments.Remove(activeCachedDocument);

@@ -283,11 +283,10 @@ namespace ContentManager.UI.Forms.DynamicUrls
                 if (methodItem.IsAlwaysAvailable || (AllowAllMethods && (!methodItem.IsObsolete || selectedMethod == methodItem.Method)))
                 {
                     _methodItems.Add(methodItem);
-                }
-
-                if (methodItem.Method == selectedMethod && _methodItems.Contains(methodItem))
-                {
-                    methodItemToSelect = methodItem;
+                    if (methodItem.Method == selectedMethod)
+                    {
+                        methodItemToSelect = methodItem;
+                    }
                 }
             }
 

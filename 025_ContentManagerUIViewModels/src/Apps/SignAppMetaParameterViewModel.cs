@@ -291,11 +291,17 @@ public class SignAppMetaParameterViewModel : MvvmViewModelBase
    }
 
    /// <summary>
-   /// Uses the static check, so a definition whose ParameterControlInfo constructor throws counts
-   /// as not valid.
+   /// A definition whose ParameterControlInfo constructor throws counts as not valid (nothing is
+   /// cached then, so each call tries again).
    /// </summary>
-   public bool IsControlDefinitionValid() =>
-      IsControlDefinitionValid(Control, Domain, DefaultValue, VisibilityExpression, out _);
+   public bool IsControlDefinitionValid() {
+      try {
+         return ParamControlInfo!.IsValid;
+      }
+      catch (Exception) {
+         return false;
+      }
+   }
 
    /// <summary>
    /// Checks a definition without building a view model; exceptions thrown by the

@@ -75,15 +75,18 @@ namespace ZalvaTro.Deploy.DeploymentProblems
                 {
                     // Download locations, and DeployThenUse and UseOnly files, are checked here;
                     // any other behaviour, and a URL the player only uses, is skipped at this level.
-                    if (location.DeploymentBehavior != DeploymentBehavior.Download
-                        && ((location.DeploymentBehavior != DeploymentBehavior.DeployThenUse
-                            && location.DeploymentBehavior != DeploymentBehavior.UseOnly)
-                            || !DynamicUrlUtil.IsFile(location, iterContext)))
+                    var behavior = location.DeploymentBehavior;
+                    if (behavior != DeploymentBehavior.Download
+                        && behavior != DeploymentBehavior.DeployThenUse
+                        && behavior != DeploymentBehavior.UseOnly)
+                        return;
+                    bool isFile = DynamicUrlUtil.IsFile(location, iterContext);
+                    if (behavior != DeploymentBehavior.Download && !isFile)
                         return;
 
                     // Resolve File
                     //
-                    if (!DynamicUrlUtil.IsFile(location, iterContext) && !location.IsCustomUrl)
+                    if (!isFile && !location.IsCustomUrl)
                     {
                         location = DynamicUrlUtil.GetResolved(location, iterContext);
                         DeploymentProblem problemFound;

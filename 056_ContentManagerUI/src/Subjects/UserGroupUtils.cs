@@ -172,12 +172,14 @@ namespace ContentManager.UI.Subjects
             // Members are stored by UniqueId but compared by SsoId, so each one is resolved first.
             // Users the helper cannot find are dropped from the comparison, and so they are never
             // removed here.
+            var existingUsers = new List<User>();
             var existingUserSsoIds = new HashSet<string>();
             foreach (Guid uniqueId in cmGroup.UserIds)
             {
                 User user = dataHelper.FindUser(uniqueId);
                 if (user != null)
                 {
+                    existingUsers.Add(user);
                     existingUserSsoIds.Add(user.SsoId);
                 }
             }
@@ -194,8 +196,8 @@ namespace ContentManager.UI.Subjects
                 // Members are matched directly, so a member whose SsoId is null is removed too.
                 // Removals run before additions. ToList builds a full list first, so the lazy
                 // Where is not evaluated while the group is being changed.
-                IEnumerable<User> usersToRemove = cmGroup.UserIds.Select(id => dataHelper.FindUser(id))
-                    .Where(u => u != null && !newUserSsoIds.Contains(u.SsoId)).ToList();
+                IEnumerable<User> usersToRemove = existingUsers
+                    .Where(u => !newUserSsoIds.Contains(u.SsoId)).ToList();
                 foreach (User remUser in usersToRemove)
                 {
                     cmGroup.DeleteUser(remUser);
@@ -239,8 +241,8 @@ namespace ContentManager.UI.Subjects
 
             // These are the group ids the store currently holds for this user. A group with a null
             // SsoId adds a null entry, which is removed if the view model does not list it.
-            var existingGroupSsoIds = 
-                new HashSet<string>(dataHelper.FindGroupsForUser(cmUser).Select(g => g.SsoId));
+            IList<Group> existingGroups = dataHelper.FindGroupsForUser(cmUser);
+            var existingGroupSsoIds = new HashSet<string>(existingGroups.Select(g => g.SsoId));
 
             var newGroupSsoIds = new HashSet<string>(userViewModel.GroupIds);
 
@@ -250,7 +252,7 @@ namespace ContentManager.UI.Subjects
                 modified = true;
 
                 // Remove groups that are no longer assigned to the user
-                IEnumerable<Group> groupsToRemove = dataHelper.FindGroupsForUser(cmUser)
+                IEnumerable<Group> groupsToRemove = existingGroups
                     .Where(g => !newGroupSsoIds.Contains(g.SsoId)).ToList();
                 foreach (Group remGroup in groupsToRemove)
                 {

@@ -122,21 +122,22 @@ namespace ContentManager.UI.Wayfinding
         private void HandleMouseDownMaybeCreateOperation(PointD actualPoint)
         {
             // Maybe delete or edit an arc point
-            int hitPointIndex;
-            var pointHit = AreaManager.HitTestArcPoint(actualPoint, out hitPointIndex) != null;
-            HandleMouseDownMaybeEditOrRemovePoint(actualPoint);
+            var pointHit = HandleMouseDownMaybeEditOrRemovePoint(actualPoint);
 
             // Maybe insert new point into existing arc
             if (_operation == null && !pointHit)
                 HandleMouseDownMaybeInsertPoint(actualPoint);
         }
 
-        private void HandleMouseDownMaybeEditOrRemovePoint(PointD actualPoint)
+        /// <summary>
+        /// Returns whether an arc point was hit.
+        /// </summary>
+        private bool HandleMouseDownMaybeEditOrRemovePoint(PointD actualPoint)
         {
             int pointIndex;
             var arc = AreaManager.HitTestArcPoint(actualPoint, out pointIndex);
             if (arc == null)
-                return;
+                return false;
 
             // Ctrl+click deletes the point without starting an operation, so no drag follows.
             if (IsControlKeyPressed)
@@ -150,6 +151,7 @@ namespace ContentManager.UI.Wayfinding
             }
 
             Invalidate();
+            return true;
         }
 
         private void EditArc(Arc arc, int pointIndex)

@@ -248,6 +248,7 @@ namespace ZALVATRO.Import.Apps
 		{
 			IDictionary<string, string> filenameChanges = new Dictionary<string, string>();
 			string outputDirectory = OutputDirectory(parentDirectory);
+			string fullOutputDirectory = Path.GetFullPath(outputDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			int entryIndex = 0;
 
 			_contentEntries = new HashSet<ResourcePath>();
@@ -267,7 +268,6 @@ namespace ZALVATRO.Import.Apps
 						string entryOutputDirectory = Path.Combine(outputDirectory, entryParentDirectory);
 						filename = IO.DetermineValidFileName(entryOutputDirectory, filename);
 						string outputFile = Path.Combine(entryOutputDirectory, filename);
-						string fullOutputDirectory = Path.GetFullPath(outputDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
 						if(!(Path.GetFullPath(outputFile) + Path.DirectorySeparatorChar).StartsWith(fullOutputDirectory, StringComparison.OrdinalIgnoreCase))
 						{
 							throw new IOException("Entry \"" + entry.FullName + "\" resolves outside the app output directory.");
