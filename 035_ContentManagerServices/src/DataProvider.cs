@@ -1385,11 +1385,8 @@ namespace ContentManager.Services
 					}
 				}
 
-				// The setter disposes the previous helper and re-adds listeners to the new one;
-				// the listeners added above are detached first so each is held only once.
-				helper.ConnectionFailed -= Helper_ConnectionFailed;
-				helper.ProgressMade -= Helper_ProgressMade;
-				helper.SendCompleted -= Helper_SendCompleted;
+				// The setter disposes the previous helper and adds listeners to the new one;
+				// AddHelperListeners detaches them first, so each is held only once.
 				Helper = helper;
 			}
 			else
@@ -1540,8 +1537,12 @@ namespace ContentManager.Services
 		{
 			if (dataHelper != null)
 			{
+				// Detached first, so a helper that already has them (SaveTo) holds each only once.
+				dataHelper.ConnectionFailed -= Helper_ConnectionFailed;
 				dataHelper.ConnectionFailed += Helper_ConnectionFailed;
+				dataHelper.ProgressMade -= Helper_ProgressMade;
 				dataHelper.ProgressMade += Helper_ProgressMade;
+				dataHelper.SendCompleted -= Helper_SendCompleted;
 				dataHelper.SendCompleted += Helper_SendCompleted;
 			}
 		}

@@ -25,6 +25,10 @@ namespace ZalvaTro.Download.LiveData
         /// </summary>
         public static DataFormat Resolve(DataFormat originalDataFormat, IPlayerContext context, string label)
         {
+            // Without a context no variable can override anything.
+            if (context == null)
+                return originalDataFormat;
+
             var newDataFormat = originalDataFormat;
             if (TryRetrieveDataFormatFromVariables(context, label, out var dataFormatFromVariable))
             {
@@ -34,7 +38,7 @@ namespace ZalvaTro.Download.LiveData
             if (newDataFormat is ContentManager.DataModel.XmlDataFormat xmlFormat)
             {
                 var variableName = GetComputedVariableName(label, XmlDataFormatXPath);
-                if (context != null && !string.IsNullOrWhiteSpace(variableName) &&
+                if (!string.IsNullOrWhiteSpace(variableName) &&
                     context.TryGetVariableValue(variableName, out var variableValue))
                 {
                     xmlFormat.XPath = variableValue;
@@ -44,7 +48,7 @@ namespace ZalvaTro.Download.LiveData
             if (newDataFormat is ContentManager.DataModel.JsonDataFormat jsonFormat)
             {
                 var variableName = GetComputedVariableName(label, JsonDataFormatQuery);
-                if (context != null && !string.IsNullOrWhiteSpace(variableName) &&
+                if (!string.IsNullOrWhiteSpace(variableName) &&
                     context.TryGetVariableValue(variableName, out var variableValue))
                 {
                     jsonFormat.Query = variableValue;
@@ -53,7 +57,7 @@ namespace ZalvaTro.Download.LiveData
                 // An unknown query type text leaves the existing QueryType as it is, instead of
                 // setting the default.
                 variableName = GetComputedVariableName(label, JsonDataFormatQueryType);
-                if (context != null && !string.IsNullOrWhiteSpace(variableName) &&
+                if (!string.IsNullOrWhiteSpace(variableName) &&
                     context.TryGetVariableValue(variableName, out variableValue) &&
                     TryParseJsonDataFormatQueryType(variableValue, out var queryType))
                 {

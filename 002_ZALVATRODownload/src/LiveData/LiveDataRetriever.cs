@@ -173,7 +173,7 @@ public class LiveDataRetriever : IDisposable
             {
                 // A value set at run time takes over from the configured one; assigning null
                 // brings back the configured rule.
-                return _dynamicRules.SortRules ?? _staticRules.SortRules;    
+                return _dynamicRules.SortRules ?? _staticRules.SortRules ?? Enumerable.Empty<EventListSortRule>();    
             }
         }
         set
@@ -618,7 +618,7 @@ public class LiveDataRetriever : IDisposable
                 if (_groupByBands.Any() || (_shuffleProperties == null && SortRules != null && SortRules.Any()))
                 {
                     UpdateGroupByCriteria();
-                    var eventComparisonSession = new EventComparisonSession(eventDataContainer, SortRules ?? Enumerable.Empty<EventListSortRule>(), _groupByCriteria);
+                    var eventComparisonSession = new EventComparisonSession(eventDataContainer, SortRules, _groupByCriteria);
                         
                     eventDataContainer.EventList.Sort(eventComparisonSession.EventComparison);
                     SortGroupsIfNecessary(eventDataContainer, eventComparisonSession);
@@ -687,7 +687,7 @@ public class LiveDataRetriever : IDisposable
 
     private bool IsGroupByFieldInSortRules =>
         _groupByCriteria.FieldNames.Any(groupByFieldName =>
-            (SortRules ?? Enumerable.Empty<EventListSortRule>()).Any(sortRule =>
+            SortRules.Any(sortRule =>
                 groupByFieldName.Equals(sortRule.FieldName, StringComparison.InvariantCultureIgnoreCase)));
 
     private void SortGroups(LiveDataContainer container, EventComparisonSession eventComparisonSession)

@@ -32,8 +32,6 @@ public class WorkflowTasksViewModel : MvvmViewModelBase
 	private ContentManager.DataModel.WorkflowTaskSearchCriteria _searchCriteria;
 	private string _statusText = string.Empty;
 	private int _searchVersion;
-	[ThreadStatic]
-	private static int _threadSearchVersion;
 
 	public WorkflowTasksViewModel(IDataProviderHelper dataHelper, System.Drawing.Size previewSize)
 	{
@@ -189,11 +187,7 @@ public class WorkflowTasksViewModel : MvvmViewModelBase
 		// The search runs off the UI thread. Rows are added back on the UI thread in
 		// AddWorkflowTaskItem, since ObservableCollection must change on its owner's thread.
 		int version = ++_searchVersion;
-		Task.Factory.StartNew(() =>
-		{
-			_threadSearchVersion = version;
-			FindAsync();
-		});
+		Task.Factory.StartNew(() => FindAsync(version));
 	}
 
 	/// <summary>
@@ -266,7 +260,7 @@ public class WorkflowTasksViewModel : MvvmViewModelBase
 	/// <summary>
 	/// Execute a search for workflow items.
 	/// </summary>
-    private void FindAsync()
+    private void FindAsync(int version)
     {
         try
         {
@@ -277,7 +271,7 @@ public class WorkflowTasksViewModel : MvvmViewModelBase
             IEnumerable<IWorkflowItem> itemList = _dataHelper.FindWorkflowItemsForCriteria(SearchCriteria);
             foreach (IWorkflowItem wfItem in itemList)
             {
-				AddWorkflowTaskItem(wfItem);
+				AddWorkflowTaskItem(wfItem, version);
             }
 
 			StatusText = string.Empty;
@@ -292,14 +286,13 @@ public class WorkflowTasksViewModel : MvvmViewModelBase
 	/// Add a workflow item to the list.
 	/// </summary>
 	/// <param name="wfItem">Workflow item to add.</param>
-	private void AddWorkflowTaskItem(IWorkflowItem wfItem)
+	private void AddWorkflowTaskItem(IWorkflowItem wfItem, int version)
 	{
 		// Only the most recent event of the item is shown in the row. This expects at least one
 		// event, because the fields of wfe are read without a null check.
 		WorkflowEvent wfe = wfItem.WorkflowInfo.WorkflowEvents.LastOrDefault();
 		WorkflowTaskItemViewModel wfeViewModel = new(wfItem,
 			wfe.EventCode, wfe.UserName, wfe.UserDescription, wfe.WhenUtc, wfe.Comments);
-		int version = _threadSearchVersion;
 		if (wfeViewModel != null)
 		{
             // This runs the add directly when already on the UI thread and otherwise queues it

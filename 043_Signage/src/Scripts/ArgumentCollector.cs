@@ -19,7 +19,6 @@ namespace Signage.Scripts
         private int _parenLevel;
         private bool _escaping;
         private bool _argumentIsQuoted;
-        private int _unicodeDigitsConsumed;
         private readonly StringBuilder _currentArgBuffer = new StringBuilder();
 
         private const char Comma = ',';
@@ -111,9 +110,7 @@ namespace Signage.Scripts
                         HandlePossiblyEscapedCharacter(curChar);
                         break;
                     case 'u':
-                        _unicodeDigitsConsumed = 0;
-                        HandlePossibleUnicode(i);
-                        i += _unicodeDigitsConsumed;
+                        i += HandlePossibleUnicode(i);
                         break;
                     default:
                         if(_escaping)
@@ -277,7 +274,10 @@ namespace Signage.Scripts
             _currentArgBuffer.Append(character);
         }
 
-        private void HandlePossibleUnicode(int index)
+        /// <summary>
+        /// Returns how many hex digits after the u were taken: 4 for a decoded escape, else 0.
+        /// </summary>
+        private int HandlePossibleUnicode(int index)
         {
             bool appended = false;
 
@@ -291,7 +291,6 @@ namespace Signage.Scripts
                     {
                         char newChar = (char) Convert.ToInt32(_argsText.Substring(index + 1, 4), 16);
                         appended = true;
-                        _unicodeDigitsConsumed = 4;
                         _currentArgBuffer.Append(newChar);
                     }
                     catch(Exception ex)
@@ -304,6 +303,7 @@ namespace Signage.Scripts
 
             if(!appended)
                 _currentArgBuffer.Append('u');
+            return appended ? 4 : 0;
         }
     }
 }

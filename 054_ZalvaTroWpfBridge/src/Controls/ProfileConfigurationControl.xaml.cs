@@ -47,10 +47,8 @@ namespace ZalvaTro.WpfBridge.Controls
                         _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
                     }
 
-                    // Clearing raises Reset, which HotSpotControls_CollectionChanged does not
-                    // handle, so the panel children are removed here first.
-                    foreach (HotSpotSequenceControlWpf control in _hotSpotControls)
-                        _hotSpotControlPanel.Children.Remove(control);
+                    // Clearing raises Reset, which HotSpotControls_CollectionChanged mirrors by
+                    // emptying the panel.
                     _hotSpotControls.Clear();
                     _viewModel = value;
 
@@ -108,8 +106,6 @@ namespace ZalvaTro.WpfBridge.Controls
                 case NotifyCollectionChangedAction.Reset:
                 {
                     // Clear on the view model's hot spots (a reload) removes every control.
-                    foreach (HotSpotSequenceControlWpf control in _hotSpotControls)
-                        _hotSpotControlPanel.Children.Remove(control);
                     _hotSpotControls.Clear();
 
                     break;
@@ -150,6 +146,13 @@ namespace ZalvaTro.WpfBridge.Controls
                         this._hotSpotControlPanel.Children.Add(control);
                         this.UpdateHotSpotIsSelected(control);
                     }
+
+                    break;
+                }
+                case NotifyCollectionChangedAction.Reset:
+                {
+                    // The panel holds only the hot-spot controls, so a Clear empties it.
+                    _hotSpotControlPanel.Children.Clear();
 
                     break;
                 }

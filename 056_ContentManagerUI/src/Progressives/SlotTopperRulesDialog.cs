@@ -142,6 +142,9 @@ namespace ContentManager.UI.Progressives
                 downButton.Enabled = ruleListBox.SelectedIndex < ruleListBox.Items.Count - 1;
             }
             CheckOkButton();
+            // Set last, once the previous rule is saved and the editor is loaded, so this index is
+            // tracked for later edits.
+            _lastSelectedIndex = ruleListBox.SelectedIndex;
         }
 
         private void UpdateLastSelectedRule()
@@ -206,7 +209,6 @@ namespace ContentManager.UI.Progressives
                 // Called directly as well because setting SelectedIndex to its current value
                 // raises no event.
                 CheckSelectedRule();
-                _lastSelectedIndex = ruleListBox.SelectedIndex;
             }
         }
 
@@ -226,7 +228,6 @@ namespace ContentManager.UI.Progressives
                 // once the new index is selected and redrawn.
                 ruleListBox.SelectedIndex = index - 1;
                 CheckSelectedRule();
-                _lastSelectedIndex = ruleListBox.SelectedIndex;
             }
         }
 
@@ -242,16 +243,12 @@ namespace ContentManager.UI.Progressives
                 _slotTopperRules[index] = rule1;
                 ruleListBox.SelectedIndex = index + 1;
                 CheckSelectedRule();
-                _lastSelectedIndex = ruleListBox.SelectedIndex;
             }
         }
 
         private void ruleListBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             CheckSelectedRule();
-            // Set after CheckSelectedRule so the previous rule is saved first and this index is
-            // tracked for later edits.
-            _lastSelectedIndex = ruleListBox.SelectedIndex;
         }
 
         private void slotTopperRuleControl_Change(object sender, EventArgs e)

@@ -34,8 +34,6 @@ namespace ContentManager.UI.Workflow
 
         private string _statusText = string.Empty;
         private int _searchVersion;
-        [ThreadStatic]
-        private static int _threadSearchVersion;
 
         private readonly ObservableCollection<WorkflowTaskItemViewModel> _results =
             new ObservableCollection<WorkflowTaskItemViewModel>();
@@ -191,11 +189,7 @@ namespace ContentManager.UI.Workflow
         {
             _results.Clear();
             int version = ++_searchVersion;
-            Task.Factory.StartNew(() =>
-            {
-                _threadSearchVersion = version;
-                this.FindAsync();
-            });
+            Task.Factory.StartNew(() => this.FindAsync(version));
         }
 
         public event EventHandler Closing;
@@ -285,7 +279,7 @@ namespace ContentManager.UI.Workflow
             }
         }
 
-        private void FindAsync()
+        private void FindAsync(int version)
         {
             try
             {
@@ -296,7 +290,7 @@ namespace ContentManager.UI.Workflow
                 var levels = _dataHelper.FindWorkflowItemsForCriteria(this.SearchCriteria);
                 foreach (IWorkflowItem item in levels)
                 {
-                    this.AddWorkflowTaskItem(item);
+                    this.AddWorkflowTaskItem(item, version);
                 }
                 StatusText = string.Empty;
             }
@@ -306,7 +300,7 @@ namespace ContentManager.UI.Workflow
             }
         }
 
-        private void AddWorkflowTaskItem(IWorkflowItem wfItem)
+        private void AddWorkflowTaskItem(IWorkflowItem wfItem, int version)
         {
             // Shows the most recent event of the item. LastOrDefault returns null when there are
             // no events, and reading evt would then throw into the catch in FindAsync, stopping
@@ -314,7 +308,6 @@ namespace ContentManager.UI.Workflow
             var evt = wfItem.WorkflowInfo.WorkflowEvents.LastOrDefault();
             var workflowEventViewModel = new WorkflowTaskItemViewModel(
                 wfItem, evt.EventCode, evt.UserName, evt.UserDescription, evt.WhenUtc, evt.Comments);
-            int version = _threadSearchVersion;
             if (workflowEventViewModel != null)
             {
                 // Results is bound to the view, so each item is added on the UI thread, one at a
