@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using ContentManager.DataModel;
 using ZalvaTro.Download.Context;
@@ -125,6 +128,25 @@ public class ParserTests
         Assert.Equal("Hall", row.Value("Room"));
         // An end before the start moves to the next day, so both get a date.
         Assert.Contains("/", row.Value("FunctEndTime"));
+    }
+
+    [Fact]
+    public async Task Esp_OvernightEventOnAnotherDay_KeepsItsHoursUnderAGermanCulture()
+    {
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var rows = await Parse(new EspDataFormat(), "Room\tFunctStartDate\tFunctStartTime\tFunctEndTime\nHall\t6/1/2020\t10:00 PM\t1:00 AM\n");
+
+            Event row = Assert.Single(rows);
+            Assert.Equal(new DateTime(2020, 6, 1, 22, 0, 0), DateTime.Parse(row.Value("FunctStartTime"), CultureInfo.InvariantCulture));
+            Assert.Equal(new DateTime(2020, 6, 2, 1, 0, 0), DateTime.Parse(row.Value("FunctEndTime"), CultureInfo.InvariantCulture));
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
     }
 
     [Fact]

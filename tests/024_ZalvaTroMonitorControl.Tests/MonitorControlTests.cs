@@ -156,11 +156,11 @@ public sealed class MonitorControlTests : IDisposable
         }
     }
 
-    private FakeDisplay Open(MachineDisplayType type)
+    private FakeDisplay Open(MachineDisplayType type, Action statusChanged = null)
     {
         var display = new FakeDisplay(Model(type));
         MonitorSerialPort.AdapterFactory = port => display;
-        _control = MonitorInterface.OpenMonitor("COM7", type, 1, Path.Combine(_dir, "logs"), null);
+        _control = MonitorInterface.OpenMonitor("COM7", type, 1, Path.Combine(_dir, "logs"), statusChanged);
         Assert.NotNull(_control);
         return display;
     }
@@ -263,8 +263,7 @@ public sealed class MonitorControlTests : IDisposable
     public void StatusChangeReachesTheCallbackWhileTheMonitorRuns()
     {
         var changed = new ManualResetEventSlim();
-        MonitorSerialPort.AdapterFactory = port => new FakeDisplay(Model(MachineDisplayType.Chilin));
-        _control = MonitorInterface.OpenMonitor("COM7", MachineDisplayType.Chilin, 1, Path.Combine(_dir, "logs"), changed.Set);
+        Open(MachineDisplayType.Chilin, changed.Set);
         Assert.True(changed.Wait(TimeSpan.FromSeconds(5)));
     }
 }

@@ -38,6 +38,18 @@ namespace Signage.Tests
         }
     }
 
+    internal static class Cultures
+    {
+        /// <summary>Runs the test under de-DE (decimal comma, semicolon list separator), then puts the culture back.</summary>
+        public static void German(Action test)
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { test(); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
+    }
+
     public class PlaylistSequencingTests
     {
         private static ScheduledContent Item(string name, bool scheduled) => new ScheduledContent
@@ -316,18 +328,12 @@ namespace Signage.Tests
         [Fact]
         public void Css_UsesADecimalPoint_UnderACommaCulture()
         {
-            var culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try
+            Cultures.German(() =>
             {
                 var format = new TextFormat { FamilyName = "Arial", SizeInPoints = 10.5f };
                 Assert.StartsWith("10.5pt ", Signage.Charts.ChartGeneratorBase.FormatToCss(format));
                 Assert.Equal("rgba(1, 2, 3, 0.2)", Signage.Charts.ChartGeneratorBase.ColorToCss(System.Drawing.Color.FromArgb(51, 1, 2, 3)));
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
+            });
         }
     }
 
@@ -343,9 +349,7 @@ namespace Signage.Tests
         [Fact]
         public void MapScripts_ReadDotDecimalNumbers_UnderACommaCulture()
         {
-            var culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try
+            Cultures.German(() =>
             {
                 var popup = new Signage.Scripts.ScriptStatement("Map", null, "ShowPopup", new[] { "Info", "X=1.5", "Y=2.25" });
                 Assert.True(new Signage.Wayfinding.PopupCommandParser().TryCreate(popup, out var popupCommand));
@@ -353,29 +357,19 @@ namespace Signage.Tests
                 var zoom = new Signage.Scripts.ScriptStatement("Map", null, "ZoomTo", new[] { "1.5" });
                 Assert.True(new Signage.Wayfinding.PanZoomCommandParser().TryCreate(zoom, out var zoomCommand));
                 Assert.Equal(1.5, zoomCommand.ContentScaleOrFactor);
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
+            });
         }
 
         [Fact]
         public void FieldCommand_ReadsACommaSeparatedBandList_UnderASemicolonCulture()
         {
-            var culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try
+            Cultures.German(() =>
             {
                 var host = new TestHost();
                 var player = new Signage.LiveData.LiveDataPlayer(new EventListContent { Name = "List" }, new InitialState(host, null, false, host.Context));
                 var statement = new Signage.Scripts.ScriptStatement(null, null, "FieldPlay", new[] { "label=Video", "bands=1,3" });
                 Assert.Equal(new[] { 0, 2 }, new Signage.LiveData.FieldScriptHandler(player, statement).BandIndexes);
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
+            });
         }
     }
 
