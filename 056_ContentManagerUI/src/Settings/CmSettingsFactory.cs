@@ -21,8 +21,7 @@ namespace ContentManager.UI.Settings
                 settings.ZalvatroCloudHosts
                 );
             LoginRegion zalvatroCloudRegion = GetZalvatroCloudRegion();
-            ISsoSettings ssoSettings = new SsoSettings(ssoUserSettings, zalvatroCloudRegion);
-            return ssoSettings;
+            return new SsoSettings(ssoUserSettings, zalvatroCloudRegion);
         }
 
         public ISsoSettings CreateCloudAuthSettingsWithDefaultValues(LoginRegion region)
@@ -33,13 +32,12 @@ namespace ContentManager.UI.Settings
         public FeatureVisibilitySettings CreateFeatureVisibilitySettings()
         {
             Properties.Settings settings = Properties.Settings.Default;
-            var visibilitySettings = new FeatureVisibilitySettings(
+            return new FeatureVisibilitySettings(
                 settings.ShowNetworkMonitor,
                 settings.ShowAllConnectionOptions,
                 settings.ShowAllContentStorageOptions,
                 settings.ShowAllDeploymentOptions
             );
-            return visibilitySettings;
         }
 
         /// <summary>

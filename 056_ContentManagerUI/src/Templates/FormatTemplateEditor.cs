@@ -210,9 +210,9 @@ namespace ContentManager.UI.Templates
 			// disposed image.
 			if (BackgroundImage != null)
 			{
-				Image hickup = BackgroundImage;
+				Image oldImage = BackgroundImage;
 				BackgroundImage = null;
-				hickup.Dispose();
+				oldImage.Dispose();
 			}
 
 			// This dereferences _workingTemplate even when FormatTemplate was null above, so

@@ -172,8 +172,7 @@ namespace ContentManager.UI.Templates
             int top = ScaledY(rect.Top, isActualSize, templateViewSize.Height, templateSize.Height);
             int bottom = ScaledY(rect.Bottom, isActualSize, templateViewSize.Height, templateSize.Height);
 
-            Rectangle scaled = Rectangle.FromLTRB(left, top, right, bottom);
-            return scaled;
+            return Rectangle.FromLTRB(left, top, right, bottom);
         }
 
         private static int ScaledX(int x, bool isActualSize, int templateViewWidth, int templateWidth)

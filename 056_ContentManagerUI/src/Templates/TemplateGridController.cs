@@ -353,8 +353,7 @@ namespace ContentManager.UI.Templates
 
 		public ITreeGridNode TemplateGridMouseClickHitTest(Point point, out bool isHeaderRow)
 		{
-			ITreeGridNode node = _grid.MouseClickHitTest(point, out isHeaderRow);
-			return node;
+			return _grid.MouseClickHitTest(point, out isHeaderRow);
 		}
 
 		public bool AddRegionToTemplate(FormatTemplate ft)

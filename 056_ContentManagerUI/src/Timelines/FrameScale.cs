@@ -55,9 +55,7 @@ namespace ContentManager.UI.Timelines
 		{
 			// all frames are the same width,
 			// except the last one, which takes the rest of the second
-			var ticksLeft = Frame(dt) < 29 ? TicksPerFrame : (10*1000*1000) - TicksThisSecond(dt);
-
-			return ticksLeft;
+			return Frame(dt) < 29 ? TicksPerFrame : (10*1000*1000) - TicksThisSecond(dt);
 		}
 
 		///<inheritdoc />

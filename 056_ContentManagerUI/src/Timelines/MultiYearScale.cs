@@ -34,8 +34,7 @@ namespace ContentManager.UI.Timelines
 			// Width is measured by calendar years so that leap days are counted.
 			DateTime end = dt.AddYears(YearsPerUnit);
 
-			var delta = (end-dt).Ticks;
-            return delta;
+			return (end-dt).Ticks;
         }
 
         ///<inheritdoc />

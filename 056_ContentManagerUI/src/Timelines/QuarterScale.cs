@@ -25,8 +25,7 @@ namespace ContentManager.UI.Timelines
 			// Quarter width follows the real month lengths starting from dt.
 			var end = dt.AddMonths(MonthsPerQuarter(dt));
 
-			var delta = (end - dt).Ticks;
-			return delta;
+			return (end - dt).Ticks;
 		}
 
 		private static int MonthsPerQuarter(DateTime dt)

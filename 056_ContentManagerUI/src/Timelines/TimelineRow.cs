@@ -114,8 +114,7 @@ public class TimelineRow : IScheduled
             EndDateRange => ( ( (EndDateRange)r.Range ).EndDate - startDate ).Days / 2,
             _ => 1
         };
-        var result = recurrenceCount > estimatedCalculationCount ? estimatedCalculationCount : recurrenceCount;
-        return result;
+        return recurrenceCount > estimatedCalculationCount ? estimatedCalculationCount : recurrenceCount;
     }
 
     private static int EstimatedCalculationCount(DateTime startDate, DateTime endDate, Interruption i)
@@ -129,8 +128,7 @@ public class TimelineRow : IScheduled
             _ => 1
         };
 
-        var result = recurrenceCount > estimatedCalculationCount ? estimatedCalculationCount : recurrenceCount;
-        return result;
+        return recurrenceCount > estimatedCalculationCount ? estimatedCalculationCount : recurrenceCount;
     }
 
     /// <summary>

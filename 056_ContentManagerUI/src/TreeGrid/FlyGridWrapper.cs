@@ -282,8 +282,7 @@ namespace ContentManager.UI.TreeGrid
             }
 
             // Returns -1 when the key is not in the image list.
-            var result = Grid.Images.Images.IndexOfKey(LevelManager.ImageKeyForLevel(level, helper));
-            return result;
+            return Grid.Images.Images.IndexOfKey(LevelManager.ImageKeyForLevel(level, helper));
         }
         public int ImageIndexForApp(SignApp app, IDataLookupHelper helper)
         {

@@ -21,25 +21,25 @@ public static class KeyUtil
 
     private static Keys ToWinForms(this WpfModifierKeys modifier)
     {
-        var me = Keys.None;
+        var keys = Keys.None;
         if (modifier.HasFlag(WpfModifierKeys.Control))
         {
-            me |= Keys.Control;
+            keys |= Keys.Control;
         }
 
         if (modifier.HasFlag(WpfModifierKeys.Shift))
         {
-            me |= Keys.Shift;
+            keys |= Keys.Shift;
         }
 
         if (modifier.HasFlag(WpfModifierKeys.None))
         {
-            me |= Keys.None;
+            keys |= Keys.None;
         }
 
         if (modifier.HasFlag(WpfModifierKeys.Alt))
         {
-            me |= Keys.Alt;
+            keys |= Keys.Alt;
         }
 
         if (modifier.HasFlag(WpfModifierKeys.Windows))
@@ -47,6 +47,6 @@ public static class KeyUtil
             //Whould be Keys.win but it is not avaible.
         }
 
-        return me;
+        return keys;
     }
 }

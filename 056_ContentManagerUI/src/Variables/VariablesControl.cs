@@ -218,7 +218,7 @@ namespace ContentManager.UI.Variables
         private bool IsPasswordRow(int rowIndex)
         {
             // Only the row named "Password", in any case, is masked.
-            return string.Equals(variableGrid.Rows[rowIndex].Cells[0].Value?.ToString(), "Password", System.StringComparison.InvariantCultureIgnoreCase);
+            return string.Equals(variableGrid.Rows[rowIndex].Cells[NameIndex].Value?.ToString(), "Password", System.StringComparison.InvariantCultureIgnoreCase);
         }
 
         private void AddValueToolStripMenuItem_Click(object sender, System.EventArgs e)
@@ -291,7 +291,7 @@ namespace ContentManager.UI.Variables
         private void TableVariableToolStripMenuItem_Click(object sender, System.EventArgs e)
         {
             int rowIndex = (int) contextMenu.Tag;
-            DataGridViewCell cell = variableGrid.Rows[rowIndex].Cells[1];
+            DataGridViewCell cell = variableGrid.Rows[rowIndex].Cells[ValueIndex];
             
             using (TableDialog dialog = new TableDialog(null)
             {
@@ -328,7 +328,7 @@ namespace ContentManager.UI.Variables
             int rowIndex = (int) contextMenu.Tag;
             DataGridViewRow row = variableGrid.Rows[rowIndex];
             // Unparsable or empty text starts a new link that network locations require.
-            var parsed = JsonSerializer.TryParseJsonString<DynamicUrl>((string) row.Cells[1].Value, out DynamicUrl url);
+            var parsed = JsonSerializer.TryParseJsonString<DynamicUrl>((string) row.Cells[ValueIndex].Value, out DynamicUrl url);
             if (!parsed)
             {
                 url = new DynamicUrl
@@ -354,7 +354,7 @@ namespace ContentManager.UI.Variables
                     value = System.Text.Json.JsonSerializer.Serialize(new DynamicLocationModel(newUrl), JsonUtil.SerializerOptions);
                 }
                 
-                row.Cells[1].Value = value;
+                row.Cells[ValueIndex].Value = value;
             }
         }
 
@@ -372,7 +372,7 @@ namespace ContentManager.UI.Variables
             {
                 int rowIndex = (int) contextMenu.Tag;
                 DataGridViewRow row = variableGrid.Rows[rowIndex];
-                if (JsonSerializer.TryParseJsonString((string) row.Cells[1].Value, out TextFormat textFormat))
+                if (JsonSerializer.TryParseJsonString((string) row.Cells[ValueIndex].Value, out TextFormat textFormat))
                     dialog.TextFormat = textFormat;
 
                 dialog.ShowDialog();
@@ -393,7 +393,7 @@ namespace ContentManager.UI.Variables
         private bool HasSourceColumn
         {
             // Name and value are always present, so a third column can only be the source column.
-            get { return variableGrid.ColumnCount > 2; }
+            get { return variableGrid.ColumnCount > SourceIndex; }
         }
 
         private bool IsExplicitVariableForRow(DataGridViewRow row)
@@ -445,7 +445,7 @@ namespace ContentManager.UI.Variables
             int rowIndex = (int) contextMenu.Tag;
             DataGridViewRow row = variableGrid.Rows[rowIndex];
 
-            string colorText = (string)row.Cells[1].Value;
+            string colorText = (string)row.Cells[ValueIndex].Value;
             // Text that cannot be read as a colour leaves the dialog starting at black.
             Color defaultColor = Color.Black;
             try
@@ -462,7 +462,7 @@ namespace ContentManager.UI.Variables
             if (useColor != null)
             {
                 string color = ContentManager.Util.Forms.ColorToText((Color)useColor);
-                row.Cells[1].Value = color;
+                row.Cells[ValueIndex].Value = color;
             }
         }
     }

@@ -288,16 +288,16 @@ namespace ContentManager.UI.Wayfinding
                 mapLocation = asset.Location;
 
                 // MapLocation(now X, Y, Zone) + EgressId + Attributes
-                int argCount = 4;
+                int argCount = SystemColumnCount;
                 // Example: with 2 attribute names, argCount = 6. Values beyond that are dropped,
                 // and missing ones leave cells null.
                 if (FloorData.AssetAttributeNames != null)
                     argCount += FloorData.AssetAttributeNames.Count();
                 object[] args = new object[argCount];
-                args[0] = mapLocation.X;
-                args[1] = mapLocation.Y;
-                args[2] = mapLocation.Zone;
-                args[3] = asset.EgressId;
+                args[XColumnIndex] = mapLocation.X;
+                args[YColumnIndex] = mapLocation.Y;
+                args[ZoneColumnIndex] = mapLocation.Zone;
+                args[EgressIdColumnIndex] = asset.EgressId;
                 int iarg = SystemColumnCount;
                 foreach (string attribValue in asset.Attributes)
                 {

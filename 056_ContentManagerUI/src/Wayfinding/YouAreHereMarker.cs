@@ -481,12 +481,12 @@ class YouAreHereMarker : IDisposable
 
     Color GraduatedRingColor(int diameter)
     {
-        float percach = RingProgress(diameter);
+        float progress = RingProgress(diameter);
         // Only rings between the begin and end diameters are drawn, so progress stays in 0..1 and
         // each channel stays between the two colours.
-        byte r = (byte)(BeginRingColor.R + (int)(percach * (EndRingColor.R - BeginRingColor.R)));
-        byte g = (byte)(BeginRingColor.G + (int)(percach * (EndRingColor.G - BeginRingColor.G)));
-        byte b = (byte)(BeginRingColor.B + (int)(percach * (EndRingColor.B - BeginRingColor.B)));
+        byte r = (byte)(BeginRingColor.R + (int)(progress * (EndRingColor.R - BeginRingColor.R)));
+        byte g = (byte)(BeginRingColor.G + (int)(progress * (EndRingColor.G - BeginRingColor.G)));
+        byte b = (byte)(BeginRingColor.B + (int)(progress * (EndRingColor.B - BeginRingColor.B)));
         return Color.FromArgb(r, g, b);
     }
 
