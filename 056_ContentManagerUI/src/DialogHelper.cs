@@ -207,8 +207,7 @@ namespace ContentManager.UI {
 		public static Rectangle NormalWindowStateBounds(Form f) {
 			// When the form is minimized or maximized, Bounds holds the current size, so
 			// RestoreBounds gives the size the form returns to. This is the one worth keeping.
-			Rectangle rtn = FormWindowState.Normal != f.WindowState ? f.RestoreBounds : f.Bounds;
-			return rtn;
+			return FormWindowState.Normal != f.WindowState ? f.RestoreBounds : f.Bounds;
 		}
 
 		/// <summary>

@@ -142,8 +142,7 @@ namespace ContentManager.UI
         public bool CanDownloadContent(Content c)
         {
             var ctx = new BasicContext(Machine.CreatePreviewMachine(DataProviderService), DataProviderService);
-            var result = OpChecker.CanDownloadContent(c, ctx);
-            return result;
+            return OpChecker.CanDownloadContent(c, ctx);
         }
 
         #endregion //Methods

@@ -61,8 +61,7 @@ namespace ContentManager.UI.Advertising
         {
             // The calendar helpers and the broadcast helpers return midnight values. The time of
             // date is dropped.
-            DateTime month_start = new DateTime(date.Year, date.Month, 1);
-            return month_start;
+            return new DateTime(date.Year, date.Month, 1);
         }
 
         /**

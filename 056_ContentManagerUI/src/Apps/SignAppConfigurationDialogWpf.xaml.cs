@@ -72,9 +72,9 @@ namespace ContentManager.UI.Apps
         {
             // The path is written back only when the picker reports success. Otherwise e.Path
             // keeps its earlier value.
-            if (DialogHelper.ShowFolderBrowserDialog(null, true, null, this.GetIWin32Window(), out string darth))
+            if (DialogHelper.ShowFolderBrowserDialog(null, true, null, this.GetIWin32Window(), out string folderPath))
             {
-                e.Path = darth;
+                e.Path = folderPath;
             }
         }
 

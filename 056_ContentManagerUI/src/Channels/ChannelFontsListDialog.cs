@@ -429,10 +429,10 @@ namespace ContentManager.UI.Channels
                 // fonts have loaded.
                 CheckButtonState();
             }
-            catch (Exception doh)
+            catch (Exception ex)
             {
                 System.Windows.Forms.MessageBox.Show(
-                    "Unexpected error loading fonts: " + doh.Message + ".",
+                    "Unexpected error loading fonts: " + ex.Message + ".",
                     @"Error",
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error);

@@ -211,16 +211,16 @@ namespace ContentManager.UI.Contents
             Guid id;
             if (node != null && TryGetKey(node, out id))
             {
-                ILevel nodeId = DataProviderService.FindContent(id);
+                ILevel nodeLevel = DataProviderService.FindContent(id);
 
                 // Find last content category in ancestors (or self).
-                while (nodeId != null && !(nodeId is ContentCategory))
+                while (nodeLevel != null && !(nodeLevel is ContentCategory))
                 {
-                    nodeId = nodeId.Parent;
+                    nodeLevel = nodeLevel.Parent;
                 }
 
                 // Point content category at last content category found.
-                parent = nodeId as ContentCategory;
+                parent = nodeLevel as ContentCategory;
             }
 
             var content = NewContent(mediaType);

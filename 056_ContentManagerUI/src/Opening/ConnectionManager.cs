@@ -253,16 +253,14 @@ public static class ConnectionManager
         // Encrypt and decrypt must use the same entropy and user scope, or values saved earlier
         // cannot be read back.
         byte[] entropy = Settings.SettingsInitializer.EnsureEntropy(enc);
-        string result = enc.Decrypt(encrypted, entropy, Utilities.EncryptionScope.User);
-        return result;
+        return enc.Decrypt(encrypted, entropy, Utilities.EncryptionScope.User);
     }
 
     private static string DpapiEncrypt(string plainText)
     {
         var enc = new Utilities.DpapiEncryptor();
         byte[] entropy = Settings.SettingsInitializer.EnsureEntropy(enc);
-        string result = enc.Encrypt(plainText, entropy, Utilities.EncryptionScope.User);
-        return result;
+        return enc.Encrypt(plainText, entropy, Utilities.EncryptionScope.User);
     } 
     #endregion Conversions to/from CmConnectionInfo (settings variant) to ConnectionInfo (used in app)
 }

@@ -206,7 +206,7 @@ namespace ContentManager.UI.Opening
         private void DataHelper_DatabaseLocked(object sender, DatabaseLockedEventArgs e)
         {
             // wait for progress form to be shown before attempting to display
-            // prompt dialog as message box see Bug #2543: [Open Data] Opening a locked database causes “Call from invalid context” error
+            // prompt dialog as message box; opening a locked database causes “Call from invalid context” error
             _formShownEvent.WaitOne(5000);
 
             if (Owner.InvokeRequired)
