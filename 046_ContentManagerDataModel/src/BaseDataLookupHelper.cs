@@ -733,9 +733,7 @@ namespace ContentManager.DataModel
 		  /// </summary>
 		  public Content FindContentByName(string name)
 		  {
-		  	var template = this.Contents.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.CurrentCultureIgnoreCase));
-
-		  	return template;
+		  	return this.Contents.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.CurrentCultureIgnoreCase));
 		  }
 
 		public virtual IList<WebSign> FindAllWebSigns()

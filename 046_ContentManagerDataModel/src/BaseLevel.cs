@@ -437,9 +437,9 @@ namespace ContentManager.DataModel
 			// InvalidCastException.
 			if (this != source)
             {
-				var usm = (BaseLevel)source;
-				Name = usm.Name;
-				Parent = usm.Parent;
+				var other = (BaseLevel)source;
+				Name = other.Name;
+				Parent = other.Parent;
 			}
 		}
 

@@ -83,8 +83,7 @@ namespace ContentManager.DataModel
 		{
 			// XOR hashing makes swapped operands hash the same; Equals still tells them apart by
 			// side.
-			var hash = Operator.GetHashCode() ^ Not.GetHashCode() ^ EqualsHelpers.ObjectGetHashCode(Left) ^ EqualsHelpers.ObjectGetHashCode(Right);
-			return hash;
+			return Operator.GetHashCode() ^ Not.GetHashCode() ^ EqualsHelpers.ObjectGetHashCode(Left) ^ EqualsHelpers.ObjectGetHashCode(Right);
 		}
 
 		public override void Assign(object source)
@@ -109,10 +108,10 @@ namespace ContentManager.DataModel
 		{
 			get
 			{
-				var shares = new List<ILevel>(base.DependentPersistentItems);
-				if (Left != null) shares.Add(Left);
-				if (Right != null) shares.Add(Right);
-				return shares;
+				var dependents = new List<ILevel>(base.DependentPersistentItems);
+				if (Left != null) dependents.Add(Left);
+				if (Right != null) dependents.Add(Right);
+				return dependents;
 			}
 		}
 

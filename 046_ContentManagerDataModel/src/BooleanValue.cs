@@ -41,11 +41,11 @@ namespace ContentManager.DataModel
 		}
 
 		/// <summary>
-		/// Migrate a List of pre-DIT-5 filter rules. This means that the old
+		/// Migrate a List of filter rules. This means that the old
 		/// filter rules were evaluated in the order they were added to the list,
 		/// but their conjunction was indeterminate. The over-riding thought behind
 		/// this migration is to join the filters by conjunction, reflecting
-		/// the expected behavior as outlined by GitHub PM-655.
+		/// the expected behavior.
 		/// </summary>
 		/// <param name="filterRules"></param>
 		/// <returns></returns>

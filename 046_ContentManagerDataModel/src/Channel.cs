@@ -1407,26 +1407,26 @@ namespace ContentManager.DataModel
         {
             get
             {
-                var terrLevels = new List<ILevel>(base.DependentPersistentItems);
+                var dependentItems = new List<ILevel>(base.DependentPersistentItems);
                 if (Playlist != null)
-                    terrLevels.Add(Playlist);
+                    dependentItems.Add(Playlist);
                 if (SftpConnectionProperties != null)
-                    terrLevels.Add(SftpConnectionProperties);
+                    dependentItems.Add(SftpConnectionProperties);
                 if (ZalvatroServicesConnectionProperties != null)
-                    terrLevels.Add(ZalvatroServicesConnectionProperties);
+                    dependentItems.Add(ZalvatroServicesConnectionProperties);
                 if (ActivationUrl != null)
-                    terrLevels.Add(ActivationUrl);
+                    dependentItems.Add(ActivationUrl);
                 if (ScreenFlushRecurrence != null)
-                    terrLevels.Add(ScreenFlushRecurrence);
+                    dependentItems.Add(ScreenFlushRecurrence);
                 if (ScreenFlushImageUrl != null)
-                    terrLevels.Add(ScreenFlushImageUrl);
+                    dependentItems.Add(ScreenFlushImageUrl);
                 // Collection children are added without null checks, so a null element in any of
                 // them is passed on.
-                terrLevels.AddRange(Resources);
-                terrLevels.AddRange(ScheduledAppConfigurations.Values);
-                terrLevels.AddRange(Fonts);
-                terrLevels.AddRange(TriggeredBehaviors);
-                return terrLevels;
+                dependentItems.AddRange(Resources);
+                dependentItems.AddRange(ScheduledAppConfigurations.Values);
+                dependentItems.AddRange(Fonts);
+                dependentItems.AddRange(TriggeredBehaviors);
+                return dependentItems;
             }
         }
 

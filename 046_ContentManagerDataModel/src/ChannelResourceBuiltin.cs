@@ -46,8 +46,7 @@ namespace ContentManager.DataModel
 
 		public override int GetHashCode()
 		{
-			var hashCode = EqualsHelpers.ObjectGetHashCode(Key);
-			return hashCode;
+			return EqualsHelpers.ObjectGetHashCode(Key);
 		}
 
 		public override void Assign( object source )

@@ -246,7 +246,7 @@ namespace ContentManager.DataModel
             // Only this container's own changes are audited; children are not walked here.
             if (this.IsDirtyNonRecursive)
             {
-                changes.Add(new AuditEntry(user, this as BaseLevel, this.AuditText));
+                changes.Add(new AuditEntry(user, this, this.AuditText));
             }
             return changes;
         }

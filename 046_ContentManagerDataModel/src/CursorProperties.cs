@@ -51,8 +51,7 @@ namespace ContentManager.DataModel
 
 		public override int GetHashCode()
 		{
-			var hashCode = HashHelper.GetHashCode( FetchCount, CanWrap );
-			return hashCode;
+			return HashHelper.GetHashCode( FetchCount, CanWrap );
 		}
 
 		public override string ToString()

@@ -205,13 +205,11 @@ namespace ContentManager.DataModel
             int valueHash = (this.Operator == EventListFilterOperator.ExactlyMatches)
                 ? StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.Value.ToString() ?? string.Empty)
                 : EqualsHelpers.ObjectGetHashCode( this.Value );
-            int hash = this.Operator.GetHashCode() ^ 
+            return this.Operator.GetHashCode() ^ 
                 EqualsHelpers.ObjectGetHashCode( this.BuiltinData ) ^ 
                 EqualsHelpers.ObjectGetHashCode( this.MarkupData ) ^ 
                 valueHash ^
                 EqualsHelpers.ObjectGetHashCode(this.FieldName);
-
-            return hash;
         }
 
         public override void Assign(Object source)

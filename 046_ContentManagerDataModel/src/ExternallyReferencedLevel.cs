@@ -223,8 +223,7 @@ namespace ContentManager.DataModel
 
 		private static T NoSelection<T>() where T : ExternallyReferencedLevel, new()
 		{
-			T noSelection = new T() {UniqueId = Guid.Empty, Name = "<none>"};
-			return noSelection;
+			return new T() {UniqueId = Guid.Empty, Name = "<none>"};
 		}
 
 		/// <summary>

@@ -151,7 +151,7 @@ namespace ContentManager.DataModel
 
         #endregion ItemTypes Manipulation Methods
 
-        #region Category Manatipulation Methds
+        #region Category Manipulation Methods
 
         /// <summary>
         /// Adds a category as a child
@@ -196,7 +196,7 @@ namespace ContentManager.DataModel
             }
         }
 
-        #endregion Category Manatipulation Methds
+        #endregion Category Manipulation Methods
 
         #region Find Methods
 

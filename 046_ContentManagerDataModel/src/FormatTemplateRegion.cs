@@ -106,7 +106,7 @@ namespace ContentManager.DataModel
 				Name = String.Format(nameTemplate, regionCount + 1);
 				Boolean foundUniqueName = false;
 				// also handle repeated existing names
-				Int32 nameap = 1;
+				Int32 sequence = 1;
 				while (!foundUniqueName)
 				{
 					foundUniqueName = true;
@@ -117,7 +117,7 @@ namespace ContentManager.DataModel
 						// clash with a region already checked.
 						if (reg.Name == this.Name)
 						{
-							Name = String.Format(nameTemplate, nameap++);
+							Name = String.Format(nameTemplate, sequence++);
 							foundUniqueName = false;
 							break;
 						}

@@ -595,8 +595,7 @@ namespace ContentManager.DataModel
         {
             // The base hash is combined by XOR with the flag and the field name, using the same
             // fields that Equals compares.
-            int result = base.GetHashCode() ^ this.UseMasterRecord.GetHashCode() ^ EqualsHelpers.ObjectGetHashCode(this.FieldName);
-            return result;
+            return base.GetHashCode() ^ this.UseMasterRecord.GetHashCode() ^ EqualsHelpers.ObjectGetHashCode(this.FieldName);
         }
 
         public override void Assign(object source)

@@ -142,7 +142,7 @@ public override void Assign(object source)
         RegionId = other.RegionId;
 
         // When cloning, the patterns are copied so the two behaviours do not share a list.
-        SearchPatterns = (IList<string>)(Cloning
+        SearchPatterns = (Cloning
                                              ? new List<string>(CloneEnumerable(other.SearchPatterns))
                                              : other.SearchPatterns);
 

@@ -153,9 +153,7 @@ public class PopupListClickBehavior : ListClickBehavior
         foreach(ContentAddress address in addressesToDelete)
             _addresses.Remove(address);
 
-        bool delete = false;
-
-        return delete;
+        return false;
     }
 
     public override bool Equals(object obj)

@@ -196,7 +196,7 @@ namespace ContentManager.DataModel
                     if (IsAllDay)
                     {
                         startTime = TimeSpan.Zero;
-                        endTime = TimeSpan.FromDays(1);
+                        endTime = OneDay;
                         duration = endTime.Subtract(startTime);
                     }
 

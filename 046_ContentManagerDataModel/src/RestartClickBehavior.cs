@@ -34,9 +34,7 @@ public override bool AdjustReferences(IDataLookupHelper dataHelper, ScheduledCon
 {
     // Reports success only when the id is set and the region can still be found; new Guid throws
     // FormatException on a non-Guid string.
-    bool adjusted = !string.IsNullOrEmpty(_regionId) && dataHelper.FindRegion(new Guid(_regionId)) != null;
-
-    return adjusted;
+    return !string.IsNullOrEmpty(_regionId) && dataHelper.FindRegion(new Guid(_regionId)) != null;
 }
 
 public override bool DeleteContent(string contentId)

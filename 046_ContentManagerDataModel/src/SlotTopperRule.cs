@@ -344,7 +344,7 @@ namespace ContentManager.DataModel
 				return false;
 			}
 
-			bool result = (RuleEvent == other.RuleEvent &&
+			return (RuleEvent == other.RuleEvent &&
 				NavigationType == other.NavigationType &&
 				MinimumValue == other.MinimumValue &&
 				EqualsHelpers.ObjectEquals(Levels, other.Levels) &&
@@ -353,8 +353,6 @@ namespace ContentManager.DataModel
 				RegionId == other.RegionId &&
 				ContentId == other.ContentId &&
 				ChannelId == other.ChannelId);
-
-			return result;
 		}
 
 		public override int GetHashCode()

@@ -39,8 +39,7 @@ namespace ContentManager.DataModel
         {
             // The event takes its gestures from the behaviour, so the constructor's overwrite
             // leaves the gestures the same.
-            var triggeredBehavior = new TriggeredBehavior(new InteractiveTriggerEvent(behavior), behavior);
-            return triggeredBehavior;
+            return new TriggeredBehavior(new InteractiveTriggerEvent(behavior), behavior);
         }
 
         public virtual TriggerEvent Event

@@ -256,10 +256,10 @@ namespace ContentManager.DataModel
                 this.PanelArrangement           = origin.PanelArrangement;
                 // When Cloning is set, the nested blocks are deep-copied so the two layouts stop
                 // sharing instances. Otherwise both layouts point at the same field data.
-                this.DayFieldData               = Cloning ? (WeatherFieldData)this.Clone(origin.DayFieldData) : origin.DayFieldData;
-                this.ConditionPictureFieldData  = Cloning ? (WeatherFieldData)this.Clone(origin.ConditionPictureFieldData) : origin.ConditionPictureFieldData;
-                this.TemperatureFieldData       = Cloning ? (WeatherFieldData)this.Clone(origin.TemperatureFieldData) : origin.TemperatureFieldData;
-                this.DescriptionFieldData       = Cloning ? (WeatherFieldData)this.Clone(origin.DescriptionFieldData) : origin.DescriptionFieldData;
+                this.DayFieldData               = Cloning ? this.Clone(origin.DayFieldData) : origin.DayFieldData;
+                this.ConditionPictureFieldData  = Cloning ? this.Clone(origin.ConditionPictureFieldData) : origin.ConditionPictureFieldData;
+                this.TemperatureFieldData       = Cloning ? this.Clone(origin.TemperatureFieldData) : origin.TemperatureFieldData;
+                this.DescriptionFieldData       = Cloning ? this.Clone(origin.DescriptionFieldData) : origin.DescriptionFieldData;
                 this.HeaderItemData             = Cloning ? this.CloneEnumerable(origin.HeaderItemData) : origin.HeaderItemData;
             }
         }

@@ -857,7 +857,7 @@ namespace ContentManager.DataModel
 
             if (success && changeTrackingEnabled)
             {
-                ExternallyReferencedLevel extLevel = item as ExternallyReferencedLevel;
+                ExternallyReferencedLevel extLevel = item;
 
                 if (extLevel != null)
                 {
@@ -1582,13 +1582,13 @@ namespace ContentManager.DataModel
                     // what gets kept.
                     deletedItem.Assign(item);
 
-                    var versionInfo = ((ExternallyReferencedLevel)deletedItem).GetDatabaseVersionData();
+                    var versionInfo = deletedItem.GetDatabaseVersionData();
 
                     // IsNew is raised only around SetRowVersion and then cleared. The revived item
                     // still exists in the database, so it must be saved as an update, not an
                     // insert.
                     deletedItem.IsNew = true;
-                    ((BaseLevel)deletedItem).SetRowVersion(versionInfo);
+                    deletedItem.SetRowVersion(versionInfo);
                     deletedItem.IsNew = false;
 
                     newItem = (T)deletedItem;
@@ -1618,16 +1618,16 @@ namespace ContentManager.DataModel
         /// </summary>
         private bool AddToDeletedItems(ExternallyReferencedLevel item)
         {
-            bool favorable = false;
+            bool queued = false;
 
             // Nothing in the db is deleted, it isn't in the objects returned from the db.
             if (!item.IsNew)
             {
-                favorable = true;
+                queued = true;
                 _deletedItems.Add(item);
             }
 
-            return favorable;
+            return queued;
         }
         
         /// <summary>

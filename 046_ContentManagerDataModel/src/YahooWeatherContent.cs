@@ -300,7 +300,7 @@ namespace ContentManager.DataModel
                 // Only when Cloning is set does the copy get its own layout. Otherwise both
                 // contents share one layout, and the setter repoints that layout's back reference
                 // to this content.
-                Layout = Cloning ? (WeatherConditionsLayout)this.Clone(origin.Layout) : origin.Layout;
+                Layout = Cloning ? this.Clone(origin.Layout) : origin.Layout;
             }
         }
         

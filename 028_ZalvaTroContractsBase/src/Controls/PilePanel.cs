@@ -20,9 +20,7 @@ namespace ZalvaTro.Contracts.Base.Controls
             }
 
             // Reports zero desired size, like Canvas, so the panel takes its size from its parent.
-            Size totalSize = new(0, 0);
-
-            return totalSize;
+            return new(0, 0);
         }
 
         protected override Size ArrangeOverride(Size finalSize)

@@ -238,8 +238,7 @@ namespace ContentManager.DataModel.Apps
             // Hashes the fields that Equals compares, so equal configurations hash alike.
             var hash3 = HashHelper.GetHashCode(DisplayName, WorkflowInfo, WorkflowStatus, IsOriginalItem, RelatedItemId);
 
-            var hashCode = HashHelper.GetHashCode(hash1, hash2, hash3);
-            return hashCode;
+            return HashHelper.GetHashCode(hash1, hash2, hash3);
         }
 
         public override void Assign(object source)
@@ -427,11 +426,9 @@ namespace ContentManager.DataModel.Apps
                     {
                         tableItems.RemoveAll(x =>
                         {
-                            var result = x.TryGetValue("ContentId", out var contentIdValue) &&
+                            return x.TryGetValue("ContentId", out var contentIdValue) &&
                                 Guid.TryParse(contentIdValue, out var contentId) &&
                                 (contentId == contentIdToCheck);
-
-                            return result;
                         });
 
                         // The feed is rewritten even when no row matched, so isModified means

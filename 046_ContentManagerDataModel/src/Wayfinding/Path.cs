@@ -304,7 +304,7 @@ namespace ContentManager.DataModel.Wayfinding
         public static Path FromImpl(ZalvaTro.Wayfinding.Path impl)
         {
             // Name is carried over from the engine path, so a round trip keeps it.
-            var path = new Path
+            return new Path
             {
                 EgressId = impl.EgressId,
                 Name = impl.Name,
@@ -313,7 +313,6 @@ namespace ContentManager.DataModel.Wayfinding
                 Locations = impl.Locations.Select<ZalvaTro.Wayfinding.MapLocation, MapLocation>(
                     loc => MapLocation.FromImpl(loc))
             };
-            return path;
         }
     }
 }

@@ -596,12 +596,12 @@ namespace ZalvaTro.Serialization
             builtInDataSimple[$"type"] = builtIn.GetType().FullName;
 
             if (builtIn is ChannelResourceBuiltin chBuiltin) { builtInDataSimple["property_resourceKey"] = chBuiltin.Key; }
-            else if (builtIn is DateBuiltin badge) { builtInDataSimple["property_timeOffset"] = badge.Offset.Ticks; }
+            else if (builtIn is DateBuiltin dateBuiltin) { builtInDataSimple["property_timeOffset"] = dateBuiltin.Offset.Ticks; }
             else if (builtIn is EnvironmentVariableBuiltin env) { builtInDataSimple["property_variable"] = env.VariableName; }
             else if (builtIn is MachineVariableBuiltin mvBuiltin) { builtInDataSimple["property_variable"] = mvBuiltin.VariableName; }
             else if (builtIn is PageNumberBuiltin pnBuiltin) { builtInDataSimple["property_pageOffset"] = pnBuiltin.Offset; }
             else if (builtIn is RowNumberBuiltin rnnBuiltin) { builtInDataSimple["property_rowOffset"] = rnnBuiltin.Offset; }
-            else if (builtIn is UrlBuiltin thingy) { builtInDataSimple["property_location"] = LocationAsSimpleObject(thingy.Location); }
+            else if (builtIn is UrlBuiltin urlBuiltin) { builtInDataSimple["property_location"] = LocationAsSimpleObject(urlBuiltin.Location); }
 
             return builtInDataSimple;
         }
