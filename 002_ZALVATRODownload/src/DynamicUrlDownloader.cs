@@ -267,16 +267,14 @@ public class DynamicUrlDownloader : IDisposable
                 return null;
             }
 
-            DynamicUrlDownloadResult result = new DynamicUrlDownloadResult(this, responseStream, null, headersData);
-            return result;
+            return new DynamicUrlDownloadResult(this, responseStream, null, headersData);
         }
 
         // A 304 response is treated as success only when a conditional header was actually sent;
         // otherwise it falls through to the error below.
         if (response?.StatusCode == HttpStatusCode.NotModified && (IfModifiedSince.HasValue || !string.IsNullOrWhiteSpace(IfNoneMatch)))
         {
-            DynamicUrlDownloadResult result = new DynamicUrlDownloadResult(this, null, null, headersData, true);
-            return result;
+            return new DynamicUrlDownloadResult(this, null, null, headersData, true);
         }
 
         Exception error = new DynamicUrlDownloadException(this,
@@ -815,8 +813,7 @@ public class DynamicUrlDownloader : IDisposable
             return udpAdapter;
         }
 
-        var r = adapterManager.GetOrCreateAdapter(path, (Func<IDataAdapter>)createNew);
-        return r;
+        return adapterManager.GetOrCreateAdapter(path, (Func<IDataAdapter>)createNew);
     }
 
     #region Download event helpers and handlers
@@ -1021,8 +1018,7 @@ public class DynamicUrlDownloader : IDisposable
         Stream? liveStream = !IsDisposedOrCanceled ? stream : null;
 
 
-        DynamicUrlDownloadResult newResult = new DynamicUrlDownloadResult(this, liveStream, lmt, isNotModified);
-        return newResult;
+        return new DynamicUrlDownloadResult(this, liveStream, lmt, isNotModified);
     }
 
     /// <summary>

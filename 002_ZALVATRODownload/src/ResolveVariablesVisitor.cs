@@ -1192,8 +1192,6 @@ namespace ZalvaTro.Download
         /// (hack) this method manufacturers a contentLabel/variablePrefix for ScheduledContent so we can override
         /// the in and out transitions. The problem is that if we change the data model at some point in the future
         /// we'll need to recompile released content-managers that use the transition variables
-        /// - PLAYER-1286
-        /// - PLAYER-2232
         /// </summary>
         private static string GetContentLabel(ScheduledContent content)
         {

@@ -231,8 +231,7 @@ namespace ContentManager.Util
         public static string[][] DictionaryToArray(IEnumerable<KeyValuePair<string, string>> value)
         {
             // Throws ArgumentNullException when value is null.
-            var result = value.Select(kv => new string[]{ kv.Key, kv.Value }).ToArray();
-            return result;
+            return value.Select(kv => new string[]{ kv.Key, kv.Value }).ToArray();
         }
 
 

@@ -124,8 +124,7 @@ namespace ContentManager.Util
             // Returns the text after the prefix as it stands, for example "Content Player - Lobby"
             // gives "Lobby". It is not passed back through MassageProfileName.
             int charCount = windowName.Length - ContentPlayerWindowPrefix.Length;
-            string windowPath = windowName.Substring(ContentPlayerWindowPrefix.Length, charCount);
-            return windowPath;
+            return windowName.Substring(ContentPlayerWindowPrefix.Length, charCount);
         }
 
         /// <summary>

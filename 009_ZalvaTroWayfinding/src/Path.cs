@@ -348,7 +348,7 @@ namespace ZalvaTro.Wayfinding
 			// Each MapLocation is cloned so editing the copy never moves points of the original.
 			// FloorIndex and Zone are set after Locations in this initializer, so the cloned
 			// locations get the path's floor and zone.
-			Path clone =	new Path
+			return new Path
 			{
 				EgressId = EgressId,
 				FloorIndex = FloorIndex,
@@ -356,8 +356,6 @@ namespace ZalvaTro.Wayfinding
 				Name = Name,
 				Zone = Zone
 			};
-
-			return clone;
 		}
 
 		#endregion

@@ -94,8 +94,7 @@ namespace ZalvaTro.Wayfinding
 				{
 					throw new System.InvalidOperationException("Route enumerator is complete; no current point.");
 				}
-				RoutePoint route = Points[_startIndex];
-				return route;
+				return Points[_startIndex];
 			}
 		}
 

@@ -106,13 +106,11 @@ namespace ZalvaTro.Wayfinding
         /// <returns>An instance of PointI representing the coordinates of point <b>device</b>relative to the WindowBounds</returns>
         public PointI DeviceToPixels(PointI device)
         {
-            PointI p = new PointI()
+            return new PointI()
             {
                 X = WindowBounds.X + MathUtil.MulDiv(device.X - ViewportBounds.X, WindowBounds.Width, ViewportBounds.Width),
                 Y = WindowBounds.Y + MathUtil.MulDiv(device.Y - ViewportBounds.Y, WindowBounds.Height, ViewportBounds.Height)
             };
-
-            return p;
         }
 
         /// <summary>

@@ -77,7 +77,7 @@ namespace ZalvaTro.WebServicesClient
                 {
                     AssertNotBusy();
 
-                    _fileService.Timeout = ServiceDownloadTimeoutMillis;
+                    _fileService.Timeout = ServiceDownloadTimeout;
 
                     // Position is ignored for path downloads and is set later when the file is
                     // opened. The first request asks for Buffer.Length bytes; with the defaults
@@ -411,7 +411,7 @@ namespace ZalvaTro.WebServicesClient
         /// Per-request timeout of the web service client. This is separate from the Timeout
         /// watchdog (default 60 s).
         /// </summary>
-        public static readonly TimeSpan ServiceDownloadTimeoutMillis = TimeSpan.FromSeconds(30d);
+        public static readonly TimeSpan ServiceDownloadTimeout = TimeSpan.FromSeconds(30d);
         protected virtual void OnFileDownloaded(FileTransferBase.StreamEventArgs e)
         {
             var handler = FileDownloaded;

@@ -93,9 +93,7 @@ namespace ZalvaTro.WebServicesClient
                 Uri.EscapeDataString(fileSearchPattern ?? "")
             );
 
-            WebFileInfo[] ret = await GetObjectJsonAsync<WebFileInfo[]>("filetransfer/filelistfiltered", qs, default).ConfigureAwait(false);
-
-            return ret;
+            return await GetObjectJsonAsync<WebFileInfo[]>("filetransfer/filelistfiltered", qs, default).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -151,8 +149,7 @@ namespace ZalvaTro.WebServicesClient
                 Uri.EscapeDataString(fileName ?? "")
             );
 
-            long ret = await GetObjectJsonAsync<long>("filetransfer/getfilesize", qs, default).ConfigureAwait(false);
-            return ret;
+            return await GetObjectJsonAsync<long>("filetransfer/getfilesize", qs, default).ConfigureAwait(false);
         }
 
         public async Task<int> ProcessLogArchiveAsync(string fileName, Guid publicId)
@@ -176,9 +173,7 @@ namespace ZalvaTro.WebServicesClient
                 Uri.EscapeDataString(fileName ?? "")
             );
 
-            string result = await GetObjectJsonAsync<string>("filetransfer/filehash", qs, default).ConfigureAwait(false);
-
-            return result;
+            return await GetObjectJsonAsync<string>("filetransfer/filehash", qs, default).ConfigureAwait(false);
         }
 
         public async Task<string> FileHashSparseAsync(DirectoryChoice choice, string fileName, long maxBytesToHash)
@@ -190,9 +185,7 @@ namespace ZalvaTro.WebServicesClient
                 Uri.EscapeDataString(maxBytesToHash.ToString())
             );
 
-            string result = await GetObjectJsonAsync<string>("filetransfer/filehashsparse", qs, default).ConfigureAwait(false);
-
-            return result;
+            return await GetObjectJsonAsync<string>("filetransfer/filehashsparse", qs, default).ConfigureAwait(false);
         }
 
         public async Task<string> FileHashPartialAsync(DirectoryChoice choice, string fileName, long startPosition, long length)
@@ -205,9 +198,7 @@ namespace ZalvaTro.WebServicesClient
                 Uri.EscapeDataString(length.ToString())
             );
 
-            string result = await GetObjectJsonAsync<string>("filetransfer/filehashpartial", qs, default).ConfigureAwait(false);
-
-            return result;
+            return await GetObjectJsonAsync<string>("filetransfer/filehashpartial", qs, default).ConfigureAwait(false);
         }
 
         public async Task<string> FileHashPartialSparseAsync(DirectoryChoice choice, string fileName, long startPosition, long length, long maxBytesToHash)
@@ -221,9 +212,7 @@ namespace ZalvaTro.WebServicesClient
                 Uri.EscapeDataString(maxBytesToHash.ToString())
             );
 
-            string result = await GetObjectJsonAsync<string>("filetransfer/filehashpartialsparse", qs, default).ConfigureAwait(false);
-
-            return result;
+            return await GetObjectJsonAsync<string>("filetransfer/filehashpartialsparse", qs, default).ConfigureAwait(false);
         }
 
         public async Task<string> GetVersionAsync()

@@ -34,23 +34,17 @@ public class PlayerWebApiClient : ZalvatroServicesWebApiClientBase, IPlayerWebAp
         // A null profileName still sends an empty "profile=" value.
         var queryString = $"name={System.Uri.EscapeDataString(name)}&profile={System.Uri.EscapeDataString(profileName ?? string.Empty)}";
 
-        var result = await GetObjectXmlAsync<XmlElement>("players/status", queryString);
-
-        return result;
+        return await GetObjectXmlAsync<XmlElement>("players/status", queryString);
     }
 
     public async Task<XmlElement> GetStatusesAsync()
     {
-        var result = await GetObjectXmlAsync<XmlElement>("players/statuses");
-
-        return result;
+        return await GetObjectXmlAsync<XmlElement>("players/statuses");
     }
 
     public XmlElement GetCompleteStatusesForCriteria(List<PlayerSearchCriteriaItem> criteria)
     {
-        var result = PostObjectXml<List<PlayerSearchCriteriaItem>, XmlElement>("players/completestatusesforcriteria", string.Empty, criteria);
-
-        return result;
+        return PostObjectXml<List<PlayerSearchCriteriaItem>, XmlElement>("players/completestatusesforcriteria", string.Empty, criteria);
     }
 
     public Stream GetScreenshot(string name, out DateTime? lastModified)
@@ -90,25 +84,19 @@ public class PlayerWebApiClient : ZalvatroServicesWebApiClientBase, IPlayerWebAp
     {
         var queryString = $"name={System.Uri.EscapeDataString(name)}";
 
-        var result = await GetObjectJsonAsync<List<ContentFileInfo>>("players/fileinfo", queryString);
-
-        return result;
+        return await GetObjectJsonAsync<List<ContentFileInfo>>("players/fileinfo", queryString);
     }
 
     public async Task<PlayerProfile> GetPlayerAsync(string name)
     {
         var queryString = $"name={System.Uri.EscapeDataString(name)}";
 
-        var result = await GetObjectJsonAsync<PlayerProfile>("players", queryString);
-
-        return result;
+        return await GetObjectJsonAsync<PlayerProfile>("players", queryString);
     }
 
     public List<PlayerProfile> GetPlayersForCriteria(List<PlayerSearchCriteriaItem> criteria)
     {
-        var result = PostObjectJson<List<PlayerSearchCriteriaItem>, List<PlayerProfile>>("players/playersforcriteria", string.Empty, criteria);
-
-        return result;
+        return PostObjectJson<List<PlayerSearchCriteriaItem>, List<PlayerProfile>>("players/playersforcriteria", string.Empty, criteria);
     }
 
     public async Task PostProfileStatusAsync(string id, string profileName, XmlElement node)
@@ -129,9 +117,7 @@ public class PlayerWebApiClient : ZalvatroServicesWebApiClientBase, IPlayerWebAp
     {
         var queryString = $"name={System.Uri.EscapeDataString(name)}";
 
-        var result = await PostJsonAsync<PlayerProfile, PlayerProfile>("players", queryString, playerProfile);
-
-        return result;
+        return await PostJsonAsync<PlayerProfile, PlayerProfile>("players", queryString, playerProfile);
     }
 
     public async Task PostFileInfoAsync(string id, PostFileInfoRequest request)

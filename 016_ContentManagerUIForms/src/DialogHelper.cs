@@ -69,8 +69,7 @@ namespace ContentManager.UI.Forms
             }
             // The dialog and token source stay alive until this await completes, then the using
             // declarations dispose them.
-            var result = await task;
-            return result;
+            return await task;
         }
         
         /// <summary>

@@ -14,9 +14,7 @@ namespace ZalvaTro.Download.Commands
 
         public override int GetHashCode()
         {
-            int returnValue = typeof(CommandInvalidDeploymentPropertiesProblem).GetHashCode();
-
-            return returnValue;
+            return typeof(CommandInvalidDeploymentPropertiesProblem).GetHashCode();
         }
 
         public override string ToString()

@@ -721,8 +721,7 @@ namespace ZalvaTro.Download.Context
 				{
 					// Returns a copy, so callers cannot change the stored labels. The copy uses
 					// the default comparer instead of Event.Comparer.
-					var labels = new Dictionary<string, string>(_cloudLabels);
-					return labels;
+					return new Dictionary<string, string>(_cloudLabels);
 				}
 			}
 		}

@@ -27,7 +27,7 @@ namespace ZalvaTro.Download.LiveData
 			_downloadService = downloadService ?? throw new ArgumentNullException("downloadService");
 		}
 
-		//CSU-117: The results of calling BooleanResult() must remain consistent with the results of SpineRule.IsMet()
+		// The results of calling BooleanResult() must remain consistent with the results of SpineRule.IsMet()
 		public bool BooleanResult(BooleanValue value, LiveDataContainer container)
 		{
 			if (value is BinaryOperation)
@@ -58,7 +58,7 @@ namespace ZalvaTro.Download.LiveData
 			}
 			else
 			{
-				//CSU-196 - Corrected evaluation of boolean binary operations to ensure operator and NOT operations are properly handled
+				// Corrected evaluation of boolean binary operations to ensure operator and NOT operations are properly handled
 				bool result = BooleanResult(bo.Left, container);
 
 				switch (bo.Operator)
@@ -84,7 +84,7 @@ namespace ZalvaTro.Download.LiveData
 			return retVal;
 		}
 
-		//CSU-117: The results of calling EventListFilterRuleResult() must remain consistent with the results of SpineRule.IsMet()
+		// The results of calling EventListFilterRuleResult() must remain consistent with the results of SpineRule.IsMet()
 		private bool EventListFilterRuleResult(EventListFilterRule rule, LiveDataContainer container)
 		{
 			try
@@ -123,7 +123,7 @@ namespace ZalvaTro.Download.LiveData
 		}
 
 		//DPE: made static, and made it more general, so that it could be used by the hierarchy EventLists.
-		//CSU-117: The results of calling EventListFilterRuleResult() must remain consistent with the results of SpineRule.IsMet()
+		// The results of calling EventListFilterRuleResult() must remain consistent with the results of SpineRule.IsMet()
 		public static bool EventListFilterRuleResult(string fieldValue, EventListFilterOperator op, string value, IPlayerContext playerContext)
 		{
 			bool returnValue;
@@ -165,7 +165,6 @@ namespace ZalvaTro.Download.LiveData
 		{
 			bool retVal;
 
-			//CSU-89
 			var leftNumValue = 0;
 			var rightNumValue = 0;
 			var rightValue = false;
@@ -250,7 +249,7 @@ namespace ZalvaTro.Download.LiveData
 			return retVal;
 		}
 
-		private static bool PassesDate(string fieldValue, EventListFilterOperator op, string value, IPlayerContext playerContext)  //CSU-87: added playerContext
+		private static bool PassesDate(string fieldValue, EventListFilterOperator op, string value, IPlayerContext playerContext)
 		{
 			bool retVal;
 			DateTime leftDate;
@@ -280,7 +279,7 @@ namespace ZalvaTro.Download.LiveData
 						retVal = leftDate.DayOfWeek == rightDate.DayOfWeek;
 						break;
 					case EventListFilterOperator.BeforeOrAfter:
-						retVal = leftDate != rightDate;  //CSU-109 Added date does not equal
+						retVal = leftDate != rightDate;  // Added date does not equal
 						break;
 					default:
 						retVal = false;
@@ -305,7 +304,7 @@ namespace ZalvaTro.Download.LiveData
 					// ExactMatch ignores case, but DoesNotMatch, Contains, BeginsWith and EndsWith
 					// are case-sensitive. "ABC" vs "abc" fails ExactMatch and also passes
 					// DoesNotMatch.
-					retVal = String.Equals(fieldValue?.Trim(), value, StringComparison.CurrentCultureIgnoreCase);  //CSU-115: case insensitive match
+					retVal = String.Equals(fieldValue?.Trim(), value, StringComparison.CurrentCultureIgnoreCase);  // case insensitive match
 					break;
 				case EventListFilterOperator.Contains:
 					// A null field value gives a null comparison, which reads as false. A null
@@ -441,7 +440,6 @@ namespace ZalvaTro.Download.LiveData
 			return string.Empty;
 		}
 
-		//CSU-88
 		public static IEnumerable<string> FieldDataAllValues(FreeFormFieldData fffd, LiveDataContainer container)
 		{
 			Event eventToUse = fffd.UseMasterRecord ? container.ParentEvent : container.Event;
@@ -490,7 +488,7 @@ namespace ZalvaTro.Download.LiveData
 				// The round-trip format always carries time zone info, which helps when player and
 				// data time zones differ.
 				return dateValue.ToString("o");  //SDF: changed to round-trip ("o") format - technically this should not be necessary but it helps a lot in dealing with incompatible time zones,
-			}														//		 because the round-trip format string will always include the time zone info: CSU-66
+			}														//		 because the round-trip format string will always include the time zone info
 
 			MachineVariableBuiltin mvBuiltin = builtin as MachineVariableBuiltin;
 			string textValue;
@@ -607,8 +605,7 @@ namespace ZalvaTro.Download.LiveData
 			UrlBuiltin urlBuiltin = builtin as UrlBuiltin;
 			if (urlBuiltin != null)
 			{
-				string returnValue = ResolveText(urlBuiltin, container);
-				return returnValue;
+				return ResolveText(urlBuiltin, container);
 			}
 
 			Logger.Error("LiveDataEvaluator: did not understand FieldDataBuiltin type " + builtin.GetType());
@@ -640,7 +637,7 @@ namespace ZalvaTro.Download.LiveData
 			return retVal;
 		}
 
-		//CSU-114: Attempt to locate the current container event
+		// Attempt to locate the current container event
 		private static int FieldDataBuiltinCurrentRowIndex(LiveDataContainer container)
 		{
 			return container?.Event != null && container.Event.Row != null
@@ -649,7 +646,7 @@ namespace ZalvaTro.Download.LiveData
 				: -1;
 		}
 
-		//CSU-114: locate the current container event relative to the current index
+		// locate the current container event relative to the current index
 		private static int FieldDataBuiltinCurrentBandIndex(LiveDataContainer container)
 		{
 			return container != null && container.Event != null && container.EventList != null
@@ -719,7 +716,7 @@ namespace ZalvaTro.Download.LiveData
 				isNumeric = true;
 				// Literal values resolve without row data, so an empty container is enough. Text
 				// that does not parse as a number becomes 0.
-				string value = FilterRuleValue(filterRule.Value, new LiveDataContainer()); //CSU-109 Removed ternary operator that was causing null reference exception
+				string value = FilterRuleValue(filterRule.Value, new LiveDataContainer()); // Removed ternary operator that was causing null reference exception
 				if (!Double.TryParse(value, out num))
 				{
 					num = 0;
@@ -830,7 +827,6 @@ namespace ZalvaTro.Download.LiveData
 			JoinCombineInner(join, left, right, context, container);
 		}
 
-		//CSU-119
 		private void JoinCombineInner(
 			Join join, 
 			List<Event> left, 
@@ -878,7 +874,6 @@ namespace ZalvaTro.Download.LiveData
 			IPlayerContext context, 
 			LiveDataContainer container)
 		{
-			//CSU-114 Start
 			var joinedResult = new List<Event>();
 			var uniqueFieldNames = Event.UniqueFieldNames(right);
 
@@ -926,7 +921,6 @@ namespace ZalvaTro.Download.LiveData
 			}
 
 			left.AddRange(joinedResult);
-			//CSU-114 End
 		}
 
 		private static void JoinCombineUnion(
@@ -935,7 +929,6 @@ namespace ZalvaTro.Download.LiveData
 			IPlayerContext context, 
 			LiveDataContainer container)
 		{
-			//CSU-114
 			var joinedResult = new List<Event>();
 			// Field name sets are captured before any row is copied, so both halves can be padded
 			// to one shared set of columns.

@@ -748,7 +748,7 @@ public class LiveDataRetriever : IDisposable
         });
     }
 
-    private static void Shuffle(IList<Event> list, ShuffleProperties huffleProperties)
+    private static void Shuffle(IList<Event> list, ShuffleProperties shuffleProperties)
     {
         CollectionsUtil.Shuffle(list);
     }

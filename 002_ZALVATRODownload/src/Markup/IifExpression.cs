@@ -80,9 +80,7 @@ namespace ZalvaTro.Download.Markup
             var eval = new Evaluator();
             // Only the chosen branch is evaluated. The other branch's expression is never run.
             string outputExpr = EvaluateExpression(eval, container) ? _trueExpression : _falseExpression;
-            var contentData = new FreeFormTextData { Text = eval.Value(outputExpr, container) };
-
-            return contentData;
+            return new FreeFormTextData { Text = eval.Value(outputExpr, container) };
         }
 
 

@@ -95,7 +95,7 @@ namespace ContentManager.UI.Forms.Controls
 			_TrackedProperties = properties;
 		}
 
-		#region Passle-Throughs
+		#region Pass-Throughs
 
 		public Point Location
 		{

@@ -1087,7 +1087,7 @@ public class RectTracker : Control
                     if (item.Bounds.Width > 4 && item.Bounds.Height > 4)
                     {
                         Region outlineRgn = new(item.Bounds);
-                        outlineRgn.Exclude(Rectangle.Inflate(item.Bounds, -2, -2));
+                        outlineRgn.Exclude(Rectangle.Inflate(item.Bounds, -IndividualBorderSize, -IndividualBorderSize));
                         region.Union(outlineRgn);
                     }
                 }

@@ -38,15 +38,15 @@ namespace ContentManager.UI.Forms.LiveData
             // giving 40x40.
             if (bounds.Height < bounds.Width)
             {
-                float dia = bounds.Width - bounds.Height;
-                bounds.Y -= dia / 2;
-                bounds.Height += dia;
+                float dif = bounds.Width - bounds.Height;
+                bounds.Y -= dif / 2;
+                bounds.Height += dif;
             }
             else if (bounds.Width < bounds.Height)
             {
-                float dia = bounds.Height - bounds.Width;
-                bounds.X -= dia / 2;
-                bounds.Width += dia;
+                float dif = bounds.Height - bounds.Width;
+                bounds.X -= dif / 2;
+                bounds.Width += dif;
             }
 
             // A fully transparent colour skips the fill, and the same rule skips the border below.

@@ -103,20 +103,19 @@ namespace ContentManager.UI.Forms.Triggers
 					nameValues = _parametersControl.NameValues;
 				}
 
-				var result = new PlayerCommandBehavior
+				return new PlayerCommandBehavior
 				{
 					Arguments = nameValues.Any() ? new QueryContainer{ Pairs = nameValues } : null,
 					CommandClassName = _commandNameComboBoxData.SelectedCommandName,
 					IsRemote = _isRemoteCheckbox.Checked,
 					RemoteProperties = string.IsNullOrWhiteSpace(_remoteConditionTextBox.Text) ? null! : new InteractiveBehaviorRemoteProperties { ConditionExpr = _remoteConditionTextBox.Text },
 				};
-				return result;
 			}
 			set
 			{
 				// Anything other than a PlayerCommandBehavior is refused, so the getter and setter
 				// handle only that one type.
-				if (value as PlayerCommandBehavior is not PlayerCommandBehavior cbcv)
+				if (value is not PlayerCommandBehavior cbcv)
 					throw new ArgumentException($"{nameof(value)} must be of type {nameof(PlayerCommandBehavior)}");
 				
 				// Parameters load before the command is selected, because changing the selection

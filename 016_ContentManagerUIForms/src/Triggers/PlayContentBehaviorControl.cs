@@ -257,8 +257,7 @@ internal class PlayContentBehaviorControl : UserControl, IBehaviorControl {
 	/// Creates a default InteractiveClickBehavior.
 	/// </summary>
 	public InteractiveClickBehavior CreateDefaultBehavior() {
-		PlayContentClickBehavior b = new PlayContentClickBehavior { Address = CreateDefaultAddress() };
-		return b;
+		return new PlayContentClickBehavior { Address = CreateDefaultAddress() };
 	}
 
 	/// <summary>

@@ -37,8 +37,7 @@ internal class PlayEventControl : UserControl, IEventControl {
 	[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 	public TriggerEvent Event {
 		get {
-			var tp = new PlayTriggerEvent();
-			return tp;
+			return new PlayTriggerEvent();
 		}
 		// Only a PlayTriggerEvent is accepted. There is nothing to load from it.
 		set {
@@ -49,8 +48,7 @@ internal class PlayEventControl : UserControl, IEventControl {
 	}
 
 	public TriggerEvent CreateDefaultEvent() {
-		var tp = new PlayTriggerEvent();
-		return tp;
+		return new PlayTriggerEvent();
 	}
 
 	protected override void Dispose(bool disposing) {

@@ -67,7 +67,7 @@ namespace ContentManager.UI.Forms.Triggers
 			{
 				// If the text was not changed, return the original text so whitespace-only differences don't alter the script.
 				bool userChangedText = _scriptTextBox.Text != OriginalUIScriptText;
-				ExecuteScriptBehavior newBehavior = new ExecuteScriptBehavior
+				return new ExecuteScriptBehavior
 				{
                     Script = userChangedText ? _scriptTextBox.Text : OriginalScriptText,
 					IsRemote = _isRemoteCheckbox.Checked,
@@ -78,8 +78,6 @@ namespace ContentManager.UI.Forms.Triggers
 							ConditionExpr = _remoteConditionTextBox.Text,
 						},
 				};
-
-				return newBehavior;
 			}
 			set
 			{

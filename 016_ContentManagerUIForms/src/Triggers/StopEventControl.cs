@@ -64,12 +64,10 @@ namespace ContentManager.UI.Forms.Triggers
 		{
 			get
 			{
-				StopTriggerEvent newState = new StopTriggerEvent
+				return new StopTriggerEvent
 				{
 					InvokeCondition = this.SelectedInvokeCondition,
 				};
-
-				return newState;
 			}
 			set
 			{
