@@ -152,7 +152,7 @@ namespace ZalvaTro.PlayerViewPdf
 			{
 				// This is the new code for the printing of PDFs.  You would think we could just use this for general rendering, however, 
 				// when preformed a rendering many times, aspose seems to run out of memory, thus it blows up.  Thus we just cache it to disk and
-				// run it through the old code less often. (FF-14177)
+				// run it through the old code less often.
 				var key = (DynamicUrl)_player.TypedContent.DynamicUrl.Clone();
 				// The page index is added to the content URL so each page gets its own cache
 				// entry.
@@ -223,12 +223,12 @@ namespace ZalvaTro.PlayerViewPdf
 
 			if (forPrint)
 			{
-				// If we are printing the image, just use the full resolution for this page.  FF-4241
+				// If we are printing the image, just use the full resolution for this page.
 				var primDevice = new PngDevice();
 				primDevice.Process(page, imageStream);
 			}
 			else
-			{    // If we are using the version for view, we limit the resolution so it works faster by using 96 dpi.  Add FF-3586
+			{    // If we are using the version for view, we limit the resolution so it works faster by using 96 dpi.
 				var print96Device = new PngDevice(w, h, new Resolution(96));
 				print96Device.Process(page, imageStream);
 			}

@@ -202,14 +202,14 @@ namespace ZalvaTro.PlayerViewCommon
 
         protected void InitializeBrowserPlayerEventHandlers()
         {
-            var playerView = BrowserPlayer;
+            var browserPlayer = BrowserPlayer;
 
-            if (playerView is not null)
+            if (browserPlayer is not null)
             {
-                playerView.ScriptInvocationRequested += BrowserPlayer_ScriptInvocationRequested;
-                playerView.PrintFromScriptRequested += BrowserPlayer_PrintFromScriptRequested;
-                playerView.GoBackRequested += BrowserPlayer_GoBackRequested;
-                playerView.GoForwardRequested += BrowserPlayer_GoForwardRequested;
+                browserPlayer.ScriptInvocationRequested += BrowserPlayer_ScriptInvocationRequested;
+                browserPlayer.PrintFromScriptRequested += BrowserPlayer_PrintFromScriptRequested;
+                browserPlayer.GoBackRequested += BrowserPlayer_GoBackRequested;
+                browserPlayer.GoForwardRequested += BrowserPlayer_GoForwardRequested;
             }
         }
 
@@ -256,14 +256,14 @@ namespace ZalvaTro.PlayerViewCommon
 
         private void UnhookBrowserPlayerEvents()
         {
-            var playerView = BrowserPlayer;
+            var browserPlayer = BrowserPlayer;
 
-            if (playerView is not null)
+            if (browserPlayer is not null)
             {
-                playerView.ScriptInvocationRequested -= BrowserPlayer_ScriptInvocationRequested;
-                playerView.PrintFromScriptRequested -= BrowserPlayer_PrintFromScriptRequested;
-                playerView.GoBackRequested -= BrowserPlayer_GoBackRequested;
-                playerView.GoForwardRequested -= BrowserPlayer_GoForwardRequested;
+                browserPlayer.ScriptInvocationRequested -= BrowserPlayer_ScriptInvocationRequested;
+                browserPlayer.PrintFromScriptRequested -= BrowserPlayer_PrintFromScriptRequested;
+                browserPlayer.GoBackRequested -= BrowserPlayer_GoBackRequested;
+                browserPlayer.GoForwardRequested -= BrowserPlayer_GoForwardRequested;
             }
         }
 
@@ -314,12 +314,12 @@ namespace ZalvaTro.PlayerViewCommon
                 await SetBrowserVisibility(value: true, BrowserVisibilityChangeReason.DocumentRendered);
             }
 
-            var playerView = BrowserPlayer;
+            var browserPlayer = BrowserPlayer;
 
             // Script calls queued before the page could accept them are flushed at this point.
-            if (CanInvokeScript && playerView is not null)
+            if (CanInvokeScript && browserPlayer is not null)
             {
-                playerView.InvokeQueuedScriptCalls();
+                browserPlayer.InvokeQueuedScriptCalls();
             }
 
             OnDocumentLoaded(FieldEventArgs.Create(url));

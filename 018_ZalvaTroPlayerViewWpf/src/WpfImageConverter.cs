@@ -272,14 +272,14 @@ internal class WpfImageConverter :ICachedImageConverter {
 
     public static ImageSource SourceFrom(CachedDocument cachedImage) {
         if (cachedImage.IsDisposed) {
-            return null; // Beslutning 0 i epos: Viser ikke billede når opretning af BitmapImage fejler.
+            return null; // Viser ikke billede når opretning af BitmapImage fejler.
         }
 
         var strategy = cachedImage.Strategy as ImageStrategy;
 
         if (strategy == null) {
             Logger.Warn($"{nameof(WpfImageConverter)}.{nameof(SourceFrom)}: cached document strategy is not an {nameof(ImageStrategy)}.");
-            return null; // Beslutning 0 i epos: Viser ikke billede når opretning af BitmapImage fejler.
+            return null; // Viser ikke billede når opretning af BitmapImage fejler.
         }
         return SourceFrom(strategy);
     }
@@ -292,7 +292,7 @@ internal class WpfImageConverter :ICachedImageConverter {
     public static ImageBrush BrushFrom(CachedDocument cachedImage) {
         if (cachedImage.Strategy is not ImageStrategy strategy) {
             Logger.Warn($"{nameof(WpfImageConverter)}.{nameof(BrushFrom)}: cached document strategy is not an {nameof(ImageStrategy)}.");
-            return null; // Beslutning 0 i epos: Viser ikke billede når opretning af BitmapImage fejler.
+            return null; // Viser ikke billede når opretning af BitmapImage fejler.
         }
         return BrushFrom(strategy);
     }
@@ -340,7 +340,7 @@ internal class WpfImageConverter :ICachedImageConverter {
                 // The counter reaches 2 after two cache reductions, so the third failure gives up.
                 if (outOfMemoryCounter > 1) {
                     Logger.Error("WpfImageConverter.GetDecoder: Player is out of memory and it didn't help to remove items from cache. It could be due to an invalid image file.", ex);
-                    decoder = null; // Beslutning 3 i epos: Returnerer ikke dekoder når initialisering af denne fejler pga mangel på hukommelse.
+                    decoder = null; // Returnerer ikke dekoder når initialisering af denne fejler pga mangel på hukommelse.
                 } else {
                     Logger.Warn("WpfImageConverter.GetDecoder: Player appears to be out of memory. Removing items from cache in an attempt to lower memory usage.", ex);
                     ReduceMemoryPressure();
@@ -350,8 +350,8 @@ internal class WpfImageConverter :ICachedImageConverter {
             } catch (Exception ex) {
                 // Other errors are not retried.
                 Logger.Error("Unable to decode image. It could be due to an invalid image file.", ex);
-                // Beslutning 1 i epos: Returnerer ikke dekoder når initialisering af denne fejler.
-                // Beslutning 2 i epos: Viser ikke animation når initialisering af dekoder fail
+                // Returnerer ikke dekoder når initialisering af denne fejler.
+                // Viser ikke animation når initialisering af dekoder fail
             }
         }
 

@@ -84,16 +84,16 @@ namespace ZalvaTro.ContentPlayerShared
                 Logging.Logger.Debug("Disposing of service IPC message sender.");
             }
 
-            ContentPlayerServiceMessageSender junk;
+            ContentPlayerServiceMessageSender serviceMessageSender;
 
             // The field is swapped out under the lock and disposed outside it, so Dispose never
             // runs while holding _lock and any later ServiceLayer read sees null.
             lock (_lock) {
-                junk = _serviceMessageSender;
+                serviceMessageSender = _serviceMessageSender;
                 _serviceMessageSender = null;
             }
 
-            junk?.Dispose();
+            serviceMessageSender?.Dispose();
         }
 
         public event EventHandler DeviceSettingsChanged;
@@ -537,24 +537,24 @@ namespace ZalvaTro.ContentPlayerShared
         }
 
         protected void DisposeIpcMessageReceiver() {
-            MessageReceiver<PlayerRequest, PlayerResponse, PlayerResponseFailure> junk = null;
+            MessageReceiver<PlayerRequest, PlayerResponse, PlayerResponseFailure> ipcMessageReceiver = null;
             ContentPlayerServiceMessageSender messageSender;
             // The receiver is detached under the lock so a second call finds null and neither
             // unregisters nor disposes it twice.
             lock (_lock) {
-                junk = _ipcMessageReceiver;
+                ipcMessageReceiver = _ipcMessageReceiver;
                 _ipcMessageReceiver = null;
                 messageSender = ServiceLayer;
             }
 
-            if (junk != null) {
+            if (ipcMessageReceiver != null) {
                 if (messageSender == null) {
                     Logging.Logger.Error("DisposeIpcMessageReceiver: ServiceLayer was null.");
                 } else {
 
                     var request = new ServiceRequestChangeListener() {
                         IsListening = false,
-                        PipeName = junk.PipeName
+                        PipeName = ipcMessageReceiver.PipeName
                     };
 
                     // The unregister message is sent without waiting for a reply, so the receiver
@@ -562,7 +562,7 @@ namespace ZalvaTro.ContentPlayerShared
                     messageSender.RequestAsync<ServiceResponseSuccess>(request);
                 }
 
-                junk.Dispose();
+                ipcMessageReceiver.Dispose();
             }
         }
 
@@ -701,17 +701,17 @@ namespace ZalvaTro.ContentPlayerShared
 
         void DisposeMutex()
         {
-            var junk = _mutex;
+            var mutex = _mutex;
             _mutex = null;
-            if (junk != null)
+            if (mutex != null)
             {
                 // ReleaseMutex throws unless the calling thread owns the mutex, so it is only
                 // called when this instance created it. Dispose should run on the thread that
                 // constructed the synchronizer.
                 if (IsOurInstance) {
-                    junk.ReleaseMutex();
+                    mutex.ReleaseMutex();
                 }
-                junk.Dispose();
+                mutex.Dispose();
             }
         }
     }

@@ -160,8 +160,7 @@ public class ChromeComponentWinForms : ChromeComponentBase
 
         // This bitmap is completely black. I haven't found a way to get a bitmap from a WinForms control
         // that isn't.
-        var bitmap = new Bitmap(Browser.Width, Browser.Height);
-        return bitmap;
+        return new Bitmap(Browser.Width, Browser.Height);
     }
 
     private void Browser_IsBrowserInitializedChanged(object sender, EventArgs e)

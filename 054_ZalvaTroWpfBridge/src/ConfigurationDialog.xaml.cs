@@ -121,7 +121,7 @@ namespace ZalvaTro.WpfBridge
             Messenger.Default.Register<ChannelConfigurationViewModel.ClearDiskCacheMessage>(this, HandleClearDiskCacheMessage);
             Messenger.Default.Register<ProfileConfigurationViewModel.ShowNumericKeypadMessage>(this, HandleShowNumericKeypadMessage);
 
-            //Jira C4-4234 - Version will now be listed under Configuration.
+            // Version will now be listed under Configuration.
             Title = $"Configuration - {ContentPlayerConstants.ContentPlayerAppName} Version {Forms.ApplicationVersion}";
 
             // Channels must be loaded before the profile settings are read below, so that the

@@ -210,7 +210,6 @@ namespace ZalvaTro.WpfBridge
             WindowState requestedWindowState = _core.ProfileSettings.PlayerWindowState;
             WindowState correctedWindowState;
 
-            // PMOR-5062
             if (requestedWindowState == WindowState.Minimized)
             {
                 // A minimized player would show nothing, so Minimized is opened as Normal.
@@ -362,7 +361,6 @@ namespace ZalvaTro.WpfBridge
 
             _isWindowClosed = true;
 
-            // PMOR-5299
             // It might fail to abort the closing MainWindow and start the new one, if we stopped its content.
             if (_core.RestartingDueToUnhandledError)
             {
@@ -565,7 +563,6 @@ namespace ZalvaTro.WpfBridge
             }
 
             // Adding this since the app can receive lots of WM_SIZING by context menu -> resize -> arrow keys
-            // PMOR-7145
             else if (msg == WM_SIZING)
             {
                 handled = true;
@@ -673,7 +670,6 @@ namespace ZalvaTro.WpfBridge
 
                     if (IsConfigurationAccessAllowed())
                     {
-                        // PMOR-7097, PMOR-7126, PMOR-7145
                         if (SysCommandToWindowState(sc) == WindowState.Maximized)
                         {
                             BeforeWindowStateMaximized();
@@ -1404,7 +1400,6 @@ namespace ZalvaTro.WpfBridge
 
         private void InitializeAndStartPlaylistPlayer()
         {
-            // PMOR-5449
             if (_isWindowClosed) 
                 return;
             
@@ -1672,7 +1667,7 @@ namespace ZalvaTro.WpfBridge
         {
             if (_manualPseudoMaximization == ManualPseudoMaximizationState.Needed)
             {
-                // We used to go from Normal (initial state) to "pseudomaximized" here. Now PMOR-7055, PMOR-7084.
+                // We used to go from Normal (initial state) to "pseudomaximized" here.
                 GpuIssueWorkaround.ManuallyPseudoMaximize();
                 _manualPseudoMaximization = ManualPseudoMaximizationState.Applied;
             }

@@ -233,23 +233,23 @@ internal class FormattedTextComponent : TextComponent
             {
                 if (!double.IsNaN(maxSize.Height))
                 {
-                    double fontSizeWorth = FontSize;
+                    double fontSize = FontSize;
                     // Shrinks one point at a time until the text fits or MinFontSize is reached.
                     // Only height is checked here; width is handled by MaxTextWidth wrapping.
                     while (ft.Height > maxSize.Height &&
-                            fontSizeWorth > MinFontSize)
+                            fontSize > MinFontSize)
                     {
-                        fontSizeWorth--;
-                        SetFontSize(ft, fontSizeWorth);
+                        fontSize--;
+                        SetFontSize(ft, fontSize);
                     }
 
                     // The starting size is compared with the final size, so the text is rebuilt
                     // whenever the whole shrink crosses 15.
-                    if (DoesFontSizeCauseFormattingModeChange(FontSize, fontSizeWorth))
+                    if (DoesFontSizeCauseFormattingModeChange(FontSize, fontSize))
                     {
                         // We can only re-create due to a limitation in the text measuring system; making minor modifications to the formatted text
                         // that change fractional measurements does not update global text bounding box:
-                        ft = CreateFormattedText(fontSizeWorth, maxSize);
+                        ft = CreateFormattedText(fontSize, maxSize);
                     }
                 }
             }

@@ -13,12 +13,12 @@ namespace ZalvaTro.PlayerViewWpf.Images
 /// </summary>
 class AnimatedGifFrame
 {
-	readonly System.Windows.Media.Imaging.BitmapFrame _bitmaprame;
+	readonly System.Windows.Media.Imaging.BitmapFrame _bitmapFrame;
 	readonly TimeSpan _duration;
 
 	public System.Windows.Media.Imaging.BitmapFrame BitmapFrame
 	{
-		get { return _bitmaprame; }
+		get { return _bitmapFrame; }
 	}
 
 	public TimeSpan Duration
@@ -28,7 +28,7 @@ class AnimatedGifFrame
 
 	public AnimatedGifFrame(System.Windows.Media.Imaging.BitmapFrame bitmapFrame, TimeSpan duration)
 	{
-		_bitmaprame = bitmapFrame;
+		_bitmapFrame = bitmapFrame;
 		_duration   = duration;
 	}
 }

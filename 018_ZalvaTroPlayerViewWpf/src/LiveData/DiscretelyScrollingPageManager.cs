@@ -394,11 +394,11 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 					dataIndexDelta = 0 - _prevLayout.PageItemBands.Count();
 		
 					//  Cycle out current page layout.
-					var foo = _nextLayout;
+					var recycledLayout = _nextLayout;
 
 					_nextLayout = CurrentPageLayout;
 					CurrentPageLayout = _prevLayout;
-					_prevLayout = foo;
+					_prevLayout = recycledLayout;
 		
 					break;
 				}
@@ -406,11 +406,11 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
 				{
 					dataIndexDelta = CurrentPageLayout.PageItemBands.Count();
 
-					var foo = _prevLayout;
+					var recycledLayout = _prevLayout;
 
 					_prevLayout = CurrentPageLayout;
 					CurrentPageLayout = _nextLayout;
-					_nextLayout = foo;
+					_nextLayout = recycledLayout;
 
 					break;
 				}

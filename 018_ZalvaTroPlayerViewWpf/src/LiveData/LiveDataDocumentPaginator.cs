@@ -688,7 +688,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
             {
                 // Guess a cutoff proportional to the available width, then trim one character at a time until it fits.
 
-                var guessSize = (int)guess.Length * availableWidth / label.DesiredSize.Width;
+                var guessSize = guess.Length * availableWidth / label.DesiredSize.Width;
 
                 guess = text.Substring(0, (int)guessSize);
                 cutoff = guess.Length;

@@ -524,8 +524,7 @@ namespace ZalvaTro.PlayerViewWpf.LiveData
         {
             if (_headerBand != null)
             {
-                IEnumerable<IBand> ret = new []{ _headerBand };
-                return ret;
+                return new []{ _headerBand };
             }
 
             return Enumerable.Empty<IBand>();

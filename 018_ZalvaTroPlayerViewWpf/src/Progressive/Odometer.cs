@@ -432,7 +432,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
             switch (odotype)
             {
                 case OdometerType.Wheel:
-                    this._Digits = new OdoWheel[16];
+                    this._Digits = new OdoWheel[MAX_DIGITS];
                     // All 16 digits are always created, whatever is displayed. Which ones show is
                     // decided later by RepositionDigits through ShowDigit.
                     for (Int32 i = 15; i > -1; --i)
@@ -448,7 +448,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                     }
                     break;
                 case OdometerType.Spinner:
-                    this._Digits = new OdoSpinner[16];
+                    this._Digits = new OdoSpinner[MAX_DIGITS];
                     for (Int32 i = 15; i > -1; --i)
                     {
                         this._Digits[i] = new OdoSpinner(this, this._OdoFont);
@@ -460,7 +460,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                     }
                     break;
                 case OdometerType.Flipper:
-                    this._Digits = new OdoWheel[16];
+                    this._Digits = new OdoWheel[MAX_DIGITS];
                     for (Int32 i = 15; i > -1; --i)
                     {
                         this._Digits[i] = new OdoWheel(this, this._OdoFont);
@@ -472,7 +472,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                     }
                     break;
                 case OdometerType.Animated:
-                    this._Digits = new OdoWheel[16];
+                    this._Digits = new OdoWheel[MAX_DIGITS];
                     for (Int32 i = 15; i > -1; --i)
                     {
                         this._Digits[i] = new OdoWheel(this, this._OdoFont);
@@ -485,7 +485,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                     break;
             }
             /*  Set Up the symbols and decimals for getting the scale info */
-            for (Int32 i = 0; i < 16; ++i)
+            for (Int32 i = 0; i < MAX_DIGITS; ++i)
             {
                 if (i == 0)
                 {
@@ -504,7 +504,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
             this._OdoFont.GetCurrencySymbol(out this._CurrencySymbol.SrcRect, out this._CurrencySymbol.Tex);
             // All four separators use the same glyph from the font. Only their positions and
             // visibility differ.
-            for (Int32 i = 0; i < 4; ++i)
+            for (Int32 i = 0; i < MAX_COMMAS; ++i)
             {
                 this._OdoFont.GetSeperator(out this._Commas[i].SrcRect, out this._Commas[i].Tex);
             }
@@ -580,7 +580,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                 // Targets are written from the lowest digit upward, one decimal place per index.
                 // For value 123, digit 2 gets 3, digit 3 gets 2, digit 4 gets 1, and every higher
                 // digit gets 0.
-                for (Int32 i = 2; i < 16; ++i)
+                for (Int32 i = 2; i < MAX_DIGITS; ++i)
                 {
                     this._Digits[i].FinalValue = (byte)(value % 10);
                     value /= 10;
@@ -601,7 +601,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                 // and their turning comes through the neighbour links set up in
                 // InitializeOdometer.
                 this._Digits[0].RollToValue((byte)(value % 10));
-                for (Int32 i = 0; i < 16; ++i)
+                for (Int32 i = 0; i < MAX_DIGITS; ++i)
                 {
                     this._Digits[i].FinalValue = (byte)(value % 10);
                     value /= 10;
@@ -634,7 +634,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
             {
                 // In fractional mode, every index, including the two cents digits, takes one
                 // decimal place of the raw value.
-                for (Int32 i = 0; i < 16; ++i)
+                for (Int32 i = 0; i < MAX_DIGITS; ++i)
                 {
                     this._Digits[i].SnapToValue((byte)(value % 10));
                     value /= 10;
@@ -646,7 +646,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                 // and only the whole part is placed from digit 2 upward. _CurrentValue still keeps
                 // the full raw value set above.
                 value /= 100;
-                for (Int32 i = 2; i < 16; ++i)
+                for (Int32 i = 2; i < MAX_DIGITS; ++i)
                 {
                     this._Digits[i].SnapToValue((byte)(value % 10));
                     value /= 10;
@@ -738,7 +738,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                 return;
             }
 
-            for (Int32 i = 0; i < 16; ++i)
+            for (Int32 i = 0; i < MAX_DIGITS; ++i)
             {
                 this._Digits[i].Position = this.Position;
             }
@@ -767,12 +767,12 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
 
             // Digits are added first, so the separators, decimal point and currency symbol are
             // drawn on top of them.
-            for (Int32 i = 0; i < 16; ++i)
+            for (Int32 i = 0; i < MAX_DIGITS; ++i)
             {
                 this._Digits[i].Draw(_OdometerDigitImages);
             }
 
-            for (Int32 i = 0; i < 4; ++i)
+            for (Int32 i = 0; i < MAX_COMMAS; ++i)
             {
                 if (this._Commas[i].ShowHide)
                 {
@@ -843,7 +843,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
 
             /* Determine how many Digits to display. */
             Int32 DigitNum;
-            Int32 EffectiveDigits = 16;
+            Int32 EffectiveDigits = MAX_DIGITS;
 
             /* level off extra digits from values so we don't keep rolling them. 15 the max value*/
             for (Int32 i = 15; i > 2; --i)
@@ -979,7 +979,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                         }
 
                         /*hide extra comma's*/
-                        for (Int32 i = EffectiveDigits; i < 16; ++i)
+                        for (Int32 i = EffectiveDigits; i < MAX_DIGITS; ++i)
                         {
                             /* Hide Any Commas Needed */
                             if ((i > 2) && (((i - 2) % 3) == 0))
@@ -1100,7 +1100,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                             this._Digits[i].ShowDigit = true;
                         }
 
-                        for (Int32 i = EffectiveDigits; i < 16; ++i)
+                        for (Int32 i = EffectiveDigits; i < MAX_DIGITS; ++i)
                         {
                             if (i > 2 && (((i - 2) % 3) == 0))
                             {
@@ -1205,7 +1205,7 @@ namespace ZalvaTro.PlayerViewWpf.Progressive
                                 this._Digits[i].ShowDigit = true;
 
                             }
-                            for (Int32 i = EffectiveDigits; i < 16; ++i)
+                            for (Int32 i = EffectiveDigits; i < MAX_DIGITS; ++i)
                             {
                                 if (i > 2 && (((i - 2) % 3) == 0))
                                 {

@@ -96,8 +96,8 @@ namespace ZalvaTro.PlayerViewWpf.Video
         {
             if (ColorKeyEnable)
             {
-                var colorDummy = ColorUtil.ColorToUint(ColorKeyColor);
-                MovieComServer.SetColorKey(ColorKeyEnable, colorDummy, ColorKeyTolerance,
+                var colorKey = ColorUtil.ColorToUint(ColorKeyColor);
+                MovieComServer.SetColorKey(ColorKeyEnable, colorKey, ColorKeyTolerance,
                                             PremulAlphaTolerance);
             }
         }

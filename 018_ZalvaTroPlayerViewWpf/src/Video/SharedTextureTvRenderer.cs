@@ -264,7 +264,7 @@ namespace ZalvaTro.PlayerViewWpf.Video
                         // The helper opens the server's shared texture and writes the address of
                         // the surface that backs it into bboff.
                         if (!DirectX9Helper.CreateSharedRenderTarget(i, width, height, format, pitch,
-                                                            (uint)owningHWND,
+                                                            owningHWND,
                                                             sharedTextureHandle,
                                                             &bboff))
                         {

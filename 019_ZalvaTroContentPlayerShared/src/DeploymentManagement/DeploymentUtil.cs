@@ -230,8 +230,7 @@ namespace ZalvaTro.ContentPlayerShared.DeploymentManagement
         public static DynamicActivationData DynamicActivationDataFromStream(Stream stream)
         {
             var ser = new XmlSerializer<DynamicActivationData>();
-            DynamicActivationData dad = ser.FromStream(stream);
-            return dad;
+            return ser.FromStream(stream);
         }
 
         public static DeploymentAttributes DeploymentAttributesFromFile(string path, XmlSerializer<DeploymentAttributes> ser)
@@ -245,8 +244,7 @@ namespace ZalvaTro.ContentPlayerShared.DeploymentManagement
         internal static DeploymentAttributes DeploymentAttributesFromStream(Stream stream, XmlSerializer<DeploymentAttributes> ser)
         {
             ser = ser ?? new XmlSerializer<DeploymentAttributes>();
-            DeploymentAttributes att = ser.FromStream(stream);
-            return att;
+            return ser.FromStream(stream);
         }
 
         /// <summary>
