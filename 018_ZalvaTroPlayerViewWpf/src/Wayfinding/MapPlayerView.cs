@@ -1084,14 +1084,14 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
 			else
 			{
 				// Determine whether we need to recreate the easing function.
-				EasingMode wpfEasingMode = WpfEasingModeFromSigangeEasingMode(easingMode)!.Value;
+				EasingMode wpfEasingMode = WpfEasingModeFromSignageEasingMode(easingMode)!.Value;
 				CubicEase? cubicEase = zoomAndPanControl.EasingFunction as CubicEase;
 				if (cubicEase == null || cubicEase.EasingMode != wpfEasingMode)
 					zoomAndPanControl.EasingFunction = new CubicEase { EasingMode = wpfEasingMode };
 			}
 		}
 
-		static EasingMode? WpfEasingModeFromSigangeEasingMode(AnimationEasingMode value)
+		static EasingMode? WpfEasingModeFromSignageEasingMode(AnimationEasingMode value)
 		{
 			switch (value)
 			{
