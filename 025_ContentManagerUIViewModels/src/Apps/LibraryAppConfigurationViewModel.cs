@@ -30,9 +30,7 @@ namespace ContentManager.UI.ViewModels.Apps
 
             clonedApp.Configuration.Parameters = parameters;
 
-            var appContent = new ScheduledSignApp() { Content = clonedApp };
-
-            return appContent;
+            return new ScheduledSignApp() { Content = clonedApp };
         }
 
         public override SignAppManifest Manifest => _app.Manifest;
@@ -55,7 +53,6 @@ namespace ContentManager.UI.ViewModels.Apps
             }
             else
             {
-                // See design notes in i2179
                 // This may not apply to channel sign apps, which have a "library" option.
                 defaultLabel = null;
                 defaultValue = null;

@@ -58,7 +58,6 @@ namespace ContentManager.UI.ViewModels.Apps
             }
             else
             {
-                // See design notes in i2179
                 // This may not apply to channel sign apps, which have a "library" option.
                 defaultLabel = null;
                 // Also clears any empty string left by the library lookup, so an unusable fallback

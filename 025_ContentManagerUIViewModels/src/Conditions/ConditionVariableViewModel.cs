@@ -105,10 +105,10 @@ public class ConditionVariableViewModel : MvvmViewModelBase
 		}
 
 		SelectedMenu = OperatorLabels[Operator];
-		foreach (ConditionVariableValueViewModel possibleValues2 in GetPossibleValuesData(possibleValues, enumerable))
+		foreach (ConditionVariableValueViewModel possibleValue in GetPossibleValuesData(possibleValues, enumerable))
 		{
-			_possibleValues.Add(possibleValues2);
-			possibleValues2.PropertyChanged += Vm_PropertyChanged;
+			_possibleValues.Add(possibleValue);
+			possibleValue.PropertyChanged += Vm_PropertyChanged;
 		}
 
 		SetSelected();
@@ -346,13 +346,13 @@ public class ConditionVariableViewModel : MvvmViewModelBase
 		{
 			EventListFilterOperator op = Operator;
 			List<EventListFilterRule> list = new List<EventListFilterRule>(source.Count());
-			foreach (ConditionVariableValueViewModel item2 in source)
+			foreach (ConditionVariableValueViewModel selectedValue in source)
 			{
 				EventListFilterRule item = new EventListFilterRule
 				{
 					MarkupData = new FreeFormMarkupData(),
 					Operator = op,
-					Value = new FilterRuleLiteralValue(item2.ValueString)
+					Value = new FilterRuleLiteralValue(selectedValue.ValueString)
 				};
 				((FreeFormTextData)item.MarkupData).Text = ConditionVariablesParser.VariableMarkupText(VariableName);
 				list.Add(item);
@@ -372,30 +372,30 @@ public class ConditionVariableViewModel : MvvmViewModelBase
 	{
 		List<ConditionVariableValueViewModel> list = new List<ConditionVariableValueViewModel>();
 		// More than one existing rule forces list mode, even when no possible values are known.
-		bool flag = rules != null && rules.Count() > 1;
-		if ((possibleValuesSet?.Any() ?? false) || flag)
+		bool hasMultipleRules = rules != null && rules.Count() > 1;
+		if ((possibleValuesSet?.Any() ?? false) || hasMultipleRules)
 		{
 			HashSet<string> hashSet = ((possibleValuesSet == null) ? new HashSet<string>() : new HashSet<string>(possibleValuesSet));
-			List<string> list2 = new List<string>((rules == null) ? 0 : rules.Count());
+			List<string> ruleValues = new List<string>((rules == null) ? 0 : rules.Count());
 			if (rules != null)
 			{
 				foreach (EventListFilterRule rule in rules)
 				{
 					string text = ((rule.Value is FilterRuleLiteralValue filterRuleLiteralValue) ? filterRuleLiteralValue.LiteralValue.ToString() : rule.Value.ToString());
-					list2.Add(text);
+					ruleValues.Add(text);
 					hashSet.Add(text);
 				}
 			}
 
-			HashSet<string> currentValuesSet = new HashSet<string>(list2);
+			HashSet<string> currentValuesSet = new HashSet<string>(ruleValues);
 			List<string> result = new List<string>(hashSet);
 			// Values already used in rules sort first, then the rest; each group is ordered with
 			// the culture-sensitive string.Compare.
 			result.Sort((string value1, string value2) => !currentValuesSet.Contains(value1) ? (!currentValuesSet.Contains(value2) ? string.Compare(value1, value2) : 1) : (!currentValuesSet.Contains(value2) ? (-1) : string.Compare(value1, value2)));
-			foreach (string item2 in result)
+			foreach (string valueString in result)
 			{
-				bool isMissingValue = possibleValuesSet == null || !possibleValuesSet.Contains(item2);
-				list.Add(new ConditionVariableValueViewModel(item2, currentValuesSet.Contains(item2), isMissingValue));
+				bool isMissingValue = possibleValuesSet == null || !possibleValuesSet.Contains(valueString);
+				list.Add(new ConditionVariableValueViewModel(valueString, currentValuesSet.Contains(valueString), isMissingValue));
 			}
 		}
 

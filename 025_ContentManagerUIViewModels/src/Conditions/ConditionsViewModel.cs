@@ -236,26 +236,26 @@ public class ConditionsViewModel : MvvmViewModelBase
 				JsonElement jsonElement = JsonSerializer.Deserialize<JsonElement>(value, JsonUtil.SerializerOptions);
 				if (jsonElement.ValueKind == JsonValueKind.Object)
 				{
-					multiSelect = jsonElement.TryGetProperty("multi", out var value2) && value2.ValueKind == JsonValueKind.True;
-					if (jsonElement.TryGetProperty("possibleValues", out var value3))
+					multiSelect = jsonElement.TryGetProperty("multi", out var multi) && multi.ValueKind == JsonValueKind.True;
+					if (jsonElement.TryGetProperty("possibleValues", out var possibleValues))
 					{
 						hashSet = new HashSet<string>();
-						if (value3.ValueKind == JsonValueKind.Array)
+						if (possibleValues.ValueKind == JsonValueKind.Array)
 						{
-							foreach (JsonElement item2 in value3.EnumerateArray())
+							foreach (JsonElement possibleValue in possibleValues.EnumerateArray())
 							{
-								if (item2.ValueKind == JsonValueKind.String)
+								if (possibleValue.ValueKind == JsonValueKind.String)
 								{
-									hashSet.Add(item2.GetString());
+									hashSet.Add(possibleValue.GetString());
 									continue;
 								}
 
-								hashSet.Add(item2.ToString());
+								hashSet.Add(possibleValue.ToString());
 							}
 						}
 						else
 						{
-							hashSet.Add(value3.ToString());
+							hashSet.Add(possibleValues.ToString());
 						}
 					}
 				}
@@ -272,9 +272,9 @@ public class ConditionsViewModel : MvvmViewModelBase
 
 		// Cloud label values are used only when no definition provided possible values; a
 		// non-empty label list turns on multi-select.
-		if (hashSet == null && VariablesResult.CloudLabels.TryGetValue(variable, out var value4))
+		if (hashSet == null && VariablesResult.CloudLabels.TryGetValue(variable, out var labels))
 		{
-			hashSet = new HashSet<string>(value4);
+			hashSet = new HashSet<string>(labels);
 			multiSelect = hashSet.Any();
 		}
 

@@ -199,10 +199,10 @@ public class ContentBrowseContextMenuItem
     {
         // For root nodes, set to null:
         var cat = _isRoot ? null : _treeItem.ContainedContent as ContentCategory;
-        var cat2 = _contentCreator.CreateAndAddCategory(cat);
-        if (cat2 is not null)
+        var newCategory = _contentCreator.CreateAndAddCategory(cat);
+        if (newCategory is not null)
         {
-            _categoryBrowseItem.AddChild(cat2);
+            _categoryBrowseItem.AddChild(newCategory);
         }
     }
 

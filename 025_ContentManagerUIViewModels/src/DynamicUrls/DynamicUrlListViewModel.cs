@@ -208,7 +208,7 @@ namespace ContentManager.UI.ViewModels.DynamicUrls
 			}
 			set
 			{
-				if (_isBufferingSelectedIndex) return; // FB-1626
+				if (_isBufferingSelectedIndex) return;
 				if( _selectedIndex == value )
 					return;
 

@@ -97,8 +97,7 @@ namespace ContentManager.UI.ViewModels.PlayerStatus
                 // screenshot view model later passes to FindMachine.
                 var deployId = _statusRequestData.DeploymentIdentifier.UniqueId;
                 var isAvailable = _statusData.IsScreenshotAvailable;
-                var requestData = new PlayerStatusDeviceRequestData(deployId, HostName, isAvailable);
-                return requestData;
+                return new PlayerStatusDeviceRequestData(deployId, HostName, isAvailable);
             }
         }
 

@@ -13,7 +13,7 @@ namespace ContentManager.UI.ViewModels.Preview;
 public interface IPreviewController : IAsyncDisposable, IDisposable
 {
   //--------------------------------------------------------------------------------
-  #region apparatii
+  #region properties
 
   /// <summary>
   /// Gets whether the view controller has been initialized.
@@ -25,7 +25,7 @@ public interface IPreviewController : IAsyncDisposable, IDisposable
   /// </summary>
   bool NeedsLabelsInitially { get; }
 
-  #endregion apparatii
+  #endregion properties
   //--------------------------------------------------------------------------------
   #region zoom
 

@@ -9,9 +9,9 @@ namespace ContentManager.UI.ViewModels.Preview;
 public interface IPreviewControllerRegionPlayer
 {
   //--------------------------------------------------------------------------------
-  #region apparatii
+  #region properties
 
   string Name { get; }
 
-  #endregion apparatii
+  #endregion properties
 }

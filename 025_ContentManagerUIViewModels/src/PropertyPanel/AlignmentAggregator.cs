@@ -20,12 +20,12 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
 			bool allSelectedHaveEqualVerticalParts = true)
 		{
 			var allAlign = align.ToString();
-			var alignVert = allAlign.Replace(FieldAlignment.Top.ToString(), "").Replace(FieldAlignment.Middle.ToString(), "").Replace(FieldAlignment.Bottom.ToString(), "");
-			_horizontalAlignment = (FieldAlignment)Enum.Parse(typeof(FieldAlignment), alignVert);
+			var horizontalPart = allAlign.Replace(FieldAlignment.Top.ToString(), "").Replace(FieldAlignment.Middle.ToString(), "").Replace(FieldAlignment.Bottom.ToString(), "");
+			_horizontalAlignment = (FieldAlignment)Enum.Parse(typeof(FieldAlignment), horizontalPart);
 			_allSelectedHaveEqualHorizontalPart = allSelectedHaveEqualHorizontalParts;
 
-			var alignLeftright = allAlign.Replace(FieldAlignment.Left.ToString(), "").Replace(FieldAlignment.Center.ToString(), "").Replace(FieldAlignment.Right.ToString(), "");
-			_verticalAlignment = (FieldAlignment)Enum.Parse(typeof(FieldAlignment), alignLeftright);
+			var verticalPart = allAlign.Replace(FieldAlignment.Left.ToString(), "").Replace(FieldAlignment.Center.ToString(), "").Replace(FieldAlignment.Right.ToString(), "");
+			_verticalAlignment = (FieldAlignment)Enum.Parse(typeof(FieldAlignment), verticalPart);
 			_allSelectedHaveEqualVerticalPart = allSelectedHaveEqualVerticalParts;
 		}
 		// different ones are updated

@@ -65,10 +65,10 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
         private void CheckPropertyData()
         {
             // A fresh one, since these have not been cleaned up correctly in the past
-            var effectCheckProper = PropertyAggregator == null && !_checkAggregatorOnce;
+            var needsAggregator = PropertyAggregator == null && !_checkAggregatorOnce;
             // The flag keeps a subclass that returns null from being asked again, so those view
             // models stay in PropertyObject mode for their whole life.
-            if (effectCheckProper)
+            if (needsAggregator)
             {
                 _checkAggregatorOnce = true;
                 PropertyAggregator = CreateNewAggregator();

@@ -97,12 +97,12 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
         {
             get
             {
-                bool flag = true;
+                bool allSelectedEqual = true;
                 if (PropertyAggregator is ColorAggregator cacc)
                 {
-                    flag = cacc.AllSelectedHaveEqualValue;
+                    allSelectedEqual = cacc.AllSelectedHaveEqualValue;
                 }
-                return flag;
+                return allSelectedEqual;
             }
         }
 

@@ -47,7 +47,7 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
                 {
                     // Captured before the edit, so a notice is raised only when this entry ends a
                     // mixed state.
-                    var changedAall = dacc.AllSelectedHaveEqualValue;
+                    var wasAllSelectedEqual = dacc.AllSelectedHaveEqualValue;
                     var testValue = value.Trim();
                     if (string.IsNullOrEmpty(testValue))
                     {
@@ -70,7 +70,7 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
                             ParseError?.Invoke("Could not parse \"" + value + "\" as a double.");
                         }
                     }
-                    if (changedAall != dacc.AllSelectedHaveEqualValue)
+                    if (wasAllSelectedEqual != dacc.AllSelectedHaveEqualValue)
                     {
                         OnPropertyChanged(nameof(AllSelectedEqual));
                     }
@@ -83,12 +83,12 @@ namespace ContentManager.UI.ViewModels.PropertyPanel
         {
             get
             {
-                bool flag = true;
+                bool allSelectedEqual = true;
                 if (PropertyAggregator is DoubleNullableAggregator dacc)
                 {
-                    flag = dacc.AllSelectedHaveEqualValue;
+                    allSelectedEqual = dacc.AllSelectedHaveEqualValue;
                 }
-                return flag;
+                return allSelectedEqual;
             }
         }
 

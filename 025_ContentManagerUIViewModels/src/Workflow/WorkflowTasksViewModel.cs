@@ -235,14 +235,14 @@ public class WorkflowTasksViewModel : MvvmViewModelBase
 	/// <returns>True (can cancel) or False (cannot cancel).</returns>
 	private bool CanCancelItem(ILevel target)
 	{
-		var flag = false;
+		var canCancel = false;
 
 		if (target is IWorkflowItem item)
 		{
-			flag = WorkflowPermissionsManager.CanCancelApprovalRequest(item, _dataHelper);
+			canCancel = WorkflowPermissionsManager.CanCancelApprovalRequest(item, _dataHelper);
 		}
 
-		return flag;
+		return canCancel;
     }
 
     /// <summary>

@@ -57,12 +57,12 @@ namespace ContentManager.UI.ViewModels.ZalvatroDrive
                 QuotaReport report = await helper.FetchQuotaReportAsync();
 
                 // Decimal (SI) gigabytes, not binary: 2,500,000,000 bytes displays as "2.50".
-                decimal weirdButtonyBytesToGigabytesConstant = 1000 * 1000 * 1000;
+                decimal bytesPerGigabyte = 1000 * 1000 * 1000;
 
                 // Negative byte counts from the server are clamped to zero before they reach the
                 // display or the ratios.
-                decimal totalStorageGigabytes = Math.Max((decimal) report.MaxBytes / weirdButtonyBytesToGigabytesConstant, 0);
-                decimal usedStorageGigabytes = Math.Max((decimal)report.BytesUsed / weirdButtonyBytesToGigabytesConstant, 0);
+                decimal totalStorageGigabytes = Math.Max((decimal) report.MaxBytes / bytesPerGigabyte, 0);
+                decimal usedStorageGigabytes = Math.Max((decimal)report.BytesUsed / bytesPerGigabyte, 0);
                 // Clamped so usage above the quota shows zero remaining rather than a negative
                 // amount.
                 decimal remainingStorageGigabytes = Math.Max(totalStorageGigabytes - usedStorageGigabytes, 0);

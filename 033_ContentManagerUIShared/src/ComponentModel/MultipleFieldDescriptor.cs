@@ -91,14 +91,14 @@ public class MultipleFieldDescriptor : CustomDescriptor
                 // work early.
                 if ( specs.Count > 0 )
                 {
-                    var junks = specs
+                    var missingSpecs = specs
                         .Where(p => desc.PropertySpecs.All(p2 => p2.Name != p.Name))
                         .ToArray();
-                    foreach (var junk in junks)
+                    foreach (var missingSpec in missingSpecs)
                     {
                         // Removes every spec of that name, including duplicates from the first
                         // descriptor.
-                        specs.RemoveAll(p => p.Name == junk.Name);
+                        specs.RemoveAll(p => p.Name == missingSpec.Name);
                     }
                 }
             }

@@ -29,8 +29,7 @@ public class PropertySpecCollectionTypeDescriptionProvider<T> : TypeDescriptionP
 
         if ( instance != null )
         {
-            var typeDesc = new PropertySpecCollectionTypeDescriptor(td, (IPropertySpecCollection) instance);
-            return typeDesc;
+            return new PropertySpecCollectionTypeDescriptor(td, (IPropertySpecCollection) instance);
         }
         return td;
     }

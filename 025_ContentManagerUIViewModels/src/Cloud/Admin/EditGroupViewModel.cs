@@ -38,13 +38,13 @@ public class EditGroupViewModel : EditSubjectViewModel
     SelfLink = groupViewModel.SelfLink;
     Title = "Edit Group";
     // Starts true so that an empty user list shows the select-all box as checked.
-    bool flag = true;
+    bool allChecked = true;
     foreach (SelectedSubjectViewModel user in groupViewModel.Users)
     {
       AddUser(user.Id, user.Name, user.Selected);
-      flag &= user.Selected;
+      allChecked &= user.Selected;
     }
-    AllChecked = flag;
+    AllChecked = allChecked;
   }
 
   /// <summary>
@@ -63,7 +63,7 @@ public class EditGroupViewModel : EditSubjectViewModel
     // ignored.
     if (!(sender is SelectedSubjectViewModel) || !(e.PropertyName == "Selected"))
       return;
-    AllChecked = Users.All<SelectedSubjectViewModel>((Func<SelectedSubjectViewModel, bool>) (x => x.Selected));
+    AllChecked = Users.All<SelectedSubjectViewModel>(x => x.Selected);
   }
 
   public ObservableCollection<SelectedSubjectViewModel> Users => _users;
@@ -93,7 +93,7 @@ public class EditGroupViewModel : EditSubjectViewModel
     {
       Name = Name,
       Description = Description,
-      Users = Users?.Where<SelectedSubjectViewModel>((Func<SelectedSubjectViewModel, bool>) (s => s.Selected)).Select<SelectedSubjectViewModel, string>((Func<SelectedSubjectViewModel, string>) (x => x.Id)).ToArray<string>() ?? new string[0]
+      Users = Users?.Where<SelectedSubjectViewModel>(s => s.Selected).Select<SelectedSubjectViewModel, string>(x => x.Id).ToArray<string>() ?? new string[0]
     };
   }
 

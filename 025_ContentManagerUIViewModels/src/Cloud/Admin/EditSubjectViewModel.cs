@@ -26,8 +26,8 @@ public abstract class EditSubjectViewModel : ZalvaTro.UtilWpf.ViewModels.MvvmVie
   {
     // OK only raises CloseRequested, and the view closes on that. The command stays disabled while
     // CanAccept is false. Subclasses must call NotifyCanExecuteChanged when an input changes.
-    OkCommand = (IRelayCommand) new RelayCommand((Action) (() => Accept()), new Func<bool>(CanAccept));
-    AllCheckedCommand = (IRelayCommand) new RelayCommand(new Action(HandleAllChecked));
+    OkCommand = new RelayCommand(() => Accept(), new Func<bool>(CanAccept));
+    AllCheckedCommand = new RelayCommand(new Action(HandleAllChecked));
   }
 
   /// <summary>
@@ -66,6 +66,6 @@ public abstract class EditSubjectViewModel : ZalvaTro.UtilWpf.ViewModels.MvvmVie
     // No listener means OK does nothing.
     if (closeRequested == null)
       return;
-    closeRequested((object) this, EventArgs.Empty);
+    closeRequested(this, EventArgs.Empty);
   }
 }

@@ -44,7 +44,7 @@ public class EditUserViewModel : EditSubjectViewModel, IDataErrorInfo
   }
 
   public EditUserViewModel(UserViewModel userViewModel, bool forceAllowEditNamesAndEmail)
-    : this(userViewModel, (string) null, forceAllowEditNamesAndEmail)
+    : this(userViewModel, null, forceAllowEditNamesAndEmail)
   {
   }
 
@@ -64,13 +64,13 @@ public class EditUserViewModel : EditSubjectViewModel, IDataErrorInfo
     LicenseType = userViewModel.LicenseType;
     Title = "Edit User";
     // Starts true so that an empty group list shows the select-all box as checked.
-    bool flag = true;
+    bool allChecked = true;
     foreach (SelectedSubjectViewModel group in userViewModel.Groups)
     {
       AddGroup(group.Id, group.Name, group.Selected);
-      flag &= group.Selected;
+      allChecked &= group.Selected;
     }
-    AllChecked = flag;
+    AllChecked = allChecked;
     CanEditNamesAndEmail = forceAllowEditNamesAndEmail || userViewModel.IsZalvatroProvider;
     // Ordinal, exact comparison. A null or blank loggedInUserId never counts as the logged-in
     // user.
@@ -179,7 +179,7 @@ public class EditUserViewModel : EditSubjectViewModel, IDataErrorInfo
     }
   }
 
-  public string Error => (string) null;
+  public string Error => null;
 
   public bool IsAdministrator
   {

@@ -20,9 +20,9 @@ public class GroupListViewModel : SubjectListViewModel
   public GroupListViewModel(SubjectContainer container, IAccessTokenContainer tokenContainer)
     : base(container, tokenContainer)
   {
-    CreateCommand = (IRelayCommand) new AsyncRelayCommand(new Func<Task>(Create));
-    EditCommand = (IRelayCommand) new AsyncRelayCommand<object>(new Func<object, Task>(Edit));
-    DuplicateCommand = (IRelayCommand) new AsyncRelayCommand<object>(new Func<object, Task>(Duplicate));
+    CreateCommand = new AsyncRelayCommand(new Func<Task>(Create));
+    EditCommand = new AsyncRelayCommand<object>(new Func<object, Task>(Edit));
+    DuplicateCommand = new AsyncRelayCommand<object>(new Func<object, Task>(Duplicate));
   }
 
   protected override SubjectViewModel FindSubjectViewModelForLink(string link)
@@ -37,12 +37,12 @@ public class GroupListViewModel : SubjectListViewModel
     // Prevents a second dialog or request while one is running.
     if (IsBusy)
       return;
-    EditGroupViewModel vm = new EditGroupViewModel((IEnumerable<UserViewModel>) Container.Users);
+    EditGroupViewModel vm = new EditGroupViewModel(Container.Users);
     ShowGroupDialogEventArgs showGroupDialog = new ShowGroupDialogEventArgs(vm);
-    EventHandler<ShowGroupDialogEventArgs> showGroupDialog1 = ShowGroupDialog;
+    EventHandler<ShowGroupDialogEventArgs> handler = ShowGroupDialog;
     // With no subscriber, IsDialogAccepted stays false and nothing is sent.
-    if (showGroupDialog1 != null)
-      showGroupDialog1((object) this, showGroupDialog);
+    if (handler != null)
+      handler(this, showGroupDialog);
     if (showGroupDialog.IsDialogAccepted)
     {
       try
@@ -53,7 +53,7 @@ public class GroupListViewModel : SubjectListViewModel
         {
           GroupViewModel groupViewModel = await Helper.PostGroup(showGroupDialog.ViewModel, cts.Token);
           Container.AddGroup(groupViewModel);
-          OnOperationCompleted(new OperationCompletedEventArgs((SubjectViewModel) groupViewModel, OperationType.Add));
+          OnOperationCompleted(new OperationCompletedEventArgs(groupViewModel, OperationType.Add));
         }
       }
       catch (Exception ex)
@@ -80,9 +80,9 @@ public class GroupListViewModel : SubjectListViewModel
       groupvm.LoadGroupUsers(Container.Users);
       EditGroupViewModel vm = new EditGroupViewModel(groupvm);
       ShowGroupDialogEventArgs showGroupDialog = new ShowGroupDialogEventArgs(vm);
-      EventHandler<ShowGroupDialogEventArgs> showGroupDialog1 = ShowGroupDialog;
-      if (showGroupDialog1 != null)
-        showGroupDialog1((object) this, showGroupDialog);
+      EventHandler<ShowGroupDialogEventArgs> handler = ShowGroupDialog;
+      if (handler != null)
+        handler(this, showGroupDialog);
       if (showGroupDialog.IsDialogAccepted)
       {
         try
@@ -92,8 +92,8 @@ public class GroupListViewModel : SubjectListViewModel
           {
             // Both sets are captured before the PUT. ApplyEditGroupViewModel replaces groupvm's
             // ids, so reading them afterward would lose the original membership.
-            ISet<string> origUsers = (ISet<string>) new HashSet<string>((IEnumerable<string>) groupvm.UserIds);
-            ISet<string> newUsers = (ISet<string>) new HashSet<string>(vm.Users.Where<SelectedSubjectViewModel>(x => x.Selected).Select<SelectedSubjectViewModel, string>(ss => ss.Id));
+            ISet<string> origUsers = new HashSet<string>(groupvm.UserIds);
+            ISet<string> newUsers = new HashSet<string>(vm.Users.Where<SelectedSubjectViewModel>(x => x.Selected).Select<SelectedSubjectViewModel, string>(ss => ss.Id));
             // Compared before the PUT for the same reason: afterward groupvm.Name already holds
             // the new name.
             bool nameChanged = groupvm.Name != vm.Name;
@@ -101,7 +101,7 @@ public class GroupListViewModel : SubjectListViewModel
             // The server's response is what updates the local group, not the dialog's values.
             groupvm.ApplyEditGroupViewModel(groupViewModel);
             Container.EditGroupUsers(origUsers, newUsers, nameChanged, groupvm.Id);
-            OnOperationCompleted(new OperationCompletedEventArgs((SubjectViewModel) groupvm, OperationType.Edit));
+            OnOperationCompleted(new OperationCompletedEventArgs(groupvm, OperationType.Edit));
           }
         }
         catch (Exception ex)
@@ -133,9 +133,9 @@ public class GroupListViewModel : SubjectListViewModel
       vm.Name = string.Empty;
       vm.Description = string.Empty;
       ShowGroupDialogEventArgs showGroupDialog = new ShowGroupDialogEventArgs(vm);
-      EventHandler<ShowGroupDialogEventArgs> showGroupDialog1 = ShowGroupDialog;
-      if (showGroupDialog1 != null)
-        showGroupDialog1((object) this, showGroupDialog);
+      EventHandler<ShowGroupDialogEventArgs> handler = ShowGroupDialog;
+      if (handler != null)
+        handler(this, showGroupDialog);
       if (showGroupDialog.IsDialogAccepted)
       {
         try
@@ -146,7 +146,7 @@ public class GroupListViewModel : SubjectListViewModel
             // Sent as a POST, so it creates a new group and leaves the source unchanged.
             GroupViewModel groupViewModel = await Helper.PostGroup(showGroupDialog.ViewModel, cts.Token);
             Container.AddGroup(groupViewModel);
-            OnOperationCompleted(new OperationCompletedEventArgs((SubjectViewModel) groupViewModel, OperationType.Add));
+            OnOperationCompleted(new OperationCompletedEventArgs(groupViewModel, OperationType.Add));
           }
         }
         catch (Exception ex)

@@ -27,7 +27,7 @@ public class GroupViewModel : SubjectViewModel
     // A group without user ids starts with no members.
     if (acGroup.UserIds == null)
       return;
-    _userIds.AddRange((IEnumerable<string>) acGroup.UserIds);
+    _userIds.AddRange(acGroup.UserIds);
   }
 
   public string Name
@@ -57,7 +57,7 @@ public class GroupViewModel : SubjectViewModel
 
   public ObservableCollection<SelectedSubjectViewModel> Users => _users;
 
-  public IEnumerable<string> UserIds => (IEnumerable<string>) _userIds;
+  public IEnumerable<string> UserIds => _userIds;
 
   public override string SelfLink { get; }
 
@@ -74,7 +74,7 @@ public class GroupViewModel : SubjectViewModel
 
   public void LoadGroupUsers(IEnumerable<UserViewModel> allUsers)
   {
-    ISet<string> set = (ISet<string>) new HashSet<string>((IEnumerable<string>) UserIds);
+    ISet<string> set = new HashSet<string>(UserIds);
     // Runs once per expansion. A second call adds no duplicate rows until ClearGroupUsers resets
     // the flag.
     if (UsersExpanded)

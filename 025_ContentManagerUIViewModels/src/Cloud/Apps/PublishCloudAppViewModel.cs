@@ -342,8 +342,7 @@ public class PublishCloudAppViewModel : MvvmViewModelBase, ICachedDocumentListen
             throw new InvalidOperationException("Top-level cloud folder was not found.");
         }
 
-        string folderId = rootFolder.FolderId;
-        return folderId;
+        return rootFolder.FolderId;
     }
 
     public void CachedDocumentChanging( CachedDocument doc, object currentContent, object proposedContent, ref CachedDocumentChangingResult result ) { }

@@ -66,17 +66,17 @@ namespace ContentManager.UI.ViewModels.Cloud.Apps.Parameters
             {
                 rowNumber++;
 
-                foreach (var row2 in row)
+                foreach (var cell in row)
                 {
                     // Keys are matched case-sensitively here even though column names are checked
                     // for duplicates case-insensitively.
-                    if (columnDictionary.TryGetValue(row2.Key, out var definition))
+                    if (columnDictionary.TryGetValue(cell.Key, out var definition))
                     {
-                        definition.Validate(viewModel, row2.Value, rowNumber);
+                        definition.Validate(viewModel, cell.Value, rowNumber);
                     }
                     else
                     {
-                        viewModel.AddMessage(ValidationMessages.Get(ValidationMessage.TableNameNotInDefinition, rowNumber, row2.Key));
+                        viewModel.AddMessage(ValidationMessages.Get(ValidationMessage.TableNameNotInDefinition, rowNumber, cell.Key));
                     }
                 }
             }
