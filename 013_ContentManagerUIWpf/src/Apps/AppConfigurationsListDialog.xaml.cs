@@ -79,9 +79,9 @@ namespace ContentManager.UI.Wpf.Apps
             bool? result = dlg.ShowDialog();
             if (result.HasValue && result.Value)
             {
-                // The workflow item is cast through object, so anything other than a
+                // The workflow item is cast, so anything other than a
                 // ChannelSignAppConfiguration throws here.
-                var request = (ChannelSignAppConfiguration)(object)e.ViewModel.WorkflowItem;
+                var request = (ChannelSignAppConfiguration)e.ViewModel.WorkflowItem;
                 //Important: Load will wipe out the change status workflow, so have to pass in the above
                 viewModel.HandleAppConfigurationChanged(request.ScheduledSignAppId, true);
             }

@@ -86,7 +86,7 @@ namespace ContentManager.UI.Wpf.Apps
             {
                 // Throws InvalidCastException if the workflow item is not a
                 // ChannelSignAppConfiguration.
-                var request = (ChannelSignAppConfiguration)(object)e.ViewModel.WorkflowItem;
+                var request = (ChannelSignAppConfiguration)e.ViewModel.WorkflowItem;
                 //Important: Load will wipe out the change status workflow, so have to pass in the above
                 viewModel.HandleAppConfigurationChanged(request.ScheduledSignAppId, true);
             }
@@ -99,7 +99,7 @@ namespace ContentManager.UI.Wpf.Apps
             bool? result = dlg.ShowDialog();
             if (result.HasValue && result.Value)
             {
-                var request = (ChannelSignAppConfiguration)(object)e.ViewModel.WorkflowItem;
+                var request = (ChannelSignAppConfiguration)e.ViewModel.WorkflowItem;
                 //Important: Load will wipe out the change status workflow, so have to pass in the above
                 viewModel.HandleAppConfigurationChanged(request.ScheduledSignAppId, true);
             }

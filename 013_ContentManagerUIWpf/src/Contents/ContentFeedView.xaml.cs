@@ -371,8 +371,8 @@ namespace ContentManager.UI.Wpf.Contents
 		private void ExportButton_Click(object sender, RoutedEventArgs e)
 		{
 			string filePath;
-			var old_result = ExportToCsvUtils.ShowSaveFileDialog("Export Content Feed", "ContentFeed", out filePath);
-			if(old_result == true)
+			var result = ExportToCsvUtils.ShowSaveFileDialog("Export Content Feed", "ContentFeed", out filePath);
+			if(result == true)
 			{
 				new ExportContentFeedDialog(FeedContexts, filePath) { Owner = this }.ShowDialog();
 			}

@@ -344,7 +344,7 @@ namespace ContentManager.UI.Wpf.LiveData
                 {
                     // The dialog is a Windows Forms form, so its owner must be the Win32 handle of
                     // the hosting WPF window.
-                    IWin32Window owner = ((Visual)this.GetParentWindow()).GetIWin32Window();
+                    IWin32Window owner = this.GetParentWindow().GetIWin32Window();
 
                     if (dialog.ShowDialog(owner) == DialogResult.OK)
                     {

@@ -1629,11 +1629,11 @@ namespace Signage.Contents {
 			var match = _templateIndexMatcher.Match(templateText);
 			if (match.Success) {
 				var templateName = match.Groups[1].Value;
-				var dummyVal = -1;
-				int.TryParse(match.Groups[3].Value, out dummyVal);
+				var index = -1;
+				int.TryParse(match.Groups[3].Value, out index);
 				// A missing, unparsable or non-positive index selects the first match.
-				if (dummyVal < 1) dummyVal = 1;
-				result = FindScheduledTemplate(templateName, dummyVal);
+				if (index < 1) index = 1;
+				result = FindScheduledTemplate(templateName, index);
 			}
 			return result;
 		}

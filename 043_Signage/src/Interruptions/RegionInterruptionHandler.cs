@@ -94,8 +94,7 @@ namespace Signage.Interruptions
             // never in effect.
             TimeSpan tod = timeOfDay ?? System.DateTime.Now.TimeOfDay;
 
-            bool isInEffect = (sc?.HasAbsoluteSchedule ?? false) ? sc.AbsoluteSchedule.IsInEffect (comparePriority, tod) : false;
-            return isInEffect;
+            return (sc?.HasAbsoluteSchedule ?? false) ? sc.AbsoluteSchedule.IsInEffect (comparePriority, tod) : false;
         }
     }
 }

@@ -1764,10 +1764,10 @@ namespace Signage.Playlists
                 return false;
             }
 
-            PlaylistPlayerScriptHandler close = new PlaylistPlayerScriptHandler(this, reason);
-            close.SetPersistentVariableReceived += ScriptHandler_SetPersistentVariableReceived;
-            close.UnsetPersistentVariableReceived += ScriptHandler_UnsetPersistentVariableReceived;
-            return close.Execute(statement);
+            PlaylistPlayerScriptHandler scriptHandler = new PlaylistPlayerScriptHandler(this, reason);
+            scriptHandler.SetPersistentVariableReceived += ScriptHandler_SetPersistentVariableReceived;
+            scriptHandler.UnsetPersistentVariableReceived += ScriptHandler_UnsetPersistentVariableReceived;
+            return scriptHandler.Execute(statement);
         }
 
         private void ScriptHandler_SetPersistentVariableReceived(object sender, Signage.PersistentVariables.PersistentVariableEventArgs e)

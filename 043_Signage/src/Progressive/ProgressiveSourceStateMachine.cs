@@ -103,8 +103,7 @@ public class ProgressiveSourceStateMachine : PlayerStateMachine
     {
         lock (_levelInfoLock)
         {
-            var ret = _levelInfoDictionary.TryGetValue(levelName, out levelInfo);
-            return ret;
+            return _levelInfoDictionary.TryGetValue(levelName, out levelInfo);
         }
     }
 

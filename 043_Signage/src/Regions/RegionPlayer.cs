@@ -1038,16 +1038,14 @@ namespace Signage.Regions
 		{
 			IContentFeedCreator cfCreator = new DirectContentFeedCreator(cfc);
 			ILiveDataRetrieverFactory factory = CreateLiveDataRetrieverFactory(ignoreErrors: false);
-			var cfPlayer = new ContentFeedPlayer(sc, cfCreator, factory, this, this, Context, ActiveSetPlayer, new PlaylistPlayerResourceLoader(Context));
-			return cfPlayer;
+			return new ContentFeedPlayer(sc, cfCreator, factory, this, this, Context, ActiveSetPlayer, new PlaylistPlayerResourceLoader(Context));
 		}
 
 		private ContentFeedPlayer CreateMixerPlayer(DataModel.ScheduledContent sc, MixerContent mixer)
 		{
 			IContentFeedCreator cfCreator = new MixerContentFeedCreator(mixer);
 			ILiveDataRetrieverFactory factory = CreateLiveDataRetrieverFactory(ignoreErrors: true);
-			var cfPlayer = new ContentFeedPlayer(sc, cfCreator, factory, this, this, Context, ActiveSetPlayer, new PlaylistPlayerResourceLoader(Context));
-			return cfPlayer;
+			return new ContentFeedPlayer(sc, cfCreator, factory, this, this, Context, ActiveSetPlayer, new PlaylistPlayerResourceLoader(Context));
 		}
 
 		private ILiveDataRetrieverFactory CreateLiveDataRetrieverFactory(bool ignoreErrors)

@@ -27,8 +27,8 @@ namespace Signage.ScreenFlush
 
             var r = PlayRequestResult.Start;
 
-            var cda = HostPlayer as PlaylistPlayer;
-            if (!DynamicUrl.IsNullOrEmpty(Content.DynamicUrl) && cda != null)
+            var playlistPlayer = HostPlayer as PlaylistPlayer;
+            if (!DynamicUrl.IsNullOrEmpty(Content.DynamicUrl) && playlistPlayer != null)
             {
                 SetAssets(new FileBasedAssets(Content, Context));
                 TypedAssets.RetrieveAsync(Arguments);

@@ -24,8 +24,7 @@ namespace ContentManager.UI.Wpf.LiveData.Converters
                     var value1 = Sanitize(values[1]);
 
                     // A result that is not a TileBrush becomes null through the as cast.
-                    var result = new CachedImageToBrushConverter().Convert(value0, targetType, value1, culture) as TileBrush;
-                    return result;
+                    return new CachedImageToBrushConverter().Convert(value0, targetType, value1, culture) as TileBrush;
                 }
             }
 
