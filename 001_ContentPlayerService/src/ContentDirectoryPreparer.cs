@@ -178,13 +178,11 @@ namespace ContentPlayerService
             {
                 if (_remoteEntry.HasSubDirs)
                 {
-                    bool result = _remoteEntry.RelativeDirs.All((relativeDir) => _localManifest.FindContentFile(_remoteEntry.FileName, relativeDir, _remoteEntry.HashValue) != null);
-                    return result;
+                    return _remoteEntry.RelativeDirs.All((relativeDir) => _localManifest.FindContentFile(_remoteEntry.FileName, relativeDir, _remoteEntry.HashValue) != null);
                 }
                 else
                 {
-                    bool result = _localManifest.FindContentFile(_remoteEntry.FileName, null, _remoteEntry.HashValue) != null;
-                    return result;
+                    return _localManifest.FindContentFile(_remoteEntry.FileName, null, _remoteEntry.HashValue) != null;
                 }
             }
         }

@@ -66,8 +66,7 @@ namespace ContentPlayerService
             }
 
             Uri uri = new Uri(props.Hostname);
-            PlayerWebApiClient client = new PlayerWebApiClient(props.Hostname, uri.Port, props.Username, props.Password);
-            return client;
+            return new PlayerWebApiClient(props.Hostname, uri.Port, props.Username, props.Password);
         }
         #endregion
     }

@@ -237,7 +237,7 @@ namespace ZalvaTro.GenericMonitorControl
                     var toggleSetAttemptsList = new List<SetOrQueryAttempt>();
 
                     // find the first of the possible valuePlaceholders in setSkeleton to get the name of the dataSlot as represented in the message: 
-                    MessageSkeleton setSkeleton = (MessageSkeleton)setCommand.MessageSkeletonsDict["SetSkeleton"];
+                    MessageSkeleton setSkeleton = setCommand.MessageSkeletonsDict["SetSkeleton"];
                     // The set skeleton must contain at least one V0..V9 placeholder. The first one
                     // in that list's order names the toggle slot.
                     dataSlotValueForCycleSetPlaceholder = GetSkeletonValuePlaceholders(setSkeleton)[0];
@@ -306,11 +306,11 @@ namespace ZalvaTro.GenericMonitorControl
         private static DataSlotValue GenerateDataSlotValueForSetMessage(MonitorCommand monitorCommand, string settingName, string settingValueTargetString)
         {
             List<DataSlot> dataSlots = monitorCommand.DataSlots;
-            MessageSkeleton setSkeleton = (MessageSkeleton)monitorCommand.MessageSkeletonsDict["SetSkeleton"];
+            MessageSkeleton setSkeleton = monitorCommand.MessageSkeletonsDict["SetSkeleton"];
             DataSlotValue returnValue = new DataSlotValue();
             // Response example: "45 00 07 02 8F 67 DD 47 00 42 00 04 00 00"
 
-            MessageSkeleton theQueryResponseSkeleton = (MessageSkeleton)monitorCommand.MessageSkeletonsDict["QueryRespSkeleton"];
+            MessageSkeleton theQueryResponseSkeleton = monitorCommand.MessageSkeletonsDict["QueryRespSkeleton"];
             List<string> setValuePlaceholders = GetSkeletonValuePlaceholders(setSkeleton);
             string placeholderName = setValuePlaceholders[0]; // assume exactly one placeholder in the skeletons!
 
@@ -366,9 +366,9 @@ namespace ZalvaTro.GenericMonitorControl
         {
             string failureMessage = string.Empty;
             List<DataSlot> dataSlots = monitorCommand.DataSlots;
-            MessageSkeleton setSkeleton = (MessageSkeleton)monitorCommand.MessageSkeletonsDict["SetSkeleton"];
+            MessageSkeleton setSkeleton = monitorCommand.MessageSkeletonsDict["SetSkeleton"];
             DataSlotValue returnValue = new DataSlotValue();
-            MessageSkeleton theQueryResponseSkeleton = (MessageSkeleton)monitorCommand.MessageSkeletonsDict["QueryRespSkeleton"];
+            MessageSkeleton theQueryResponseSkeleton = monitorCommand.MessageSkeletonsDict["QueryRespSkeleton"];
 
             // find the first of the possible valuePlaceholders in setSkeleton to get the name of the dataSlot as represented in the message: 
             List<string> setSkeletonValuePlaceholders = GetSkeletonValuePlaceholders(setSkeleton);
@@ -595,8 +595,8 @@ namespace ZalvaTro.GenericMonitorControl
             if (!string.IsNullOrEmpty(commandForSetting.Name))
             {
                
-                MessageSkeleton querySkeleton = (MessageSkeleton)commandForSetting.MessageSkeletonsDict["QuerySkeleton"];
-                MessageSkeleton queryResponseSkeleton = (MessageSkeleton)commandForSetting.MessageSkeletonsDict["QueryRespSkeleton"];
+                MessageSkeleton querySkeleton = commandForSetting.MessageSkeletonsDict["QuerySkeleton"];
+                MessageSkeleton queryResponseSkeleton = commandForSetting.MessageSkeletonsDict["QueryRespSkeleton"];
 
                 // Query can have no attributes at all in the config file if there's nothing to ask the display and it just responds.
                 string missingSkeletonsMessage = string.Empty;
@@ -884,8 +884,8 @@ namespace ZalvaTro.GenericMonitorControl
             bool success = false;
             string dataSlotName = dataSlotValue.DataSlotName;
             string targetValue = dataSlotValue.TargetValue;
-            MessageSkeleton skeleton = (MessageSkeleton)command.MessageSkeletonsDict["SetSkeleton"];
-            MessageSkeleton skeletonForResponse = (MessageSkeleton)command.MessageSkeletonsDict["SetRespSkeleton"];
+            MessageSkeleton skeleton = command.MessageSkeletonsDict["SetSkeleton"];
+            MessageSkeleton skeletonForResponse = command.MessageSkeletonsDict["SetRespSkeleton"];
 
             List<string> failureMessages = new List<string>();
             List<string> otherErrorMessages = new List<string>();
@@ -986,7 +986,7 @@ namespace ZalvaTro.GenericMonitorControl
             // steps.
             msg = Utilities.EncodeLength(msg, _monitorControlConfig.LengthEncodingCharacterMapping, skeleton.LengthBytesStart, skeleton.LengthBytesEnd, out encodingError);
             msg = Utilities.EncodeDisplayId(msg, displayId, _monitorControlConfig.AlignValueRight, _monitorControlConfig.PaddingByteString);
-            msg = Utilities.EncodeSomeThings(msg, dataSlotValues, _monitorControlConfig.AlignValueRight, _monitorControlConfig.PaddingByteString);
+            msg = Utilities.EncodeDataSlotValues(msg, dataSlotValues, _monitorControlConfig.AlignValueRight, _monitorControlConfig.PaddingByteString);
             msg = Utilities.EncodeSuccess(msg, _monitorControlConfig.AlignValueRight, _monitorControlConfig.PaddingByteString, _monitorControlConfig.SuccessSubStringBytes);
             // The configured start and end bytes replace the ST and EN markers. The configured
             // strings are trimmed first.

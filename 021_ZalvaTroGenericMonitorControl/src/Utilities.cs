@@ -218,7 +218,7 @@ namespace ZalvaTro.GenericMonitorControl
         /// <summary>
         /// Fills each data slot value's placeholder with its bytes.
         /// </summary>
-        public static string EncodeSomeThings(string msg, List<DataSlotValue> dataSlotValues, bool alignValueRight, string paddingByteString)
+        public static string EncodeDataSlotValues(string msg, List<DataSlotValue> dataSlotValues, bool alignValueRight, string paddingByteString)
         {
             foreach (var dataSlotValue in dataSlotValues)
             {

@@ -116,7 +116,7 @@ namespace ZalvaTro.MonitorControl
             using (new MutexLock(m_xmitMutex))
             {
                 // The write parameter is always ON or OFF; any nonzero request counts as ON.
-                sendCommand(CMDPOWER, (byte)parms.WRITETYPE, (byte)((a_powerOn != 0 ? (byte)parms.ON : (byte)parms.OFF)));
+                sendCommand(CMDPOWER, (byte)parms.WRITETYPE, (a_powerOn != 0 ? (byte)parms.ON : (byte)parms.OFF));
                 readReply(out returnPkt, out localConnected);
 
                 // Leaves the display 500 ms before the next command; this stays inside the

@@ -386,7 +386,7 @@ namespace ZalvaTro.MonitorControl
       using( MutexLock xmit = new MutexLock( m_xmitMutex ) )
       {
         sendCommand( (byte)parms.CMDMSG,
-                    (byte)parms.READCMD, (byte)a_valToRead );
+                    (byte)parms.READCMD, a_valToRead );
 
         readReply( out msgType, out retPkt, out a_connected );
 

@@ -56,7 +56,7 @@ namespace ZalvaTro.MonitorControl
 
 		private Dictionary<MonitorVideoInput,byte> loadInputs()
 		{
-			Dictionary<MonitorVideoInput,byte> inputs = new Dictionary<MonitorVideoInput,byte>()
+			return new Dictionary<MonitorVideoInput,byte>()
 			{
 				{ MonitorVideoInput.DVI01, (byte)parms.PXSRCCOMPONENT },
 				{ MonitorVideoInput.Composite01, (byte)parms.PXSRCCOMPOSITE },
@@ -66,13 +66,12 @@ namespace ZalvaTro.MonitorControl
 				{ MonitorVideoInput.TunerA1, (byte)parms.PXSRCDVI },
 				{ MonitorVideoInput.VGA01, (byte)parms.PXSRCDVIHD }
 			};
-			return inputs;
 		}
 
 		protected override void monitorSetPower( int a_val )
 		{
 			// Any nonzero value turns the screen on; only 0 turns it off.
-			powerCommand( (byte)(a_val == 0 ? (byte)parms.PXOFF : (byte)parms.PXON) );
+			powerCommand( (a_val == 0 ? (byte)parms.PXOFF : (byte)parms.PXON) );
 		}
 
 		protected override void monitorSetInput( int a_val )
@@ -90,7 +89,7 @@ namespace ZalvaTro.MonitorControl
 			if ( !m_power )
 				return;
 
-			onScreenDisplayCommand( (byte)(a_val == 0 ? (byte)parms.PXOFF : (byte)parms.PXON) );
+			onScreenDisplayCommand( (a_val == 0 ? (byte)parms.PXOFF : (byte)parms.PXON) );
 		}
 
 		protected override void monitorSetVolume( int a_val )

@@ -67,8 +67,7 @@ namespace ZALVATRO.DeviceManagement
             string? alternativeUrl = AlternativeUrlFromJson(jobj);
             ScreenshotMessageBodyV1? alternativeBody = AlternativeBodyV1FromJObject(jobj);
 
-            var msg = new ScreenshotMessage(uploadUrl, uploadBody, alternativeUrl, alternativeBody);
-            return msg;
+            return new ScreenshotMessage(uploadUrl, uploadBody, alternativeUrl, alternativeBody);
         }
 
         private static ScreenshotMessage FromJsonV2(JsonElement jobj)
@@ -78,8 +77,7 @@ namespace ZALVATRO.DeviceManagement
             string? alternativeUrl = AlternativeUrlFromJson(jobj);
             ScreenshotMessageBodyV2? alternativeBody = AlternativeBodyV2FromJObject(jobj);
 
-            var msg = new ScreenshotMessage(uploadUrl, uploadBody, alternativeUrl, alternativeBody);
-            return msg;
+            return new ScreenshotMessage(uploadUrl, uploadBody, alternativeUrl, alternativeBody);
         }
 
         private static string UploadUrlFromJson(JsonElement jobj)

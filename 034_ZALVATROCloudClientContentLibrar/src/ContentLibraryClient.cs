@@ -418,8 +418,7 @@ namespace ZALVATRO.CloudClient.ContentLibrary
         private static string GetKeysEndpoint(DriveResponse driveResponse)
         {
             var unreplacedKeysEndpoint = driveResponse.Links.Keys.Path;
-            var keysEndpoint = ReplaceTemplatedLink(CLibDriveIdParameter, driveResponse.DriveId, unreplacedKeysEndpoint);
-            return keysEndpoint;
+            return ReplaceTemplatedLink(CLibDriveIdParameter, driveResponse.DriveId, unreplacedKeysEndpoint);
         }
 
         /// <summary>

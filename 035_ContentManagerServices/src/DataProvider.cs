@@ -922,10 +922,10 @@ namespace ContentManager.Services
 		/// </summary>
 		private static void ReplaceTemplate(IDataProviderHelper newHelper, FormatTemplate updatedTemplate)
 		{
-			var prenantTemplate = newHelper.FindTemplate(updatedTemplate.UniqueId);
-			if (prenantTemplate?.Parent != null)
+			var existingTemplate = newHelper.FindTemplate(updatedTemplate.UniqueId);
+			if (existingTemplate?.Parent != null)
 			{
-				prenantTemplate.Assign(updatedTemplate);
+				existingTemplate.Assign(updatedTemplate);
 			}
 			else
 			{
@@ -1665,7 +1665,7 @@ namespace ContentManager.Services
 			{
 				// A subscription is expected to sit below a machine; one without a machine
 				// ancestor would throw here.
-				var machine = (Machine)sub.FindFirstAncestor<Machine>();
+				var machine = sub.FindFirstAncestor<Machine>();
 				machine.DeleteChildLevel(sub);
 				OnDataChanged(sub, true);
 			}

@@ -36,8 +36,7 @@ namespace ContentManager.Services
                     : new [] { ResolutionType.Copy, ResolutionType.Replace };
             // A conflict is always returned for settings, even when nothing differs, so the caller
             // always gets a choice with Copy (keep both) as the default.
-            Conflict conflict = new Conflict(sourceSettings, sourceSettings.Name, ConflictType.ItemExists, ResolutionType.Copy, supportedResolutions);
-            return conflict;
+            return new Conflict(sourceSettings, sourceSettings.Name, ConflictType.ItemExists, ResolutionType.Copy, supportedResolutions);
         }
 
         /// <summary>
@@ -293,8 +292,7 @@ namespace ContentManager.Services
             // Keeps the caller's order and any other resolutions; the default stays Copy, so
             // allResolutions should include it.
             ResolutionType[] supportedResolutions = allResolutions.Where(r => r != ResolutionType.Replace).ToArray();
-            Conflict conflict = new Conflict(sourceContent, sourceContent.Name, conflictType, ResolutionType.Copy, supportedResolutions);
-            return conflict;
+            return new Conflict(sourceContent, sourceContent.Name, conflictType, ResolutionType.Copy, supportedResolutions);
         }
 
         /// <summary>

@@ -92,10 +92,10 @@ internal class CachedDocumentService : ICachedDocumentService
 			return null;
 		}
 		InitialLocalCopyInfo? initialLocalCopyInfo = LocalCopyInfoFromShortcut(localPath);
-		string text = initialLocalCopyInfo?.SourcePath ?? localPath;
-		if (File.Exists(text))
+		string sourcePath = initialLocalCopyInfo?.SourcePath ?? localPath;
+		if (File.Exists(sourcePath))
 		{
-			return new InitialLocalCopyInfo(text, initialLocalCopyInfo?.ShortcutPath, initialLocalCopyInfo?.MimeType, Path.GetExtension(text), File.GetLastWriteTimeUtc(text), initialLocalCopyInfo?.ETag);
+			return new InitialLocalCopyInfo(sourcePath, initialLocalCopyInfo?.ShortcutPath, initialLocalCopyInfo?.MimeType, Path.GetExtension(sourcePath), File.GetLastWriteTimeUtc(sourcePath), initialLocalCopyInfo?.ETag);
 		}
 		// If the file is missing, this still returns whatever the link yielded, which may be null.
 		return initialLocalCopyInfo;
@@ -107,26 +107,26 @@ internal class CachedDocumentService : ICachedDocumentService
 	/// </summary>
 	private InitialLocalCopyInfo? LocalCopyInfoFromShortcut(string sourcePath)
 	{
-		string text = CachedDocumentWriter.ShortcutPath(sourcePath);
+		string shortcutPath = CachedDocumentWriter.ShortcutPath(sourcePath);
 		try
 		{
-			if (File.Exists(text))
+			if (File.Exists(shortcutPath))
 			{
-				CachedDocumentLink cachedDocumentLink = new CachedDocumentLink(text);
-				string text2 = cachedDocumentLink.Target;
-				if (string.IsNullOrEmpty(text2))
+				CachedDocumentLink cachedDocumentLink = new CachedDocumentLink(shortcutPath);
+				string targetPath = cachedDocumentLink.Target;
+				if (string.IsNullOrEmpty(targetPath))
 				{
-					throw new Exception("Shortcut \"" + text + "\" yielded an empty file name.");
+					throw new Exception("Shortcut \"" + shortcutPath + "\" yielded an empty file name.");
 				}
 				// Relative targets are resolved against the cache directory, which keeps link
 				// files valid when that directory moves.
-				if (!Path.IsPathRooted(text2))
+				if (!Path.IsPathRooted(targetPath))
 				{
-					text2 = Path.Combine(LocalCopyDirectory, text2);
+					targetPath = Path.Combine(LocalCopyDirectory, targetPath);
 				}
-				if (File.Exists(text2))
+				if (File.Exists(targetPath))
 				{
-					return new InitialLocalCopyInfo(text2, text, cachedDocumentLink.MimeType, Path.GetExtension(text2), File.GetLastWriteTimeUtc(text2), cachedDocumentLink.ETag);
+					return new InitialLocalCopyInfo(targetPath, shortcutPath, cachedDocumentLink.MimeType, Path.GetExtension(targetPath), File.GetLastWriteTimeUtc(targetPath), cachedDocumentLink.ETag);
 				}
 				return null;
 			}
@@ -134,7 +134,7 @@ internal class CachedDocumentService : ICachedDocumentService
 		}
 		catch (Exception ex)
 		{
-			Logger.Warn((object)("LocalCopyInfoFromShortcut: Error loading shortcut \"" + text + "\"."), ex);
+			Logger.Warn((object)("LocalCopyInfoFromShortcut: Error loading shortcut \"" + shortcutPath + "\"."), ex);
 			return null;
 		}
 	}

@@ -17,16 +17,16 @@ public class CachedDocumentWriter
 	public CachedDocumentCommitResult Write(CachedDocument? cachedDocument, PermanentLocalCopy permanentLocalCopy, string localCopyDirectory, IFilePermissionsHandler? permissionsHandler)
 	{
 		CachedDocumentPathInfo pathInfo = permanentLocalCopy.PathInfo;
-		string text = localCopyDirectory;
-		string? text2 = null;
+		string destinationDirectory = localCopyDirectory;
+		string? fontFolderName = null;
 		// Each font gets its own subfolder named from the URL hash, and the link target records
 		// that subfolder relatively.
 		if (MimeType.IsFontType(cachedDocument?.MimeType))
 		{
-			text2 = "font" + cachedDocument!.DynamicUrl.GetHashCode();
-			text = Path.Combine(localCopyDirectory, text2);
+			fontFolderName = "font" + cachedDocument!.DynamicUrl.GetHashCode();
+			destinationDirectory = Path.Combine(localCopyDirectory, fontFolderName);
 		}
-		string text3 = Path.Combine(text, pathInfo.LocalFileName);
+		string localPath = Path.Combine(destinationDirectory, pathInfo.LocalFileName);
 		bool deleteOnDispose = false;
 		if (permanentLocalCopy.IsTempFile)
 		{
@@ -40,94 +40,94 @@ public class CachedDocumentWriter
 					throw new InvalidOperationException("Invalid source path.");
 				}
 				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(permanentLocalCopy.SourcePath);
-				string texExtension = permanentLocalCopy.DesiredExtension;
-				text3 = Path.Combine(directoryName, fileNameWithoutExtension + texExtension);
+				string desiredExtension = permanentLocalCopy.DesiredExtension;
+				localPath = Path.Combine(directoryName, fileNameWithoutExtension + desiredExtension);
 				deleteOnDispose = true;
 			}
 			if (Logging.IsDebugEnabled)
 			{
-				Logging.Logger.Debug($"{"CachedDocumentWriter"}: Committing permanent local copy: Move {permanentLocalCopy.SourcePath} => {text3}");
+				Logging.Logger.Debug($"{"CachedDocumentWriter"}: Committing permanent local copy: Move {permanentLocalCopy.SourcePath} => {localPath}");
 			}
 			// Temp files are moved with overwrite. Files that are not temp are copied, so the
 			// source stays in place.
-			IO.MoveFile(permanentLocalCopy.SourcePath, text3, true, permissionsHandler);
+			IO.MoveFile(permanentLocalCopy.SourcePath, localPath, true, permissionsHandler);
 		}
 		else
 		{
 			if (Logging.IsDebugEnabled)
 			{
-				Logging.Logger.Debug($"{"CachedDocumentWriter"}: Committing pending local copy: Copy {permanentLocalCopy.SourcePath} => {text3}");
+				Logging.Logger.Debug($"{"CachedDocumentWriter"}: Committing pending local copy: Copy {permanentLocalCopy.SourcePath} => {localPath}");
 			}
-			Directory.CreateDirectory(text);
-			File.Copy(permanentLocalCopy.SourcePath, text3, true);
+			Directory.CreateDirectory(destinationDirectory);
+			File.Copy(permanentLocalCopy.SourcePath, localPath, true);
 		}
 		// The server's modification time is stamped onto the file, because the lookup later
 		// reports the file's write time.
 		if (permanentLocalCopy.LastModifiedDate.HasValue)
 		{
-			File.SetLastWriteTimeUtc(text3, permanentLocalCopy.LastModifiedDate.Value);
+			File.SetLastWriteTimeUtc(localPath, permanentLocalCopy.LastModifiedDate.Value);
 		}
-		string? text4;
+		string? shortcutPath;
 		if (permanentLocalCopy.IndependentFileRequired)
 		{
-			text4 = null;
+			shortcutPath = null;
 		}
 		else
 		{
-			text4 = Path.Combine(localCopyDirectory, ShortcutPath(pathInfo.UniqueFileName));
+			shortcutPath = Path.Combine(localCopyDirectory, ShortcutPath(pathInfo.UniqueFileName));
 			try
 			{
 				if (permanentLocalCopy.NeedShortcut)
 				{
-					string fileName = Path.GetFileName(text3);
-					string target = ((text2 == null) ? fileName : Path.Combine(text2, fileName));
+					string fileName = Path.GetFileName(localPath);
+					string target = ((fontFolderName == null) ? fileName : Path.Combine(fontFolderName, fileName));
 					new CachedDocumentLink
 					{
 						MimeType = permanentLocalCopy.MimeType,
 						ETag = permanentLocalCopy.ETag,
 						Target = target
-					}.Save(text4);
+					}.Save(shortcutPath);
 				}
-				else if (File.Exists(text4))
+				else if (File.Exists(shortcutPath))
 				{
-					File.Delete(text4);
-					text4 = null;
+					File.Delete(shortcutPath);
+					shortcutPath = null;
 				}
 			}
 			catch (Exception ex)
 			{
-				Logging.Logger.Warn((object)$"{"CachedDocumentWriter"}: Error while managing shortcut \"{text4}\" for location \"{text3}\".", ex);
+				Logging.Logger.Warn((object)$"{"CachedDocumentWriter"}: Error while managing shortcut \"{shortcutPath}\" for location \"{localPath}\".", ex);
 			}
 		}
 		if (permanentLocalCopy.LegacyPathInfo != null)
 		{
 			CleanUpLegacyFiles(permanentLocalCopy.LegacyPathInfo, localCopyDirectory);
 		}
-		return new CachedDocumentCommitResult(text3, deleteOnDispose, text4);
+		return new CachedDocumentCommitResult(localPath, deleteOnDispose, shortcutPath);
 	}
 
 	private static void CleanUpLegacyFiles(CachedDocumentPathInfo legacyPathInfo, string localCopyDirectory)
 	{
 		if (!string.IsNullOrWhiteSpace(legacyPathInfo.UniqueFileName))
 		{
-			string text = Path.Combine(localCopyDirectory, legacyPathInfo.LocalFileName);
+			string legacyFilePath = Path.Combine(localCopyDirectory, legacyPathInfo.LocalFileName);
 			try
 			{
 				// The legacy link is removed only when the legacy content file existed and was
 				// deleted first.
-				if (File.Exists(text))
+				if (File.Exists(legacyFilePath))
 				{
-					File.Delete(text);
-					text = Path.Combine(localCopyDirectory, ShortcutPath(legacyPathInfo.UniqueFileName));
-					if (File.Exists(text))
+					File.Delete(legacyFilePath);
+					legacyFilePath = Path.Combine(localCopyDirectory, ShortcutPath(legacyPathInfo.UniqueFileName));
+					if (File.Exists(legacyFilePath))
 					{
-						File.Delete(text);
+						File.Delete(legacyFilePath);
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				Logging.Logger.Warn((object)("CachedDocumentWriter: Error cleaning up legacy file " + text + "."), ex);
+				Logging.Logger.Warn((object)("CachedDocumentWriter: Error cleaning up legacy file " + legacyFilePath + "."), ex);
 			}
 		}
 	}

@@ -87,8 +87,8 @@ internal partial class ContentCache : IDisposable
 		ArgumentNullException.ThrowIfNull(strategyInfo, "strategyInfo");
 		CachedDocumentKey key = new CachedDocumentKey(url, context, strategyInfo);
 		CachedDocument result;
-		bool flag;
-		IEnumerable<ActiveCachedDocument> enumerable = Enumerable.Empty<ActiveCachedDocument>();
+		bool isNewDocument;
+		IEnumerable<ActiveCachedDocument> evictedDocuments = Enumerable.Empty<ActiveCachedDocument>();
 		lock (_lock)
 		{
 			// Documents whose URL cannot be cached are never looked up or added to the list. They
@@ -101,23 +101,23 @@ internal partial class ContentCache : IDisposable
 				activeCachedDocument = ActivateDocument(cachedDocument);
 				if (url.CanCache())
 				{
-					enumerable = AddDocument(activeCachedDocument);
+					evictedDocuments = AddDocument(activeCachedDocument);
 				}
-				flag = true;
+				isNewDocument = true;
 			}
 			else
 			{
 				activeCachedDocument.Document.UpdateInterval = updateInterval;
-				flag = false;
+				isNewDocument = false;
 			}
 			activeCachedDocument.AddRef();
 			result = activeCachedDocument.Document;
 		}
 		// Evicted documents are deactivated outside the lock, since that disposes them and may
 		// take a while.
-		foreach (ActiveCachedDocument item in enumerable)
+		foreach (ActiveCachedDocument evictedDocument in evictedDocuments)
 		{
-			DeactivateDocument(item);
+			DeactivateDocument(evictedDocument);
 		}
 		if ((url.DeploymentBehavior == DeploymentBehavior.Permanent || url.DeploymentBehavior == DeploymentBehavior.RequestPermanent) && url.CanCache())
 		{
@@ -125,7 +125,7 @@ internal partial class ContentCache : IDisposable
 		}
 		// A new document is initialised; an existing one only refreshes from its permanent local
 		// copy.
-		if (flag)
+		if (isNewDocument)
 		{
 			result.Initialize();
 		}
@@ -146,11 +146,11 @@ internal partial class ContentCache : IDisposable
 		CachedDocument? result;
 		lock (_lock)
 		{
-			ActiveCachedDocument? obj = (url.CanCache() ? FindActiveDocumentAndPromote(key) : null);
+			ActiveCachedDocument? activeCachedDocument = (url.CanCache() ? FindActiveDocumentAndPromote(key) : null);
 			CachedDocument? document;
-			if (obj != null)
+			if (activeCachedDocument != null)
 			{
-				document = obj.Document;
+				document = activeCachedDocument.Document;
 			}
 			else
 			{
@@ -355,22 +355,22 @@ internal partial class ContentCache : IDisposable
 
 	public void ClearDocumentsFromMemory()
 	{
-		IEnumerable<InactiveCachedDocument> enumerable;
-		IEnumerable<ActiveCachedDocument> enumerable2;
+		IEnumerable<InactiveCachedDocument> inactiveDocuments;
+		IEnumerable<ActiveCachedDocument> activeDocuments;
 		lock (_lock)
 		{
-			enumerable = _inactiveDocuments.ToList();
+			inactiveDocuments = _inactiveDocuments.ToList();
 			_inactiveDocuments.Clear();
-			enumerable2 = _activeDocuments.ToList();
+			activeDocuments = _activeDocuments.ToList();
 			_activeDocuments.Clear();
 		}
-		foreach (InactiveCachedDocument item in enumerable)
+		foreach (InactiveCachedDocument inactiveDocument in inactiveDocuments)
 		{
-			DisposeInactiveDocument(item);
+			DisposeInactiveDocument(inactiveDocument);
 		}
-		foreach (ActiveCachedDocument item2 in enumerable2)
+		foreach (ActiveCachedDocument activeDocument in activeDocuments)
 		{
-			DisposeActiveDocument(item2);
+			DisposeActiveDocument(activeDocument);
 		}
 	}
 
@@ -461,14 +461,14 @@ internal partial class ContentCache : IDisposable
 		string[] directories = Directory.GetDirectories(directory);
 		for (int i = 0; i < directories.Length; i++)
 		{
-			string path2 = directories[i];
+			string subdirectory = directories[i];
 			try
 			{
-				Directory.Delete(path2, recursive: true);
+				Directory.Delete(subdirectory, recursive: true);
 			}
 			catch (Exception ex2)
 			{
-				Logging.Logger.Error((object)("Content cache: Error deleting directory at \"" + path2 + "\""), ex2);
+				Logging.Logger.Error((object)("Content cache: Error deleting directory at \"" + subdirectory + "\""), ex2);
 			}
 		}
 	}
@@ -497,8 +497,8 @@ internal partial class ContentCache : IDisposable
 	{
 		foreach (CachedDocument item in DocumentsCopy)
 		{
-			string? text = (DynamicUrlUtil.IsFile(item.DynamicUrl, item.Context) ? DynamicUrlUtil.FindFile(item.DynamicUrl, item.Context) : null);
-			if (string.Equals(text, path, StringComparison.OrdinalIgnoreCase))
+			string? filePath = (DynamicUrlUtil.IsFile(item.DynamicUrl, item.Context) ? DynamicUrlUtil.FindFile(item.DynamicUrl, item.Context) : null);
+			if (string.Equals(filePath, path, StringComparison.OrdinalIgnoreCase))
 			{
 				item.UpdateAsync();
 			}

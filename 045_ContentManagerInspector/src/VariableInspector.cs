@@ -47,13 +47,13 @@ namespace ContentManager.Inspector
         {
             var references = new List<ComponentReference>();
 
-            if (node is ScheduledContent durableScheduledContent)
+            if (node is ScheduledContent scheduledContent)
             {
                 // Cached for the usage builders below, which stamp every reference with it. It is
                 // replaced on each ScheduledContent visit, so references from one call never mix
                 // hierarchies.
-                _hierarchy = Hierarchy.FromNode(durableScheduledContent);
-                references.AddRange(GetVariableReferences(durableScheduledContent));
+                _hierarchy = Hierarchy.FromNode(scheduledContent);
+                references.AddRange(GetVariableReferences(scheduledContent));
             }
             else
             {
@@ -70,7 +70,7 @@ namespace ContentManager.Inspector
         /// </summary>
         private ComponentReference CreateContentPropertyReference(Guid contentId, string fieldName, string fieldValue)
         {
-            var reference = new ComponentReference
+            return new ComponentReference
             {
                 ContentUniqueId = contentId,
                 ReferenceContext = _mode == Mode.ListingMode ? "Reference" : fieldValue,
@@ -78,7 +78,6 @@ namespace ContentManager.Inspector
                 SecondaryLocationContext = fieldName,
                 Hierarchy = _hierarchy
             };
-            return reference;
         }
 
         private List<ComponentReference> GetVariableReferences(ScheduledContent scheduledContent)
@@ -230,10 +229,10 @@ namespace ContentManager.Inspector
 
         private List<ComponentReference> GetInteractivityReferences(InteractiveClickBehavior cb, Guid contentUniqueId, ContextType primaryContext)
         {
-            var temporalReferences = new List<ComponentReference>();
+            var references = new List<ComponentReference>();
             if (cb.Condition is EventListFilterRule rule)
             {
-                temporalReferences.AddRange(GetFilterReferences(rule, contentUniqueId, primaryContext, ContextType.Condition));
+                references.AddRange(GetFilterReferences(rule, contentUniqueId, primaryContext, ContextType.Condition));
             }
 
             var variableStrings = new List<string>();
@@ -264,7 +263,7 @@ namespace ContentManager.Inspector
                 {
                     if (SelectedVariables.Contains(variableString))
                     {
-                        temporalReferences.Add(new ComponentReference
+                        references.Add(new ComponentReference
                         {
                             ContentUniqueId = contentUniqueId,
                             ReferenceContext = _mode == Mode.ListingMode ? "Reference" : $"Var: {variableString}",
@@ -276,17 +275,17 @@ namespace ContentManager.Inspector
                     }
                 }
             }
-            return temporalReferences;
+            return references;
         }
 
         private List<ComponentReference> GetLiveDataRulesReferences(List<EventListFilterRule> rules, Guid contentUniqueId, ContextType primaryContext, ContextType secondaryContext)
         {
-            var temporalReferences = new List<ComponentReference>();
+            var references = new List<ComponentReference>();
             foreach (EventListFilterRule rule in rules)
             {
-                temporalReferences.AddRange(GetFilterReferences(rule, contentUniqueId, primaryContext, secondaryContext));
+                references.AddRange(GetFilterReferences(rule, contentUniqueId, primaryContext, secondaryContext));
             }
-            return temporalReferences;
+            return references;
         }
 
         /// <summary>
@@ -325,7 +324,7 @@ namespace ContentManager.Inspector
         /// </summary>
         private List<ComponentReference> GetFilterReferences(EventListFilterRule rule, Guid contentUniqueId, ContextType primaryContext, ContextType secondaryContext)
         {
-            var temporalReferences = new List<ComponentReference>();
+            var references = new List<ComponentReference>();
             foreach (string variableString in SelectedVariables)
             {
                 var fieldName = rule.MarkupData == null ? string.Empty : rule.MarkupData.Text;
@@ -347,10 +346,10 @@ namespace ContentManager.Inspector
                         ContextDetails = $"{friendlyFilter} {rule.SerializableOperator} {rule.Value}",
                         Hierarchy = _hierarchy
                     };
-                    temporalReferences.Add(reference);
+                    references.Add(reference);
                 }
             }
-            return temporalReferences;
+            return references;
         }
 
         /// <summary>

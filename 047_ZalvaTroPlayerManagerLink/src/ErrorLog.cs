@@ -181,8 +181,7 @@ namespace ZalvaTro.PlayerManagerLink
         public static string FilePath(DateTime dt, string prefix, string extension, string directory)
         {
             var logFileName = prefix + TimeUtil.DateToStamp(dt) + extension;
-            var filePath = Path.Combine(directory, logFileName);
-            return filePath;
+            return Path.Combine(directory, logFileName);
         }
 
         string FilePath(DateTime dt)

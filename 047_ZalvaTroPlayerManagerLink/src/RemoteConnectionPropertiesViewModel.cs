@@ -272,7 +272,7 @@ namespace ZalvaTro.PlayerManagerLink
 
             set
             {
-                SelectedProtocol = ContentManager.DataModel.ProtocolConverter.StringToProtocol((string)value);
+                SelectedProtocol = ContentManager.DataModel.ProtocolConverter.StringToProtocol(value);
             }
         }
 

@@ -114,7 +114,7 @@ namespace ZALVATRO.ContentPlayerTasks
 					Logging.Logger.Warn("Unexpected error when deleting downloaded deployment zip file.", ex);
 				}
 				try {
-					// Make sure new channel ID/version get stored in ddeviceSettings.xml, see PLA-22610.
+					// Make sure new channel ID/version get stored in ddeviceSettings.xml.
 					if (DeviceSettings.IsDirty()) _mainTask.CleanSettings(true, false, string.Empty, true, false);
 				} catch (Exception ex) {
 					Logging.Logger.Warn("Unexpected error when cleaning Device Settings.", ex);

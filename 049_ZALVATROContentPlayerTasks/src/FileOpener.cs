@@ -96,8 +96,7 @@ internal class FileOpener
 
 		// Either a stream or the last error is returned; the caller owns and must dispose the
 		// stream.
-		FileOpenerResult result = stream != null ? new FileOpenerResult(Path, stream) : new FileOpenerResult(Path, error!);
-		return result;
+		return stream != null ? new FileOpenerResult(Path, stream) : new FileOpenerResult(Path, error!);
 	}
 
 	private bool TryOpenStreamOrGetError([MaybeNullWhen(false)] out Stream stream, [MaybeNullWhen(true)] out Exception error)

@@ -487,8 +487,7 @@ namespace ZALVATRO.ContentPlayerTasks
                 {
                     // ToList copies under the lock, so callers can enumerate while other threads
                     // add profiles.
-                    var ret = _profiles.ToList();
-                    return ret;
+                    return _profiles.ToList();
                 }
             }
         }

@@ -331,17 +331,17 @@ namespace ZALVATRO.ContentPlayerTasks
 			};
 			scheduledContent.AddRecurrence(Recurrence.CreatePlayAlways());
 
-			ScheduledFormatTemplate staggeredTemplate = new ScheduledFormatTemplate()
+			ScheduledFormatTemplate scheduledTemplate = new ScheduledFormatTemplate()
 			{
 				Content				= template,
 			};
-			staggeredTemplate.AddRecurrence(Recurrence.CreatePlayAlways());
+			scheduledTemplate.AddRecurrence(Recurrence.CreatePlayAlways());
 			// AddRecurrence is done before ScheduledContents.First(), because this line depends on
 			// a scheduled-contents entry already existing.
-			staggeredTemplate.ScheduledContents.First().AddContent(scheduledContent);
+			scheduledTemplate.ScheduledContents.First().AddContent(scheduledContent);
 
 			Playlist playlist = new Playlist();
-			playlist.AddScheduledTemplate(staggeredTemplate);
+			playlist.AddScheduledTemplate(scheduledTemplate);
 
 			Machine machine = new Machine()
 			{
@@ -990,16 +990,16 @@ namespace ZALVATRO.ContentPlayerTasks
 						committer.Execute(attributeSerializer, dataSerializer, settingsSerializer, statusSerializer);
 
 						// Remove the deployment-manager folder if it is left empty.
-						var detritus = Paths.LocalDeploymentManagerPath(channelId);
-						if (Directory.Exists(detritus) && IO.IsDirectoryEmpty(detritus))
+						var deploymentManagerPath = Paths.LocalDeploymentManagerPath(channelId);
+						if (Directory.Exists(deploymentManagerPath) && IO.IsDirectoryEmpty(deploymentManagerPath))
 						{
 							try
 							{
-								Directory.Delete(detritus);
+								Directory.Delete(deploymentManagerPath);
 							}
 							catch (Exception e)
 							{
-								Logging.Logger.Error("Error deleting empty DeploymentManager folder \"" + detritus + "\".", e);
+								Logging.Logger.Error("Error deleting empty DeploymentManager folder \"" + deploymentManagerPath + "\".", e);
 							}
 						}
 					}

@@ -236,7 +236,6 @@ namespace ZalvaTro.Deploy
             // builds with no expander, receive the app itself and skip templates.
             result.Company.SerializationFlags = (isAppAware || AppExpander == null) ? SerializationFlags.SkipTemplates : SerializationFlags.None;
 
-            // WorkItem #10942
             // Moved the processing of @scheduled apps until after the contentcontexts and templates are added to the DeploymentData instance.
             // This allows us to resolve content feed urls in the context of an app.
             var scheduledApps = new List<ScheduledSignApp>();
@@ -432,7 +431,7 @@ namespace ZalvaTro.Deploy
                 }
             });
 
-            // work around for JWD2005-1260
+            // work around
             foreach (var sub in allItems.Subscriptions)
             {
                 if (sub.ChannelUniqueId != Guid.Empty)
@@ -458,11 +457,9 @@ namespace ZalvaTro.Deploy
             // single problem entry covers all of them.
             HandleCorruptScheduledItems(result, new BasicContext(machine, _dataHelper), corruptScheduledItems, problemsList);
 
-            // WorkItem 10942
             // Calculate the correct content and template paths for all library items included in the deployment.
             new PathIteratorNoCache().IteratePathsDeploymentData(result, (DynamicUrl location, IPlayerContext iterContext, ref string specifiedPath, string actualPath, object container, ILevel level, bool processDirectories) => ReplaceContentUrlWithResolvedUrl(location, context, result, _dataHelper));
 
-            // WorkItem #10942
             // Calculate the correct content and template paths for all library items included in the deployment's apps.
             var urlDialogParams = AppDeploymentUtils.CollectUrlDialogParameters(scheduledApps);
             // Per-machine configurations are keyed by scheduled app id and resolved separately

@@ -313,7 +313,7 @@ namespace ZalvaTro.Deploy
 
             // This signals the presence of an error that will prevent deployment across the board.
             // The Play or Signage Designer user account will not be able to read or write to the database,
-            // because they haven't been configured in the database. This should no longer occur (LM-7648).
+            // because they haven't been configured in the database. This should no longer occur.
             bool fatalError = false;
 
             lock (_lock)
@@ -707,7 +707,7 @@ namespace ZalvaTro.Deploy
                     // The state is set to Ended before Completed is raised, so handlers that read
                     // CurrentState see the final state.
                     CurrentState = DeploymentState.Ended;
-                    // LM-6320 we need to be sure the file(s) are indexed before this signal is release, try to have faith in the database.
+                    // we need to be sure the file(s) are indexed before this signal is release, try to have faith in the database.
                     OnCompleted(EventArgs.Empty);
                 }
 

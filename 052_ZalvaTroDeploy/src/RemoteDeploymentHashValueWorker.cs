@@ -352,7 +352,7 @@ namespace ZalvaTro.Deploy
                             }
                         }
                     }
-                    //  Convert non-local paths into local paths! (CWP-808)
+                    //  Convert non-local paths into local paths!
                     else if (location.DeploymentBehavior == DeploymentBehavior.AutomaticCopyToTransferFolder && !location.IsCustomUrl)
                     {
                         if (_worker.CancellationPending)

@@ -546,9 +546,9 @@ namespace ZALVATRO.ContentManagerShared.Export
 			// and consult the DB information
 
 			var newContext = new BasicContext(new Machine(), dataHelper);
-			var professionalIterator = new PathIteratorNoCache();
+			var pathIterator = new PathIteratorNoCache();
 
-			professionalIterator.IteratePathsContent(newContext, content, (DynamicUrl location, IPlayerContext ctx, ref string specifiedPath,
+			pathIterator.IteratePathsContent(newContext, content, (DynamicUrl location, IPlayerContext ctx, ref string specifiedPath,
 			                                                               string actualPath, object singleObject, ILevel parentLevel, bool isSingleObject) =>
 				DynamicUrlUtil.ReplaceContentUrlWithResolvedUrl(location, newContext));
 		}
@@ -573,9 +573,9 @@ namespace ZALVATRO.ContentManagerShared.Export
 					needFileStorage = DynamicUrlUtil.IsFile(content.DynamicUrl, context);
 				}
 
-				var professionalIterator = new PathIterator();
+				var pathIterator = new PathIterator();
 
-				professionalIterator.IteratePathsContent(context, content, (DynamicUrl location, IPlayerContext iterContext, ref string c,
+				pathIterator.IteratePathsContent(context, content, (DynamicUrl location, IPlayerContext iterContext, ref string c,
 				                                                            string specifiedPath, object p, ILevel s, bool t) => {
 					if (DynamicUrlUtil.IsFile(location, iterContext)) 
 						needFileStorage = true;

@@ -188,8 +188,7 @@ namespace ZALVATRO.ContentManagerShared.Upload
 
 		private IZalvatroDriveClient CreateZalvatroDriveClientInstance(SftpConnectionProperties connectionProperties)
 		{
-			IZalvatroDriveClient zalvatroDriveClientInstance = new ZalvatroDriveClient(connectionProperties.Hostname, connectionProperties.Username, connectionProperties.Password);
-			return zalvatroDriveClientInstance;
+			return new ZalvatroDriveClient(connectionProperties.Hostname, connectionProperties.Username, connectionProperties.Password);
 		}
 
 		private bool IsZalvatroDriveUrl(DynamicUrl dynamicUrl)

@@ -51,8 +51,7 @@ namespace ContentManager.Services.DataAccess
 			var client = CreateWebApiClient(ci);
 
 			string data = string.Empty;
-			bool result = PostObjectInternal<string, bool>(client, "api/data/repository", data);
-			return result;
+			return PostObjectInternal<string, bool>(client, "api/data/repository", data);
 		}
 
 		public IList<CompanyInfo> ConnectionCompanies(ConnectionInfo ci)
@@ -247,8 +246,7 @@ namespace ContentManager.Services.DataAccess
 		public DateTime? QueryLastModification(ConnectionInfo ci)
 		{
 			var client = CreateWebApiClient(ci);
-			DateTime? result = GetObjectInternal<DateTime?>(client, "api/data/lastmodification", "");
-			return result;
+			return GetObjectInternal<DateTime?>(client, "api/data/lastmodification", "");
 		}
 
 		public IList<AuditEntry> QueryUserHistory(ConnectionInfo ci, Guid userId, int startIndex, int pageSize)
@@ -353,8 +351,7 @@ namespace ContentManager.Services.DataAccess
 			const string path = "api/data/changes";
 			var client = CreateWebApiClient(ci);
 
-			bool hasUpdates = PostObjectInternal<StorageVersionInfo, bool>(client, path, storageVersion);
-			return hasUpdates;
+			return PostObjectInternal<StorageVersionInfo, bool>(client, path, storageVersion);
 		}
 
 		public bool StorageHasUpdatesForEntities(ConnectionInfo ci, StorageVersionInfo storageVersion, IDictionary<Guid, long> entityVersions)
@@ -457,8 +454,7 @@ namespace ContentManager.Services.DataAccess
 			var client = CreateWebApiClient(ci);
 			string path = $"api/data/{subPath}/{id}";
 
-			var result = GetObjectInternal<T>(client, path, "");
-			return result;
+			return GetObjectInternal<T>(client, path, "");
 		}
 
 		private WebApiClient CreateWebApiClient(ZALVATRO.CmCpWebShared.ConnectionInfo ci)
@@ -493,24 +489,20 @@ namespace ContentManager.Services.DataAccess
 			// AggregateException.
 			var apiTask = Task.Run(() =>
 				{
-					var result = client.GetObjectAsync<T>(endpoint, queryString).Result;
-					return result;
+					return client.GetObjectAsync<T>(endpoint, queryString).Result;
 				});
 
-			T retVal = apiTask.Result;
-			return retVal;
+			return apiTask.Result;
 		}
 
 		private TRet PostObjectInternal<TParam, TRet>(WebApiClient client, string endpoint, TParam data)
 		{
 			var apiTask = Task.Run(() =>
 				{
-					var result = client.PostObjectAsync<TParam, TRet>(endpoint, data).Result;
-					return result;
+					return client.PostObjectAsync<TParam, TRet>(endpoint, data).Result;
 				});
 
-			TRet retVal = apiTask.Result;
-			return retVal;
+			return apiTask.Result;
 		}
 
 		private void PostObjectInternal<T>(WebApiClient client, string endpoint, T data)

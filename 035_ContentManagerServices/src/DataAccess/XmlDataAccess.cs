@@ -21,13 +21,12 @@ namespace ContentManager.Services.DataAccess {
 			if (!Directory.Exists(ci.Path)) {
 				throw new DirectoryNotFoundException(string.Format("Directory {0} for XML database does not exist.", ci.Path));
 			}
-			DatabaseInfo dbi = new DatabaseInfo() { 
+			return new DatabaseInfo() { 
 				ConnectionSchema = ZALVATRO.CmCpWebShared.Schema.Latest,
 				EmptyRepository = false,
 				ConflictResolutionsSupported = false,
 				MultipleCompaniesStored = false
 			};
-			return dbi;
 		}
 
 		/// <summary>

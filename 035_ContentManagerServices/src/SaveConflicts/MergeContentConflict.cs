@@ -14,8 +14,8 @@ public class MergeContentConflict(MergeSaveConflictsSession session) : MergeConf
     /// </summary>
     protected override void Copy(SaveConflict conflict)
     {
-        Content killerContent = WorkingData.FindContent(conflict.LevelId);
-        WorkingData.CopyContent(killerContent);
+        Content userContent = WorkingData.FindContent(conflict.LevelId);
+        WorkingData.CopyContent(userContent);
         Revert(conflict);
     }
 

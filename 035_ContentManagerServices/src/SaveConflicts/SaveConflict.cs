@@ -244,7 +244,7 @@ namespace ContentManager.Services.SaveConflicts
                     if (value == ResolutionType.Replace)
                     {
                         //
-                        // Case 27324: A ContentPlayer that only has a change to ItemOrder
+                        // A ContentPlayer that only has a change to ItemOrder
                         // was causing a conflict because its parent had been deleted.
                         //
                         // Since then we've added accomodations for changes to ItemOrder.

@@ -138,7 +138,7 @@ namespace ContentManager.Services.SaveConflicts
 		private void LocateConflictsForRepositoryTreeItem(SaveConflictData conflicts, ChangeItem changeItem, ExternallyReferencedLevel dbItem)
 		{
 			string itemInConflictName = ItemInConflictName(changeItem);
-			var userItem = (ExternallyReferencedLevel)changeItem.Item;
+			var userItem = changeItem.Item;
 
 			if (dbItem != null)
 			{
@@ -195,7 +195,7 @@ namespace ContentManager.Services.SaveConflicts
 		private void LocateConflictsForCompanyItem(SaveConflictData conflicts, ChangeItem changeItem, ExternallyReferencedLevel dbItem)
 		{
 			var itemInConflictName = ItemInConflictName(changeItem);
-			var userItem = (ExternallyReferencedLevel)changeItem.Item;
+			var userItem = changeItem.Item;
 
 			bool isInConflict = false;
 
@@ -478,7 +478,7 @@ namespace ContentManager.Services.SaveConflicts
 
 				if (dbItem != null)
 				{
-					var userItem = (ExternallyReferencedLevel)changeItem.Item;
+					var userItem = changeItem.Item;
 					LocateConflictsForItem(userItem, dbItem, conflicts, itemInConflictName);
 				}
                 else
@@ -667,7 +667,7 @@ namespace ContentManager.Services.SaveConflicts
 			//if parent changed, register an ignore-only conflict
 			ExternallyReferencedLevel dbItem;
 			_dbItems.TryGetValue(changeItem.ItemId, out dbItem);
-			var userItem = (ExternallyReferencedLevel)changeItem.Item;
+			var userItem = changeItem.Item;
 
 			// A different parent in the database means the item was moved by one of the two users.
 			// The user's view of the tree is stale, so only ignoring the save is allowed.

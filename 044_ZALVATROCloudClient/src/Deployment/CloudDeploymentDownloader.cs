@@ -91,8 +91,7 @@ namespace ZALVATRO.CloudClient.Deployment
 
             if (response.IsSuccessStatusCode)
             {
-                string responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                return responseContent;
+                return await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             }
             else
             {

@@ -32,7 +32,7 @@ namespace ZalvaTro.Deploy.DeploymentProblems
         {
             return string.Format(
                 "The player \"{0}\" has one or more scheduled items that reference a non-existing library item.", 
-                (this._level as ExternallyReferencedLevel).Name);
+                this._level.Name);
         }
 
         public override string Description
@@ -48,7 +48,7 @@ namespace ZalvaTro.Deploy.DeploymentProblems
         public override IList<string> GetDisplayParameters()
         {
             var parameters = new List<string>();
-            parameters.Add((this._level as ExternallyReferencedLevel).Name);
+            parameters.Add(this._level.Name);
             return parameters;
         }
     }

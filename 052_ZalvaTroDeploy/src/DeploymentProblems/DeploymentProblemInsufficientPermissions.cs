@@ -34,8 +34,7 @@ namespace ZalvaTro.Deploy.DeploymentProblems
         public override IList<string> GetDisplayParameters()
         {
             // The only display parameter is the player's name.
-            var parameters = new List<string> { TargetPlayer.Name };
-            return parameters;
+            return new List<string> { TargetPlayer.Name };
         }
     }
 }

@@ -45,8 +45,7 @@ namespace ZalvaTro.Deploy.DeploymentProblems
 
         public override IList<string> GetDisplayParameters()
         {
-            var parameters = new List<string> { _sourceFileInfo.FullName };
-            return parameters;
+            return new List<string> { _sourceFileInfo.FullName };
         }
 
         /// <summary>

@@ -43,8 +43,7 @@ namespace ZalvaTro.Deploy.DeploymentProblems
 
 		public override IList<string> GetDisplayParameters()
 		{
-			var parameters = new List<string> { DeploymentData.FindMachine().Name, ErrorMessage };
-			return parameters;
+			return new List<string> { DeploymentData.FindMachine().Name, ErrorMessage };
 		}
 
 		public override int Severity
