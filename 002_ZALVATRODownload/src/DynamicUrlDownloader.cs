@@ -1407,8 +1407,8 @@ public class DynamicUrlDownloader : IDisposable
     // See HttpUtility.UrlEncode method in Powertoys CmdRedir project.
     private static byte[] UrlEncodeBytesToBytesInternal(byte[] bytes, int offset, int count, bool alwaysCreateReturnValue)
     {
-        int num = 0;
-        int num2 = 0;
+        int spaceCount = 0;
+        int unsafeCount = 0;
         for (int i = 0; i < count; i++)
         {
             // Each byte is treated as a char, so bytes of multi-byte UTF-8 sequences (0x80 and up)
@@ -1416,45 +1416,45 @@ public class DynamicUrlDownloader : IDisposable
             char ch = (char)bytes[offset + i];
             if (ch == ' ')
             {
-                num++;
+                spaceCount++;
             }
             else if (!IsSafe(ch))
             {
-                num2++;
+                unsafeCount++;
             }
         }
 
         // When every byte is already safe and there is no space, the input array itself is
         // returned rather than a copy.
-        if (!alwaysCreateReturnValue && num == 0 && num2 == 0)
+        if (!alwaysCreateReturnValue && spaceCount == 0 && unsafeCount == 0)
         {
             return bytes;
         }
 
         // Only non-safe bytes other than space grow the output, each by two extra bytes for "%XY";
-        // a space becomes a single '+', so the length stays count + num2 * 2. For example "a b&c"
+        // a space becomes a single '+', so the length stays count + unsafeCount * 2. For example "a b&c"
         // (5 bytes) has one space and one '&', giving 5 + 2 = 7 bytes: "a+b%26c".
-        byte[] buffer = new byte[count + (num2 * 2)];
-        int num4 = 0;
+        byte[] buffer = new byte[count + (unsafeCount * 2)];
+        int outputIndex = 0;
         for (int j = 0; j < count; j++)
         {
             byte b = bytes[offset + j];
             char ch2 = (char)b;
             if (IsSafe(ch2))
             {
-                buffer[num4++] = b;
+                buffer[outputIndex++] = b;
             }
             else if (ch2 == ' ')
             {
-                buffer[num4++] = 0x2b;
+                buffer[outputIndex++] = 0x2b;
             }
             else
             {
-                buffer[num4++] = 0x25;
+                buffer[outputIndex++] = 0x25;
                 // The high nibble is written first, then the low nibble, giving two hex digits per
                 // unsafe byte.
-                buffer[num4++] = (byte)IntToHex((b >> 4) & 15);
-                buffer[num4++] = (byte)IntToHex(b & 15);
+                buffer[outputIndex++] = (byte)IntToHex((b >> 4) & 15);
+                buffer[outputIndex++] = (byte)IntToHex(b & 15);
             }
         }
 

@@ -67,12 +67,12 @@ namespace ZalvaTro.Wayfinding
 			{
 				// A closed arc's To is the same point as From, so it is counted once. Example: a
 				// closed triangle with 2 inner points has 3 distinct points but 4 points in all.
-				int num = _innerPoints.Count + 1;
+				int count = _innerPoints.Count + 1;
 				if (!IsClosed)
 				{
-					num++;
+					count++;
 				}
-				return num;
+				return count;
 			}
 		}
 
@@ -186,15 +186,15 @@ namespace ZalvaTro.Wayfinding
 		public int FindIntersectingSegment(ArcSegment segment)
 		{
 			int result = -1;
-			int num = 0;
+			int index = 0;
 			foreach (ArcSegment segment2 in Segments)
 			{
 				if (ArcSegment.Intersection(segment2, segment) != IntersectionType.Disjoint)
 				{
-					result = num;
+					result = index;
 					break;
 				}
-				num++;
+				index++;
 			}
 			return result;
 		}
@@ -203,16 +203,16 @@ namespace ZalvaTro.Wayfinding
 		{
 			distance = double.MaxValue;
 			int result = -1;
-			int num = 0;
+			int index = 0;
 			foreach (ArcSegment segment in Segments)
 			{
-				double num2 = segment.Distance(p);
-				if (num2 < distance)
+				double segmentDistance = segment.Distance(p);
+				if (segmentDistance < distance)
 				{
-					result = num;
-					distance = num2;
+					result = index;
+					distance = segmentDistance;
 				}
-				num++;
+				index++;
 			}
 			return result;
 		}
@@ -221,20 +221,20 @@ namespace ZalvaTro.Wayfinding
 		{
 			int result = -1;
 			distance2 = double.MaxValue;
-			int num = 0;
+			int index = 0;
 			foreach (PointD distinctPoint in DistinctPoints)
 			{
-				double num2 = point.X - distinctPoint.X;
-				double num3 = point.Y - distinctPoint.Y;
+				double dx = point.X - distinctPoint.X;
+				double dy = point.Y - distinctPoint.Y;
 				// Compares squared distances to avoid square roots. The returned index counts
 				// distinct points, and distance2 stays squared.
-				double num4 = num2 * num2 + num3 * num3;
-				if (num4 < distance2)
+				double squaredDistance = dx * dx + dy * dy;
+				if (squaredDistance < distance2)
 				{
-					result = num;
-					distance2 = num4;
+					result = index;
+					distance2 = squaredDistance;
 				}
-				num++;
+				index++;
 			}
 			return result;
 		}
@@ -447,12 +447,12 @@ namespace ZalvaTro.Wayfinding
 
 		private void RemoveInnerPointAt(int arcPointIndex)
 		{
-			int num = arcPointIndex - 1;
-			if (num < 0 || num >= _innerPoints.Count)
+			int innerIndex = arcPointIndex - 1;
+			if (innerIndex < 0 || innerIndex >= _innerPoints.Count)
 			{
 				throw new ArgumentOutOfRangeException("arcPointIndex", "Arc.RemoveInnerPointAt: point index must refer to inner point.");
 			}
-			_innerPoints.RemoveAt(num);
+			_innerPoints.RemoveAt(innerIndex);
 		}
 
 		public static bool IsClockwise(IEnumerable<PointD> points)
@@ -461,17 +461,17 @@ namespace ZalvaTro.Wayfinding
 			{
 				throw new ArgumentException("Arc.IsClockwise: must provide at least three points.", "points");
 			}
-			double num = 0.0;
-			PointD pointD = points.Last();
+			double sum = 0.0;
+			PointD previous = points.Last();
 			foreach (PointD point in points)
 			{
 				// Shoelace-style sum of (x2 - x1) * (y2 + y1) over each edge, including
 				// last-to-first. With y pointing up, a positive sum means clockwise. Example:
 				// (0,0),(0,1),(1,1),(1,0) sums to 0+0+2+0 = 2, so clockwise.
-				num += (point.X - pointD.X) * (point.Y + pointD.Y);
-				pointD = point;
+				sum += (point.X - previous.X) * (point.Y + previous.Y);
+				previous = point;
 			}
-			return num > 0.0;
+			return sum > 0.0;
 		}
 
 		public static Arc CreatePolygon(IEnumerable<PointD> points, Area area)
