@@ -415,86 +415,86 @@ namespace ZalvaTro.PlayerViewWpf.Controls
         /// </summary>
         private static void GenerateGeometry(StreamGeometryContext ctx, Rect rect, BorderRadii radii)
         {
-            var point = new Point(radii.LeftTop, 0.0);
-            var point2 = new Point(rect.Width - radii.RightTop, 0.0);
-            var point3 = new Point(rect.Width, radii.TopRight);
-            var point4 = new Point(rect.Width, rect.Height - radii.BottomRight);
-            var point5 = new Point(rect.Width - radii.RightBottom, rect.Height);
-            var point6 = new Point(radii.LeftBottom, rect.Height);
-            var point7 = new Point(0.0, rect.Height - radii.BottomLeft);
-            var point8 = new Point(0.0, radii.TopLeft);
+            var topLeft = new Point(radii.LeftTop, 0.0);
+            var topRight = new Point(rect.Width - radii.RightTop, 0.0);
+            var rightTop = new Point(rect.Width, radii.TopRight);
+            var rightBottom = new Point(rect.Width, rect.Height - radii.BottomRight);
+            var bottomRight = new Point(rect.Width - radii.RightBottom, rect.Height);
+            var bottomLeft = new Point(radii.LeftBottom, rect.Height);
+            var leftBottom = new Point(0.0, rect.Height - radii.BottomLeft);
+            var leftTop = new Point(0.0, radii.TopLeft);
             // If the two top radii overlap, both points move to the proportional split. Example:
             // width 20 with radii 30 and 10 puts both points at 0.75 * 20 = 15.
-            if (point.X > point2.X)
+            if (topLeft.X > topRight.X)
             {
-                var num = DivideSpecial(radii.LeftTop, radii.RightTop) * rect.Width;
-                point.X = num;
-                point2.X = num;
+                var split = DivideSpecial(radii.LeftTop, radii.RightTop) * rect.Width;
+                topLeft.X = split;
+                topRight.X = split;
             }
 
-            if (point3.Y > point4.Y)
+            if (rightTop.Y > rightBottom.Y)
             {
-                var num = DivideSpecial(radii.TopRight, radii.BottomRight) * rect.Height;
-                point3.Y = num;
-                point4.Y = num;
+                var split = DivideSpecial(radii.TopRight, radii.BottomRight) * rect.Height;
+                rightTop.Y = split;
+                rightBottom.Y = split;
             }
 
-            if (point5.X < point6.X)
+            if (bottomRight.X < bottomLeft.X)
             {
-                var num = DivideSpecial(radii.LeftBottom, radii.RightBottom) * rect.Width;
-                point5.X = num;
-                point6.X = num;
+                var split = DivideSpecial(radii.LeftBottom, radii.RightBottom) * rect.Width;
+                bottomRight.X = split;
+                bottomLeft.X = split;
             }
 
-            if (point7.Y < point8.Y)
+            if (leftBottom.Y < leftTop.Y)
             {
-                var num = DivideSpecial(radii.TopLeft, radii.BottomLeft) * rect.Height;
-                point7.Y = num;
-                point8.Y = num;
+                var split = DivideSpecial(radii.TopLeft, radii.BottomLeft) * rect.Height;
+                leftBottom.Y = split;
+                leftTop.Y = split;
             }
 
             var vector = new Vector(rect.TopLeft.X, rect.TopLeft.Y);
-            point += vector;
-            point2 += vector;
-            point3 += vector;
-            point4 += vector;
-            point5 += vector;
-            point6 += vector;
-            point7 += vector;
-            point8 += vector;
-            ctx.BeginFigure(point, true, true);
-            ctx.LineTo(point2, true, false);
-            double num2 = rect.TopRight.X - point2.X;
-            double num3 = point3.Y - rect.TopRight.Y;
+            topLeft += vector;
+            topRight += vector;
+            rightTop += vector;
+            rightBottom += vector;
+            bottomRight += vector;
+            bottomLeft += vector;
+            leftBottom += vector;
+            leftTop += vector;
+            ctx.BeginFigure(topLeft, true, true);
+            ctx.LineTo(topRight, true, false);
+            double radiusX = rect.TopRight.X - topRight.X;
+            double radiusY = rightTop.Y - rect.TopRight.Y;
             // A corner with no radius in either direction gets no arc, so the lines meet at a
             // square corner.
-            if (!DoubleUtil.IsZero(num2) || !DoubleUtil.IsZero(num3))
+            if (!DoubleUtil.IsZero(radiusX) || !DoubleUtil.IsZero(radiusY))
             {
-                ctx.ArcTo(point3, new Size(num2, num3), 0.0, false, SweepDirection.Clockwise, true, false);
+                ctx.ArcTo(rightTop, new Size(radiusX, radiusY), 0.0, false, SweepDirection.Clockwise, true, false);
             }
 
-            ctx.LineTo(point4, true, false);
-            num2 = rect.BottomRight.X - point5.X;
-            num3 = rect.BottomRight.Y - point4.Y;
-            if (!DoubleUtil.IsZero(num2) || !DoubleUtil.IsZero(num3))
+            ctx.LineTo(rightBottom, true, false);
+            radiusX = rect.BottomRight.X - bottomRight.X;
+            radiusY = rect.BottomRight.Y - rightBottom.Y;
+            if (!DoubleUtil.IsZero(radiusX) || !DoubleUtil.IsZero(radiusY))
             {
-                ctx.ArcTo(point5, new Size(num2, num3), 0.0, false, SweepDirection.Clockwise, true, false);
+                ctx.ArcTo(bottomRight, new Size(radiusX, radiusY), 0.0, false, SweepDirection.Clockwise, true, false);
             }
 
-            ctx.LineTo(point6, true, false);
-            num2 = point6.X - rect.BottomLeft.X;
-            num3 = rect.BottomLeft.Y - point7.Y;
-            if (!DoubleUtil.IsZero(num2) || !DoubleUtil.IsZero(num3))
+            ctx.LineTo(bottomLeft, true, false);
+            radiusX = bottomLeft.X - rect.BottomLeft.X;
+            radiusY = rect.BottomLeft.Y - leftBottom.Y;
+            if (!DoubleUtil.IsZero(radiusX) || !DoubleUtil.IsZero(radiusY))
             {
-                ctx.ArcTo(point7, new Size(num2, num3), 0.0, false, SweepDirection.Clockwise, true, false);
+                ctx.ArcTo(leftBottom, new Size(radiusX, radiusY), 0.0, false, SweepDirection.Clockwise, true, false);
             }
 
-            ctx.LineTo(point8, true, false);
-            num2 = point.X - rect.TopLeft.X;
-            num3 = point8.Y - rect.TopLeft.Y;
-            if (!DoubleUtil.IsZero(num2) || !DoubleUtil.IsZero(num3))
+            ctx.LineTo(leftTop, true, false);
+            radiusX = topLeft.X - rect.TopLeft.X;
+            radiusY = leftTop.Y - rect.TopLeft.Y;
+            if (!DoubleUtil.IsZero(radiusX) || !DoubleUtil.IsZero(radiusY))
             {
-                ctx.ArcTo(point, new Size(num2, num3), 0.0, false, SweepDirection.Clockwise, true, false);
+                ctx.ArcTo(topLeft, new Size(radiusX, radiusY), 0.0, false, SweepDirection.Clockwise, true, false);
             }
         }
 
@@ -575,43 +575,43 @@ namespace ZalvaTro.PlayerViewWpf.Controls
                 var cornerRadius = CornerRadius;
                 // On this path the corners are uniform, so TopLeft stands for all four.
                 var isRounded = !DoubleUtil.IsZero(cornerRadius.TopLeft);
-                Point point;
-                Point point2;
+                Point innerTopLeft;
+                Point innerBottomRight;
                 if (useLayoutRounding)
                 {
                     var left = RoundLayoutValue(borderThickness.Left, UiUtil.DpiScaleX);
-                    point = new Point(left, RoundLayoutValue(borderThickness.Top, UiUtil.DpiScaleY));
+                    innerTopLeft = new Point(left, RoundLayoutValue(borderThickness.Top, UiUtil.DpiScaleY));
                     // With this switch set, ArrangeOverride left the thickness unrounded. Here the
                     // far corner is rounded as a whole, instead of subtracting rounded
                     // thicknesses.
                     if (FrameworkAppContextSwitches_DoNotApplyLayoutRoundingToMarginsAndBorderThickness)
                     {
-                        point2 = new Point(RoundLayoutValue(RenderSize.Width - borderThickness.Right, UiUtil.DpiScaleX),
+                        innerBottomRight = new Point(RoundLayoutValue(RenderSize.Width - borderThickness.Right, UiUtil.DpiScaleX),
                             RoundLayoutValue(RenderSize.Height - borderThickness.Bottom, UiUtil.DpiScaleY));
                     }
                     else
                     {
-                        point2 = new Point(RenderSize.Width - RoundLayoutValue(borderThickness.Right, UiUtil.DpiScaleX),
+                        innerBottomRight = new Point(RenderSize.Width - RoundLayoutValue(borderThickness.Right, UiUtil.DpiScaleX),
                             RenderSize.Height - RoundLayoutValue(borderThickness.Bottom, UiUtil.DpiScaleY));
                     }
                 }
                 else
                 {
-                    point = new Point(borderThickness.Left, borderThickness.Top);
-                    point2 = new Point(RenderSize.Width - borderThickness.Right, RenderSize.Height - borderThickness.Bottom);
+                    innerTopLeft = new Point(borderThickness.Left, borderThickness.Top);
+                    innerBottomRight = new Point(RenderSize.Width - borderThickness.Right, RenderSize.Height - borderThickness.Bottom);
                 }
 
                 // If the border leaves no positive area inside it, no background is drawn.
-                if (point2.X > point.X && point2.Y > point.Y)
+                if (innerBottomRight.X > innerTopLeft.X && innerBottomRight.Y > innerTopLeft.Y)
                 {
                     if (isRounded)
                     {
                         var topLeft = new BorderRadii(cornerRadius, borderThickness, false).TopLeft;
-                        dc.DrawRoundedRectangle(background, null, new Rect(point, point2), topLeft, topLeft);
+                        dc.DrawRoundedRectangle(background, null, new Rect(innerTopLeft, innerBottomRight), topLeft, topLeft);
                         return;
                     }
 
-                    dc.DrawRectangle(background, null, new Rect(point, point2));
+                    dc.DrawRectangle(background, null, new Rect(innerTopLeft, innerBottomRight));
                 }
             }
         }
@@ -688,9 +688,9 @@ namespace ZalvaTro.PlayerViewWpf.Controls
                             // A stroke is centred on its path, so insetting by half the pen keeps
                             // it inside RenderSize. Example: thickness 4 on 100x50 gives the rect
                             // (2,2)-(98,48).
-                            var num = pen.Thickness * 0.5;
-                            var rectangle = new Rect(new Point(num, num),
-                                new Point(RenderSize.Width - num, RenderSize.Height - num));
+                            var inset = pen.Thickness * 0.5;
+                            var rectangle = new Rect(new Point(inset, inset),
+                                new Point(RenderSize.Width - inset, RenderSize.Height - inset));
                             if (isRounded)
                             {
                                 dc.DrawRoundedRectangle(null, pen, rectangle, topLeft, topLeft);
@@ -701,17 +701,17 @@ namespace ZalvaTro.PlayerViewWpf.Controls
                             return;
                         }
 
-                        Point point;
-                        Point point2;
-                        double num2;
+                        Point lineStart;
+                        Point lineEnd;
+                        double halfThickness;
                         // Uneven sides are drawn as separate full-length lines, one pen per side,
                         // and they overlap at the corners.
                         if (DoubleUtil.GreaterThan(borderThickness.Left, 0.0))
                         {
-                            num2 = pen.Thickness * 0.5;
-                            point = new Point(num2, 0.0);
-                            point2 = new Point(num2, RenderSize.Height);
-                            dc.DrawLine(pen, point, point2);
+                            halfThickness = pen.Thickness * 0.5;
+                            lineStart = new Point(halfThickness, 0.0);
+                            lineEnd = new Point(halfThickness, RenderSize.Height);
+                            dc.DrawLine(pen, lineStart, lineEnd);
                         }
 
                         if (DoubleUtil.GreaterThan(borderThickness.Right, 0.0))
@@ -740,10 +740,10 @@ namespace ZalvaTro.PlayerViewWpf.Controls
                                 RightPenCache = pen;
                             }
 
-                            num2 = pen.Thickness * 0.5;
-                            point = new Point(RenderSize.Width - num2, 0.0);
-                            point2 = new Point(RenderSize.Width - num2, RenderSize.Height);
-                            dc.DrawLine(pen, point, point2);
+                            halfThickness = pen.Thickness * 0.5;
+                            lineStart = new Point(RenderSize.Width - halfThickness, 0.0);
+                            lineEnd = new Point(RenderSize.Width - halfThickness, RenderSize.Height);
+                            dc.DrawLine(pen, lineStart, lineEnd);
                         }
 
                         if (DoubleUtil.GreaterThan(borderThickness.Top, 0.0))
@@ -772,10 +772,10 @@ namespace ZalvaTro.PlayerViewWpf.Controls
                                 TopPenCache = pen;
                             }
 
-                            num2 = pen.Thickness * 0.5;
-                            point = new Point(0.0, num2);
-                            point2 = new Point(RenderSize.Width, num2);
-                            dc.DrawLine(pen, point, point2);
+                            halfThickness = pen.Thickness * 0.5;
+                            lineStart = new Point(0.0, halfThickness);
+                            lineEnd = new Point(RenderSize.Width, halfThickness);
+                            dc.DrawLine(pen, lineStart, lineEnd);
                         }
 
                         if (DoubleUtil.GreaterThan(borderThickness.Bottom, 0.0))
@@ -804,10 +804,10 @@ namespace ZalvaTro.PlayerViewWpf.Controls
                                 BottomPenCache = pen;
                             }
 
-                            num2 = pen.Thickness * 0.5;
-                            point = new Point(0.0, RenderSize.Height - num2);
-                            point2 = new Point(RenderSize.Width, RenderSize.Height - num2);
-                            dc.DrawLine(pen, point, point2);
+                            halfThickness = pen.Thickness * 0.5;
+                            lineStart = new Point(0.0, RenderSize.Height - halfThickness);
+                            lineEnd = new Point(RenderSize.Width, RenderSize.Height - halfThickness);
+                            dc.DrawLine(pen, lineStart, lineEnd);
                         }
                     }
                 }
