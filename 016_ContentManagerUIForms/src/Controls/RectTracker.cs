@@ -137,29 +137,29 @@ public class RectTracker : Control
 
     private bool CanHit(ResizeBorder rb)
     {
-        bool flag;
+        bool usable;
         switch (rb)
         {
             case ResizeBorder.Top:
             case ResizeBorder.Bottom:
-                flag = CanResizeVertical;
+                usable = CanResizeVertical;
                 break;
 
             case ResizeBorder.TopLeft:
             case ResizeBorder.TopRight:
             case ResizeBorder.BottomLeft:
             case ResizeBorder.BottomRight:
-                flag = CanResizeHorizontal && CanResizeVertical;
+                usable = CanResizeHorizontal && CanResizeVertical;
                 break;
             case ResizeBorder.Right:
             case ResizeBorder.Left:
-                flag = CanResizeHorizontal;
+                usable = CanResizeHorizontal;
                 break;
             default:
-                flag = false;
+                usable = false;
                 break;
         }
-        return flag;
+        return usable;
     }
 
     protected void HitTest(Point point)

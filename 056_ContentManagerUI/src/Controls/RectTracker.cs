@@ -152,12 +152,12 @@ namespace ContentManager.UI.Controls
         /// <param name="rb">The resize handle to check.</param>
         private bool CanHit(ResizeBorder rb)
         {
-            bool flag;
+            bool usable;
             switch (rb)
             {
                 case ResizeBorder.Top:
                 case ResizeBorder.Bottom:
-                    flag = CanResizeVertical;
+                    usable = CanResizeVertical;
                     break;
                 case ResizeBorder.TopLeft:
                 case ResizeBorder.BottomRight:
@@ -165,17 +165,17 @@ namespace ContentManager.UI.Controls
                 case ResizeBorder.BottomLeft:
                     // Corner handles change both width and height, so they are usable only when
                     // both directions may be resized.
-                    flag = CanResizeHorizontal && CanResizeVertical;
+                    usable = CanResizeHorizontal && CanResizeVertical;
                     break;
                 case ResizeBorder.Left:
                 case ResizeBorder.Right:
-                    flag = CanResizeHorizontal;
+                    usable = CanResizeHorizontal;
                     break;
                 default:
-                    flag = false;
+                    usable = false;
                     break;
             }
-            return flag;
+            return usable;
         }
 
          /// <summary>
@@ -184,7 +184,7 @@ namespace ContentManager.UI.Controls
         /// <param name="point">The point to test, in client coordinates.</param>
         protected void HitTest(Point point)
         {
-            bool flag = false;
+            bool handleHit = false;
 
             if (_handles.Length > 0)
             {
@@ -195,7 +195,7 @@ namespace ContentManager.UI.Controls
                 {
                     if (CanHit(b) && _handles[(int)b].Contains(point))
                     {
-                        flag = true;
+                        handleHit = true;
                         _currentBorder = b;
                         break;
                     }
@@ -205,7 +205,7 @@ namespace ContentManager.UI.Controls
             // When the point is over no handle, _currentBorder keeps its previous value unless the
             // point is inside the client area. The clipped Region limits that area to the frame
             // and outlines.
-            if (!flag && this.ClientRectangle.Contains(point))
+            if (!handleHit && this.ClientRectangle.Contains(point))
                 _currentBorder = ResizeBorder.Middle;
 
             CheckCursor();
@@ -628,13 +628,13 @@ namespace ContentManager.UI.Controls
 
         private bool IsClosestPeer(int location, int peerLocation, ref int edgeProximity)
         {
-            bool flag = false;
+            bool isCloser = false;
             if (Math.Abs(peerLocation - location) < edgeProximity)
             {
                 edgeProximity = Math.Abs(peerLocation - location);
-                flag = true;
+                isCloser = true;
             }
-            return flag;
+            return isCloser;
         }
 
         private int GetPeerDimensionToCheck(ITrackable peer, DimensionToCheck dimensionToCheck)
@@ -674,28 +674,28 @@ namespace ContentManager.UI.Controls
 
         private int CheckedX(int x, DimensionToCheck dimensionToCheck)
         {
-            int num;
+            int snapped;
             // Peer snapping takes precedence over the grid. The grid applies only when SnapToPeers
             // is false and GridSize is not empty.
             if (SnapToPeers)
-                num = SnappedToPeerEdgeX(x, dimensionToCheck);
+                snapped = SnappedToPeerEdgeX(x, dimensionToCheck);
             else if (GridSize.IsEmpty)
-                num = x;
+                snapped = x;
             else
-                num = x - x % GridSize.Width;
-            return num;
+                snapped = x - x % GridSize.Width;
+            return snapped;
         }
 
         private int CheckedY(int y, DimensionToCheck dimensionToCheck)
         {
-            int num;
+            int snapped;
             if (SnapToPeers)
-                num = SnappedToPeerEdgeY(y, dimensionToCheck);
+                snapped = SnappedToPeerEdgeY(y, dimensionToCheck);
             else if (GridSize.IsEmpty)
-                num = y;
+                snapped = y;
             else
-                num = y - y % GridSize.Height;
-            return num;
+                snapped = y - y % GridSize.Height;
+            return snapped;
         }
 
         #endregion CheckedX/Y
@@ -910,8 +910,8 @@ namespace ContentManager.UI.Controls
         {
             // With bounds 10 and 25, the midpoint is 17. The returned value is the correction that
             // aligns this midpoint with a peer centre.
-            int num = (firstBound + secondBound) / 2;
-            return (checkX ? CheckedX(num, DimensionToCheck.HorizontalCenter) : CheckedY(num, DimensionToCheck.VerticalCenter)) - num;
+            int midpoint = (firstBound + secondBound) / 2;
+            return (checkX ? CheckedX(midpoint, DimensionToCheck.HorizontalCenter) : CheckedY(midpoint, DimensionToCheck.VerticalCenter)) - midpoint;
         }
 
         #endregion Snaps
@@ -1004,18 +1004,18 @@ namespace ContentManager.UI.Controls
                     // Item bounds are in the parent's coordinates. Going through screen
                     // coordinates converts them into this tracker's client space.
                     Rectangle local = item.Parent.RectangleToScreen(item.Bounds);
-                    Rectangle rectangle = RectangleToClient(local);
-                    Rectangle bounds = Rectangle.Inflate(rectangle, _handleSize.Width, _handleSize.Height);
+                    Rectangle clientBounds = RectangleToClient(local);
+                    Rectangle bounds = Rectangle.Inflate(clientBounds, _handleSize.Width, _handleSize.Height);
 
-                    ControlPaint.DrawSelectionFrame(e.Graphics, true, bounds, rectangle, BackColor);
+                    ControlPaint.DrawSelectionFrame(e.Graphics, true, bounds, clientBounds, BackColor);
 
                     for (ResizeBorder b = 0; b < ResizeBorder.Middle; b++)
                     {
                         if (!this.CanHit(b))
                             continue;
 
-                        Rectangle rectangle3 = _handles[(int)b];
-                        ControlPaint.DrawGrabHandle(e.Graphics, rectangle3, true, true);
+                        Rectangle handle = _handles[(int)b];
+                        ControlPaint.DrawGrabHandle(e.Graphics, handle, true, true);
                     }
                     e.Graphics.ResetClip();
                 }
@@ -1096,10 +1096,10 @@ namespace ContentManager.UI.Controls
 
             // A repaint is needed only if a drag was active, because OnPaint skipped the frame
             // while _mouseDownLocation was set.
-            bool flag = this._mouseDownLocation != Point.Empty;
+            bool wasDragging = this._mouseDownLocation != Point.Empty;
             this._mouseDownLocation = Point.Empty;
             CalculateBounds();
-            if (flag)
+            if (wasDragging)
                 Invalidate();
         }
 
@@ -1132,7 +1132,7 @@ namespace ContentManager.UI.Controls
 
         public bool AllowMove2X(int x)
         {
-            bool flag = false;
+            bool allowed = false;
  
             if (this.IsTrackingControl())
             {
@@ -1147,7 +1147,7 @@ namespace ContentManager.UI.Controls
                         {
                             if ((x + item.Bounds.Width) > 0)
                             {
-                                flag = true;
+                                allowed = true;
                                 continue;
                             }
                         }
@@ -1156,12 +1156,12 @@ namespace ContentManager.UI.Controls
                 }
             }
 
-            return flag;
+            return allowed;
         }
 
         public bool AllowMove2Y(int y)
         {
-            bool flag = false;
+            bool allowed = false;
     
             if (this.IsTrackingControl())
             {
@@ -1173,7 +1173,7 @@ namespace ContentManager.UI.Controls
                         {
                             if ((y + item.Bounds.Height) > 0)
                             {
-                                flag = true;
+                                allowed = true;
                                 continue;
                             }
                         }
@@ -1182,7 +1182,7 @@ namespace ContentManager.UI.Controls
                 }
             }
 
-            return flag;
+            return allowed;
         }
 
         public void ControlsChanged()
