@@ -316,7 +316,7 @@ namespace ContentManager.UI
             if (sourceLevel is ContentManager.DataModel.Location && targetLevel is ContentManager.DataModel.Location
             && targetLevel is not ContentManager.DataModel.Company && (Controller.GetTreeGridSelectedNodes().Count() == 1))
             {
-                // Single location, pop-up a menu controller allowing users to move or copy (bug #424)
+                // Single location, pop-up a menu controller allowing users to move or copy
                 var allowDuplicates = (System.Windows.Forms.Control.ModifierKeys != System.Windows.Forms.Keys.Control
                  && System.Windows.Forms.Control.ModifierKeys != System.Windows.Forms.Keys.Alt);
                 this.treeGridDragDropContextMenu.Tag = new TreeGrid.TreeItemDragDropData(sourceLevel, targetLevel, allowDuplicates);
