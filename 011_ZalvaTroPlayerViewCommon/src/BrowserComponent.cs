@@ -472,7 +472,7 @@ namespace ZalvaTro.PlayerViewCommon
             if (JsonSerializer.TryParseJsonString(jsonLocation, out DynamicUrl? dynamicUrl))
             {
                 // This blocks until the document has been retrieved once.
-                var cachedDocument = ((ICachedDocumentRequester)Settings.DownloadService!).RequestCachedDocument(dynamicUrl, Player.Context, StrategyInfo.File, Player.Content.UpdateInterval).RetrieveOnceSync();
+                var cachedDocument = Settings.DownloadService!.RequestCachedDocument(dynamicUrl, Player.Context, StrategyInfo.File, Player.Content.UpdateInterval).RetrieveOnceSync();
                 var path = cachedDocument.LocalPath;
                 // The cache entry is released before the file is read, and only the path is kept.
                 cachedDocument.Release();

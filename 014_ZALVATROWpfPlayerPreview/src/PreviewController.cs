@@ -174,7 +174,7 @@ namespace ZALVATRO.WpfPlayerPreview
             // These are process-wide services, so they pair with the Startup call in
             // InitializeCore.
             ProgressiveDataManager.ShutDown();
-            ((IDownloadService)Settings.DownloadService).DataAdapterManager.Clear();
+            Settings.DownloadService.DataAdapterManager.Clear();
         }
 
         /// <summary>

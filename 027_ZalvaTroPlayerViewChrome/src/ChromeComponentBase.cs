@@ -367,7 +367,7 @@ namespace ZalvaTro.PlayerViewChrome
         {
             if (JsonSerializer.TryParseJsonString(jsonLocation, out DynamicUrl location))
             {
-                var cached = ((ICachedDocumentRequester)Settings.DownloadService).RequestCachedDocument(location, Player.Context, StrategyInfo.File,
+                var cached = Settings.DownloadService.RequestCachedDocument(location, Player.Context, StrategyInfo.File,
                     Player.Content.UpdateInterval).RetrieveOnceSync();
                 var path = cached.LocalPath;
                 cached.Release();

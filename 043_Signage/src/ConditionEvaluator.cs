@@ -70,7 +70,7 @@ namespace Signage
             {
                 // Settings.DownloadService must implement ILiveDataEvaluatorProvider, or this cast
                 // throws InvalidCastException.
-                result = ((ILiveDataEvaluatorProvider)Settings.DownloadService).LiveDataEvaluator.BooleanResult(condition, new LiveDataContainer(context));
+                result = Settings.DownloadService.LiveDataEvaluator.BooleanResult(condition, new LiveDataContainer(context));
             }
 
             return result;

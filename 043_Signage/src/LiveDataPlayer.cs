@@ -1287,7 +1287,7 @@ namespace
         public FreeFormLayoutHandler CreateLayoutHandler(IElement pageContainer, ILiveDataMeasurer measurer) =>
             IsContinuous
                 ? ScrollOrientation == BandLayoutOrientation.Horizontal 
-                    ? new HorizontalContinuousScrollLayoutHandler(this, pageContainer, measurer) as FreeFormLayoutHandler
+                    ? new HorizontalContinuousScrollLayoutHandler(this, pageContainer, measurer)
                     : new VerticalContinuousScrollLayoutHandler(this, pageContainer, measurer)
                 : new FreeFormLayoutHandler(this, pageContainer, measurer);
 

@@ -129,7 +129,7 @@ public class Rs232DisplayControl : IDisplayControl
 		{
 			// The old control is closed and unsubscribed before the replacement is assigned.
 			CloseGracefully();
-			_internalDisplayControl = ((!request.UseGenericDisplayControl) ? ((IDisplayControl)new DisplayControlLegacy()) : ((IDisplayControl)new DisplayControlGeneric()));
+			_internalDisplayControl = ((!request.UseGenericDisplayControl) ? new DisplayControlLegacy() : new DisplayControlGeneric());
 			_internalDisplayControl.DisplayInfoChanged += DisplayControl_DisplayInfoChanged;
 			_internalDisplayControl.MonitorOpened += DisplayControl_MonitorOpened;
 			if (Logging.IsDebugEnabled)

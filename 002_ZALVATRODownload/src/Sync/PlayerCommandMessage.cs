@@ -29,10 +29,10 @@ namespace ZalvaTro.Download.Sync
 				RemoteProperties = behavior.RemoteProperties
 			};
 			
-			var serializedArgs = ((InteractiveClickBehavior)behavior).Arguments.SerializedPairs;
+			var serializedArgs = behavior.Arguments.SerializedPairs;
 			if (serializedArgs != null && serializedArgs.Any())
 			{
-				message.Arguments = ((InteractiveClickBehavior)behavior).Arguments.SerializedPairs;
+				message.Arguments = behavior.Arguments.SerializedPairs;
 			}
 			
 			return message;
@@ -49,7 +49,7 @@ namespace ZalvaTro.Download.Sync
 
 			if (Arguments != null)
 			{
-				((InteractiveClickBehavior)result).Arguments.SerializedPairs = Arguments;
+				result.Arguments.SerializedPairs = Arguments;
 			}
 			
 			return result;

@@ -368,7 +368,7 @@ public class MapDataRetriever
             var mapLocation = new ContentManager.DataModel.MapLocation(x, y, floor, zone);
 
             var markerData = new GeneratedMapMarkerData { Location = mapLocation };
-            ((FieldData)markerData).Format = Content.FindMarkerTextFormat();
+            markerData.Format = Content.FindMarkerTextFormat();
             markerData.FieldName = Content.MarkerFieldName;
             markerData.Source = ev;
 

@@ -141,7 +141,7 @@ namespace ZalvaTro.Download.Wayfinding
 						Location = location,
 						StaticValue = Uri.UnescapeDataString(arguments.Pairs[markerNameKey])
 					};
-					((FieldData)marker).Format = _content.FindMarkerTextFormat();
+					marker.Format = _content.FindMarkerTextFormat();
 					result = marker;
 				}
 			}
@@ -359,7 +359,7 @@ namespace ZalvaTro.Download.Wayfinding
 				{
 					Location = contentAsset.Location
 				};
-				((FieldData)marker).Format = _content.FindMarkerTextFormat();
+				marker.Format = _content.FindMarkerTextFormat();
 				marker.Source = source;
 				marker.StaticValue = text;
 				result.Add(marker);

@@ -242,7 +242,7 @@ internal class HspPreviewController : BasePreviewController
             // The cast assumes the context is a BasicContext and throws otherwise; that exception
             // is reported like other send errors.
             HspResponse response
-                = await _hspContainerService.RequestCloudLabelUpdate(((BasicContext)_playerContext).CloudLabels).ConfigureAwait(false);
+                = await _hspContainerService.RequestCloudLabelUpdate(_playerContext.CloudLabels).ConfigureAwait(false);
             if (!response.Success)
             {
                 Logging.Logger.Error($"{nameof(HspPreviewController)}: {nameof(_hspContainerService.RequestCloudLabelUpdate)} failed: {response.Message}");    
@@ -286,7 +286,7 @@ internal class HspPreviewController : BasePreviewController
         // Label and time change handlers are attached only after the process is launched, and each
         // Start call adds them again.
         _playerViewContainer.Start(_hspExePath, _provider.HspDataDir, _hostPipeName, _provider.CxbCacheDir);
-        ((BasicContext)_playerContext).CloudLabelsChanged += PlayerContext_CloudLabelsChanged;
+        _playerContext.CloudLabelsChanged += PlayerContext_CloudLabelsChanged;
         TimeSource.Current.Changed += TimeSource_Changed;
     }
 
@@ -320,7 +320,7 @@ internal class HspPreviewController : BasePreviewController
 
         if (_playerContext is not null)
         {
-            ((BasicContext)_playerContext).CloudLabelsChanged -= PlayerContext_CloudLabelsChanged;
+            _playerContext.CloudLabelsChanged -= PlayerContext_CloudLabelsChanged;
         }
         
         OidcContext oidcContext = OidcContext.Instance;

@@ -14,7 +14,7 @@ public class SyndicatedPlayerView : BrowserBasedPlayerView<SyndicatedPlayer>
 {
     public SyndicatedPlayerView(SyndicatedPlayer player, RegionPlayerView regionView) : base(player, regionView)
     {
-        BrowserComponent.ShowScrollBars = ((HtmlContent)TypedPlayer.TypedContent).ShowScrollBars;
+        BrowserComponent.ShowScrollBars = TypedPlayer.TypedContent.ShowScrollBars;
     }
 
     protected override async Task HandlePlayerStarting(StartingEventArgs e)

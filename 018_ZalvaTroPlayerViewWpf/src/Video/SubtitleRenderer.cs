@@ -204,10 +204,10 @@ namespace ZalvaTro.PlayerViewWpf.Video
             base.OnInitialize();
 
             var view = (VideoPlayerView)Owner;
-            double playerViewHeight = ((Content)view.HostRegionPlayer.ScheduledRegion.Region).Height;
+            double playerViewHeight = view.HostRegionPlayer.ScheduledRegion.Region.Height;
 
             //Add room for one line of subtitles at the bottom of the player view
-            DrawWidth = ((Content)view.HostRegionPlayer.ScheduledRegion.Region).Width;
+            DrawWidth = view.HostRegionPlayer.ScheduledRegion.Region.Width;
             // The subtitle band is one fifth of the region height, placed at its bottom through
             // the top margin. Example: height 1080 gives a band of 216 with a top margin of 864.
             DrawHeight = (int)playerViewHeight / 5;

@@ -235,7 +235,7 @@ namespace ZalvaTro.PlayerViewWpf.Video
 
         bool TryGetVariableValue(string name, out string value)
         {
-            return ((Signage.Contents.ContentPlayer)_playerView.TypedPlayer).Context.TryGetVariableValue(name, out value);
+            return _playerView.TypedPlayer.Context.TryGetVariableValue(name, out value);
         }
 
         #endregion Methods: non-private

@@ -163,7 +163,7 @@ namespace ZalvaTro.PlayerViewWpf.Wayfinding
                     var zalvatroLocation = p.Point.Location;
                     var transformToActualLocation = Container.CreateActualToViewportTranslateTransform(zalvatroLocation);
 
-                    dc.PushTransform(transformToActualLocation as Transform);
+                    dc.PushTransform(transformToActualLocation);
                     pr.Render(new Point(0, 0), dc);
                     dc.Pop();
                 }

@@ -233,7 +233,7 @@ namespace Signage.Assets
                 {
                     // Detaching the config document releases it and stops further config
                     // callbacks.
-                    this.ConfigDocumentListener.SetCachedDoc(null as CachedDocument);
+                    this.ConfigDocumentListener.SetCachedDoc(null);
                 }
             }
 

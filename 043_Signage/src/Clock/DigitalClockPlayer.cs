@@ -274,7 +274,7 @@ namespace Signage.Clock
             // other field type returns an empty string.
             if (itemData is FreeFormTextData || itemData is FreeFormBuiltinData)
             {
-                return ((ILiveDataEvaluatorProvider)Settings.DownloadService).LiveDataEvaluator.FieldDataValue(itemData, Container);
+                return Settings.DownloadService.LiveDataEvaluator.FieldDataValue(itemData, Container);
             }
 
             return String.Empty;

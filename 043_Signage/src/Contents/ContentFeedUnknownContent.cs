@@ -43,7 +43,7 @@ internal class ContentFeedUnknownContent : IDisposable
         _resolveCallback = callback ?? throw new ArgumentNullException(nameof(callback));
 
         // Get the content from the web (we'll be less concerned with caching here).
-        ((ICachedDocumentRequester)Settings.DownloadService).RequestCachedDocument(_content.DynamicUrl, context, StrategyInfo.Any, _content.UpdateInterval ?? CachedDocument.NeverStale).RetrieveOnceAsync(ContentRetrieved);
+        Settings.DownloadService.RequestCachedDocument(_content.DynamicUrl, context, StrategyInfo.Any, _content.UpdateInterval ?? CachedDocument.NeverStale).RetrieveOnceAsync(ContentRetrieved);
     }
 
 
@@ -195,7 +195,7 @@ internal class ContentFeedUnknownContent : IDisposable
             // Apps need the ScheduledSignApp subtype; the feed's id becomes the unique id so a row
             // keeps a stable identity.
             scheduledContent = isApp ? new ScheduledSignApp() : new ScheduledContent();
-            ((BaseLevel)scheduledContent).UniqueId = _content.ScheduledContentId;
+            scheduledContent.UniqueId = _content.ScheduledContentId;
             scheduledContent.Content = content;
             scheduledContent.Condition = _content.Condition;
             foreach (var recurrence in _content.Recurrences)

@@ -85,7 +85,7 @@ namespace Signage.LiveData
 
 		private void GetFirstBandLocation(out double left, out double top)
 		{
-			EventListLayout flayout = (EventListLayout) Layout;
+			EventListLayout flayout = Layout;
 
 			left = flayout.LeftMargin;
 			top = TopMargin;

@@ -213,7 +213,7 @@ namespace Signage.LiveData
                     return;
                 }
                 _highlightedIndices = value;
-                ((IDictionary<string, object>)Container.Data)[@"_HighlightedIndices"] = value;
+                Container.Data[@"_HighlightedIndices"] = value;
                 InvokePropertyChanged(HighlightedIndicesPropertyName);
             }
         }
@@ -336,7 +336,7 @@ namespace Signage.LiveData
         /// <returns>Data object.</returns>
         public object Data(String key)
         {
-            return ((IDictionary<string, object>)Container.Data)[key];
+            return Container.Data[key];
         }
 
         /// <summary>
@@ -347,7 +347,7 @@ namespace Signage.LiveData
         /// <param name="value">Data value.</param>
         public void SetData(String key, object value)
         {
-            ((IDictionary<string, object>)Container.Data)[key] = value;
+            Container.Data[key] = value;
         }
         #endregion Properties
 
@@ -1011,7 +1011,7 @@ namespace Signage.LiveData
             }
             else
             {
-                evList = ((ILiveDataEvaluatorProvider)Settings.DownloadService).LiveDataEvaluator.FilteredData(Container, filter);
+                evList = Settings.DownloadService.LiveDataEvaluator.FilteredData(Container, filter);
             }
 
             return ( evList == null || evList.Count <= 0 ) ? (ContentManager.DataModel.Event)null : evList[0];

@@ -437,7 +437,7 @@ namespace Signage.Playlists
 
             InvokePropertyChanged(AppPlayerPropertyName);
 
-            _prevPlayer = prevTemplatePlayer != null ? prevTemplatePlayer : (IAnyPlayer)prevAppPlayer;
+            _prevPlayer = prevTemplatePlayer != null ? prevTemplatePlayer : prevAppPlayer;
             if (_appPlayer != null)
             {
                 // AppLoaded is hooked before Play so a synchronous load cannot be missed. The
@@ -1814,7 +1814,7 @@ namespace Signage.Playlists
                     CatalogDirectories = catalogDirectories,
                     DllDirectory = dllDirectory
                 };
-                PluginManager.Initialize(((Channel)Playlist.Machine).Variables, playerView);
+                PluginManager.Initialize(Playlist.Machine.Variables, playerView);
             }
         }
 

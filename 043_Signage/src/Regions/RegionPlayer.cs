@@ -1220,7 +1220,7 @@ namespace Signage.Regions
 			{
 				Guid altGuid = new Guid(uniqueId);
 
-				Content altContent = (Content)TemplatePlayer.Context.DataHelper.FindContent(altGuid);
+				Content altContent = TemplatePlayer.Context.DataHelper.FindContent(altGuid);
 
 				// If the alternate content exists and isn't in time-out...
 				if (altContent != null && !ContentPlayer.IsContentInTimeOut(altContent, Context))
@@ -1850,7 +1850,7 @@ namespace Signage.Regions
 		/// <param name="e">Content arguments.</param>
 		private void ContentFeedPlayer_ContentNeeded(object sender, ContentNeededEventArgs e)
 		{
-			e.Result = Context.DataHelper.FindContent(e.ContentId) as DataModel.Content;
+			e.Result = Context.DataHelper.FindContent(e.ContentId);
 
 			AppPlayer appPlayer;
 			// Climbs through hosting app players. It looks in each host's context for the content,
@@ -1861,7 +1861,7 @@ namespace Signage.Regions
 			{
 				if (appPlayer.HostPlayer != null)
 				{
-					e.Result = appPlayer.HostPlayer.Context.DataHelper.FindContent(e.ContentId) as DataModel.Content;
+					e.Result = appPlayer.HostPlayer.Context.DataHelper.FindContent(e.ContentId);
 				}
 			}
 		}
@@ -2121,7 +2121,7 @@ namespace Signage.Regions
 					+ "\" is about to play \"" + request.ScheduledContent + "\".");
 			}
 
-			InitialState state = new InitialState(request, (IPlayer)this, PlaylistPlayer.IsPreviewing, context);
+			InitialState state = new InitialState(request, this, PlaylistPlayer.IsPreviewing, context);
 
 			return PlaylistPlayer.ContentPlayerFactory.Create(request.Content, state);
 		}

@@ -133,7 +133,7 @@ namespace Signage.Rss
                         // callback, so a request that never completes blocks feed processing.
                         System.Threading.Tasks.Task.Factory.StartNew(() =>
                         {
-                            ((ICachedDocumentRequester)Settings.DownloadService)
+                            Settings.DownloadService
                                 .RequestCachedDocument(transformUrl, Context, StrategyInfo.File)
                                 .RetrieveOnceAsync(transformFileRetrievedAction.Invoke);
                         });

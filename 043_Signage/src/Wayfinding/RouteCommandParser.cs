@@ -146,7 +146,7 @@ namespace Signage.Wayfinding
             var queryProcessor = new MapMarkerQueryProcessor(
                 _content,
                 _context,
-                (IDownloadService)Settings.DownloadService);
+                Settings.DownloadService);
             return queryProcessor.TryGetMarkersFromArguments(arguments, out result);
         }
         #endregion
