@@ -325,7 +325,7 @@ namespace ZALVATRO.ContentManagerShared
                                 if(configStatus == DeleteStatus.Success) {
                                     // The value is cast to SignAppConfiguration; any other value
                                     // type throws InvalidCastException here.
-                                    foundSchApps.Add((scapp, (SignAppConfiguration)kv.Value));
+                                    foundSchApps.Add((scapp, kv.Value));
                                 }
                             }
                         }

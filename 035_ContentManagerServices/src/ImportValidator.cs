@@ -452,7 +452,7 @@ namespace ContentManager.Services
             {
                 Company sourceCompany = sourceHelper.Company;
                 isReferencedInSource = sourceCompany != null &&
-                                       ((Location)sourceCompany).FindContentReferences(sourceContent, sourceHelper).Count > 0;
+                                       sourceCompany.FindContentReferences(sourceContent, sourceHelper).Count > 0;
             }
 
             bool isReferencedInTarget = false;

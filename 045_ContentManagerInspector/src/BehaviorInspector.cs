@@ -96,7 +96,7 @@ namespace ContentManager.Inspector
 
 			var reference = new ComponentReference
 			{
-				ContentUniqueId = ((ILevel)content).UniqueId,
+				ContentUniqueId = content.UniqueId,
 				ReferenceContext = context == ContextType.Unknown ? $"Behavior: {unknownContextType}" : $"Behavior: {context}",
 				PrimaryLocationContext = primaryContext,
 				SecondaryLocationContext = secondaryContext,

@@ -88,7 +88,7 @@ namespace ContentManager.Inspector
 		{
 			// The field name is used if present, otherwise the markup text. The cast assumes
 			// markup data is free-form text.
-			var markup = rule.MarkupData == null ? string.Empty : ((FreeFormTextData)rule.MarkupData).Text;
+			var markup = rule.MarkupData == null ? string.Empty : rule.MarkupData.Text;
 			var name = string.IsNullOrEmpty(rule.FieldName) ?
 				markup : rule.FieldName;
 			return $"{name} {rule.SerializableOperator} {rule.Value}";

@@ -177,7 +177,7 @@ namespace ContentManager.Inspector
 
 				reference = new ComponentReference
 				{
-					ContentUniqueId = ((BaseLevel)content).UniqueId,
+					ContentUniqueId = content.UniqueId,
 					ReferenceContext = refContext,
 					PrimaryLocationContext = primaryContext,
 					SecondaryLocationContext = secondaryContext,

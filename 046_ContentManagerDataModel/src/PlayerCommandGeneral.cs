@@ -105,7 +105,7 @@ namespace ContentManager.DataModel
             string xml = Encoding.UTF8.GetString(Convert.FromBase64String(strData));
             using var serializer = new ContentManager.Util.LenientXmlSerializer<T>();
             // Deserializes with the lenient serializer through the base XmlSerializer type.
-            data = ((ContentManager.Util.XmlSerializer<T>)serializer).FromString(xml);
+            data = serializer.FromString(xml);
 
             return true;
         }

@@ -389,7 +389,7 @@ namespace ContentManager.DataModel
                 (
                     schedule is ScheduledFormatTemplateRegion region && 
                     region.InheritRecurrences &&
-                    ScheduleOccursOn((IScheduled)schedule.FindParentTemplate(), dt)
+                    ScheduleOccursOn(schedule.FindParentTemplate(), dt)
                 ) || ScheduleOccursOn(schedule.Recurrences, dt);
             }
             else

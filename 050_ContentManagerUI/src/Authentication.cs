@@ -54,7 +54,7 @@ namespace ContentManager.UI
         {
             // The service is cast to IDataProviderHelper, so any provider passed here must also
             // implement that interface or the cast throws.
-            return await ResolveCurrentUserAsync(owner, (IDataProviderHelper)dataProvider, connInfo, userInfo, oidcSession, true, disableAdAutoLogon);
+            return await ResolveCurrentUserAsync(owner, dataProvider, connInfo, userInfo, oidcSession, true, disableAdAutoLogon);
         }
 
 
@@ -67,7 +67,7 @@ namespace ContentManager.UI
         public static async Task<ResolveUserResult> ResolveCurrentUserAsync(Form owner, IDataProviderService dataProvider,
             ConnectionInfo connInfo, CurrentUserInfo userInfo, OidcSession oidcSession, bool disableAdAutoLogon)
         {
-            return await ResolveCurrentUserAsync(owner, (IDataProviderHelper)dataProvider, connInfo, userInfo, oidcSession, false, disableAdAutoLogon);
+            return await ResolveCurrentUserAsync(owner, dataProvider, connInfo, userInfo, oidcSession, false, disableAdAutoLogon);
         }
 
         /// <summary>

@@ -164,7 +164,7 @@ namespace ZalvaTro.Deploy
                 // The channel's deployment type is restored before serializing, so the saved file
                 // carries the original type.
                 if (originalDeploymentType != null)
-                    ((Channel)machineData.FindMachine()).DeploymentType = originalDeploymentType.Value;
+                    machineData.FindMachine().DeploymentType = originalDeploymentType.Value;
 
                 var serializer = new XmlSerializer<DeploymentData>();
                 serializer.ToFile(machineData, deploymentFile);

@@ -163,13 +163,13 @@ namespace ZalvaTro.Deploy
             if (problemFound)
             {
                 // FindMachine must return a Channel, or this cast throws.
-                IPlayerContext context = new PlayerContext((Channel)deploymentData.FindMachine(), deploymentData, null, null);
+                IPlayerContext context = new PlayerContext(deploymentData.FindMachine(), deploymentData, null, null);
 
                 context.ResourcesNeeded += Context_ResourcesNeeded;
 
                 // The company is checked first, then each app content feed item. The cast requires
                 // DeploymentData to be a BaseDataLookupHelper.
-                factory.Check(context, ((BaseDataLookupHelper)deploymentData).Company, _deploymentContainer);
+                factory.Check(context, deploymentData.Company, _deploymentContainer);
 
                 foreach (Content appContentFeedItem in deploymentData.AppContentFeedItems)
                 {

@@ -135,7 +135,7 @@ namespace ContentManager.UI
                 foreach (var node in selectedNodes)
                 {
                     var level = controller.LevelFromNode(node);
-                    if (level != null && level.UniqueId != targetCategoryId && level.Parent != (ILevel)targetCategory)
+                    if (level != null && level.UniqueId != targetCategoryId && level.Parent != targetCategory)
                     {
                         levels.Add(level);
                     }

@@ -134,10 +134,10 @@ namespace ContentManager.UI
             if (variablesProvider != null && Controller.CheckEditLevelProperties(variablesProvider))
             {
                 // The variables provider is cast to ILevel, so it must also be a level.
-                var playerContext = PlayerContext.FromEntity((ILevel)variablesProvider, DataProvider);
+                var playerContext = PlayerContext.FromEntity(variablesProvider, DataProvider);
                 var updatedVariables = DialogHelper.ShowVariablesDialog(
                     variablesProvider,
-                    ((ILevel)variablesProvider).Name,
+                    variablesProvider.Name,
                     playerContext,
                     DataProvider.Settings,
                     variablesProvider.Variables,
@@ -240,7 +240,7 @@ namespace ContentManager.UI
             {
                 var dialog = new Forms.Variables.VariablesDialog(
                     new ViewModels.UISettings(
-                        PlayerContext.FromEntity((ILevel)content, DataProvider),
+                        PlayerContext.FromEntity(content, DataProvider),
                         new Settings.UserSettings(),
                         Controller,
                         new LiveData.ListBehaviorControlFactory()),
@@ -357,7 +357,7 @@ namespace ContentManager.UI
                     if (ContentPropertiesFormFactory.ContentPropertyWormhole(content, WormholePropertyType.Layout) != null)
                     {
                         var layoutContentMenuItem = new ToolStripMenuItem("Edit Source Content &Layout...") {
-                            Tag = level is ScheduledContent ? level : (ILevel)content
+                            Tag = level is ScheduledContent ? level : content
                         };
                         layoutContentMenuItem.Click += EditLayoutMenuItem_Click;
                         treeGridContextMenu.Items.Add(layoutContentMenuItem);
@@ -367,7 +367,7 @@ namespace ContentManager.UI
                     {
                         var wayfindingMenuItem = new ToolStripMenuItem("Edit Source Wa&yfinding...")
                         {
-                            Tag = level is ScheduledContent ? level : (ILevel)content
+                            Tag = level is ScheduledContent ? level : content
                         };
                         wayfindingMenuItem.Click += EditWayfindingMenuItem_Click;
                         treeGridContextMenu.Items.Add(wayfindingMenuItem);

@@ -205,11 +205,11 @@ namespace ContentManager.UI
 
             if (multipleSource)
             {
-                CheckTreeGridDragOverConflictMultiple(state, source, target1, ((System.Windows.Forms.Control)_treeGrid).PointToClient(new System.Drawing.Point(e.X, e.Y)));
+                CheckTreeGridDragOverConflictMultiple(state, source, target1, _treeGrid.PointToClient(new System.Drawing.Point(e.X, e.Y)));
             }
             else
             {
-                CheckTreeGridDragOverConflictSingle(state, source, target1, ((System.Windows.Forms.Control)_treeGrid).PointToClient(new System.Drawing.Point(e.X, e.Y)));
+                CheckTreeGridDragOverConflictSingle(state, source, target1, _treeGrid.PointToClient(new System.Drawing.Point(e.X, e.Y)));
             }
             e.Effect = state == TreeGrid.ValidationState.Valid
                 ? System.Windows.Forms.DragDropEffects.Move | System.Windows.Forms.DragDropEffects.Copy | System.Windows.Forms.DragDropEffects.Scroll

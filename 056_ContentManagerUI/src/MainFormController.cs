@@ -1188,7 +1188,7 @@ namespace ContentManager.UI
                     // A playlist with no Location is shown under its parent's node, so the tree
                     // lookup uses the parent. Otherwise the playlist's own node is used. If the
                     // lookup fails, destNode is null and MoveNode reuses the old parent.
-                    var destMenuFoundLocation = destMenu.Location is null ? destMenu.Parent : (ILevel) destMenu;
+                    var destMenuFoundLocation = destMenu.Location is null ? destMenu.Parent : destMenu;
                     schLevelsToNodes.TryGetValue(new NodeInfo(destMenuFoundLocation), out var destNode);
 
                     // Move the scheduled content from its source Container to the destination container,
@@ -1229,7 +1229,7 @@ namespace ContentManager.UI
                 }
                 else
                 {
-                    var destMenuFoundLocation = destMenu.Location is null ? destMenu.Parent : (ILevel) destMenu;
+                    var destMenuFoundLocation = destMenu.Location is null ? destMenu.Parent : destMenu;
                     schLevelsToNodes.TryGetValue(new NodeInfo(destMenuFoundLocation), out var destNode);
 
                     // Move the scheduled content from its source Container to the destination container,
@@ -1521,7 +1521,7 @@ namespace ContentManager.UI
             {
                 // The destination tree node is the playlist itself when its parent is a Location;
                 // otherwise the scheduled item is displayed under the playlist's parent node.
-                var destMenuFoundLocation = destMenu.Parent is not Location ? destMenu.Parent : (ILevel) destMenu;
+                var destMenuFoundLocation = destMenu.Parent is not Location ? destMenu.Parent : destMenu;
                 var cloneSearchKey = new NodeInfo(destMenuFoundLocation);
                 if (schLevelsToNodes.TryGetValue(cloneSearchKey, out var destNode) && destNode is not null)
                 {
@@ -1546,7 +1546,7 @@ namespace ContentManager.UI
             // Get the node for the scheduled item to be re-parented
             if (schLevelsToNodes.TryGetValue(new NodeInfo(schApp), out var node) && node is not null)
             {
-                var destPlaylistFoundLocation = destPlaylist.Parent is not Location ? destPlaylist.Parent : (ILevel) destPlaylist;
+                var destPlaylistFoundLocation = destPlaylist.Parent is not Location ? destPlaylist.Parent : destPlaylist;
                 var cloneSearchKey = new NodeInfo(destPlaylistFoundLocation);
                 if (schLevelsToNodes.TryGetValue(cloneSearchKey, out var destNode) && destNode is not null)
                 {
@@ -2006,7 +2006,7 @@ namespace ContentManager.UI
                             {
                                 // Scheduled children have their references refreshed before their
                                 // node is built, so captions and images reflect current content.
-                                child.UpdateReferences((IEntityLookupHelper)DataProviderService, true);
+                                child.UpdateReferences(DataProviderService, true);
                             }
 
                             AddNode(nodeKid, kidNodes, expandedIds);
@@ -2229,9 +2229,9 @@ namespace ContentManager.UI
             var expired = new List<ILevel>();
             var todayDate = DateTime.Today;
 
-            var allChannels = ((Location)DataProviderService.Company).DescendantChannels;
-            var allPlaylists = ((Location)DataProviderService.Company).DescendantPlaylists;
-            var allMachines = ((Location)DataProviderService.Company).DescendantMachines;
+            var allChannels = DataProviderService.Company.DescendantChannels;
+            var allPlaylists = DataProviderService.Company.DescendantPlaylists;
+            var allMachines = DataProviderService.Company.DescendantMachines;
 
             foreach (var child in allChannels)
             {

@@ -147,7 +147,7 @@ namespace ContentManager.UI
 
             // When opened through the wormhole, the dialog is owned by the main form rather than
             // by this control.
-            Control owner = wormhole ? (Control)mainForm : this;
+            Control owner = wormhole ? mainForm : this;
             // Both conditions must hold: a dialog closed with OK but no edits leaves the stored
             // layout untouched, so Write keeps the content's own layout instead of replacing it
             // with the clone.

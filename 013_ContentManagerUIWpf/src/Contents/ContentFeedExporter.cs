@@ -76,7 +76,7 @@ namespace ContentManager.UI.Wpf.Contents
                     // Handlers are attached before retrieval starts so a fast response cannot
                     // raise DataChanged before anyone listens.
                     feedContext.DataChanged += new EventHandler<DataChangedArgs>(FeedContext_DataChanged);
-                    LiveDataAssets liveDataAssets = (LiveDataAssets)feedContext.Assets;
+                    LiveDataAssets liveDataAssets = feedContext.Assets;
                     liveDataAssets.RetrieveAsync(null, null);
                 }
             }

@@ -85,7 +85,7 @@ namespace ContentManager.UI.Wpf.Preview
 			_viewModel = new PreviewViewModel(data.PlaylistService, data.ControllerService, data.DataFactory);
 
 			Preview.SetViewModel(_viewModel);
-			Preview.Background = new SolidColorBrush((System.Windows.Media.Color)ColorUtil.Convert(System.Drawing.ColorTranslator.FromHtml("#778089")));
+			Preview.Background = new SolidColorBrush(ColorUtil.Convert(System.Drawing.ColorTranslator.FromHtml("#778089")));
 			// The panel is made transparent with no margin so the grey control background shows
 			// around the content.
 			Preview.PreviewPanel.Background = null;

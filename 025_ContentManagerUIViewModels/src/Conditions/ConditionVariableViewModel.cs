@@ -333,7 +333,7 @@ public class ConditionVariableViewModel : MvvmViewModelBase
 			Operator = op,
 			Value = new FilterRuleLiteralValue(VariableValue)
 		};
-		((FreeFormTextData)item.MarkupData).Text = ConditionVariablesParser.VariableMarkupText(VariableName);
+		item.MarkupData.Text = ConditionVariablesParser.VariableMarkupText(VariableName);
 		_rules.Clear();
 		_rules.Add(item);
 	}
@@ -354,7 +354,7 @@ public class ConditionVariableViewModel : MvvmViewModelBase
 					Operator = op,
 					Value = new FilterRuleLiteralValue(selectedValue.ValueString)
 				};
-				((FreeFormTextData)item.MarkupData).Text = ConditionVariablesParser.VariableMarkupText(VariableName);
+				item.MarkupData.Text = ConditionVariablesParser.VariableMarkupText(VariableName);
 				list.Add(item);
 			}
 

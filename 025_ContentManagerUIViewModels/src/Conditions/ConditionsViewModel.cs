@@ -36,7 +36,7 @@ public class ConditionsViewModel : MvvmViewModelBase
 	{
 		Condition = condition;
 		Level = level;
-		Collector = collector ?? new VariablesCollector(dataHelper, (ZalvaTro.Download.LiveData.ILiveDataRetrieverFactory)Signage.Settings.DownloadService, cloudSettings);
+		Collector = collector ?? new VariablesCollector(dataHelper, Signage.Settings.DownloadService, cloudSettings);
 	}
 
 	protected ExternallyReferencedLevel Level { get; }

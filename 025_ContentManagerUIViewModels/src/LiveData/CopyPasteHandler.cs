@@ -55,7 +55,7 @@ namespace ContentManager.UI.ViewModels.LiveData
 				{
 					// Pastes a clone, so the copied field and the new one never share item data;
 					// the clone takes the drop location.
-					var newField = (FreeFormItemData)(((BaseLevel)_copiedField.ItemData).Clone());
+					var newField = (FreeFormItemData)(_copiedField.ItemData.Clone());
 					newField.Location = message.Location;
 					message.BandViewModel.Add(newField, false);
 				}

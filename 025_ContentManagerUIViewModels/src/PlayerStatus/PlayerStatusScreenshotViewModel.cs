@@ -168,7 +168,7 @@ namespace ContentManager.UI.ViewModels.PlayerStatus
             {
                 _statusRetriever.StatusReceived -= retriever_StatusReceived;
                 _statusRetriever.StatusError -= retriever_StatusError;
-                ((IDisposable)_statusRetriever).Dispose();
+                _statusRetriever.Dispose();
             }
 
             DisposeScreenshot();

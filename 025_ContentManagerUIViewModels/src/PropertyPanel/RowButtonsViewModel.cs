@@ -51,6 +51,6 @@ public class RowButtonsViewModel : BasePropertyViewModel
 
     private void Interactivity()
     {
-        ((ICommand)Row.SetRowInteractivityCommand).Execute(null);
+        Row.SetRowInteractivityCommand.Execute(null);
     }
 }

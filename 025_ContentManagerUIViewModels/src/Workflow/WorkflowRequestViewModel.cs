@@ -26,7 +26,7 @@ namespace ContentManager.UI.ViewModels.Workflow
         {
             List<SubjectViewModel> subjects = new List<SubjectViewModel>();
             var settings = dataHelper.Settings.WorkflowSettingsConfig;
-            var configName = WorkflowUtils.EffectiveWorkflowConfiguration(workflowItem, (IDataLookupHelper)dataHelper);
+            var configName = WorkflowUtils.EffectiveWorkflowConfiguration(workflowItem, dataHelper);
             var cfg = settings.ConfigurationForName(configName);
 
             // If no configuration matches the effective name, Approvers and

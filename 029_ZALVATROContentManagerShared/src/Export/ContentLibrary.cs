@@ -532,7 +532,7 @@ namespace ZALVATRO.ContentManagerShared.Export
 			// reference kept.
 			content.Contents.Clear();
 			foreach (var c in contentList)
-				((ICollection<KeyValuePair<string, Guid>>)content.Contents).Add(c);
+				content.Contents.Add(c);
 		}
 
 		/// <summary>

@@ -363,7 +363,7 @@ namespace ContentManager.UI.Commands
 					{
 						// The cast assumes every non-cloud machine here is a Channel. Any other
 						// type throws InvalidCastException.
-						var playerCommands = CmData.PlayerCommand.GetSupportedCommands(((CmData.Channel)machine).GetEffectivePlayerPlatform().Item1);
+						var playerCommands = CmData.PlayerCommand.GetSupportedCommands(machine.GetEffectivePlayerPlatform().Item1);
 						var unsupportedCommands = new HashSet<string>();
 
 						foreach (CmData.PlayerCommand command in commands)
@@ -389,7 +389,7 @@ namespace ContentManager.UI.Commands
 			else if (level is CmData.Machine && !((CmData.Machine)level).IsCloudApp && !(level is CmData.CloudApp))
 			{
 				CmData.Machine machine = (CmData.Machine)level;
-				var playerCommands = CmData.PlayerCommand.GetSupportedCommands((( CmData.Channel)machine).GetEffectivePlayerPlatform().Item1);
+				var playerCommands = CmData.PlayerCommand.GetSupportedCommands(machine.GetEffectivePlayerPlatform().Item1);
 				var unsupportedCommands = new HashSet<string>();
 				
 				foreach (CmData.PlayerCommand command in commands)

@@ -102,7 +102,7 @@ namespace ContentManager.UI.Contents
       {
          FeedContext selectedFeedContext = FeedContexts[PageIndex];
          ScheduledContent scheduledContent = selectedFeedContext.ScheduledContent;
-         ScheduledFormatTemplateRegion scheduledRegion = (ScheduledFormatTemplateRegion) scheduledContent.FindParentRegion();
+         ScheduledFormatTemplateRegion scheduledRegion = scheduledContent.FindParentRegion();
          ScheduledFormatTemplate scheduledTemplate = scheduledRegion.FindParentTemplate();
          Channel channel = selectedFeedContext.PlayerContext.Channel;
 

@@ -141,7 +141,7 @@ namespace ContentManager.UI.DynamicUrls
             {
                 SignAppCategory cat = e.Node.Tag as SignAppCategory;
                 path = (cat != null) ? cat.Name : "the App bin root";
-                e.Cancel = !PermissionsManager.CanCreateApp((Subject)_dataHelper.User, cat, _dataHelper);
+                e.Cancel = !PermissionsManager.CanCreateApp(_dataHelper.User, cat, _dataHelper);
 
                 if (e.Cancel)
                 {
@@ -153,7 +153,7 @@ namespace ContentManager.UI.DynamicUrls
                 FormatTemplateCategory category = e.Node.Tag as FormatTemplateCategory;
                 path = (category != null) ? category.Name : "the Template bin root";
               
-                e.Cancel = !PermissionsManager.CanCreateFormatTemplate((Subject)_dataHelper.User, category, _dataHelper);
+                e.Cancel = !PermissionsManager.CanCreateFormatTemplate(_dataHelper.User, category, _dataHelper);
 
                 if (e.Cancel)
                 {
@@ -165,7 +165,7 @@ namespace ContentManager.UI.DynamicUrls
                 ContentCategory category = e.Node.Tag as ContentCategory;
                 path = (category != null) ? category.Name : "the Content bin root";
 
-                e.Cancel = !PermissionsManager.CanCreateContent((Subject)_dataHelper.User, category, _dataHelper);
+                e.Cancel = !PermissionsManager.CanCreateContent(_dataHelper.User, category, _dataHelper);
                
                 if (e.Cancel)
                 {
@@ -178,7 +178,7 @@ namespace ContentManager.UI.DynamicUrls
                     {
                         message = "Changing the category contents will cause all scheduled occurrences to be changed.";
                     }
-                    e.Cancel = occurrences.Any(c => !PermissionsManager.CanScheduleContent((Subject)_dataHelper.User, c, _dataHelper));
+                    e.Cancel = occurrences.Any(c => !PermissionsManager.CanScheduleContent(_dataHelper.User, c, _dataHelper));
                     if (e.Cancel)
                     {
                         message = "You don't have permission to add content to the scheduled category " + path + ".";
@@ -227,7 +227,7 @@ namespace ContentManager.UI.DynamicUrls
                     SelectedNode = _root;
                 }
                 var categories = from c in _dataHelper.FindContentCategoryItems()
-                                 where PermissionsManager.CanViewLevel((Subject)_dataHelper.User, (ILevel)c, _dataHelper)
+                                 where PermissionsManager.CanViewLevel(_dataHelper.User, c, _dataHelper)
                                  orderby c.Name
                                  select c;
 
@@ -237,12 +237,12 @@ namespace ContentManager.UI.DynamicUrls
             {
                 _type = typeof(FormatTemplateCategory);
                 _root = Nodes.Add("Templates");
-                if (PermissionsManager.CanCreateFormatTemplate((Subject)_dataHelper.User, null, _dataHelper))
+                if (PermissionsManager.CanCreateFormatTemplate(_dataHelper.User, null, _dataHelper))
                 {
                     SelectedNode = _root;
                 }
                 var categories = from c in _dataHelper.FindTemplateCategories()
-                                 where PermissionsManager.CanViewLevel((Subject)_dataHelper.User, (ILevel)c, _dataHelper)
+                                 where PermissionsManager.CanViewLevel(_dataHelper.User, c, _dataHelper)
                                  orderby c.Name
                                  select c;
                 LoadTemplateCategories(_root, categories);
@@ -254,7 +254,7 @@ namespace ContentManager.UI.DynamicUrls
                 // was asked for.
                 _root = Nodes.Add("Apps");
                 var categories = from c in _dataHelper.FindAppCategories()
-                                 where PermissionsManager.CanViewLevel((Subject)_dataHelper.User, (ILevel)c, _dataHelper)
+                                 where PermissionsManager.CanViewLevel(_dataHelper.User, c, _dataHelper)
                                  orderby c.Name
                                  select c;
                                 LoadAppCategories(_root, categories);
@@ -276,10 +276,10 @@ namespace ContentManager.UI.DynamicUrls
                     SelectedNode = childNode;
                     SelectedNode.Expand();
                 }
-                LoadAppCategories(childNode, category.Categories.Where(c => PermissionsManager.CanViewLevel((Subject)_dataHelper.User, c, _dataHelper)));
+                LoadAppCategories(childNode, category.Categories.Where(c => PermissionsManager.CanViewLevel(_dataHelper.User, c, _dataHelper)));
             }
             // This check runs at every level of the recursion, not only the top one.
-            if (_selectedcategoryId == Guid.Empty && PermissionsManager.CanCreateApp((Subject)_dataHelper.User, null, _dataHelper))
+            if (_selectedcategoryId == Guid.Empty && PermissionsManager.CanCreateApp(_dataHelper.User, null, _dataHelper))
             {
                 SelectedNode = _root;
                 SelectedNode.Expand();
@@ -297,7 +297,7 @@ namespace ContentManager.UI.DynamicUrls
                     SelectedNode = childNode;
                     SelectedNode.Expand();
                 }
-                LoadTemplateCategories(childNode, category.Categories.Where(c => PermissionsManager.CanViewLevel((Subject)_dataHelper.User, c, _dataHelper)));
+                LoadTemplateCategories(childNode, category.Categories.Where(c => PermissionsManager.CanViewLevel(_dataHelper.User, c, _dataHelper)));
             }
         }
 

@@ -785,7 +785,7 @@ namespace ContentManager.UI.Templates
 			{
 				// The control's location is saved before the modal dialog and restored afterwards.
 				Point saveLoc = Location;
-				using (FormatTemplateRegionPropertiesDialog dialog = new FormatTemplateRegionPropertiesDialog(Context, (IDataProviderHelper)DataProviderContainer.DataProviderService))
+				using (FormatTemplateRegionPropertiesDialog dialog = new FormatTemplateRegionPropertiesDialog(Context, DataProviderContainer.DataProviderService))
 				{
 					dialog.Read(regionEditor.Region);
 					dialog.ShowDialog(this);

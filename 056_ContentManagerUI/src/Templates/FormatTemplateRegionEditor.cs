@@ -132,7 +132,7 @@ namespace ContentManager.UI.Templates {
       var backgroundUrl = _region.BackgroundUrl;
       if (!DynamicUrl.IsNullOrEmpty(backgroundUrl))
       {
-        var imageDownloader = new DynamicUrlDownloader(DynamicUrlUtil.GetResolved(backgroundUrl, context), context, (IDownloadService)Signage.Settings.DownloadService);
+        var imageDownloader = new DynamicUrlDownloader(DynamicUrlUtil.GetResolved(backgroundUrl, context), context, Signage.Settings.DownloadService);
         imageDownloader.Completed += EditorEventRowImageDownloader_Completed;
         imageDownloader.FatalError += EditorEventRowImageDownloader_FatalError;
         imageDownloader.PerformAsyncExecution();

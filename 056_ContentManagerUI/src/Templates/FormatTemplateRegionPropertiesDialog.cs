@@ -500,7 +500,7 @@ namespace ContentManager.UI.Templates
             {
                 AllowedEventTypes = [ TriggerEventType.Interactivity ],
                 ScheduledItem =
-                (ScheduledContent)ScheduledRegion.FindParentTemplate(),
+                ScheduledRegion.FindParentTemplate(),
                 Triggers = InteractiveTriggers,
             })
             {

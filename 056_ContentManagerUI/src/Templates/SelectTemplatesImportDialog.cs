@@ -167,7 +167,7 @@ namespace ContentManager.UI.Templates
             set
             {
                 if (value != null)
-                    categorySelector.CategorySelectControl.SelectedCategoryId = ((BaseLevel)value).UniqueId;
+                    categorySelector.CategorySelectControl.SelectedCategoryId = value.UniqueId;
             }
         }
         #endregion Properties 

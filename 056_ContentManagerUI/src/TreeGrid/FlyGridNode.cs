@@ -224,7 +224,7 @@ namespace ContentManager.UI.TreeGrid
         public ITreeGridNode GetNextSibling()
         {
             ITreeGridNode fgn = null;
-            var next = Node.GetNextSibling() as NodeBase;
+            var next = Node.GetNextSibling();
             if (next != null)
             {
                 fgn = new FlyGridNode(next);
@@ -235,7 +235,7 @@ namespace ContentManager.UI.TreeGrid
         public ITreeGridNode GetPrevSibling()
         {
             ITreeGridNode fgn = null;
-            var next = Node.GetPrevSibling() as NodeBase;
+            var next = Node.GetPrevSibling();
             if (next != null)
             {
                 fgn = new FlyGridNode(next);

@@ -418,7 +418,7 @@ public class TreeGridCutCopyPasteController
         {
             // The sibling case: the machine is pasted into the target machine's location just
             // after it. The uid passed below tells the tree where to place the node.
-            location = ((Channel)targetMachine).Location;
+            location = targetMachine.Location;
             targetIndexIntoMachines = location.Machines.ToList().IndexOf(targetMachine) + 1;
             uniqueId = targetLevel.UniqueId;
         }
@@ -449,7 +449,7 @@ public class TreeGridCutCopyPasteController
 
         // The channel is looked up before any delete so that it can be subscribed again after the
         // source subscription is removed.
-        var channel = ((IDataLookupHelper)Controller.DataProviderService).FindChannel(source.ChannelUniqueId);
+        var channel = Controller.DataProviderService.FindChannel(source.ChannelUniqueId);
 
         if (deleteSource)
         {

@@ -39,7 +39,7 @@ namespace ContentManager.UI.Wayfinding
 
         public override string Description
         {
-            get { return "Intersection of " + ((BaseLevel)Intersection.Path1).Name + " and " + ((BaseLevel)Intersection.Path2).Name; }
+            get { return "Intersection of " + Intersection.Path1.Name + " and " + Intersection.Path2.Name; }
         }
 
         public IntersectionHitTestInfo(Point deviceLocation, int intersectionIndex, PathManager pathManager) : base(deviceLocation)

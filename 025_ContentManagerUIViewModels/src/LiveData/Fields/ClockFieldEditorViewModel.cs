@@ -91,7 +91,7 @@ public class ClockFieldEditorViewModel : BuiltinFieldEditorViewModel
         {
             if (Builtin is not null)
             {
-                string text = ((ILiveDataEvaluatorProvider)Signage.Settings.DownloadService).LiveDataEvaluator.FieldDataBuiltinText(
+                string text = Signage.Settings.DownloadService.LiveDataEvaluator.FieldDataBuiltinText(
                     Builtin, new LiveDataContainer(Settings.Context));
                 Text = TextConverterUtil.ConvertedText(text, TextConverters, Settings.Context);
             }

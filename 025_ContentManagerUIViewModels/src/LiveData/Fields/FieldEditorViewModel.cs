@@ -573,34 +573,34 @@ namespace ContentManager.UI.ViewModels.LiveData.Fields
         protected virtual void AssignFromItemData(FreeFormItemData value)
         {
             Anchor = FieldEditorConstraints.Read(value);
-            BackgroundImageUrl = Sanitize(((FieldData)value).BackgroundUrl);
+            BackgroundImageUrl = Sanitize(value.BackgroundUrl);
             // Bounds goes through Location and Size, so each setter runs and text editing ends.
             Bounds = value.Bounds;
-            HighlightedFilter = ((FieldData)value).HighlightedFilter;
-            HighlightedImageUrl = Sanitize(((FieldData)value).HighlightedBackgroundUrl);
-            InteractiveBehaviors = ((FieldData)value).ClickBehaviors;
-            Label = ((FieldData)value).Label;
-            Name = ((FieldData)value).DisplayName;
-            Pagination = ((FieldData)value).Pagination;
-            TextConverters = ((FieldData)value).Converters;
+            HighlightedFilter = value.HighlightedFilter;
+            HighlightedImageUrl = Sanitize(value.HighlightedBackgroundUrl);
+            InteractiveBehaviors = value.ClickBehaviors;
+            Label = value.Label;
+            Name = value.DisplayName;
+            Pagination = value.Pagination;
+            TextConverters = value.Converters;
             // Applied last so the whole text format is set in one step.
-            TextFormat = ((FieldData)value).Format;
+            TextFormat = value.Format;
         }
 
         protected virtual void AssignToItemData(FreeFormItemData value)
         {
             FieldEditorConstraints.Write(Anchor, value);
-            ((FieldData)value).BackgroundUrl = BackgroundImageUrl;
+            value.BackgroundUrl = BackgroundImageUrl;
             // Width and Height are truncated and raised to at least 1 when written.
             value.Bounds = Bounds;
-            ((FieldData)value).ClickBehaviors = InteractiveBehaviors;
-            ((FieldData)value).Converters = TextConverters;
-            ((FieldData)value).DisplayName = Name;
-            ((FieldData)value).Format = TextFormat;
-            ((FieldData)value).HighlightedBackgroundUrl = HighlightedImageUrl;
-            ((FieldData)value).HighlightedFilter = HighlightedFilter;
-            ((FieldData)value).Label = Label;
-            ((FieldData)value).Pagination = Pagination;
+            value.ClickBehaviors = InteractiveBehaviors;
+            value.Converters = TextConverters;
+            value.DisplayName = Name;
+            value.Format = TextFormat;
+            value.HighlightedBackgroundUrl = HighlightedImageUrl;
+            value.HighlightedFilter = HighlightedFilter;
+            value.Label = Label;
+            value.Pagination = Pagination;
         }
 
         private void HandleCopyFieldMessage(CopyFieldMessage message)

@@ -143,7 +143,7 @@ namespace ContentManager.UI.ViewModels.LiveData.Fields
                         var rule = FilterRule;
                         // The evaluator may change rule.Value to fit the operator. Only then is
                         // the value copied back.
-                        if (((ILiveDataEvaluatorProvider)Signage.Settings.DownloadService).LiveDataEvaluator.EnsureValueMatchesOperator(rule))
+                        if (Signage.Settings.DownloadService.LiveDataEvaluator.EnsureValueMatchesOperator(rule))
                             Value = rule.Value;
                     }
                 },

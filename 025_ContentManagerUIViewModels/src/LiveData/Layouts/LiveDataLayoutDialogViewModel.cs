@@ -70,7 +70,7 @@ namespace ContentManager.UI.ViewModels.LiveData.Layouts
             // The paging style is applied to the preview as well as the layout.
             preview.PagingStyle = PagingBehavior;
             // Assumes the preview content is an EventListContent.
-            preview.Layout      = (EventListLayout) Layout;
+            preview.Layout      = Layout;
         }
     }
 }
