@@ -281,6 +281,18 @@ namespace Signage.Tests
                 Assert.Equal(CachedDocumentChangingResult.Failure, result);
             }
         }
+
+        [Fact]
+        public void HtmlContents_EncodeFeedText_AndKeepTheDescriptionMarkup()
+        {
+            var document = new XmlDocument();
+            document.LoadXml("<rss><channel><title>Tom &amp; Jerry</title><item><title>Fish &amp; Chips</title><description>&lt;b&gt;Hot&lt;/b&gt;</description></item></channel></rss>");
+            var feed = new Signage.Rss.RssReader().Retrieve(document);
+
+            var html = new Signage.Rss.RssHtmlMaker().GetHtmlContents(feed, "<h1>%Title%</h1>%Items%", "<li>%Title%: %Description%", "</li>");
+
+            Assert.Equal("<h1>Tom &amp; Jerry</h1><li>Fish &amp; Chips: <b>Hot</b></li>", html);
+        }
     }
 
     public class ContentFeedRowTests
