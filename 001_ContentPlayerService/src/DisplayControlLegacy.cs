@@ -22,9 +22,9 @@ namespace ContentPlayerService
 
         static private readonly object _lock = new object();
         /// <summary>
-        /// Held together with _lock in OpenMonitorControl. Callers already hold _lock when they
-        /// arrive there, and Monitor locks are re-entrant on the same thread, so the nested lock
-        /// does not deadlock.
+        /// Taken inside _lock in OpenMonitorControl, so every caller takes the two in the same
+        /// order. Most callers already hold _lock when they arrive there, and Monitor locks are
+        /// re-entrant on the same thread, so the nested lock does not deadlock.
         /// </summary>
         static private readonly Mutex _xLock = new Mutex();
 
@@ -42,9 +42,9 @@ namespace ContentPlayerService
             // Note: We only support a single ID with this legacy code.  Just use the first one if there are multiple.
             uint displayId = request.DisplayIds[0];
 
-            using (new ZalvaTro.MonitorControl.MutexLock(_xLock))
+            lock (_lock)
             {
-                lock (_lock)
+                using (new ZalvaTro.MonitorControl.MutexLock(_xLock))
                 {
                     // Use any existing object, as long as no new port was requested.  (Monitor is locked to one port at a time, and one serial port can be shared across displays.)
                     if ((null != _monitorControl) && string.IsNullOrEmpty(displayPort))

@@ -157,11 +157,12 @@ namespace ZALVATRO.ContentPlayerTasks
             MachineDisplayType displayType = request.DisplayType;
             string displayPort = request.DisplayPort;
             uint displayId = request.DisplayIds.FirstOrDefault();
-            // The mutex is taken before the monitor lock, and callers already hold _lock. The lock
-            // is re-entrant on the same thread, so taking it again here does not deadlock.
-            using (new MutexLock(_xLock))
+            // The monitor lock is taken before the mutex, as every caller does, and most callers
+            // already hold _lock. The lock is re-entrant on the same thread, so taking it again
+            // here does not deadlock.
+            lock (_lock)
             {
-                lock (_lock)
+                using (new MutexLock(_xLock))
                 {
                     // If a monitor control already exists and no RS-232 port is specified, return the 
                     // existing monitor control. This also protects us from GetMachineInfo messages that
