@@ -18,7 +18,7 @@ namespace ZalvaTro.WebServicesShared
         public static readonly string ErrorDetailNamespaceUri = "http://vendor.example/";
 
         public static readonly string ErrorCodeNodeName = "ErrorCode";
-        public static readonly string ErrorCodeAuthentication = "Authentication";
+        public static readonly string ErrorCodeAuthentication = "Unauthorized";
 
         public static readonly string ErrorMessageNodeName = "ErrorMessage";
 
@@ -89,7 +89,7 @@ namespace ZalvaTro.WebServicesShared
                 var info = basicHttpResponseException.Message;
 
                 // Compares against the status code name, so an AuthenticationException is returned
-                // only if that name equals "Authentication".
+                // only if that name equals "Unauthorized".
                 if (String.Equals(code, ErrorCodeAuthentication, StringComparison.CurrentCultureIgnoreCase))
                 {
                     return new AuthenticationException(code, info);

@@ -145,6 +145,14 @@ public class WebServicesSharedTests : IDisposable
         Assert.Throws<ArgumentException>(() => SharedUtils.NewCustomError("m", "NotAStatus"));
     }
 
+    [Fact]
+    public void Unauthorized_error_gives_AuthenticationException()
+    {
+        var error = SharedUtils.NewCustomError("bad password", "Unauthorized");
+        Assert.IsType<AuthenticationException>(SharedUtils.CheckForCustomError(new AsyncCompletedEventArgs(error, false, null)));
+        Assert.IsType<AuthenticationException>(SharedUtils.CheckForCustomError(new AggregateException(error)));
+    }
+
     [Theory]
     [InlineData("http://127.0.0.1/svc", "Player", "http://127.0.0.1/svc/Player")]
     [InlineData("http://127.0.0.1/svc/", "Player", "http://127.0.0.1/svc/Player")]
