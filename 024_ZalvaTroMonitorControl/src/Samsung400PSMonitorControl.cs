@@ -58,13 +58,13 @@ namespace ZalvaTro.MonitorControl
 		{
 			return new Dictionary<MonitorVideoInput,byte>()
 			{
-				{ MonitorVideoInput.DVI01, (byte)parms.PXSRCCOMPONENT },
+				{ MonitorVideoInput.DVI01, (byte)parms.PXSRCDVI },
 				{ MonitorVideoInput.Composite01, (byte)parms.PXSRCCOMPOSITE },
-				{ MonitorVideoInput.SVideo01, (byte)parms.PXSRCAV },
-				{ MonitorVideoInput.VGA03, (byte)parms.PXSRCSVIDEO  },
-				{ MonitorVideoInput.DVI03, (byte)parms.PXSRCVGA },
-				{ MonitorVideoInput.TunerA1, (byte)parms.PXSRCDVI },
-				{ MonitorVideoInput.VGA01, (byte)parms.PXSRCDVIHD }
+				{ MonitorVideoInput.SVideo01, (byte)parms.PXSRCSVIDEO },
+				{ MonitorVideoInput.VGA03, (byte)parms.PXSRCCOMPONENT  },
+				{ MonitorVideoInput.DVI03, (byte)parms.PXSRCDVIHD },
+				{ MonitorVideoInput.TunerA1, (byte)parms.PXSRCAV },
+				{ MonitorVideoInput.VGA01, (byte)parms.PXSRCVGA }
 			};
 		}
 

@@ -201,6 +201,7 @@ public sealed class MonitorControlTests : IDisposable
     [InlineData(MachineDisplayType.Olevia, "volume", 48, "BE 05 25 02 EA")]
     [InlineData(MachineDisplayType.PanelWorx, "volume", 140, "F5 88 01 FC 1B 64")]
     [InlineData(MachineDisplayType.Samsung, "power", 0, "AA 11 01 01 00 13")]
+    [InlineData(MachineDisplayType.Samsung, "input", (int)MonitorVideoInput.VGA01, "AA 14 01 01 14 2A")]
     [InlineData(MachineDisplayType.SharpAquos, "volume", 25, "VOLM15  \r")]
     [InlineData(MachineDisplayType.SharpPNE, "input", (int)MonitorVideoInput.VGA01, "INPS   4\r")]
     [InlineData(MachineDisplayType.SharpPNEVideowall, "power", 0, "POWR000+\r")]
