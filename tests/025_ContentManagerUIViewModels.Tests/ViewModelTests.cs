@@ -101,6 +101,64 @@ public class ViewModelTests
         Assert.Equal(ContentAlignment.MiddleLeft, aggregate.JoinForControl(ContentAlignment.MiddleRight));
     }
 
+    private sealed class Specs : ContentManager.UI.Shared.ComponentModel.IPropertySpecCollection
+    {
+        public readonly Dictionary<string, object> Values = new();
+        public IEnumerable<ContentManager.UI.Shared.ComponentModel.PropertySpec> PropertySpecs => Array.Empty<ContentManager.UI.Shared.ComponentModel.PropertySpec>();
+        public ContentManager.UI.Shared.ComponentModel.PropertySpec PropertySpecByName(string name) => null;
+        public object GetValue(string propertyName) => Values[propertyName];
+        public void SetValue(string propertyName, object value) => Values[propertyName] = value;
+    }
+
+    [Fact]
+    public void RefreshingLayoutAndPagingForANewObjectKeepsItsStoredValues()
+    {
+        Specs Spec(EventListContent.PagingType paging, LiveDataBandTransverseLayoutBehavior layout) =>
+            new() { Values = { ["Paging Behavior"] = paging, ["Band Layout Behavior"] = layout } };
+        var layoutVm = new LayoutBehaviorViewModel();
+        var pagingVm = new PagingBehaviorViewModel();
+        layoutVm.SetProperty(Spec(EventListContent.PagingType.Horizontal, LiveDataBandTransverseLayoutBehavior.Stretch), "Band Layout Behavior", null);
+        pagingVm.SetProperty(Spec(EventListContent.PagingType.VerticalContinuous, LiveDataBandTransverseLayoutBehavior.DesignedSize), "Paging Behavior", null);
+
+        var nextLayout = Spec(EventListContent.PagingType.HorizontalContinuous, LiveDataBandTransverseLayoutBehavior.DesignedSizeTile);
+        var nextPaging = Spec(EventListContent.PagingType.HorizontalContinuous, LiveDataBandTransverseLayoutBehavior.DesignedSizeTile);
+        layoutVm.SetProperty(nextLayout, "Band Layout Behavior", null);
+        pagingVm.SetProperty(nextPaging, "Paging Behavior", null);
+
+        Assert.Equal((LiveDataBandTransverseLayoutBehavior.DesignedSizeTile, EventListContent.PagingType.HorizontalContinuous),
+            (layoutVm.Option.Value, pagingVm.Option.Value));
+        Assert.Equal((object)LiveDataBandTransverseLayoutBehavior.DesignedSizeTile, nextLayout.Values["Band Layout Behavior"]);
+        Assert.Equal((object)EventListContent.PagingType.HorizontalContinuous, nextPaging.Values["Paging Behavior"]);
+    }
+
+    [Fact]
+    public void TypingTheHeldNumberOnAMixedSelectionAppliesIt()
+    {
+        var spec = new Specs { Values = { ["Size"] = new SizeAggregator(new Size(100, 50), allSelectedAreEqualW: false),
+                                          ["Position"] = new PointAggregator(new Point(10, 20), allSelectedAreEqualX: false) } };
+        var size = new SizeViewModel();
+        var position = new PointViewModel();
+        size.SetProperty(spec, "Size", null);
+        position.SetProperty(spec, "Position", null);
+        spec.Values["Size"] = spec.Values["Position"] = null;
+
+        size.LeftText = "100";
+        position.LeftText = "10";
+
+        Assert.True(Assert.IsType<SizeAggregator>(spec.Values["Size"]).WidthPart.AllSelectedHaveEqualValue);
+        Assert.True(Assert.IsType<PointAggregator>(spec.Values["Position"]).XPart.AllSelectedHaveEqualValue);
+    }
+
+    [Fact]
+    public void LayoutWithoutACursorTurnsFetchingOff()
+    {
+        var editor = new LiveData.CursorEditorViewModel(new LiveData.LayoutSettings(new ZalvaTro.Download.Context.BasicContext(), new UserSettings())) { Cursor = new CursorProperties { FetchCount = 3 } };
+
+        editor.Cursor = null;
+
+        Assert.Null(editor.Cursor);
+    }
+
     [Theory]
     [InlineData("7.5", true)]
     [InlineData("12", false)]

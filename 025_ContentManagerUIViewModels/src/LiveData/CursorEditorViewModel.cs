@@ -28,11 +28,10 @@ namespace ContentManager.UI.ViewModels.LiveData
 			}
 			set
 			{
-				// A null value leaves the current settings untouched rather than turning fetching
-				// off.
+				// A null value turns fetching off and leaves the fetch count and wrap untouched.
+				this.CanFetch = value != null;
 				if (value != null)
 				{
-					this.CanFetch = true;
 					this.FetchCount = value.FetchCount;
 					this.CanWrap = value.CanWrap;
 				}

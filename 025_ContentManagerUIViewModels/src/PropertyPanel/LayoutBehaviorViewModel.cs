@@ -44,7 +44,9 @@ public class LayoutBehaviorViewModel : ComboboxViewModel<LiveDataBandTransverseL
     protected override void UpdateFields()
     {
         // Selectability is refreshed before the selection is restored, so the stored value is
-        // matched against current rules.
+        // matched against current rules. The previous object's selection is dropped first, so it is
+        // neither checked nor pushed to this object.
+        _selectedOption = null;
         UpdateFromDependent("Paging Behavior");
         if (PropertyObject != null)
         {
@@ -94,7 +96,7 @@ public class LayoutBehaviorViewModel : ComboboxViewModel<LiveDataBandTransverseL
             }
             // A layout that is now disabled is replaced by the first enabled option, and the user
             // is told through ParseError.
-            if (!Option.IsSelectable)
+            if (Option != null && !Option.IsSelectable)
             {
                 Option = FirstSelectableOption;
                 ParseError?.Invoke($"Layout Behavior and Paging Styles are incompatible.{Environment.NewLine}Your Layout Behavior has been changed to '{Option.DisplayName}'.");

@@ -28,7 +28,9 @@ public class PagingBehaviorViewModel : ComboboxViewModel<PagingType>, IPropertyD
     protected override void UpdateFields()
     {
         // Disabled choices are set from the band layout first, so the restored selection can be
-        // checked against them.
+        // checked against them. The previous object's selection is dropped first, so it is
+        // neither checked nor pushed to this object.
+        _selectedOption = null;
         UpdateFromDependent("Band Layout Behavior");
         if (PropertyObject is PagingType pt)
         {
@@ -80,7 +82,7 @@ public class PagingBehaviorViewModel : ComboboxViewModel<PagingType>, IPropertyD
         }
         // This runs for every property name. A disabled selection is silently moved to the first
         // enabled option, with no message, unlike the layout editor.
-        if (!Option.IsSelectable)
+        if (Option != null && !Option.IsSelectable)
         {
             Option = FirstSelectableOption;
         }

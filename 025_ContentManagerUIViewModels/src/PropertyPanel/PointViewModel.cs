@@ -122,6 +122,12 @@ public class PointViewModel : BasePropertyViewModel
         {
             bool wasAllSame = ppa.AllSelectedHaveEqualValue;
             ppa.AllSelectedHaveEqualValue = true;
+            if (!wasAllSame && ppa.Value == newVal)
+            {
+                // The part's setter sees no change when the number is the one it already holds,
+                // yet the differing items must still take it.
+                PropertyAggregator.PartChanged();
+            }
             ppa.Value = newVal;
             UpdateFromSource();
             // If only the boolean changed as a result of the update we should signal

@@ -99,6 +99,12 @@ public class SizeViewModel : BasePropertyViewModel
             // a number turns a mixed selection into an equal one.
             bool allEqualWasChanged = ppa.AllSelectedHaveEqualValue;
             ppa.AllSelectedHaveEqualValue = true;
+            if(!allEqualWasChanged && ppa.Value == value)
+            {
+                // The part's setter sees no change when the number is the one it already holds,
+                // yet the differing items must still take it.
+                PropertyAggregator.PartChanged();
+            }
             ppa.Value = value;
             if(allEqualWasChanged != ppa.AllSelectedHaveEqualValue)
             {
