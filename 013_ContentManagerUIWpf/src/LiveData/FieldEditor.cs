@@ -410,14 +410,14 @@ namespace ContentManager.UI.Wpf.LiveData
                 if (_allowEdit)
                 {
                     BeginEdit(false);
+                    // The click is marked handled only when it was used for editing. Otherwise it
+                    // bubbles to MoveResizeContent.
+                    e.Handled = true;
                 }
                 else
                 {
                     _allowEdit = true;
                 }
-                // The click is marked handled only when it was used for editing. Otherwise it
-                // bubbles to MoveResizeContent.
-                e.Handled = true;
             }
         }
 
