@@ -62,7 +62,7 @@ internal class HspCacheInitialLocalCopyInfo : InitialLocalCopyInfo
         // of the thumbnail
         _cacheEntry.LastDownloadedFilesize = new FileInfo(SourcePath).Length;
 
-        _cacheService.UpdateCache();
+        _cacheService.UpdateCache(_cacheEntry);
       }
     }
     catch (Exception ex)

@@ -53,10 +53,27 @@ internal class HspCacheService(string hspDataDir) : IInitialLocalCopyService
   }
 
   /// <summary>
-  /// Persists the current cache information. This needs to be called after <see cref="HspCacheInitialLocalCopyInfo.DocumentDisposed"/>,
-  /// so that the players notice the timestamps which can influence HTTP caching.
+  /// Persists the cache information of <paramref name="entry"/>. This needs to be called after <see cref="HspCacheInitialLocalCopyInfo.DocumentDisposed"/>,
+  /// so that the players notice the timestamps which can influence HTTP caching. The player may have rewritten the
+  /// cacheMap.xml since it was loaded here, so the file is read again and only this entry is updated in it.
   /// </summary>
-  internal void UpdateCache() => HspCache.Save(CacheMapPath);
+  internal void UpdateCache(CacheMapFileEntry entry)
+  {
+    lock (_lock)
+    {
+      var cacheMap = CacheMapHandler.Load(CacheMapPath);
+      var current = cacheMap.Entries.FirstOrDefault(e => string.Equals(e.CachedFilename, entry.CachedFilename, StringComparison.OrdinalIgnoreCase));
+      if (current != null)
+      {
+        current.ETag = entry.ETag;
+        current.LastModifiedTime = entry.LastModifiedTime;
+        current.LastReleaseTime = entry.LastReleaseTime;
+        current.LastDownloadedTime = entry.LastDownloadedTime;
+        current.LastDownloadedFilesize = entry.LastDownloadedFilesize;
+        cacheMap.Save(CacheMapPath);
+      }
+    }
+  }
 
   /// <summary>
   /// Number of files in the cache. This counts only the actual files in the disk. It does not account for
