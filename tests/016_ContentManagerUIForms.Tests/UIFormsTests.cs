@@ -60,6 +60,22 @@ public class UIFormsTests
     }
 
     [Fact]
+    public void SqlDataFormatPropertiesDialog_EditingTheMaskedText_KeepsTheHiddenPassword()
+    {
+        using var dialog = new ContentManager.UI.Forms.DataFormats.SqlDataFormatPropertiesDialog { ConnectionString = "Data Source=srv;Password=secret;Initial Catalog=db" };
+        typeof(ContentManager.UI.Forms.DataFormats.SqlDataFormatPropertiesDialog)
+            .GetMethod("EditButton_Click", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(dialog, new object[] { null, EventArgs.Empty });
+        var box = (TextBox)typeof(ContentManager.UI.Forms.DataFormats.SqlDataFormatPropertiesDialog)
+            .GetField("connectionStringTextBox", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dialog);
+        Assert.Equal("Data Source=srv;Password=******;Initial Catalog=db", box.Text);
+
+        box.Text = box.Text.Replace("=srv", "=srv2");
+        box.Text = box.Text.Replace("=db", "=db2");
+
+        Assert.Equal("Data Source=srv2;Password=secret;Initial Catalog=db2", dialog.ConnectionString);
+    }
+
+    [Fact]
     public void FieldFrameDialog_FoldsOpacityIntoTheColours_AndNoneGivesNoFrame()
     {
         using var dialog = new FieldFrameDialog(null, null);

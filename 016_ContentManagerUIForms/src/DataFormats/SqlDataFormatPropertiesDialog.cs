@@ -16,6 +16,12 @@ namespace ContentManager.UI.Forms.DataFormats
         /// </summary>
         String _connectionString;
 
+        /// <summary>
+        /// The text the box showed for _connectionString while editable: the masked text at Edit,
+        /// then each typed change. Each change is made in _connectionString at the same place.
+        /// </summary>
+        String _shownConnectionString;
+
         public SqlDataFormatPropertiesDialog()
         {
             InitializeComponent();
@@ -107,6 +113,7 @@ namespace ContentManager.UI.Forms.DataFormats
 
                 String maskedConnectionString = ConnectionUtil.MaskCredentials(ConnectionString);
                 connectionStringTextBox.Text = maskedConnectionString;
+                _shownConnectionString = maskedConnectionString;
 
                 connectionStringTextBox.TextChanged += ConnectionStringTextBox_TextChanged;
             }
@@ -120,7 +127,8 @@ namespace ContentManager.UI.Forms.DataFormats
         {
             if (!connectionStringTextBox.ReadOnly)
             {
-                ConnectionString = connectionStringTextBox.Text;
+                ConnectionString = ConnectionUtil.ApplyMaskedEdit(ConnectionString, _shownConnectionString, connectionStringTextBox.Text);
+                _shownConnectionString = connectionStringTextBox.Text;
             }
 
             CheckControls();

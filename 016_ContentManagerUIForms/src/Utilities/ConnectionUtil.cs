@@ -43,4 +43,29 @@ public static class ConnectionUtil
 
         return str.ToString();
     }
+
+    /// <summary>
+    /// Makes in the connection string the change that turned <paramref name="oldText"/>, the text
+    /// shown for it, into <paramref name="newText"/>. The changed part is taken as typed, and the
+    /// rest, masked or not, is kept from the connection string. The mask keeps length and
+    /// positions, so the two line up. A null connection string counts as empty.
+    /// </summary>
+    public static string ApplyMaskedEdit(string connectionString, string oldText, string newText)
+    {
+        connectionString ??= string.Empty;
+        var length = System.Math.Min(oldText.Length, newText.Length);
+
+        var prefix = 0;
+        while (prefix < length && oldText[prefix] == newText[prefix])
+            prefix++;
+
+        var suffix = 0;
+        while (suffix < length - prefix && oldText[oldText.Length - 1 - suffix] == newText[newText.Length - 1 - suffix])
+            suffix++;
+
+        // For example "Pwd=abc;X=1" shown as "Pwd=***;X=1" and edited to "Pwd=***;X=2" becomes "Pwd=abc;X=2".
+        return connectionString.Substring(0, prefix)
+            + newText.Substring(prefix, newText.Length - prefix - suffix)
+            + connectionString.Substring(connectionString.Length - suffix);
+    }
 }

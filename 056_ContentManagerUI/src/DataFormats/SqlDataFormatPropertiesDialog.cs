@@ -13,10 +13,16 @@ namespace ContentManager.UI.DataFormats
     public partial class SqlDataFormatPropertiesDialog : Form
     {
         /// <summary>
-        /// Holds the real connection string. The text box shows a display or masked form, and its
-        /// text equals this value only after the user edits it.
+        /// Holds the real connection string. The text box shows a display or masked form, and the
+        /// user's edits of that form are made in this value at the same place.
         /// </summary>
         private string _connectionString;
+
+        /// <summary>
+        /// The text the box showed for _connectionString while editable: the masked text at Edit,
+        /// then each typed change. Each change is made in _connectionString at the same place.
+        /// </summary>
+        private string _shownConnectionString;
 
         public SqlDataFormatPropertiesDialog()
         {
@@ -98,6 +104,7 @@ namespace ContentManager.UI.DataFormats
                 this.connectionStringTextBox.TextChanged -= new EventHandler(this.ConnectionStringTextBox_TextChanged);
                 string maskedConnectionString = Utilities.ConnectionUtil.MaskCredentials(this.ConnectionString);
                 this.connectionStringTextBox.Text = maskedConnectionString;
+                this._shownConnectionString = maskedConnectionString;
                 this.connectionStringTextBox.TextChanged += new EventHandler(this.ConnectionStringTextBox_TextChanged);
             }
             this.connectionStringTextBox.Focus();
@@ -110,7 +117,8 @@ namespace ContentManager.UI.DataFormats
             // through the setter.
             if (!this.connectionStringTextBox.ReadOnly)
             {
-                this.ConnectionString = this.connectionStringTextBox.Text;
+                this.ConnectionString = ContentManager.UI.Forms.Utilities.ConnectionUtil.ApplyMaskedEdit(this.ConnectionString, this._shownConnectionString, this.connectionStringTextBox.Text);
+                this._shownConnectionString = this.connectionStringTextBox.Text;
             }
             this.CheckControls();
         }
