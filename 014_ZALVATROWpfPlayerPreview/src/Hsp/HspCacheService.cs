@@ -61,7 +61,7 @@ internal class HspCacheService(string hspDataDir) : IInitialLocalCopyService
   {
     lock (_lock)
     {
-      var cacheMap = CacheMapHandler.Load(CacheMapPath);
+      using var cacheMap = CacheMapHandler.Load(CacheMapPath);
       var current = cacheMap.Entries.FirstOrDefault(e => string.Equals(e.CachedFilename, entry.CachedFilename, StringComparison.OrdinalIgnoreCase));
       if (current != null)
       {
