@@ -75,12 +75,19 @@ namespace ContentManager.Util
 			{
 				foreach (var pair in values)
 				{
-					// These casts need the deserialized objects to already be TKey and TValue;
-					// object-typed data contracts may return other runtime types.
-					var key = (TKey)pair[0];
-					output[key] = (TValue)pair[1];
+					// Object-typed data comes back in the JSON's own types (int, string), so a key or
+					// value of another type is read again as that type.
+					var key = ReadAs<TKey>(pair[0]);
+					output[key] = ReadAs<TValue>(pair[1]);
 				}
 			}
+		}
+
+		private static T ReadAs<T>(object value)
+		{
+			return value == null || value is T
+				? (T)value
+				: new JsonSerializer<T>().Deserialize(new JsonSerializer<object>().Serialize(value));
 		}
 	}
 

@@ -1036,6 +1036,9 @@ namespace ZalvaTro.PlayerViewTv
                 try
                 {
                     Stop();
+                    // The queued stop runs before the server is released below, so it still
+                    // reaches a capture that is playing.
+                    _stopTask?.Wait();
 
                     _controlName = null;
 

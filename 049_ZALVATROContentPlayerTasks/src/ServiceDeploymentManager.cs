@@ -2563,18 +2563,18 @@ namespace ZALVATRO.ContentPlayerTasks
 
 		private void CheckForDeployToDiskDeploymentTask(string drive)
 		{
-			lock (_lock)
+			try
 			{
-				try
-				{
-					StartDeployToDiskCheck(drive);
-					return;
-				}
-				catch (Exception e)
+				StartDeployToDiskCheck(drive);
+				return;
+			}
+			catch (Exception e)
+			{
+				lock (_lock)
 				{
 					_drivesBeingChecked.Remove(drive);
-					_statusManager.RaiseError(new DeploymentErrorEventArgs("Error retrieving deploy-to-disk deployment", e));
 				}
+				_statusManager.RaiseError(new DeploymentErrorEventArgs("Error retrieving deploy-to-disk deployment", e));
 			}
 		}
 

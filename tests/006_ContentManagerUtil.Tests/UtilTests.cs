@@ -79,6 +79,21 @@ namespace ContentManager.Util.Tests
                 System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
         }
+
+        [Fact]
+        public void DictionaryOfGuidsLongsAndDatesComesBackAsItWasWritten()
+        {
+            var id = Guid.NewGuid();
+            var when = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+            var longs = new System.Collections.Generic.Dictionary<Guid, long>();
+            var dates = new System.Collections.Generic.Dictionary<long, DateTime>();
+
+            JsonDictionarySerializer.Deserialize(JsonDictionarySerializer.Serialize(new System.Collections.Generic.Dictionary<Guid, long> { [id] = 5 }), longs);
+            JsonDictionarySerializer.Deserialize(JsonDictionarySerializer.Serialize(new System.Collections.Generic.Dictionary<long, DateTime> { [7] = when }), dates);
+
+            Assert.Equal(5, longs[id]);
+            Assert.Equal(when, dates[7].ToUniversalTime());
+        }
     }
 
     public class XmlSerializerTests

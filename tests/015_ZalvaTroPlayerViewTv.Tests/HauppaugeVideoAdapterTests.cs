@@ -142,6 +142,18 @@ public class HauppaugeVideoAdapterTests
         Assert.True(server.Stopped.Wait(5000));
     }
 
+    [Fact]
+    public void Dispose_WhilePlayingStopsCaptureServer()
+    {
+        var server = new RecordingCapture();
+        var adapter = new HauppaugeVideoAdapter(Content(Tuner.HauppaugeHDPVR2, Input.HDMI), "tv", server, new object());
+        StartAndWait(adapter);
+
+        adapter.Dispose();
+
+        Assert.True(server.Stopped.IsSet);
+    }
+
     [Theory]
     [InlineData("Select Format", 0)]
     [InlineData("HD 720p 59.94 fps (US)", 18)]

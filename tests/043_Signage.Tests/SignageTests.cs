@@ -385,6 +385,74 @@ namespace Signage.Tests
         }
     }
 
+    public class PlayerContextTests
+    {
+        [Fact]
+        public void AppVariableLookup_WithSkipGlobals_IgnoresAGlobalValue()
+        {
+            var root = new PlayerContext(new Channel(), null);
+            root.SetGlobalRuntimeVariable("Mode", "global");
+            var schApp = new ContentManager.DataModel.Apps.ScheduledSignApp { Content = new ContentManager.DataModel.Apps.SignApp() };
+            var app = new Signage.Apps.ScheduledAppContext(new ScheduledContentContext(root, schApp), schApp, null, null);
+            app.OverridingVariables = new Dictionary<string, string> { { "Mode", "app" } };
+
+            Assert.True(app.TryGetVariableValue("Mode", null, true, out var value));
+            Assert.Equal("app", value);
+        }
+
+        [Fact]
+        public void AppDomainVariable_SetAndUnsetThroughTheAppPlayersContext_KeepsToTheAppsDomain()
+        {
+            var root = new PlayerContext(new Channel(), null);
+            root.SetDomainRuntimeVariable("Mode", "channel");
+            var manifest = new ContentManager.DataModel.Apps.SignAppManifest { Id = Guid.NewGuid() };
+            var schApp = new ContentManager.DataModel.Apps.ScheduledSignApp { Content = new ContentManager.DataModel.Apps.SignApp { Manifest = manifest } };
+            var appPlayerContext = new ScheduledContentContext(root, schApp); // an AppPlayer's context
+            var app = new Signage.Apps.ScheduledAppContext(appPlayerContext, schApp, null, null);
+
+            appPlayerContext.SetDomainRuntimeVariable("Mode", "app");
+            Assert.True(app.TryGetDomainRuntimeVariableValue("Mode", out var value));
+            Assert.Equal("app", value);
+            Assert.True(root.TryGetDomainRuntimeVariableValue("Mode", out value));
+            Assert.Equal("channel", value);
+
+            appPlayerContext.UnsetDomainRuntimeVariable("Mode"); // as the AppPlayer does when its app unsets a persistent domain variable
+            Assert.False(root.TryGetDomainRuntimeVariable(manifest.Id, "Mode", out _));
+            Assert.True(root.TryGetDomainRuntimeVariableValue("Mode", out value));
+            Assert.Equal("channel", value);
+        }
+    }
+
+    public class PlaylistScriptTests
+    {
+        [Fact]
+        public void ExecuteCommand_WaitingForAShellCommandWithLargeOutput_Returns()
+        {
+            // A stand-in for "cmd /c COMMAND" that runs COMMAND with /bin/sh.
+            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "cmd-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            var cmd = System.IO.Path.Combine(dir, "cmd");
+            System.IO.File.WriteAllText(cmd, "#!/bin/sh\nshift\nexec /bin/sh -c \"$*\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + cmd).WaitForExit();
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", dir + System.IO.Path.PathSeparator + path);
+            try
+            {
+                // ExecuteCommand reads no state; a PlaylistPlayer can't be made under Mono (no System.Speech).
+                var handler = (PlaylistPlayerScriptHandler)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(PlaylistPlayerScriptHandler));
+
+                var run = System.Threading.Tasks.Task.Run(() => handler.ExecuteCommand(new[] { "IsShellCommand=true,WaitForExit=true", "seq 100000" }));
+                Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+                Assert.True(run.Result);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                System.IO.Directory.Delete(dir, true);
+            }
+        }
+    }
+
     public class MapPlayerTests
     {
         [Fact]

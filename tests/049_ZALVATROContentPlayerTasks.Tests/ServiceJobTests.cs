@@ -260,6 +260,44 @@ public class ServiceJobTests
         Assert.True(File.Exists(Path.Combine(staged, "NewDeployment.xml"))); // the drive is only read
     }
 
+    private sealed class ArrivingDrives : ZALVATRO.ContentPlayerTasks.DriveDetector
+    {
+        public ArrivingDrives() : base(TimeSpan.Zero) { }
+        public void Arrive(string drive) => OnDeviceArrived(new ZALVATRO.ContentPlayerTasks.DeviceArrivedEventArgs(drive));
+    }
+
+    private sealed class DriveHelper : ZALVATRO.ContentPlayerTasks.IMainTaskHelper
+    {
+        public readonly ArrivingDrives Drives = new ArrivingDrives();
+        public ZALVATRO.ContentPlayerTasks.DriveDetector CreateDriveDetector() => Drives;
+        public void Reboot() { }
+        public void RestartService() { }
+        public ZALVATRO.DeviceManagement.ICloudLicenseCertificateRepository CreateCertRepo() => new ZALVATRO.DeviceManagement.CloudLicenseCertificateStoreRepository();
+    }
+
+    [Fact]
+    public void DeploymentOnAnArrivingDrive_LeavesTheDeploymentManagerFreeForOtherThreads()
+    {
+        using var host = new ServiceTestHost();
+        host.WriteDeviceSettings(new DeviceSettings());
+        var helper = new DriveHelper();
+        using var mainTask = new ZALVATRO.ContentPlayerTasks.MainTask(helper);
+        mainTask.Start();
+        var drive = Path.Combine(host.Root, "usb");
+        var staged = Path.Combine(drive, "iDSDeployment", "NewDeployment");
+        Directory.CreateDirectory(staged);
+        new XmlSerializer<DeploymentData>().ToFile(new DeploymentData { Company = new Company { Name = "Acme" } }, Path.Combine(staged, "NewDeployment.xml"));
+
+        // while the drive's deployment is taken in, another thread (the tick, a callback) still gets the manager
+        bool? answered = null;
+        mainTask.DeploymentManager.CheckCompleted += (s, e) =>
+            answered = System.Threading.Tasks.Task.Run(() => mainTask.DeploymentManager.IsCheckingDeployment).Wait(TimeSpan.FromSeconds(5));
+        helper.Drives.Arrive(drive);
+
+        Assert.True(ServiceTestHost.WaitFor(() => answered != null, TimeSpan.FromSeconds(30)));
+        Assert.True(answered);
+    }
+
     [Fact]
     public void ExpiredCommand_IsDroppedWithoutRunning()
     {

@@ -154,7 +154,7 @@ namespace ZalvaTro.Download.Context
 			runtimeVariables[name] = value;
 		}
 
-		private void UnsetDomainRuntimeVariableValue(Guid domain, string name)
+		public void UnsetDomainRuntimeVariableValue(Guid domain, string name)
 		{
 			IDictionary<string, string> runtimeVariables;
 			if (_domainRuntimeVariables.TryGetValue(domain, out runtimeVariables))

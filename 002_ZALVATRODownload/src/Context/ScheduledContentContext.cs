@@ -228,7 +228,17 @@ namespace ZalvaTro.Download.Context
 
 		public virtual void SetDomainRuntimeVariable(string name, string value)
 		{
-			_innerContext.SetDomainRuntimeVariable(name, value);
+			// A sign app's domain variables go to its own table on the root (see GetDomain), which
+			// its reads check first.
+			var playerContext = ScheduledItem is ScheduledSignApp ? InnerPlayerContext : null;
+			if (playerContext == null)
+			{
+				_innerContext.SetDomainRuntimeVariable(name, value);
+				return;
+			}
+			var previousValueFound = TryGetDomainRuntimeVariableValue(name, out var previousValue);
+			playerContext.RootContext.SetDomainRuntimeVariableValue(GetDomain(), name, value);
+			playerContext.OnRelatedContextRuntimeVariableSet(this, new VariableSetEventArgs(name, previousValueFound, previousValue, true, value));
 		}
 
 		public bool ToggleRuntimeVariable(string name)
@@ -258,7 +268,16 @@ namespace ZalvaTro.Download.Context
 
 		public void UnsetDomainRuntimeVariable(string name)
 		{
-			_innerContext.UnsetDomainRuntimeVariable(name);
+			// As in SetDomainRuntimeVariable, a sign app's value is removed from its own table.
+			var playerContext = ScheduledItem is ScheduledSignApp ? InnerPlayerContext : null;
+			if (playerContext == null)
+			{
+				_innerContext.UnsetDomainRuntimeVariable(name);
+				return;
+			}
+			var previousValueFound = TryGetDomainRuntimeVariableValue(name, out var previousValue);
+			playerContext.RootContext.UnsetDomainRuntimeVariableValue(GetDomain(), name);
+			playerContext.OnRelatedContextRuntimeVariableSet(this, new VariableSetEventArgs(name, previousValueFound, previousValue, true, null));
 		}
 
 		public event EventHandler<VariableSetEventArgs> RuntimeVariableSet

@@ -152,7 +152,7 @@ namespace Signage.Apps {
 
 		/// <summary>
 		/// Order: each app context's own runtime values, innermost first, then the first non-app
-		/// context, then domain values, then globals.
+		/// context, then domain values, then globals. skipGlobals leaves out the domain and global values.
 		/// </summary>
 		public override bool TryGetAnyRuntimeVariableValue(string name, bool skipGlobals, out string value) {
 			var result = false;
@@ -172,7 +172,7 @@ namespace Signage.Apps {
 				if (result) return true;
 			}
 
-			if (RootContext != null) {
+			if (RootContext != null && !skipGlobals) {
 				result = TryGetDomainRuntimeVariableValue(name, out value);
 				if (result) return result;
 

@@ -425,11 +425,11 @@ namespace Signage.Playlists
                 isStarted = cmdProcess.Start();
                 if (waitForExit)
                 {
-                    cmdProcess.WaitForExit();
                     if (executeAsShellCommand)
                     {
                         Logging.Logger.Info("Output from command: " + cmdProcess.StandardOutput.ReadToEnd());
                     }
+                    cmdProcess.WaitForExit();
                 }
             }
 
