@@ -66,8 +66,8 @@ public class ReportOptions
 	}
 
 	/// <summary>
-	/// Every flag is copied by value, but Variables is the same list instance, so adding a name on
-	/// the clone also adds it on the source.
+	/// Every flag is copied by value, and Variables is a copy of the list, so adding a name on the
+	/// clone leaves the source unchanged.
 	/// </summary>
 	public ReportOptions Clone()
 	{
@@ -85,7 +85,7 @@ public class ReportOptions
 			IncludeConditions = IncludeConditions,
 			IncludeExpressions = IncludeExpressions,
 			IncludeJoins = IncludeJoins,
-			Variables = Variables
+			Variables = new List<string>(Variables)
 		};
 	}
 }

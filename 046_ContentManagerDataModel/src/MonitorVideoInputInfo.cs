@@ -84,6 +84,7 @@ namespace ContentManager.DataModel
 				case MonitorVideoInput.HDMI02: return "HDMI2";
 				case MonitorVideoInput.HDMI03: return "HDMI3";
 				case MonitorVideoInput.HDMI04: return "HDMI4";
+				case MonitorVideoInput.HDMI05: return "HDMI5";
 				case MonitorVideoInput.DisplayPort01: return "DisplayPort1";
 				case MonitorVideoInput.DisplayPort02: return "DisplayPort2";
 				case MonitorVideoInput.DisplayPort03: return "DisplayPort3";

@@ -1578,11 +1578,11 @@ namespace ContentManager.DataModel
                     _deletedItems.RemoveAt(deletedItemsIndex);
 
                     // Assign copies the new values onto the deleted instance. The version data
-                    // must be read after this Assign, because the instance's own row version is
-                    // what gets kept.
-                    deletedItem.Assign(item);
-
+                    // must be read before this Assign, because the instance's own stored row
+                    // versions are what gets kept.
                     var versionInfo = deletedItem.GetDatabaseVersionData();
+
+                    deletedItem.Assign(item);
 
                     // IsNew is raised only around SetRowVersion and then cleared. The revived item
                     // still exists in the database, so it must be saved as an update, not an

@@ -135,5 +135,25 @@ namespace ContentManager.UI.Wpf.Tests
             Assert.False(complete);
             Assert.False(File.Exists(_file));
         }
+
+        [Fact]
+        public void Export_WritesNothingWhenStoppedWhileGatheringData()
+        {
+            // Not yet retrieved, so the exporter waits for it; the dialog is cancelled while it says it is gathering.
+            var feed = Feed("Lobby", new ControlPanelContent { Name = "Panel" });
+            feed.Items = null;
+            var exporter = new ContentFeedExporter(new[] { feed }, _file);
+            bool complete = false;
+            exporter.Complete += (s, e) => complete = true;
+            exporter.GatheringData += (s, e) => exporter.Stop();
+            using var answered = new ManualResetEventSlim();
+            feed.Assets.DataUpdated += (s, e) => answered.Set();
+
+            exporter.Start();
+
+            Assert.True(answered.Wait(10000));
+            Assert.False(complete);
+            Assert.False(File.Exists(_file));
+        }
     }
 }

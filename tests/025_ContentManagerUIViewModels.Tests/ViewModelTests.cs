@@ -150,6 +150,13 @@ public class ViewModelTests
     }
 
     [Fact]
+    public void JoiningTheEmptyPointOrSizeKeepsTheControlsOwn()
+    {
+        Assert.Equal(new Point(30, 40), ((PointAggregator)PointAggregator.Empty).JoinForControl(new Point(30, 40)));
+        Assert.Equal(new Size(120, 60), ((SizeAggregator)SizeAggregator.Empty).JoinForControl(new Size(120, 60)));
+    }
+
+    [Fact]
     public void LayoutWithoutACursorTurnsFetchingOff()
     {
         var editor = new LiveData.CursorEditorViewModel(new LiveData.LayoutSettings(new ZalvaTro.Download.Context.BasicContext(), new UserSettings())) { Cursor = new CursorProperties { FetchCount = 3 } };

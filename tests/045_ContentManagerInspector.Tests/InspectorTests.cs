@@ -105,6 +105,20 @@ namespace ContentManager.Inspector.Tests
         }
 
         [Fact]
+        public void OptionsClone_EditsItsOwnVariableList()
+        {
+            var options = ReportOptions.DefaultOptions();
+            options.Variables.Add("Zone");
+
+            var clone = options.Clone();
+            clone.Variables.Add("Day");
+            clone.Variables.Remove("Zone");
+
+            Assert.Equal(new[] { "Zone" }, options.Variables);
+            Assert.Equal(new[] { "Day" }, clone.Variables);
+        }
+
+        [Fact]
         public void ResourceListing_GroupsUrlsByFolderThenFile()
         {
             var report = new Report(MakePlayer("Lobby", "x = 1"), null);

@@ -335,6 +335,38 @@ namespace ContentManager.DataModel.Tests
         }
     }
 
+    public class MonitorVideoInputTests
+    {
+        [Fact]
+        public void FifthHdmiInput_IsNamedAndFoundByItsName()
+        {
+            Assert.Equal("HDMI5", MonitorVideoInputInfo.NameFromInput(MonitorVideoInput.HDMI05));
+            Assert.Equal(MonitorVideoInput.HDMI05, MonitorVideoInputInfo.InputFromValueOrName("hdmi5"));
+        }
+    }
+
+    public class WorkingDataSetTests
+    {
+        [Fact]
+        public void ContentDeletedAndAddedAgain_KeepsItsStoredRowVersions()
+        {
+            var data = new WorkingDataSet();
+            var clock = new ClockContent { Name = "Clock" };
+            clock.IsNew = false;
+            clock.RowVersion = 3;
+            clock.Layout.RowVersion = 7;
+            data.AddItemToRepository(clock);
+            Assert.True(data.DeleteItem(clock));
+
+            Assert.True(data.AddContent(new ClockContent { Name = "Clock", UniqueId = clock.UniqueId }));
+
+            var revived = (ClockContent)data.FindContent(clock.UniqueId);
+            Assert.False(revived.IsNew);
+            Assert.Equal(3, revived.RowVersion);
+            Assert.Equal(7, revived.Layout.RowVersion);
+        }
+    }
+
     public class AddressTests
     {
         [Fact]

@@ -32,6 +32,7 @@ namespace ContentManager.UI.Wpf.Contents
         private string RegionFieldName = "Region";
         private HashSet<FeedContext> _incompleteFeedContexts = new HashSet<FeedContext>();
         private readonly object _lock = new object();
+        private bool _stopped;
 
         public event EventHandler GatheringData;
         public event EventHandler SavingFile;
@@ -83,6 +84,18 @@ namespace ContentManager.UI.Wpf.Contents
         }
 
         /// <summary>
+        /// Stops the export, as when its dialog is cancelled: a feed that answers afterwards starts
+        /// no export, and nothing is written once stopped.
+        /// </summary>
+        public void Stop()
+        {
+            lock (_lock)
+            {
+                _stopped = true;
+            }
+        }
+
+        /// <summary>
         /// May arrive on any thread. The lock keeps the step count and the pending set consistent,
         /// so only the call that empties the set starts the export.
         /// </summary>
@@ -98,7 +111,7 @@ namespace ContentManager.UI.Wpf.Contents
                 if (_incompleteFeedContexts.Remove(feedContext))
                 {
                     _currentStep++;
-                    done = (_incompleteFeedContexts.Count == 0);
+                    done = (_incompleteFeedContexts.Count == 0 && !_stopped);
                 }
             }
 
@@ -229,6 +242,13 @@ namespace ContentManager.UI.Wpf.Contents
 
             RetrievalCompleteEventArgs e = new RetrievalCompleteEventArgs(hasError);
             OnRetrievalComplete(e);
+            lock (_lock)
+            {
+                if (_stopped)
+                {
+                    return;
+                }
+            }
             // Listeners may clear ContinueOperation, for example after seeing hasError, to cancel
             // before anything is written.
             if (e.ContinueOperation)

@@ -111,6 +111,7 @@ namespace ContentManager.UI.Wpf.Contents
 
 		private void CancelButton_Click(object sender, RoutedEventArgs e)
 		{
+			_exporter.Stop();
 			Cancel();
 		}
 

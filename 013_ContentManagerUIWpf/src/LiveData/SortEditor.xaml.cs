@@ -16,10 +16,10 @@ public partial class SortEditor
     public SortEditor()
     {
         InitializeComponent();
-        // Both ascending buttons bind inverted to DescendingUpperText, so checking one clears the
-        // descending option.
+        // Each ascending button binds inverted to its own descending option, so checking one clears
+        // that option.
         InvertedBooleanConverter.ApplyBinding(this.AscendingUpperTextRadioButton, RadioButton.IsCheckedProperty, nameof(SortFieldItemDataContext.DescendingUpperText));
-        InvertedBooleanConverter.ApplyBinding(this.AscendingLowerTextRadioButton, RadioButton.IsCheckedProperty, nameof(SortFieldItemDataContext.DescendingUpperText));
+        InvertedBooleanConverter.ApplyBinding(this.AscendingLowerTextRadioButton, RadioButton.IsCheckedProperty, nameof(SortFieldItemDataContext.DescendingLowerText));
     }
 
     public bool IsExpanded

@@ -18,7 +18,7 @@ public class PointAggregator : BaseAggregator
 
     public PointPartAggregator YPart { get; }
 
-    public static new object Empty => new PointAggregator();
+    public static new object Empty => new PointAggregator(new Point(0,0), false, false);
 
     public PointAggregator() : this(new Point(0,0))
     {

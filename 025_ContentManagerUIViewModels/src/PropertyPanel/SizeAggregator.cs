@@ -17,7 +17,7 @@ public class SizeAggregator : BaseAggregator
 
     public SizePartAggregator HeightPart { get; }
 
-    public static new object Empty => new SizeAggregator();
+    public static new object Empty => new SizeAggregator(new Size(0, 0), false, false);
 
     public SizeAggregator() : this(new Size(0, 0))
     {
