@@ -55,11 +55,11 @@ namespace ContentManager.UI
         {
             DataConnectionProperties existingProperties = new DataConnectionProperties()
                 {
-                ConnectionStringWithProvider = connectionString
+                ConnectionString = connectionString
             };
 
-            // The connection string is assigned through ConnectionStringWithProvider, so the
-            // provider is taken from the string itself.
+            // The connection string is assigned as it is, so the provider is taken from the
+            // string itself.
             return EditConnectionProperties(owner, existingProperties, DataConnectionLoadOptions.OleDbOnly, out modifiedProperties);
         }
 

@@ -560,11 +560,11 @@ namespace ContentManager.UI
       string reasonWhyNoControl;
       PlayerStatusData statusData = new PlayerStatusData(e.StatusData);
 
-      // From the second reply on, the panel stays enabled but the label reports that several
+      // From the second reply on, the panel is disabled and the label reports that several
       // players share the deployment, and no fields are refreshed from that reply.
       if (_deviceCount > 1)
       {
-        _haveControl = true;
+        _haveControl = false;
         reasonWhyNoControl = "More than one physical player is using this deployment.";
       }
       else if (StatusUtils.IsWindowsPlayer(statusData) )

@@ -92,5 +92,31 @@ namespace ContentManager.UI.Tests
             Assert.Equal(new[] { false }, changes);
             Assert.Equal(ContentManager.UI.Utilities.UiUtil.ErrorTextColor, text.ForeColor);
         }
+
+        [Fact]
+        public void PlayerControlAnsweredByASecondPlayerOfTheSameDeployment_IsDisabled()
+        {
+            using var form = new Form();
+            var player = new Machine { Name = "Player1", DeploymentId = "LOBBY1" };
+            var page = new PlayerControlControl(player);
+            form.Controls.Add(page);
+            // As the player properties dialog shows it: loading the page asks for the player's status.
+            form.Show();
+            // As the status retriever reports each physical player that answers for the deployment: two running Android players.
+            var reply = typeof(PlayerControlControl).GetMethod("statusRetriever_StatusReceived", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            foreach (var host in new[] { "TV1", "TV2" })
+            {
+                var status = new ZALVATRO.ContentManagerShared.NetworkMonitor.MachineStatusData(new ZALVATRO.ContentManagerShared.NetworkMonitor.MachineStatusDataRequest(player))
+                {
+                    StatusElement = new System.Xml.Linq.XElement("Status", new System.Xml.Linq.XElement("HostName", host), new System.Xml.Linq.XElement("PlayerPlatform", "Android"),
+                        new System.Xml.Linq.XElement("IsRunning", true))
+                };
+                reply.Invoke(page, new object[] { null, new ContentManager.UI.PlayerStatus.PlayerStatusEventArgs(status) });
+            }
+
+            Assert.False(page.Controls.Find("controlPanel", true).Single().Enabled);
+            Assert.False(page.Controls.Find("buttonRenew", true).Single().Enabled);
+            Assert.Equal("More than one physical player is using this deployment.", page.Controls.Find("isPlayerRunningLabel", true).Single().Text);
+        }
     }
 }

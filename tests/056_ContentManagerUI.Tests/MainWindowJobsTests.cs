@@ -253,6 +253,20 @@ namespace ContentManager.UI.Tests
         public void Invoke(Func<Task> action) => throw new NotSupportedException();
     }
 
+    /// <summary>A store whose history holds 30 entries and is read a page at a time, as the database back ends read it.</summary>
+    public class PagedHistory : IDataProviderHelperFactory
+    {
+        class Helper : DataProviderHelper
+        {
+            public override System.Collections.Generic.IList<AuditEntry> FindHistory(int startIndex, int pageSize) =>
+                Enumerable.Range(1, 30).Select(i => new AuditEntry { LevelType = typeof(Channel), LevelName = "Channel " + i, Text = "Edited" })
+                    .Skip(startIndex).Take(pageSize).ToList();
+        }
+
+        public IDataProviderHelper GetHelperForConnectionInfo(ConnectionInfo connectionInfo, ContentManager.Services.DataAccess.IDataAccessFactory dataAccessFactory, INotificationService notificationService,
+            IDirectoryLookupHelper directoryLookupHelper, ZalvaTro.Base.IAccessTokenContainer accessTokenContainer, ZALVATRO.UtilWebApiClient.IHttpClientFactory httpClientFactory) => new Helper();
+    }
+
     public class MainWindowJobsTests
     {
         [Fact]
@@ -381,6 +395,29 @@ namespace ContentManager.UI.Tests
                 .Select(r => string.Join(" | ", r.Cells.Cast<DataGridViewCell>().Skip(1).Select(c => c.Value))).ToArray();
             // Found whatever the case: where it is scheduled, then the library item.
             Assert.Equal(new[] { "logo | Scheduled Content | Player1 LOBBY1", "logo | Content | Repository" }, rows);
+        }
+
+        [Fact]
+        public void HistoryPagedOnWithGetNext_IsAllExported()
+        {
+            using var store = new DataProvider(new PagedHistory(), null, null, null, null, null);
+            store.ResetToDefaultConnection();
+            var shown = 0;
+            System.Collections.IList exported = null;
+
+            // As the window's History: the first 25 entries, then Get Next 25 for the rest.
+            using (MainWindow.Answer<HistoryDialog>(d =>
+            {
+                ((Button)d.Controls.Find("_buttonNextPage", true).Single()).PerformClick();
+                shown = ((ListView)d.Controls.Find("_itemsList", true).Single()).Items.Count;
+                // What Export to CSV writes (its save dialog is WPF's, which Mono lacks).
+                exported = (System.Collections.IList)typeof(HistoryDialog).GetField("_loadedAuditEntries", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(d);
+                d.Close();
+            }))
+                HistoryDialog.ShowAllHistory(new ImageList(), store);
+
+            Assert.Equal(30, shown);
+            Assert.Equal(30, exported.Count);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using ContentManager.DataModel;
 using ContentManager.UI.Wayfinding;
@@ -66,6 +67,51 @@ namespace ContentManager.UI.Tests
             // 20 device pixels to the right move the window 8 image pixels to the left.
             Assert.Equal(92, viewer.CoordinateSystem.WindowBounds.X);
             Assert.Equal(100, viewer.CoordinateSystem.WindowBounds.Y);
+        }
+
+        [Fact]
+        public void YouAreHereViewTurnedOnWithMarkerPropertiesUnset_DrawsTheMarker()
+        {
+            var floor = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "cm-" + Guid.NewGuid().ToString("N") + ".png");
+            using (var image = new Bitmap(400, 300))
+                image.Save(floor, System.Drawing.Imaging.ImageFormat.Png);
+            try
+            {
+                // As the map's wayfinding editor opens from the main window: one floor, the you-are-here spot on it, marker properties unset.
+                using var window = new MainWindow();
+                var ui = typeof(FloorPlanViewer).Assembly;
+                var viewModel = Activator.CreateInstance(ui.GetType("ContentManager.UI.Wayfinding.WayfindingDialogViewModel"), new FloorData(), null);
+                void Set(string property, object value) => viewModel.GetType().GetProperty(property).SetValue(viewModel, value);
+                Set("FloorUrls", new[] { new DynamicUrl(floor) });
+                Set("SelectedFloorIndex", 0);
+                Set("YouAreHereLocation", new ContentManager.DataModel.MapLocation(200, 150, 0));
+                using var dialog = (Form)Activator.CreateInstance(ui.GetType("ContentManager.UI.Wayfinding.WayfindingDialog"), viewModel);
+                dialog.Show();
+                var panel = (Control)dialog.GetType().GetField("_mapPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dialog);
+                Bitmap Paint()
+                {
+                    var bitmap = new Bitmap(panel.Width, panel.Height);
+                    panel.DrawToBitmap(bitmap, new Rectangle(Point.Empty, panel.Size));
+                    return bitmap;
+                }
+                Set("WantViewYouAreHere", false);
+                using var without = Paint();
+
+                Set("WantViewYouAreHere", true);
+                using var with = Paint();
+                dialog.Close();
+
+                var changed = 0;
+                for (var x = 0; x < with.Width; x++)
+                    for (var y = 0; y < with.Height; y++)
+                        if (with.GetPixel(x, y) != without.GetPixel(x, y))
+                            changed++;
+                Assert.True(changed > 0);
+            }
+            finally
+            {
+                System.IO.File.Delete(floor);
+            }
         }
     }
 }

@@ -1068,18 +1068,18 @@ namespace ContentManager.UI.Advertising
 							{
 								Logger.Debug("Play log file \"" + fileName + "\" excluded, since it's outside the chosen range.");
 							}
-
-							// move the incorrectly formatted play logs to the final target
-							foreach (PlayLogItem playLogItem in playLogItems.Values)
-							{
-								if (_report.ActiveContent.ContainsKey(playLogItem.ContentId))
-								{
-									Content content = _report.ActiveContent[playLogItem.ContentId];
-									content.BadPlays++;
-								}
-							}
-							playLogItems.Clear();
 						}
+
+						// move the incorrectly formatted play logs (no end tag after the last file) to the final target
+						foreach (PlayLogItem playLogItem in playLogItems.Values)
+						{
+							if (_report.ActiveContent.ContainsKey(playLogItem.ContentId))
+							{
+								Content content = _report.ActiveContent[playLogItem.ContentId];
+								content.BadPlays++;
+							}
+						}
+						playLogItems.Clear();
 					}
 				}
 			}

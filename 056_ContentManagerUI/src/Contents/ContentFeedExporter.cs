@@ -71,6 +71,7 @@ namespace ContentManager.UI.Contents
 
         private HashSet<FeedContext> _incompleteFeedContexts = new HashSet<FeedContext>();
         private readonly object _lock = new object();
+        private bool _stopped;
 
         #endregion
 
@@ -142,7 +143,7 @@ namespace ContentManager.UI.Contents
             {
                 _currentStep += 1;
                 isNull = _incompleteFeedContexts.Remove(feedContext)
-                    && _incompleteFeedContexts.Count == 0;
+                    && _incompleteFeedContexts.Count == 0 && !_stopped;
             }
 
             OnReportProgress();
@@ -150,6 +151,18 @@ namespace ContentManager.UI.Contents
             if (isNull)
             {
                 ExportData();
+            }
+        }
+
+        /// <summary>
+        /// Stops the export, as when its dialog is cancelled: a feed that answers afterwards starts
+        /// no export, and nothing is written once stopped.
+        /// </summary>
+        public void Stop()
+        {
+            lock (_lock)
+            {
+                _stopped = true;
             }
         }
 
@@ -281,6 +294,13 @@ namespace ContentManager.UI.Contents
             // instead of saving.
             var eventArgs = new RetrievalCompleteEventArgs(hasError);
             OnRetrievalComplete(eventArgs);
+            lock (_lock)
+            {
+                if (_stopped)
+                {
+                    return;
+                }
+            }
             if (eventArgs.ContinueOperation)
             {
                 SaveFile(_filePath, combinedItems);

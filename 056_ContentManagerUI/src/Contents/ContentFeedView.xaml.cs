@@ -363,8 +363,8 @@ namespace ContentManager.UI.Contents
       }
 
       /// <summary>
-      /// Expects Items to be non-empty: column headers come from the first record, and First throws
-      /// on an empty list.
+      /// Column headers come from the first record, so an empty Items list leaves the grid with no
+      /// columns and no rows.
       /// </summary>
       void PopulateGrid(FeedContext feedContext)
       {
@@ -386,7 +386,7 @@ namespace ContentManager.UI.Contents
          }
 
          // Add columns.
-         var headers = collection.First().Fields.Select((record, index) => new { record.Name, Index = index }).ToArray();
+         var headers = collection.Take(1).SelectMany(record => record.Fields).Select((record, index) => new { record.Name, Index = index }).ToArray();
          ItemsGrid.Columns.Clear();
          foreach (var header in headers)
          {

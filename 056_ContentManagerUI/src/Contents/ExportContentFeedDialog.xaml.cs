@@ -102,6 +102,7 @@ namespace ContentManager.UI.Contents
             Close();
             return;
          }
+         _exporter.Stop();
          Cancel();
       }
 

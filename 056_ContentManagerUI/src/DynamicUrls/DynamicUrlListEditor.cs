@@ -16,6 +16,8 @@ internal class DynamicUrlListEditor : UserControl
 {
     private bool _isLoaded;
 
+    private bool _isExecutingCommand;
+
     private System.ComponentModel.IContainer components;
 
     private ListBox _urlListBox;
@@ -97,8 +99,8 @@ internal class DynamicUrlListEditor : UserControl
     {
         InitializeComponent();
         // The strong-reference messenger keeps this control alive until Dispose unregisters it.
-        // Each live editor handles every browse message, so with two editors open both would show
-        // a dialog.
+        // Each live editor receives every browse message, so only the editor whose command sent it
+        // answers.
         StrongReferenceMessenger.Default.Register<DynamicUrlListEditor, DynamicUrlListBrowseUrlMessage>(this, (r,m) => r.HandleBrowseUrlMessage(m));
         _urlListBox.Click += UrlListBox_Click;
         _urlListBox.DoubleClick += UrlListBox_DoubleClick;
@@ -195,7 +197,15 @@ internal class DynamicUrlListEditor : UserControl
         if (cmd.CanExecute(null))
         {
             HideIfHostedInToolStrip();
-            cmd.Execute(null);
+            _isExecutingCommand = true;
+            try
+            {
+                cmd.Execute(null);
+            }
+            finally
+            {
+                _isExecutingCommand = false;
+            }
         }
     }
 
@@ -265,7 +275,7 @@ internal class DynamicUrlListEditor : UserControl
     private void HandleBrowseUrlMessage(DynamicUrlListBrowseUrlMessage msg)
     {
         // Result is left untouched on cancel, so the sender sees whatever value it had before.
-        if (ShowUrlBrowseDialog(msg.UrlViewModel, out DynamicUrl? result))
+        if (_isExecutingCommand && ShowUrlBrowseDialog(msg.UrlViewModel, out DynamicUrl? result))
         {
             msg.Result = result;
         };

@@ -464,9 +464,10 @@ namespace ContentManager.UI.Opening
                 // marshal back with Invoke.
                 var result = await Task.Run(() => Provider.SaveTo(user, connectionInfo, independent, false));
 
-                // Canceled is handled like Succeeded here: the dialog closes with OK and the selected
-                // companies are still deleted. Only Succeeded makes this connection the default.
-                if (result == Result.Succeeded || result == Result.Canceled)
+                // Only Succeeded closes the dialog with OK, makes this connection the default and
+                // deletes the selected companies. A cancelled save leaves the dialog open and the
+                // target as it was.
+                if (result == Result.Succeeded)
                 {
                     if (Provider.Company != null)
                     {
@@ -485,7 +486,7 @@ namespace ContentManager.UI.Opening
 
                     DeleteCompanies(connectionInfo, companiesToDelete);
                 }
-                else
+                else if (result == Result.Error)
                 {
                     progressBar.Visible = false;
                     progressLabel.Text = string.Empty;

@@ -238,6 +238,7 @@ namespace ContentManager.UI.Saving
             // Unlike paging, this replaces everything shown with the full result set. Without the
             // clear, rows already paged in would appear twice.
             this._itemsList.Items.Clear();
+            _loadedAuditEntries.Clear();
 
             PopulateAuditRows(aes);
 
@@ -337,9 +338,8 @@ namespace ContentManager.UI.Saving
                 this._itemsList.EndUpdate();
             }
 
-            // The export list is replaced by this batch, not appended to. After another page
-            // loads, it holds only that page's entries.
-            _loadedAuditEntries.Clear();
+            // The export list grows with the rows shown, so after another page loads it holds
+            // every page's entries.
             _loadedAuditEntries.AddRange(aes);
             // Export stays disabled while no entries are loaded, including for an empty result.
             _buttonExportToCsv.Enabled = _loadedAuditEntries.Count > 0;

@@ -212,10 +212,10 @@ namespace ContentManager.UI.Wayfinding
 
         private void ValidateFloors()
         {
-            // Floors set to Skip are left out of both the "at least one" check and the duplicate
+            // Floors set to Ignore are left out of both the "at least one" check and the duplicate
             // check.
             IEnumerable<LocationImporterFloor> selectedFloors =
-                Floors.Where(floor => floor.ImportAction != ImportAction.Skip);
+                Floors.Where(floor => floor.ImportAction != FloorImportAction.Ignore);
 
             if (selectedFloors.Any())
             {

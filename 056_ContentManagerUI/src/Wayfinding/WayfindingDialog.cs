@@ -605,25 +605,22 @@ namespace ContentManager.UI.Wayfinding
         private void DrawYouAreHereMarker(Graphics graphics)
         {
             ZalvaTro.Wayfinding.MapLocation location = YouAreHereLocationFromViewModel;
-            // The marker is drawn only on the floor it belongs to, and only when its properties
-            // say it is animated. A new marker is created and disposed for every paint.
+            // The marker is drawn only on the floor it belongs to. A new marker is created and
+            // disposed for every paint.
             if (location != null && location.FloorIndex == _viewModel.SelectedFloorIndex)
             {
-                if (_viewModel.YouAreHereMarkerProperties?.IsAnimated == true)
+                using (var youAreHereMarker = new YouAreHereMarker
                 {
-                    using (var youAreHereMarker = new YouAreHereMarker
+                    IsDesigning = true
+                })
+                {
+                    PointI loc = _floorPlanViewer.ActualToDevice(location.Position);
+                    youAreHereMarker.SetLocation(new Point(loc.X, loc.Y));
+                    if (_viewModel.YouAreHereMarkerProperties != null)
                     {
-                        IsDesigning = true
-                    })
-                    {
-                        PointI loc = _floorPlanViewer.ActualToDevice(location.Position);
-                        youAreHereMarker.SetLocation(new Point(loc.X, loc.Y));
-                        if (_viewModel.YouAreHereMarkerProperties != null)
-                        {
-                            youAreHereMarker.SetProperties(_viewModel.YouAreHereMarkerProperties);
-                        }
-                        youAreHereMarker.DoPaint(graphics);
+                        youAreHereMarker.SetProperties(_viewModel.YouAreHereMarkerProperties);
                     }
+                    youAreHereMarker.DoPaint(graphics);
                 }
             }
         }
