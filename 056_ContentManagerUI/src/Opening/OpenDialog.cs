@@ -476,13 +476,9 @@ namespace ContentManager.UI.Opening
 
                     DialogResult = DialogResult.OK;
 
-                    if (result == Result.Succeeded)
-                    {
-                        // If Provider.Company is null after the save, companyInfo is still the
-                        // value passed in, and that is null for an independent copy, so .Id needs
-                        // a company.
-                        ConnectionManager.SetDefaultConnection(connectionInfo, companyInfo.Id);
-                    }
+                    // If Provider.Company is null after the save, companyInfo is still the value
+                    // passed in, and that is null for an independent copy, so .Id needs a company.
+                    ConnectionManager.SetDefaultConnection(connectionInfo, companyInfo.Id);
 
                     DeleteCompanies(connectionInfo, companiesToDelete);
                 }
