@@ -104,6 +104,23 @@ namespace FTPClient
             }
         }
 
+        /// <summary>
+        /// The working directory, as the quoted path of the PWD reply (257 "/a/b").
+        /// </summary>
+        public string GetCurrentDirectory()
+        {
+            lock (_lock)
+            {
+                string reply = Expect(Command("PWD"), 257);
+                int start = reply.IndexOf('"'), end = reply.LastIndexOf('"');
+                if (end <= start)
+                {
+                    throw new IOException(reply);
+                }
+                return reply.Substring(start + 1, end - start - 1).Replace("\"\"", "\"");
+            }
+        }
+
         public void MakeDir(string dir)
         {
             lock (_lock)

@@ -555,11 +555,12 @@ namespace ZalvaTro.Download.Layers
                 // empty and only FatalError is raised.
                 _currentFileList.Clear();
 
+                string startDir = null;
                 if (!string.IsNullOrEmpty(dir))
                 {
-                    // Changes into the directory to list it, and steps back out afterwards. A
-                    // relative single-level name returns the session to where it started; a
-                    // multi-level or absolute path does not.
+                    // Changes into the directory to list it, and returns afterwards to the
+                    // directory the session started in, whatever the form of the path.
+                    startDir = _connection.GetCurrentDirectory();
                     _connection.SetCurrentDirectory(dir);
                 }
 
@@ -650,11 +651,10 @@ namespace ZalvaTro.Download.Layers
                     }
                 }
 
-                // Mirrors the SetCurrentDirectory call above. Listing "." never moved the session,
-                // so there is nothing to undo.
-                if (!string.IsNullOrEmpty(dir) && dir != ".")
+                // Mirrors the SetCurrentDirectory call above.
+                if (startDir != null)
                 {
-                    _connection.SetCurrentDirectory("..");
+                    _connection.SetCurrentDirectory(startDir);
                 }
 
                 // Raised on the worker thread once the list is complete.

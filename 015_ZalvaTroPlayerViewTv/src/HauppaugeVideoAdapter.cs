@@ -912,11 +912,13 @@ namespace ZalvaTro.PlayerViewTv
                 }
 
                 // Set even when there is no COM server. If an exception is thrown before this
-                // point, it is skipped and _playStatus can stay at StartingPlay.
+                // point, it is skipped and _playStatus goes back to Stopped.
                 this.GraphConstructed = true;
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                Logger.Error("Error while trying to start Hauppauge playback.", ex);
+                _playStatus = PlayStatus.Stopped;
             }
         }
 

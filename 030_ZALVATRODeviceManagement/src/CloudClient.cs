@@ -305,6 +305,16 @@ namespace ZALVATRO.DeviceManagement
                 {
                     await HandleShadowUpdateDelta(MessageBody(e)).ConfigureAwait(false);
                 }
+                else if (ShadowGetAcceptedTopic.Equals(e.Topic))
+                {
+                    // The reply to GetShadow holds the whole shadow; its state.delta is what a delta
+                    // message carries, so it is applied the same way. No delta means nothing pending.
+                    var jbody = System.Text.Json.JsonSerializer.Deserialize<System.Text.Json.JsonElement>(MessageBody(e), (System.Text.Json.JsonSerializerOptions)null);
+                    if (jbody.TryGetProperty("state", out var state) && state.TryGetProperty("delta", out var delta))
+                    {
+                        await HandleShadowUpdateDelta($"{{\"version\":{jbody.GetProperty("version").GetRawText()},\"state\":{delta.GetRawText()}}}").ConfigureAwait(false);
+                    }
+                }
                 else if (ShadowUpdateRejectedTopic.Equals(e.Topic) || ShadowGetRejectedTopic.Equals(e.Topic))
                 {
                     // Both rejected topics are logged as Get requests, including update

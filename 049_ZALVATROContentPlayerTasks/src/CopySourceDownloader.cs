@@ -25,7 +25,7 @@ namespace ZALVATRO.ContentPlayerTasks
 
 		/// <summary>
 		/// Shared by all concurrent downloads; entries are found and added from several tasks at
-		/// once.
+		/// once, under a lock on the list.
 		/// </summary>
 		private readonly List<CloudContentItem> _manifestItems = new List<CloudContentItem>();
 
@@ -173,8 +173,11 @@ namespace ZALVATRO.ContentPlayerTasks
 		{
 			// Matched on the original URL, since the URL passed in has its path rewritten after a
 			// download.
-			CloudContentItem entry =
-				_manifestItems.FirstOrDefault(x => EqualsHelpers.ObjectEquals(x.OriginalLocation, url));
+			CloudContentItem entry;
+			lock (_manifestItems)
+			{
+				entry = _manifestItems.FirstOrDefault(x => EqualsHelpers.ObjectEquals(x.OriginalLocation, url));
+			}
 			// May as well get rid of it now. We'll clone it later anyway.
 			// Also need to check if file still exists if DWCs did clean up and deleted the file.
 			if (entry?.FileName != null && !File.Exists(Path.Combine(Paths.LocalContentPath(DefaultChannelId), entry.FileName)))
@@ -188,7 +191,10 @@ namespace ZALVATRO.ContentPlayerTasks
 				// A clone is stored because the URL passed in is rewritten to a local path after
 				// the download.
 				entry = new CloudContentItem((DynamicUrl)url.Clone());
-				_manifestItems.Add(entry);
+				lock (_manifestItems)
+				{
+					_manifestItems.Add(entry);
+				}
 			}
 
 			try
@@ -247,7 +253,11 @@ namespace ZALVATRO.ContentPlayerTasks
 			// is dropped from the manifest when deleting is enabled.
 			if (filenamesToKeep != null && !string.IsNullOrWhiteSpace(entry.FileName))
 			{
-				filenamesToKeep.Add(entry.FileName);
+				// Downloads finish on several threads at once, and the set is not thread-safe.
+				lock (filenamesToKeep)
+				{
+					filenamesToKeep.Add(entry.FileName);
+				}
 			}
 		}
 

@@ -152,7 +152,7 @@ namespace ZALVATRO.ContentPlayerTasks
                 Logging.Logger.Info("Log upload: Player not registered on server. Attempting to re-register.");
                 ZalvatroServicesManager.ClearPlayerRegistrationInfo();
                 DisposeLogClient();
-                // Avoid infinite retry loop by disabling rollover file moves
+                // Retried once only (_reRegistrationTried); the logs were already rolled for this request
                 var retry = ExecuteLogUploadAsync(invokedFromCommand, false);
                 return;
             }

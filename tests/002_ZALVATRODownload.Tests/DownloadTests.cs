@@ -133,6 +133,25 @@ public class DownloadTests
     }
 
     [Fact]
+    public async Task FtpLayer_ReadDirectory_WhenPathIsMultiLevelOrAbsolute_ReturnsToStartDirectory()
+    {
+        using (var server = new TestFtpServer())
+        using (var layer = new FtpLayer { HostName = "127.0.0.1", Port = server.Port, UserName = "tester", Password = "secret" })
+        {
+            Directory.CreateDirectory(Path.Combine(server.Root, "a", "b"));
+            File.WriteAllText(Path.Combine(server.Root, "top.txt"), "top");
+            await Next<bool>(t => { layer.ConnectionOpened += (s, e) => t.TrySetResult(true); layer.OpenConnection(); });
+
+            foreach (string dir in new[] { "a/b", "/a/b" })
+            {
+                await Next<bool>(t => { layer.DirectoryListReceived += (s, e) => t.TrySetResult(true); layer.ReadDirectory(dir); });
+                await Next<bool>(t => { layer.DirectoryListReceived += (s, e) => t.TrySetResult(true); layer.ReadDirectory(""); });
+                Assert.Contains(layer.CurrentFileList, f => f.Name == "top.txt");
+            }
+        }
+    }
+
+    [Fact]
     public void CachedDocument_KeepsContentUntilTheSourceChanges()
     {
         string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");

@@ -163,7 +163,7 @@ internal sealed class TestHttpServer : IDisposable
 
 /// <summary>
 /// A small FTP server on 127.0.0.1 (passive mode only) over a temp folder: USER/PASS (one
-/// account), TYPE, PASV, LIST (folders and files), RETR, STOR, DELE, MKD, RNFR/RNTO, CWD, CDUP, QUIT.
+/// account), TYPE, PASV, LIST (folders and files), RETR, STOR, DELE, MKD, RNFR/RNTO, CWD, CDUP, PWD, QUIT.
 /// </summary>
 internal sealed class TestFtpServer : IDisposable
 {
@@ -213,6 +213,7 @@ internal sealed class TestFtpServer : IDisposable
                     case "CWD":
                         if (Directory.Exists(path)) { cwd = path; writer.WriteLine("250 ok"); } else writer.WriteLine("550 no such directory"); break;
                     case "CDUP": cwd = Path.GetDirectoryName(cwd); writer.WriteLine("250 ok"); break;
+                    case "PWD": writer.WriteLine("257 \"/" + cwd.Substring(Root.Length).Replace('\\', '/').TrimStart('/') + "\""); break;
                     case "MKD": Directory.CreateDirectory(path); writer.WriteLine("257 created"); break;
                     case "DELE": File.Delete(path); writer.WriteLine("250 deleted"); break;
                     case "RNFR": renameFrom = path; writer.WriteLine("350 ready"); break;

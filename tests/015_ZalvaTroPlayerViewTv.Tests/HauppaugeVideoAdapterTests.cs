@@ -25,7 +25,13 @@ public class HauppaugeVideoAdapterTests
             return DeviceResult;
         }
 
-        public void SetCaptureSource(byte videoSource, byte formatIndex) => Calls.Add($"Source {videoSource} {formatIndex}");
+        public bool FailSourceOnce;
+
+        public void SetCaptureSource(byte videoSource, byte formatIndex)
+        {
+            Calls.Add($"Source {videoSource} {formatIndex}");
+            if (FailSourceOnce) { FailSourceOnce = false; throw new InvalidOperationException("capture busy"); }
+        }
         public void SetChannelNumbers(byte mode, int physicalChannel, int channel, int subChannel) => Calls.Add($"Channel {mode} {physicalChannel} {channel} {subChannel}");
         public void SetVolume(uint volume) => Calls.Add($"Volume {volume}");
         public void Play() => Calls.Add("Play");
@@ -140,6 +146,18 @@ public class HauppaugeVideoAdapterTests
         adapter.Stop();
 
         Assert.True(server.Stopped.Wait(5000));
+    }
+
+    [Fact]
+    public void Start_AfterCaptureCallFailed_CanStartAgain()
+    {
+        var server = new RecordingCapture { FailSourceOnce = true };
+        using var adapter = new HauppaugeVideoAdapter(Content(Tuner.HauppaugeHDPVR2, Input.HDMI), "tv", server, new object());
+        var playing = new ManualResetEventSlim();
+        adapter.BeginFrameListen += () => playing.Set();
+
+        // The first start fails; a later start must still reach the capture server.
+        Assert.True(SpinWait.SpinUntil(() => { adapter.Start(); return playing.Wait(50); }, 5000), "playback did not start");
     }
 
     [Fact]

@@ -249,6 +249,21 @@ namespace ZALVATRO.DeviceManagement.Tests
         }
 
         [Fact]
+        public async Task ShadowGetAccepted_AppliesItsDelta_AndReportsBack()
+        {
+            using var client = Client();
+            IDictionary<string, JsonElement>? state = null;
+            client.ShadowUpdateDelta += (s, e) => { state = e.State; e.NewState = new Dictionary<string, object> { ["volume"] = 40 }; };
+            await client.ConnectMqtt();
+            await client.GetShadow();
+
+            _mqtt.Receive($"$aws/things/{client.DeviceId}/shadow/get/accepted", "{\"version\":5,\"state\":{\"desired\":{\"volume\":40},\"reported\":{\"volume\":10},\"delta\":{\"volume\":40}}}");
+            WaitFor(() => _mqtt.PublishedTo("/shadow/update").Length == 1);
+            Assert.Equal(40, state!["volume"].GetInt32());
+            Assert.Contains("\"reported\":{\"volume\":40}", _mqtt.PublishedTo("/shadow/update")[0]);
+        }
+
+        [Fact]
         public async Task Uploads_PostLogsAsAZip_AndScreenshotsFallBackToTheAlternativeUrl()
         {
             using var client = Client();

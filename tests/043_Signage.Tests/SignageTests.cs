@@ -453,6 +453,26 @@ namespace Signage.Tests
         }
     }
 
+    public class TvPlayerTests
+    {
+        [Fact]
+        public void PlainChannelMessageAfterOneWithASubchannel_TunesNoSubchannel()
+        {
+            var host = new TestHost();
+            var player = new Signage.TV.TvPlayer(new TvContent { Name = "TV" }, new InitialState(host, null, false, host.Context));
+            var message = new QueryContainer();
+            message.Pairs["Channel"] = "5.2";
+            player.SendMessage(message);
+            Assert.Equal(2, player.SubChannel);
+
+            message = new QueryContainer();
+            message.Pairs["Channel"] = "7";
+            player.SendMessage(message);
+            Assert.Equal(7, player.Channel);
+            Assert.Equal(-1, player.SubChannel);
+        }
+    }
+
     public class MapPlayerTests
     {
         [Fact]

@@ -32,6 +32,7 @@ namespace ZalvaTro.PlayerViewWpf.TV
 			// The windowed renderer is used only outside preview, and only when the region plays
 			// as a separate process. Previews always use the shared texture.
 			_useWindowedRenderer = !isPreviewing && regionView.Player.ScheduledRegion.Region.PlayAsSeparateProcess;
+			_playAsSeparateProcess = _useWindowedRenderer;
 
 			_Content = player.TypedContent;
 			player.AfterStart += player_AfterStart;

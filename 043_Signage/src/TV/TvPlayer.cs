@@ -26,7 +26,7 @@ namespace Signage.TV
         private readonly object _lock = new object();
 
         /// <summary>
-        /// -1 means no subchannel; only a positive value ever replaces it.
+        /// -1 means no subchannel; a zero or negative value is stored as -1.
         /// </summary>
         private int _subChannel = -1;
 
@@ -102,12 +102,8 @@ namespace Signage.TV
             lock (_lock)
             {
                 _channel = channel;
-                // Zero or negative keeps the previous subchannel, so a later message cannot clear
-                // it back to -1.
-                if (subChannel > 0)
-                {
-                    _subChannel = subChannel;
-                }
+                // Zero or negative means no subchannel, so a plain channel clears an earlier one.
+                _subChannel = subChannel > 0 ? subChannel : -1;
             }
 
             // Raised even when the values did not change.
