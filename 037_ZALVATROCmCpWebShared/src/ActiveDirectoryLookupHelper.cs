@@ -16,9 +16,9 @@ public class ActiveDirectoryLookupHelper : IDirectoryLookupHelper
         var email = string.Empty;
         if (OperatingSystem.IsWindows() && user.IsActiveDirectoryObject)
         {
-            var pathInfo = new AdsPathInfo(user.AdsPath);
             try
             {
+                var pathInfo = new AdsPathInfo(user.AdsPath);
                 using var context = new PrincipalContext(ContextType.Domain, pathInfo.DomainName);
                 if (context != null)
                 {

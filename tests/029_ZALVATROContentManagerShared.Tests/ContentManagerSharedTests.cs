@@ -238,6 +238,40 @@ namespace ZALVATRO.ContentManagerShared.Tests
             Assert.Equal(expected, extracted.Select(c => c.Name));
         }
 
+        // answers every member with null or the default value; the template library only reads a few
+        private class Fake<T> : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            private Fake() : base(typeof(T)) { }
+            public static T Create() => (T)new Fake<T>().GetTransparentProxy();
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                var ret = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(ret.IsValueType && ret != typeof(void) ? Activator.CreateInstance(ret) : null, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void TemplateLibrary_WhenTwoSupportingFilesShareAName_EachTemplateGetsItsOwnFileBack()
+        {
+            var templates = new List<FormatTemplate>();
+            foreach (string name in new[] { "a", "b" })
+            {
+                string file = Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, name)).FullName, "back.png");
+                File.WriteAllText(file, name);
+                templates.Add(new FormatTemplate { Name = name, BackgroundUrl = new DynamicUrl(file) });
+            }
+            string library = Path.Combine(_folder, "templates" + FormatTemplateLibrary.DefaultExtension), output = Directory.CreateDirectory(Path.Combine(_folder, "imported")).FullName;
+            var helper = Fake<ContentManager.Services.IDataProviderHelper>.Create();
+            FormatTemplateLibrary.Save(library, templates, helper);
+
+            using (var ftl = new FormatTemplateLibrary(library))
+            {
+                var imported = ftl.FormatTemplates.Select(t => ftl.ExtractFormatTemplate(t, output, helper).Item1).ToList();
+                Assert.Equal(new[] { "a", "b" }, imported.Select(t => File.ReadAllText(t.BackgroundUrl.Path)));
+            }
+        }
+
         // ---- cloud upload
 
         private class CloudContext : IDownloadContext

@@ -373,7 +373,8 @@ class BehaviorControlList
     }
 
     /// <summary>
-    /// Uses the first item in display order, which is always Script.
+    /// Uses the first item in display order, the one the list selects first: Play Content when a
+    /// source item is set, else Script.
     /// </summary>
     public InteractiveClickBehavior CreateDefaultBehavior()
     {

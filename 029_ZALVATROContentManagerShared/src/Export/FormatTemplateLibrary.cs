@@ -228,22 +228,31 @@ namespace ZALVATRO.ContentManagerShared.Export
 			GC.SuppressFinalize(this);
 		}
 
-		protected static void WriteFile(ZipArchive archive, string fileName, byte[] buffer)
+		protected static string WriteFile(ZipArchive archive, string fileName, byte[] buffer, ICollection<string> entryNames)
 		{
 			if (string.IsNullOrEmpty(fileName))
 			{
-				return;
+				return null;
 			}
 			// Only a file the lookup resolves is added to the archive; if it resolves nothing, the
-			// file is skipped silently.
+			// file is skipped silently and no entry name is returned.
 			fileName = DynamicUrlUtil.FindFileOrDirectory(fileName, null, true, false);
 			if (string.IsNullOrEmpty(fileName))
 			{
-				return;
+				return null;
+			}
+
+			// Entries sit at the archive root and are extracted into one folder, so a file whose
+			// name another file already took (ignoring case) gets a numbered name of its own.
+			string entryName = System.IO.Path.GetFileName(fileName);
+			for (int i = 1; entryNames.Any(n => string.Equals(n, entryName, StringComparison.OrdinalIgnoreCase)); i++)
+			{
+				entryName = System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + i + System.IO.Path.GetExtension(fileName);
 			}
 
 			// Compress source to target
-			archive.CreateEntryFromFile(fileName, System.IO.Path.GetFileName(fileName));
+			archive.CreateEntryFromFile(fileName, entryName);
+			return entryName;
 		}
 
 		public static IDictionary<Content, IEnumerable<string>> CheckSupportingFiles(ICollection<FormatTemplate> templates, IDataLookupHelper dataHelper)
@@ -299,7 +308,7 @@ namespace ZALVATRO.ContentManagerShared.Export
 
 		protected static void WriteSupportingFiles(ZipArchive archive, ICollection<FormatTemplate> templates, IDataLookupHelper dataHelper)
 		{
-			List<String> filesWritten = new List<string>();
+			Dictionary<string, string> filesWritten = new Dictionary<string, string>();
 			byte[] buffer = new byte[65 * 1024];
 			BasicContext globalContext = new BasicContext(Machine.CreatePreviewMachine(dataHelper), dataHelper);
 			PathIterator pathIterator = new PathIterator();
@@ -315,15 +324,16 @@ namespace ZALVATRO.ContentManagerShared.Export
 						if (!string.IsNullOrEmpty(fileName))
 						{
 							// If supporting content has already been written, skip it.
-							if (!(filesWritten.Contains(fileName)))
+							string entryName;
+							if (!(filesWritten.TryGetValue(fileName, out entryName)))
 							{
-								WriteFile(archive, fileName, buffer);
-								filesWritten.Add(fileName);
+								entryName = WriteFile(archive, fileName, buffer, filesWritten.Values);
+								filesWritten.Add(fileName, entryName);
 							}
 							// Must run after the file is written: the callback takes the full
-							// specified path, and here it is cut to the bare file name, which
-							// matches the entry name WriteFile gives inside the archive.
-							specifiedPath = System.IO.Path.GetFileName(specifiedPath);
+							// specified path, and here it is cut to the entry name WriteFile gave
+							// the file inside the archive (the bare file name if nothing was written).
+							specifiedPath = entryName ?? System.IO.Path.GetFileName(specifiedPath);
 						}
 					}
 				});

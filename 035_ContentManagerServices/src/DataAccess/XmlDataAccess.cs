@@ -618,10 +618,10 @@ namespace ContentManager.Services.DataAccess {
 			OnProgressMade("Connecting", phase++, 12);
 			string path = ci.Path;
 			OnProgressMade("Loading", phase++, 12);
-			dataSet.Company = OpenEntityFrom<Company>(path, XmlDataAccess.CompanyFileName);
-			// The marker is read after Company.xml has been loaded, so it is taken from the same
-			// file that was just read.
+			// The marker is read before Company.xml is loaded, so a write during the load shows up
+			// as a conflict on the next save.
 			whenOpened = GetLastWriteTime(ci);
+			dataSet.Company = OpenEntityFrom<Company>(path, XmlDataAccess.CompanyFileName);
 			OnProgressMade("Loading", phase++, 12);
 			var settings = OpenEntityFrom<DatabaseSettings>(path, XmlDataAccess.SettingsFileName);
 			if (settings != null) {

@@ -115,6 +115,10 @@ namespace ContentManager.UI.Contents
          if (selectedFeedContext.Items == null)
          {
             MessageRow.Text = "Retrieving data.";
+            // The previous page's rows and columns are cleared so they do not stay on screen under
+            // this page while it loads, or after it turns out empty or errored.
+            ItemsGrid.Columns.Clear();
+            ItemsGrid.ItemsSource = null;
             // The result arrives through DataChanged, which fills Items and refreshes the grid if
             // this page is still current.
             selectedFeedContext.Assets.RetrieveDataAsync(null, null);
