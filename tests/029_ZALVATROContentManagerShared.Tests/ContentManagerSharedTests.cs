@@ -238,19 +238,6 @@ namespace ZALVATRO.ContentManagerShared.Tests
             Assert.Equal(expected, extracted.Select(c => c.Name));
         }
 
-        // answers every member with null or the default value; the template library only reads a few
-        private class Fake<T> : System.Runtime.Remoting.Proxies.RealProxy
-        {
-            private Fake() : base(typeof(T)) { }
-            public static T Create() => (T)new Fake<T>().GetTransparentProxy();
-            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
-            {
-                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
-                var ret = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
-                return new System.Runtime.Remoting.Messaging.ReturnMessage(ret.IsValueType && ret != typeof(void) ? Activator.CreateInstance(ret) : null, null, 0, call.LogicalCallContext, call);
-            }
-        }
-
         [Fact]
         public void TemplateLibrary_WhenTwoSupportingFilesShareAName_EachTemplateGetsItsOwnFileBack()
         {
@@ -262,7 +249,7 @@ namespace ZALVATRO.ContentManagerShared.Tests
                 templates.Add(new FormatTemplate { Name = name, BackgroundUrl = new DynamicUrl(file) });
             }
             string library = Path.Combine(_folder, "templates" + FormatTemplateLibrary.DefaultExtension), output = Directory.CreateDirectory(Path.Combine(_folder, "imported")).FullName;
-            var helper = Fake<ContentManager.Services.IDataProviderHelper>.Create();
+            var helper = Moq.Mock.Of<ContentManager.Services.IDataProviderHelper>();
             FormatTemplateLibrary.Save(library, templates, helper);
 
             using (var ftl = new FormatTemplateLibrary(library))
